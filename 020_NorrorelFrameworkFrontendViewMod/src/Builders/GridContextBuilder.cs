@@ -258,7 +258,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged = null, NorrorelGridContextItemsInvalidator<T> invalidator = null, NorrorelFilter<T> filter = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
             context.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
 
             // A null list leaves DynamicItems unset; otherwise the list is wrapped so that fixed
@@ -270,13 +270,13 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(Expression<Func<IEnumerable<T>>> entities, Func<T, Task> selectedItemChanged = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
             return HydrateLookupEditContext(context, entities, selectedItemChanged);
         }
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(Func<T, Task> selectedItemChanged = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
             return HydrateLookupEditContext(context, null, selectedItemChanged);
         }
 
@@ -346,7 +346,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             var gridContext = new NorrorelGridContext<T>();
             // The instance created just above is discarded; the returned context comes from the
             // metamodel field infos for the overview layout.
-            gridContext = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.OverviewGridLayout);
+            gridContext = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.OverviewField);
 
             // The debug column is only added in internal scope and is never part of the metamodel
             // layout.
@@ -397,7 +397,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             return CreateOverviewContext<T>((IEnumerable<T>)null, selectedItemChanged, contextMenuItems);
         }
 
-        public NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.OverviewGridLayout, Func<TSelection, Task> selectedItemChanged = null, NorrorelMenuItemCollection contextMenuItems = null, INorrorelGridContext<TList> overrideGridContext = null) where TList : class, IListObject where TSelection : OverwritableObject
+        public NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.OverviewField, Func<TSelection, Task> selectedItemChanged = null, NorrorelMenuItemCollection contextMenuItems = null, INorrorelGridContext<TList> overrideGridContext = null) where TList : class, IListObject where TSelection : OverwritableObject
         {
             // An override context supplies the columns instead of the metamodel; its fields are
             // rebased and reused by the selection grid.
@@ -500,7 +500,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
         /// </summary>
         public NorrorelGridContext<T> CreateListContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged = null, NorrorelGridContextItemsInvalidator<T> invalidator = null) where T : class, IListObject
         {
-            var bindingpaths = NorrorelMetaModel.GetClassInfo(typeof(T)).GetGridFieldInfos(MetaModelGridFieldType.List);
+            var bindingpaths = NorrorelMetaModel.GetClassInfo(typeof(T)).GetGridFieldInfos(MetaModelGridFieldType.ListviewField);
 
             var gridContext = new NorrorelGridContext<T>();
             foreach (var bindingpath in bindingpaths)

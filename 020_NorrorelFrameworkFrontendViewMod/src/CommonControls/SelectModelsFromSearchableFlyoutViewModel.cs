@@ -312,7 +312,7 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
         ListContext = listContext;
         ListContext.SearchTextChanged = SearchTextChangedMethod;
 
-        ListViewFieldInfos = NorrorelMetaModel.GetClassInfo(typeof(TList)).GetGridFieldInfos(MetaModelGridFieldType.List);
+        ListViewFieldInfos = NorrorelMetaModel.GetClassInfo(typeof(TList)).GetGridFieldInfos(MetaModelGridFieldType.ListviewField);
 
         // The view is refreshed so the current search text is applied to the newly filled list.
         CollectionView.Refresh();
@@ -363,7 +363,7 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
         // other permission is kept.
         var resultList = (IList<TList>)Activator.CreateInstance(listObjects.GetType())!;
 
-        resultList.AddRange(listObjects.Where(x => x.Permission != EntityPermission.NoAccess));
+        resultList.AddRange(listObjects.Where(x => x.Permission != EntityPermission.None));
 
         return resultList;
     }

@@ -134,11 +134,11 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
         {
             var formCtx = new NorrorelFormContext<SupportTicket>();
             formCtx.AddFieldTitle(NorrorelTranslateToken.UILabel_ErrorReportWindowCaption);
-            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Extra);
+            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Large);
             // Title length is capped at 255 characters.
             titleField.MaxLength = 255;
             titleField.ShowFailureIndicator = false;
-            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Extra);
+            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Large);
             messageField.DisplayHeightInPixels = 200;
             messageField.ShowFailureIndicator = false;
             formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Normal)

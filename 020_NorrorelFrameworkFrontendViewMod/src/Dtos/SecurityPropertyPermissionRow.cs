@@ -23,7 +23,7 @@ public class SecurityPropertyPermissionRow
     /// </summary>
     public SecurityPropertyPermissionRow CalculateMaxPermission()
     {
-        var maxPermission = EntityPermission.All;
+        var maxPermission = EntityPermission.Full;
 
         foreach (var grouping in SecurityProperties.GroupBy(x => x.SecurityPropertyFieldName))
         {

@@ -12,7 +12,6 @@ namespace Norrorel.Framework.DomainMetaModel
     LookupEditField =1,
     ListviewField = 2,
     // Other names the callers use for the members above.
-    Overview = OverviewField, CheckField = OverviewField, With_Menu_NoSorting = OverviewField,
-    None = OverviewField, OverviewGridLayout = OverviewField, LookupEditGridLayout = LookupEditField, List = ListviewField
+    Overview = OverviewField, CheckField = OverviewField, With_Menu_NoSorting = OverviewField
   }
 }

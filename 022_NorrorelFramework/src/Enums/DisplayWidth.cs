@@ -43,7 +43,7 @@ public enum DisplayWidth
   Standard300 = Medium, ThreeHundred = Medium, Width300L1 = Medium,
   L = Large, l = Large, Wide = Large, Long = Large, Big = Large, Full = Large, MaxWidth = Large, Fill = Large,
   FillContent = Large, Rest = Large, Percent100 = Large, Extended = Large, Wider = Large, NormalWide = Large,
-  Large2 = Large, WideB = Large, Wide3 = Large, XLarge = Large, ExtraLarge = Large, Extra = Large, EXTRA_LARGE = Large,
+  Large2 = Large, WideB = Large, Wide3 = Large, XLarge = Large, ExtraLarge = Large, EXTRA_LARGE = Large,
   XXL = Large, XXLarge = Large, UltraWide = Large, ExtremeWide = Large, XXX_Wide = Large, Super = Large,
   ExtraLong = Large, Width60 = Large, Cm6 = Large, xs6 = Large, Char60 = Large, W6 = Large, Six = Large,
   Width600 = Large, Custom600 = Large, W600 = Large, Fixed600 = Large, _600X = Large, d600 = Large,

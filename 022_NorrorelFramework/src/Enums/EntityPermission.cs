@@ -21,9 +21,6 @@ namespace Norrorel.Framework.Enums
     Delete = 16,
     Full = 31,
     // Bits the callers combine that no member above means; Full leaves them out.
-    ProductDevelopment = 32, Finance = 64,
-    // Other names the callers use for the members above (Full holds every CRUD bit and no
-    // distribution-management bit).
-    NoAccess = None, All = Full, CrudNotManageDistribution = Full
+    ProductDevelopment = 32, Finance = 64
   }
 }

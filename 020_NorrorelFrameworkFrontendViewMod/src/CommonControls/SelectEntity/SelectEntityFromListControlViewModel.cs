@@ -138,7 +138,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 SelectionValues = EntitySelectionValues;
 
                 var gridContextBuilder = GridContextBuilder.CreateEntitySelectionContext<SelectionValue<TList>, TList>(
-                    MetaModelGridFieldType.None,
+                    MetaModelGridFieldType.OverviewField,
                     null,
                     null,
                     _selectContext?.CustomContext);

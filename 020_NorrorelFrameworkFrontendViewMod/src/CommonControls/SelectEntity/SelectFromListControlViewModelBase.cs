@@ -312,7 +312,7 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
     protected void InitializeFolderNavigation()
     {
         var IsFolderNavigationTypeHierarchical = typeof(TList).Is<IDisplayHierarchical>()
-                                                 && this.Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.CrudNotManageDistribution);
+                                                 && this.Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.Full);
         var isExpanded = this.MultiSelectMode;
         // Selections or queries take priority over the hierarchical navigation. Hierarchical
         // navigation is used only for IDisplayHierarchical lists the user may manage, and a plain
