@@ -178,7 +178,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Wrappers
 
                 // The OK text can be replaced only when the wrapped view model derives from
                 // DialogViewModelBase and sets an override token.
-                var okDialogButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.ConfirmOverrideToken ?? NorrorelTranslateToken.Ok, okcommand, ButtonColorStyle.Green, false, true);
+                var okDialogButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.ConfirmOverrideToken ?? NorrorelTranslateToken.Ok, okcommand, ButtonColorStyle.Primary, false, true);
                 buttons.Add(okDialogButton);
             }
 
