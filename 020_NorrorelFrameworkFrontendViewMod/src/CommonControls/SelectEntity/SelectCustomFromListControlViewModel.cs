@@ -83,7 +83,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 ItemsContext = gridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
                     .WithAllDefaultStatesConfigured(
                         DetermineCurrentEmptyStateCallback,
-                        EEmptyStatesViewSize.Medium
+                        EEmptyStatesViewSize.Large
                         )
                     );
                 

@@ -174,7 +174,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 }
 
                 ItemsContext = gridContextBuilder.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
-                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Medium));
+                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Large));
 
                 if (IsFolderNavigationShown)
                 {
