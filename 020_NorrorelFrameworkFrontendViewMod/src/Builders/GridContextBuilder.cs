@@ -184,7 +184,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                 {
                     // All numeric types, decimals included, use the integer column type in merged
                     // grids.
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, token, bindingPath, false) { IsInteger = true }.WithAlignment(NorrorelGridFieldAlignment.Right));
                 }
                 else if (token == NorrorelTranslateToken.Field_ExtendedDescription)
                 {
@@ -209,7 +209,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             gridContext.AddFieldLabel(NorrorelTranslateToken.Value, displaymember).WidthInStars = 1;
             gridContext.Items = fixedList;
             gridContext.SelectedItemChanged = selectedItemChanged;
-            gridContext.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Large;
+            gridContext.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
             gridContext.FixedFilter = filter ?? new NorrorelFilter<T>();
             gridContext.LookupDisplayMember = displaymember;
             gridContext.LookupValueMember = valuemember;
@@ -259,7 +259,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
         public NorrorelGridContext<T> CreateLookupEditContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged = null, NorrorelGridContextItemsInvalidator<T> invalidator = null, NorrorelFilter<T> filter = null) where T : class, IListObject
         {
             var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
-            context.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Large;
+            context.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
 
             // A null list leaves DynamicItems unset; otherwise the list is wrapped so that fixed
             // and dynamic sources share one code path.

@@ -141,7 +141,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
             var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Large);
             messageField.DisplayHeightInPixels = 200;
             messageField.ShowFailureIndicator = false;
-            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Medium)
+            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Normal)
                    .WithIsReadOnly(true);
 
             var priorityField = formCtx.AddFieldLookupedit(NorrorelTranslateToken.UILabel_ErrorReportPriority, x => x.TicketPriority, CreateTicketPriorityContext(), DisplayWidth.Medium);
