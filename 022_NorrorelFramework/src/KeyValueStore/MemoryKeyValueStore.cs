@@ -10,10 +10,9 @@ namespace Norrorel.Framework.KeyValueStore
     public class MemoryKeyValueStore : IKeyValueStore
     {
         /// <summary>
-        /// The lock object is per instance while the dictionary is static, so two instances do not
-        /// exclude each other.
+        /// Static like the dictionary it guards, so all instances exclude each other.
         /// </summary>
-        private readonly object _syncroot = new object();
+        private static readonly object _syncroot = new object();
 
         /// <summary>
         /// Static: every instance shares one dictionary, so data written by one store is seen by
