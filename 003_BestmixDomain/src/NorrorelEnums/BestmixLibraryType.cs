@@ -53,6 +53,11 @@ namespace Bestmix.Domain.NorrorelEnums
 
         [DefaultTranslation("Compendium")]
         public static BestmixLibraryType Compendium;
+
+        // The kind of the research libraries the UpH prediction connector's library lookup offers
+        // (016 EditApplicationSettingsViewModel.28).
+        [DefaultTranslation("Research")]
+        public static BestmixLibraryType Research;
         #endregion
 
         public static BestmixLibraryType GetByName(string name) => GetByName<BestmixLibraryType>(name);

@@ -73,8 +73,13 @@ namespace Bestmix.Frontend.ViewModels.Common
 					)
 				);
 
-			// Every library is offered.
-			IEnumerable<ListLibrary> libs = await ApiClient.GetListObjects<ListLibrary>();
+			// Libraries are fetched unfiltered and narrowed on the client. Every library is
+			// transferred even though only research libraries are offered.
+			IEnumerable<ListLibrary> libraries = await ApiClient.GetListObjects<ListLibrary>();
+
+			// The match on DomainSubTypeName is exact string equality, so a subtype that differs
+			// only in case is excluded.
+			var libs = libraries.Where(x => x.DomainSubTypeName == BestmixLibraryType.Research.Name);
 			var grLibrary = GridContextBuilder
 				.CreateLookupEditContext(libs);
 
