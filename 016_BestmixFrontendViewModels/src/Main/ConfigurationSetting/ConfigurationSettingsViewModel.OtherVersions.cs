@@ -4,6 +4,8 @@
 // of each (mostly in .2/.3/.4, with notifying setters and the RecursiveUpdate*Required flags), so these duplicates with
 // their own bodies could not build beside them. .28's IsNotBestmixConnectLayout is built on
 // BestmixImportExportFileLayoutType.IsNotBestmixConnectFileLayout, which exists nowhere.
+// The main piece's (ConfigurationSettingsViewModel.cs) UseSharedFunctions, read from _sharedState.UseSharedSettings (which
+// exists nowhere), is kept here too; the compiled class takes it from the constructor's useSharedFunctions (.3).
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
@@ -192,5 +194,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
         public bool ShowCustomerAnalysisValuesExport { get; set; }
 
         public bool IsExportCSVLayout => Entity?.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.CSV.Name;
+
+        // From ConfigurationSettingsViewModel.cs:
+        /// <summary>
+        /// True only when a shared configuration state was supplied and it asks for shared
+        /// settings; a null shared state counts as not shared, so callers need no separate null
+        /// check.
+        /// </summary>
+        private bool UseSharedFunctions => (_sharedState != null && _sharedState.UseSharedSettings);
     }
 }
