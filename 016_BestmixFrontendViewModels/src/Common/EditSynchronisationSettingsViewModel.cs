@@ -547,7 +547,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, e => e.UnitSystem, lookupUnitSystems, additionalOnSelectItemChanged: UnitSystemChanged);
             var lookupDataLanguage = await ApiClient.GetListObjects<ListDataLanguage>();
             // Language has an empty item, so it can be cleared, which stores a null LanguageId.
-            ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Language, e => e.Language, lookupDataLanguage, additionalOnSelectItemChanged: LanguageChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Language, e => e.Language, lookupDataLanguage, additionalOnSelectItemChanged: LanguageChanged).WithAllowNullInput();
             var lookupUnit = await ApiClient.GetListObjects<ListUnit>();
             // One unit list feeds three lookups. The filter on DomainSubTypeName limits this one
             // to currency units and the next two to weight units.

@@ -262,7 +262,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 					BestmixToken.UiLabel_SelectSourceSite,
 					x => x.SelectedSite, false, false, SelectedSiteChanged, 
 					new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.Greater, 0),
-					showFailureIndicator: true, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Normal)
+					displayWidth: Norrorel.Framework.Enums.DisplayWidth.Normal, allowNullInput: true)
 				);
 				siteSelectionForm.ShowLabels = false;
 				siteSelectionForm.LabelWidth = 0;
