@@ -905,7 +905,7 @@ public abstract class FormulaCompositionViewModel<TFormula> : FormulaEditViewMod
     /// <summary>
     /// Does nothing before initialization, because the composition controls do not exist yet.
     /// </summary>
-    public async Task RefreshCompositionAndAnalysis(bool rebuildCompositionGrid = false)
+    public async Task RefreshCompositionAndAnalysis(bool rebuildCompositionGrid = false, bool updateFormulaAnalysisToo = true)
     {
         if (!IsInitialized)
         {
@@ -914,7 +914,8 @@ public abstract class FormulaCompositionViewModel<TFormula> : FormulaEditViewMod
 
         await BuildComposition(rebuildCompositionGrid);
 
-        if (FormulaAnalysisControl is not null)
+        // Callers that refresh the analysis themselves pass updateFormulaAnalysisToo: false.
+        if (updateFormulaAnalysisToo && FormulaAnalysisControl is not null)
         {
             await FormulaAnalysisControl.BuildAnalysis(true);
             await FormulaAnalysisControl.RefreshNutritionalInfoCharts();

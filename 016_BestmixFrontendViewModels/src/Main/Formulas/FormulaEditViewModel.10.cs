@@ -464,7 +464,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        public async Task RefreshInformationOnTopCompositionAndAnalysis(bool rebuildCompositionGrid = false)
+        public async Task RefreshInformationOnTopCompositionAndAnalysis(bool rebuildCompositionGrid = false, bool updateFormulaAnalysisToo = true)
         {
             SharedFormulaHelper.FillReferenceNutrientOnTop(Entity, FormulaRelatedTemplate);
 
@@ -475,7 +475,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 await ExecuteSharedFunction(SharedFunction.RationCalculateGeneralConstraintValues, Entity);
             }
             RefreshExtraInformation();
-            await RefreshCompositionAndAnalysis(rebuildCompositionGrid);
+            await RefreshCompositionAndAnalysis(rebuildCompositionGrid, updateFormulaAnalysisToo);
         }
 
         public async Task BuildAnalysisButtons()
@@ -486,11 +486,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private async Task RefreshCompositionAndAnalysis(bool rebuildCompositionGrid = false)
+        private async Task RefreshCompositionAndAnalysis(bool rebuildCompositionGrid = false, bool updateFormulaAnalysisToo = true)
         {
             if (FormulaCompositionViewModel != null)
             {
-                await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(rebuildCompositionGrid);
+                await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(rebuildCompositionGrid, updateFormulaAnalysisToo);
             }
 
             if (FormulaConsolidatedCompositionViewModel != null)

@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     // The screens are refreshed whether the equations succeeded or failed, because
                     // an equation may have changed values before it threw.
-                    await RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
+                    await RefreshInformationOnTopCompositionAndAnalysis(updateFormulaAnalysisToo: false);
                     await RefreshNutritionalInfoCharts();
                     RefreshPriceComparisonData();
                     if (FormulaCompositionViewModel is not null)
@@ -405,7 +405,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // partway, because earlier formulas may already have changed.
                 if (FormulaCompositionViewModel is not null)
                 {
-                    await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(rebuildCompositionGrid: false);
+                    await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(updateFormulaAnalysisToo: false);
                 }
                 if (FormulaConsolidatedCompositionViewModel is not null)
                 {
