@@ -64,6 +64,15 @@ namespace Norrorel.Framework.Core
             return (IOverwritableCollection<T>) base.OverwriteFrom(other, protectFields);
         }
 
+        /// <summary>
+        /// As OverwriteFrom, but with removeAdditionalItems false the items this collection has and
+        /// <paramref name="other"/> lacks are kept.
+        /// </summary>
+        public IOverwritableCollection<T> OverwriteFrom(IOverwritableCollection<T> other, bool removeAdditionalItems, bool protectFields = false)
+        {
+            return (IOverwritableCollection<T>) base.OverwriteFrom((OverwritableCollection<string, T>) other, protectFields, removeAdditionalItems);
+        }
+
         public new IOverwritableCollection<T> OverwriteTo(IOverwritableCollection<T> other, bool protectFields)
         {
             return (IOverwritableCollection<T>) base.OverwriteTo(other, protectFields);
@@ -176,7 +185,7 @@ namespace Norrorel.Framework.Core
             return false;
         }
 
-        protected OverwritableCollection<TKey, T> OverwriteFrom(OverwritableCollection<TKey, T>? other, bool protectFields)
+        protected OverwritableCollection<TKey, T> OverwriteFrom(OverwritableCollection<TKey, T>? other, bool protectFields, bool removeAdditionalItems = true)
         {
             // An unchanged source returns early, so no notifications are raised.
             if (!NeedsOverwriting(other)) return this;
@@ -204,7 +213,7 @@ namespace Norrorel.Framework.Core
             }
 
             // Iterating a snapshot lets items be removed while looping.
-            foreach (var itemInThisMap in this.ToList())
+            foreach (var itemInThisMap in removeAdditionalItems ? this.ToList() : [])
             {
                 var key = GetKey(itemInThisMap);
 

@@ -47,7 +47,7 @@ public interface IPermissionSet
     /// <summary>
     /// Check for access permission with versions.
     /// </summary>
-    bool HasDataPermission(IDomainObject domainObject, EntityPermission permission, bool throwExceptionIfNoPermission = false, string permissionVersionName = null, bool filterIHasIsPrivate = true);
+    bool HasDataPermission(IDomainObject domainObject, EntityPermission permission, bool throwExceptionIfNoPermission = false, string permissionVersionName = null, bool filterIHasIsPrivate = true, bool onlyExplicitPermissions = false);
     /// <summary>
     /// Checks a record as if it belonged to domainType, using the foreign object's security
     /// property. When takePermissionFromForeignObject is true, the permission already held on that

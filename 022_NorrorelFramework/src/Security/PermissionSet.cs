@@ -378,9 +378,11 @@ namespace Norrorel.Framework.Security
             return hasAccess;
         }
 
-        public bool HasDataPermission(IDomainObject domainObject, EntityPermission minimumRequiredPermission, bool throwExceptionIfNoPermission = false, string permissionVersionName = null, bool filterIHasIsPrivate = true)
+        public bool HasDataPermission(IDomainObject domainObject, EntityPermission minimumRequiredPermission, bool throwExceptionIfNoPermission = false, string permissionVersionName = null, bool filterIHasIsPrivate = true, bool onlyExplicitPermissions = false)
         {
-            if (domainObject?.GetMappedDomainType()?.IgnoreDataPermission == true)
+            // With onlyExplicitPermissions a type that ignores data permission is not passed
+            // unchecked: only the permission held on the object counts.
+            if (!onlyExplicitPermissions && domainObject?.GetMappedDomainType()?.IgnoreDataPermission == true)
             {
                 return true;
             }

@@ -123,7 +123,7 @@ public abstract class FormulaConsolidatedInternalConstraintsViewModel<TFormula>
 	/// from anywhere else editing is always allowed here.
 	/// </summary>
 	public virtual bool							CanEditConstraints => _formulaOpenedFrom != FormulaOpenedFrom.Multiblend_SubRecipe ||
-																	Permissions.HasDataPermission(Entity, Norrorel.Framework.Enums.EntityPermission.Update, throwExceptionIfNoPermission: true);
+																	Permissions.HasDataPermission(Entity, Norrorel.Framework.Enums.EntityPermission.Update, onlyExplicitPermissions: true);
 
 	private bool								_blockedRecipes;
 	public bool									HasBlockedRecipes
@@ -225,7 +225,7 @@ public abstract class FormulaConsolidatedInternalConstraintsViewModel<TFormula>
 		HasBlockedRecipes = (!Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe)
 								&& BlockedRecipeHelper.HasBlockedIncludedFormulas(Entity))
 							|| Entity.IncludedSubFormulas.Where(x => x.Id != -1)
-								.Any(subFormula => !Permissions.HasDataPermission(subFormula, Norrorel.Framework.Enums.EntityPermission.Read, throwExceptionIfNoPermission: true));
+								.Any(subFormula => !Permissions.HasDataPermission(subFormula, Norrorel.Framework.Enums.EntityPermission.Read, onlyExplicitPermissions: true));
 
 		// When data is hidden the shared function is not called, so the grids keep whatever rows
 		// they showed before.

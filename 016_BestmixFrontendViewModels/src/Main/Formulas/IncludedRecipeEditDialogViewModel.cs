@@ -136,9 +136,9 @@ public class IncludedRecipeEditDialogViewModel : RecipeEditViewModel
             // constraints the copy already has but the entity lacks.
             foreach (var includedRecipes in updatedRecipes)
             {
-                includedRecipes.ConsolidatedMaterialConstraints.OverwriteFrom(Entity.ConsolidatedMaterialConstraints, protectFields: false);
-                includedRecipes.InternalMaterialConstraints.OverwriteFrom(Entity.InternalMaterialConstraints, protectFields: false);
-                includedRecipes.ExternalMaterialConstraints.OverwriteFrom(Entity.ExternalMaterialConstraints, protectFields: false);
+                includedRecipes.ConsolidatedMaterialConstraints.OverwriteFrom(Entity.ConsolidatedMaterialConstraints, removeAdditionalItems: false);
+                includedRecipes.InternalMaterialConstraints.OverwriteFrom(Entity.InternalMaterialConstraints, removeAdditionalItems: false);
+                includedRecipes.ExternalMaterialConstraints.OverwriteFrom(Entity.ExternalMaterialConstraints, removeAdditionalItems: false);
                 includedRecipes.Scrap = Entity.Scrap;
             }
         }
@@ -221,7 +221,7 @@ public class IncludedRecipeEditDialogViewModel : RecipeEditViewModel
             // The restore below already updates the parents, so the grid refresh on close is
             // skipped.
             _shouldUpdateCompositionGridWhenClosing = false;
-            Controller.MainFormula.Composition.OverwriteFrom(_originalMainFormula.Composition, protectFields: false);
+            Controller.MainFormula.Composition.OverwriteFrom(_originalMainFormula.Composition, removeAdditionalItems: false);
             await UpdateIncludedRecipesUpperLevelsRecursive(Controller.ParentController, _originalMainFormula.IncludedSubRecipes, _originalMainFormula.IncludedSubProducts);
 
             // Recalculation is required after the restore because the composition was overwritten
