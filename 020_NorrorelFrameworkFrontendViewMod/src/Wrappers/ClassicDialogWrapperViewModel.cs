@@ -178,7 +178,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Wrappers
 
                 // The OK text can be replaced only when the wrapped view model derives from
                 // DialogViewModelBase and sets an override token.
-                var okDialogButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.ConfirmOverrideToken ?? NorrorelTranslateToken.Ok, okcommand, ButtonColorStyle.Primary, false, true);
+                var okDialogButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.ConfirmOverrideToken ?? NorrorelTranslateToken.Ok, okcommand, ButtonColorStyle.Green, false, true);
                 buttons.Add(okDialogButton);
             }
 
@@ -191,7 +191,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Wrappers
                     CloseDialog?.Invoke(false);
                 }, o => cancel.CanCancel);
 
-                var cancelButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.CancelOverrideToken ?? NorrorelTranslateToken.Cancel, cancelCommand, ButtonColorStyle.Secondary, true);
+                var cancelButton = new DialogButton((WrappedViewModel as DialogViewModelBase)?.CancelOverrideToken ?? NorrorelTranslateToken.Cancel, cancelCommand, ButtonColorStyle.Neutral, true);
                 buttons.Add(cancelButton);
             }
 

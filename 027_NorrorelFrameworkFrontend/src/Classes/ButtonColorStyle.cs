@@ -16,10 +16,10 @@ public enum ButtonColorStyle
     SecondaryRed1 = SecondaryRed,
     Transparent = Secondary,
     Gradient = Primary,
-    // Styles the callers use that no member above means.
-    Success = 4, Inherit = 5,
-    // More names the callers use for the members above.
+    // More names the callers use for the members above: the confirming button of a dialog is Green/Success (the
+    // dialog wrapper's OK), its cancel button Neutral; Inherit keeps the control's default style.
+    Success = Primary, Inherit = Secondary,
     Red = PrimaryRed, Danger = PrimaryRed,
-    Cancel = Secondary, Default = Secondary, Standard = Secondary,
+    Cancel = Secondary, Default = Secondary, Standard = Secondary, Neutral = Secondary,
     Green = Success
 }
