@@ -171,18 +171,18 @@ namespace Bestmix.Domain.DomainObjects
 
 		public void ProcessDefaultPermissions(String domainTypeName)
 		{
-			// Per-site entries whose value is -1 get list, read and create; entries with any other
+			// Site-bypass entries whose value is -1 get DownwardsAndCreate; entries with any other
 			// value keep their permission.
 			foreach (SecurityPropertyPermission securityPropertyPermission in (
 				from x in SecurityPropertyPermissions
-				where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "SiteId" && x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId
+				where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "SiteId" && x.Mode == SecurityPropertyMode.Bypass
 				select x))
 			{
 				if (securityPropertyPermission.SecurityPropertyValueAsInt != -1)
 				{
 					continue;
 				}
-				securityPropertyPermission.Permission = EntityPermission.ListAndUse | EntityPermission.Read | EntityPermission.Create;
+				securityPropertyPermission.Permission = EntityPermission.DownwardsAndCreate;
 			}
 			// Only the two customer-overlay types also get the -1 CustomerId bypass raised, and
 			// that one only to Create.
@@ -190,7 +190,7 @@ namespace Bestmix.Domain.DomainObjects
 			{
 				foreach (SecurityPropertyPermission securityPropertyPermission1 in (
 					from x in SecurityPropertyPermissions
-					where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "CustomerId" && x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId
+					where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "CustomerId" && x.Mode == SecurityPropertyMode.Bypass
 					select x))
 				{
 					if (securityPropertyPermission1.SecurityPropertyValueAsInt != -1)

@@ -23,4 +23,20 @@ namespace Norrorel.Framework.Enums
     // Bits the callers combine that no member above means; Full leaves them out.
     ProductDevelopment = 32, Finance = 64
   }
+
+  /// <summary>
+  /// Combinations the callers name as EntityPermission members. They are no enum members, so
+  /// they neither rename a value in Enum.ToString nor show up in Enum.GetValues, which the role
+  /// editor and SecurityPropertyAttribute walk flag by flag.
+  /// </summary>
+  public static class EntityPermissionCombinations
+  {
+    extension(EntityPermission)
+    {
+      /// <summary>
+      /// List and read (the levels below) plus create, without update or delete.
+      /// </summary>
+      public static EntityPermission DownwardsAndCreate => EntityPermission.ListAndUse | EntityPermission.Read | EntityPermission.Create;
+    }
+  }
 }

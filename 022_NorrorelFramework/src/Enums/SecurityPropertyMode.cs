@@ -17,6 +17,9 @@ namespace Norrorel.Framework.Enums
     ImplicitFixed = ForAllInstances,
     // Modes the callers use that no member above means.
     Normal = 5, Default = 6, NotSet = 7, List = 8,
+    // A row that bypasses the per-instance check; the role's default pass raises such rows (see
+    // SecurityRole.ProcessDefaultPermissions). No completion step creates one.
+    Bypass = 9,
     // Other names the callers use for the members above.
     Field = PerInstanceForeignKeyId, Column = PerInstanceForeignKeyId,
     ForInstanceAssignment = PerInstanceForeignKeyId, Custom = PerInstanceForeignKeyId,
