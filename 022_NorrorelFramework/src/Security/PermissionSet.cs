@@ -2423,6 +2423,15 @@ namespace Norrorel.Framework.Security
             return HasAccessCrudOrAccessFeature(domainType, EntityPermission.Update, throwExceptionIfNoPermission);
         }
 
+        /// <summary>
+        /// Without a level the whole CRUD access is asked for, as the select controls do before
+        /// they show the hierarchical navigation.
+        /// </summary>
+        public bool HasAccessCrudOrAccessFeature(NorrorelDomainType domainType)
+        {
+            return HasAccessCrudOrAccessFeature(domainType, EntityPermission.Full);
+        }
+
         public bool HasAccessCrudOrAccessFeature(NorrorelDomainType domainType, EntityPermission permission, bool throwExceptionIfNoPermission = false)
         {
             // A type with no feature list needs no feature.

@@ -265,7 +265,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
     private FolderNavigationViewModel<TList> CreateFolderNavigationViewModel()
     {
         FolderNavigationViewModel<TList> folderNavigation;
-        var showHierarchicalNavigation = typeof(TList).Is<IDisplayHierarchical>() && Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.Full);
+        var showHierarchicalNavigation = typeof(TList).Is<IDisplayHierarchical>() && Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)));
         // Selections or query definitions take priority over the hierarchical tree; the plain
         // folder view is the fallback.
         if (_selections != null || _queryDefinitions != null)

@@ -215,11 +215,11 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
         {
             menuItems.Add(new NorrorelMenuButton(NorrorelTranslateToken.Select,
                                               NorrorelImage.CreateNew,
-                                              this.CommandBuilder.Create(_ => this.Select(), null, Key.Space, ModifierKeys.None), () => true));
+                                              this.CommandBuilder.Create(_ => this.Select(), null, Key.Space, ModifierKeys.None), () => true, IsToggleButton: false));
             if (IsPreviousSelectionSupported)
                 menuItems.Add(new NorrorelMenuButton(NorrorelTranslateToken.Button_LoadPreviousSelection,
                                                   NorrorelImage.None,
-                                                  this.CommandBuilder.CreateAsync(this.ExecuteLoadPreviousSelectionCommand), () => true));
+                                                  this.CommandBuilder.CreateAsync(this.ExecuteLoadPreviousSelectionCommand), () => true, IsToggleButton: false));
             gridContext.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, this.RowSelected, false, null,
                                           0)
                        .WithWidthInPixels(60)

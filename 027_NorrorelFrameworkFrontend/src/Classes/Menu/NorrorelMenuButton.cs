@@ -250,12 +250,14 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             NorrorelImage image,
             ICommand command,
             Expression<Func<bool>> hasAccess = null,
-            bool noHintInTooltip = false)
+            bool noHintInTooltip = false,
+            bool IsToggleButton = false)
             : base(token, image)
         {
             Command = command;
             ButtonSize = NorrorelMenuItemButtonSize.All;
-            Type = ButtonType.Normal;
+            // The select controls say explicitly that their buttons are no toggles.
+            Type = IsToggleButton ? ButtonType.Toggle : ButtonType.Normal;
             // A null access rule means the button is always accessible.
             HasAccess = hasAccess ?? (() => true);
             IsVisible = true;
