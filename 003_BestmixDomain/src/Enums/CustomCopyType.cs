@@ -3,7 +3,7 @@ using System;
 namespace Bestmix.Domain.Enums;
 
 /// <summary>
-/// Stored as a byte, with values from 0 to 10.
+/// Stored as a byte, with values from 0 to 11.
 /// </summary>
 [Flags]
 public enum CustomCopyType : byte
@@ -19,5 +19,7 @@ public enum CustomCopyType : byte
     CConly = 7,
     Reconstitution = 8,
     ToTemplate = 9,
-    SpecifcationCopy = 10
+    SpecifcationCopy = 10,
+    // The copy-to-existing page sets this when the user picks the plain recipe copy action.
+    CopyFormulaToFormula = 11
 }

@@ -27,6 +27,9 @@ public enum FormulaChanges : short
 	Nutrients = 0x800,
 	MarkedAsMain = 0x1000,
 	FormulaValues = 0x2000,
+	// The multiblend formula detail marks this on a main recipe when a material constraint's type
+	// changes.
+	CannotSave = 0x4000,
 	Constraint = MaterialConstraints | NutrientConstraints,
 	Constraints = MaterialConstraints | NutrientConstraints,
 	MaterialConstraint = MaterialConstraints,

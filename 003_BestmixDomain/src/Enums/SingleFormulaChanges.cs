@@ -106,6 +106,19 @@ namespace Bestmix.Domain.Enums
 		// The recipe parameter screen marks this when a recipe information field (density, scrap,
 		// evaporation, inclusion rate, ...) changes.
 		Information = 0x100000,
+		// The recipe screen's save asks a reason for a composition change when this is marked.
+		RecipeComponents = 0x200000,
+		// The formula parameter screen marks this when the batch weight or density changes.
+		Recipe_OtherProperties = 0x400000,
+		// The formula parameter screen marks this so a change made through a server function
+		// (price list, reference nutrient, optimise on minimum price, autocorrect highest amount)
+		// is backed up; unlike Prices it starts no price handling on save.
+		Backup_also_after_RunFinancialEquation_Recipe_UpdateIngredientAmounts_RunIngredientFinancialEquations = 0x800000,
+		// The recipe declaration screen marks this when an extra constraint's minimum difference
+		// changes and the optimisation status goes back to Loaded.
+		LastOptimized = 0x1000000,
+		// The recipe declaration screen marks this when a declaration edit is accepted.
+		RecalculateAll = 0x2000000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

@@ -180,7 +180,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                 askReasonForChangeForClaims = _appSettings.RecipeAuditTrailClaims &&
                                               Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Claims);
                 askReasonForChangeForComposition = _appSettings.RecipeAuditTrailComposition &&
-                                                   Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
+                                                   Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.RecipeComponents);
             }
 
             if (IsRation)
@@ -299,7 +299,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.AnalysisValues);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Allergens);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Claims);
-            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.MaterialConstraints);
+            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeComponents);
         }
 
         if (continueSave)

@@ -492,7 +492,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
       await FormulaEditViewModel.HandleActiveProductMasterChanged(false);
     }
 
-    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
+    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Recipe_OtherProperties);
   }
 
   /// <summary>
@@ -503,7 +503,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
   {
     await FormulaEditViewModel.FormulaViewModelHelper.SetDensity(arg);
 
-    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
+    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Recipe_OtherProperties);
 
     await FormulaEditViewModel.BuildAnalysisButtons();
     await FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(false);
@@ -574,7 +574,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
           );
 
           await FormulaEditViewModel.OnAfterPricelistEdited();
-          Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+          Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Backup_also_after_RunFinancialEquation_Recipe_UpdateIngredientAmounts_RunIngredientFinancialEquations);
         }
       }
     )
@@ -649,7 +649,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
     // entity, so bindings must be told to re-evaluate after each change.
     NotifyReferenceNutrientOrValueUpdated();
 
-    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Backup_also_after_RunFinancialEquation_Recipe_UpdateIngredientAmounts_RunIngredientFinancialEquations);
   }
 
   /// <summary>
@@ -749,7 +749,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
   /// </summary>
   private Task SetOptimizeMinPricePerRefNutr(bool x)
   {
-    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Backup_also_after_RunFinancialEquation_Recipe_UpdateIngredientAmounts_RunIngredientFinancialEquations);
     return Task.CompletedTask;
   }
 
@@ -768,7 +768,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
     }
 
     // Also store changes done with autocorrect highest amount
-    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Backup_also_after_RunFinancialEquation_Recipe_UpdateIngredientAmounts_RunIngredientFinancialEquations);
   }
 
   protected abstract void ActivateDefaultTab();

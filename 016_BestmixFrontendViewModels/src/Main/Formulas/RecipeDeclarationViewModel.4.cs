@@ -304,7 +304,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         // The status goes back to Loaded and LastOptimized is marked dirty, so the recipe shows it
         // needs to be optimized again.
         Entity.OptimizationStatusName = BestmixFormulaOptimizationStatus.Loaded.Name;
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.LastOptimized);
       }
     }
 

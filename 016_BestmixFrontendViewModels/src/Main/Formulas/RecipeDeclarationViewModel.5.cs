@@ -183,7 +183,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                     consolidatedRecipeDeclarationRow.NotifyOfPropertyChange(nameof(RecipeDeclarationConsolidatedCompositionRow.DeclarationMethodDescription));
                     // Any accepted edit marks the whole recipe for recalculation, not just the
                     // declaration.
-                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
+                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecalculateAll);
                 }
             });
         }

@@ -283,7 +283,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 
 		public void OnMaterialConstraintTypeChanged(MaterialConstraintTypeChangedEventArgs eventArgs)
 		{
-			_viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(eventArgs.MainFormulaTypedId.Id, Domain.Enums.FormulaChanges.MaterialConstraints);
+			_viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(eventArgs.MainFormulaTypedId.Id, Domain.Enums.FormulaChanges.CannotSave);
 
 			// Skips handling only when the panel is inactive and a refresh is already pending,
 			// because the next activation rebuilds the rows anyway. The recipe is still marked

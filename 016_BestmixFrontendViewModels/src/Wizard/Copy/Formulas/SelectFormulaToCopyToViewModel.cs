@@ -314,7 +314,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
             case nameof(BestmixCopyToExistingType.Recipe):
                 if (FormulaCopyContext.CustomCopyType != CustomCopyType.CopyRecipeToRation)
                 {
-                    this.FormulaCopyContext.CustomCopyType = CustomCopyType.None;
+                    this.FormulaCopyContext.CustomCopyType = CustomCopyType.CopyFormulaToFormula;
                 }
 
                 break;
