@@ -119,6 +119,8 @@ namespace Bestmix.Domain.Enums
 		LastOptimized = 0x1000000,
 		// The recipe declaration screen marks this when a declaration edit is accepted.
 		RecalculateAll = 0x2000000,
+		// The formula screen marks this after loading the customer parameter values.
+		DefinitionChange = 0x4000000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

@@ -52,7 +52,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                 // Loading customer parameter values changes the formula definition. The formula is
                 // therefore marked dirty, and automatic equations are flagged to run on the next
                 // pass.
-                Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
+                Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DefinitionChange);
                 AutomaticEquationsNeedToRun = true;
                 RefreshExtraInformation();
         }
