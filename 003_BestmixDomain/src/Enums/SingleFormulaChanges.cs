@@ -121,6 +121,11 @@ namespace Bestmix.Domain.Enums
 		RecalculateAll = 0x2000000,
 		// The formula screen marks this after loading the customer parameter values.
 		DefinitionChange = 0x4000000,
+		// Passed to the material constraint edit notification when the server may have changed any
+		// part of the formula (managing sub-recipes).
+		Unknown = 0x8000000,
+		// Passed to the material constraint edit notification after a composition row function.
+		Other = 0x10000000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

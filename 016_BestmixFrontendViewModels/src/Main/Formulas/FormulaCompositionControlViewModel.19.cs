@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 // The notification targets the formula that owns the row, which may be a sub
                 // formula, found by the row's parent id.
-                Controller.OnMaterialConstraintEdited(Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId), SingleFormulaChanges.None);
+                Controller.OnMaterialConstraintEdited(Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId), SingleFormulaChanges.Other);
             }
         }
     }

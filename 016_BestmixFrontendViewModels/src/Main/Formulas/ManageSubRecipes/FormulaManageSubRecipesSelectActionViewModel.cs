@@ -500,9 +500,9 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
             {
                 var executedFormulaFunctionResult = result.Result.Json.FromJson<ExecutedFormulaFunctionResult>();
                 await _controller.OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
-                // SingleFormulaChanges.None is passed because the server may have changed any
+                // SingleFormulaChanges.Unknown is passed because the server may have changed any
                 // part of the formula.
-                _controller.OnMaterialConstraintEdited(parentFormula, SingleFormulaChanges.None);
+                _controller.OnMaterialConstraintEdited(parentFormula, SingleFormulaChanges.Unknown);
 
 
                 // First throws if the server result did not add a sub-formula with the chosen
