@@ -26,7 +26,7 @@ namespace Bestmix.Domain.Blobs
 
         #region Client calls
 
-        public List<int> GetNutrientSequenceForAnimalType(int? animalTypeId, bool excludeBlockedBySecurity = false)
+        public List<int> GetNutrientSequenceForAnimalType(int? animalTypeId = null, bool excludeBlockedBySecurity = false)
         {
             // The Nutrient cast to ListObject is evaluated only when excludeBlockedBySecurity is
             // true; otherwise Nutrient is never touched.

@@ -15,7 +15,7 @@ namespace Bestmix.Domain.Helpers
         /// With withVolume false, the volume-based and ingoing bases are dropped; otherwise the
         /// enumeration's list is returned as it is.
         /// </summary>
-        public static List<BestmixFormulaNutrientValueType> GetAll(bool withVolume)
+        public static List<BestmixFormulaNutrientValueType> GetAll(bool withVolume = false)
         {
             var all = NorrorelEnum.GetAll<BestmixFormulaNutrientValueType>();
 
@@ -30,7 +30,7 @@ namespace Bestmix.Domain.Helpers
             return all;
         }
 
-        public static List<BestmixFormulaNutrientValueType> GetAllNonConcentrate(bool withVolume)
+        public static List<BestmixFormulaNutrientValueType> GetAllNonConcentrate(bool withVolume = false)
         {
             var all = NorrorelEnum.GetAll<BestmixFormulaNutrientValueType>();
 

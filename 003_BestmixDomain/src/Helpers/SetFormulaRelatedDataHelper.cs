@@ -24,7 +24,7 @@ namespace Bestmix.Domain.Helpers
             _sharedBusinessServices = sharedBusinessServices;
         }
 
-        public async Task SetFormulaDataForClient(FormulaDataForClientResult formulaDataForClientResult, Formula formula, IFormulaRelatedTemplate formulaRelatedTemplate)
+        public async Task SetFormulaDataForClient(FormulaDataForClientResult formulaDataForClientResult, Formula formula, IFormulaRelatedTemplate formulaRelatedTemplate = null)
         {
             // The related data object is taken over from the result as a whole, then the template
             // is attached to it.

@@ -33,7 +33,7 @@ namespace Bestmix.Domain.NorrorelEnums
         /// Builds a fresh list on each call, so callers may change it; NoAction and GenerateLabel
         /// are always present.
         /// </summary>
-        public static List<BestmixProductLabelAction> GetProductLabelActions(bool allowUseRecipeLabel)
+        public static List<BestmixProductLabelAction> GetProductLabelActions(bool allowUseRecipeLabel = false)
         {
             var allowedValues = new List<BestmixProductLabelAction>
             {

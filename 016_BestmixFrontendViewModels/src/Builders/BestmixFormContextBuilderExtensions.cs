@@ -333,8 +333,8 @@ public static class BestmixFormContextBuilderExtensions {
 	    NorrorelTranslateToken label, 
 	    Expression<Func<TViewModel, string>> enumNameProperty, 
 	    IEnumerable<TEnum> enumList,
-	    Func<string, Task> selectedItemChanged,
-	    DisplayWidth displayWidth,
+	    Func<string, Task> selectedItemChanged = null,
+	    DisplayWidth displayWidth = DisplayWidth.Auto,
 	    bool allowNullInput = false) 
 	    where TViewModel : class, INorrorelViewModel where TEnum : NorrorelEnum =>
 	    AddFieldEnumLookup(ctx, label, enumNameProperty, () => enumList, selectedItemChanged, displayWidth, allowNullInput);

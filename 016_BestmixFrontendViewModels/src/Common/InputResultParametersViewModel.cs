@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 			NorrorelUserSettingKey inputParameterValuesGridSettingsKey,
 			NorrorelUserSettingKey resultParameterValuesGridSettingsKey,
 			Action actionOnParameterChange,
-			bool executeShared,
+			bool executeShared = false,
 			Func<ParameterValue, ParameterType, object, object, Task> setParameterValue = null)
 		{
 			Entity = entity;

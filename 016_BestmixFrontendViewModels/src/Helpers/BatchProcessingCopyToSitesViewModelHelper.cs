@@ -29,7 +29,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         /// Builds the copy-to-sites options form bound to Configuration; customerIsRequired makes
         /// the customer lookup mandatory while changing the customer is ticked.
         /// </summary>
-        public async Task<INorrorelFormContext> CreateCopyToSitesTypeFormContext(bool customerIsRequired, ISharedConfiguration sharedConfiguration = null)
+        public async Task<INorrorelFormContext> CreateCopyToSitesTypeFormContext(bool customerIsRequired = false, ISharedConfiguration sharedConfiguration = null)
         {
             var customers = (await _viewModelBase.ApiClient.GetListObjects<ListCustomer>(null)).ToList();
 

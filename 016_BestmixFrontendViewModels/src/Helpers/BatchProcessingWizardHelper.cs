@@ -372,7 +372,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             await ShowWizard<IngredientDetailProcessingViewModel>(wizardPages, BestmixToken.UiLabel_BatchProcessingIngredientsDetail, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name), defaultConfiguration);
         }
 
-        public async Task ShowIngredientPricelistBasePricesWizard(bool calledFromIngredientPricelist)
+        public async Task ShowIngredientPricelistBasePricesWizard(bool calledFromIngredientPricelist = false)
         {
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientBasePrices);
 
@@ -402,7 +402,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             await ShowWizard<IngredientPricesProcessingViewModel>(wizardPages, displayToken, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name), defaultConfiguration);
         }
 
-        public async Task ShowIngredientPricelistSitePricesWizard(bool calledFromIngredientPricelist)
+        public async Task ShowIngredientPricelistSitePricesWizard(bool calledFromIngredientPricelist = false)
         {
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientSitePrices);
 
@@ -435,7 +435,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             await ShowWizard<IngredientPricelistOverlayPricesProcessingViewModel<ListSite>>(wizardPages, displayToken, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name), defaultConfiguration);
         }
 
-        public async Task ShowIngredientPricelistCustomerPricesWizard(bool calledFromIngredientPricelist)
+        public async Task ShowIngredientPricelistCustomerPricesWizard(bool calledFromIngredientPricelist = false)
         {
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices);
 

@@ -46,7 +46,7 @@ public static class RecipeCompendiumRulesViewModelHelper
     /// Builds the compendium rule grid. When shouldAddUseColumn is false the grid has no Use
     /// column, so the Code column comes first.
     /// </summary>
-    public static INorrorelGridContext CreateCompendiumRulesContext(Expression<Func<IEnumerable<ProductMasterCompendiumRuleRow>>> rows, Expression<Func<INorrorelFilter>> filter, IControlUserSetting gridUserSettings, bool shouldAddUseColumn)
+    public static INorrorelGridContext CreateCompendiumRulesContext(Expression<Func<IEnumerable<ProductMasterCompendiumRuleRow>>> rows, Expression<Func<INorrorelFilter>> filter, IControlUserSetting gridUserSettings, bool shouldAddUseColumn = false)
     {
         var avalonDockGridDefinition = new NorrorelGridContext<ProductMasterCompendiumRuleRow>();
 

@@ -216,7 +216,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             IsUpdateExistingSubRecipesEnabled = !Entity.Settings.CopySubRecipesToNewVersion;
             // The copy-to-sites form is built before the selection items grid, following the order
             // of the steps here.
-            CopyToSitesTypeFormContext = await new BatchProcessingCopyToSitesViewModelHelper(Entity, this).CreateCopyToSitesTypeFormContext(false);
+            CopyToSitesTypeFormContext = await new BatchProcessingCopyToSitesViewModelHelper(Entity, this).CreateCopyToSitesTypeFormContext();
             ItemSelectionGrid = await CreateSelectionItemsGridContext();
         }
 

@@ -355,7 +355,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
         await CreateOptionsFormContexts();
         CreateDeclarationFormContext();
 
-        NutrientNavigation = SelectEntityViewModelFactory.CreateInstance<ListNutrient>(false);
+        NutrientNavigation = SelectEntityViewModelFactory.CreateInstance<ListNutrient>();
         // Inserts the picked nutrient's code expression at the caret, then moves the caret past
         // it. For example, with the caret at 4 and an inserted text of length 6, the new caret is
         // 10. A null expression is treated as empty, so index 0 works.

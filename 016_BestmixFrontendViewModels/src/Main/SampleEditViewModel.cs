@@ -614,7 +614,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// selection values gives a null list.
 			List<int> nutrientIds = NutrientSelectionTable is null
 				? await NutrientSelectionTableHelper.GetAllSequencedNutrientIds()
-				: (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
+				: (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues?.GetNutrientSequenceForAnimalType();
 
 			// The sequencer orders rows by NutrientId in the order of nutrientIds.
 			AnalysisContextSequencer = new NorrorelSequencer<AnalysisValue, int>(x => x.NutrientId, nutrientIds);

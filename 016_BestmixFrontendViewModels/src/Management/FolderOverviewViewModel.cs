@@ -164,7 +164,7 @@ public class FolderOverviewViewModel : OverviewViewModel<ListFolder>, ICanSave
             {
                 if (navitem.Tag as NorrorelDomainType == CurrentDomainType)
                 {
-                    await folderList.Select(folderList.NavItems.IndexOf(navitem), false);
+                    await folderList.Select(folderList.NavItems.IndexOf(navitem));
                 }
             }
         }

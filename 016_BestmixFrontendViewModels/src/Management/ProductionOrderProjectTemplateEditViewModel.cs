@@ -885,7 +885,7 @@ NorrorelMenuItemCollection GetSelectFunctions()
     {
         ReportDefinitionSelectionValueViewModel = ReportDefinitionSelectionValueViewModel<ProductionOrderProjectTemplateEditViewModel>.Build(
                 this,
-                UserSettingKey.ProductionOrderProjectTemplate_Edit_ReportsLayoutControl, false);
+                UserSettingKey.ProductionOrderProjectTemplate_Edit_ReportsLayoutControl);
     }
 
     /// <summary>

@@ -926,7 +926,7 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
                 UserSettingKey.ProductionOrderTemplate_Edit_ExtraNutrientInformationGrid,
             AddNutrientWizardSettingKey = UserSettingKey.ProductionOrderTemplate_ExtraNutrientInfo_Wizard_Window,
             AddParameterWizardSettingKey = UserSettingKey.ProductionOrderTemplate_ExtraParameterInfo_Wizard_Window,
-            PossibleConstraintTypes = FormulaNutrientConstraintHelper.GetAllNonConcentrate(false)
+            PossibleConstraintTypes = FormulaNutrientConstraintHelper.GetAllNonConcentrate()
         };
         AddEditViewModelParts([extraInformationValuesViewModel]);
         HasExtraInformationValuesViewModel = extraInformationValuesViewModel;
@@ -1402,7 +1402,7 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
     {
         ReportDefinitionSelectionValueViewModel = ReportDefinitionSelectionValueViewModel<ProductionOrderTemplateEditViewModel>.Build(
             this,
-            UserSettingKey.ProductionOrderTemplate_Edit_ReportsLayoutControl, false);
+            UserSettingKey.ProductionOrderTemplate_Edit_ReportsLayoutControl);
     }
 
     #endregion

@@ -796,7 +796,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
     }
   }
 
-  protected virtual Task<IList<TList>> GetEntities(bool forceRefetch)
+  protected virtual Task<IList<TList>> GetEntities(bool forceRefetch = false)
   {
     return ApiClient.GetListObjects<TList>(forceRefetch: forceRefetch);
   }

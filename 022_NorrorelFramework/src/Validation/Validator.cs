@@ -55,7 +55,7 @@ public class Validator<T> : IValidator<T>
     #endregion
 
     #region construction
-    public Validator(ICanExecuteApiFunction canExecuteApiFunction)
+    public Validator(ICanExecuteApiFunction canExecuteApiFunction = null)
     {
         CanExecuteApiFunction = canExecuteApiFunction;
     }

@@ -54,7 +54,7 @@ namespace Norrorel.Framework.Frontend.Classes {
 
         public string DisplayValue => DisplayToken?.TokenTranslatedValue;
 
-        public void SetBusy(NorrorelTranslateToken displayValue) {
+        public void SetBusy(NorrorelTranslateToken displayValue = null) {
             StatusStack.Push(true);
             // The most recent SetBusy message wins; SetIdle leaves the message in place even when
             // the count drops to zero.

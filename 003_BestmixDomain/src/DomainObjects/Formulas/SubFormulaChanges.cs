@@ -27,7 +27,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         public HashSet<NorrorelTypedId> SubRecipesToSave { get; set; }
         public HashSet<NorrorelTypedId> SubRecipesToNotifyUserAbout { get; set; }
 
-        public void AddChange(NorrorelTypedId recipeTypedId, bool notifyUserAboutChange,
+        public void AddChange(NorrorelTypedId recipeTypedId, bool notifyUserAboutChange = false,
             [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "",
             [CallerLineNumber] int sourceLineNumber = 0)
         {

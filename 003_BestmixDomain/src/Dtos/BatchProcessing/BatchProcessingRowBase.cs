@@ -29,7 +29,7 @@ public abstract class BatchProcessingRowBase : OverwritableObjectWithListObjects
     /// Call after loading or saving; true keeps the row marked as changed even when its JSON is
     /// unchanged.
     /// </summary>
-    public void SetSnapshot(bool isChanged)
+    public void SetSnapshot(bool isChanged = false)
     {
         _originalSnapshot = this.ToJson();
         _isChanged        = isChanged;

@@ -14,7 +14,7 @@ using System;
 /// </summary>
 public class IngredientDeclarationMethodDto : OverwritableObjectWithListObjects, IEquatable<IngredientDeclarationMethodDto>
 {
-    public IngredientDeclarationMethodDto(int? declarationMethodId)
+    public IngredientDeclarationMethodDto(int? declarationMethodId = null)
     {
         DeclarationMethodId = declarationMethodId;
     }

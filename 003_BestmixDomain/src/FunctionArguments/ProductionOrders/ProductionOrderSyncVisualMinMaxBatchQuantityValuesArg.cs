@@ -14,7 +14,7 @@ public class ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg : CustomFunct
     /// <summary>
     /// Initializes a new instance of the <see cref="ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg"/> class.
     /// </summary>
-    public ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg(VisualMinMaxBatchQuantityDto row, string fieldName, int parentNodeId, bool revertEvaporation)
+    public ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg(VisualMinMaxBatchQuantityDto row, string fieldName, int parentNodeId, bool revertEvaporation = false)
     {
         this.Row = row;
         this.FieldName = fieldName;

@@ -48,7 +48,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
             Func<ReplaceInputFields, Task> replaceMethod,
             IList rows,
             NorrorelGridField gridField)
-            : base(columnDisplayToken, NorrorelReplaceDialogOption.GetReplaceText(), ReplaceInputType.MultilanguageText, replaceMethod, new Validator<ReplaceInputFields>(null), null)
+            : base(columnDisplayToken, NorrorelReplaceDialogOption.GetReplaceText(), ReplaceInputType.MultilanguageText, replaceMethod, new Validator<ReplaceInputFields>(), null)
         {
             _gridField = gridField;
             _rows = rows;

@@ -29,7 +29,7 @@ public class ReplaceTextDialogViewModel : BestmixReplaceDialogBaseViewModel<Repl
     /// </summary>
     public ReplaceTextDialogViewModel(NorrorelTranslateToken columnDisplayToken,
         Func<ReplaceInputFields, Task> replaceMethod, IList rows, NorrorelGridField gridField) : base(columnDisplayToken,
-        NorrorelReplaceDialogOption.GetReplaceText(), ReplaceInputType.Text, replaceMethod, new Validator<ReplaceInputFields>(null), null)
+        NorrorelReplaceDialogOption.GetReplaceText(), ReplaceInputType.Text, replaceMethod, new Validator<ReplaceInputFields>(), null)
     {
         _gridField = gridField;
         _rows = rows;

@@ -558,7 +558,7 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
         {
             NutrientSelectionTable domainObject = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id);
             // This can yield null when the table has no selection values.
-            nutrientIds = domainObject.NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
+            nutrientIds = domainObject.NutrientSelectionValues?.GetNutrientSequenceForAnimalType();
         }
 
         // The grid reads this through DynamicSequencer, so replacing it reorders rows without

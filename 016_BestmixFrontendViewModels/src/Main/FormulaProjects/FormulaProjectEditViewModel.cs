@@ -1042,7 +1042,7 @@ public abstract class
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_InputParametersGrid),
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid),
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_InputParametersGrid),
-                GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid), OnInputParameterValueChanged, false);
+                GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid), OnInputParameterValueChanged);
 
         // The minimum and maximum rights are both granted by the single MinMax function.
         var parameterEditPermissions =

@@ -106,7 +106,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
                 FormulaProjectEditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid),
                 FormulaProjectEditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_InputParametersGrid),
                 FormulaProjectEditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid),
-                FormulaProjectEditViewModel.OnInputParameterValueChanged, false);
+                FormulaProjectEditViewModel.OnInputParameterValueChanged);
 
             // The grids have to be built before the form context is created; the form context is
             // assigned last, so the view only sees a fully built tab.

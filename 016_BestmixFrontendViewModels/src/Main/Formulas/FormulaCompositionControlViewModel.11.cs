@@ -178,8 +178,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     await ExecuteSharedFunction(SharedFunction.FormulaCalculateAllergensAndClaims, Formula);
                     Controller.RefreshAllergensAndClaims();
-                    await Controller.InvalidateAllergenControl(false);
-                    await Controller.InvalidateClaimControl(false);
+                    await Controller.InvalidateAllergenControl();
+                    await Controller.InvalidateClaimControl();
                     // Flagged dirty after the recalculation so the recalculated allergens and
                     // claims are part of the next save.
                     Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);

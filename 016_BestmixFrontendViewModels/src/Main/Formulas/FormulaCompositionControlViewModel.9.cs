@@ -342,8 +342,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 await ExecuteSharedFunction(SharedFunction.FormulaCalculateAllergensAndClaims, Formula);
                 Controller.RefreshAllergensAndClaims();               
-                await Controller.InvalidateAllergenControl(false);
-                await Controller.InvalidateClaimControl(false);
+                await Controller.InvalidateAllergenControl();
+                await Controller.InvalidateClaimControl();
                 Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
                 Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claims);
             }

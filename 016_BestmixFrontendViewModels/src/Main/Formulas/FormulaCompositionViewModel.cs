@@ -509,7 +509,7 @@ public abstract class FormulaCompositionViewModel<TFormula> : FormulaEditViewMod
         IFormulaCompositionController controller,
         ISharedFormula sharedFormula,
         FormulaOpenedFrom formulaOpenedFrom,
-        RecipeSwingHelper recipeSwingHelper)
+        RecipeSwingHelper recipeSwingHelper = null)
     {
         _controller = controller;
         _sharedFormula = sharedFormula;

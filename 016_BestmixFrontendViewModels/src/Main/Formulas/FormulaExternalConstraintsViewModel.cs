@@ -68,7 +68,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
     #region Constructors
 
     protected FormulaExternalConstraintsViewModel(FormulaEditController controller,
-        FormulaOpenedFrom formulaOpenedFrom, RecipeSwingHelper recipeSwingHelper)
+        FormulaOpenedFrom formulaOpenedFrom, RecipeSwingHelper recipeSwingHelper = null)
     {
         Controller = controller;
         _formulaOpenedFrom = formulaOpenedFrom;

@@ -266,7 +266,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // The fallback entry has no DeclarationMethodId and stands for "no method". It is
             // always first in DeclarationMethods, which UpdateDeclarationMethodState relies on.
-            var fallbackMethod = new IngredientDeclarationMethodDto(null);
+            var fallbackMethod = new IngredientDeclarationMethodDto();
 
             DeclarationMethods.Add(fallbackMethod);
             DeclarationMethods.AddRange(available.Select(x => new IngredientDeclarationMethodDto(x.Id)));

@@ -37,7 +37,7 @@ public sealed class RationCompositionViewModel : FormulaCompositionViewModel<Rat
     public RationCompositionViewModel(
         IFormulaCompositionController controller,
         ISharedFormula sharedFormula,
-        FormulaOpenedFrom formulaOpenedFrom) : base(controller, sharedFormula, formulaOpenedFrom, null)
+        FormulaOpenedFrom formulaOpenedFrom) : base(controller, sharedFormula, formulaOpenedFrom)
     {
     }
 

@@ -1106,7 +1106,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var recipeForConcentrateResult = recipeForConcentrateFunctionResponse.Result.Json.FromJson<OpenFormulaResult>();
                 var recipeForConcentrate = recipeForConcentrateResult.Recipe;
 
-                await new SetFormulaRelatedDataHelper(SharedBusinessServices).SetFormulaDataForClient(recipeForConcentrateResult.FormulaDataForClientResult, recipeForConcentrate, null);
+                await new SetFormulaRelatedDataHelper(SharedBusinessServices).SetFormulaDataForClient(recipeForConcentrateResult.FormulaDataForClientResult, recipeForConcentrate);
 
                 // The concentrate is priced with the ration's concentrate pricelist when set,
                 // otherwise with the ration pricelist; with neither, GetValueOrDefault yields 0.
@@ -1168,7 +1168,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 if (subRecipe.FeedingRateChanged)
                 {
-                    Entity.SubFormulaChanges.AddChange(subRecipe.GetTypedId(), false);
+                    Entity.SubFormulaChanges.AddChange(subRecipe.GetTypedId());
                 }
             }
 

@@ -27,7 +27,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             get { return Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_ShowPrices); }
         }
 
-        public RationExternalConstraintsViewModel(FormulaEditController controller, FormulaOpenedFrom formulaOpenedFrom) : base(controller, formulaOpenedFrom, null)
+        public RationExternalConstraintsViewModel(FormulaEditController controller, FormulaOpenedFrom formulaOpenedFrom) : base(controller, formulaOpenedFrom)
         {
             // The cast throws if the controller's related template is not a ration template.
             _rationTemplate = (RationTemplate)controller.FormulaRelatedTemplate;

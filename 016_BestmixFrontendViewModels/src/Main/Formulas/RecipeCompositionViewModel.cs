@@ -34,7 +34,7 @@ public sealed class RecipeCompositionViewModel : FormulaCompositionViewModel<Rec
         IFormulaCompositionController controller, 
         ISharedFormula sharedFormula,
         FormulaOpenedFrom formulaOpenedFrom,
-        RecipeSwingHelper swingHelper)
+        RecipeSwingHelper swingHelper = null)
         : base(controller, sharedFormula, formulaOpenedFrom, swingHelper)
     {
     }

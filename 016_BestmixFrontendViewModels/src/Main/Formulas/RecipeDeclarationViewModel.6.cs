@@ -156,7 +156,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             // method, so such rows can be picked as the old value.
             if (rows.Cast<IHasDeclarationValues>().Any(x => x.MaterialTypeName == BestmixDomainType.Ingredient.Name && x.DeclarationMethodId == null))
             {
-                availableDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto(null));
+                availableDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto());
             }
 
             var listDeclarationMethods = ApiClient.ListObjectCache.Get<ListDeclarationMethod>().Where(x => x.DeclarationSetId == SelectedDeclarationSet.Id).ToList();
@@ -208,7 +208,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                             .ToList();
 
                         // The empty entry at the front lets the new value clear the method.
-                        rowDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto(null));
+                        rowDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto());
 
                         // The row is only changed when the new method is one of its own options.
                         // The row is marked either way.

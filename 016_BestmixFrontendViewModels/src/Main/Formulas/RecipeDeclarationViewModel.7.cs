@@ -517,7 +517,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                         // the same one selected below.
                         ProductMasterFilter = new NorrorelFilter<ProductMasterCompendiumRuleRow>(x => x.ProductMasterId, [ProductMasters.First().Id]);
                   }
-                  var rulesContext = RecipeCompendiumRulesViewModelHelper.CreateCompendiumRulesContext(() => ProductMasterCompendiumRules, () => ProductMasterFilter, UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_CompendiumRulesGridDetails), false);
+                  var rulesContext = RecipeCompendiumRulesViewModelHelper.CreateCompendiumRulesContext(() => ProductMasterCompendiumRules, () => ProductMasterFilter, UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_CompendiumRulesGridDetails));
                   rulesContext.WithEmptyStatesManager(GetEmptyStateManager());
                   CompendiumRulesContext = rulesContext;
 

@@ -756,7 +756,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 			else
 			{
 				NutrientSelectionValueCollection nutrientSelectionWrapper = (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues;
-                NutrientSequence = nutrientSelectionWrapper?.GetNutrientSequenceForAnimalType(null);
+                NutrientSequence = nutrientSelectionWrapper?.GetNutrientSequenceForAnimalType();
 			}
 
 			// The customer-specific grid orders rows through this sequencer, which its

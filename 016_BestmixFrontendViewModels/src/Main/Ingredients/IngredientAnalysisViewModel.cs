@@ -868,7 +868,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
     var sequencedNutrientIds = NutrientSelectionTable is null
       ? await NutrientSelectionTableHelper.GetAllSequencedNutrientIds()
       : (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id))
-        .NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
+        .NutrientSelectionValues?.GetNutrientSequenceForAnimalType();
 
     if (IsCustomerSpecific)
     {

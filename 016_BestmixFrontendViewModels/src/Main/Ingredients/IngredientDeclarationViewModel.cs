@@ -652,7 +652,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // DeclarationMethodId is null. It is inserted first, which means every set shows at
             // least one method item, even when the API returns none.
             var DefaultValueInjector = declarationMethodsFromApi.OrderBy(x => x.DescriptionOrNoDescription).ToList();
-            DefaultValueInjector.Insert(0, new IngredientDeclarationMethodDto(null));
+            DefaultValueInjector.Insert(0, new IngredientDeclarationMethodDto());
             DeclarationMethods = DefaultValueInjector;
             // The method list is only worth showing when a set has a real method besides the
             // default one. Count 1 means only the inserted default is there.

@@ -1173,7 +1173,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
         else
         {
             var nutrientSelectionTableWc = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id);
-            sequence = nutrientSelectionTableWc.NutrientSelectionValues.GetNutrientSequenceForAnimalType(null);
+            sequence = nutrientSelectionTableWc.NutrientSelectionValues.GetNutrientSequenceForAnimalType();
         }
 
         AnalysisContextSequencer = new NorrorelSequencer<OverlayAnalysisValue, int>(x => x.NutrientId, sequence);

@@ -725,7 +725,7 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
         else
         {
             var nutrientSelectionTable = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id);
-            nutrientIds = nutrientSelectionTable.NutrientSelectionValues.GetNutrientSequenceForAnimalType(null);
+            nutrientIds = nutrientSelectionTable.NutrientSelectionValues.GetNutrientSequenceForAnimalType();
         }
 
         GridContextSequencer = new NorrorelSequencer<AnalysisOverlayRow, int>(x => x.NutrientId, nutrientIds);

@@ -297,7 +297,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         }
 
         private async Task AfterRowOptimizationTypeSet(List<NorrorelTypedId> recipeTypedIds,
-            BestmixMultiblendOptimizationType newOptimizationType, bool userSetOptimizationType)
+            BestmixMultiblendOptimizationType newOptimizationType, bool userSetOptimizationType = false)
         {
             var arg = new RecipeMultiblendSetRecipeOptimizationTypeArg(
                 mainRecipeTypedIds: recipeTypedIds,

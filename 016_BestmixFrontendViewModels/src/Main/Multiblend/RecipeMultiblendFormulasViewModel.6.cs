@@ -320,7 +320,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
                 recipe.UserSetOptimizationType = false;
             }
 
-            await AfterRowOptimizationTypeSet(itemsToReset.Select(x => x.FormulaTypedId).ToList(), BestmixMultiblendOptimizationType.Multiblend, false);
+            await AfterRowOptimizationTypeSet(itemsToReset.Select(x => x.FormulaTypedId).ToList(), BestmixMultiblendOptimizationType.Multiblend);
         }
     }
 

@@ -162,7 +162,7 @@ public class PackagingMaterialPropertiesViewModel : EditViewModelPartBase<Packag
 		norrorelGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Folder, (PackagingPropertyValue x) => x.Folder.DisplayValue, 0);
 		// Blocked values are read-only per row; edits go through SetPackagingPropertyValue rather
 		// than binding straight to VisualValue.
-		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (PackagingPropertyValue x) => x.VisualValue, isEditable: true, defaultDecimals, SetPackagingPropertyValue).WithDynamicIsReadonly((PackagingPropertyValue x) => x.IsBlocked);
+		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (PackagingPropertyValue x) => x.VisualValue, isEditable: true, defaultDecimals, SetPackagingPropertyValue).WithAllowNullInput(true).WithDynamicIsReadonly((PackagingPropertyValue x) => x.IsBlocked);
 		norrorelGridContext.UserSettings = base.UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.PackagingMaterial_Edit_PackagingPropertiesGrid));
 		norrorelGridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback, EEmptyStatesViewSize.Medium));
 		norrorelGridContext.EnableCustomRowColoring = true;

@@ -107,7 +107,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_ResultParametersGrid),
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_InputParametersGrid),
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_ResultParametersGrid),
-                                                 EditViewModel.OnParameterValueChanged, false);
+                                                 EditViewModel.OnParameterValueChanged);
             await InputResultParametersViewModel.BuildInputResultParameters(false);
 
             var propertyKeys = EditViewModel.GetPropertySettings().ToDictionary(x => x.FieldKeyName);

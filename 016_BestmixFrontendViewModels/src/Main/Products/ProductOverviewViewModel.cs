@@ -407,7 +407,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
         var filter = CreateOverviewFilter();
         if (ProductVersionName == BestmixProductVersionFilter.Active.Name)
         {
-            UpdateEntitiesAndFilter(await GetEntities(false), filter);
+            UpdateEntitiesAndFilter(await GetEntities(), filter);
         }
         else
         {

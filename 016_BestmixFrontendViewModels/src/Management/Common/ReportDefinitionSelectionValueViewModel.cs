@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
         public static ReportDefinitionSelectionValueViewModel<TParentViewModel> Build(
             TParentViewModel viewModel,
             NorrorelUserSettingKey userSettingKey,
-            bool isReportOverview)
+            bool isReportOverview = false)
         {
             var vm = new ReportDefinitionSelectionValueViewModel<TParentViewModel>(viewModel, userSettingKey, isReportOverview);
 

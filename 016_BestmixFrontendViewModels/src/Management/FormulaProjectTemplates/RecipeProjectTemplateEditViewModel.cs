@@ -829,7 +829,7 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
             }
             else
             {
-                ProjectItemReportDefinitionSelection = ReportDefinitionSelectionValueViewModel<FormulaProjectTemplateEditViewModel<RecipeProjectTemplate>>.Build(this, UserSettingKey.FormulaProjectTemplate_Edit_ReportDefinitionSelectionGrid, false);
+                ProjectItemReportDefinitionSelection = ReportDefinitionSelectionValueViewModel<FormulaProjectTemplateEditViewModel<RecipeProjectTemplate>>.Build(this, UserSettingKey.FormulaProjectTemplate_Edit_ReportDefinitionSelectionGrid);
             }
         }
     }

@@ -117,8 +117,8 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
         /// </summary>
         protected override List<BestmixFormulaNutrientValueType> PossibleConstraintTypes =>
             IsFormulateRationsAsConcentrates
-                ? FormulaNutrientConstraintHelper.GetAll(false)
-                : FormulaNutrientConstraintHelper.GetAllNonConcentrate(false);
+                ? FormulaNutrientConstraintHelper.GetAll()
+                : FormulaNutrientConstraintHelper.GetAllNonConcentrate();
 
         protected override NorrorelUserSettingKey ExtraGeneralInformationGridSettingKey =>
             UserSettingKey.RationTemplate_Edit_ExtraGeneralParameterInformationGrid;

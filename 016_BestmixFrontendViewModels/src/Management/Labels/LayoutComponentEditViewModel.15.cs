@@ -87,8 +87,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(BestmixToken.Field_DeclarationSet,
                 x => x.Entity.PreviewSettingsComposition.DeclarationSet,
                 declarationSetContext,
-                displayWidth: DisplayWidth.Standard, isRequired: true,
+                displayWidth: DisplayWidth.Standard,
                 onFieldUserEdited: CompositionDeclarationSetSelected)
+                .WithAllowNullInput(true)
                 .WithDynamicIsReadOnly(() => ArePreviewDeclarationFieldsReadOnly);
 
             NorrorelGridContext<ListAlternativeSet> alternativeSetContext =
@@ -135,7 +136,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 x => x.Entity.PreviewSettingsComposition.MarkMissingTranslations);
 
             ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.Entity.PreviewSettingsComposition.DecimalSign,
-                BestmixDecimalSign.GetOnlyDecimalSigns(), null, displayWidth: DisplayWidth.Standard)
+                BestmixDecimalSign.GetOnlyDecimalSigns(), displayWidth: DisplayWidth.Standard)
                 .WithIsOneWayBinding(false);
 
             return ctx;

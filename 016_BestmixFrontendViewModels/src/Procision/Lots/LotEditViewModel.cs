@@ -361,7 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
         /// Executes the equation.
         /// </summary>
         /// <param name="isAutomaticallyCalled">Is the method automatically called (before analysis is set to the UI, when there are pending changes and the setting is not set to always run)</param>
-        public async Task ExecuteEquation(bool isAutomaticallyCalled)
+        public async Task ExecuteEquation(bool isAutomaticallyCalled = false)
         {
             // An equation chosen in the user settings takes precedence over the lot's own
             // equation. Either one is enough to continue.

@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             buttonGroupsCollection.AddToSpecificGroup(40,
                 new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate,
                     BestmixImage.Equation,
-                    CommandBuilder.CreateAsync(() => ExecuteEquation(false)), () => HasAccessRunEquation)
+                    CommandBuilder.CreateAsync(() => ExecuteEquation()), () => HasAccessRunEquation)
                 {
                     Priority = 170,
                     IsVisible = Permissions.HasFeature(BestmixFeature.UseEquations) && Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_Calculate)

@@ -1267,7 +1267,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                             // allowed. When the window is already open, the relaxed result from
                             // the first call is reused as is.
                             if(ProductionOrderInfeasibleConstraintsDialogViewModel == null && productionRulesAndSettings.AllowConstraintRelaxation) {
-                                result = await _productionOrderManager.Optimize(productionRules, subOptimal, null, ignoredProductionRules.Any(), false);
+                                result = await _productionOrderManager.Optimize(productionRules, subOptimal, null, ignoredProductionRules.Any());
                             }
 
                             if (result.ValidationErrors)

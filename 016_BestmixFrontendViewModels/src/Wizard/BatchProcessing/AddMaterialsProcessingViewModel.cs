@@ -167,7 +167,7 @@ public class AddMaterialsProcessingViewModel : ChangeCompositionProcessingViewMo
 
         // A snapshot is taken for each row so that HasChanges in Save can compare against the
         // freshly calculated state.
-        BaseProcessingRows.ForEach(x => x.SetSnapshot(false));
+        BaseProcessingRows.ForEach(x => x.SetSnapshot());
 
         SetChangeCompositionResultNameBefore();
 

@@ -92,7 +92,7 @@ public class ChangeMaterialConstraintsProcessingViewModel : ChangeCompositionPro
         // Each row takes a snapshot right after loading so later edits can be compared against the
         // calculated values.
         BaseProcessingRows = (await ExecuteFunction(CalculateBatchProcessingRows, _sharedState.Configuration, arg)).Result.Json!.FromJson<List<BatchProcessingChangeCompositionPerRecipeRow>>()!;
-        BaseProcessingRows.ForEach(x =>x.SetSnapshot(false));
+        BaseProcessingRows.ForEach(x =>x.SetSnapshot());
     }
 
     public override async Task<bool> OnFinish()

@@ -280,7 +280,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 .Result.Json.FromJson<List<TBatchProcessingRow>>();
             // A snapshot is taken of every freshly calculated row, which makes the server result
             // the baseline for later edits.
-            BaseProcessingRows.ForEach(x => {x.SetSnapshot(false); });
+            BaseProcessingRows.ForEach(x => {x.SetSnapshot(); });
         }
 
         public async Task SetValueBatchProcessing(FunctionArgument args)

@@ -264,7 +264,7 @@ public class ProductionParametersProcessingViewModel<TDomain> : BatchProcessingB
         BaseProcessingRows = result.Result.Json.FromJson<List<BatchProcessingProductionParameterRow>>();
         // Snapshots are taken right after loading so later edits can be compared with the loaded
         // values.
-        BaseProcessingRows.ForEach(x => x.SetSnapshot(false));
+        BaseProcessingRows.ForEach(x => x.SetSnapshot());
     }
 
     protected override INorrorelGridContext SetNavigationGridContext(bool refreshData)

@@ -306,12 +306,12 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         else if (configuration?.Settings?.PostProcessingActions?.FirstOrDefault(x => x.ActionName == PostProcessingAction.GenerateLabels.Name)?.IsSelected ?? true)
         {
             row.ProductLabelActionName = BestmixProductLabelAction.GenerateLabel.Name;
-            row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
+            row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
         }
         else
         {
             row.ProductLabelActionName = BestmixProductLabelAction.NoAction.Name;
-            row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
+            row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
         }
 
         row.SendProducts = configuration?.Settings?.PostProcessingActions?.FirstOrDefault(x => x.ActionName == PostProcessingAction.SendProducts.Name)?.IsSelected ?? false;
@@ -1230,7 +1230,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         // The replace dialog is shown only when there are rows to modify.
         if (rows is { Count: > 0 })
         {
-            var labelActions = BestmixProductLabelAction.GetProductLabelActions(false);
+            var labelActions = BestmixProductLabelAction.GetProductLabelActions();
 
             NorrorelTranslateToken fieldname = PostProcessingAction.GenerateLabels.TranslateToken;
             Func<ReplaceInputFields, Task> confirmCallback = async inputFields =>

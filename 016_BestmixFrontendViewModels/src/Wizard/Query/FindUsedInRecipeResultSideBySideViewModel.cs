@@ -283,7 +283,7 @@ public class FindUsedInRecipeResultSideBySideViewModel : WizardPageViewModelBase
 		RecipesGridContext.Items = null;
 		NutrientsGridContext.Items = null;
 		MaterialGridContext.Items = null;
-		RecipesGridContext.BusyStatus.SetBusy(null);
+		RecipesGridContext.BusyStatus.SetBusy();
 	}
 
 	public void SetResults(List<UsedInRecipeResult> usedInRecipeResults)

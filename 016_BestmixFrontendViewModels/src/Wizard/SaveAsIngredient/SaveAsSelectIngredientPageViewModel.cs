@@ -44,7 +44,7 @@ public class SaveAsSelectIngredientPageViewModel : SaveConcentrateSelectEntityPa
     protected override bool AllowEdit => SelectedEntity.HasUpdatePermission;
 
     public SaveAsSelectIngredientPageViewModel(ISharedIngredient sharedState, ListIngredient saveAsIngredient, int customerId, AllergensCollection allergens = null, ClaimsCollection claims = null, MaterialConstraintCollection materialConstraints = null, CompositionValueCollection composition = null, double? evaporationFactor = null, double? inclusionRate = null)
-        : base(BestmixDomainType.Ingredient.TranslateToken, BestmixToken.ErrMsg_YouNeedToSelectAnIngredient, IngredientFormOrigin.SaveAsExisting, false)
+        : base(BestmixDomainType.Ingredient.TranslateToken, BestmixToken.ErrMsg_YouNeedToSelectAnIngredient, IngredientFormOrigin.SaveAsExisting)
     {
         _sharedState = sharedState;
         _customerId = customerId;

@@ -62,7 +62,7 @@ public abstract class SaveConcentrateSelectEntityPageViewModel<TList>
         NorrorelTranslateToken selectEntityLabelToken,
         NorrorelTranslateToken selectEntityErrorToken,
         IngredientFormOrigin saveConcentrateFormOrigin,
-        bool isNewlyCreatedEntity,
+        bool isNewlyCreatedEntity = false,
         bool shouldParameterGridContextBeAvailable = false)
     {
         _selectEntityLabelToken = selectEntityLabelToken;

@@ -38,7 +38,7 @@ public class SelectEntityViewModelFactory
     /// list picker, so callers never lose them silently.
     /// </summary>
     public static ISelectEntityViewModel<TList> CreateInstance<TList>(
-            bool isMultiSelect,
+            bool isMultiSelect = false,
             INorrorelFilter filter = null,
             IEnumerable<ISelection> selections = null,
             IEnumerable<IQueryDefinition> queryDefinitions = null,

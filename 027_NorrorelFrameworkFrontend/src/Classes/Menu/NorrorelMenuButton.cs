@@ -248,7 +248,7 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
         public NorrorelMenuButton(
             NorrorelTranslateToken token,
             NorrorelImage image,
-            ICommand command,
+            ICommand command = null,
             Expression<Func<bool>> hasAccess = null,
             bool noHintInTooltip = false)
             : base(token, image)

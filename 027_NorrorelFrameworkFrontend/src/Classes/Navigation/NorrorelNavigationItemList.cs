@@ -90,7 +90,7 @@ public class NorrorelNavigationItemList : NorrorelNavigationItemBase
     /// <param name="index">The index.</param>
     /// <param name="executeOnSelected">if set to <c>true</c> [execute on selected].</param>
     /// <returns>Task.</returns>
-    public Task Select(int index, bool executeOnSelected)
+    public Task Select(int index, bool executeOnSelected = false)
     {
         // The index is stored even when it is out of range, and SelectedItem then returns null.
         this.SelectedIndex = index;

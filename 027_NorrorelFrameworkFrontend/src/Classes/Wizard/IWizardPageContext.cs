@@ -51,7 +51,7 @@ namespace Norrorel.Framework.Frontend.Classes.Wizard
 		Task<T> RegisterPage<T>(T page, int pageIndex) where T : class, IWizardPageViewModel;
 		Task<T> UnregisterPage<T>() where T : class, IWizardPageViewModel;
 		Task<T> UnregisterPage<T>(T vm) where T : class, IWizardPageViewModel;
-		void RegisterFinisher(IWizardFinisher finisher);
+		void RegisterFinisher(IWizardFinisher finisher = null);
 		void RaiseCloseWizard();
 	}
 }

@@ -86,8 +86,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Controller
 		/// display.
 		/// </summary>
 		Task InvalidateNutrientControl(bool invalidateEntity);
-		Task InvalidateAllergenControl(bool invalidateEntity);
-		Task InvalidateClaimControl(bool invalidateEntity);
+		Task InvalidateAllergenControl(bool invalidateEntity = false);
+		Task InvalidateClaimControl(bool invalidateEntity = false);
 		Task OnAfterIncludedIngredientEdited(int ingredientId);
 		Task OnAfterIncludedMaterialEdited();
 

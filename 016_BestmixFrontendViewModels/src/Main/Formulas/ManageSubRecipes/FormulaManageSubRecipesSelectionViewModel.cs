@@ -71,7 +71,7 @@ public class FormulaManageSubRecipesSelectionViewModel<TFormula, TFormulaTemplat
 
                     var recipeCompositionViewModel =
                         new RecipeCompositionViewModel(formulaManageSubRecipesSelectionController,null, 
-                        _isMerge ? FormulaOpenedFrom.MergeSubRecipe : FormulaOpenedFrom.CreateSubRecipe, null)
+                        _isMerge ? FormulaOpenedFrom.MergeSubRecipe : FormulaOpenedFrom.CreateSubRecipe)
                         {
                             Entity = recipe,
                             OverRuledCompositionViewName = BestmixFormulaCompositionView.TMR.Name,

@@ -172,7 +172,7 @@ public class ProductionOrderProjectConsolidatedMaterialsController : IProduction
 
     // The final 0 is passed as a fixed argument in this call.
     var response = await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.ProductionOrderSyncVisualMinMaxBatchQuantityValues, productionOrder,
-      new ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg(row.ToDto(), fieldName, 0, false));
+      new ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg(row.ToDto(), fieldName, 0));
     // On failure the row keeps the values the user typed; on success it takes all returned values.
     if (response.Success)
     {

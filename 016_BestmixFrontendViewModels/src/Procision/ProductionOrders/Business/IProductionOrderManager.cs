@@ -72,7 +72,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business
             SubOptimal subOptimal,
             List<FormulaNoRelaxConstraint> formulaNoRelaxConstraints,
             bool ignoredProductionRules,
-            bool ignoreCombinationConstraints);
+            bool ignoreCombinationConstraints = false);
 
         /// <summary>
         /// productionLineId may be null.

@@ -253,7 +253,7 @@ public sealed class ProductionOrderManager(
 		SubOptimal subOptimal,
 		List<FormulaNoRelaxConstraint> formulaNoRelaxConstraints,
 		bool ignoredProductionRules,
-		bool ignoreCombinationConstraints)
+		bool ignoreCombinationConstraints = false)
 	{
 		var result = new ProductionOrderOptimizeResult();
 

@@ -366,7 +366,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
         public MultiblendChangeCompositionProcessingViewModel(RecipeChangeCompositionSharedState sharedState,
             RecipeMultiblendSharedState multiblendSharedState,
             NorrorelUserSettingKey processingUserSettingKey,
-            bool showEditMaterialConstrainsColumns,
+            bool showEditMaterialConstrainsColumns = false,
             bool showTakeOverAmountColumn = false)
         {
             _sharedState = sharedState;

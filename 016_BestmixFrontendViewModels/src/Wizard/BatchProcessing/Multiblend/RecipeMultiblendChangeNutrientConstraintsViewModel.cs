@@ -362,7 +362,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         BaseProcessingRows = (await ExecuteSharedFunction<Bestmix.Domain.DomainObjects.Configuration>(SharedFunction.RecipeMultiblendBatchProcessingCalculateNutrientConstraintRows, _nutrientConstraintSharedState.Configuration, arg)).Result.Json.FromJson<List<BatchProcessingChangeNutrientConstraintsRow>>();
         // The snapshot taken right after loading is the baseline that later change tracking on
         // each row compares against.
-        BaseProcessingRows.ForEach(x => x.SetSnapshot(false));
+        BaseProcessingRows.ForEach(x => x.SetSnapshot());
     }
 
     private void CreateFormContexts()

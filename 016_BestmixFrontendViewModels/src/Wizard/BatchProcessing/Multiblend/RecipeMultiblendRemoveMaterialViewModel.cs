@@ -29,7 +29,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
         private readonly RecipeMultiblendEditViewModel _multiblendViewModel;
         private readonly MultiblendBatchProcessingChangeCompositionHelper _processingHelper;
         public RecipeMultiblendRemoveMaterialViewModel(RecipeMultiblendEditViewModel multiblendViewModel, MultiblendBatchProcessingChangeCompositionHelper processingHelper, RecipeChangeCompositionSharedState changeCompositionSharedState, RecipeMultiblendSharedState multiblendSharedState, NorrorelUserSettingKey processingUserSettingKey) 
-            : base(changeCompositionSharedState, multiblendSharedState, processingUserSettingKey, false)
+            : base(changeCompositionSharedState, multiblendSharedState, processingUserSettingKey)
         {
             _processingHelper = processingHelper;
             _multiblendViewModel = multiblendViewModel;

@@ -251,7 +251,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                 await Wizard!.RegisterPage(viewModel, pageIndex);
                 // The finisher is registered again after every page add or remove, so it keeps
                 // pointing at the wizard's current last page.
-                Wizard!.RegisterFinisher(null);
+                Wizard!.RegisterFinisher();
             }
         }
         else
@@ -259,7 +259,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
             if (Wizard!.HasPage<IngredientEquationPreviewViewModel>())
             {
                 await Wizard!.UnregisterPage<IngredientEquationPreviewViewModel>();
-                Wizard!.RegisterFinisher(null);
+                Wizard!.RegisterFinisher();
             }
         }
     }
@@ -329,7 +329,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         if (UseConfiguration && SelectedConfiguration is null && SharedState is ISharedEquationPreview && Wizard!.HasPage<IngredientEquationPreviewViewModel>())
         {
             await Wizard.UnregisterPage<IngredientEquationPreviewViewModel>();
-            Wizard!.RegisterFinisher(null);
+            Wizard!.RegisterFinisher();
             return;
         }
 

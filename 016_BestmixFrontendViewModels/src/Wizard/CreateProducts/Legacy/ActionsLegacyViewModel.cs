@@ -466,12 +466,12 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
                          x.ActionName == PostProcessingAction.GenerateLabels.Name)?.IsSelected ?? true)
             {
                 row.ProductLabelActionName = BestmixProductLabelAction.GenerateLabel.Name;
-                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
+                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
             }
             else
             {
                 row.ProductLabelActionName = BestmixProductLabelAction.NoAction.Name;
-                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
+                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
             }
 
             row.SendProducts =

@@ -246,14 +246,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 				// The equation menu is shown only when the equations feature is enabled and the
 				// post-processing calculate function is available. F2 runs the evaluation equation
 				// and F3 the financial one.
-				menu.Add(new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation, null) { Type = NorrorelMenuButton.ButtonType.Dropdown }
+				menu.Add(new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation) { Type = NorrorelMenuButton.ButtonType.Dropdown }
 					.Add(new NorrorelMenuButton(BestmixToken.Button_Calculate_EvaluationEquation, BestmixImage.Equation, CommandBuilder.CreateAsync(ExecuteEvaluationEquation, null, Key.F2)))
 					.Add(new NorrorelMenuButton(BestmixToken.Button_Calculate_FinancialEquation, BestmixImage.Equation, CommandBuilder.CreateAsync(ExecuteFinancialEquation, null, Key.F3))));				
 			}
 			
 			if (HasFunctionPostProcessingAdjustToBatch)
 			{
-				menu.Add(new NorrorelMenuButton(BestmixToken.Button_AdjustToBatch, BestmixImage.AdjustToBatch, null)
+				menu.Add(new NorrorelMenuButton(BestmixToken.Button_AdjustToBatch, BestmixImage.AdjustToBatch)
 					{
 						Type = NorrorelMenuButton.ButtonType.Dropdown,
 						DynamicIsVisible = () => SelectedProduct.IsMainProduct

@@ -360,7 +360,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
             ProcessingRows.AddRange(batchProcessingRows);
             // The snapshot is the baseline for HasChanges. Save sends only rows that differ from
             // it, so it must be taken right after loading.
-            ProcessingRows.ForEach(x => x.SetSnapshot(false));
+            ProcessingRows.ForEach(x => x.SetSnapshot());
         }
 
         /// <summary>
