@@ -66,7 +66,7 @@ namespace Bestmix.Domain.Blobs
         /// <summary>
         /// Erstellt eine neue CompositionValue-Instanz
         /// </summary>
-        public CompositionValue(string materialTypeName, int id, bool isConcentrate)
+        public CompositionValue(string materialTypeName, int id, bool isConcentrate = false)
         {
             // Id and type are set before IsConcentrate, and all three take part in DomainKey.
             SetMaterial(id, materialTypeName);

@@ -48,7 +48,7 @@ namespace Bestmix.Domain.Blobs
             return GetByDomainKey(new CompositionValue(materialTypedId, isConcentrate).DomainKey);
         }
 
-        public CompositionValue Find(string materialTypeName, int id, bool isConcentrate)
+        public CompositionValue Find(string materialTypeName, int id, bool isConcentrate = false)
         {
             return this.GetByDomainKey(new CompositionValue(materialTypeName, id, isConcentrate).DomainKey);
         }

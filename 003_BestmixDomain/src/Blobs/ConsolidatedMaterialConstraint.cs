@@ -33,7 +33,7 @@ namespace Bestmix.Domain.Blobs
         /// Used by the collection's Find to build a probe object whose DomainKey matches a stored
         /// entry.
         /// </summary>
-        public ConsolidatedMaterialConstraint(string materialTypeName, int id, bool isConcentrate)
+        public ConsolidatedMaterialConstraint(string materialTypeName, int id, bool isConcentrate = false)
         {
             MaterialTypeName = materialTypeName;
             Id = id;

@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public override BlobValueCollection<ConsolidatedMaterialConstraint> WithoutEmpty() => new ConsolidatedMaterialConstraintCollection(this.Where(x => !(x.Use && x.ConstraintTypeName == BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name && !x.HasConstraintDefined) || x.LimitsCommandId != null || x.MinMaxCommandId != null));
 
-        public ConsolidatedMaterialConstraint Find(int ingredientId, bool isConcentrate)
+        public ConsolidatedMaterialConstraint Find(int ingredientId, bool isConcentrate = false)
         {
             // Finds only entries whose type is Ingredient. The probe key comes from the same key
             // builder, so the lookup matches by type, id and concentrate flag.

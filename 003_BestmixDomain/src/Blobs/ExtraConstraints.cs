@@ -187,7 +187,7 @@ namespace Bestmix.Domain.Blobs
 
         public ExtraConstraintValue() { }
 
-        public ExtraConstraintValue(string materialTypeName, int id, bool isConcentrate)
+        public ExtraConstraintValue(string materialTypeName, int id, bool isConcentrate = false)
             : this()
         {
             SetMaterial(id, materialTypeName);
@@ -235,7 +235,7 @@ namespace Bestmix.Domain.Blobs
         /// Builds a throwaway value only to reuse its key format, so lookups stay in step with
         /// DomainKey; note the argument order differs from the constructor's.
         /// </summary>
-        public ExtraConstraintValue Find(int materialId, string domainTypeName, bool isConcentrate)
+        public ExtraConstraintValue Find(int materialId, string domainTypeName, bool isConcentrate = false)
         {
             return GetByDomainKey(new ExtraConstraintValue(domainTypeName, materialId, isConcentrate).DomainKey);
         }

@@ -140,7 +140,7 @@ namespace Bestmix.Domain.Blobs
         public MaterialConstraint(
             string materialTypeName,
             int id,
-            bool isConcentrate)
+            bool isConcentrate = false)
         {
             // Identity is set first. IsConcentrate completes the three domain key fields, Id,
             // MaterialTypeName and IsConcentrate, that are needed for save.
@@ -155,7 +155,7 @@ namespace Bestmix.Domain.Blobs
         /// <param name="isConcentrate"></param>
         public MaterialConstraint(
             NorrorelTypedId materialTypedId,
-            bool isConcentrate)
+            bool isConcentrate = false)
             : this(materialTypedId.DomainTypeName, materialTypedId.Id, isConcentrate)
         {
         }

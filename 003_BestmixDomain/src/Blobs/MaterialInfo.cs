@@ -40,7 +40,7 @@ namespace Bestmix.Domain.Blobs
         /// Sets the material through SetMaterial so the identity fields and their change notices go
         /// through the same setters as later edits.
         /// </summary>
-        public MaterialInfo(Int32 id, string materialTypeName, bool isConcentrate)
+        public MaterialInfo(Int32 id, string materialTypeName, bool isConcentrate = false)
         {
             this.SetMaterial(id: id, materialTypeName: materialTypeName);
             this.IsConcentrate = isConcentrate;
@@ -50,7 +50,7 @@ namespace Bestmix.Domain.Blobs
         /// Splits the typed id into its id and its type name. The typed id is read without a null
         /// check, so a null argument throws here.
         /// </summary>
-        public MaterialInfo(NorrorelTypedId materialTypedId, bool isConcentrate): this(id: materialTypedId.Id, materialTypeName: materialTypedId.DomainTypeName, isConcentrate: isConcentrate) { }
+        public MaterialInfo(NorrorelTypedId materialTypedId, bool isConcentrate = false): this(id: materialTypedId.Id, materialTypeName: materialTypedId.DomainTypeName, isConcentrate: isConcentrate) { }
 
         #region implemented Interfaces
 

@@ -292,7 +292,7 @@ namespace Bestmix.Domain.Helpers {
             );
         }
 
-        public void CleanupReferenceNutrientConstraints(Formula formula, bool isMainFormula) {
+        public void CleanupReferenceNutrientConstraints(Formula formula, bool isMainFormula = false) {
             CleanupReferenceNutrientConstraints(new List<Formula> { formula }, isMainFormula);
         }
 

@@ -157,7 +157,7 @@ namespace Bestmix.Business.Equations
             // A new helper is created on each build and replaces the stored one, so later calls
             // use the helper from the latest build.
             _formulaEquationHelper = new FormulaEquationHelper(_businessServices, _formulaCache);
-            return await _formulaEquationHelper.BuildFormulaComposition(_formula, runFromEquation, unitSystemNutrientCalculator, () => _nutrientsById, changedAnalysis, overrideCurrencyId, overridePriceWeightUnitId, false);
+            return await _formulaEquationHelper.BuildFormulaComposition(_formula, runFromEquation, unitSystemNutrientCalculator, () => _nutrientsById, changedAnalysis, overrideCurrencyId, overridePriceWeightUnitId);
         }
 
         private async Task<ScriptFormulaFeedingSheetComposition> BuildFormulaFeedingSheetComposition()

@@ -64,7 +64,7 @@ namespace Bestmix.Business.Equations
             _formulaCache = formulaCache;
         }
 
-        public async Task<ScriptFormulaComposition> BuildFormulaComposition(Formula mainFormula, bool runFromEquation, UnitConverterNutrient unitSystemNutrientCalculator, Func<Dictionary<int, INutrient>> getNutrients, Action changedAnalysis, int? overrideCurrencyId, int? overridePriceWeightUnitId, bool recalculatePercentage)
+        public async Task<ScriptFormulaComposition> BuildFormulaComposition(Formula mainFormula, bool runFromEquation, UnitConverterNutrient unitSystemNutrientCalculator, Func<Dictionary<int, INutrient>> getNutrients, Action changedAnalysis, int? overrideCurrencyId, int? overridePriceWeightUnitId, bool recalculatePercentage = false)
         {
             _mainFormula = mainFormula;
             _unitSystemNutrientCalculator = unitSystemNutrientCalculator;

@@ -73,7 +73,7 @@ namespace Bestmix.Business.Helpers
         /// <summary>
         /// Filling before sorting places the added allergens in code order too.
         /// </summary>
-        public void FillMissingAllergensInOrder(AllergensCollection allergenValues, bool initializeStatuses)
+        public void FillMissingAllergensInOrder(AllergensCollection allergenValues, bool initializeStatuses = false)
         {
             FillMissingAllergens(allergenValues, initializeStatuses);
             OrderByCode(allergenValues);

@@ -46,7 +46,7 @@ namespace Bestmix.Business.Helpers
             }
         }
 
-        public void FillMissingClaimsInOrder(ClaimsCollection claims, bool initializeStatuses)
+        public void FillMissingClaimsInOrder(ClaimsCollection claims, bool initializeStatuses = false)
         {
             FillMissingClaims(claims, initializeStatuses);
             // Filling runs first so the added claims are sorted along with the existing ones.

@@ -575,7 +575,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
 
     private CompositionValue GetOrCreateCompositionValue(ExtraIngredientValue extraIngredientValue, CompositionValueCollection mainComposition, List<MaterialConstraint> addedMaterialConstraints)
     {
-        var compositionValue = new CompositionValue(extraIngredientValue.MaterialTypeName, extraIngredientValue.Id, false)
+        var compositionValue = new CompositionValue(extraIngredientValue.MaterialTypeName, extraIngredientValue.Id)
         {
             AmountAbsolute = 0,
             ConstraintTypeName = _defaultConstraintTypeName,
@@ -590,7 +590,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
             mainComposition.Add(compositionValueToAddOrUpdate = compositionValue);
             // The key is recorded so a failed nutrient-based adjustment can remove it again.
             AddedCompositionValueDomainKeys.Add(compositionValue.DomainKey);
-            addedMaterialConstraints.Add(new MaterialConstraint(extraIngredientValue.MaterialTypeName, extraIngredientValue.Id, false)
+            addedMaterialConstraints.Add(new MaterialConstraint(extraIngredientValue.MaterialTypeName, extraIngredientValue.Id)
             {
                 Use = true,
                 ConstraintTypeName = _defaultConstraintTypeName
@@ -610,7 +610,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
             if (int.TryParse(functionResult.Result.Json, out var productId))
             {
                 FormulaGetFormulasHelper formulaGetFormulasHelper = new(_businessServices);
-                FormulaGetFormulasArg formulaGetFormulasArg = new(BestmixDomainType.Product.Name, [productId], false, true, null);
+                FormulaGetFormulasArg formulaGetFormulasArg = new(BestmixDomainType.Product.Name, [productId], false, true);
                 var existingProducts = await formulaGetFormulasHelper.GetFormulas<Bestmix.Domain.DomainObjects.Formulas.Product>(formulaGetFormulasArg);
                 // Single throws unless exactly one product comes back.
                 productToAdd = existingProducts.Single();
@@ -622,7 +622,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
 
         if (productToAdd != null)
         {
-            var compositionValueForProduct = new CompositionValue(BestmixDomainType.Product.Name, productToAdd.Id, false)
+            var compositionValueForProduct = new CompositionValue(BestmixDomainType.Product.Name, productToAdd.Id)
             {
                 AmountAbsolute = 0,
                 ConstraintTypeName = _defaultConstraintTypeName
@@ -632,7 +632,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
             productToAdd.IsSubProduct = true;
             mainComposition.Add(compositionValueForProduct);
             AddedCompositionValueDomainKeys.Add(compositionValueForProduct.DomainKey);
-            addedMaterialConstraints.Add(new MaterialConstraint(BestmixDomainType.Product.Name, productToAdd.Id, false)
+            addedMaterialConstraints.Add(new MaterialConstraint(BestmixDomainType.Product.Name, productToAdd.Id)
             {
                 Use = true,
                 ConstraintTypeName = _defaultConstraintTypeName

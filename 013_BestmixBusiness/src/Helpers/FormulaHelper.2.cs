@@ -290,7 +290,7 @@ namespace Bestmix.Business.Helpers
                         // The snapshot is taken after every calculation, so it captures the
                         // initialised values.
                         await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaSetSnapshot, mainFormula,
-                            new FormulaSetSnapshotArg(true, false, null));
+                            new FormulaSetSnapshotArg(true, false));
                     }
 
                     // Allergens, claims and measure weights apply only to Recipe.

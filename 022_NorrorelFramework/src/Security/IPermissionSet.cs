@@ -39,7 +39,7 @@ public interface IPermissionSet
     /// Takes a string of DomainObjects that you know the domaintype of
     /// Will only return those elements that has the given permission for all domaintypes linked to this domainType
     /// </summary>
-    List<T> FilterForGivenDomainTypeSecurityProperty<T>(IList<T> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission, HashSet<string> specificVersionsToCheck, bool takePermissionFromList = false) where T:IListObject;
+    List<T> FilterForGivenDomainTypeSecurityProperty<T>(IList<T> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission, HashSet<string> specificVersionsToCheck = null, bool takePermissionFromList = false) where T:IListObject;
 
     #endregion
 

@@ -12,7 +12,7 @@ namespace Bestmix.Domain.FunctionArguments.Formulas {
             List<int> formulaIds,
             bool setIngredientOverlayDescriptionsForCustomer,
             bool initialize,
-            int? ingredientPricelistId,
+            int? ingredientPricelistId = null,
             bool shouldOnlyTakeOverrideDimensionId = false,
             int? overrideDimensionId = default,
             bool ignorePermissionCheckOnDimension = false) {

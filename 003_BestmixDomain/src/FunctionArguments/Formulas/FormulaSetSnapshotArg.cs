@@ -7,7 +7,7 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
 	/// </summary>
 	public class FormulaSetSnapshotArg : CustomFunctionArgument
 	{
-		public FormulaSetSnapshotArg(bool initialSnapshot, bool snapshotByUser, string description)
+		public FormulaSetSnapshotArg(bool initialSnapshot, bool snapshotByUser, string description = null)
 		{
 			InitialSnapshot = initialSnapshot;
 			SnapshotByUser = snapshotByUser;

@@ -16,7 +16,7 @@ public class CorrectReferenceValuesHelper
         _businessServices = businessServices;
     }
 
-    public void CorrectReferenceValues(Formula mainFormula, Formula formula, List<CompositionValue> compositionValues, List<CompositionValue> compositionValuesToAdd, double factor, UnitConverterComposition unitConverterComposition, bool recalculateMain)
+    public void CorrectReferenceValues(Formula mainFormula, Formula formula, List<CompositionValue> compositionValues, List<CompositionValue> compositionValuesToAdd, double factor, UnitConverterComposition unitConverterComposition, bool recalculateMain = false)
     {
         var helper = new FormulaHelper(_businessServices);
         var factorMain = helper.ApplyCompositionDisplayFactor(mainFormula, mainFormula);

@@ -41,7 +41,7 @@ public static class DosingPlaceHelper
     
     public static void MoveDosingPlaces(this RecipeBase originRecipeBase, RecipeBase targetRecipeBase,
         HashSet<int> ingredientIds,
-        bool shouldClearMovedItemsFromOriginEntity, bool shouldClearEntireCollectionOfTargetEntity)
+        bool shouldClearMovedItemsFromOriginEntity, bool shouldClearEntireCollectionOfTargetEntity = false)
     {
         // With a dimension loaded nothing moves and the target stays untouched, even when clearing
         // it was requested.

@@ -96,7 +96,7 @@ public class FormulaCalculateProductionPropertiesHelper
         }
     }
 
-    public async Task CalculateRoundedWeights(bool? applyProductionParametersNullable, bool roundProduct = false)
+    public async Task CalculateRoundedWeights(bool? applyProductionParametersNullable = null, bool roundProduct = false)
     {
         // A null setting means production parameters apply.
         var applyProductionParameters = applyProductionParametersNullable ?? true;

@@ -36,7 +36,7 @@ namespace Bestmix.Business.Helpers.Formulas
             IBestmixSharedBusinessServices businessServices,
             string defaultConstraintTypeName,
             Bestmix.Domain.DomainObjects.Formulas.Product product,
-            ExtraIngredientValueCollection extraIngredientValueCollection,
+            ExtraIngredientValueCollection extraIngredientValueCollection = null,
             FormulaCache globalFormulaCache = null) : base(businessServices, defaultConstraintTypeName, product, extraIngredientValueCollection)
         {
             _formulaHelper = new FormulaHelper(_businessServices);

@@ -415,7 +415,7 @@ public partial class FormulaUpdateIncludedSubRecipesHelper
                 true, true);
         }
 
-        sharedFormulaHelper.CleanupReferenceNutrientConstraints(formula, false);
+        sharedFormulaHelper.CleanupReferenceNutrientConstraints(formula);
         formulaHelper.SetMaterialConstraintsSequence(formula);
         formulaHelper.ConvertAmount2AmountRecipe(formula);
 

@@ -122,7 +122,7 @@ public class RelatedFormulasHelper
 
     public List<(NorrorelTypedId, bool IsConcentrate, bool IsClone)> DetermineRelatedFormulas(
         Domain.DomainObjects.Formulas.Formula mainFormula,
-        NorrorelTypedId formulaTypedId, bool isConcentrate, bool includeMySelf = true, bool includeClones = true)
+        NorrorelTypedId formulaTypedId, bool isConcentrate = false, bool includeMySelf = true, bool includeClones = true)
     {
         var formulas = new HashSet<(NorrorelTypedId, bool IsConcentrate, bool IsClone)>();
         var formula = mainFormula.GetSelfOrSubFormula(formulaTypedId);

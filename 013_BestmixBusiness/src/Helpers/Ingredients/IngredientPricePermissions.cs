@@ -65,7 +65,7 @@ public class IngredientPricePermissions
             // their CustomerId, not against the price list.
             HashSet<int> customerIds = overlayChangedPricesData.Select(x => x.CustomerId).ToHashSet();
             List<ListCustomer> customers = _businessServices.ListObjectCache.Get<ListCustomer>(customerIds);
-            customers = _permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update, null);
+            customers = _permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update);
             HashSet<int> allowedCustomerIds = customers.Select(x => x.Id).ToHashSet();
             // An entry is refused when its customer was dropped by the permission filter, which
             // includes a customer id the cache returned nothing for.
@@ -99,7 +99,7 @@ public class IngredientPricePermissions
 
         var changedCustomerIds = changedCustomerPrices.Select(x => x.IngredientPriceCustomerId).Distinct().ToList();
         List<ListCustomer> customers = _businessServices.ListObjectCache.Get<ListCustomer>(changedCustomerIds);
-        customers = _permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update, null);
+        customers = _permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update);
         // Ids come from the customers that passed the filter, so an id the cache could not resolve
         // is refused like one without rights.
         HashSet<int> customerIdsWithUpdateRights = new HashSet<int>(customers.Select(x => x.Id));
@@ -129,7 +129,7 @@ public class IngredientPricePermissions
 
         var changedSiteIds = changedSitePrices.Select(x => x.IngredientPriceSiteId).Distinct().ToList();
         List<ListSite> sites = _businessServices.ListObjectCache.Get<ListSite>(changedSiteIds);
-        sites = _permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.Update, null);
+        sites = _permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.Update);
         HashSet<int> siteIdsWithUpdateRights = new HashSet<int>(sites.Select(x => x.Id));
         changedSitePrices.ForEach(x =>
         {

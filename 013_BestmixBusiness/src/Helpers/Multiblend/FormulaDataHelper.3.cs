@@ -231,7 +231,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         materialConstraintDomainKeys.AddRange(recipeMaterialConstraintDomainKeys);
                     }
 
-                    materialConstraintDomainKeys.Add(new MaterialConstraint(valueTypedId, false).DomainKey);
+                    materialConstraintDomainKeys.Add(new MaterialConstraint(valueTypedId).DomainKey);
 
                     // Only non-main parents get a MainMaterialConstraint key. It identifies the
                     // child within that particular parent formula.

@@ -124,7 +124,7 @@ public sealed partial class FormulaDataHelper
 
     private static CompareFormulaAnalysis CreateCompareAnalysisValue(int nutrientId, string constraintTypeName, double? supplyValue)
     {
-        return new CompareFormulaAnalysis(nutrientId, constraintTypeName, null)
+        return new CompareFormulaAnalysis(nutrientId, constraintTypeName)
         {
             SupplyValue = supplyValue,
         };

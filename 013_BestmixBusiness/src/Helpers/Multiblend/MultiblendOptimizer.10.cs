@@ -181,7 +181,7 @@ public partial class MultiblendOptimizer
                 }
                 else
                 {
-                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactor(solverColumn, mainFormula.FormulaData, null, null);
+                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactor(solverColumn, mainFormula.FormulaData, null);
                 }
 
                 // Slack columns are not ingredients and are never recorded as consumption.

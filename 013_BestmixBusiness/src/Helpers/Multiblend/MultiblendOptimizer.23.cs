@@ -286,7 +286,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         /// Sums the fixed amounts for one site per used-material key; duplicate keys are added
         /// together. For example, (A, 2) and (A, 3) become A = 5.
         /// </summary>
-        private static ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double> GetFixedAmountsMaterials(int siteId, List<KeyValuePair<MultiblendOptimizerGlobalUsedMaterial, double>> allFixedAmountsMaterials, bool inParallel)
+        private static ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double> GetFixedAmountsMaterials(int siteId, List<KeyValuePair<MultiblendOptimizerGlobalUsedMaterial, double>> allFixedAmountsMaterials, bool inParallel = false)
         {
 
             var fixedAmountsMaterials = new ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double>();

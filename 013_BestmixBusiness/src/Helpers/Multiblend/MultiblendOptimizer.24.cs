@@ -201,7 +201,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                 // The main-formula override takes precedence over the parent's own material
                 // constraint.
-                materialConstraint = hasMainMaterialConstraint ?? parentFormulaData.MaterialConstraints.GetByDomainKey(new MaterialConstraint(materialTypedId, false).DomainKey);
+                materialConstraint = hasMainMaterialConstraint ?? parentFormulaData.MaterialConstraints.GetByDomainKey(new MaterialConstraint(materialTypedId).DomainKey);
             }
 
             return materialConstraint;
@@ -290,7 +290,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             FormulaData mainFormulaData = dimensionData.Formulas.GetValueForKey(mainFormulaTypedId);
             if (mainFormulaData != null)
             {
-                consolidatedMaterialConstraint = mainFormulaData.ConsolidatedMaterialConstraints.GetByDomainKey(new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id, false).DomainKey);
+                consolidatedMaterialConstraint = mainFormulaData.ConsolidatedMaterialConstraints.GetByDomainKey(new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id).DomainKey);
             }
 
             return consolidatedMaterialConstraint;

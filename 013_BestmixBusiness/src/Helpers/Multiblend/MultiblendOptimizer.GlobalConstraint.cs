@@ -145,10 +145,10 @@ namespace Bestmix.Business.Helpers.Multiblend
                                 //Extraction des matériaux part pour ce matériaux
                                 var isApplicable = siteId != -1 && dimensionId != -1 ? CreateConsumptionIncludeConstraints(_sharedState.SolverModel, subModel, mappedDimensionId,
                                     new List<FormulaProjectMaterialConstraint>(), materialConstraints,
-                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site != -1, site => site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false))
+                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site != -1, site => site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials))
                                     : CreateConsumptionIncludeConstraints(_sharedState.SolverModel, subModel, mappedDimensionId,
                                     new List<FormulaProjectMaterialConstraint>(), materialConstraints,
-                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site == -1, site => siteId, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false));
+                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site == -1, site => siteId, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials));
 
                                 // The include builder reports false when the constraint cannot be
                                 // expressed on the current model; the staged sub-model is then

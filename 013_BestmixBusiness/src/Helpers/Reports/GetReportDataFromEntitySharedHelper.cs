@@ -303,7 +303,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
     public async Task<List<IDomainObject>> GetFormulaV2(NorrorelDomainType type, List<int> entityIds)
     {
         var formulas = new List<IDomainObject>();
-        var formulaArg = new FormulaGetFormulasArg(type.Name, entityIds, true, true, null);
+        var formulaArg = new FormulaGetFormulasArg(type.Name, entityIds, true, true);
 
         FormulaGetFormulasHelper formulaGetFormulasHelper = new FormulaGetFormulasHelper(_businessServices);
         bool avoidPriceCalculation = false;
@@ -401,7 +401,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
     {
         IDomainObject? formula = null;
 
-        var formulaArg = new FormulaGetFormulasArg(type.Name, new List<int>() { entityId }, true, true, null);
+        var formulaArg = new FormulaGetFormulasArg(type.Name, new List<int>() { entityId }, true, true);
 
         FormulaGetFormulasHelper formulaGetFormulasHelper = new FormulaGetFormulasHelper(_businessServices);
         if (type == BestmixDomainType.Recipe)

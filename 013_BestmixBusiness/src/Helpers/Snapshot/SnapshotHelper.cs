@@ -11,9 +11,9 @@ namespace Bestmix.Business.Helpers.Snapshot;
 
 public class SnapshotHelper
 {
-    public void SetSnapShot(IHasSnapshot hasSnapshot, bool initialSnapshot)
+    public void SetSnapShot(IHasSnapshot hasSnapshot, bool initialSnapshot = false)
     {
-        var formulaSetSnapshotArg = new FormulaSetSnapshotArg(initialSnapshot, false, null);
+        var formulaSetSnapshotArg = new FormulaSetSnapshotArg(initialSnapshot, false);
         SetSnapShot(hasSnapshot, null, formulaSetSnapshotArg);
     }
     

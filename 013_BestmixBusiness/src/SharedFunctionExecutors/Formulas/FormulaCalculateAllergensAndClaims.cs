@@ -28,8 +28,8 @@ public class FormulaCalculateAllergensAndClaims : BestmixSharedFunctionExecutor<
         var formulaAllergenAndClaimHelper = new RecipeBaseAllergenAndClaimHelper(Entity, BusinessServices);
 
         // Missing allergens and claims are added first so every known one gets a calculated value.
-        allergenHelper.FillMissingAllergensInOrder(Entity.AllergenValues, false);
-        claimHelper.FillMissingClaimsInOrder(Entity.ClaimValues, false);
+        allergenHelper.FillMissingAllergensInOrder(Entity.AllergenValues);
+        claimHelper.FillMissingClaimsInOrder(Entity.ClaimValues);
 
         // Calculation is skipped when the recipe ends up with neither allergens nor claims.
         if (Entity.AllergenValues.IsNotNullOrEmpty() || Entity.ClaimValues.IsNotNullOrEmpty())

@@ -414,7 +414,7 @@ public class FormulaMoveMaterials : BestmixSharedFunctionExecutor<Domain.DomainO
 
                 // The factor -1 takes the removed rows out of the reference values. Setting the
                 // flag makes the matching +1 pass run at the target.
-                correctReferenceValuesHelper.CorrectReferenceValues(Entity, formula, toRemove, toAdd, -1d, unitConverterComposition, false);
+                correctReferenceValuesHelper.CorrectReferenceValues(Entity, formula, toRemove, toAdd, -1d, unitConverterComposition);
                 referenceValuesCorrected = true;
 
                 if (formula is Domain.DomainObjects.Formulas.RecipeBase recipeBase &&

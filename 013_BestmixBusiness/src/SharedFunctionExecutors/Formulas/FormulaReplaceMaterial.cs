@@ -338,7 +338,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         // Amounts are recalculated together for all formulas related to the new
                         // recipe, because they depend on each other's visual values.
                         var allFormulasToCalculateVisualForEachOther = relatedFormulasHelper
-                            .DetermineRelatedFormulas(Entity, newMaterialTypedId, false)
+                            .DetermineRelatedFormulas(Entity, newMaterialTypedId)
                             .Select(x => x.Item1);
 
                         await formulaCalculateCompositionAmountsHelper.CalculateAmountsAbsolute(Entity, allFormulasToCalculateVisualForEachOther);

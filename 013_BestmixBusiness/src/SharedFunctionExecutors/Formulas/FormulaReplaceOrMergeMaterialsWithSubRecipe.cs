@@ -539,7 +539,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         .Select(x => x.Id)
                         .ToHashSet();
 
-                    DosingPlaceHelper.MoveDosingPlaces(parent, customArg.SubRecipe, materialIds, true, false);
+                    DosingPlaceHelper.MoveDosingPlaces(parent, customArg.SubRecipe, materialIds, true);
                 }
             }
 

@@ -214,7 +214,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // from a recipe or a project.
             if (!initializeFormulaFromIntermediateScreenArg.CalledFromRecipe && !initializeFormulaFromIntermediateScreenArg.CalledFromProject)
             {
-                new SnapshotHelper().SetSnapShot(Entity, false);
+                new SnapshotHelper().SetSnapShot(Entity);
             }
 
             return FunctionResponse.Ok();

@@ -33,7 +33,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 return FunctionResponse.Ok();
             }
 
-            var formulaExtraIngredientsHelper = new FormulaExtraIngredientsHelper(BusinessServices, null, selectedProduct, null);
+            var formulaExtraIngredientsHelper = new FormulaExtraIngredientsHelper(BusinessServices, null, selectedProduct);
 
             var selectedMaterialCompositions = selectedProduct.Composition.Where(x => adjustToBatchArgs.MaterialsToAdjust.Contains(x.MaterialTypedId));
             // If the chosen materials add up to zero weight, the share below divides by zero.

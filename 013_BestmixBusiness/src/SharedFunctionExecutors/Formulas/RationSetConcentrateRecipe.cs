@@ -113,7 +113,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             // required to update sub recipe values in FormulaCalculateProductionPropertiesHelper.
             FormulaCalculateProductionPropertiesHelper formulaCalculateProductionPropertiesHelper = new(BusinessServices, Entity, Entity);
-            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights(null);
+            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights();
 
             return result;
         }

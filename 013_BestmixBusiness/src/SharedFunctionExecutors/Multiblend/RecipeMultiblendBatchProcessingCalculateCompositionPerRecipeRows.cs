@@ -129,7 +129,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // are handled below as changes.
                 var materialsToAddToCompositionOfNewRecipe = materialsTypedIdsPossibleToAdd
                       .Where(x => formulaData.MaterialConstraints.Find(x) is null)
-                      .Select(x => new MaterialConstraint(x, false)
+                      .Select(x => new MaterialConstraint(x)
                       {
                           Use = true,
                           Sequence = ++sequence,

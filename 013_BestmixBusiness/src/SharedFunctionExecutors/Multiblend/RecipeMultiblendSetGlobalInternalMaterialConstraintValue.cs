@@ -64,10 +64,10 @@ public class RecipeMultiblendSetGlobalInternalMaterialConstraintValue : BestmixS
     private static bool SetConstraint(RecipeMultiblendSetGlobalInternalMaterialConstraintValueArg setInternalConstraintArg, FormulaProjectInternalMaterialConstraint internalMaterialConstraint)
     {
         bool updateOccurred = false;
-        ExtraConstraintValue extraConstraintValue = internalMaterialConstraint.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName, false);
+        ExtraConstraintValue extraConstraintValue = internalMaterialConstraint.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName);
         if (extraConstraintValue == null && setInternalConstraintArg.Value)
         {
-            extraConstraintValue = new ExtraConstraintValue(setInternalConstraintArg.MaterialTypedId.DomainTypeName, setInternalConstraintArg.MaterialTypedId.Id, false);
+            extraConstraintValue = new ExtraConstraintValue(setInternalConstraintArg.MaterialTypedId.DomainTypeName, setInternalConstraintArg.MaterialTypedId.Id);
             internalMaterialConstraint.Constraints.NumeratorConstraints.Add(extraConstraintValue);
         }
         if (extraConstraintValue != null)
@@ -86,7 +86,7 @@ public class RecipeMultiblendSetGlobalInternalMaterialConstraintValue : BestmixS
     }
     private static void RemoveConstraint(RecipeMultiblendSetGlobalInternalMaterialConstraintValueArg setInternalConstraintArg, FormulaProjectInternalMaterialConstraint internalMaterialConstraintToRemove)
     {
-        ExtraConstraintValue extraConstraintValue = internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName, false);
+        ExtraConstraintValue extraConstraintValue = internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName);
         if (extraConstraintValue != null)
         {
             internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Remove(extraConstraintValue);

@@ -13,7 +13,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.CompareAnalysis
         private double? supplyValue;
         private bool supplyFromEquation;
 
-        public CompareFormulaAnalysis(int nutrientId, string nutrientConstraintTypeName, double? value)
+        public CompareFormulaAnalysis(int nutrientId, string nutrientConstraintTypeName, double? value = null)
         {
             supplyValue = null;
             supplyFromEquation = false;

@@ -57,7 +57,7 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
 		/// no decimals; a repeated priority Id keeps only the last value. With a null detail row
 		/// Priorities stays empty.
 		/// </summary>
-		public ProductionOrderDeclarationListIngredientsRow(int hierarchicalId, int? parentId, LabelingListOfIngredientDetailRow labelingListOfIngredientDetailRow)
+		public ProductionOrderDeclarationListIngredientsRow(int hierarchicalId, int? parentId, LabelingListOfIngredientDetailRow labelingListOfIngredientDetailRow = null)
 		{
 			HierarchicalId = hierarchicalId;
 			ParentId = parentId;

@@ -152,7 +152,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
               product.SiteId, product.CustomerId)).ToHashSet();
             foreach (var ingredientPriceValue in product.Prices.Where(x => mainLevelPriceDomainKeys.Contains(x.DomainKey)))
             {
-              var material = new MaterialInfo(ingredientPriceValue.IngredientId, BestmixDomainType.Ingredient.Name, false);
+              var material = new MaterialInfo(ingredientPriceValue.IngredientId, BestmixDomainType.Ingredient.Name);
               var materialInfoDomainKey = material.DomainKey;
               var foundItem = product.FormulaMaterialInfos.GetByDomainKey(materialInfoDomainKey);
               if (foundItem == null)

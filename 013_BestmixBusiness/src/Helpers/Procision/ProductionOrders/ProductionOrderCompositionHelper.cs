@@ -1224,11 +1224,11 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         public static CompositionValue GetProductCompositionValue(NorrorelTypedId materialTypedId, Product product, bool withRejectedMaterials)
         {
-            CompositionValue? material = product.Composition.Find(materialTypedId, false);
+            CompositionValue? material = product.Composition.Find(materialTypedId);
 
             if (material == null || (!withRejectedMaterials && material.RejectedOnBase))
             {
-                material = new CompositionValue(materialTypedId, false);
+                material = new CompositionValue(materialTypedId);
             }
 
             return material;
@@ -1240,7 +1240,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         /// </summary>
         private static MaterialConstraint GetProductionOrderMaterialConstraint(NorrorelTypedId materialTypedId, ProductionOrder productionOrder, bool isMainLevel, Dictionary<NorrorelTypedId, MaterialConstraint> productionOrderAddedMaterialConstraintByTypedId)
         {
-            var constraint = productionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId, false);
+            var constraint = productionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId);
 
             if (constraint == null)
             {
@@ -1250,7 +1250,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                 }
                 else
                 {
-                    constraint = new MaterialConstraint(materialTypedId, false)
+                    constraint = new MaterialConstraint(materialTypedId)
                     {
                         ConstraintTypeName = isMainLevel ? BestmixFormulaMaterialConstraintType.Amount.Name : BestmixFormulaMaterialConstraintType.AmountRecipe.Name
                     };
@@ -1264,11 +1264,11 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         private static ConsolidatedMaterialConstraint GetProductionOrderConsolidatedMaterialConstraint(NorrorelTypedId materialTypedId, ProductionOrder productionOrder)
         {
             // A missing consolidated constraint is replaced by a new AmountMain one.
-            var constraint = productionOrder.ProductionOrderConsolidatedMaterialConstraints.Find(materialTypedId.Id, false);
+            var constraint = productionOrder.ProductionOrderConsolidatedMaterialConstraints.Find(materialTypedId.Id);
 
             if (constraint == null)
             {
-                constraint = new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id, false)
+                constraint = new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id)
                 {
                     ConstraintTypeName = BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name
                 };
@@ -1280,7 +1280,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         private static MaterialInfo GetProductMaterialInfo(NorrorelTypedId materialTypedId, Product product)
         {
             // A product without info for the material gets an empty info for that id.
-            return product.MaterialInfos.Find(materialTypedId, false) ?? new MaterialInfo(materialTypedId, false);
+            return product.MaterialInfos.Find(materialTypedId) ?? new MaterialInfo(materialTypedId);
         }
 
         /// <summary>

@@ -144,12 +144,12 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
         }
 
         #region FACTORY METHODS
-        private static ConsolidatedMaterialConstraint CreateEmptyConsolidatedConstraint(NorrorelTypedId materialTypedId) => new(materialTypedId.DomainTypeName, materialTypedId.Id, false);
+        private static ConsolidatedMaterialConstraint CreateEmptyConsolidatedConstraint(NorrorelTypedId materialTypedId) => new(materialTypedId.DomainTypeName, materialTypedId.Id);
         /// <summary>
         /// New material and lot constraints start with Use on, so a newly added material or lot is
         /// used until switched off.
         /// </summary>
-        private static MaterialConstraint CreateEmptyMaterialConstraint(NorrorelTypedId materialTypedId) => new(materialTypedId, false) { Use = true };
+        private static MaterialConstraint CreateEmptyMaterialConstraint(NorrorelTypedId materialTypedId) => new(materialTypedId) { Use = true };
         #endregion
     }
 }

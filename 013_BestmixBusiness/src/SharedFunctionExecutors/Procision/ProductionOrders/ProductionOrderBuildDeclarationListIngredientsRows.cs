@@ -193,14 +193,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 
 
                         // rows of extra data:
-                        var row = new ProductionOrderDeclarationListIngredientsRow(++i, 0, null)
+                        var row = new ProductionOrderDeclarationListIngredientsRow(++i, 0)
                         {
                             DisplaySequence = 1,
                         };
 
                         rows.Add(row);
 
-                        row = new ProductionOrderDeclarationListIngredientsRow(++i, 0, null)
+                        row = new ProductionOrderDeclarationListIngredientsRow(++i, 0)
                         {
                             DisplaySequence = 2,
                         };

@@ -314,7 +314,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 			{
 				product.MaterialConstraints.Select(y => y.MaterialTypedId)
 					.Except(product.Composition.Select(y => y.MaterialTypedId))
-					.ForEach(y => product.Composition.Add(new(y, false)
+					.ForEach(y => product.Composition.Add(new(y)
 					{
 						AmountOnBase = 0d,
 						AmountBaseName = BestmixAmountBase.Absolute.Name

@@ -41,7 +41,7 @@ public class ProductionOrderMoveLotsInComposition : BestmixSharedFunctionExecuto
         // Lots are looked up in the order given by MovedLotIds, which fixes their relative order
         // after insertion.
         var movedLotCompositions = functionArgument.MovedLotIds.Select(id =>
-            updateProductionOrder.ProductionOrderLotComposition.Find(BestmixDomainType.Lot.Name, id, false)).ToList();
+            updateProductionOrder.ProductionOrderLotComposition.Find(BestmixDomainType.Lot.Name, id)).ToList();
         // All moved lots are placed together starting at the requested display sequence.
         updateProductionOrder.ProductionOrderLotComposition.InsertItemsAtDisplaySequence(functionArgument.InsertionSequence, movedLotCompositions);
         // The whole updated composition is returned so the caller can redraw the full list.

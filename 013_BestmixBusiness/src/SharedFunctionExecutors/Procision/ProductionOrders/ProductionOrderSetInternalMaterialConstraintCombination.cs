@@ -48,12 +48,12 @@ public sealed class ProductionOrderSetInternalMaterialConstraintCombination : Be
         if (internalMaterialCombinationConstraint is null)
             return FunctionResponse.Ok();
 
-        var valueBlob = internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.GetByDomainKey(new ExtraConstraintValue(materialTypeName, materialId, false).DomainKey);
+        var valueBlob = internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.GetByDomainKey(new ExtraConstraintValue(materialTypeName, materialId).DomainKey);
 
         // Turning a material on adds it only when missing, so duplicates are never created.
         if (valueBlob is null && value)
         {
-            valueBlob = new ExtraConstraintValue(materialTypeName, materialId, false);
+            valueBlob = new ExtraConstraintValue(materialTypeName, materialId);
             internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.Add(valueBlob);
         }
 

@@ -110,12 +110,12 @@ public sealed class ProductionOrderSetMaterialValue : BestmixSharedFunctionExecu
             {
                 // Lot constraints are created as absolute and in use, ignoring the requested
                 // constraint type.
-                materialConstraint = potentialParentProductionOrder.ProductionOrderLotConstraints.Find(materialTypedId, false);
+                materialConstraint = potentialParentProductionOrder.ProductionOrderLotConstraints.Find(materialTypedId);
 
                 // Add to MASTER Production Order
                 if (materialConstraint is null)
                 {
-                    materialConstraint = new(materialTypedId, false)
+                    materialConstraint = new(materialTypedId)
                     {
                         ConstraintTypeName = BestmixFormulaMaterialConstraintType.Absolute.Name,
                         Use = true
@@ -128,12 +128,12 @@ public sealed class ProductionOrderSetMaterialValue : BestmixSharedFunctionExecu
             {
                 // Looks in both the regular and the added constraints before creating a new one,
                 // so an added material is never duplicated.
-                materialConstraint = potentialParentProductionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId, false) ?? potentialParentProductionOrder.ProductionOrderAddedMaterialConstraints.Find(materialTypedId, false);
+                materialConstraint = potentialParentProductionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId) ?? potentialParentProductionOrder.ProductionOrderAddedMaterialConstraints.Find(materialTypedId);
 
                 // Add to MASTER Production Order or ONE OF THE OTHER Production Orders (from inner search: PreMix/Flake)
                 if (materialConstraint is null)
                 {
-                    materialConstraint = new(materialTypedId, false)
+                    materialConstraint = new(materialTypedId)
                     {
                         ConstraintTypeName = constraintTypeName,
                     };
