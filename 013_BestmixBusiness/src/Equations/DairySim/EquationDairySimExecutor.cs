@@ -304,7 +304,7 @@ public sealed class EquationDairySimExecutor : NorrorelScriptFunctionExecutor, I
                     ? normalized
                     : nutrient.Code;
 
-                var itemValue = _analysisConverter.ConvertGet(null, nameof(AnalysisValue.ValueOnDryMatter), item.ValueOnDryMatter, null);
+                var itemValue = _analysisConverter.ConvertGet(null, nameof(AnalysisValue.ValueOnDryMatter), item.ValueOnDryMatter);
                 // Missing, NaN or infinite converted values are sent as 0, so the request keeps a
                 // plain number for every nutrient.
                 if (itemValue == null || itemValue.IsNaNOrInfinity())
@@ -384,7 +384,7 @@ public sealed class EquationDairySimExecutor : NorrorelScriptFunctionExecutor, I
                     ? normalized
                     : nutrient.Code;
 
-                var itemValue = _analysisConverter.ConvertGet(null, nameof(AnalysisValue.ValueOnDryMatter), item.ValueOnDryMatter, null);
+                var itemValue = _analysisConverter.ConvertGet(null, nameof(AnalysisValue.ValueOnDryMatter), item.ValueOnDryMatter);
                 if (itemValue == null || itemValue.IsNaNOrInfinity())
                 {
                     itemValue = 0;

@@ -7,7 +7,7 @@ namespace Norrorel.Framework.Scripting.Interfaces
     /// </summary>
     public interface INorrorelScriptValueConverter<TParent, TProp> : INorrorelScriptValueConverter
     {
-        TProp ConvertGet(TParent parent, string propname, TProp propvalue, Action<string> appendToOutputLog);
+        TProp ConvertGet(TParent parent, string propname, TProp propvalue, Action<string> appendToOutputLog = null);
         TProp ConvertSet(TParent parent, string propname, TProp propvalue, Action<string> appendToOutputLog);
     }
 }

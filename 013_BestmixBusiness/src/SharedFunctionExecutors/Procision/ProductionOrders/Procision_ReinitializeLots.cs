@@ -74,8 +74,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
                         }
                         // Lot composition and constraints are overwritten on every synced order
                         // whether or not a save happened.
-                        po.ProductionOrderLotComposition.OverwriteFrom(syncItem.ProductionOrderLotComposition, false);
-                        po.ProductionOrderLotConstraints.OverwriteFrom(syncItem.ProductionOrderLotConstraints, false);
+                        po.ProductionOrderLotComposition.OverwriteFrom(syncItem.ProductionOrderLotComposition);
+                        po.ProductionOrderLotConstraints.OverwriteFrom(syncItem.ProductionOrderLotConstraints);
                     }
                 }
             }

@@ -34,7 +34,7 @@ public sealed class ProductionOrderApplyParameterValuesFromProduct : BestmixShar
                 // OverwriteFrom may copy Sequence as well, so the order's own position is saved
                 // and then restored.
                 int sequence = existingValue.Sequence;
-                existingValue.OverwriteFrom(productParameterValue, false);
+                existingValue.OverwriteFrom(productParameterValue);
                 existingValue.Sequence = sequence;
                 continue;
             }
