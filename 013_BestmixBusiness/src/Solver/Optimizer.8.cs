@@ -127,7 +127,7 @@ public sealed partial class Optimizer
     public void ApplyStepValue(SolverModel model, SolverSubModel subModel, ICanOptimize mainEntity, ICanOptimize entity,
         int? mappedDimensionId,
         List<SolverColumn> solverColumns, List<SolverColumn> stepValueSolverColumns, 
-        double stepValue, string name, string prefix, bool relative, string? domainKeyConstraint = null, Func<string>? getConstraintDetailInfo = null, 
+        double stepValue, string name, string prefix, bool relative = false, string? domainKeyConstraint = null, Func<string>? getConstraintDetailInfo = null, 
         Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>>? dontRelaxByFormulaTypedId = null)
     {
         // A zero step means no rounding rule, so no integer variable is created.

@@ -222,7 +222,7 @@ public partial class RecipeMultiblendMaterialsHelper
     public FormulaProjectMaterialConstraint GetOrCreateMaterialConsumptionConstraintForSite(NorrorelTypedId materialTypedId, int siteId,
         int? mappedDimensionId, bool solutionAvailable,
         Dictionary<int, double?> visualProductConsumptionBySiteId,
-        Dictionary<int, Dictionary<NorrorelTypedId, double?>> visualPreviousSolutionConsumptionByMaterialTypedIdBySiteId)
+        Dictionary<int, Dictionary<NorrorelTypedId, double?>> visualPreviousSolutionConsumptionByMaterialTypedIdBySiteId = null)
     {
         var globalMaterialConstraint = _entity.MaterialConstraints.Find(materialTypedId, siteId, mappedDimensionId);
         if (globalMaterialConstraint == null)
@@ -301,7 +301,7 @@ public partial class RecipeMultiblendMaterialsHelper
     public FormulaProjectMaterialMarketConstraint GetOrCreateMaterialMarketConstraintForSite(NorrorelTypedId materialTypedId, int siteId,
         int? mappedDimensionId, bool solutionAvailable,
         Dictionary<int, double?> visualProductConsumptionBySiteId,
-        Dictionary<int, Dictionary<NorrorelTypedId, double?>> visualPreviousSolutionConsumptionByMaterialTypedIdBySiteId)
+        Dictionary<int, Dictionary<NorrorelTypedId, double?>> visualPreviousSolutionConsumptionByMaterialTypedIdBySiteId = null)
     {
         var globalMaterialMarketConstraint = _entity.MaterialMarketConstraints.Find(materialTypedId, siteId, mappedDimensionId);
         if (globalMaterialMarketConstraint == null)

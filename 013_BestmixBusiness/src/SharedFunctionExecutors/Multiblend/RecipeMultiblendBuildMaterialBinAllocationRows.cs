@@ -147,14 +147,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             if (applyStock || isMultiDimension)
             {
                 var materialConsumptionConstraint = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(material.MaterialTypedId, parentSiteId, mappedDimensionId,
-                    isSolutionAvailable, visualProductConsumptionBySiteId, null);
+                    isSolutionAvailable, visualProductConsumptionBySiteId);
                 newRow = new RecipeMultiblendMaterialBinAllocationRow(material, parentSiteId, mappedDimensionId, useRecipeVersion)
                     .SetConsumptionsAndBinAllocations(materialConsumptionConstraint.VisualConsumption, materialConsumptionConstraint.VisualProductConsumption, binAllocationValues);
             }
             else
             {
                 var materialMarketConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(material.MaterialTypedId, parentSiteId, mappedDimensionId,
-                    isSolutionAvailable, visualProductConsumptionBySiteId, null);
+                    isSolutionAvailable, visualProductConsumptionBySiteId);
                 newRow = new RecipeMultiblendMaterialBinAllocationRow(material, parentSiteId, mappedDimensionId, useRecipeVersion)
                     .SetConsumptionsAndBinAllocations(materialMarketConstraint.VisualConsumption, materialMarketConstraint.VisualProductConsumption, binAllocationValues);
             }

@@ -166,7 +166,7 @@ public partial class ProductionOrdersOptimizer
                         // Like the step constraint, the package size is turned into a fraction of
                         // weight times the main order's batch count.
                         optimizer.ApplyStepValue(model, subModel, mainProductionOrderCanOptimize, productionOrderCanOptimize, null, solverColumns, new() { x.column },
-                            ((double)fullPackaging.Value / productionOrderCanOptimize.TotalWeight.Value) * mainProductionOrderCanOptimize.ProductionOrder.NrOfBatches!.Value, $"{x.lot.MaterialTypeName}{x.lot.Id}", "", false);
+                            ((double)fullPackaging.Value / productionOrderCanOptimize.TotalWeight.Value) * mainProductionOrderCanOptimize.ProductionOrder.NrOfBatches!.Value, $"{x.lot.MaterialTypeName}{x.lot.Id}", "");
                         productionOrderCanOptimize.TotalWeight = oldTotalWeight;
                     }
                 });
