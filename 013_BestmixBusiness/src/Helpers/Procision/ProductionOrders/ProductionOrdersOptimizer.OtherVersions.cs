@@ -3,7 +3,7 @@
 // and is built on members that exist nowhere in the tree (ProductionOrderCalculationHelper, UnavailableMaterialsFormulaCalculationHelper,
 // ProductionOrderExternalServiceManager, possibleConstraints, getTotal, GetSupportedByAdditionalNutrientSuggestions,
 // ValidateBeforeDisplayOrWriteResult, the ProductionOrderCanOptimize tree members of ProductionOrderCompositionHelper).
-// The wrappers in ProductionOrdersOptimizer.cs call the Optimize of ProductionOrdersOptimizer.15.cs, which builds one
+// The wrappers in ProductionOrdersOptimizer.cs call the Optimize of ProductionOrdersOptimizer.15.cs (their first-commit text is at the end), which builds one
 // model of all orders with the pieces .2-.9 and .12. Further down: the first commit's CreateProductionMinimumConstraints (.4) and
 // Create_FIFO_FEFO_Constraints (.7), whose built bodies differ. This file is left out of the build.
 using System;
@@ -630,4 +630,83 @@ public partial class ProductionOrdersOptimizer
                     solverMatrix.SetLtEntry(1, nrConstraint, nrSum);
                 });
         }
+}
+
+// The first commit's two public Optimize wrappers of ProductionOrdersOptimizer.cs, unchanged: they call the per-order
+// Optimize at the top of this file. The built wrappers in ProductionOrdersOptimizer.cs hold the same steps and call the
+// Optimize of ProductionOrdersOptimizer.15.cs instead.
+public partial class ProductionOrdersOptimizer
+{
+    public async Task<ProductionOrdersOptimizerOptimizeResult> Optimize(ISolver solver, ProductionOrder productionOrder, int? ingredientPricelistId, IProcisionSharedState sharedState, List<ProductionRule> productionRules, ProductionOrdersOptimizerSettings optimizerSettings, Action<SolverModel, SolverSubModel, Dictionary<int, List<SolverColumn>>> createExtraConstraints = null)
+    {
+        var productionOrders = new List<ProductionOrder> { productionOrder };
+        var result = CreateProductionOrdersOptimizerOptimizeResult();
+        
+        var productionOrdersById = sharedState.ProductionOrdersById;
+        var productsById = sharedState.ProductsById;
+        var productionOrderTemplatesById = sharedState.ProductionOrderTemplatesById;
+        var originalExternalConstraintsById = sharedState.ExternalConstraintsById;
+        var nutrientsById = sharedState.NutrientsById;
+        var projectFormulaCache = sharedState.ProcisionFormulaCache;
+        var lotsById = sharedState.LotsById;
+
+        await Optimize(result, solver, productionOrder.AllowMultilevel, productionOrders, productionOrdersById, productsById, productionOrderTemplatesById, ingredientPricelistId, originalExternalConstraintsById, nutrientsById, productionRules, null, null, null, absolutePrice: false, productionOrder.OptimizationType, productionOrder.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, optimizerSettings.FormulaNoRelaxConstraints, createExtraConstraints);
+        
+        return result;
+    }
+
+    public async Task<ProductionOrdersOptimizerOptimizeResult> Optimize(ISolver solver, ProductionOrderProject productionOrderProject, IEnumerable<ProductionOrder> unorderedProductionOrders, IProcisionSharedState sharedState, List<ProductionRule> productionRules, ProductionOrdersOptimizerSettings optimizerSettings, string sortingMethodName, List<FormulaNoRelaxConstraint> formulaNoRelaxConstraints = null, Action<SolverModel, SolverSubModel, Dictionary<int, List<SolverColumn>>> createExtraConstraints = null)
+    {
+        var productionOrders = ProductionOrderHelper.OrderBySortingMethod(unorderedProductionOrders, sortingMethodName).ToList();
+        var result = CreateProductionOrdersOptimizerOptimizeResult();
+        
+        var productionOrdersById = sharedState.ProductionOrdersById;
+        var productsById = sharedState.ProductsById;
+        var productionOrderTemplatesById = sharedState.ProductionOrderTemplatesById;
+        var originalExternalConstraintsById = sharedState.ExternalConstraintsById;
+        var nutrientsById = sharedState.NutrientsById;
+        var projectFormulaCache = sharedState.ProcisionFormulaCache;
+        var lotsById = sharedState.LotsById;
+
+        if (optimizerSettings.OneByOne)
+        {
+            var results = new List<ProductionOrdersOptimizerOptimizeResult>(productionOrders.Count);
+            foreach (var po in productionOrders)
+            {
+                var productionOrderResult = CreateProductionOrdersOptimizerOptimizeResult();
+                results.Add(productionOrderResult);
+
+                // One-by-one runs pass no production rules, no project lot/material constraints
+                // and always use an absolute price.
+                await Optimize(productionOrderResult, solver, productionOrderProject.AllowMultilevel, [po], productionOrdersById, productsById, productionOrderTemplatesById, productionOrderProject.IngredientPricelistId, originalExternalConstraintsById, nutrientsById, [], null, null, null, true, productionOrderProject.OptimizationType, productionOrderProject.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, null, createExtraConstraints);
+                
+                if (productionOrderResult.Token == null)
+                    result.ProductionOrderOptimizationResults.AddRange(productionOrderResult.ProductionOrderOptimizationResults);
+            }
+
+            // Aggregation in one-by-one mode. The first error token wins. Results from orders with
+            // a token are not added to the optimization results, yet their objective and price
+            // still count in the sums.
+            result.Token = results.FirstOrDefault(_ => _.Token != null)?.Token;
+            result.ObjectiveValue = results.Sum(x => x.ObjectiveValue);
+            result.TotalPrice = results.Sum(x => x.TotalPrice);
+            // Price per weight unit is the summed price divided by the summed quantities. For
+            // example, a price of 300 over orders of 500 and 1500 gives 300 / 2000 = 0.15. A zero
+            // total quantity yields infinity or NaN, not an exception.
+            result.TotalPricePerWeightUnit = result.TotalPrice / productionOrders.Sum(x => x.Quantity);
+            // When several orders report the same lot, the first order's visual price is kept.
+            result.LotVisualPriceOnProductByLotId = results
+                .SelectMany(x => x.LotVisualPriceOnProductByLotId)
+                .GroupBy(x => x.Key)
+                .Select(x => new KeyValuePair<int, double?>(x.Key, x.First().Value))
+                .ToList();
+            result.ProductionOrderReportUnavailableMaterialsResults.AddRange(results.SelectMany(x => x.ProductionOrderReportUnavailableMaterialsResults));
+        }
+        else
+        {
+            await Optimize(result, solver, productionOrderProject.AllowMultilevel, productionOrders, productionOrdersById, productsById, productionOrderTemplatesById, productionOrderProject.IngredientPricelistId, originalExternalConstraintsById, nutrientsById, productionRules, productionOrderProject.ProductionOrderLotConstraints, productionOrderProject.ProductionOrderMaterialConstraints, productionOrderProject.ProductionOrderConsolidatedMaterialConstraints, absolutePrice: true, productionOrderProject.OptimizationType, productionOrderProject.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, formulaNoRelaxConstraints, createExtraConstraints);
+        }
+
+        return result;
+    }
 }
