@@ -932,7 +932,8 @@ namespace Bestmix.Domain.DomainObjectFunctionPermissions
         public static NorrorelFunctionPermission NutrientEdit_Tab_Options;
 
         /// <summary>
-        /// This is the only permission in the class that also carries RequiredFeature. Besides its
+        /// Besides the three "Item property - Show prices" permissions (feature Price), this is the only
+        /// permission in the class that also carries RequiredFeature. Apart from its
         /// display text, it is tied to the feature named "CreateDeclaration". Changing that string
         /// changes which feature it depends on.
         /// </summary>

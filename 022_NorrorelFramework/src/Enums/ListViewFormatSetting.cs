@@ -23,12 +23,12 @@ public enum ListViewFormatSetting
   NormalWithDashAndItalic = ItalicWithDash,
   BrackedFooter = Greyed,
   // The domain's other formats; the list view has no style of its own for them and shows them plain.
-  AutomizedAsReferenceField_DontShowIfZero,
+  AutomizedAsReferenceField_DontShowIfZero = WithPipe + 1,
   ToStringOrHtmlRender,
   ShortText,
   RightBorder,
   Normal = None,
   Tertiary = Greyed,
-  GroupNames,
+  GroupNames = RightBorder + 1,
   Auto
 }
