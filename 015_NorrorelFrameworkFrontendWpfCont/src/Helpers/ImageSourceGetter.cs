@@ -35,9 +35,9 @@ public partial class ImageSourceGetter
             return null;
         }
 
-        // Large loads a raster resource that is not cached. Other sizes use the enum's numeric
-        // value as the pixel size of a cached SVG.
-        return size != NorrorelImageSize.Large ? ToImageSource(image, (int)size) : BitmapFrame.Create(new Uri(image.ToResourcePath(), UriKind.RelativeOrAbsolute));
+        // A custom image at Large loads a raster resource that is not cached (only custom images have one).
+        // Other images and sizes use the enum's numeric value as the pixel size of a cached SVG.
+        return size != NorrorelImageSize.Large || !image.IsCustom ? ToImageSource(image, (int)size) : BitmapFrame.Create(new Uri(image.ToResourcePath(), UriKind.RelativeOrAbsolute));
     }
 
     public ImageSource ToImageSource(NorrorelImage image, double size)
