@@ -24,24 +24,25 @@ using Xunit;
 namespace Bestmix.Tests.Business;
 
 /// <summary>
-/// A production order project of one order (1000 kg in 2 batches) on four ingredient lots with prices, under a
-/// protein and a fat minimum, optimised by lp_solve through the ProductionOrderProjectOptimize executor as the
-/// client runs it (services and caches of FormulaOptimizeTests: kg, euro, unit system 3, protein is nutrient 5).
+/// A production order project of one grower order (1000 kg in 2 batches) on four ingredient lots with prices, under a
+/// protein and a fat minimum and at most 20 % of one ingredient, optimised by lp_solve through the
+/// ProductionOrderProjectOptimize executor as the client runs it (services and caches of FormulaOptimizeTests: kg,
+/// euro, unit system 3, protein is nutrient 5).
 /// </summary>
 [Collection("NorrorelCatalogues")]
 public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogueFixture>
 {
     const int Euro = 2, ProteinId = 5, DryMatterId = 6, FatId = 8;
     const int ProductId = 41, TemplateId = 51, OrderId = 31, ProjectId = 61;
-    const int L1 = 71, L2 = 72, L3 = 73, L4 = 74;
+    const int L1 = 71, L2 = 72, L3 = 73, L4 = 74, Bran = 24;
 
-    // Lot, ingredient, protein and fat per kg, price per kg.
+    // Lot, ingredient, protein and fat per kg, price per kg: corn, soybean meal, fish meal, bran.
     static readonly (int Lot, int Ingredient, double Protein, double Fat, double Price)[] Lots =
     [
-        (L1, 21, 0.10, 0.00, 0.20),
-        (L2, 22, 0.60, 0.00, 0.50),
-        (L3, 23, 0.00, 1.00, 1.00),
-        (L4, 24, 0.35, 0.05, 0.60),
+        (L1, 21, 0.08, 0.04, 0.20),
+        (L2, 22, 0.44, 0.02, 0.40),
+        (L3, 23, 0.60, 0.10, 1.10),
+        (L4, Bran, 0.15, 0.04, 0.18),
     ];
 
     static Ingredient Ingredient(int id, double protein, double fat) => new()
@@ -103,8 +104,11 @@ public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogue
             };
             order.ProductionOrderLotConstraints.Add(new MaterialConstraint(BestmixDomainType.Lot.Name, x.Lot, false) { Use = true, Minimum = x.Lot == L1 ? lotMinimum : null });
         }
-        order.ProductionOrderNutrientConstraints.Add(new NutrientConstraint(ProteinId, BestmixFormulaNutrientValueType.OnProduct.Name) { Use = true, Minimum = 0.17 });
-        order.ProductionOrderNutrientConstraints.Add(new NutrientConstraint(FatId, BestmixFormulaNutrientValueType.OnProduct.Name) { Use = true, Minimum = 0.05 });
+        // Bran at most 20 % of the order, an Amount fraction as the client copies a product's limit onto an order.
+        order.ProductionOrderMaterialConstraints.Add(new MaterialConstraint(BestmixDomainType.Ingredient.Name, Bran, false)
+            { Use = true, Maximum = 0.2, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name });
+        order.ProductionOrderNutrientConstraints.Add(new NutrientConstraint(ProteinId, BestmixFormulaNutrientValueType.OnProduct.Name) { Use = true, Minimum = 0.18 });
+        order.ProductionOrderNutrientConstraints.Add(new NutrientConstraint(FatId, BestmixFormulaNutrientValueType.OnProduct.Name) { Use = true, Minimum = 0.038 });
         state.ProductionOrdersById[OrderId] = order;
 
         var project = new ProductionOrderProject
@@ -123,11 +127,12 @@ public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogue
         });
 
     /// <summary>
-    /// Per kg: L1 0.10 protein at 0.20, L2 0.60 protein at 0.50, L3 pure fat at 1.00, L4 0.35 protein and 0.05 fat
-    /// at 0.60; at least 0.17 protein and 0.05 fat. Fat only comes cheaply from L3: 0.05 of it. The other 0.95 must
-    /// bring 0.17 protein from L1 and L2: 0.10 x1 + 0.60 x2 = 0.17 with x1 + x2 = 0.95 gives x2 = 0.15, x1 = 0.80,
-    /// at 0.16 + 0.075 + 0.05 = 0.285 per kg. The duals (1 kg 0.14, protein 0.6, fat 0.86) price L4 at
-    /// 0.14 + 0.21 + 0.043 = 0.393 below its 0.60, so it stays out: 800, 150, 50 and 0 kg of the 1000 kg order.
+    /// Per kg (protein, fat, price): corn 0.08, 0.04, 0.20; soybean meal 0.44, 0.02, 0.40; fish meal 0.60, 0.10, 1.10;
+    /// bran 0.15, 0.04, 0.18; at least 0.18 protein and 0.038 fat, bran at most 0.2. Bran, the cheapest, goes in to
+    /// its limit: 200 kg. The other 800 kg bring 180 - 30 = 150 protein and 38 - 8 = 30 fat: 0.08 c + 0.44 s + 0.60 f =
+    /// 150, 0.04 c + 0.02 s + 0.10 f = 30, c + s + f = 800 give c = 575, s = 193.75, f = 31.25, at 115 + 77.5 +
+    /// 34.375 + 36 = 262.875. Without the prices the solver stops at a corner without bran; without the bran limit
+    /// binding the lot it takes 896.97 kg of bran.
     /// </summary>
     static void AssertOptimum(FunctionResponse response, ProductionOrderProjectSharedState state)
     {
@@ -135,8 +140,8 @@ public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogue
         var result = response.ResultTo<ProductionOrderProjectOptimizeResult>();
         Assert.Equal(BestmixFormulaOptimizationStatus.Optimal, result.OptimizationStatus);
         var composition = state.ProductionOrdersById[OrderId].ProductionOrderLotComposition;
-        Assert.Equal([800, 150, 50, 0], new[] { L1, L2, L3, L4 }.Select(l => Math.Round(composition.SingleOrDefault(x => x.Id == l)?.AmountAbsolute ?? 0, 3)));
-        Assert.Equal(285, result.TotalPrice!.Value, 6);
+        Assert.Equal([575, 193.75, 31.25, 200], new[] { L1, L2, L3, L4 }.Select(l => Math.Round(composition.SingleOrDefault(x => x.Id == l)?.AmountAbsolute ?? 0, 3)));
+        Assert.Equal(262.875, result.TotalPrice!.Value, 6);
     }
 
     [Fact]
@@ -151,11 +156,11 @@ public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogue
     public async Task ALimitedLotIsRefusedOnlyUnderANegativeConstraint()
     {
         // Stock on every lot (none binding): optimised as without.
-        var (services, project, state) = Project(_ => 900);
+        var (services, project, state) = Project(_ => 5000);
         AssertOptimum(await Optimize(services, project, state), state);
 
         // A negative minimum on the limited lot L1's constraint: refused.
-        (services, project, state) = Project(_ => 900, lotMinimum: -10);
+        (services, project, state) = Project(_ => 5000, lotMinimum: -10);
         var refused = await Optimize(services, project, state);
         Assert.False(refused.Success);
         Assert.Equal(BestmixToken.ErrMsg_OptimizeLimitedLotQuantityForNegativeMaterial.Name, refused.ReasonFailure.Token);

@@ -492,6 +492,9 @@ public partial class ProductionOrdersOptimizer
                                     prices.Add(new PriceData
                                     {
                                         LotId = lot.Id,
+                                        CustomerId = productionOrderCanOptimize.CustomerId,
+                                        SiteId = productionOrderCanOptimize.SiteId,
+                                        IngredientPricelistId = productionOrderCanOptimize.IngredientPricelistId.GetValueOrDefault(),
                                         VisualPriceOnProduct = visualPricesByLotId.GetValueForKey(lot.Id)
                                     });
                                 });
@@ -532,6 +535,7 @@ public partial class ProductionOrdersOptimizer
                                   applySwingConstraints: productionOrderCanOptimize.SwingUseConstraints,
                                   optimizableRecipesThatOccurMultipleTimes: optimizableProductionOrdersThatOccurMultipleTimes,
                                   allSolverColumnsForIncludedRecipesThatOccurMultipleTimes: equalCompositionsConstraintColumns,
+                                  determineMaterialTypedIdGroup: x => lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(x.Id) ?? x,
                                   formulaNoRelaxConstraints: formulaNoRelaxConstraints
                                 );
 
