@@ -535,7 +535,7 @@ public partial class ProductionOrdersOptimizer
                                   applySwingConstraints: productionOrderCanOptimize.SwingUseConstraints,
                                   optimizableRecipesThatOccurMultipleTimes: optimizableProductionOrdersThatOccurMultipleTimes,
                                   allSolverColumnsForIncludedRecipesThatOccurMultipleTimes: equalCompositionsConstraintColumns,
-                                  determineMaterialTypedIdGroup: x => lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(x.Id) ?? x,
+                                  determineMaterialTypedIdGroup: x => x.IsLot() ? lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(x.Id) ?? x : x,
                                   formulaNoRelaxConstraints: formulaNoRelaxConstraints
                                 );
 
