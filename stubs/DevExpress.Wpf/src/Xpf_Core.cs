@@ -39,7 +39,7 @@ namespace DevExpress.Xpf.Core
     {
         /// <summary>Shown as the system message box; the floating mode has no counterpart there.</summary>
         public static MessageBoxResult Show(FrameworkElement owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options, FloatingMode floatingMode) =>
-            Window.GetWindow(owner) is { } window
+            owner != null && Window.GetWindow(owner) is { } window
                 ? MessageBox.Show(window, messageBoxText, caption, button, icon, defaultResult, options)
                 : MessageBox.Show(messageBoxText, caption, button, icon, defaultResult, options);
     }

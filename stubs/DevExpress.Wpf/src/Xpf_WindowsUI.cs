@@ -28,7 +28,7 @@ namespace DevExpress.Xpf.WindowsUI
     {
         /// <summary>Shown as the system message box.</summary>
         public static MessageBoxResult Show(FrameworkElement owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult) =>
-            Window.GetWindow(owner) is { } window
+            owner != null && Window.GetWindow(owner) is { } window
                 ? MessageBox.Show(window, messageBoxText, caption, button, icon, defaultResult)
                 : MessageBox.Show(messageBoxText, caption, button, icon, defaultResult);
     }
