@@ -72,12 +72,16 @@ namespace Caliburn.Micro
             element.LayoutUpdated += updated;
         }
 
-        /// <summary>Closes the window that shows one of the views, with the dialog result when it is a dialog.</summary>
+        /// <summary>
+        /// Closes the window that shows one of the views, with the dialog result when it is a dialog. Screen.TryCloseAsync
+        /// has asked the screen's conductor first: a screen its conductor kept (the close was refused) leaves the window
+        /// its view sits in (a tab's is the shell) open.
+        /// </summary>
         public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
         {
             foreach (var contextualView in views)
             {
-                var window = contextualView as Window ?? (contextualView is DependencyObject d ? Window.GetWindow(d) : null);
+                var window = contextualView as Window ?? (contextualView is DependencyObject d && viewModel is not IChild { Parent: not null } ? Window.GetWindow(d) : null);
                 if (window == null)
                     continue;
 
