@@ -73,15 +73,15 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Closes the window that shows one of the views, with the dialog result when it is a dialog. Screen.TryCloseAsync
-        /// has asked the screen's conductor first: a screen its conductor kept (the close was refused) leaves the window
-        /// its view sits in (a tab's is the shell) open.
+        /// Closes the view when it is a window (a model shown by the window manager is bound to its window), with the
+        /// dialog result when it is a dialog. A view hosted inside another view (a tab, a dialog's content) is left
+        /// alone: Screen.TryCloseAsync has already asked its conductor to close it, and its window is another model's.
         /// </summary>
         public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
         {
             foreach (var contextualView in views)
             {
-                var window = contextualView as Window ?? (contextualView is DependencyObject d && viewModel is not IChild { Parent: not null } ? Window.GetWindow(d) : null);
+                var window = contextualView as Window;
                 if (window == null)
                     continue;
 
