@@ -1,4 +1,3 @@
-using Bestmix.Domain.DomainObjectInterfaces;
 namespace Bestmix.Domain.DomainObjects
 {
   using Norrorel.Framework.Attributes;

@@ -4,7 +4,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
-using Bestmix.Domain.DomainObjectInterfaces;
 
 namespace Bestmix.Frontend.ViewModels.Overview;
 

@@ -16,7 +16,7 @@ namespace Norrorel.Framework.ListObjects;
 /// Base for list rows: audit fields, image, permissions and keys, each raising change notices for
 /// dependent properties.
 /// </summary>
-public abstract class ListObject : OverwritableObjectWithListObjects, IListObject, IHasImage, ICanBeBlockedBySecurity, IHasDomainKey, IHasUnblockedDomainKeyAndCode
+public abstract class ListObject : OverwritableObjectWithListObjects, IListObject, IHasImage, ICanBeBlockedBySecurity, IHasDomainKey, IHasUnblockedDomainKeyAndCode, ICanHaveOverviewObject
 {
     private int _id;
     private string _createdBy;
