@@ -275,6 +275,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
         {
             await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
+            await TryCreateButtonGroupsAsync(buttonGroupsCollection);
 
             //Save dimension button on SubRecipes is created in FormulaSubFormulasViewModel.
             NorrorelMenuItemCollection group;
