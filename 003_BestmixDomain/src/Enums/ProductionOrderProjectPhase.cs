@@ -9,6 +9,6 @@ public enum ProductionOrderProjectPhase
 	DataForOptimization,
 	Synced,
 	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
-	InverseCalculationInitialized = 3,
-	Simulation = 4,
+	InverseCalculationInitialized = DataForOptimization,
+	Simulation = DataForOptimization,
 }

@@ -9,6 +9,7 @@ using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
@@ -164,5 +165,24 @@ public class ProductionOrderProjectOptimizeTests : IClassFixture<DomainCatalogue
         var refused = await Optimize(services, project, state);
         Assert.False(refused.Success);
         Assert.Equal(BestmixToken.ErrMsg_OptimizeLimitedLotQuantityForNegativeMaterial.Name, refused.ReasonFailure.Token);
+    }
+
+    [Fact]
+    public async Task AnOrderAddedAfterTheDataWasLoadedIsLoadedBeforeTheNextOptimisation()
+    {
+        var (services, project, state) = Project(_ => null);
+        OverwritableObjectWithListObjects.GetListObjectRetrieverOverride.Value =
+            new FormulaOptimizeTests.Lists(new ListProductionOrder { Id = OrderId }, new ListProductionOrder { Id = 32 });
+        // As ProductionOrderProjectEnsureDataForOptimize leaves the project once its data is loaded: not yet
+        // optimised, so the screen does not count it synced.
+        state.ChangeManagement.ProjectPhase.ClearDirty(ProductionOrderProjectPhase.InverseCalculationInitialized);
+        Assert.True(state.ChangeManagement.ProjectPhase.IsDirty(ProductionOrderProjectPhase.Synced));
+
+        var added = await services.ExecuteSharedFunction(SharedFunction.ProductionOrderProjectAddProductionOrders, project,
+            new FunctionArgument().WithIntList(new[] { 32 }).WithPassThroughObject(state));
+
+        // The next optimisation loads the added order first (else the optimiser finds it in no shared state).
+        Assert.True(added.Success);
+        Assert.True(state.ChangeManagement.ProjectPhase.IsDirty(ProductionOrderProjectPhase.InverseCalculationInitialized));
     }
 }
