@@ -8,7 +8,7 @@ public enum ProductionOrderProjectPhase
 	DataNotInitialized,
 	DataForOptimization,
 	Synced,
-	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	// Names the business layer uses for the data-for-optimisation phase (aliases, not further phases).
 	InverseCalculationInitialized = DataForOptimization,
 	Simulation = DataForOptimization,
 }
