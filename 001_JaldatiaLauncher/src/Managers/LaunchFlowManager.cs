@@ -14,6 +14,8 @@ namespace Jaldatia.Launcher.Managers
 {
     public class LaunchFlowManager
     {
+        private bool _eulaDeclined;
+
         public async Task StartAuthenticateB2C()
         {
             // Setup
@@ -39,6 +41,10 @@ namespace Jaldatia.Launcher.Managers
             using var bumClient = new BumClient(applicationClientId, token.IdToken);
 
             await CheckEula(bumClient, email);
+            if (_eulaDeclined)
+            {
+                return;
+            }
 
             var information = await bumClient.GetUserInformation(email);
 
@@ -145,7 +151,7 @@ namespace Jaldatia.Launcher.Managers
         /// <param name="information"></param>
         private Tenant? StartTenantSelection(string email, UserInformation information)
         {
-            var tenantSelection = new TenantSelectionView(email, information.Tenants);
+            var tenantSelection = new TenantSelectionView(email, FilterOutLegacyTenants(information.Tenants));
             tenantSelection.ShowDialog();
             return tenantSelection.SelectedTenant;
         }
@@ -164,7 +170,9 @@ namespace Jaldatia.Launcher.Managers
             if (result != true || !eulaView.IsConfirmed)
             {
                 Logger.Info("Eula not signed so shutting down launcher");
+                _eulaDeclined = true;
                 Application.Current.Shutdown();
+                return;
             }
             Logger.Info("Eula signed");
         }
