@@ -147,9 +147,9 @@ namespace Bestmix.Domain.Blobs
 		{
 			get
 			{
-				// Reads from the resolved domain type without a null check, so it needs
-				// DomainTypeName to name a known type.
-				return this.DomainType.TranslateTokenPlural;
+				// Reads from the resolved domain type; yields null when DomainTypeName
+				// does not name a known type.
+				return this.DomainType?.TranslateTokenPlural;
 			}
 		}
 
