@@ -152,8 +152,8 @@ namespace Bestmix.Domain.Blobs
 			}
 			set
 			{
-				// Ignores case, so editing only the case of remark text is not saved.
-				if (string.Equals(_value, value, System.StringComparison.OrdinalIgnoreCase))
+				// Compares exactly, so editing only the case of remark text is saved.
+				if (string.Equals(_value, value, System.StringComparison.Ordinal))
 				{
 					return;
 				}
