@@ -552,9 +552,9 @@ namespace Bestmix.Domain.Blobs
             VisualAmountPercentageDMFE = _visualAmountPercentageDMHelper.ResetValue;
             VisualAmountPercentageRefFE = _visualAmountPercentageRefHelper.ResetValue;
             VisualAmountPercentageExternalSumFE = _visualAmountPercentageExternalSumHelper.ResetValue;
-            VisualAmountPercentageMainFE = _visualAmountPercentageHelper.ResetValue;
-            VisualAmountPercentageDMMainFE = _visualAmountPercentageHelper.ResetValue;
-            VisualAmountPercentageRefMainFE = _visualAmountPercentageHelper.ResetValue;
+            VisualAmountPercentageMainFE = _visualAmountPercentageMainHelper.ResetValue;
+            VisualAmountPercentageDMMainFE = _visualAmountPercentageDMMainHelper.ResetValue;
+            VisualAmountPercentageRefMainFE = _visualAmountPercentageRefMainHelper.ResetValue;
         }
 
         #region VisualAmountAbsoluteMain and FE
@@ -884,7 +884,7 @@ namespace Bestmix.Domain.Blobs
                 // Setting this value changes InComposition, HasCompositionValue and Rejected,
                 // which all read this Value and not the FE value.
                 _visualAmountPercentageMainHelper.Value = value;
-                VisualAmountPercentageMainFE = _visualAmountPercentageHelper.ResetValue;
+                VisualAmountPercentageMainFE = _visualAmountPercentageMainHelper.ResetValue;
                 NotifyOfPropertyChange("InComposition");
                 NotifyOfPropertyChange("HasCompositionValue");
                 NotifyOfPropertyChange("Rejected");
@@ -924,7 +924,7 @@ namespace Bestmix.Domain.Blobs
                 if (VisualAmountPercentageDMMain == value) return;
 
                 _visualAmountPercentageDMMainHelper.Value = value;
-                VisualAmountPercentageDMMainFE = _visualAmountPercentageHelper.ResetValue;
+                VisualAmountPercentageDMMainFE = _visualAmountPercentageDMMainHelper.ResetValue;
                 NotifyOfPropertyChange("VisualAmountPercentageDMMain");
             }
         }
@@ -961,7 +961,7 @@ namespace Bestmix.Domain.Blobs
                 if (VisualAmountPercentageRefMain == value) return;
 
                 _visualAmountPercentageRefMainHelper.Value = value;
-                VisualAmountPercentageRefMainFE = _visualAmountPercentageHelper.ResetValue;
+                VisualAmountPercentageRefMainFE = _visualAmountPercentageRefMainHelper.ResetValue;
                 NotifyOfPropertyChange("VisualAmountPercentageRefMain");
             }
         }
