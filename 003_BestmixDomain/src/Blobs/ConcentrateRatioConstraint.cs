@@ -1050,7 +1050,7 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                var nullableDifference = this.DiffVisualValue;
+                var nullableDifference = this.PreviousSolutionDiffVisualValue;
 
                 if (nullableDifference.HasValue == false)
                     return null;
