@@ -230,7 +230,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IDABb")]
         [DatabaseField]
         [FieldToken("Field_AnalysisBase")]
-        [EnumNameField("BestmixPriceBase")]
+        [EnumNameField("BestmixAnalysisBase")]
         public string IngredientDetailAnalysisBaseName
         {
             get { return rva; }
