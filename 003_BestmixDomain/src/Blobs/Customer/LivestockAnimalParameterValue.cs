@@ -360,9 +360,8 @@ public class LivestockAnimalParameterValue : Norrorel.Framework.Blobs.BlobValue,
     [Newtonsoft.Json.JsonIgnore]
     public Norrorel.Framework.Enums.EntityPermission Permission
     {
-        // Unlike the other security members this one has no null guard and needs a resolved
-        // current stage.
-        get { return CurrentLivestockStage.Permission; }
+        // Falls back to the default permission when no current stage resolves.
+        get { return CurrentLivestockStage?.Permission ?? default(Norrorel.Framework.Enums.EntityPermission); }
         set
         {
             if (Permission == value)
