@@ -72,7 +72,7 @@ namespace Bestmix.Domain.Blobs
 
             foreach (var modelSetting in Items)
             {
-                returnValue.Add(modelSetting.Key, ((EquationModelSettingCollection?)modelSetting.Value.WithoutEmpty())!);
+                returnValue.Add(modelSetting.Key, ((EquationModelSettingCollection?)modelSetting.Value?.WithoutEmpty())!);
             }
 
             return returnValue;
