@@ -175,7 +175,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonIgnore]
         public string OptimizationDisplay => LimitTypeId.HasValue ? 
-            string.Format(OptimizationKey.TranslateToken, LimitType?.DescriptionOrNoDescription) :
+            (OptimizationKey == null ? null : string.Format(OptimizationKey.TranslateToken, LimitType?.DescriptionOrNoDescription)) :
             OptimizationKey?.TranslateToken;
     }
 
