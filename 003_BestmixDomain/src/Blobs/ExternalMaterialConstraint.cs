@@ -80,13 +80,13 @@ namespace Bestmix.Domain.Blobs
         // whether any of the six limit values is set.
         return this.UseOverride ?? this.HasConstraintDefined;
       }
-      // The setter never assigns a field; Use is derived from UseOverride and
-      // HasConstraintDefined, so this only raises a change notice when a different value is
-      // requested and the stored state is left as it was. To change Use, set UseOverride.
+      // Use is derived from UseOverride and HasConstraintDefined, so a different requested
+      // value is stored in UseOverride and a change notice is raised.
       set
       {
         if (this.Use == value)
           return;
+        this.UseOverride = value;
         this.NotifyOfPropertyChange("Use");
       }
     }
