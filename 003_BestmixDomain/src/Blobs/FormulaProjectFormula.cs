@@ -361,6 +361,11 @@ namespace Bestmix.Domain.Blobs
                 // then the description and the optional version on following lines. For example:
                 // "A1 - Plant\n Feed\n 3".
                 string displayValue = string.Empty;
+                if (this.Formula is null)
+                {
+                    return displayValue;
+                }
+
                 displayValue += $"{this.Formula.Code} - {this.Formula.Site.DescriptionOrNoDescription}";
                 // A CustomerId of -1 adds no customer segment.
                 displayValue += this.Formula.CustomerId == -1 ? string.Empty : $" - {this.Formula.Customer?.DescriptionOrNoDescription}";
@@ -411,6 +416,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
 
+                this.DisplaySequence = (int?)value;
                 this.NotifyOfPropertyChange("Norrorel.Framework.DomainObjectInterfaces.IHasDisplaySequence.DisplaySequence");
             }
         }
