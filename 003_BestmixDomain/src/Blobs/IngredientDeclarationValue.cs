@@ -184,11 +184,11 @@ namespace Bestmix.Domain.Blobs
         public ListDeclarationMethod DeclarationMethod => GetListObject<ListDeclarationMethod>(DeclarationMethodId);
 
         /// <summary>
-        /// This reads through DeclarationIngredient without a null check, so it needs the id to
-        /// resolve to a list object.
+        /// This reads through DeclarationIngredient and gives an empty collection when the id does
+        /// not resolve to a list object.
         /// </summary>
         [JsonIgnore]
-        public EntityIdBlobCollection InheritedAllergens => DeclarationIngredient.Allergens;
+        public EntityIdBlobCollection InheritedAllergens => DeclarationIngredient?.Allergens ?? new EntityIdBlobCollection(BestmixDomainType.Allergen, Array.Empty<int>());
 
         private EntityIdBlobCollection _Allergens;
 
@@ -225,7 +225,7 @@ namespace Bestmix.Domain.Blobs
         public string AllergensToolTipValue => $"{string.Join(", ", InheritedAllergens.ListObjects?.Select(x => (x as ListAllergen).DescriptionOrNoDescription))}{(InheritedAllergens.ListObjects.IsNotNullOrEmpty() && Allergens.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Allergens.ListObjects?.Select(x => (x as ListAllergen).DescriptionOrNoDescription) ?? new string[0])}";
 
         [JsonIgnore]
-        public EntityIdBlobCollection InheritedOrigins => DeclarationIngredient.Origins;
+        public EntityIdBlobCollection InheritedOrigins => DeclarationIngredient?.Origins ?? new EntityIdBlobCollection(BestmixDomainType.Origin, Array.Empty<int>());
 
         private EntityIdBlobCollection _Origins;
 
@@ -294,7 +294,7 @@ namespace Bestmix.Domain.Blobs
         }
 
         [JsonIgnore]
-        public ParameterDeclarationValueCollection InheritedParameterDeclarationValues => DeclarationIngredient.ParameterDeclarationValues;
+        public ParameterDeclarationValueCollection InheritedParameterDeclarationValues => DeclarationIngredient?.ParameterDeclarationValues ?? new ParameterDeclarationValueCollection();
 
         /// <summary>
         /// This is always false for this record.
