@@ -792,7 +792,7 @@ namespace Bestmix.Domain.Blobs
 
                 // The nutrient constraint is named by its nutrient's description rather than by
                 // Order, so two such constraints on the same nutrient get the same text.
-                if (DomainSubTypeName == BestmixInternalMaterialConstraintType.MainNutrientContribution.Name)
+                if (DomainSubTypeName == BestmixInternalMaterialConstraintType.MainNutrientContribution.Name && Nutrient != null)
                     return BestmixToken.Field_NutrientContribution.WithParams(Nutrient.DescriptionOrNoDescription).TokenTranslatedValue ?? "";
 
                 // Any other subtype falls back to the raw subtype name followed by Order, for
