@@ -100,10 +100,16 @@ namespace Bestmix.Domain.Blobs.Labels
         {
             unchecked
             {
-                // The list's hash is its reference hash, so equal settings with different list
-                // instances usually hash differently. Hash-based lookups that rely on Equals will
-                // not match such values.
-                var hashCode = LanguageIds?.GetHashCode() ?? 1;
+                // The languages are hashed as a set, so their order and repeats do not change the
+                // hash, in line with Equals.
+                var hashCode = 1;
+                if (LanguageIds != null)
+                {
+                    foreach (var languageId in new HashSet<int>(LanguageIds))
+                    {
+                        hashCode ^= languageId;
+                    }
+                }
                 hashCode = (hashCode * 397) ^ MinDecimals;
                 hashCode = (hashCode * 397) ^ MaxDecimals;
                 hashCode = (hashCode * 397) ^ (RoundingMethod?.GetHashCode() ?? 0);
