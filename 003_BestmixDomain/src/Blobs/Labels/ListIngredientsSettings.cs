@@ -69,9 +69,8 @@ namespace Bestmix.Domain.Blobs.Labels
                     refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.AlternativeSet, new[] { listIngredientsSettingValue.AlternativeSetId.Value }, NorrorelForeignKeyDeleteAction.CascadeDelete));
                 }
 
-                // Unlike Details below, Collection is not null-checked here; a null list would
-                // throw.
-                foreach (LabelingComponentSettingsIngredientDetailsValue value in listIngredientsSettingValue.Collection)
+                // Like Details below, a null Collection is treated as an empty list.
+                foreach (LabelingComponentSettingsIngredientDetailsValue value in listIngredientsSettingValue.Collection ?? Enumerable.Empty<LabelingComponentSettingsIngredientDetailsValue>())
                 {
                     refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.LayoutComponent,
                                                                  new[] { value.LayoutComponentId },
