@@ -101,7 +101,7 @@ public class PreviewSettingsComposition : PreviewSettingsBase
     }
 
     [JsonIgnore]
-    public List<ListParameter> Parameters => new(ParameterIds.ListObjects?.Cast<ListParameter>());
+    public List<ListParameter> Parameters => new(ParameterIds.ListObjects?.Cast<ListParameter>() ?? Enumerable.Empty<ListParameter>());
 
     /// <summary>
     /// Replaces the stored ids; null or empty input clears them, and duplicates are removed with
