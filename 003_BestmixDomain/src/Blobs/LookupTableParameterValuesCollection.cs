@@ -53,14 +53,23 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <summary>
-        /// Removes input and result values whose domain key equals the id and returns how many were
-        /// removed; one row can add up to two.
+        /// For a nutrient, removes nutrient constraint values referring to the id; otherwise removes
+        /// input and result values whose domain key equals the id. Returns how many were removed.
         /// </summary>
         public int RemoveCustomBlobReference(NorrorelDomainType domainType, int id) {
             var result = 0;
+            if (Equals(domainType, BestmixDomainType.Nutrient)) {
+                foreach (var tableEntry in this) {
+                    var stale = tableEntry.NutrientConstraintValues.Where(x => x.NutrientConstraint.NutrientId == id).ToList();
+                    foreach (var value in stale) {
+                        tableEntry.NutrientConstraintValues.Remove(value);
+                        result++;
+                    }
+                }
+                return result;
+            }
             foreach (var tableEntry in this) {
-                // domainType is not checked, so any matching key among input or result values is
-                // removed, and nutrient constraint values are left unchanged.
+                // Any matching key among input or result values is removed.
                 var user = tableEntry.InputParameterValues.GetByDomainKey($"{id}");
                 if (user != null) {
                     tableEntry.InputParameterValues.Remove(user);
