@@ -317,7 +317,7 @@ namespace Bestmix.Domain.Blobs
         /// The code of the constraint.
         /// </summary>
         [JsonIgnore]
-        public string Code => Material.Code;
+        public string Code => Material?.Code;
 
         /// <summary>
         /// Whether this constraint is used for optimization.
@@ -1559,6 +1559,6 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <inheritdoc cref="IHasGetConstraintDetailInfo" />
-        public string GetConstraintDetailInfo() => ConstraintDetailInfoOverrule ?? Code + " - " + Material.DescriptionOrNoDescription;
+        public string GetConstraintDetailInfo() => ConstraintDetailInfoOverrule ?? Code + " - " + Material?.DescriptionOrNoDescription;
     }
 }
