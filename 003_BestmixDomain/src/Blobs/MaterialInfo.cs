@@ -596,7 +596,7 @@ namespace Bestmix.Domain.Blobs
             !string.IsNullOrEmpty(LoadingSheetRoundingFactor) ||
             LoadingSheetDryMatterRange != null ||
             LoadingSheetDryMatterStep != null ||
-            !(LoadingSheetPrint ?? default) ||
+            LoadingSheetPrint != null ||
             Balance ||
             Minimum != null ||
             Maximum != null ||
