@@ -113,8 +113,8 @@ namespace Bestmix.Domain.Blobs
             if (animalTypeId != -1)
                 nutrients = nutrients.Where(x => x.AnimalTypeIds.Contains(animalTypeId)).ToList();
 
-            // The filter tests requiredNutrientIds against the computed sequence ids, not nutrient
-            // ids, and the result is nutrient ids. Union removes the repeats that arise when
+            // The filter tests requiredNutrientIds against the nutrient ids, and the result is
+            // nutrient ids. Union removes the repeats that arise when
             // several kinds of one nutrient are kept.
             return nutrients.Select(x => new { x.Sequence, SequenceId = NutrientSequenceHelper.CalculateSequenceId(x.NutrientId, BestmixFormulaNutrientValueType.Absolute), Selected = x.Absolute, x.NutrientId })
                 .Concat(nutrients.Select(x => new { x.Sequence, SequenceId = NutrientSequenceHelper.CalculateSequenceId(x.NutrientId, BestmixFormulaNutrientValueType.OnProduct), Selected = x.OnProduct, x.NutrientId }))
@@ -122,7 +122,7 @@ namespace Bestmix.Domain.Blobs
                 .Concat(nutrients.Select(x => new { x.Sequence, SequenceId = NutrientSequenceHelper.CalculateSequenceId(x.NutrientId, BestmixFormulaNutrientValueType.OnRef), Selected = x.OnReferenceNutrient, x.NutrientId }))
                 .Concat(nutrients.Select(x => new { x.Sequence, SequenceId = NutrientSequenceHelper.CalculateSequenceId(x.NutrientId, BestmixFormulaNutrientValueType.OnVolume), Selected = x.OnVolume, x.NutrientId }))
                 .Concat(nutrients.Select(x => new { x.Sequence, SequenceId = NutrientSequenceHelper.CalculateSequenceId(x.NutrientId, BestmixFormulaNutrientValueType.InConcentrate), Selected = x.InConcentrate, x.NutrientId }))
-                .Where(x => x.Selected || requiredNutrientIdsHash.Contains(x.SequenceId))
+                .Where(x => x.Selected || requiredNutrientIdsHash.Contains(x.NutrientId))
                 .OrderBy(x => x.Sequence)
                 .ThenBy(x => x.SequenceId)
                 .Select(x => x.NutrientId).Union(requiredNutrientIdsHash)
