@@ -153,8 +153,8 @@ namespace Bestmix.Domain.Blobs.Packaging
         [JsonIgnore]
         public bool IsBlocked
         {
-            // Unlike Folder and Unit, this uses PackagingProperty with no null check.
-            get { return PackagingProperty.BlockedBySecurity; }
+            // Like Folder and Unit, this tolerates a missing PackagingProperty.
+            get { return PackagingProperty?.BlockedBySecurity ?? false; }
         }
 
         /// <summary>
