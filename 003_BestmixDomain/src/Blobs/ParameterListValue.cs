@@ -130,7 +130,7 @@ namespace Bestmix.Domain.Blobs
         {
             // This throws a NullReferenceException when neither OverrideParameter nor Parameter is
             // available.
-            get => ActualDataType.Name;
+            get => DataType.Name;
             set
             {
                 if (string.Equals(DataTypeName, value, StringComparison.Ordinal))
