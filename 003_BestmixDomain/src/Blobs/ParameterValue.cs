@@ -211,9 +211,9 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public string DataTypeName
         {
-            // Parameter.DataTypeName wins when it is set. The fallback is Text for a blocked
-            // parameter and None otherwise.
-            get => Parameter.DataTypeName ?? (Parameter.BlockedBySecurity ? NorrorelDataType.Text.Name : NorrorelDataType.None.Name);
+            // A blocked parameter is always Text. Otherwise Parameter.DataTypeName wins when it is
+            // set, and the fallback is None.
+            get => Parameter.BlockedBySecurity ? NorrorelDataType.Text.Name : (Parameter.DataTypeName ?? NorrorelDataType.None.Name);
             // The data type comes from the parameter, so assigning it here is always rejected.
             set => throw new NorrorelException(NorrorelExceptionCode.DomainException, "Cannot set DataTypeName of ParameterValue");
         }
