@@ -23,7 +23,7 @@ namespace Bestmix.Domain.Blobs
 
         public RecognitionNumberValue(int siteId)
         {
-            Id = SiteId = siteId;
+            SiteId = siteId;
         }
 
         #region Keys
