@@ -34,7 +34,7 @@ namespace Bestmix.Domain.DataMigration.BX3
             CompoundPlantCode = SqlDataReaderHelper.GetCode(reader, 6);
             // Fixed arrives as a byte and is widened to short, and a NULL column stays null.
             byte? fixedByte = SqlDataReaderHelper.GetByteWithNullCheck(reader, 7);
-            Fixed = fixedByte is null ? default : (short)fixedByte;
+            Fixed = fixedByte is null ? (short?)null : (short)fixedByte;
         }
     }
 }
