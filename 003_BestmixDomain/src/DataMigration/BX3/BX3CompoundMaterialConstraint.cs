@@ -52,7 +52,7 @@ namespace Bestmix.Domain.DataMigration.BX3
             StepValue = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 8);
             // The type column is a byte widened to short, and NULL stays null.
             byte? type = SqlDataReaderHelper.GetByteWithNullCheck(reader, 9);
-            TypeRes = type is null ? default : (short)type;
+            TypeRes = type is null ? null : (short?)type;
             Amount = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 10);
             Price = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 11);
             CompoundCode = SqlDataReaderHelper.GetCode(reader, 12);
@@ -60,7 +60,7 @@ namespace Bestmix.Domain.DataMigration.BX3
             CompoundPlantCode = SqlDataReaderHelper.GetCode(reader, 14);
             // Fixed follows the same byte-to-short rule as the type column.
             byte? fixedByte = SqlDataReaderHelper.GetByteWithNullCheck(reader, 15);
-            Fixed = fixedByte is null ? default : (short)fixedByte;
+            Fixed = fixedByte is null ? null : (short?)fixedByte;
             DeviationType = SqlDataReaderHelper.GetShortWithNullCheck(reader, 16);
             LowerDeviation = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 17);
             UpperDeviation = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 18);
