@@ -59,9 +59,8 @@ namespace Bestmix.Domain.DataMigration.BX3
             MultiplicationFactor = SqlDataReaderHelper.GetDoubleWithNullCheck(reader, 11);
             NutrNuminatorCode = SqlDataReaderHelper.GetStringWithNullCheck(reader, 12);
             NutrDenominatorCode = SqlDataReaderHelper.GetStringWithNullCheck(reader, 13);
-            // Read without a null check despite the nullable property, so a null in this column
-            // throws instead of yielding null.
-            SystemNutrientType = reader.GetInt16(14);
+            // A null in this column yields null in the nullable property.
+            SystemNutrientType = reader.IsDBNull(14) ? (short?)null : reader.GetInt16(14);
             UnitCode = SqlDataReaderHelper.GetStringWithNullCheck(reader, 15);
             Memo = SqlDataReaderHelper.GetStringWithNullCheck(reader, 16);
             // Missing flags default to false rather than failing the row.
