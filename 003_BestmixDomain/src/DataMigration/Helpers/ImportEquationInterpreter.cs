@@ -263,6 +263,7 @@ namespace Bestmix.Domain.DataMigration.Helpers
 
 				// 1. Détection rapide du contexte "If"
 				bool isIfLine = trimmedLine.StartsWith("If", StringComparison.OrdinalIgnoreCase) ||
+								trimmedLine.StartsWith("ElseIf", StringComparison.OrdinalIgnoreCase) ||
 								trimmedLine.StartsWith("While", StringComparison.OrdinalIgnoreCase) ||
 								trimmedLine.StartsWith("Do", StringComparison.OrdinalIgnoreCase) ||
 								trimmedLine.StartsWith("For", StringComparison.OrdinalIgnoreCase);
