@@ -95,9 +95,9 @@ namespace Bestmix.Domain.DomainObjects
             get { return _serializedvalue; }
             set
             {
-                // This is compared without case, so JSON that differs only in letter case counts
-                // as unchanged and is not stored.
-                if (string.Equals(_serializedvalue, value, StringComparison.InvariantCultureIgnoreCase)) return;
+                // This is compared with case, so JSON that differs only in letter case counts
+                // as changed and is stored.
+                if (string.Equals(_serializedvalue, value, StringComparison.Ordinal)) return;
 
                 _serializedvalue = value;
 
