@@ -208,7 +208,7 @@ namespace Bestmix.Domain.DomainObjects
         [JsonIgnore]
         public bool HasStatus
         {
-            get { return StatusId != 0; }
+            get { return StatusId.HasValue && StatusId.Value != 0; }
         }
 
         [DatabaseField]
