@@ -372,8 +372,8 @@ namespace Bestmix.Domain.DomainObjects
         {
             Id = declarationCategory.Id;
             Code = declarationCategory.Code;
-            Description = declarationCategory.Description.Clone();
-            PluralDescription = declarationCategory.PluralDescription.Clone();
+            Description = declarationCategory.Description?.Clone();
+            PluralDescription = declarationCategory.PluralDescription?.Clone();
             FolderId = declarationCategory.FolderId;
             TypeName = declarationCategory.TypeName;
             PrintValue = declarationCategory.PrintValue;
