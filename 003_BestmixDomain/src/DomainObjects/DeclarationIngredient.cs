@@ -47,7 +47,7 @@ namespace Bestmix.Domain.DomainObjects
             Code = declarationIngredient.Code;
             // Clone gives the copy its own text object, so edits to the copy's description and its
             // NotifyParent hook do not reach the source.
-            Description = declarationIngredient.Description.Clone();
+            Description = declarationIngredient.Description?.Clone();
             FolderId = declarationIngredient.FolderId;
             TypeName = declarationIngredient.TypeName;
             Enumber = declarationIngredient.Enumber;
