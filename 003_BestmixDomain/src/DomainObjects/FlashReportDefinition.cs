@@ -130,7 +130,7 @@ namespace Bestmix.Domain.DomainObjects
         [JsonIgnore]
         [NonDatabaseField]
         [EnumNameField("DomainType")]
-        public string DomainTypeName => this.DomainType.Name;
+        public string DomainTypeName => this.ReportType is null ? null : this.DomainType.Name;
 
         [JsonIgnore]
         [FieldToken("Field_SubType")]
