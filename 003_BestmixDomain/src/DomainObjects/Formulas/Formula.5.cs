@@ -195,9 +195,8 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                // The formatter is dereferenced whenever a value is present, so a missing unit
-                // system throws NullReferenceException rather than returning null.
-                return VisualReferenceNutrientValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter.WeightBaseNumberOfDecimalsOnReport);
+                // Without a unit system the value is formatted with no set number of decimals.
+                return VisualReferenceNutrientValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
             }
         }
 
@@ -257,9 +256,9 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public string ReportReferenceNutrientAbsoluteValue
         {
-            // Like ReportReferenceNutrientValue, this needs a resolvable UnitSystemId whenever the
-            // absolute value is present.
-            get { return ReferenceNutrientAbsoluteValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter.WeightBaseNumberOfDecimalsOnReport); }
+            // Like ReportReferenceNutrientValue, this formats with no set number of decimals when
+            // the UnitSystemId cannot be resolved.
+            get { return ReferenceNutrientAbsoluteValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport); }
         }
 
         [JsonIgnore]
@@ -271,7 +270,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public string ReportReferenceNutrientOnDryMatterValue
         {
-            get { return ReferenceNutrientOnDryMatterValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter.WeightBaseNumberOfDecimalsOnReport); }
+            get { return ReferenceNutrientOnDryMatterValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport); }
         }
 
         [JsonIgnore]
@@ -280,7 +279,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public string ReportReferenceNutrientOnProductValue
         {
-            get { return ReferenceNutrientOnProductValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter.WeightBaseNumberOfDecimalsOnReport); }
+            get { return ReferenceNutrientOnProductValue?.FormatWithNumberOfDecimals(ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport); }
         }
 
         [DatabaseField]
