@@ -183,10 +183,10 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [JsonIgnore]
-        public double? ReportPricePerReferenceNutrient => VisualPricePerReferenceNutrientOnTop.VisualValue as double?;
+        public double? ReportPricePerReferenceNutrient => PermissionSet.Current.ShowPrices ? (VisualPricePerReferenceNutrientOnTop.VisualValue as double?) : default(double?);
 
         [JsonIgnore]
-        public double? ReportTotalPricePerReferenceNutrient => VisualTotalPricePerReferenceNutrientOnTop.VisualValue as double?;
+        public double? ReportTotalPricePerReferenceNutrient => PermissionSet.Current.ShowPrices ? (VisualTotalPricePerReferenceNutrientOnTop.VisualValue as double?) : default(double?);
 
         [JsonIgnore]
         public double? ReportReferenceVisualTotalWeight => ReferenceValuesOnTop.ReferenceVisualBasisWeight;
