@@ -653,7 +653,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             {
                 // The cast uses "as", so this yields null when the object found is not an
                 // IMaterial, rather than throwing.
-                var dobj = GetListObject(LoadingSheetFloaterType, Id) as IMaterial;
+                var dobj = GetListObject(LoadingSheetFloaterType, FloaterId) as IMaterial;
                 return dobj;
             }
         }
