@@ -266,8 +266,7 @@ namespace Bestmix.Domain.DomainObjects
 			get { return memo; }
 			set
 			{
-				// Memo text that changes only in letter case is not stored.
-				if(String.Equals(memo, value, StringComparison.InvariantCultureIgnoreCase))
+				if(String.Equals(memo, value, StringComparison.Ordinal))
 				{
 					return;
 				}

@@ -667,9 +667,9 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             get => memo;
             set
             {
-                // The comparison ignores case, so a memo that differs only in letter case is not
-                // stored and raises no notification.
-                if (string.Equals(memo, value, StringComparison.OrdinalIgnoreCase)) return;
+                // The comparison is case sensitive, so a memo that differs only in letter case is
+                // stored and raises a notification.
+                if (string.Equals(memo, value, StringComparison.Ordinal)) return;
                 memo = value;
                 NotifyOfPropertyChange();
             }

@@ -1388,9 +1388,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
             get { return pac; }
             set
             {
-                // The comparison ignores case, so a memo edit that only changes capitalisation is
-                // not kept.
-                if (string.Equals(pac, value, StringComparison.OrdinalIgnoreCase)) return;
+                if (string.Equals(pac, value, StringComparison.Ordinal)) return;
                 pac = value;
                 NotifyOfPropertyChange(nameof(Memo));
             }

@@ -638,8 +638,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
       set
       {
-        // Memo edits that change only letter case are ignored and not saved.
-        if (string.Equals(PropertyValue_Memo, value, StringComparison.InvariantCultureIgnoreCase))
+        if (string.Equals(PropertyValue_Memo, value, StringComparison.Ordinal))
           return;
         PropertyValue_Memo = value;
 

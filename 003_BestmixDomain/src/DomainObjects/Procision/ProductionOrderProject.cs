@@ -151,9 +151,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
             get { return m_memo; }
             set
             {
-                // Memo edits that differ only in letter case are treated as no change and are
-                // dropped.
-                if (string.Equals(m_memo, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(m_memo, value, StringComparison.Ordinal))
                     return;
                 m_memo = value;
                 NotifyOfPropertyChange(() => Memo);
