@@ -183,9 +183,6 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
                 _compositionStateIncName = value;
                 NotifyOfPropertyChange("CompositionStateInc");
-                // WhenUsedInMultiblend is read from CompositionStateIncName, so it is notified
-                // here rather than in the WhenUsedInMultiblendName setter.
-                NotifyOfPropertyChange("WhenUsedInMultiblend");
                 NotifyOfPropertyChange("CompositionStateIncName");
             }
         }
@@ -209,8 +206,8 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                     return;
 
                 _whenUsedInMultiblendName = value;
-                // Only the name is notified here. The WhenUsedInMultiblend property does not read
-                // this field.
+                // WhenUsedInMultiblend is read from this name, so it is notified together with it.
+                NotifyOfPropertyChange("WhenUsedInMultiblend");
                 NotifyOfPropertyChange("WhenUsedInMultiblendName");
             }
         }
@@ -218,8 +215,8 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public BestmixMultiblendOptimizationType WhenUsedInMultiblend
         {
-            // The lookup uses CompositionStateIncName, not WhenUsedInMultiblendName.
-            get => BestmixMultiblendOptimizationType.GetByName(CompositionStateIncName);
+            // The lookup uses WhenUsedInMultiblendName.
+            get => BestmixMultiblendOptimizationType.GetByName(WhenUsedInMultiblendName);
         }
 
         [DatabaseField]
