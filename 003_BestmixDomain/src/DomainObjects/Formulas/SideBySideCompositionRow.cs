@@ -159,8 +159,8 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             return NorrorelEnums.BestmixImage.BlockedProduct;
         }
 
-        // Throws when Material is null, for example when MaterialTypeName is unset.
-        return Material.Image;
+        // Yields null when Material is null, for example when MaterialTypeName is unset.
+        return Material?.Image;
       }
     }
 
