@@ -71,7 +71,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
             // Sub formulas are always looked up on the main formula, whatever level of the tree is
             // being walked.
-            void DetermineFormulaIds(Formula d, Formula formula, HashSet<NorrorelTypedId> formulaTypedIds)
+            void DetermineFormulaIds(Formula d, RecipeBase formula, HashSet<NorrorelTypedId> formulaTypedIds)
             {
                 // Add returning false stops the walk on an id already seen, so shared or repeated
                 // includes are visited once.
