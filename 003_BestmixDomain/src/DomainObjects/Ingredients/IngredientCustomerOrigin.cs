@@ -57,8 +57,10 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
                 // SecurityKey is derived from CustomerId, so listeners must refresh it whenever
                 // the id changes.
                 NotifyOfPropertyChange("SecurityKey"); //fields SecurityKey are defined to change when the field CustomerId has changed
-                // This override does not raise DomainKey or Customer, which the base setter does,
+                // This override raises DomainKey and Customer itself, as the base setter does,
                 // because it stores the value in its own field.
+                NotifyOfPropertyChange("DomainKey");
+                NotifyOfPropertyChange("Customer");
                 NotifyOfPropertyChange("CustomerId"); //visually notify
             }
         }

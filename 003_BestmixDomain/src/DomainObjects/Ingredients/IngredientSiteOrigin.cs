@@ -49,12 +49,14 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
                     return;
                 }
 
-                // Stored in this class's own field, so the base DomainKey, built from the base
-                // field, does not see values set through this override.
+                // Stored in this class's own field, so the base setter does not run and DomainKey
+                // and Site are raised here.
                 pbd = value;
                 // SecurityKey is derived from SiteId, so listeners must refresh it whenever the id
                 // changes.
                 NotifyOfPropertyChange("SecurityKey"); //fields SecurityKey are defined to change when the field SiteId has changed
+                NotifyOfPropertyChange("DomainKey");
+                NotifyOfPropertyChange("Site");
                 NotifyOfPropertyChange("SiteId"); //visually notify
             }
         }
