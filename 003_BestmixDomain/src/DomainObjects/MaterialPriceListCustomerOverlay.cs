@@ -23,7 +23,7 @@ namespace Bestmix.Domain.DomainObjects
 
         /// <summary>
         /// Hides the base property and keeps its own field, so setting it here never runs the base
-        /// setter. DomainKey, Customer and DisplayValue get no change notification from this class.
+        /// setter. DomainKey, Customer and DisplayValue are therefore notified from this class.
         /// </summary>
         [DomainKeyField(3)]
         [RequiredField]
@@ -46,6 +46,9 @@ namespace Bestmix.Domain.DomainObjects
                 // the id changes.
                 NotifyOfPropertyChange(nameof(SecurityKey));
                 NotifyOfPropertyChange(nameof(CustomerId));
+                NotifyOfPropertyChange(nameof(DomainKey));
+                NotifyOfPropertyChange(nameof(Customer));
+                NotifyOfPropertyChange(nameof(DisplayValue));
             }
         }
         #endregion

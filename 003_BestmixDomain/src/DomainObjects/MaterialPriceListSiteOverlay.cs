@@ -17,7 +17,7 @@ namespace Bestmix.Domain.DomainObjects
 
         /// <summary>
         /// Replaces the base SiteId with a separate field, so the base's DomainKey, Site and
-        /// DisplayValue notifications are not raised from here.
+        /// DisplayValue notifications are raised from here.
         /// </summary>
         private int siteId;
 
@@ -41,6 +41,9 @@ namespace Bestmix.Domain.DomainObjects
                 // SecurityKey is built from SiteId, so it must refresh whenever the id changes.
                 NotifyOfPropertyChange(nameof(SecurityKey));
                 NotifyOfPropertyChange(nameof(SiteId));
+                NotifyOfPropertyChange(nameof(DomainKey));
+                NotifyOfPropertyChange(nameof(Site));
+                NotifyOfPropertyChange(nameof(DisplayValue));
             }
         }
 
