@@ -611,11 +611,10 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	public ListAnalysisMethod AnalysisMethod => GetListObject<ListAnalysisMethod>(AnalysisMethodId, true);
 
 	/// <summary>
-	/// True when the id is null as well as when it is any non-zero value, because null != 0; only
-	/// an explicit 0 yields false.
+	/// True when the id is set to a non-zero value; null and 0 both yield false.
 	/// </summary>
 	[JsonIgnore]
-	public bool HasAnalysisMethod => AnalysisMethodId != 0;
+	public bool HasAnalysisMethod => (AnalysisMethodId ?? 0) != 0;
 
 	#endregion Analytical
 
