@@ -129,9 +129,9 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         {
             get
             {
-                // A null StatusId differs from 0, so HasStatus is true both for a set status and
-                // for no status at all; only an explicit 0 gives false.
-                return StatusId != 0;
+                // Both a null StatusId and an explicit 0 mean no status, so only a set non-zero
+                // id gives true.
+                return StatusId.HasValue && StatusId.Value != 0;
             }
         }
 

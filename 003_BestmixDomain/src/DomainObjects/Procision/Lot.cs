@@ -516,9 +516,8 @@ namespace Bestmix.Domain.DomainObjects.Procision
     {
       get
       {
-        // This compares the nullable id with 0, so a null StatusId counts as having a status. Only
-        // an explicit 0 gives false.
-        return StatusId != 0;
+        // Both a null StatusId and an explicit 0 mean no status.
+        return StatusId.HasValue && StatusId.Value != 0;
       }
     }
 
@@ -590,8 +589,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     {
       get
       {
-        // As with HasStatus, only an explicit 0 gives false, and a null packaging id counts as
-        // packaging present.
+        // Only an explicit 0 gives false, and a null packaging id counts as packaging present.
         return LotPackagingId != 0;
       }
     }
