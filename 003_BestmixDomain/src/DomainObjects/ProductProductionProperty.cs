@@ -117,11 +117,10 @@ namespace Bestmix.Domain.DomainObjects
         }
         
         /// <summary>
-        /// Product is dereferenced without a null check while Site uses ?., so a product id that
-        /// resolves to nothing fails here instead of showing a blank.
+        /// Product and Site both use ?., so a product id that resolves to nothing shows a blank.
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{this.Product.Code} - {this.Product.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{this.Product?.Code} - {this.Product?.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
 
         private bool _isAvailable;
         [DatabaseField]

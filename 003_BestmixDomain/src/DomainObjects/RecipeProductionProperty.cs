@@ -137,7 +137,7 @@ public sealed class RecipeProductionProperty :
 
     /// <inheritdoc />
     [JsonIgnore]
-    public override string DisplayValue => $"{Recipe.Code} - {Recipe.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+    public override string DisplayValue => $"{Recipe?.Code} - {Recipe?.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
 
     private bool isAvailable;
 

@@ -58,7 +58,7 @@ namespace Bestmix.Domain.ListObjects
         /// See <see cref="ProductProductionProperty.DisplayValue"/>
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Product.Code} - {Product.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Product?.Code} - {Product?.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
 
         /// <summary>
         /// See <see cref="ProductProductionProperty.DomainKey"/>
