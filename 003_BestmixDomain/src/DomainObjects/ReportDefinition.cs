@@ -236,12 +236,12 @@ public sealed class ReportDefinition :
     public IListObject OverviewPreviewEntity => GetListObject(GetOverviewPreviewEntityListType, OverviewPreviewEntityId);
 
     /// <summary>
-    /// Throws when DomainType is null, unlike the null-conditional use in the preview type getters.
+    /// Null when no report type is set (the cast to DomainType throws on a null type).
     /// </summary>
     [NonDatabaseField]
     [JsonIgnore]
     [EnumNameField(nameof(DomainType))]
-    public string DomainTypeName => DomainType.Name;
+    public string DomainTypeName => ReportType is null ? null : DomainType.Name;
 
     [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_SubType))]
     [JsonIgnore]
