@@ -183,7 +183,8 @@ public class Serving : DomainObjectWithCodeDescFolder
         set
         {
             if (Equals(Dilutor, value)) { return; }
-            Dilutor = value;
+            DilutorTypeName = value == null ? null : value is ListRecipe ? BestmixDomainType.Recipe.Name : BestmixDomainType.Ingredient.Name;
+            DilutorId = value?.Id;
             NotifyOfPropertyChange("Dilutor");
         }
         // This uses an exact, case-sensitive comparison. Any name other than the recipe type's
