@@ -402,11 +402,9 @@ namespace Bestmix.Domain.DomainObjects
 
         public void RemoveApprovalRole(int roleId)
         {
-            // SingleOrDefault throws if the same role id appears more than once, and
-            // AddApprovalRole does not stop duplicates, so adding a role twice makes its removal
-            // fail.
-            var x = BelongsToApprovalRoles.SingleOrDefault(x => x.ApprovalRoleId == roleId);
-            if (x != null)
+            // AddApprovalRole does not stop duplicates, so every entry with this role id is
+            // removed.
+            foreach (var x in BelongsToApprovalRoles.Where(r => r.ApprovalRoleId == roleId).ToList())
             {
                 BelongsToApprovalRoles.Remove(x);
             }
@@ -443,10 +441,9 @@ namespace Bestmix.Domain.DomainObjects
 
         public void RemoveSecurityRole(int roleId)
         {
-            // Same rule as for approval roles: a duplicated security role id makes SingleOrDefault
-            // throw, since AddSecurityRole allows duplicates.
-            var x = BelongsToSecurityRoles.SingleOrDefault(x=>x.SecurityRoleId == roleId);
-            if (x != null)
+            // Same rule as for approval roles: AddSecurityRole allows duplicates, so every entry
+            // with this security role id is removed.
+            foreach (var x in BelongsToSecurityRoles.Where(r => r.SecurityRoleId == roleId).ToList())
             {
                 BelongsToSecurityRoles.Remove(x);
             }
