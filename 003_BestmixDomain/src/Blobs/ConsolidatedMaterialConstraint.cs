@@ -149,7 +149,7 @@ namespace Bestmix.Domain.Blobs
 
         #region IHashGetCode
         [JsonIgnore]
-        public string Code => Material.Code;
+        public string Code => Material?.Code;
         #endregion
 
         #region IHasMinMaxUpperLowerLimit

@@ -444,7 +444,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
                 // notifications, so the two stay aligned whenever a whole new constraint object is
                 // set. Later edits made directly on the constraint's own ConstraintType are not
                 // copied back to the row.
-                ConstraintType = this._materialConstraint.ConstraintType;
+                ConstraintType = this._materialConstraint?.ConstraintType;
             }
         }
 
@@ -837,7 +837,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
             public IMaterial Material => GetListObject(MaterialType, Id) as IMaterial;
 
             [JsonIgnore]
-            public string Code => Material.Code;
+            public string Code => Material?.Code;
 
             public bool Use
             {
