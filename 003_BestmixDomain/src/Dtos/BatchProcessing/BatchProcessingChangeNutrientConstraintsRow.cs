@@ -942,7 +942,10 @@ public class BatchProcessingChangeNutrientConstraintsRow : BatchProcessingRowBas
             // Copies the constraint's type into the row. The row's type feeds DomainKey, Id,
             // NutrientUnit and NumberOfDecimals, so the row's identity and display follow
             // whichever constraint is assigned.
-            ConstraintType = _nutrientConstraint.ConstraintType;
+            if (_nutrientConstraint != null)
+            {
+                ConstraintType = _nutrientConstraint.ConstraintType;
+            }
         }
     }
     
