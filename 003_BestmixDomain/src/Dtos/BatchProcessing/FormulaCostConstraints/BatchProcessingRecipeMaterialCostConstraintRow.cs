@@ -362,7 +362,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaCostConstraints
                 if (hasCurrencyOld)
                 {
                     if (CostConstraint.MaximalCostMaximum != null)
-                        VisualMaximalCostMaximum = CostConstraint.VisualMaximalCostMaximum;
+                        CostConstraint.MaximalCostMaximum =
+                            CostConstraint.VisualMaximalCostMaximum * MaxCostFactor / PriceWeightUnitFactor;
                 }
 
 
@@ -396,7 +397,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaCostConstraints
                 if (hasCurrencyOld)
                 {
                     if (CostConstraint.MaximalCostMinimum != null)
-                        VisualMaximalCostMinimum = CostConstraint.VisualMaximalCostMinimum;
+                        CostConstraint.MaximalCostMinimum =
+                            CostConstraint.VisualMaximalCostMinimum * MaxCostFactor / PriceWeightUnitFactor;
                 }
 
 
