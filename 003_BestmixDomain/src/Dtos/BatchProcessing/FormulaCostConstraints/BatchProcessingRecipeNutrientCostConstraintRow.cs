@@ -38,13 +38,14 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
     }
 
     /// <summary>
-    /// Use is set last because its setter writes into CostConstraint, so CostConstraint must be
-    /// assigned before this constructor runs, and the row starts flagged as changed.
+    /// Use is set last because its setter writes into CostConstraint, so a new CostConstraint for
+    /// the same nutrient and constraint type is assigned first, and the row starts flagged as changed.
     /// </summary>
     public BatchProcessingRecipeNutrientCostConstraintRow(int nutrientId, string constraintTypeName)
     {
         NutrientId = nutrientId;
         ConstraintTypeName = constraintTypeName;
+        CostConstraint = new NutrientCostConstraint { NutrientId = nutrientId, ConstraintTypeName = constraintTypeName };
         Use = true;
     }
 
@@ -348,10 +349,10 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
             FlagAsChanged();
 
             // After a currency switch, the other bound is recomputed from its own shown value so
-            // that both stored bounds use the new currency. This nested call finds the currency
-            // already equal, so it does not come back here.
+            // that both stored bounds use the new currency. This recomputation does not re-enter
+            // either setter.
             if (currencyChanged && CostConstraint.MaximalCostMaximum is not null)
-                VisualMaximalCostMaximum = CostConstraint.VisualMaximalCostMaximum;
+                CostConstraint.MaximalCostMaximum = CostConstraint.VisualMaximalCostMaximum * MaxCostFactor / PriceWeightUnitFactor;
 
             NotifyOfPropertyChange(nameof(VisualMaximalCostMinimum));
 
@@ -374,10 +375,10 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
             CostConstraint.MaximalCostMaximum = value * MaxCostFactor / PriceWeightUnitFactor;
             FlagAsChanged();
 
-            // Mirrors the minimum setter: the other bound is reconverted once, and the recursion
-            // ends because the currencies now match.
+            // Mirrors the minimum setter: the other bound is reconverted once, without re-entering
+            // a setter.
             if (currencyChanged && CostConstraint.MaximalCostMinimum is not null)
-                VisualMaximalCostMinimum = CostConstraint.VisualMaximalCostMinimum;
+                CostConstraint.MaximalCostMinimum = CostConstraint.VisualMaximalCostMinimum * MaxCostFactor / PriceWeightUnitFactor;
 
             NotifyOfPropertyChange(nameof(VisualMaximalCostMaximum));
 
