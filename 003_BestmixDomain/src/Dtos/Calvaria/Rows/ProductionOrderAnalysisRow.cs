@@ -260,9 +260,9 @@ namespace Bestmix.Domain.Dtos.Calvaria.Rows
         }
 
         /// <summary>
-        /// Requires DisplayValueOnType to be set, because the null check is on its inner Value.
+        /// False when DisplayValueOnType is not set or its inner Value is null.
         /// </summary>
-        public bool HasValue => DisplayValueOnType.Value != null;
+        public bool HasValue => DisplayValueOnType?.Value != null;
 
         public double? VisualAnalysis
         {
@@ -576,7 +576,7 @@ namespace Bestmix.Domain.Dtos.Calvaria.Rows
         /// VisualSupply and DisplayValueOnType must all raise this property and the two difference
         /// properties.
         /// </summary>
-        public double? CalculatedDisplayValueOnType => (SupplyFromEquation.HasValue && SupplyFromEquation.Value) ? VisualSupply : DisplayValueOnType.Value;
+        public double? CalculatedDisplayValueOnType => (SupplyFromEquation.HasValue && SupplyFromEquation.Value) ? VisualSupply : DisplayValueOnType?.Value;
 
         /// <summary>
         /// Null whenever either side is null, following lifted nullable arithmetic. Example: a
