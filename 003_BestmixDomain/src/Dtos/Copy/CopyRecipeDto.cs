@@ -1267,6 +1267,7 @@ namespace Bestmix.Domain.Dtos.Copy
         /// setters raise notifications as they run.
         /// </summary>
         public CopyRecipeDto(Recipe recipe, bool ignoreBlockedRecipe, int? parentId = null, int? mainRecipeId = null, bool isTemplateLocked = false, bool isCopyToNewVersion = false)
+            : this()
         {
             this.RecipeId = recipe.Id;
             this.Code = recipe.Code;
