@@ -85,9 +85,16 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             MainMaterialConstraint mainMaterialConstraint,
             SwingMaterialConstraint swingMaterialConstraint)
         {
-            // With no material constraint only the type name is cleared. Min, max and the limits
-            // keep whatever values they had before, so a reused instance can carry stale bounds.
-            if (materialConstraint == null) ConstraintTypeName = null;
+            // With no material constraint the type name, min, max and the limits are cleared, so a
+            // reused instance does not carry stale bounds.
+            if (materialConstraint == null)
+            {
+                ConstraintTypeName = null;
+                VisualMinimum = null;
+                VisualMaximum = null;
+                VisualLowerLimit = null;
+                VisualUpperLimit = null;
+            }
             else
             {
                 // When a main material constraint is present, it takes precedence over the plain

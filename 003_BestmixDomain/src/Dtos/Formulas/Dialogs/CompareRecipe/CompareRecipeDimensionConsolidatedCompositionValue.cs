@@ -78,12 +78,15 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 
         private void SetMaterialConstraint(ConsolidatedMaterialConstraint materialConstraint)
         {
-            // A null constraint clears only the type name. The four visual limits keep whatever
-            // they held before, so reusing an instance for a row without a constraint still shows
-            // and compares the earlier limits.
+            // A null constraint clears the type name and the four visual limits, so reusing an
+            // instance for a row without a constraint does not show or compare earlier limits.
             if (materialConstraint == null)
             {
                 ConstraintTypeName = null;
+                VisualMinimum = null;
+                VisualMaximum = null;
+                VisualLowerLimit = null;
+                VisualUpperLimit = null;
                 return;
             }
 
