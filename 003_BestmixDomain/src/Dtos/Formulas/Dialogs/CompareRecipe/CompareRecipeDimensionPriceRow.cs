@@ -31,8 +31,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 
     public CompareRecipeDimensionPriceRow(Formula sourceFormula, List<Formula> targetFormulas)
     {
-      // A missing total price counts as 0, so every difference is computed against a number rather
-      // than null.
+      // A missing source total price counts as 0, so every difference is computed against a number
+      // rather than null. A target whose total price is missing keeps its price and differences null.
       SourceTotalPrice = sourceFormula.VisualTotalPrice ?? 0;
 
       TargetTotalPrices = new Dictionary<int, CompareRecipeDimensionPriceValue>();
@@ -41,7 +41,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
       foreach (Recipe targetWrapper in targetFormulas)
       {
         TargetTotalPrices.Add(targetWrapper.RecipeDimension.DimensionId,
-        new CompareRecipeDimensionPriceValue(SourceTotalPrice, targetWrapper.VisualTotalPrice ?? 0));
+        new CompareRecipeDimensionPriceValue(targetWrapper.VisualTotalPrice == null ? null : SourceTotalPrice, targetWrapper.VisualTotalPrice));
       }
     }
 
