@@ -255,7 +255,7 @@ public class CompareRecipeExternalConstraintRow : OverwritableObject
     }
 
     [Newtonsoft.Json.JsonIgnore]
-    public string TargetTranslatedConstraintType => FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(TranslatedEnumKey, TargetConstraintTypeName)?.DisplayValue;
+    public string TargetTranslatedConstraintType => FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedExternalMaterialConstraintType(TranslatedEnumKey, TargetConstraintTypeName)?.DisplayValue;
 
     private double? targetVisualMinimum;
     public double? TargetVisualMinimum
