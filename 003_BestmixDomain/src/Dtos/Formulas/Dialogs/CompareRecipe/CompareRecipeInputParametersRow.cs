@@ -407,8 +407,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             ParameterExtendedDescription = parameter.ExtendedDescriptionText;
             ParameterType = parameter.DataType?.DisplayValue;
             ParameterUnit = parameter.Unit?.DescriptionOrNoDescription;
-            // IsPriceParameter and IsNumericParameter read DataType.Name with no null check, so a
-            // parameter without a data type makes CalculateDifferences throw.
+            // IsPriceParameter and IsNumericParameter are false when DataType is null, so a
+            // parameter without a data type keeps its differences at null.
             DataType = parameter.DataType;
             ListValues = parameter.ListValues;
             NumberOfDecimals = parameter.NumberOfDecimals;
@@ -546,8 +546,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// Matched by comparing the data type name with the enum's display text, so renaming either
         /// one silently stops differences from being calculated.
         /// </summary>
-        private bool IsPriceParameter => DataType.Name == BestmixParameterType.PriceParameter.DisplayValue;
+        private bool IsPriceParameter => DataType?.Name == BestmixParameterType.PriceParameter.DisplayValue;
 
-        private bool IsNumericParameter => DataType.Name == BestmixParameterType.NumericParameter.DisplayValue;
+        private bool IsNumericParameter => DataType?.Name == BestmixParameterType.NumericParameter.DisplayValue;
     }
 }
