@@ -557,17 +557,16 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             get
             {
                 // Only declaration rows produce a token. For them, LabelDefinition, DeclarationSet
-                // and LayoutComponent are dereferenced without checks, so their ids must resolve
-                // to list objects before this is read.
+                // and LayoutComponent are read, and any of them may be null.
                 if (SourceTab != DeviationOverviewSourceTab.Declaration)
                     return null;
 
                 return BestmixToken.UILabel_RecipeDeviationOverviewLayoutComponentLabel.WithParams(
-                    LabelDefinition.Code,
-                    LabelDefinition.DescriptionOrNoDescription,
-                    DeclarationSet.DescriptionOrNoDescription,
-                    LayoutComponent.Code,
-                    LayoutComponent.DescriptionOrNoDescription,
+                    LabelDefinition?.Code,
+                    LabelDefinition?.DescriptionOrNoDescription,
+                    DeclarationSet?.DescriptionOrNoDescription,
+                    LayoutComponent?.Code,
+                    LayoutComponent?.DescriptionOrNoDescription,
                     string.Empty);
             }
         }

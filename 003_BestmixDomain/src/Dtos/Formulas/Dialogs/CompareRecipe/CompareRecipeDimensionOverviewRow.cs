@@ -571,11 +571,11 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             // four ids were assigned just above because string.Join reads them at this point.
             // Moving this line before those assignments would write empty segments.
             HierarchicalKey = string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.HierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
-            // The parent key gets the same label, declaration set, alternative set and layout
+            // A non-null parent key gets the same label, declaration set, alternative set and layout
             // component suffix as the row's own key. As a result, a child's parent key equals its
             // parent's key only when both rows come from the same label, set, alternative and
             // layout component.
-            ParentHierarchicalKey = string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.ParentHierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
+            ParentHierarchicalKey = declarationRow.ParentHierarchicalKey == null ? null : string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.ParentHierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
             Id = declarationRow.MaterialId;
             MaterialTypeName = declarationRow.MaterialTypeName;
             Description = declarationRow.Description;
@@ -602,11 +602,11 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
                     return null;
                 }
 
-                return BestmixToken.UILabel_RecipeDeviationOverviewLayoutComponentLabel.WithParams(LabelDefinition.Code,
-                                                                                                      LabelDefinition.DescriptionOrNoDescription,
-                                                                                                      (DeclarationSet.DescriptionOrNoDescription),
-                                                                                                      LayoutComponent.Code,
-                                                                                                      LayoutComponent.DescriptionOrNoDescription,
+                return BestmixToken.UILabel_RecipeDeviationOverviewLayoutComponentLabel.WithParams(LabelDefinition?.Code,
+                                                                                                      LabelDefinition?.DescriptionOrNoDescription,
+                                                                                                      (DeclarationSet?.DescriptionOrNoDescription),
+                                                                                                      LayoutComponent?.Code,
+                                                                                                      LayoutComponent?.DescriptionOrNoDescription,
                                                                                                       string.Empty);
             }
         }

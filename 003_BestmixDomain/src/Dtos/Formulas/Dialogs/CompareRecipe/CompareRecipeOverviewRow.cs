@@ -1496,8 +1496,8 @@ public partial class CompareRecipeOverviewRow : OverwritableObjectWithListObject
 
 	public NorrorelTranslateToken LayoutComponentToken
 	{
-		// This returns null for every tab but the declaration tab. On that tab it expects
-		// LabelDefinition, DeclarationSet and LayoutComponent to resolve from their ids. The
+		// This returns null for every tab but the declaration tab. On that tab it reads
+		// LabelDefinition, DeclarationSet and LayoutComponent, any of which may be null. The
 		// alternative set is not part of the label, so changing AlternativeSetId does not notify
 		// this property.
 		get
@@ -1508,7 +1508,7 @@ public partial class CompareRecipeOverviewRow : OverwritableObjectWithListObject
 			}
 			// The final parameter is filled with an empty string, so the token always gets the
 			// same number of parameters.
-			return BestmixToken.UILabel_RecipeDeviationOverviewLayoutComponentLabel.WithParams(LabelDefinition.Code, LabelDefinition.DescriptionOrNoDescription, DeclarationSet.DescriptionOrNoDescription, LayoutComponent.Code, LayoutComponent.DescriptionOrNoDescription, string.Empty);
+			return BestmixToken.UILabel_RecipeDeviationOverviewLayoutComponentLabel.WithParams(LabelDefinition?.Code, LabelDefinition?.DescriptionOrNoDescription, DeclarationSet?.DescriptionOrNoDescription, LayoutComponent?.Code, LayoutComponent?.DescriptionOrNoDescription, string.Empty);
 		}
 	}
 
@@ -2232,11 +2232,11 @@ public partial class CompareRecipeOverviewRow : OverwritableObjectWithListObject
 		SourceLowerLimit = compositionRow.SourceVisualLowerLimit;
 		TargetLowerLimit = compositionRow.TargetVisualLowerLimit;
 		LowerLimitDifference = compositionRow.VisualLowerLimitDifference;
-		LowerLimitDifferencePerc = compositionRow.VisualLowerLimitDifference;
+		LowerLimitDifferencePerc = compositionRow.VisualLowerLimitDifferencePerc;
 		SourceUpperLimit = compositionRow.SourceVisualUpperLimit;
 		TargetUpperLimit = compositionRow.TargetVisualUpperLimit;
 		UpperLimitDifference = compositionRow.VisualUpperLimitDifference;
-		UpperLimitDifferencePerc = compositionRow.VisualUpperLimitDifference;
+		UpperLimitDifferencePerc = compositionRow.VisualUpperLimitDifferencePerc;
 		SourceSwingMinimum = compositionRow.SourceVisualSwingMinimum;
 		TargetSwingMinimum = compositionRow.TargetVisualSwingMinimum;
 		SwingMinimumDifference = compositionRow.VisualSwingMinimumDifference;
@@ -2289,11 +2289,11 @@ public partial class CompareRecipeOverviewRow : OverwritableObjectWithListObject
 		SourceLowerLimit = compositionRow.SourceVisualLowerLimit;
 		TargetLowerLimit = compositionRow.TargetVisualLowerLimit;
 		LowerLimitDifference = compositionRow.VisualLowerLimitDifference;
-		LowerLimitDifferencePerc = compositionRow.VisualLowerLimitDifference;
+		LowerLimitDifferencePerc = compositionRow.VisualLowerLimitDifferencePerc;
 		SourceUpperLimit = compositionRow.SourceVisualUpperLimit;
 		TargetUpperLimit = compositionRow.TargetVisualUpperLimit;
 		UpperLimitDifference = compositionRow.VisualUpperLimitDifference;
-		UpperLimitDifferencePerc = compositionRow.VisualUpperLimitDifference;
+		UpperLimitDifferencePerc = compositionRow.VisualUpperLimitDifferencePerc;
 		SetHierarchicalKey();
 	}
 
@@ -2510,10 +2510,10 @@ public partial class CompareRecipeOverviewRow : OverwritableObjectWithListObject
 		// For example, an incoming key "A", with ids 3 and 7 and a null alternative set and layout
 		// component, becomes "A", "3", "7", "" and "" joined by the separator.
 		HierarchicalKey = string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.HierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
-		// The parent key gets the same suffix as the row key. That way a child row built from the
+		// A non-null parent key gets the same suffix as the row key. That way a child row built from the
 		// same label context still points at a parent key that exists in this tree, not at the
 		// bare key from the declaration row.
-		ParentHierarchicalKey = string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.ParentHierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
+		ParentHierarchicalKey = declarationRow.ParentHierarchicalKey == null ? null : string.Join(Constants.DOMAINKEYSEPARATOR, declarationRow.ParentHierarchicalKey, LabelDefinitionId, DeclarationSetId, AlternativeSetId, LayoutComponentId);
 		Id = declarationRow.MaterialId;
 		MaterialTypeName = declarationRow.MaterialTypeName;
 		Description = declarationRow.Description;
