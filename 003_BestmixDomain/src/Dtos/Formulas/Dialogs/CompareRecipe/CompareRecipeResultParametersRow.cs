@@ -439,8 +439,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// </summary>
         public CompareRecipeResultParametersRow CalculateDifferences()
         {
-            // IsPriceParameter and IsNumericParameter dereference DataType, so a row whose
-            // parameter had no data type throws here.
+            // IsPriceParameter and IsNumericParameter read DataType, so a row whose
+            // parameter had no data type leaves all differences null.
             if (IsPriceParameter || IsNumericParameter)
             {
                 var parametersValuesByType = CreateParametersValuesByType();
@@ -528,7 +528,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// Compares the data type name with the display value of the enum member, so both must use
         /// the same text.
         /// </summary>
-        private bool IsPriceParameter => DataType.Name == NorrorelEnums.BestmixParameterType.PriceParameter.DisplayValue;
-        private bool IsNumericParameter => DataType.Name == NorrorelEnums.BestmixParameterType.NumericParameter.DisplayValue;
+        private bool IsPriceParameter => DataType?.Name == NorrorelEnums.BestmixParameterType.PriceParameter.DisplayValue;
+        private bool IsNumericParameter => DataType?.Name == NorrorelEnums.BestmixParameterType.NumericParameter.DisplayValue;
     }
 }
