@@ -16,7 +16,7 @@ namespace Bestmix.Domain.Dtos.Formulas
             // Equality depends only on Value; display text, type name and default flag are
             // ignored.
             var otherObj = obj as ExtraConstraintListValue;
-            return otherObj != null && otherObj.Value == Value;
+            return otherObj != null && Equals(otherObj.Value, Value);
         }
 
         public override int GetHashCode()
