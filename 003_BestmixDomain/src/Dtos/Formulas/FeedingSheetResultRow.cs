@@ -399,12 +399,12 @@ namespace Bestmix.Domain.Dtos.Formulas
         }
 
         /// <summary>
-        /// Reads NumberOfDecimalsOnReport straight from Parameter with no null check. When
-        /// ParameterId is null or has no list object, reading this throws.
+        /// Reads NumberOfDecimalsOnReport from Parameter. When ParameterId is null or has no
+        /// list object, no number of decimals is passed.
         /// </summary>
         [JsonIgnore]
         public string StepValueFormatted
-            => StepValue.FormatWithNumberOfDecimals(Parameter.NumberOfDecimalsOnReport);
+            => StepValue.FormatWithNumberOfDecimals(Parameter?.NumberOfDecimalsOnReport);
 
         public double? TotalWeightBasis
         {
