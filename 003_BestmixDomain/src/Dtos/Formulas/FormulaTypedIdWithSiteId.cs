@@ -75,9 +75,8 @@ namespace Bestmix.Domain.Dtos.Formulas
 
         public override int GetHashCode()
         {
-            // Precedence makes this ((name + FormulaId) ^ (11 + SiteId)) ^ 31, so SiteId changes
-            // the hash while Equals ignores it.
-            return (FormulaTypeName != null ? FormulaTypeName.GetHashCode() : 0) + FormulaId.GetHashCode() ^ 11 + SiteId ^ 31;
+            // SiteId is left out of the hash, as it is left out of Equals.
+            return ((FormulaTypeName != null ? FormulaTypeName.GetHashCode() : 0) * 397) ^ FormulaId.GetHashCode();
         }
     
         public override string ToString()
