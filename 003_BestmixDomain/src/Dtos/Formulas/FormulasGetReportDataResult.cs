@@ -92,8 +92,8 @@ namespace Bestmix.Domain.Dtos.Formulas
                 siteMaterialProductionPropertiesCollection,
                 recipeProductionProperties,
                 productProductionProperties,
-                NutrientSelectionByAnimalTypeId?.GetValueOrDefault(animalTypeId),
-                NutrientIngredientSelectionByAnimalTypeId?.GetValueOrDefault(animalTypeId),
+                animalTypeId is null ? null : NutrientSelectionByAnimalTypeId?.GetValueOrDefault(animalTypeId),
+                animalTypeId is null ? null : NutrientIngredientSelectionByAnimalTypeId?.GetValueOrDefault(animalTypeId),
                 AllergenForRecipeSelection,
                 AllergenSelection,
                 ClaimSelection);
