@@ -219,10 +219,10 @@ namespace Bestmix.Domain.Dtos.Formulas
         }
 
         [JsonIgnore]
-        private bool IsFixed => IsRecipe && GetRecipeFromIncludedFormulas(NorrorelTypedId.Create(MaterialTypeName, MaterialId)).CompositionStateIncName == BestmixFormulaCompositionState.Fixed.Name;
+        private bool IsFixed => IsRecipe && GetRecipeFromIncludedFormulas(NorrorelTypedId.Create(MaterialTypeName, MaterialId))?.CompositionStateIncName == BestmixFormulaCompositionState.Fixed.Name;
 
         [JsonIgnore]
-        private bool IsManual => IsRecipe && GetRecipeFromIncludedFormulas(NorrorelTypedId.Create(MaterialTypeName, MaterialId)).CompositionStateIncName == BestmixFormulaCompositionState.Manual.Name;
+        private bool IsManual => IsRecipe && GetRecipeFromIncludedFormulas(NorrorelTypedId.Create(MaterialTypeName, MaterialId))?.CompositionStateIncName == BestmixFormulaCompositionState.Manual.Name;
 
         /// <summary>
         /// A recipe base that is not found among the included formulas counts as not blocked.
