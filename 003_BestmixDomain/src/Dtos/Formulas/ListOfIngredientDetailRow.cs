@@ -43,6 +43,7 @@ namespace Bestmix.Domain.Dtos.Formulas
                 if (_materialId == value) return;
 
                 _materialId = value;
+                _materialSet = false;
 
                 // DomainKey and Description are computed from this field, so bindings to them must
                 // be told as well.
@@ -61,6 +62,7 @@ namespace Bestmix.Domain.Dtos.Formulas
                 if (string.Equals(_materialTypeName, value)) return;
 
                 _materialTypeName = value;
+                _materialSet = false;
 
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(Description));
@@ -150,6 +152,7 @@ namespace Bestmix.Domain.Dtos.Formulas
                 if (_visualMaterialId == value) return;
 
                 _visualMaterialId = value;
+                _materialSet = false;
 
                 NotifyOfPropertyChange(nameof(Description));
                 NotifyOfPropertyChange();
@@ -178,10 +181,9 @@ namespace Bestmix.Domain.Dtos.Formulas
 
         public void SetMaterial()
         {
-            // The material is resolved only once per row. MaterialId, MaterialTypeName and
-            // VisualMaterialId do not reset _materialSet, so changing them later leaves
-            // DeclarationIngredient and DeclarationCategory as they were first resolved. Only the
-            // Description notification fires again.
+            // The material is resolved once and reused. MaterialId, MaterialTypeName and
+            // VisualMaterialId reset _materialSet, so the next read of Description resolves the
+            // material again.
             if (_materialSet) return;
 
             _materialSet = true;
