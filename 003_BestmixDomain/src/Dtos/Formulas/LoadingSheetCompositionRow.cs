@@ -561,14 +561,14 @@ public class LoadingSheetCompositionRow : BlobValue, IHasDisplaySequence
     /// Provides a value indicating whether the material is a fixed composition.
     /// </summary>
     [JsonIgnore]
-    private bool IsFixed => IsRecipe && GetRecipeFromIncludedFormulas(MaterialTypedId).CompositionStateIncName ==
+    private bool IsFixed => IsRecipe && GetRecipeFromIncludedFormulas(MaterialTypedId)?.CompositionStateIncName ==
                             BestmixFormulaCompositionState.Fixed.Name;
 
     /// <summary>
     /// Provides a value indicating whether the material is a manual composition.
     /// </summary>
     [JsonIgnore]
-    private bool IsManual => IsRecipe && GetRecipeFromIncludedFormulas(MaterialTypedId).CompositionStateIncName ==
+    private bool IsManual => IsRecipe && GetRecipeFromIncludedFormulas(MaterialTypedId)?.CompositionStateIncName ==
                              BestmixFormulaCompositionState.Manual.Name;
 
     /// <summary>
