@@ -53,10 +53,9 @@ namespace Bestmix.Domain.Dtos.Formulas
 
         public override int GetHashCode()
         {
-            // C# applies + before ^, so this computes (RecipeId + SiteId) ^ 11. For example 5 and
-            // 3 give 8 ^ 11 = 3. Because SiteId is part of the hash, pairs that are equal but have
-            // different sites get different hashes.
-            return RecipeId.GetHashCode() + SiteId ^ 11;
+            // Only RecipeId feeds the hash, matching Equals, so pairs that are equal but have
+            // different sites get the same hash.
+            return RecipeId.GetHashCode() ^ 11;
         }
 
         public override string ToString()
