@@ -382,11 +382,11 @@ namespace Bestmix.Domain.Dtos
 
         [JsonIgnore]
         public string AllergensDisplayValue =>
-            $"<color name=\"Grey\">{string.Join(", ", InheritedAllergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription))}</color>{(InheritedAllergens.ListObjects.IsNotNullOrEmpty() && Allergens.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Allergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
+            $"<color name=\"Grey\">{string.Join(", ", InheritedAllergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}</color>{(InheritedAllergens.ListObjects.IsNotNullOrEmpty() && Allergens.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Allergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
         
         [JsonIgnore]
         public string AllergensToolTipValue =>
-            $"{string.Join(", ", InheritedAllergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription))}{(InheritedAllergens.ListObjects.IsNotNullOrEmpty() && Allergens.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Allergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
+            $"{string.Join(", ", InheritedAllergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}{(InheritedAllergens.ListObjects.IsNotNullOrEmpty() && Allergens.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Allergens.ListObjects?.Select(x=>(x as ListAllergen).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
         public EntityIdBlobCollection InheritedOrigins
         {
             get => _inheritedOrigins;
@@ -436,11 +436,11 @@ namespace Bestmix.Domain.Dtos
 
         [JsonIgnore]
         public string OriginsDisplayValue =>
-            $"<color name=\"Grey\">{string.Join(", ", InheritedOrigins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription))}</color>{(InheritedOrigins.ListObjects.IsNotNullOrEmpty() && Origins.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Origins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
+            $"<color name=\"Grey\">{string.Join(", ", InheritedOrigins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}</color>{(InheritedOrigins.ListObjects.IsNotNullOrEmpty() && Origins.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Origins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
         
         [JsonIgnore]
         public string OriginsToolTipValue =>
-            $"{string.Join(", ", InheritedOrigins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription))}{(InheritedOrigins.ListObjects.IsNotNullOrEmpty() && Origins.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Origins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
+            $"{string.Join(", ", InheritedOrigins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}{(InheritedOrigins.ListObjects.IsNotNullOrEmpty() && Origins.ListObjects.IsNotNullOrEmpty() ? ", " : "")}{string.Join(", ", Origins.ListObjects?.Select(x=>(x as ListOrigin).DescriptionOrNoDescription) ?? Array.Empty<string>())}";
 
         [JsonIgnore]
         public bool IsTypeAdditive => DeclarationIngredient.TypeName == DeclarationIngredientType.Additive.Name;
