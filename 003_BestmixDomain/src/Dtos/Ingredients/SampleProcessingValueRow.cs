@@ -70,7 +70,7 @@ namespace Bestmix.Domain.Dtos.Ingredients
 
         [JsonIgnore]
         public string NutrientDescription =>
-            IsTopRow ? BestmixToken.UiLabel_WeighingFactor.TokenTranslatedValue : Nutrient.DescriptionText;
+            IsTopRow ? BestmixToken.UiLabel_WeighingFactor.TokenTranslatedValue : Nutrient?.DescriptionText ?? string.Empty;
 
         [JsonIgnore]
         public string? NutrientExtendedDescription => Nutrient?.ExtendedDescriptionText;
