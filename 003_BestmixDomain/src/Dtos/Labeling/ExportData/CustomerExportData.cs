@@ -59,10 +59,10 @@ public class CustomerExportData : IMetaModelObject
         State = customer.State;
         Website = customer.Website;
         ZipCode = customer.ZipCode;
-        // A nested record is always created, even when user or template is null; how a null is
-        // handled depends on those constructors.
-        Responsible = new ResponsibleExportData(user);
-        Template = new CustomerTemplateExportData(template, printSettings);
+        // A nested record is created only when user or template is non-null; otherwise the
+        // property stays null.
+        Responsible = user != null ? new ResponsibleExportData(user) : null;
+        Template = template != null ? new CustomerTemplateExportData(template, printSettings) : null;
     }
 
     public int Id { get; set; }
