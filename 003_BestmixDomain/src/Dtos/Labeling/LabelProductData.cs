@@ -698,8 +698,8 @@ public class LabelProductData : Norrorel.Framework.Core.OverwritableObjectWithLi
     /// which is why both setters raise a notification for it.
     /// </summary>
     public bool LayoutComponentDataCacheIsRequiredAndFilled => !HasLayoutComponents ||
-                                                                LayoutComponentDataCache
-                                                                    .GetAllUsedLayoutComponentData().IsNotNullOrEmpty();
+                                                                LayoutComponentDataCache?
+                                                                    .GetAllUsedLayoutComponentData().IsNotNullOrEmpty() == true;
 
     public AnimalTypeExportData AnimalTypeData
     {
