@@ -76,7 +76,8 @@ namespace Bestmix.Domain.Dtos.Labeling
 					Sequence = rec.Sequence,
 					PrintValue = rec.PrintValue,
 					PrintBold = rec.PrintBold,
-					TextsToPrint = rec.TextsToPrint
+					TextsToPrint = rec.TextsToPrint,
+					RecognitionNumber = rec.RecognitionNumber
 				};
 				nuts.Add(newRec);
 			}
