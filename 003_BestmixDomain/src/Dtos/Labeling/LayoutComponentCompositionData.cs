@@ -107,6 +107,8 @@ public class LayoutComponentCompositionData : ILayoutComponentData
                                  Enumber         = ingredient.Enumber,
                                  CategoryId      = ingredient.CategoryId,
                                  RehydratedValue = ingredient.RehydratedValue,
+                                 RehydratedVisualValue = ingredient.RehydratedVisualValue,
+                                 ProcessingAid     = ingredient.ProcessingAid,
                                  DeclaredAsProduct = ingredient.DeclaredAsProduct,
                                  Split             = ingredient.Split,
                                  PrintValue        = ingredient.PrintValue
@@ -221,6 +223,7 @@ public class LayoutComponentCompositionData : ILayoutComponentData
                                VisualValue       = category.VisualValue,
                                Descriptions      = new[] { category.Descriptions.ElementAt(index) },
                                PluralDescriptions = new[] { category.PluralDescriptions.ElementAt(index) },
+                               ShowPluralDescription = category.ShowPluralDescription,
                                PrintValue        = category.PrintValue,
                                Split             = category.Split
                        };
