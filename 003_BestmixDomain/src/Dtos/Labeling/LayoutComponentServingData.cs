@@ -57,6 +57,8 @@ namespace Bestmix.Domain.Dtos.Labeling
                 newNutrient.Sequence = nutrient.Sequence;
                 newNutrient.PrintValue = nutrient.PrintValue;
                 newNutrient.PrintBold = nutrient.PrintBold;
+                newNutrient.IsMinimumGuaranteed = nutrient.IsMinimumGuaranteed;
+                newNutrient.IsMaximumGuaranteed = nutrient.IsMaximumGuaranteed;
 
                 nutrients.Add(newNutrient);
             }
@@ -72,9 +74,9 @@ namespace Bestmix.Domain.Dtos.Labeling
                     var newAnalysis = new Analysis { Value = analysi.Value, ValueName = analysi.ValueName };
                     foreach (var nutrientValue in analysi.NutrientValues)
                     {
-                        // MinimumGuaranteed and MaximumGuaranteed are not set here, so the copy's
-                        // values for them stay null.
+                        // MinimumGuaranteed and MaximumGuaranteed are carried over from the source value.
                         var newNutrientValue = new NutrientValue { NutrientId = nutrientValue.NutrientId, UnitId = nutrientValue.UnitId, Value = nutrientValue.Value, Ri = nutrientValue.Ri,
+                            MinimumGuaranteed = nutrientValue.MinimumGuaranteed, MaximumGuaranteed = nutrientValue.MaximumGuaranteed,
                             MinDecimals = nutrientValue.MinDecimals, MaxDecimals = nutrientValue.MaxDecimals, RoundingFactor = nutrientValue.RoundingFactor, Sequence = nutrientValue.Sequence,
                             PrintValue = nutrientValue.PrintValue, PrintBold = nutrientValue.PrintBold, PrintText = nutrientValue.PrintText, TextsToPrint = nutrientValue.TextsToPrint,
                             RiRoundingDatas = new List<RiRoundingData>() };
@@ -136,8 +138,7 @@ namespace Bestmix.Domain.Dtos.Labeling
             public bool PrintValue { get; set; }
             public bool PrintBold { get; set; }
             /// <summary>
-            /// The guarantee flags are not copied by the per-language copy, so a copy always has
-            /// both false.
+            /// The guarantee flags are carried over by the per-language copy.
             /// </summary>
             public bool IsMinimumGuaranteed { get; set; }
             public bool IsMaximumGuaranteed { get; set; }
