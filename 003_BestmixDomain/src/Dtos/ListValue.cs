@@ -13,7 +13,7 @@ namespace Bestmix.Domain.Dtos
         {
             // Equality looks only at Value, so two entries with different codes or display text
             // but the same value count as equal.
-            return obj is ListValue other && other.Value == Value;
+            return obj is ListValue other && object.Equals(other.Value, Value);
         }
 
         public override int GetHashCode()
