@@ -336,8 +336,8 @@ public sealed class FormulaModel
     /// </summary>
     public static FormulaModel Clone(FormulaModel model, bool onlyExportedCollections)
     {
-        // TotalPriceOnProduct, UseAnalysisOptionName and UsePriceOptionName are not set in this
-        // initializer. The copy leaves them at their defaults, null for all three.
+        // TotalPriceOnProduct, UseAnalysisOptionName and UsePriceOptionName are copied from the
+        // source like the other scalar values.
         return new FormulaModel
         {
             Id = model.Id,
@@ -378,6 +378,7 @@ public sealed class FormulaModel
             ProductionCost = model.ProductionCost,
             Margin = model.Margin,
             OverlayPrice = model.OverlayPrice,
+            TotalPriceOnProduct = model.TotalPriceOnProduct,
             InclusionRate = model.InclusionRate,
             AnimalTypeId = model.AnimalTypeId,
             CompositionStateName = model.CompositionStateName,
@@ -385,6 +386,8 @@ public sealed class FormulaModel
             IsPercentual = model.IsPercentual,
             HasAbsoluteComposition = model.HasAbsoluteComposition,
             Premix = model.Premix,
+            UseAnalysisOptionName = model.UseAnalysisOptionName,
+            UsePriceOptionName = model.UsePriceOptionName,
             AllowManualAnalysis = model.AllowManualAnalysis
         };
     }
