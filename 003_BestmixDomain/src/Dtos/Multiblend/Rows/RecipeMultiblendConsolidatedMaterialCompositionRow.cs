@@ -433,13 +433,13 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
             // keep whatever they held before, so a reused row keeps stale limits.
             if (consolidatedMaterialConstraint == null)
             {
-                ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name;
+                ConstraintTypeName = BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name;
                 return;
             }
 
             // An existing constraint without a type name falls back to AmountMain, so
-            // VisualAmountOnType then shows the percentage. The null-constraint path above uses a
-            // different enum, BestmixFormulaMaterialConstraintType.Amount. Only its Name is
+            // VisualAmountOnType then shows the percentage. The null-constraint path above uses the
+            // same BestmixFormulaConsolidatedMaterialConstraintType.AmountMain. Only its Name is
             // stored, and ConstraintType resolves that name through
             // BestmixFormulaConsolidatedMaterialConstraintType.GetByName.
             ConstraintTypeName = consolidatedMaterialConstraint.ConstraintTypeName ?? BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name;
