@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Norrorel.Framework.Core;
 
 
@@ -20,19 +21,15 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         }
 
         /// <summary>
-        /// Builds a throwaway row only to produce its domain key, so the lookup uses the same key
-        /// composition as stored rows.
+        /// Matches id, material type and site. The typed id carries no contract subtype, so the
+        /// stored rows' domain key, which also holds ContractTypeName, cannot be rebuilt here.
         /// </summary>
         public RecipeMultiblendMaterialContractRow Find(NorrorelTypedId materialTypedId, int siteId)
         {
-            // The typed id's domain type name goes into ContractTypeName, and MaterialTypeName is
-            // left unset in this probe key.
-            var row = new RecipeMultiblendMaterialContractRow {
-                Id = materialTypedId.Id,
-                ContractTypeName = materialTypedId.DomainTypeName,
-                SiteId = siteId
-            };
-            return this.GetByDomainKey(row.DomainKey);
+            // The typed id's domain type name is compared with MaterialTypeName.
+            return this.FirstOrDefault(row => row.Id == materialTypedId.Id &&
+                                              row.MaterialTypeName == materialTypedId.DomainTypeName &&
+                                              row.SiteId == siteId);
         }
     }
 }
