@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Web;
 
 namespace Bestmix.Domain.Dtos.MyFeedPrint {
@@ -26,21 +27,21 @@ namespace Bestmix.Domain.Dtos.MyFeedPrint {
 
             AddToCollectionIfNeeded("bestmix_code", BestmixCode);
             
-            // A null double? gives an empty string, so the parameter is skipped. Values use the
-            // current culture, so a decimal comma can appear.
-            AddToCollectionIfNeeded("dry_matter", DryMatter.ToString());
+            // A null double? gives a null string, so the parameter is skipped. Values use the
+            // invariant culture, so a decimal point is always used.
+            AddToCollectionIfNeeded("dry_matter", DryMatter?.ToString(CultureInfo.InvariantCulture));
             
             AddToCollectionIfNeeded("origin_geography_iso_2_alpha", OriginGeographyIso2Alpha);
             
             AddToCollectionIfNeeded("destination_geography_iso_2_alpha", DestinationGeographyIso2Alpha);
             
-            AddToCollectionIfNeeded("barge_distance", BargeDistance.ToString());
+            AddToCollectionIfNeeded("barge_distance", BargeDistance?.ToString(CultureInfo.InvariantCulture));
             
-            AddToCollectionIfNeeded("sea_ship_distance", SeaShipDistance.ToString());
+            AddToCollectionIfNeeded("sea_ship_distance", SeaShipDistance?.ToString(CultureInfo.InvariantCulture));
             
-            AddToCollectionIfNeeded("train_distance", TrainDistance.ToString());
+            AddToCollectionIfNeeded("train_distance", TrainDistance?.ToString(CultureInfo.InvariantCulture));
             
-            AddToCollectionIfNeeded("truck_distance", TruckDistance.ToString());
+            AddToCollectionIfNeeded("truck_distance", TruckDistance?.ToString(CultureInfo.InvariantCulture));
             
             // The collection from ParseQueryString encodes names and values when turned into a
             // string.
