@@ -326,9 +326,8 @@ namespace Bestmix.Domain.Dtos.Parametrics.Multiblend
       private bool IsFixed
       {
          // The ListRecipe cast runs only when IsRecipe holds. A recipe row whose material is
-         // missing makes this throw, because the result of the cast is dereferenced without a null
-         // check.
-         get { return IsRecipe && ((ListRecipe)this.Material).CompositionStateIncName == Bestmix.Domain.NorrorelEnums.BestmixFormulaCompositionState.Fixed.Name; }
+         // missing counts as not fixed, because the null-conditional operator yields null for it.
+         get { return IsRecipe && ((ListRecipe)this.Material)?.CompositionStateIncName == Bestmix.Domain.NorrorelEnums.BestmixFormulaCompositionState.Fixed.Name; }
       }
 
       /// <summary>
@@ -338,7 +337,7 @@ namespace Bestmix.Domain.Dtos.Parametrics.Multiblend
       [JsonIgnore]
       private bool IsManual
       {
-         get { return IsRecipe && ((ListRecipe)this.Material).CompositionStateIncName == Bestmix.Domain.NorrorelEnums.BestmixFormulaCompositionState.Manual.Name; }
+         get { return IsRecipe && ((ListRecipe)this.Material)?.CompositionStateIncName == Bestmix.Domain.NorrorelEnums.BestmixFormulaCompositionState.Manual.Name; }
       }
 
       /// <summary>
