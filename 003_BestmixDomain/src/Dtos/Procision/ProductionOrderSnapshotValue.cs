@@ -128,8 +128,8 @@ public class ProductionOrderSnapshotValue
 
         // Only numeric and price parameters are compared by amount; for the "Value" option
         // VisualValue stays null and ParameterVisualValue supplies the raw value.
-        if (ParameterValue.DataTypeName == NorrorelDataType.Numeric.Name ||
-            ParameterValue.DataTypeName == NorrorelDataType.Price.Name)
+        if (ParameterValue?.DataTypeName == NorrorelDataType.Numeric.Name ||
+            ParameterValue?.DataTypeName == NorrorelDataType.Price.Name)
         {
             var value = GetVisualValue(ParameterValue);
             var previousValue = GetVisualValue(previousParameterValue);
