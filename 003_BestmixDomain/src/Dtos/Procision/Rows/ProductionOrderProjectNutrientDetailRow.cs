@@ -625,7 +625,7 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
     /// </summary>
     /// <value>The has value.</value>
     [JsonIgnore]
-    public bool HasValue => this.DisplayValueOnType.Value.HasValue;
+    public bool HasValue => this.DisplayValueOnType?.Value.HasValue == true;
 
     //---------------------------------------------------------------------------------------------
     // CONSTRAINT PROPERTIES
@@ -1036,7 +1036,7 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
     /// </summary>
     /// <value>The calculated display value of the display value on.</value>
     [JsonIgnore]
-    public double? CalculatedDisplayValueOnType => this.SupplyFromEquation == true ? this.VisualSupply : this.DisplayValueOnType.Value;
+    public double? CalculatedDisplayValueOnType => this.SupplyFromEquation == true ? this.VisualSupply : this.DisplayValueOnType?.Value;
 
     /// <summary>
     /// Gets the visual difference absolute.
