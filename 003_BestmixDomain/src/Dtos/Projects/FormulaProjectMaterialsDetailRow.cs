@@ -310,7 +310,7 @@ public class FormulaProjectMaterialsDetailRow : OverwritableObjectWithListObject
     }
     #endregion Properties
     [JsonIgnore]
-    public string PossibleConstraintTypesFilterValue => FormulaMaterialConstraintHelper.GenerateToken(true, HasAbsoluteComposition, HasValidReferenceNutrientAndValue, HasValidReferenceNutrientAndValue, MaterialConstraint.IsEnzyme, MaterialConstraint.IsConcentrate, HasEvaporation, HasEvaporation, HasReferenceExternalConstraint);
+    public string PossibleConstraintTypesFilterValue => FormulaMaterialConstraintHelper.GenerateToken(true, HasAbsoluteComposition, HasValidReferenceNutrientAndValue, HasValidReferenceNutrientAndValue, MaterialConstraint?.IsEnzyme ?? false, MaterialConstraint?.IsConcentrate ?? false, HasEvaporation, HasEvaporation, HasReferenceExternalConstraint);
     public override string ToString()
     {
         // Gives " - " plus whatever is null-safe when Formula is null.
