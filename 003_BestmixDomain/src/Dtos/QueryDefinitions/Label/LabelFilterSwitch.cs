@@ -10,7 +10,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 {
 	/// <summary>
 	/// Holds at most one filter: a nested group, a customer condition or a version condition. Each
-	/// setter throws if any other slot is already non-null.
+	/// setter throws if a non-null value is assigned while any other slot is already non-null.
 	/// </summary>
 	public class LabelFilterSwitch
 	{
@@ -26,7 +26,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			set
 			{
 				// Only the other slots are checked, so a slot can always be re-set or cleared.
-				if (!ValidateFilterAssignment(nameof(FilterGroup)))
+				if (value != null && !ValidateFilterAssignment(nameof(FilterGroup)))
 					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_filterGroup = value;
 			}
@@ -39,7 +39,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			get => _customerFilter;
 			set
 			{
-				if (!ValidateFilterAssignment(nameof(CustomerFilter)))
+				if (value != null && !ValidateFilterAssignment(nameof(CustomerFilter)))
 					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_customerFilter = value;
 			}
@@ -52,7 +52,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			get => _versionFilter;
 			set
 			{
-				if (!ValidateFilterAssignment(nameof(VersionFilter)))
+				if (value != null && !ValidateFilterAssignment(nameof(VersionFilter)))
 					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_versionFilter = value;
 			}
