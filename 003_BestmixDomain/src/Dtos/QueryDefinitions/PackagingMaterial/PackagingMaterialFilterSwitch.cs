@@ -13,8 +13,8 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.PackagingMaterial
 {
 	/// <summary>
 	/// Holds at most one filter, either a nested group or a with-values condition. Each setter
-	/// throws if the other slot is already non-null, so to switch kinds the filled slot must be set
-	/// to null first.
+	/// throws if the other slot is already non-null (WithValuesFilter may always be set to null),
+	/// so to switch kinds the filled slot must be set to null first.
 	/// </summary>
 	public class PackagingMaterialFilterSwitch
 	{
@@ -43,7 +43,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.PackagingMaterial
 			get => _withValuesFilter;
 			set
 			{
-				if (!ValidateFilterAssignment(nameof(WithValuesFilter)))
+				if (value != null && !ValidateFilterAssignment(nameof(WithValuesFilter)))
 					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_withValuesFilter = value;
 			}
