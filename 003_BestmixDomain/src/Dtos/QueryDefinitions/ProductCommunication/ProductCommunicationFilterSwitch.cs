@@ -11,7 +11,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductCommunication
 {
     /// <summary>
     /// Holds exactly one of a nested group, a customer filter or a version filter. Each setter
-    /// throws if either of the other two is already non-null.
+    /// throws on a non-null value if either of the other two is already non-null.
     /// </summary>
     public class ProductCommunicationFilterSwitch
     {
@@ -28,7 +28,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductCommunication
             {
                 // Reassigning the same property is allowed; only the other two properties are
                 // checked.
-                if (!ValidateFilterAssignment(nameof(FilterGroup)))
+                if (value != null && !ValidateFilterAssignment(nameof(FilterGroup)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
@@ -44,7 +44,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductCommunication
             get { return _customerFilter; }
             set
             {
-                if (!ValidateFilterAssignment(nameof(CustomerFilter)))
+                if (value != null && !ValidateFilterAssignment(nameof(CustomerFilter)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
@@ -60,7 +60,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductCommunication
             get { return _versionFilter; }
             set
             {
-                if (!ValidateFilterAssignment(nameof(VersionFilter)))
+                if (value != null && !ValidateFilterAssignment(nameof(VersionFilter)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
