@@ -11,7 +11,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductMaster
 {
     /// <summary>
     /// Holds exactly one of a nested group, a status filter or a customer filter. Each setter
-    /// throws if either of the other two is already non-null.
+    /// throws on a non-null value if either of the other two is already non-null.
     /// </summary>
     public class ProductMasterFilterSwitch
     {
@@ -28,7 +28,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductMaster
             {
                 // Assigning a value to the same property again is allowed; only the other two
                 // properties are checked.
-                if (!ValidateFilterAssignment(nameof(FilterGroup)))
+                if (value != null && !ValidateFilterAssignment(nameof(FilterGroup)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
@@ -44,7 +44,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductMaster
             get { return _statusFilter; }
             set
             {
-                if (!ValidateFilterAssignment(nameof(StatusFilter)))
+                if (value != null && !ValidateFilterAssignment(nameof(StatusFilter)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
@@ -60,7 +60,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductMaster
             get { return _customerFilter; }
             set
             {
-                if (!ValidateFilterAssignment(nameof(CustomerFilter)))
+                if (value != null && !ValidateFilterAssignment(nameof(CustomerFilter)))
                 {
                     throw new NorrorelException(NorrorelExceptionCode.Internal, "You cannot assign multiple filters", null, null, null);
                 }
