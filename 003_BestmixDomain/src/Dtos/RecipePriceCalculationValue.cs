@@ -85,10 +85,11 @@ namespace Bestmix.Domain.Dtos
 
         public RecipePriceCalculationValue Clone()
         {
-            // The clone copies the prices and the change flag but not RecipePricelistId, so it
-            // starts with id 0 and its own DomainKey.
+            // The clone copies RecipePricelistId, the prices and the change flag, so it keeps the
+            // same DomainKey.
             return new RecipePriceCalculationValue
             {
+                RecipePricelistId = RecipePricelistId,
                 EquationPrice = EquationPrice, 
                 PricelistPrice = PricelistPrice, 
                 HasValueChanged = HasValueChanged
