@@ -333,8 +333,7 @@ namespace Bestmix.Domain.Dtos.Report
 			}
 			set
 			{					
-				// Product values also feed the overlay option's unformatted value, so that one is
-				// announced here too.
+				// The overlay option's unformatted value is also announced here.
 				if (Equals(this._displayValueOnProduct, value))
 					return;
 					
@@ -482,7 +481,7 @@ namespace Bestmix.Domain.Dtos.Report
 		{
 			get
 			{
-				return Bestmix.Domain.Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, ReportOverlayValueOnProductUnformatted, ReportOverlayValueOnProductUnformatted, ReportOverlayValueOnDryMatterUnformatted, ReportValueOnProductUnformatted, ReportOverlayValueOnProductUnformatted);
+				return Bestmix.Domain.Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, ReportOverlayValueOnProductUnformatted, ReportOverlayValueOnProductUnformatted, ReportOverlayValueOnDryMatterUnformatted, ReportOverlayValueOnProductUnformatted, ReportOverlayValueOnProductUnformatted);
 			    
 			}
 		}
