@@ -119,7 +119,7 @@ public class ReportMaterialConsumptionRecipePriceRow : BlobValue {
 			rows.Add(new ReportMaterialConsumptionRecipePriceRow
 			{
 				RecipeId = recipeRow?.RecipeId ?? productRow.RecipeId,
-				DimensionId = recipeRow?.DimensionId ?? productRow.DimensionId,
+				DimensionId = recipeRow != null ? recipeRow.DimensionId : productRow.DimensionId,
 				RecipePrice = recipeRow?.Price,
 				ProductPrice = productRow?.Price
 			});
