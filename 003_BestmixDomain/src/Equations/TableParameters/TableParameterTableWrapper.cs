@@ -146,8 +146,9 @@ namespace Bestmix.Domain.Equations.TableParameters
         public void Output()
         {
             AppendToOutputLog("Output of table '" + TableName + "' : ");
-            // Unlike Count, this assumes the table already has a value.
+            // Like Count, a table with no value yet is treated as empty.
             var values = (TableParameterValue)_parentWrapper.GetTableParameter(_tableParameterId).Value;
+            if (values == null) return;
             var index = 0;
             var maxWidth = 15;
 
@@ -168,7 +169,7 @@ namespace Bestmix.Domain.Equations.TableParameters
                     var cell = row.ParameterValues.GetByDomainKey(tp.DomainKey);
                     // With a converter the raw cell value is turned into its script form before
                     // printing; otherwise the raw value is printed.
-                    var value = _converter == null ? cell.Value : _converter.ConvertGetObj(cell, nameof(cell.Value), cell.Value, AppendToOutputLog);
+                    var value = cell == null ? null : _converter == null ? cell.Value : _converter.ConvertGetObj(cell, nameof(cell.Value), cell.Value, AppendToOutputLog);
                     sb2.Append(FormatString(value == null ? null : value.ToString(), maxWidth));
                 }
 
