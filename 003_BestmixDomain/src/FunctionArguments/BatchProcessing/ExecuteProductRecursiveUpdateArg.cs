@@ -64,11 +64,12 @@ namespace Bestmix.Domain.FunctionArguments.BatchProcessing
 
         /// <summary>
         /// Preset for an analysis-only update. RefreshProductsAndSetSources is set to false
-        /// explicitly, even though false is already the default. RecalculateAnalysis also stays
-        /// false here, so only the save type name is supplied.
+        /// explicitly, even though false is already the default. RecalculateAnalysis is turned on
+        /// and the save type name is supplied.
         /// </summary>
         public ExecuteProductRecursiveUpdateArg(string saveIngredientAnalysisTypeName)
         {
+            RecalculateAnalysis = true;
             SaveIngredientAnalysisTypeName = saveIngredientAnalysisTypeName;
             RefreshProductsAndSetSources = false;
         }
