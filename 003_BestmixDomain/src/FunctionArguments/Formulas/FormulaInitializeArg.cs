@@ -50,9 +50,10 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
                 var updateConstraintsOption = isRecipe
                     ? userSettingsService.Data.GetValueForKey(updateConstraintsSettingKey.Name)
                     : null;
-                // Replacing the argument here resets FormulaOpenedFromProject to false, even if
-                // the caller passed true.
+                // The argument is replaced here, so the caller's FormulaOpenedFromProject flag is
+                // carried over to the new one.
                 argToCreate = new FormulaInitializeArg(false, calculateOnLoad, updateConstraintsOption, removeFormulaMaterialsWithoutPermission, avoidCalculationPrice);
+                argToCreate.FormulaOpenedFromProject = formulaOpenedFromProject;
             }
             else
             {
