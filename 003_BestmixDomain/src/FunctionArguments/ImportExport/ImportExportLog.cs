@@ -69,7 +69,7 @@ public class ImportExportLog
         // then override token, then raw message, then TokenName.
         if (Exception.IsNotNullOrWhiteSpace())
         {
-            return (OverrideToken.TokenTranslatedValue + " : " + Exception).AsToken();
+            return (OverrideToken is null ? Exception : OverrideToken.TokenTranslatedValue + " : " + Exception).AsToken();
         }
 
         if (OverrideToken is not null)
