@@ -8,7 +8,7 @@ namespace Bestmix.Domain.Helpers
     public static class ConfigurationSelectionExtensions
     {
         /// <summary>
-        /// Covers only Main to Index4; Index5 and Custom throw ArgumentOutOfRangeException here.
+        /// Covers only Main to Index5; Custom throws ArgumentOutOfRangeException here.
         /// </summary>
         public static NorrorelObservableCollection<int> GetEntityIds(this ConfigurationSelections selections, ConfigurationObjectIndex index)
         {
@@ -22,6 +22,8 @@ namespace Bestmix.Domain.Helpers
                     return selections.ObjectCollection3.EntityIds;
                 case ConfigurationObjectIndex.Index4:
                     return selections.ObjectCollection4.EntityIds;
+                case ConfigurationObjectIndex.Index5:
+                    return selections.ObjectCollection5.EntityIds;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(index));
             }
