@@ -286,7 +286,7 @@ namespace Bestmix.Domain.Helpers
             {
                 var domainType = isMainFormula ? null : formulaTypedId.DomainTypeName;
                 int? domainObjectId = isMainFormula ? null : formulaTypedId.Id;
-                var mainMaterialInfo = mainFormula.MainMaterialInfos.GetByDomainKey(new MainMaterialInfo(materialConstraint.MaterialTypeName, materialConstraint.Id, materialConstraint.IsConcentrate, domainType, domainObjectId).DomainKey);
+                var mainMaterialInfo = mainFormula.MainMaterialInfos.GetByDomainKey(new MainMaterialInfo(materialTypedId.DomainTypeName, materialTypedId.Id, compositionValue.IsConcentrate, domainType, domainObjectId).DomainKey);
                 if (mainMaterialInfo != null)
                 {
                     if (mainMaterialInfo.PrintOptionName == BestmixFormulaMaterialPrintOption.Hide.Name)
@@ -335,7 +335,7 @@ namespace Bestmix.Domain.Helpers
             {
                 var subFormula = mainFormula.GetSubFormula(materialTypedId);
 
-                if (hasPermissionIgnoreBlockedRecipe || !subFormula.BlockedRecipe)
+                if (subFormula != null && (hasPermissionIgnoreBlockedRecipe || !subFormula.BlockedRecipe))
                 {
                     var subPercentageFactor = GetPercentageFactor(subFormula.VisualBatchWeight ?? 0, toBatchWeight);
                     var subBatchFactor = GetBatchFactor(subFormula.VisualBatchWeight ?? 0, toBatchWeight);
