@@ -234,7 +234,7 @@ namespace Bestmix.Domain.Helpers
                 ? BestmixFormulaExtraMaterialConstraintType.GetAbsolute()
                 : BestmixFormulaExtraMaterialConstraintType.GetPercentual();
 
-            constraintTypes.RemoveAll(x => x.Name == BestmixFormulaExtraMaterialConstraintType.AbsoluteRef.Name && x.Name == BestmixFormulaExtraMaterialConstraintType.AmountRefMain.Name && x.Name == BestmixFormulaExtraMaterialConstraintType.AmountConcentrate.Name);
+            constraintTypes.RemoveAll(x => x.Name == BestmixFormulaExtraMaterialConstraintType.AbsoluteRef.Name || x.Name == BestmixFormulaExtraMaterialConstraintType.AmountRefMain.Name || x.Name == BestmixFormulaExtraMaterialConstraintType.AmountConcentrate.Name);
 
             var materialConstraintTypes = constraintTypes.Select(ct => ct.ToNonStaticCloneForTranslation())
                 .ToList();
@@ -825,7 +825,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         /// <summary>
-        /// Removes this instance's Token, Sum key and Ratio key from every tracker dictionary.
+        /// Removes this instance's Token, Sum key, Ratio key and nutrient-contribution key from every tracker dictionary.
         /// Removing a key that was never registered is a no-op with TryRemove.
         /// </summary>
         public void UnRegister()
@@ -833,6 +833,7 @@ namespace Bestmix.Domain.Helpers
             TranslatedEnumTracker.UnRegister(Token);
             TranslatedEnumTracker.UnRegister(SumConstraintToken);
             TranslatedEnumTracker.UnRegister(RatioConstraintToken);
+            TranslatedEnumTracker.UnRegister(NutrientContributionConstraintToken);
         }
 
         /// <summary>
