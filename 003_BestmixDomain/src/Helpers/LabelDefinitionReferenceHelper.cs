@@ -281,9 +281,9 @@ namespace Bestmix.Domain.Helpers
                     int nutrientSetId = control.Attribute("NutrientSetId")?.Value.ToNullableInt() ?? 0;
                     // Both the regular and the reference-intake nutrient set are recorded. An id
                     // of 0 or a missing attribute means no set.
-                    if (nutrientSetId > 0) { if (!usedEntities.Select(ue => ue.Id).Contains(nutrientSetId)) { usedEntities.Add(new UsedEntity() { DomainTypeName = "NutrientSet", Id = nutrientSetId }); } }
+                    if (nutrientSetId > 0) { AddUsedEntities(nutrientSetId, "NutrientSet", usedEntities); }
                     int nutrientSetForRiId = control.Attribute("NutrientSetForRiId")?.Value.ToNullableInt() ?? 0;
-                    if (nutrientSetForRiId > 0) { if (!usedEntities.Select(ue => ue.Id).Contains(nutrientSetForRiId)) { usedEntities.Add(new UsedEntity() { DomainTypeName = "NutrientSet", Id = nutrientSetForRiId }); } }
+                    if (nutrientSetForRiId > 0) { AddUsedEntities(nutrientSetForRiId, "NutrientSet", usedEntities); }
                 }
             }
             return usedEntities;
