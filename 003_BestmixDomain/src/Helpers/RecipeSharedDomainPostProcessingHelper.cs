@@ -399,9 +399,20 @@ public static class RecipeSharedDomainPostProcessingHelper
         serialized = mainRecipe.ToJson();
 
         mainRecipe.FormulaRelatedData = formulaRelatedData;
-        mainRecipe.CustomerProductionProperties.AddRange(customerProductionProperties);
-        mainRecipe.IngredientProductionPropertiesForFormulaSite.AddRange(ingredientProductionPropertiesForFormulaSite);
-        mainRecipe.RecipeProductionPropertiesForFormulaSite.AddRange(recipeProductionPropertiesForFormulaSite);
+        if (customerProductionProperties.IsNotNullOrEmpty())
+        {
+            mainRecipe.CustomerProductionProperties.AddRange(customerProductionProperties);
+        }
+
+        if (ingredientProductionPropertiesForFormulaSite.IsNotNullOrEmpty())
+        {
+            mainRecipe.IngredientProductionPropertiesForFormulaSite.AddRange(ingredientProductionPropertiesForFormulaSite);
+        }
+
+        if (recipeProductionPropertiesForFormulaSite.IsNotNullOrEmpty())
+        {
+            mainRecipe.RecipeProductionPropertiesForFormulaSite.AddRange(recipeProductionPropertiesForFormulaSite);
+        }
 
         if (hasIncludes)
         {
