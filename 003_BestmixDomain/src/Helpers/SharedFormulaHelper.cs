@@ -711,12 +711,16 @@ namespace Bestmix.Domain.Helpers {
                     formula.Composition.ClearDomainKeyMap();
                     formula.MaterialInfos.ClearDomainKeyMap();
                     formula.MainMaterialInfos.ClearDomainKeyMap();
+                    formula.SensitivityData?.SensitivityMaterials?.ClearDomainKeyMap();
+                    formula.CompositionRemark?.ClearDomainKeyMap();
+                    formula.MaterialScrapValues?.ClearDomainKeyMap();
                     foreach (var ic in formula.InternalMaterialConstraints) {
                         ic.Constraints.NumeratorConstraints.ClearDomainKeyMap();
                         ic.Constraints.DenominatorConstraints.ClearDomainKeyMap();
                     }
 
                     if (formula is Recipe recipe) {
+                        recipe.MaterialCostConstraintValues.ClearDomainKeyMap();
                         foreach (var setting in recipe.RecipeDeclarationSettings) {
                             setting.RecipeDeclarationCompositionValues.ClearDomainKeyMap();
                         }
