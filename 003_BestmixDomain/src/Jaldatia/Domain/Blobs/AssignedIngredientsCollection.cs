@@ -52,6 +52,7 @@ namespace Bestmix.Domain.Blobs
                     return;
 
                 _ingredientId = value;
+                IngredientCache = null;
                 NotifyOfPropertyChange(nameof(Ingredient));
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(IngredientId));
