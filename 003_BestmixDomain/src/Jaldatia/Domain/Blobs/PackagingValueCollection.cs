@@ -72,9 +72,12 @@ public class PackagingValueCollection : BlobValueCollection<PackagingValue>, ICl
 
         if (existingMaterial == null)
         {
-            // The first entry for an id is kept as given, including its historical weight and
-            // price.
-            result.Add(material);
+            // A copy of the first entry for an id is kept as given, including its historical
+            // weight and price.
+            var copy = material.Clone();
+            copy.HistoricalWeight = material.HistoricalWeight;
+            copy.HistoricalPrice = material.HistoricalPrice;
+            result.Add(copy);
         }
         else
         {
