@@ -386,7 +386,7 @@ public class BX3RecipeDeclarationValue : IDataMigrationMappingMaster
         this.RecipePlantCode = reader.GetCode(6);
         this.RecipeVersion = reader.GetIntWithNullCheck(7);     
         this.DeclarationIngredientCode = reader.GetCode(8);
-        this.Percentage = reader.GetDouble(9);
+        this.Percentage = reader.GetDoubleWithNullCheck(9);
         // A null flag becomes false. ProcessingAid and Warning are therefore always set after
         // reading, even when the source row has no value.
         this.ProcessingAid = reader.GetBooleanWithNullCheck(10, false);
