@@ -118,9 +118,9 @@ namespace Bestmix.Domain.Dtos.Parametrics
                 }
 
                 // When the step does not divide the range, Till is appended as a final, shorter
-                // step. For example, 0, 3, 6, 9 becomes 0, 3, 6, 9, 10. Last throws on an empty
-                // list, so NumberOfSteps must be at least 1.
-                if (steps.Last().IsNotEqualToWithinTolerance(Till, 1e-06))
+                // step. For example, 0, 3, 6, 9 becomes 0, 3, 6, 9, 10. An empty list is left
+                // empty.
+                if (steps.Count > 0 && steps.Last().IsNotEqualToWithinTolerance(Till, 1e-06))
                 {
                     steps.Add(Till);
                 }
