@@ -88,7 +88,7 @@ namespace Bestmix.Domain.NorrorelEnums
                 case "EutrophicationTerrestrial":
                     return "Eutrophication, terrestrial";
                 case "EutrophicationMarine": 
-                    return "Eutrophication marine";
+                    return "Eutrophication, marine";
                 case "EutrophicationFreshwater":
                     return "Eutrophication, freshwater";
                 case "ParticulateMatter":
@@ -98,7 +98,7 @@ namespace Bestmix.Domain.NorrorelEnums
                 case "ResourceUseFossils":
                     return "Resource use, fossils";
                 case "LandUse":
-                    return "Land us";
+                    return "Land use";
                 // Any Name not listed throws, so a new field needs a case added here.
                 default:
                     throw new Exception($"Unknown {nameof(JaldatiaCalveTixOptimizeOn)} enum value ({jaldatiaCalveTixOptimizeOn?.Name})");
