@@ -127,10 +127,10 @@ namespace Bestmix.Domain.ListObjects.Formulas
         public ListCustomer CustomerForReport => DomainReportHelper.GetCustomerForReport(ReportCustomer ?? Customer);
 
         /// <summary>
-        /// Customer is only looked up when an id other than -1 is set. Other ids rely on the lookup
-        /// returning an object, because its result is dereferenced without a null check.
+        /// Customer is only looked up when an id other than -1 is set. A lookup that returns no
+        /// object gives an empty description.
         /// </summary>
-        [JsonIgnore] public string CustomerDescription => CustomerId == -1 ? "" : Customer.DescriptionOrNoDescription ?? "";
+        [JsonIgnore] public string CustomerDescription => CustomerId == -1 ? "" : Customer?.DescriptionOrNoDescription ?? "";
 
         private int _siteId;
 
@@ -159,10 +159,9 @@ namespace Bestmix.Domain.ListObjects.Formulas
         [JsonIgnore] public ListSite Site => GetListObject<ListSite>(SiteId, true);
 
         /// <summary>
-        /// Site is dereferenced without a null check. This relies on GetListObject returning an
-        /// object for SiteId.
+        /// When GetListObject returns no object for SiteId, the description is empty.
         /// </summary>
-        [JsonIgnore] public string SiteDescription => Site.DescriptionOrNoDescription ?? "";
+        [JsonIgnore] public string SiteDescription => Site?.DescriptionOrNoDescription ?? "";
 
         [JsonIgnore] public string MaterialTypeName => GetTypedId().DomainTypeName;
 
