@@ -206,12 +206,12 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
 		{
 			get
 			{
-				// Reads Site.Code without a null check, so SiteId must resolve to a site. The
+				// A site or customer that does not resolve leaves its code empty. The
 				// customer part is left out when CustomerId is -1.
 				return $"{Code}" +
 					$" - {NorrorelTranslateToken.Field_Version.TokenTranslatedValue} {Version}" +
-					$" - {BestmixToken.Field_Site.TokenTranslatedValue} {Site.Code}" +
-					(CustomerId == -1 ? string.Empty : $" - {BestmixToken.Field_Customer.TokenTranslatedValue} {Customer.Code}");
+					$" - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.Code}" +
+					(CustomerId == -1 ? string.Empty : $" - {BestmixToken.Field_Customer.TokenTranslatedValue} {Customer?.Code}");
 			}
 		}
 	}

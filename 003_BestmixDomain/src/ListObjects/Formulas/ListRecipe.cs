@@ -161,8 +161,8 @@ public sealed class ListRecipe : ListObjectWithCodeDescFolder<Recipe>,
     /// </summary>
     [JsonIgnore]
     public string LoggingDisplayValue =>
-        $@"{Code}{VersionDisplayValue} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site.Code}" +
-        $@"{(CustomerId == -1 ? string.Empty : " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer.Code)}";
+        $@"{Code}{VersionDisplayValue} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.Code}" +
+        $@"{(CustomerId == -1 ? string.Empty : " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.Code)}";
 
     /// <summary>
     /// The name of the domain sub type
