@@ -166,10 +166,10 @@ namespace Bestmix.Domain.ListObjects.Formulas
         [JsonIgnore] public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
         /// <summary>
-        /// Customer is dereferenced without ?. here, so any id other than -1 is expected to resolve
-        /// to a customer.
+        /// Customer is dereferenced with ?. here, so an id that does not resolve to a customer
+        /// gives an empty text.
         /// </summary>
-        [JsonIgnore] public string CustomerDescription => CustomerId == -1 ? "" : Customer.DescriptionOrNoDescription ?? "";
+        [JsonIgnore] public string CustomerDescription => CustomerId == -1 ? "" : Customer?.DescriptionOrNoDescription ?? "";
 
 
         private int? _reportCustomerId;
