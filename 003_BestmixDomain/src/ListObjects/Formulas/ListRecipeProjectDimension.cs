@@ -62,10 +62,10 @@ namespace Bestmix.Domain.ListObjects.Formulas
         [JsonIgnore] public ListRecipeProject RecipeProject => GetListObject<ListRecipeProject>(FormulaProjectId);
 
         /// <summary>
-        /// Dimension is used without a null check; RecipeProject uses ?. and leaves the tail empty
-        /// when it cannot be resolved.
+        /// Dimension and RecipeProject use ?. and leave their parts empty
+        /// when they cannot be resolved.
         /// </summary>
-        [JsonIgnore] public override string DisplayValue => $"{Dimension.Code} - {Dimension.DescriptionOrNoDescription} - {BestmixToken.Field_RecipeProject.TokenTranslatedValue} {RecipeProject?.DescriptionOrNoDescription}";
+        [JsonIgnore] public override string DisplayValue => $"{Dimension?.Code} - {Dimension?.DescriptionOrNoDescription} - {BestmixToken.Field_RecipeProject.TokenTranslatedValue} {RecipeProject?.DescriptionOrNoDescription}";
 
         /// <summary>
         /// Key is dimension id then project id, making each dimension unique per project.
