@@ -49,7 +49,7 @@ namespace Bestmix.Domain.ListObjects
             // notification leaves bound views and security checks on stale values.
             set =>
                 SetProperty(ref _templateId, value,
-                    () => NotifyOfPropertyChange(nameof(SecurityKey)),
+                    name => NotifyOfPropertyChange(nameof(SecurityKey)),
                     name => NotifyOfPropertyChange(nameof(ContractTemplate)),
                     name => NotifyOfPropertyChange(nameof(TemplateId)));
         }
