@@ -238,11 +238,11 @@ namespace Bestmix.Domain.ListObjects
         }
 
         /// <summary>
-        /// Categories has no default from the constructor, so this throws until a collection is
+        /// Categories has no default from the constructor, so this is empty until a collection is
         /// assigned.
         /// </summary>
         [JsonIgnore]
-        public string CategoriesDisplayValue => string.Join(", ", Categories.ListObjects.Select(x => (x as ListDeclarationCategory).DescriptionOrNoDescription));
+        public string CategoriesDisplayValue => string.Join(", ", Categories?.ListObjects.Select(x => (x as ListDeclarationCategory).DescriptionOrNoDescription) ?? Enumerable.Empty<string>());
 
         private EntityIdBlobCollection allergens;
         public EntityIdBlobCollection Allergens
