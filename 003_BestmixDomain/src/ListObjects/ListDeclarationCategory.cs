@@ -228,11 +228,11 @@ namespace Bestmix.Domain.ListObjects
         }
 
         /// <summary>
-        /// Unlike DescriptionOrNoDescription, this dereferences Description without a null check,
-        /// so Description must be set before it is read.
+        /// Like DescriptionOrNoDescription, a null Description is allowed here and gives no
+        /// text.
         /// </summary>
         [JsonIgnore]
-        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description.GetCurrentDataLanguageText());
+        public string DescriptionText => !FullAllergenHighlight ? Description?.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description?.GetCurrentDataLanguageText());
 
         [JsonIgnore]
         public string PluralDescriptionText => PluralDescription.GetCurrentDataLanguageText();

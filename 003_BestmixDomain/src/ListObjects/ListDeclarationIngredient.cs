@@ -209,11 +209,11 @@ namespace Bestmix.Domain.ListObjects
         public string DescriptionOrNoDescriptionWithoutTags => RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription);
 
         /// <summary>
-        /// Description is dereferenced without a null check here, unlike in
-        /// DescriptionOrNoDescription.
+        /// Like DescriptionOrNoDescription, a null Description is allowed here and gives no
+        /// text.
         /// </summary>
         [JsonIgnore]
-        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description.GetCurrentDataLanguageText());
+        public string DescriptionText => !FullAllergenHighlight ? Description?.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description?.GetCurrentDataLanguageText());
 
         [JsonIgnore]
         public override string DisplayValue => $"{Code} - {RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription)}";

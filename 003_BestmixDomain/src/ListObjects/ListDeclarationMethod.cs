@@ -90,10 +90,10 @@ namespace Bestmix.Domain.ListObjects
 [JsonIgnore]
         public string DescriptionOrNoDescription => (Description?.GetCurrentDataLanguageText()).DescriptionOrNoDescription();
 /// <summary>
-/// Unlike DescriptionOrNoDescription, this dereferences Description directly.
+/// Unlike DescriptionOrNoDescription, this returns empty text when Description is null.
 /// </summary>
 [JsonIgnore]
-        public string DescriptionText => Description.GetCurrentDataLanguageText();
+        public string DescriptionText => Description?.GetCurrentDataLanguageText() ?? string.Empty;
 [JsonIgnore]
         IMultiLanguageTextRead IHasDescription.Description => Description;
     }
