@@ -84,8 +84,8 @@ namespace Bestmix.Domain.ListObjects
 [JsonIgnore]
         public string EquationTypeName
         {
-            // This reads Name from the result of GetByName with no null check.
-            get { return EquationType.Name; }
+            // This reads Name from the result of GetByName, and is null when no type matches.
+            get { return EquationType?.Name; }
         }
 
         private bool _HasPassword;
