@@ -35,7 +35,7 @@ namespace Bestmix.Domain.ListObjects
         /// description. The customer part is appended only when CustomerId is not -1.
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Ingredient.Code} - {(string.IsNullOrWhiteSpace(OverlayDescription) ? Ingredient.DescriptionOrNoDescription : OverlayDescription)} - {TranslateTokens.BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}" + (CustomerId == -1 ? "" : " - " + TranslateTokens.BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription);
+        public override string DisplayValue => $"{Ingredient?.Code} - {(string.IsNullOrWhiteSpace(OverlayDescription) ? Ingredient?.DescriptionOrNoDescription : OverlayDescription)} - {TranslateTokens.BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}" + (CustomerId == -1 ? "" : " - " + TranslateTokens.BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription);
         /// <summary>
         /// With no override image, -1 picks the site analysis image and any other customer id picks
         /// the customer analysis image.
