@@ -110,7 +110,7 @@ namespace Bestmix.Domain.ListObjects
         /// For -1 this gives an empty string without resolving Customer.
         /// </summary>
         [JsonIgnore]
-        public string CustomerDescription => CustomerId != -1 ? Customer.DescriptionOrNoDescription ?? "" : "";
+        public string CustomerDescription => CustomerId != -1 ? Customer?.DescriptionOrNoDescription ?? "" : "";
         /// <summary>
         /// 0 yields null, meaning no permission version. -1 yields the general version and any
         /// other id yields the customer version.
