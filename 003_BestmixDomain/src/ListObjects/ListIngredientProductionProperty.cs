@@ -16,7 +16,7 @@ namespace Bestmix.Domain.ListObjects
     {
         private string code;
         [JsonIgnore]
-        public override string DisplayValue => $"{Ingredient.Code} - {Ingredient.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Ingredient?.Code} - {Ingredient?.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
         [JsonIgnore]
         public override string DomainKey => CreateDomainKey(IngredientId, SiteId);
         public string Code
