@@ -98,7 +98,7 @@ namespace Bestmix.Domain.ListObjects
 		[JsonIgnore]
 		public ListCustomer CustomerForReport => DomainReportHelper.GetCustomerForReport(Customer);
 		[JsonIgnore]
-		public string CustomerDescription => CustomerId == -1 ? "" : Customer.DescriptionOrNoDescription??"";
+		public string CustomerDescription => CustomerId == -1 ? "" : Customer?.DescriptionOrNoDescription??"";
 		[JsonIgnore]
 		public string CustomerPermissionVersionName
         {
