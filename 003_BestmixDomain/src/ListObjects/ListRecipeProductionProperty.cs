@@ -40,7 +40,7 @@ namespace Bestmix.Domain.ListObjects
 
         /// <inheritdoc />
         [JsonIgnore]
-        public override string DisplayValue => $"{Recipe.Code} - {Recipe.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Recipe?.Code} - {Recipe?.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
 
         /// <inheritdoc />
         [JsonIgnore]
