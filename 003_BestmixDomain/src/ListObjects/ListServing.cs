@@ -157,7 +157,8 @@ namespace Bestmix.Domain.ListObjects
                     return;
                 }
 
-                Dilutor = value;
+                DilutorTypeName = value == null ? null : value is ListRecipe ? BestmixDomainType.Recipe.Name : BestmixDomainType.Ingredient.Name;
+                DilutorId = value?.Id;
                 NotifyOfPropertyChange(() => Dilutor);
             }
             // A type name that exactly matches the recipe type name gives the recipe; any other
