@@ -691,16 +691,18 @@ public sealed class BestmixConfigurationComposedType : NorrorelEnum, IHasTransla
         {
             // All seven names must match exactly, and a type that is not set must match the null
             // that is passed in. Entries with the same tuple, such as the batch processing recipe
-            // kinds whose only type is Recipe, cannot be told apart here. The first one found is
-            // returned.
-            configurationType = configurationTypes.FirstOrDefault(x =>
+            // kinds whose only type is Recipe, cannot be told apart here. A kind that is not
+            // domain-only is preferred; otherwise the first one found is returned.
+            configurationType = configurationTypes.Where(x =>
                 x.ConfigurationTypeName == configurationTypeName &&
                 x.MainTypeName == mainTypeName &&
                 x.Type2Name == type2Name &&
                 x.Type3Name == type3Name &&
                 x.Type4Name == type4Name &&
                 x.Type5Name == type5Name &&
-                x.CustomTypeName == customTypeName);
+                x.CustomTypeName == customTypeName)
+                .OrderBy(x => GetByName(x.ConfigurationComposedTypeName).IsDomainOnly)
+                .FirstOrDefault();
         }
 
         // A tuple with no matching entry gives null, not an exception. GetByComposedType behaves
