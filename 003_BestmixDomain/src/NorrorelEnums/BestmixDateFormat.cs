@@ -18,9 +18,9 @@ namespace Bestmix.Domain.NorrorelEnums
         public static BestmixDateFormat DateFormat1;
 
         /// <summary>
-        /// A standard date format "dd-MM/yyyy".
+        /// A standard date format "dd-MM-yyyy".
         /// </summary>
-        [DefaultTranslation("dd-MM/yyyy")]
+        [DefaultTranslation("dd-MM-yyyy")]
         public static BestmixDateFormat DateFormat2;
 
         /// <summary>
