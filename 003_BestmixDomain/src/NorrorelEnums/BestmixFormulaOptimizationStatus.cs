@@ -58,9 +58,9 @@ public class BestmixFormulaOptimizationStatus : NorrorelEnum, IHasTranslateToken
     public static bool CheckStatusForApproval(BestmixFormulaOptimizationStatus minimalStatusForApproval,
         BestmixFormulaOptimizationStatus statusToCheck)
     {
-        // A Loaded minimum accepts any status from GetAll, Infeasible included, unlike
-        // GetByMinimumStatus(Loaded).
-        if (minimalStatusForApproval == Loaded) return GetAll().Contains(statusToCheck);
+        // A Loaded minimum accepts any status from GetByMinimumStatus(Loaded), so Infeasible
+        // is excluded.
+        if (minimalStatusForApproval == Loaded) return GetByMinimumStatus(Loaded).Contains(statusToCheck);
 
         if (minimalStatusForApproval == Suboptimal) 
             return GetByMinimumStatus(Suboptimal).Contains(statusToCheck);
