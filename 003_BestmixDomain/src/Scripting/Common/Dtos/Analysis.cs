@@ -35,9 +35,9 @@ public sealed class Analysis
 	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
 	public static void RegisterScriptObjectClass(NorrorelScriptRuntime runtime)
 	{
-		// Registers the overlay element type rather than Analysis itself, with this class's
+		// Registers Analysis itself, with this class's
 		// autocomplete callback.
-		runtime.AddScriptObjectType(typeof(ScriptFormulaIngredientOverlay), PopulateIntellisense);
+		runtime.AddScriptObjectType(typeof(Analysis), PopulateIntellisense);
 	}
 
 	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
