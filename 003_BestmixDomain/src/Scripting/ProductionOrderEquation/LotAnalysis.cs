@@ -34,9 +34,9 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void RegisterScriptObjectClass(NorrorelScriptRuntime runtime) {
-			// Registers the overlay type, not LotAnalysis itself, so script access goes through
-			// the indexed value types filled in below.
-			runtime.AddScriptObjectType(typeof(ScriptProductionOrderLotOverlay), PopulateIntellisense);
+			// Registers LotAnalysis itself; script access goes through the indexed value types
+			// filled in below.
+			runtime.AddScriptObjectType(typeof(LotAnalysis), PopulateIntellisense);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
