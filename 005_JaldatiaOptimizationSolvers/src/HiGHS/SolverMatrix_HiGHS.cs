@@ -265,7 +265,7 @@ namespace Bestmix.Optimization.Solvers.HiGHS
                         // index stays valid.
                         int[] rows = new int[] { row.Row2, row.Row };
                         foreach (int r in rows)
-                            if (r > 0)
+                            if (r >= 0)
                             {
                                 kHighsStatus i2 = HiGHS.NativeMethods.Highs_deleteRowsByRange(_solver_HiGHS.model, r, r);
                                 _solver_HiGHS.NRows--;
