@@ -209,6 +209,7 @@ namespace Bestmix.Optimization.Solvers.HiGHS
             solverConstraints = null;
             _variableBoundConstraint = null;
             _objectiveDenominatorVariable = null;
+            ObjectiveDenominatorVariableColumn = -1;
 
             solvestat = null;
         }

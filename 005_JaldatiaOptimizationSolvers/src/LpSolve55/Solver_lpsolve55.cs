@@ -143,6 +143,7 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
 			solverConstraints = null;
 			_variableBoundConstraint = null;
 			_objectiveDenominatorVariable = null;
+			ObjectiveDenominatorVariableColumn = 0;
 			solvestat = null;
 		}
 		~Solver_lpsolve55()
