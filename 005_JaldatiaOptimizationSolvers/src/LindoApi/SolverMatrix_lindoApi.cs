@@ -156,8 +156,8 @@ namespace Bestmix.Optimization.Solvers.LindoApi
 		
 		public void AddVariable(SolverVariable solverVariable)
 		{
+			Variables.Add(solverVariable, NColumnsLocal + 1);
 			AddVariable(solverVariable, solverVariable.Name, solverVariable.Minimum, solverVariable.Maximum, solverVariable.Integer, solverVariable.SemiContinuous);
-			Variables.Add(solverVariable, NColumnsLocal);
 		}
 
 		public void AddVariables(IEnumerable<SolverVariable> solverVariables)
