@@ -208,7 +208,12 @@ namespace Bestmix.Optimization.Solvers.LindoApi
                         var pObjFrom = new double[numVars];
                         var pObjTill = new double[numVars];
 
-                        lindoapi.NativeMethods.LSgetObjectiveRanges(model, pObjFrom, pObjTill);
+                        int rangesResult = lindoapi.NativeMethods.LSgetObjectiveRanges(model, pObjFrom, pObjTill);
+                        if (rangesResult != 0) {
+                            // No ranges available: report both limits as unbounded (null).
+                            Array.Fill(pObjFrom, -LS_INFINITY);
+                            Array.Fill(pObjTill, LS_INFINITY);
+                        }
 
                         int pNumVars = 0;
                         double pObjConst = 0.0;
@@ -332,7 +337,12 @@ namespace Bestmix.Optimization.Solvers.LindoApi
                         var bndRangesLo = new double[numCols];
                         var bndRangesHi = new double[numCols];
 
-                        lindoapi.NativeMethods.LSgetBoundRanges(model, bndRangesLo, bndRangesHi);
+                        int boundRangesResult = lindoapi.NativeMethods.LSgetBoundRanges(model, bndRangesLo, bndRangesHi);
+                        if (boundRangesResult != 0) {
+                            // No ranges available: report both limits as unbounded (null).
+                            Array.Fill(bndRangesLo, -LS_INFINITY);
+                            Array.Fill(bndRangesHi, LS_INFINITY);
+                        }
 
                         getSolution();
                         getReducedCosts();
