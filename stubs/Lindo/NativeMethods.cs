@@ -22,7 +22,7 @@ namespace lindoapi
 
     public enum LS_DPARAM_MIP
     {
-        LS_DPARAM_MIP_RELINTTOL
+        LS_DPARAM_MIP_RELOPTTOL
     }
 
     public enum LS_DPARAM_SOLVER

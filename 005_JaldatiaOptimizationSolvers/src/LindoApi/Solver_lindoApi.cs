@@ -242,7 +242,7 @@ public abstract class Solver_lindoApi : ISolver, IDisposable
     public void SetMIPGap(double value)
     {
         this.CheckHasModel();
-        var ret = LSsetModelDouParameter(handle, (int)LS_DPARAM_MIP.LS_DPARAM_MIP_RELINTTOL, value);
+        var ret = LSsetModelDouParameter(handle, (int)LS_DPARAM_MIP.LS_DPARAM_MIP_RELOPTTOL, value);
     }
     #endregion
     #region Api functions SetVariablesDifferentSolutions
