@@ -179,6 +179,33 @@ public class LpSolveSolverTests
     }
 
     [Fact]
+    public void Ratio_ClearedSolverSolvesAPlainModelNext()
+    {
+        // Multiblend optimizes one formula after another on one solver and clears the model between them.
+        using var blend = new Blend(soyMaximum: 0.4);
+        blend.Matrix.SetObjectiveDenominator(blend.ProteinTerm);
+        blend.AddConstraints(0, 100, 5);
+        Assert.Equal(1365.0 / 137, blend.MinimiseCost().ObjectiveValue(), 6);
+        blend.Solver.ClearModel();
+
+        // min 3a + 5b with a + b >= 2: 6 at (2, 0).
+        blend.Solver.CreateModel();
+        var matrix = blend.Solver.CreateMatrix();
+        var a = new SolverVariable("a", 0, null);
+        var b = new SolverVariable("b", 0, null);
+        matrix.AddVariables([a, b]);
+        matrix.AddConstraint("c1", a + b >= 2);
+        blend.Solver.CommitMatrix(matrix);
+        blend.Solver.SetObjective("obj", ObjectiveKind.Minimize, 3 * a + 5 * b);
+
+        var solution = blend.Solver.Solve(new SolverOptions());
+
+        Assert.Equal(SolverStatus.Optimal, solution.Status);
+        Assert.Equal(6, solution.ObjectiveValue(), 6);
+        Assert.Equal(2, solution.VariableValue(a), 6);
+    }
+
+    [Fact]
     public void Ratio_RefusesIntegerVariablesInConstraints()
     {
         using var blend = new Blend();
