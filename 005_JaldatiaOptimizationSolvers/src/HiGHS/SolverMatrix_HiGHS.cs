@@ -247,9 +247,9 @@ namespace Bestmix.Optimization.Solvers.HiGHS
             }
             else
             {
-                // The column is kept non-negative, and the real bounds go into a row that is
-                // scaled by the denominator.
-                kHighsStatus i3 = HiGHS.NativeMethods.Highs_changeColBounds(_solver_HiGHS.model, column, 0, _solver_HiGHS.infinite);
+                // The column is kept non-negative unless the minimum is negative, and the real
+                // bounds go into a row that is scaled by the denominator.
+                kHighsStatus i3 = HiGHS.NativeMethods.Highs_changeColBounds(_solver_HiGHS.model, column, minimum.GetValueOrDefault() < 0 ? -_solver_HiGHS.infinite : 0, _solver_HiGHS.infinite);
                 if (i3 == kHighsStatus.kHighsStatusError)
                     throw new Exception($"HiGHS.Highs_changeColBounds failed ({i3})");
 

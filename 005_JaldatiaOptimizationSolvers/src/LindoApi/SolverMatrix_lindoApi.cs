@@ -110,7 +110,8 @@ namespace Bestmix.Optimization.Solvers.LindoApi
 			if (objectiveDenominatorVariableColumn != 0 && !solverVariable.Integer && !solverVariable.SemiContinuous)
 			{
 				AddVariableAsConstraint(NColumnsLocal, solverVariable, name, minimum, maximum, integer, semiContinuous);
-				minimum = maximum = null;
+				minimum = minimum < 0 ? -LS_INFINITY : null;
+				maximum = null;
 			}
 			if (semiContinuous) {
 				NSC ++;

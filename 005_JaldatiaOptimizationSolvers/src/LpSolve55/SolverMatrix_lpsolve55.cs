@@ -184,7 +184,7 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
             }
             else
             {
-                if (lpsolve.NativeMethods.set_bounds(_solver_lpsolve55.model, column, 0.0, _solver_lpsolve55.infinite) == 0)
+                if (lpsolve.NativeMethods.set_bounds(_solver_lpsolve55.model, column, minimum.GetValueOrDefault() < 0 ? -_solver_lpsolve55.infinite : 0.0, _solver_lpsolve55.infinite) == 0)
                     throw new Exception("lpsolve55.set_bounds failed");
                 if (minimum == 0) minimum = null;
                 if (maximum == _solver_lpsolve55.infinite || maximum == double.PositiveInfinity) maximum = null;

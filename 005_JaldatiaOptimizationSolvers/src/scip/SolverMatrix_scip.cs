@@ -270,7 +270,7 @@ namespace Bestmix.Optimization.Solvers.scip
             }
             else
             {
-                rc = NativeMethods.SCIPchgVarLb(_solver_scip.model, var_number, 0);
+                rc = NativeMethods.SCIPchgVarLb(_solver_scip.model, var_number, minimum.GetValueOrDefault() < 0 ? -_solver_scip.infinite : 0);
                 if (rc != SCIP_RETCODE.SCIP_OKAY) throw new Exception("scip.SCIPchgVarLb failed");
                 rc = NativeMethods.SCIPchgVarUb(_solver_scip.model, var_number, _solver_scip.infinite);
                 if (rc != SCIP_RETCODE.SCIP_OKAY) throw new Exception("scip.SCIPchgVarUb failed");
