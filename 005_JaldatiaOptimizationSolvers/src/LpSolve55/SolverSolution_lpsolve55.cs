@@ -266,7 +266,7 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
             get_sensitivity_rhs();
             SolverConstraint_lpsolve55 sc = solverConstraint as SolverConstraint_lpsolve55;
             double? cd = dualsFrom[sc.Row - 1];
-            if (cd == null && sc.Row2 != 0)
+            if (duals[sc.Row - 1] == 0 && sc.Row2 != 0)
                 cd = dualsFrom[sc.Row2 - 1];
             return cd == -infinite ? null : cd;
         }
@@ -279,7 +279,7 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
             get_sensitivity_rhs();
             SolverConstraint_lpsolve55 sc = solverConstraint as SolverConstraint_lpsolve55;
             double? cd = dualsTill[sc.Row - 1];
-            if (cd == null && sc.Row2 != 0)
+            if (duals[sc.Row - 1] == 0 && sc.Row2 != 0)
                 cd = dualsTill[sc.Row2 - 1];
             return cd == infinite ? null : cd;
         }
