@@ -270,8 +270,9 @@ namespace Bestmix.Optimization.Solvers
 
         /// <summary>
         /// scalar * term scales every link. Otherwise the side without Variable2 takes the other's
-        /// head constant and variable as Variable2, giving a quadratic term; e.g. 2x * 3y gives 6
-        /// x*y. Only the other side's head link is used.
+        /// constant and variable as Variable2 on every link, giving a quadratic term; e.g. 2x * 3y
+        /// gives 6 x*y. The other side must be one linear term with a fixed coefficient, else it
+        /// throws.
         /// </summary>
         static public SolverTerm operator *(SolverTerm left, SolverTerm right)
         {
@@ -299,7 +300,7 @@ namespace Bestmix.Optimization.Solvers
                 return constTerm;
             }
 
-            if (left.Variable2 == null)
+            if (left.Variable2 == null && right._addedSolverTerm == null)
             {
                 constTerm = left;
                 term = right;
@@ -317,9 +318,16 @@ namespace Bestmix.Optimization.Solvers
                     constTerm = term;
                 else
                 {
+                    if (term.Variable2 != null || term.CoefficientResolver != null || term._addedSolverTerm != null)
+                        throw new Exception("One of the two terms must be a constant single term");
                     constTerm = new SolverTerm(constTerm);
                     constTerm.Multiply(term._constant);
-                    constTerm.Variable2 = term.Variable;
+                    for (var link = constTerm; link != null; link = link._addedSolverTerm)
+                    {
+                        if (link.Variable2 != null)
+                            throw new Exception("One of the two terms must be a constant single term");
+                        link.Variable2 = term.Variable;
+                    }
                 }
                 return constTerm;
             }
