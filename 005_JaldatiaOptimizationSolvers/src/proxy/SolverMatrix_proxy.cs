@@ -278,11 +278,12 @@ namespace Bestmix.Optimization.Solvers.proxy
             if (!_solver_proxy.HasModel()) throw new Exception("CreateModel must be called first");
             var col = _solver_proxy.Variables[solverVariable];
 
-            // Under a ratio objective, only integer variables or a fixed zero upper bound with a
-            // non-negative lower bound are accepted. Any other bound would have to be scaled by
-            // the denominator.
+            // Under a ratio objective, only integer variables, a fixed zero upper bound with a
+            // non-negative lower bound, or a zero lower bound with no upper bound are accepted.
+            // Any other bound would have to be scaled by the denominator.
             if (_solver_proxy._objectiveDenominatorVariable == null || solverVariable.Integer 
-                    || ((minimum ?? 0) >= 0 && maximum == 0))
+                    || ((minimum ?? 0) >= 0 && maximum == 0)
+                    || ((minimum ?? 0) == 0 && maximum == null))
             {
                 // OK
             }
