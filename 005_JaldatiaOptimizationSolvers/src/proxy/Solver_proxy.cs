@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -366,8 +367,8 @@ namespace Bestmix.Optimization.Solvers.proxy
                         {
                             // solvestat becomes true only when an objective value is parsed, so a
                             // solver run whose objective row is absent or not numeric reads as
-                            // unsolved. Parsing uses the current culture.
-                            if (Double.TryParse(match.Groups[1].Value, out solverSolution._objectiveValue))
+                            // unsolved. Parsing uses the invariant culture.
+                            if (Double.TryParse(match.Groups[1].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out solverSolution._objectiveValue))
                                 solvestat = true;
                         }
                     }
@@ -391,7 +392,7 @@ namespace Bestmix.Optimization.Solvers.proxy
                         {
                             // A value that does not parse is stored as 0, so the variable still
                             // appears in the solution.
-                            if (!Double.TryParse(match.Groups[2].Value, out var value))
+                            if (!Double.TryParse(match.Groups[2].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
                                 value = 0;
                             solverSolution._variableValues.Add(rowNr.Value, value);
                         }
@@ -446,7 +447,7 @@ namespace Bestmix.Optimization.Solvers.proxy
                     // duplicates are zeroed, so the variable's total in the objective equals
                     // objectiveValue.
                     if (++count == 1)
-                        t.SetConstant(objectiveValue * _scaleObjectiveNumerator);
+                        t.SetConstant(objectiveValue);
                     else
                         t.SetConstant(0);
                 }
