@@ -88,7 +88,7 @@ namespace Bestmix.Optimization.Solvers
                         _sw.Write($"double {name}[{Math.Max(vals.Length, 1)}] =\n");
                         _sw.Write("{\n");
                         foreach (var cp in vals)
-                            _sw.WriteLine($"    {cp},");
+                            _sw.WriteLine(FormattableString.Invariant($"    {cp},"));
                         _sw.WriteLine("};");
                     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Bestmix.Optimization.Solvers.scip
 {
@@ -94,8 +95,8 @@ namespace Bestmix.Optimization.Solvers.scip
 
 
             /// <summary>
-            /// Every public wrapper indexes this map by handle, but only SCIPcreate and SCIPfree
-            /// take _lockModels. The other lookups run without the lock.
+            /// Every public wrapper indexes this map by handle. All reads and writes of the map
+            /// take _lockModels.
             /// </summary>
             static Dictionary<nint, ScipModel> _scipModels = new Dictionary<nint, ScipModel>();
             static object _lockModels = new object();
@@ -215,17 +216,17 @@ namespace Bestmix.Optimization.Solvers.scip
             /// Throws KeyNotFoundException for a handle that was never created or has already been
             /// freed. The native pointer is never exposed to callers, only the handle.
             /// </summary>
-            static nint Scip(nint handle) { return _scipModels[handle].Scip; }
+            static nint Scip(nint handle) { lock (_lockModels) { return _scipModels[handle].Scip; } }
             /// <summary>
             /// Maps a native variable pointer to its creation index for this handle. That index is
             /// the slot of the variable in the allvars array of the generated C replay code.
             /// </summary>
-            static Dictionary<nint, int> VarsDic(nint handle) { return _scipModels[handle].VarsDic; }
+            static Dictionary<nint, int> VarsDic(nint handle) { lock (_lockModels) { return _scipModels[handle].VarsDic; } }
             /// <summary>
             /// Maps a native constraint pointer to its creation index for this handle. That index
             /// is the slot of the constraint in the allcons array of the generated C replay code.
             /// </summary>
-            static Dictionary<nint, int> ConsDic(nint handle) { return _scipModels[handle].ConsDic; }
+            static Dictionary<nint, int> ConsDic(nint handle) { lock (_lockModels) { return _scipModels[handle].ConsDic; } }
 
 
             /// <summary>
@@ -277,6 +278,15 @@ namespace Bestmix.Optimization.Solvers.scip
                 return "\"" + name.Replace("\"", "\"\"").Replace("\\", "\\\\") + "\"";
             }
 
+            static string CDouble(double value)
+            {
+                if (double.IsPositiveInfinity(value))
+                    return "INFINITY";
+                if (double.IsNegativeInfinity(value))
+                    return "(-INFINITY)";
+                return value.ToString("R", CultureInfo.InvariantCulture);
+            }
+
             public static SCIP_RETCODE SCIPenableReoptimization(nint handle, int enable)
             {
                 logger.LOGF($"ret = SCIPenableReoptimization(scip, {enable});\n");
@@ -313,7 +323,7 @@ namespace Bestmix.Optimization.Solvers.scip
 
             public static SCIP_RETCODE SCIPcreateVarBasic(nint handle, ref nint var, [MarshalAs(UnmanagedType.LPStr)] string name, double lb, double ub, double obj, SCIP_VARTYPE vartype)
             {
-                logger.LOGF($"ret = SCIPcreateVarBasic(scip, &var, {Quote(name)}, {lb}, {ub}, {obj}, (SCIP_VARTYPE){((int)vartype)});\n");
+                logger.LOGF($"ret = SCIPcreateVarBasic(scip, &var, {Quote(name)}, {CDouble(lb)}, {CDouble(ub)}, {CDouble(obj)}, (SCIP_VARTYPE){((int)vartype)});\n");
                 SCIP_RETCODE ret = SCIPcreateVarBasic0(Scip(handle), ref var, name, lb, ub, obj, vartype);
                 // The index is the count before insertion, so the first variable gets 0, matching
                 // allvars[nvars++] in the emitted C. If the native call failed, var may be
@@ -341,26 +351,26 @@ namespace Bestmix.Optimization.Solvers.scip
             public static SCIP_RETCODE SCIPchgVarLb(nint handle, nint var, double newbound)
             {
                 int varNum = VarsDic(handle)[var];
-                logger.LOGF("ret = SCIPchgVarLb(scip, allvars[" + varNum.ToString() + $"], {newbound});\n");
+                logger.LOGF("ret = SCIPchgVarLb(scip, allvars[" + varNum.ToString() + $"], {CDouble(newbound)});\n");
                 return SCIPchgVarLb0(Scip(handle), var, newbound);
             }
             
             public static SCIP_RETCODE SCIPchgVarUb(nint handle, nint var, double newbound)
             {
                 int varNum = VarsDic(handle)[var];
-                logger.LOGF("ret = SCIPchgVarUb(scip, allvars[" + varNum.ToString() + $"], {newbound});\n");
+                logger.LOGF("ret = SCIPchgVarUb(scip, allvars[" + varNum.ToString() + $"], {CDouble(newbound)});\n");
                 return SCIPchgVarUb0(Scip(handle), var, newbound);
             }
             public static SCIP_RETCODE SCIPchgLhsLinear(nint handle, nint cons, double lhs)
             {
                 int consNum = ConsDic(handle)[cons];
-                logger.LOGF("ret = SCIPchgLhsLinear(scip, allcons[" + consNum.ToString() + $"], {lhs});\n");
+                logger.LOGF("ret = SCIPchgLhsLinear(scip, allcons[" + consNum.ToString() + $"], {CDouble(lhs)});\n");
                 return SCIPchgLhsLinear0(Scip(handle), cons, lhs);
             }
             public static SCIP_RETCODE SCIPchgRhsLinear(nint handle, nint cons, double rhs)
             {
                 int consNum = ConsDic(handle)[cons];
-                logger.LOGF("ret = SCIPchgRhsLinear(scip, allcons[" + consNum.ToString() + $"], {rhs});\n");
+                logger.LOGF("ret = SCIPchgRhsLinear(scip, allcons[" + consNum.ToString() + $"], {CDouble(rhs)});\n");
                 return SCIPchgRhsLinear0(Scip(handle), cons, rhs);
             }
             public static SCIP_RETCODE SCIPcreateExprQuadratic(nint handle, ref nint expr, int nlinvars, nint[] linvars, double[] lincoefs, int nquadterms, nint[] quadvars1, nint[] quadvars2, double[] quadcoefs, nint ownercreate, nint ownercreatedata)
@@ -384,7 +394,7 @@ namespace Bestmix.Optimization.Solvers.scip
             }
             public static SCIP_RETCODE SCIPcreateConsBasicNonlinear(nint handle, ref nint cons, [MarshalAs(UnmanagedType.LPStr)] string name, nint expr, double lhs, double rhs)
             {
-                logger.LOGF($"ret = SCIPcreateConsBasicNonlinear(scip, &cons, {Quote(name)}, expr, {lhs}, {rhs});\n");
+                logger.LOGF($"ret = SCIPcreateConsBasicNonlinear(scip, &cons, {Quote(name)}, expr, {CDouble(lhs)}, {CDouble(rhs)});\n");
                 SCIP_RETCODE ret = SCIPcreateConsBasicNonlinear0(Scip(handle), ref cons, name, expr, lhs, rhs);
                 // Constraints are numbered in creation order like variables, so the first gets 0,
                 // matching allcons[ncons++] in the emitted C.
@@ -404,7 +414,7 @@ namespace Bestmix.Optimization.Solvers.scip
                 logger.LOGF("{\n");
                 logger.LOGDOUBLEARRAY("vals", vals);
                 LOGVARS(handle, "vars", vars);
-                logger.LOGF($"ret = SCIPcreateConsBasicLinear(scip, &cons, {Quote(name)}, {nvars}, vars, vals, {lhs}, {rhs});\n");
+                logger.LOGF($"ret = SCIPcreateConsBasicLinear(scip, &cons, {Quote(name)}, {nvars}, vars, vals, {CDouble(lhs)}, {CDouble(rhs)});\n");
                 logger.LOGF("}\n");
 
                 // The C snippet is logged before the native call, so the log shows the attempt
@@ -464,7 +474,7 @@ namespace Bestmix.Optimization.Solvers.scip
             public static SCIP_RETCODE SCIPchgVarObj(nint handle, nint var, double newobj)
             {
                 int varNum = VarsDic(handle)[var];
-                logger.LOGF("ret = SCIPchgVarObj(scip, allvars[" + varNum.ToString() + $"], {newobj});\n");
+                logger.LOGF("ret = SCIPchgVarObj(scip, allvars[" + varNum.ToString() + $"], {CDouble(newobj)});\n");
                 return SCIPchgVarObj0(Scip(handle), var, newobj);
             }
 
@@ -484,7 +494,7 @@ namespace Bestmix.Optimization.Solvers.scip
             }
             public static SCIP_RETCODE SCIPsetRealParam(nint handle, [MarshalAs(UnmanagedType.LPStr)] string name, double value)
             {
-                logger.LOGF($"ret = SCIPsetRealParam(scip, {Quote(name)}, {value});\n");
+                logger.LOGF($"ret = SCIPsetRealParam(scip, {Quote(name)}, {CDouble(value)});\n");
                 return SCIPsetRealParam0(Scip(handle), name, value);
             }
 
@@ -548,7 +558,10 @@ namespace Bestmix.Optimization.Solvers.scip
             }
             public static nint[] SCIPgetSols(nint handle)
             {
-                logger.LOGF("sols = SCIPgetSols(scip);\n");
+                logger.LOGF("{\n" +
+"SCIP_SOL **sols = SCIPgetSols(scip);\n" +
+"sols = sols;\n" +
+"}\n");
                 nint solsPtr = SCIPgetSols0(Scip(handle));
                 // The count comes from a second wrapper call, so the log gets both lines. The
                 // native array is copied into a managed array, so the result no longer points into
@@ -634,7 +647,7 @@ namespace Bestmix.Optimization.Solvers.scip
                 int consNum = ConsDic(handle)[cons];
                 int varNum = VarsDic(handle)[var];
                 logger.LOGF("{\r\n" +
-"ret = SCIPchgCoefLinear(scip, allcons[" + consNum.ToString() + "], allvars[" + varNum.ToString() + "], " + $"{value}" + ");\r\n" +
+"ret = SCIPchgCoefLinear(scip, allcons[" + consNum.ToString() + "], allvars[" + varNum.ToString() + "], " + $"{CDouble(value)}" + ");\r\n" +
 "ret = ret;\r\n" +
 "}\r\n");
                 return SCIPchgCoefLinear0(Scip(handle), cons, var, value);
