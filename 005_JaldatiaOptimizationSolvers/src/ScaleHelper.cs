@@ -36,7 +36,7 @@ namespace Bestmix.Optimization.Solvers
         {
             // TryParse writes 0 on failure, so unparsable text turns the bias off rather than
             // keeping 1000.
-            double.TryParse(scaleFactorBias.Trim(), out _scaleFactorBias);
+            double.TryParse(scaleFactorBias.Trim(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out _scaleFactorBias);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Bestmix.Optimization.Solvers
         public void SetMinRHS(string minRHS)
         {
             // As above, unparsable text sets the minimum to 0, which turns the RHS adjustment off.
-            double.TryParse(minRHS.Trim(), out _minScaledRHS);
+            double.TryParse(minRHS.Trim(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out _minScaledRHS);
         }
 
         /// <summary>

@@ -54,6 +54,7 @@ namespace Bestmix.Optimization.Solvers.HiGHS
         private void CreateModel(int version, SolverSettings? solverSettings)
         {
             _solverSettings = solverSettings == null ? new SolverSettings() : solverSettings;
+            ClearModel();
 
             model = HiGHS.NativeMethods.Highs_create();
             if (model == IntPtr.Zero)
@@ -139,7 +140,7 @@ namespace Bestmix.Optimization.Solvers.HiGHS
                                         break;
 
                                     case HiGHS.kHighsOptionType.kHighsOptionTypeDouble:
-                                        if (Double.TryParse(match.Groups[2].Value.Trim(), out double d))
+                                        if (Double.TryParse(match.Groups[2].Value.Trim(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double d))
                                             rc13 = HiGHS.NativeMethods.Highs_setDoubleOptionValue(model, match.Groups[1].Value, d);
                                         break;
 

@@ -51,6 +51,7 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
 		private void CreateModel(int version, SolverSettings solverSettings)
 		{
 			_solverSettings = solverSettings ?? new SolverSettings();
+			ClearModel();
 			// The model starts with no rows and no columns; columns and rows are added later
 			// through the matrix.
 			model = NativeMethods.make_lp(0, 0);

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using static Bestmix.Optimization.Solvers.scip.scip;
 
@@ -58,6 +59,7 @@ public class Solver_scip : ISolver, IDisposable
 	private void CreateModel(int version, SolverSettings solverSettings)
 	{
 		_solverSettings = solverSettings ?? new SolverSettings();
+		ClearModel();
 		model = nint.Zero;
 		// No transformed problem exists yet, so the first model edit must not try to free one.
 		_freedReoptSolve = true;
@@ -135,7 +137,7 @@ public class Solver_scip : ISolver, IDisposable
 					{
 
 						// Try double, int then bool
-						if (double.TryParse(m.Groups[2].Value.Trim(), out double d))
+						if (double.TryParse(m.Groups[2].Value.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double d))
 							retcode = NativeMethods.SCIPsetRealParam(model, m.Groups[1].Value, d);
 						else
 							retcode = SCIP_RETCODE.SCIP_PARAMETERWRONGTYPE;
@@ -768,11 +770,12 @@ public class Solver_scip : ISolver, IDisposable
 		string path = "";
 		try
 		{
-			// A bare file name gives an empty directory, which makes CreateDirectory throw. That
-			// error is wrapped here.
+			// A bare file name gives an empty directory, so no folder is created. Other errors
+			// are wrapped here.
 			path = Path.GetDirectoryName(fileName);
 			Debug.Assert(path != null, "path != null for filename:" + fileName);
-			Directory.CreateDirectory(path);
+			if (!string.IsNullOrEmpty(path))
+				Directory.CreateDirectory(path);
 		}
 		catch (Exception e)
 		{
