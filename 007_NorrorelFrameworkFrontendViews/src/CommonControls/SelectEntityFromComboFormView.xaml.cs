@@ -86,13 +86,20 @@ public partial class SelectEntityFromComboFormView : NorrorelUserControl, IDispo
     }
 
     /// <summary>
-    /// Only the new context is wired; the old one keeps its handlers until Dispose.
+    /// The old context is unhooked and the new one is wired.
     /// </summary>
     private static void OnContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         if (d is not SelectEntityFromComboFormView editor)
         {
             return;
+        }
+
+        if (e.OldValue is SelectFromComboFormContext oldContext)
+        {
+            oldContext.OnContentChanged -= editor.OnContentChangedHandler;
+            oldContext.OnItemEdited -= editor.OnItemEditedHandler;
+            oldContext.OnSelectedItemChanged -= editor.OnSelectedItemChangedHandler;
         }
 
         if (e.NewValue is not SelectFromComboFormContext newContext)
