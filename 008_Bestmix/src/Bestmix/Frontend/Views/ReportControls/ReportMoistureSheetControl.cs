@@ -137,7 +137,7 @@ namespace Bestmix.Frontend.Views.ReportControls
                     .GroupJoin(Formula.LoadingSheetComposition, a => a.material.CompositionValue.DomainKey,
                         composition => composition.DomainKey, (a, leftJoinedComposition) => new { a.material, a.materialInfo, leftJoinedComposition })
                     .SelectMany(a => a.leftJoinedComposition.DefaultIfEmpty(), (a, composition) => new { a.material, a.materialInfo, composition });
-            foreach (var composition in compositions.Where(c => c.composition.IsVisibleInRationSheet.IsTrue()))
+            foreach (var composition in compositions.Where(c => c.composition != null && c.composition.IsVisibleInRationSheet.IsTrue()))
             {
                 RepeatTable(_headerHeight, composition.material, composition.materialInfo, composition.composition);
             }
