@@ -143,10 +143,9 @@ public class LabelRawDataHelper
         LabelDefinition labelDefinition,
         Product inMemoryProduct)
     {
-        // The serving argument is passed the extra language ids here, unlike the other print
-        // setting calls which pass ServingIds.
+        // The serving argument is passed the ServingIds here, like the other print setting calls.
         var printSettingsToUse = labelDefinition.PrintSettings.CreateOverridePrintSettings(label.LanguageId,
-            label.ExtraLanguages?.EntityIds, label.ExtraLanguages?.EntityIds);
+            label.ExtraLanguages?.EntityIds, ((label as Label)?.ServingIds ?? (label as RecipeLabel)?.ServingIds)?.EntityIds);
 
         labelDefinition.PrintSettings = printSettingsToUse;
 
