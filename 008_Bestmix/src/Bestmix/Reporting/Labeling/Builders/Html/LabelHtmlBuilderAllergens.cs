@@ -184,10 +184,9 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
             int descriptionWidth = _layoutSettingsAllergens.DescriptionColumnOrder.Show ? _layoutSettingsAllergens.DescriptionColumnOrder.Width : 0;
             int valueWidth = _layoutSettingsAllergens.ValueColumnOrder.Show ? _layoutSettingsAllergens.ValueColumnOrder.Width : 0;
             int declarationWidth = _layoutSettingsAllergens.DeclarationValueColumnOrder.Show ? _layoutSettingsAllergens.DeclarationValueColumnOrder.Width : 0;
-            // Extra language columns are sized only by the description width, even though the
-            // value and declaration columns also split per language; with 3 languages and
-            // description width 40 this adds 80.
-            int extraLanguagesWidth = _layoutSettingsAllergens.SeparateLanguageColumns ? ((AllLanguageIds.Count() - 1) * descriptionWidth) : 0;
+            // Extra language columns repeat every shown column width, as the description, value
+            // and declaration columns all split per language.
+            int extraLanguagesWidth = _layoutSettingsAllergens.SeparateLanguageColumns ? ((AllLanguageIds.Count() - 1) * (descriptionWidth + valueWidth + declarationWidth)) : 0;
             int columnWidth = descriptionWidth + valueWidth + declarationWidth + extraLanguagesWidth;
             // The width of one allergen block times the number of allergens placed side by side
             // per row.

@@ -181,10 +181,10 @@ public class LabelHtmlBuilderClaim : LabelHtmlBuilderBase
         var descWidth = _layoutSettingsClaim.DescriptionColumnOrder.Show ? _layoutSettingsClaim.DescriptionColumnOrder.Width : 0;
         var valueWidth = _layoutSettingsClaim.ValueColumnOrder.Show ? _layoutSettingsClaim.ValueColumnOrder.Width : 0;
         var delicValueWidth = _layoutSettingsClaim.DeclarationValueColumnOrder.Show ? _layoutSettingsClaim.DeclarationValueColumnOrder.Width : 0;
-        // With separate language columns only the description width is repeated per extra
-        // language. Example: 2 languages, description 40, value 20 gives 40+20+40 = 100 per row,
+        // With separate language columns every shown column width is repeated per extra
+        // language. Example: 2 languages, description 40, value 20 gives 40+20+40+20 = 120 per row,
         // then times NumberOfColumns.
-        var sepWidth = _layoutSettingsClaim.SeparateLanguageColumns ? (AllLanguageIds.Count() - 1) * descWidth : 0;
+        var sepWidth = _layoutSettingsClaim.SeparateLanguageColumns ? (AllLanguageIds.Count() - 1) * (descWidth + valueWidth + delicValueWidth) : 0;
         var rowWidth = descWidth + valueWidth + delicValueWidth + sepWidth;
         return rowWidth * _layoutSettingsClaim.NumberOfColumns;
     }
