@@ -357,8 +357,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
         /// <summary>
         /// Reports whether any listed sub-component has data, returning true at the first one
         /// found. Text sub-components fall into the default branch and count as having no data. A
-        /// manual composition override only sets the running flag, so a later entry's default
-        /// branch can reset it to false.
+        /// manual composition override with text also counts as data and returns true at once.
         /// </summary>
         public bool HasData(List<LayoutSettingCombinationValue> sequencedLayoutComponentValues,
             LayoutComponentCombinationData layoutComponentCombinationData)
@@ -385,7 +384,8 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
                         string manuallyTranslatedComponent;
                         if (_getManualHtmlComponent != null && (manuallyTranslatedComponent = _getManualHtmlComponent.Invoke(new ManualCompositionComponentsKey(component.Id, AllLanguageIds))) != null)
                         {
-                            hasData = !HtmlHelper.IsEmptyText(manuallyTranslatedComponent);
+                            if (!HtmlHelper.IsEmptyText(manuallyTranslatedComponent))
+                                return true;
                             break;
                         }
 
