@@ -67,6 +67,7 @@ public class LabelHtmlBuilderCompendium : LabelHtmlBuilderBase
   {
     // The table path returns its HTML for adding, while the other path writes straight into
     // Builder.
+    Builder.Clear();
     if (_layoutSettingsCompendium.SeparateLanguageColumns)
       Builder.AddHtml(BuildCompendiumWithSeparateLanguageColumns());
     else
