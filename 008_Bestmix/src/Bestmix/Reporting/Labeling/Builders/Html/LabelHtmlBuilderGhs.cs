@@ -270,14 +270,14 @@ public class LabelHtmlBuilderGhs : LabelHtmlBuilderBase
         if (_layoutSettingsGhs.ShowHeader)
         {
             int?[,] headerArray = 
-                CreatePositionMatrixForColumns(_layoutComponentGhsData.HeaderRows.Count, _layoutSettingsGhs.NumberOfColumns);
+                CreatePositionMatrixForColumns(_layoutComponentGhsData.GhsRows.Count, _layoutSettingsGhs.NumberOfColumns);
 
             lb.AddTableRowStart();
 
             // Only the first matrix row is looked at. For every filled slot in that row, one
             // complete header set is written, so there are as many header sets side by side as
             // ingredient blocks the first row can hold. The slot count comes from
-            // HeaderRows.Count, not from GhsRows.Count.
+            // GhsRows.Count, so it matches the ingredient blocks below.
             for (int y = 0; y < headerArray.GetLength(1); y++)
             {
                 int? firstRowOnly = headerArray[0, y];
@@ -393,11 +393,13 @@ public class LabelHtmlBuilderGhs : LabelHtmlBuilderBase
             }
             else if (columnOrder == _layoutSettingsGhs.SignalWordColumnOrder)
             {
-                // When an ingredient has no signal words, no cell is written at all. That row then
-                // has fewer cells than the header, even though the header always writes the
-                // signal-word column.
+                // When an ingredient has no signal words, empty cells are written so that the row
+                // has as many cells as the header, which always writes the signal-word column.
                 if (ghsRow.SignalWordsDict.IsNullOrEmpty())
                 {
+                    int emptyCells = _layoutSettingsGhs.SeparateLanguageColumns ? AllLanguageIds.ToArray().Length : 1;
+                    for (int i = 0; i < emptyCells; i++)
+                        lb.AddTableCell(string.Empty, columnOrder.Width, columnOrder.AlignmentEnum);
                     continue;
                 }
 
