@@ -140,7 +140,7 @@ public static class LabelHtmlExtensions {
             headerTag += "text-decoration:underline; ";
         headerTag += "\"";
 
-        result = result.Replace("<th", headerTag);
+        result = result.Replace("<th ", headerTag + " ").Replace("<th>", headerTag + ">");
 
 
         string bodyTag = "<td style=\"";
