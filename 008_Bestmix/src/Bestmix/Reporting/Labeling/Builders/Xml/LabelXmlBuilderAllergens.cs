@@ -91,12 +91,12 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
                 {
                     // Only one of declaration or calculated status is printed, picked by
                     // PrintAllergensName; any other setting prints no value at all.
-                    if (labelLayout.PrintAllergensName == LayoutComponentPrintAllergens.DeclarationStatus.Name)
+                    if (labelLayout.PrintAllergensName == LayoutComponentPrintAllergens.DeclarationStatus.Name && allergen.DeclarationValues != null)
                     {
                         allergenNode.Add(BuildLanguageTags(DeclarationValue, allergen.DeclarationValues));
                     }
 
-                    if (labelLayout.PrintAllergensName == LayoutComponentPrintAllergens.CalculatedStatus.Name)
+                    if (labelLayout.PrintAllergensName == LayoutComponentPrintAllergens.CalculatedStatus.Name && allergen.Values != null)
                     {
                         allergenNode.Add(BuildLanguageTags(CalculatedValue, allergen.Values));
                     }
@@ -110,7 +110,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
                 }
 
                 // In column layout the null checks keep BuildLanguageTags from indexing a missing
-                // array; the continuous branch has no such check.
+                // array; the continuous branch checks the same way.
                 if (labelLayout.ValueColumnOrder.Show && allergen.PrintValue && allergen.Values != null)
                 {
                     allergenNode.Add(BuildLanguageTags(CalculatedValue, allergen.Values));

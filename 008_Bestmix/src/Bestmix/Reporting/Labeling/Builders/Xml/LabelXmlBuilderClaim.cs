@@ -67,11 +67,11 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
 
                 if (claim.PrintValue)
                 {
-                    if (layoutSettingsClaim.PrintClaimsName == LayoutComponentPrintClaims.DeclarationStatus.Name)
+                    if (layoutSettingsClaim.PrintClaimsName == LayoutComponentPrintClaims.DeclarationStatus.Name && claim.DeclarationValues != null)
                     {
                         claimNode.Add(this.BuildLanguageTags(DeclarationValue, claim.DeclarationValues));
                     }
-                    if (layoutSettingsClaim.PrintClaimsName == LayoutComponentPrintClaims.CalculatedStatus.Name)
+                    if (layoutSettingsClaim.PrintClaimsName == LayoutComponentPrintClaims.CalculatedStatus.Name && claim.Values != null)
                     {
                         claimNode.Add(this.BuildLanguageTags(CalculatedValue, claim.Values));
                     }
