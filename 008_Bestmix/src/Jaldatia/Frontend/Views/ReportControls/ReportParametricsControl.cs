@@ -167,8 +167,9 @@ namespace Bestmix.Frontend.Views.ReportControls
 
             InitializeData();
 
-            // Always returns true, so BuildTable runs even when InitializeData returned early.
-            return true;
+            // Returns false when InitializeData found no data source or no result, so BuildTable
+            // does not run.
+            return Report.DataSource is not null && Parametrics?.ReportData.ReportParametricsResult is not null;
         }
 
         public void InitializeData()
@@ -177,13 +178,12 @@ namespace Bestmix.Frontend.Views.ReportControls
                 return;
 
             // Takes the first Parametrics value in the first entry of the data source. A data
-            // source of another type makes the cast null, and the indexer then throws; if no
-            // Parametrics is found, the next line throws on null.
-            Parametrics = (Report.DataSource as NorrorelReportDataSource)[0].Where(x => x.Value is Parametrics).Select(x => x.Value).FirstOrDefault() as Parametrics;
+            // source of another type, or no Parametrics found, gives null.
+            Parametrics = (Report.DataSource as NorrorelReportDataSource)?[0].Where(x => x.Value is Parametrics).Select(x => x.Value).FirstOrDefault() as Parametrics;
 
             // With no result, the lists keep the values of the previous print, or stay null on a
-            // first print, and BuildTable still runs on them.
-            if (Parametrics.ReportData.ReportParametricsResult is null)
+            // first print, and CheckData stops BuildTable from running.
+            if (Parametrics?.ReportData.ReportParametricsResult is null)
                 return;
 
             StepValues = new List<double?>();
@@ -305,6 +305,8 @@ namespace Bestmix.Frontend.Views.ReportControls
                     ReportControlHelper.AddSpacerRow(Rows, ColumnSpacerWidth);
                 }
             }
+
+            EndInit();
         }
 
         private void BuildData(XRTable subTable, int tableRepeater, int numberOfColumnRepeats, int blockIndex)
