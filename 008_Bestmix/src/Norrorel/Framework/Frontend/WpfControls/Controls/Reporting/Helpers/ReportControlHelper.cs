@@ -591,7 +591,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             var level2AdvancedFilter = isRows ? advancedColumnFilter : advancedRowFilter;
 
             // Get the level 1 data table, the data table that contains both the level 2 data table and the value data table
-            var level1Data = GetReportData(norrorelReportDataSource, level1DataTable);
+            var level1Data = GetReportData(norrorelReportDataSource, level1DataTable) ?? new List<object>();
 
             // Create lambda expression for given advanced level 1 filter
             Delegate? level1ExpressionFilter = GetExpression(level1AdvancedFilter, level1Data);
