@@ -453,12 +453,12 @@ namespace Jaldatia.CustomerService.Freshdesk
         }
 
         /// <summary>
-        /// ASCII encoding turns every non-ASCII character into '?', so accented text in the
-        /// subject, description or name is changed in multipart requests.
+        /// UTF-8 encoding keeps accented text in the subject, description or name intact in
+        /// multipart requests.
         /// </summary>
         private static void writeString(System.IO.Stream o, string data)
         {
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(data);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
             o.Write(bytes, 0, bytes.Length);
         }
 
