@@ -176,7 +176,8 @@ namespace Jaldatia.CustomerService.Freshdesk
                     writeContentDispositionFileHeader(requestStream, "attachments[]", attachmentFileInfo, MimeTypes.GetMimeType(attachmentFileInfo));
                     FileStream fileStream = new FileStream(attachmentFilePath,
                                                            FileMode.Open,
-                                                           FileAccess.Read);
+                                                           FileAccess.Read,
+                                                           FileShare.ReadWrite);
                     // The whole file is read into memory. A single Read call may return fewer
                     // bytes than requested, and any unread remainder stays zero.
                     byte[] fileBytes = new byte[fileStream.Length];
@@ -371,7 +372,7 @@ namespace Jaldatia.CustomerService.Freshdesk
                     writeBoundaryBytes(requestStream, boundary, false);
                     var attachmentFileInfo = Path.GetFileName(attachmentFilePath);
                     writeContentDispositionFileHeader(requestStream, "attachments[]", attachmentFileInfo, MimeTypes.GetMimeType(attachmentFileInfo));
-                    FileStream fileStream = new FileStream(attachmentFilePath, FileMode.Open, FileAccess.Read);
+                    FileStream fileStream = new FileStream(attachmentFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     byte[] fileBytes = new byte[fileStream.Length];
                     fileStream.Read(fileBytes, 0, fileBytes.Length);
                     fileStream.Close();

@@ -122,7 +122,7 @@ namespace Jaldatia.CustomerService.Tfs
         /// </summary>
         private async Task<AttachmentReference> CreateAttachmentAsync(WorkItemTrackingHttpClient client, TfsAttachment attachment)
         {
-            using (var stream = new FileStream(attachment.FilePath, FileMode.Open))
+            using (var stream = new FileStream(attachment.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return await client.CreateAttachmentAsync(stream, attachment.FileName);
             }
