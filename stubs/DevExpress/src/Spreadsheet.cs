@@ -256,6 +256,8 @@ namespace DevExpress.Spreadsheet
 
         public int RowCount => _bottom - _top + 1;
         public int ColumnCount => _right - _left + 1;
+        public int BottomRowIndex => _bottom;
+        public int RightColumnIndex => _right;
 
         /// <summary>Sets the number format of every cell in the range.</summary>
         public string NumberFormat

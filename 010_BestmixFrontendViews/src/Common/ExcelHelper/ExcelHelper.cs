@@ -17,7 +17,7 @@ public class ExcelHelper : IExcelHelper
         workbook.LoadDocument(filename);
         Worksheet worksheet = workbook.Worksheets[0];
 
-        int rowCount = worksheet.GetUsedRange().RowCount;
+        int rowCount = worksheet.GetUsedRange().BottomRowIndex + 1;
         // The used range only counts columns from its own first cell, so the leading blank column
         // count is added back to reach its right edge, e.g. 4 used columns starting at column 2
         // gives a scan width of 6.
@@ -71,7 +71,7 @@ public class ExcelHelper : IExcelHelper
         workbook.LoadDocument(filename);
         Worksheet worksheet = workbook.Worksheets[0];
 
-        int rowCount = worksheet.GetUsedRange().RowCount;
+        int rowCount = worksheet.GetUsedRange().BottomRowIndex + 1;
         int colCount = worksheet.GetUsedRange().ColumnCount + firstNonEmptyColumn;
 
         for (int r = 0; r < rowCount; r++)
@@ -105,8 +105,8 @@ public class ExcelHelper : IExcelHelper
         workbook.LoadDocument(filename);
         Worksheet worksheet = workbook.Worksheets[0];
 
-        int rowCount = worksheet.GetUsedRange().RowCount;
-        int colCount = worksheet.GetUsedRange().ColumnCount;
+        int rowCount = worksheet.GetUsedRange().BottomRowIndex + 1;
+        int colCount = worksheet.GetUsedRange().RightColumnIndex + 1;
 
         // Stays -1 when the sheet has no non-blank cell, so callers add -1 to the width.
         int firstNonEmptyColumn = -1;
