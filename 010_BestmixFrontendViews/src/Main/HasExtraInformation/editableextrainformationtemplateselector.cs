@@ -145,9 +145,8 @@ public class EditableExtraInformationTemplateSelector : DataTemplateSelector
         editorFactory.SetValue(NorrorelTextBox.StyleProperty, CreateAutomationIdStyle());
 
         editorFactory.SetValue(NorrorelTextBox.IsNumericProperty, true);
-        // One-way to source: the user's input is pushed into the value, but a value changed
-        // elsewhere is not shown here.
-        editorFactory.SetBinding(NorrorelTextBox.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.OneWayToSource });
+        // Two-way: the current value is shown and the user's input is pushed back into it.
+        editorFactory.SetBinding(NorrorelTextBox.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.TwoWay });
         // This binding has no source, so it resolves against the element's DataContext rather than
         // the editable value.
         editorFactory.SetBinding(NorrorelTextBox.NumberOfDecimalsProperty, new Binding("NumberOfDecimals") { Mode = BindingMode.OneWay });
@@ -170,7 +169,7 @@ public class EditableExtraInformationTemplateSelector : DataTemplateSelector
         
         editorFactory.SetValue(NorrorelTextBox.StyleProperty, CreateAutomationIdStyle());
 
-        editorFactory.SetBinding(NorrorelTextBox.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.OneWayToSource });
+        editorFactory.SetBinding(NorrorelTextBox.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.TwoWay });
 
         return editorFactory;
     }
@@ -215,7 +214,7 @@ public class EditableExtraInformationTemplateSelector : DataTemplateSelector
         editorFactory.SetValue(NorrorelCheckBox.ActAsRadioButtonProperty, false);
         editorFactory.SetValue(NorrorelCheckBox.StyleProperty, CreateAutomationIdStyle());
 
-        editorFactory.SetBinding(NorrorelCheckBox.IsCheckedProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.OneWayToSource });
+        editorFactory.SetBinding(NorrorelCheckBox.IsCheckedProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.TwoWay });
 
         // Forwards the control's change event to the item's ValueChanged callback; the null check
         // makes a missing callback a no-op.
@@ -239,7 +238,7 @@ public class EditableExtraInformationTemplateSelector : DataTemplateSelector
         
         editorFactory.SetValue(NorrorelDateEdit.StyleProperty, CreateAutomationIdStyle());
 
-        editorFactory.SetBinding(NorrorelDateEdit.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.OneWayToSource });
+        editorFactory.SetBinding(NorrorelDateEdit.EditValueProperty, new Binding("Value") { Source = extraInformation.EditableExtraInformation, Mode = BindingMode.TwoWay });
 
         return editorFactory;
     }
