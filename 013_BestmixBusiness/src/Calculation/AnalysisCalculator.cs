@@ -650,6 +650,7 @@ namespace Bestmix.Business.Calculation
 				var inclusionRate = hasPremixOption.InclusionRate ?? 1;
 
 				analysisValue.DisplayValueOnProduct.Value = analysisValue.DisplayValueOnProduct.Value * inclusionRate;
+				analysisValue.DisplayValueAbsolute.Value = analysisValue.DisplayValueAbsolute.Value * inclusionRate;
 				analysisValue.DisplaySupplyValueOnProductValue = analysisValue.DisplaySupplyValueOnProductValue * inclusionRate;
 				analysisValue.ReferenceDisplaySupplyValueOnProductValue = analysisValue.ReferenceDisplaySupplyValueOnProductValue * inclusionRate;
 				analysisValue.PreviousSolutionDisplaySupplyValueOnProductValue = analysisValue.PreviousSolutionDisplaySupplyValueOnProductValue * inclusionRate;
