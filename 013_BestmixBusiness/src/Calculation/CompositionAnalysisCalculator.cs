@@ -102,7 +102,7 @@ namespace Bestmix.Business.Calculation
             where T : IMaterialAnalysisValues
         {
             AnalysisCalculatorData analysisCalculatorData = await AnalysisCalculatorFactory.BuildAnalysisCalculatorData(_businessServices);
-            CalculateAnalysis<T>(hasAnalysis, composition, (customerId, siteId, activeComposition) => materialAnalysesValues.Where(x => x.CustomerId == customerId && x.SiteId == siteId).ToList(), x => x.MaterialTypedId, x => x.MaterialTypedId, analysisCalculatorData);
+            CalculateAnalysis<T>(hasAnalysis, composition, (customerId, siteId, activeComposition) => materialAnalysesValues.Where(x => x.CustomerId == customerId && x.SiteId == siteId).ToList(), x => x.MaterialTypedId, x => x.MaterialTypedId, analysisCalculatorData, FoodAnalysisType.Default, doubleTypesDelegates);
         }
 
         private void CalculateAnalysis<T>(IHasAnalysis hasAnalysis, List<CompositionValueWithCustomerSite> composition, Func<int, int, List<CompositionValueWithCustomerSite>, List<T>> getMaterialAnalysis,
@@ -666,7 +666,7 @@ namespace Bestmix.Business.Calculation
                     // The dry-matter share of the raise is the absolute raise divided by the
                     // ingredient's dry matter on product. With a raise of 0.5 and dry matter 0.9,
                     // about 0.56 is added on dry matter.
-                    analysisValue.ValueOnDryMatter = (analysisValue.ValueOnDryMatter ?? 0) + (absoluteRaise / referenceNutrientValue);
+                    analysisValue.ValueOnDryMatter = (analysisValue.ValueOnDryMatter ?? 0) + (referenceNutrientValue != 0 ? absoluteRaise / referenceNutrientValue : 0);
 
                     if (analysisBaseName == BestmixAnalysisBase.OnDryMatter.Name)
                     {
@@ -681,7 +681,7 @@ namespace Bestmix.Business.Calculation
                 {
                     var referenceNutrientAnalysisValue = ingredientAnalysisValues.Analysis.GetByNutrientId(referenceNutrientId.Value);
                     var referenceNutrientValue = (referenceNutrientAnalysisValue?.ValueOnProduct ?? 0);
-                    var dryMatterPercentual = absoluteRaise / referenceNutrientValue;
+                    var dryMatterPercentual = referenceNutrientValue != 0 ? absoluteRaise / referenceNutrientValue : 0;
 
                     analysisValue.ValueOnReferenceNutrient = (analysisValue.ValueOnReferenceNutrient ?? 0) + (dryMatterPercentual * referenceNutrientBase);
                 }
