@@ -79,7 +79,7 @@ namespace Bestmix.Business.Calculation
                 }
                 var n = _analysisCalculator.NutrientsById.GetValueForKey(entityId);
                 // Ratios carry no base, so every basis gets the same number.
-                if (n.IsRatio)
+                if (n?.IsRatio == true)
                 {
                     av.SupplyValueOnReferenceNutrient =av.SupplyValueOnDryMatter = av.SupplyValueAbsolute = av.SupplyValueOnProduct;
                     return;
