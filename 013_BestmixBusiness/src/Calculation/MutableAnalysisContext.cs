@@ -47,10 +47,9 @@ namespace Bestmix.Business.Calculation
         public double? ReferenceNutrientBase => HasAnalysis.ReferenceNutrientBase;
         public double? ReferenceNutrientValue => HasAnalysis.ReferenceNutrientValue;
         /// <summary>
-        /// The cast throws if HasAnalysis does not implement IHasDensity; the null check only
-        /// covers a null reference.
+        /// Null when HasAnalysis does not implement IHasDensity.
         /// </summary>
-        public double? Density => ((IHasDensity)HasAnalysis)?.Density;
+        public double? Density => (HasAnalysis as IHasDensity)?.Density;
         public bool PerBaseForAnalysisUnit => HasAnalysis.PerBaseForAnalysisUnit;
         public void UpdateDryMatter(int dryMatterNutrientId) => HasAnalysis.UpdateDryMatter(dryMatterNutrientId);
         public bool CalculateAnalysisOnEndProduct => (HasAnalysis as IHasPremixOption)?.CalculateAnalysisOnEndProduct ?? false;
