@@ -28,6 +28,7 @@ public sealed class NutrientControlAnalysisCalculator
         /// nutrient only once; it is grouped by nutrient before this.
         /// </summary>
         private readonly Dictionary<int, NutrientControlNutrientValue> _analysisDic = analysis.ToDictionary(x => x.NutrientId);
+        private readonly List<NutrientControlNutrientValue> _analysis = analysis;
             
         /// <summary>
         /// A nutrient not in the analysis yields a null value, so expressions see it as missing
@@ -60,6 +61,7 @@ public sealed class NutrientControlAnalysisCalculator
             {
                 analysisValue = new NutrientControlNutrientValue { NutrientId = entityId };
                 _analysisDic.Add(entityId, analysisValue);
+                _analysis.Add(analysisValue);
             }
             analysisValue.ValueOnProduct = value as double?;
         }
@@ -242,7 +244,7 @@ public sealed class NutrientControlAnalysisCalculator
                     .Select(x => new NutrientControlNutrientValue
                     {
                         NutrientId = x.NutrientId,
-                        ValueOnProduct = x.ValueOnProduct * amount  * inclusionRateFactor,
+                        ValueOnProduct = x.ValueOnProduct * amount  * (item.IsRecipeBase ? 1.0 : inclusionRateFactor),
                         DisplayContributionAbsolute = x.DisplayContributionAbsolute * amount,
                         ContributionPercentage = x.ContributionPercentage
                     })
