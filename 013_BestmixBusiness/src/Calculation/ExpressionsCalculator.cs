@@ -167,7 +167,7 @@ public abstract class ExpressionsCalculator
         {
             // When the start entity has no value yet under overlay, every dependent result is
             // written as null instead of calculated.
-            entityIdBeforeOverlay = (expressionsEntityValue.GetValue(entity.Id).Item1 == null);
+            entityIdBeforeOverlay = (expressionsEntityValue.GetValue(entity.Id)?.Item1 == null);
         }
 
         var queue = new Queue<IHasUserExpression>();

@@ -177,7 +177,7 @@ namespace Bestmix.Business.Calculation
             bool setNull = false;
             if (overlay)
             {
-                setNull = expressionsEntityValue.GetValue(entity.Id).Item1 == null;
+                setNull = expressionsEntityValue.GetValue(entity.Id)?.Item1 == null;
             }
             Queue<IHasUserExpression> processQueue = new Queue<IHasUserExpression>();
             processQueue.Enqueue(entity);
