@@ -304,9 +304,9 @@ namespace Bestmix.Business.Equations
             else
             {
                 // If we have one of the values but not the other we considering it not matching
-                if (!left.HasValue || !right.HasValue) return false;
+                if (left.HasValue != right.HasValue) return false;
 
-                if (!left.Value.Equals(right.Value)) return false;
+                if (left.HasValue && !left.Value.Equals(right.Value)) return false;
             }
 
             return true;
