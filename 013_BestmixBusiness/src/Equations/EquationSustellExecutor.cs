@@ -486,11 +486,21 @@ namespace Bestmix.Business.Equations
             {
                 if (verbose)
                 {
-                    // Only reached in verbose mode. The error response body is logged and must be
-                    // JSON for the log to work.
-                    string responseText = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
-                    JObject json = JObject.Parse(responseText);
-                    SilentLog(json.ToString());
+                    // Only reached in verbose mode. The error response body, if any, is logged (as
+                    // JSON when it parses).
+                    if (ex.Response != null)
+                    {
+                        string responseText = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                        try
+                        {
+                            JObject json = JObject.Parse(responseText);
+                            SilentLog(json.ToString());
+                        }
+                        catch (Exception)
+                        {
+                            SilentLog(responseText);
+                        }
+                    }
 
                     ThrowSustellException(SustellCode.Error, ex.Message);
                 }
@@ -692,11 +702,21 @@ namespace Bestmix.Business.Equations
             }
             catch (WebException ex)
             {
-                // The error response body is parsed as JSON and logged before the exception
-                // message is reported.
-                string responseText = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
-                JObject json = JObject.Parse(responseText);
-                SilentLog(json.ToString());
+                // The error response body, if any, is logged (as JSON when it parses) before the
+                // exception message is reported.
+                if (ex.Response != null)
+                {
+                    string responseText = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                    try
+                    {
+                        JObject json = JObject.Parse(responseText);
+                        SilentLog(json.ToString());
+                    }
+                    catch (Exception)
+                    {
+                        SilentLog(responseText);
+                    }
+                }
 
                 ThrowSustellException(SustellCode.Error, ex.Message);
             }
