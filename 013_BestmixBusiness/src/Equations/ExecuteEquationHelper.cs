@@ -392,10 +392,9 @@ namespace Bestmix.Business.Equations
                     {
                         scriptObject.Execute(e.Code, equationScriptText);
                     }
-                    // Only the last equation's result survives: each pass overwrites
-                    // firstException, so an error from an earlier equation is lost when a later
-                    // one returns null. All equations still run before anything is thrown.
-                    firstException = TryGetEquationError(e, scriptObject, dr, equationScriptText);
+                    // The first equation error is kept; later results do not overwrite it.
+                    // All equations still run before anything is thrown.
+                    firstException = firstException ?? TryGetEquationError(e, scriptObject, dr, equationScriptText);
                 }
 
                 if (firstException != null)
