@@ -214,7 +214,7 @@ namespace Bestmix.Business.Equations
         }
 
         /// <summary>
-        /// Rewrites one supplied form of a nutrient's value and, unless that form is OnRef or
+        /// Rewrites one supplied form of a nutrient's value and, unless that form is
         /// InConcentrate, derives and stores the other supplied forms from it. A null constraint
         /// type, or a nutrient with no analysis value, leaves everything untouched and returns the
         /// input value.
@@ -233,9 +233,9 @@ namespace Bestmix.Business.Equations
 
                 if (analysisValue != null)
                 {
-                    // OnRef and InConcentrate skip the recalculation block, so only their own
-                    // supply value is set further down and the other forms keep what they had.
-                    if (constraintType != BestmixFormulaNutrientValueType.OnRef && constraintType != BestmixFormulaNutrientValueType.InConcentrate)
+                    // InConcentrate skips the recalculation block, so only its own supply value
+                    // is set further down and the other forms keep what they had.
+                    if (constraintType != BestmixFormulaNutrientValueType.InConcentrate)
                     {
                         var nutrient = _nutrientsById.GetValueForKey(nutrientId);
                         if (nutrient != null)

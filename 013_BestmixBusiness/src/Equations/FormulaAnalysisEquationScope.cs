@@ -344,10 +344,9 @@ namespace Bestmix.Business.Equations
 
                 if (analysisValue != null)
                 {
-                    // For on-reference and in-concentrate values no other basis is derived; only
-                    // the requested supply value is written below.
-                    if (constraintType != BestmixFormulaNutrientValueType.OnRef &&
-                        constraintType != BestmixFormulaNutrientValueType.InConcentrate) // use value as-is if supply value is in consentrate or on reference nutrient
+                    // For in-concentrate values no other basis is derived; only the requested
+                    // supply value is written below.
+                    if (constraintType != BestmixFormulaNutrientValueType.InConcentrate) // use value as-is if supply value is in consentrate
                     {
 
                         var nutrient = _nutrientsById.GetValueForKey(nutrientId);

@@ -204,9 +204,9 @@ namespace Bestmix.Business.Equations
         }
 
         /// <summary>
-        /// Stores an override as a supply value. For absolute, per product and per dry matter it
-        /// also derives and stores the other views, with the amount per product as the pivot. Per
-        /// reference nutrient and in concentrate set only their own supply value.
+        /// Stores an override as a supply value. For absolute, per product, per dry matter and per
+        /// reference nutrient it also derives and stores the other views, with the amount per
+        /// product as the pivot. In concentrate sets only its own supply value.
         /// </summary>
         private double? ValueChangeAction(BestmixFormulaNutrientValueType? constraintType, int nutrientId, double? value)
         {
@@ -220,8 +220,7 @@ namespace Bestmix.Business.Equations
                 var analysisValue = _formula!.Analysis.GetByNutrientId(nutrientId);
                 if (analysisValue != null)
                 {
-                    if (constraintType != BestmixFormulaNutrientValueType.OnRef
-                        && constraintType != BestmixFormulaNutrientValueType.InConcentrate)
+                    if (constraintType != BestmixFormulaNutrientValueType.InConcentrate)
                     {
                         var nutrient = _nutrientsById.GetValueForKey(nutrientId);
 
@@ -306,8 +305,6 @@ namespace Bestmix.Business.Equations
                         else if (constraintType == BestmixFormulaNutrientValueType.OnRef)
                         {
                             valueOnRef = value;
-                            // Only reachable when OnRef was excluded by the outer check, so this
-                            // branch does not run at present.
                             valueOnProduct = valueOnRef * analysisValueRef?.ValueOnProduct / _formula!.ReferenceNutrientValue;
                             calcValueAbsolute();
                             calcValueOnDM();
