@@ -149,6 +149,11 @@ public class ExecuteIngredientEquationHelper
 			ingredient = response.Result.Json.FromJson<List<Ingredient>>().FirstOrDefault();
 		}
 
+		if (ingredient == null)
+		{
+			return new IngredientEquationResultWrapper(EquationResult.Failed(BestmixToken.ErrMsg_EquationError));
+		}
+
 		_ingredientId = ingredient.Id;
 		// A site overlay, an explicit flag or running in the editor all count as a site overlay
 		// context; this decides below whether the full MyFeedPrint executor is registered.
