@@ -114,7 +114,7 @@ namespace Bestmix.Business.Equations
 
                 var currentParameterValues = _formula.ParameterValues;
                 // These callbacks mark the matching part of the formula dirty while the script
-                // changes values. They are detached again after a successful run.
+                // changes values. They are detached again after the run, also when it fails.
                 currentParameterValues.ForEach(x => x.NotifyChange = ParameterChanged);
 
                 Action analysisValueChanged = () => { _formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.AnalysisValues); };
@@ -137,6 +137,10 @@ namespace Bestmix.Business.Equations
                 {
                     // On failure the display settings are restored and the data re-visualized
                     // before rethrowing, so the formula isn't left in the script's display state.
+                    currentParameterValues.ForEach(x => x.NotifyChange = null);
+                    currentAnalysisValues.ForEach(x => x.NotifyAnalysisValueChange = null);
+                    currentNutrientConstraints.ForEach(x => x.NotifyChange = null);
+
                     RestoreOriginalSettings(compositionDisplayTypeNameOverride);
 
                     await _visualizeDataHelper.VisualizeAllData(_formula, null, null, true, true);
