@@ -38,6 +38,7 @@ namespace Bestmix.Business.Equations
 
         private Dictionary<int, HashSet<int>> _changedNutrientIdsByLotId;
         private AnalysisValueCollection _originalAnalysis;
+        private readonly Dictionary<int, AnalysisValueCollection> _originalAnalysisByLotId = new();
         private Action _changes;
 
         public ProductionOrderEquationHelper(IBestmixSharedBusinessServices businessServices, ProductionOrder mainProductionOrder, List<ProductionOrder> includes, Dictionary<int, Nutrient> nutrientsById, Dictionary<int, Lot> lotsById, LotAnalysisCalculator lotAnalysisCalculator, Dictionary<NorrorelTypedId, ParameterValueCollection> parametersByMaterialTypedId)
@@ -121,10 +122,9 @@ namespace Bestmix.Business.Equations
                 throw new NotSupportedException(BestmixToken.ErrMsg_EquationOverlayNotAllowedForSystemNutrients.Name);
             }
 
-            // The first overlay write takes a snapshot of the latest overlay analysis, and later
-            // calls compare against it as the "reverted" value. The field is never reset here, so
-            // every later call reuses that first snapshot, whichever lot it belongs to.
-            _originalAnalysis ??= lot.OverlayAnalysisValues.Last().Analysis.Clone();
+            // The first overlay write for a lot takes a snapshot of its latest overlay analysis,
+            // and later calls for the same lot compare against it as the "reverted" value.
+            _originalAnalysis = _originalAnalysisByLotId.GetOrAddValueForKey(lot.Id, () => lot.OverlayAnalysisValues.Last().Analysis.Clone());
 
             // The first overlay is treated as the lot's original analysis and the last as the
             // current one. Each value is read on the base the script asked for: on product or on
