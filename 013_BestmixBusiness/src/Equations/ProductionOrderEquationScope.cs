@@ -341,9 +341,9 @@ namespace Bestmix.Business.Equations
                 AnalysisValue? analysisValue = _mainProductionOrder.Analysis.GetByNutrientId(nutrientId);
                 if (analysisValue != null)
                 {
-                    // InConcentrate and OnRef skip the cross-basis conversion and only have their
-                    // own supply set below.
-                    if ((constraintType != BestmixFormulaNutrientValueType.OnRef) && (constraintType != BestmixFormulaNutrientValueType.InConcentrate))
+                    // InConcentrate skips the cross-basis conversion and only has its own supply
+                    // set below.
+                    if (constraintType != BestmixFormulaNutrientValueType.InConcentrate)
                     {
                         Nutrient? nutrient = _nutrientsById.GetValueForKey(nutrientId);
                         
