@@ -151,10 +151,11 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
       {
         // When results are requested, the untouched copy is cloned. This happens after
         // FillMissingNutrients and before any script runs, so it keeps the "before" state for the
-        // comparison in CreateResult while the script changes the live overlay.
+        // comparison in CreateResult while the script changes the working overlay.
         originalIngredient = originalIngredient.Clone();
       }
-      else if (simulation)
+
+      if (simulation)
       {
         // Work with clones to prevent changes to originals...
         ingredient = ingredient.Clone();
