@@ -347,7 +347,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                         WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription
                     };
 
-                    valuesPerCustomerKv.ForEach(kvp => {
+                    valuesPerCustomerKv?.ForEach(kvp => {
                         AnalysisOverlayValue av = new ()
                         {
                             CurrentValueOnProduct = kvp.Value.DisplayValueOnProduct.Value,
