@@ -35,7 +35,7 @@ public class IngredientOverlayAnalysisCalculator : IAnalysisCalculator
 
     public int? DryMatterNutrientId => _dryMatterNutrientId;
     public int? ReferenceNutrientId => _hasAnalysis.ReferenceNutrientId;
-    public double? ReferenceNutrientValue => _hasAnalysis.ReferenceNutrientId;
+    public double? ReferenceNutrientValue => _referenceNutrientBase;
     public double? AnalysisBaseValue => _analysisBaseValue;
     public BestmixAnalysisBase AnalysisBase { get; private set; }
 
