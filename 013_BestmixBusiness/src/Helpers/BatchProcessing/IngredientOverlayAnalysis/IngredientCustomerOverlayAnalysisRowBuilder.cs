@@ -33,7 +33,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                 List<IngredientCustomerOverlay> valuesForIngredient = overlayAnalysisValuesByIngredient.GetValueForKey(ingredientId);
                 // An ingredient with no customer overlays produces no rows at all. Every other
                 // ingredient produces exactly one row per requested nutrient.
-                if (!valuesForIngredient.Any()) continue;
+                if (valuesForIngredient == null || !valuesForIngredient.Any()) continue;
 
                 // Nutrient id maps to customer id, which maps to both display values plus the
                 // nutrient's quantitative flag. The flag is kept so the edit rule can be applied
@@ -70,7 +70,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                         NutrientId = nutrientId,
                         IngredientId = ingredientId,
                         NumberOfDecimals = nutrientDisplayFormatter.WeightBaseNumberOfDecimals,
-                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription
+                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit?.DescriptionOrNoDescription
                     };
 
                     // A requested nutrient that no customer has a value for still gets a row, with
@@ -125,7 +125,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
 
                 // The early exit only skips ingredients without customer overlays. Linked-site
                 // values alone never create rows.
-                if (!valuesForIngredient.Any()) continue;
+                if (valuesForIngredient == null || !valuesForIngredient.Any()) continue;
 
                 Dictionary<int, Dictionary<int, (AnalysisDisplayValue DisplayValueOnDryMatter, AnalysisDisplayValue DisplayValueOnProduct, bool IsQuantitative)>> overlayValuesByNutrientAndCustomer = new();
                 // Nutrient id maps to customer id, then to linked site id, then to the display
@@ -198,7 +198,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                         NutrientId = nutrientId,
                         IngredientId = ingredientId,
                         NumberOfDecimals = nutrientDisplayFormatter.WeightBaseNumberOfDecimals,
-                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription
+                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit?.DescriptionOrNoDescription
                     };
 
                     if (valuesPerCustomerKv != null && valuesPerCustomerKv.Any())
@@ -278,7 +278,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                 // rows together.
                 List<CustomerAnalysisOverlayByNutrientRow> customers = new();
                 List<AnalysisOverlayRow> ingredientOverlayAnalysisRows = new();
-                List<IngredientCustomerOverlay> valuesForIngredient = overlayAnalysisValuesByIngredient.GetValueForKey(ingredientId);
+                List<IngredientCustomerOverlay> valuesForIngredient = overlayAnalysisValuesByIngredient.GetValueForKey(ingredientId) ?? new();
 
                 Dictionary<int, Dictionary<int, (AnalysisDisplayValue DisplayValueOnDryMatter, AnalysisDisplayValue DisplayValueOnProduct)>> overlayValuesByNutrientAndCustomer = new();
 
@@ -344,7 +344,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                         NutrientId = nutrientId,
                         IngredientId = ingredientId,
                         NumberOfDecimals = nutrientDisplayFormatters.GetValueForKey(nutrientId).WeightBaseNumberOfDecimals,
-                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription
+                        WeightBaseUnitDescription = nutrientDisplayFormatter.WeightBaseUnit?.DescriptionOrNoDescription
                     };
 
                     valuesPerCustomerKv?.ForEach(kvp => {

@@ -135,9 +135,9 @@ public static class IngredientSiteOverlayAnalysisRowBuilder
             var ingredientRows = new List<SiteAnalysisOverlayByNutrientRow>();
             var ingredientAnalysis = new List<AnalysisOverlayRow>();
 
-            // Unlike BuildOverlayAnalysisRows, an ingredient without overlays is not skipped; the
-            // loop below needs a non-null list.
-            var valuesForIngredient = overlayAnalysisValuesByIngredient.GetValueForKey(ingredientId);
+            // Unlike BuildOverlayAnalysisRows, an ingredient without overlays is not skipped; a
+            // missing entry is treated as an empty list.
+            var valuesForIngredient = overlayAnalysisValuesByIngredient.GetValueForKey(ingredientId) ?? new List<IngredientSiteOverlay>();
 
             var overlaysByNutrient =
                 new Dictionary<int, Dictionary<int, (AnalysisDisplayValue DmD, AnalysisDisplayValue ProdD)>>();
@@ -192,8 +192,8 @@ public static class IngredientSiteOverlayAnalysisRowBuilder
 
             foreach (var nutrientId in nutrientIds)
             {
-                // A requested nutrient no site has a value for gives null here, and the ForEach
-                // below then fails.
+                // A requested nutrient no site has a value for gives null here, and still gets a
+                // row with no site overlays.
                 var siteValuesForNutrient = overlaysByNutrient.GetValueForKey(nutrientId);
                 var formatter = nutrientDisplayFormatters.GetValueForKey(nutrientId);
                 var nutrientRow = new SiteAnalysisOverlayRow
@@ -201,10 +201,10 @@ public static class IngredientSiteOverlayAnalysisRowBuilder
                     NutrientId = nutrientId,
                     IngredientId = ingredientId,
                     NumberOfDecimals = nutrientDisplayFormatters.GetValueForKey(nutrientId).WeightBaseNumberOfDecimals,
-                    WeightBaseUnitDescription = formatter.WeightBaseUnit.DescriptionOrNoDescription
+                    WeightBaseUnitDescription = formatter.WeightBaseUnit?.DescriptionOrNoDescription
                 };
 
-                siteValuesForNutrient.ForEach(kvp =>
+                siteValuesForNutrient?.ForEach(kvp =>
                 {
                     var value = new AnalysisOverlayValue
                     {
