@@ -736,7 +736,7 @@ namespace Bestmix.Business.Helpers.Configurations
                 // from the second domain type and the overview flag.
                 var parameterResponse        = await _businessServices.ExecuteFunction( ApiFunction.GetReportParameters, new Parameter() );
                 var parameters               = parameterResponse.Result.Json.FromJson<List<Parameter>>();
-                var reportDefinitionType     = BestmixReportDefinitionType.GetReportDefinitionType( configuration.DomainType2Name, configuration.DomainTypeName == BestmixConfigurationType.OverviewReport.Name );
+                var reportDefinitionType     = BestmixReportDefinitionType.GetReportDefinitionType( configuration.DomainType2Name, configuration.ConfigurationTypeName == BestmixConfigurationType.OverviewReport.Name );
 
                 // These are the ids of every parameter that belongs to this report definition
                 // type, including ones the configuration already held. The removal pass below uses
