@@ -104,9 +104,17 @@ public abstract class DataUploaderClient
         if (!response.IsSuccessStatusCode)
         {
             var responseContent = await response.Content.ReadAsStringAsync();
-            // A failure response whose body is not JSON makes Parse throw out of this method; a
-            // missing "message" field gives a log text of only the status code.
-            string? errorMessage = JObject.Parse(responseContent)["message"]?.ToString();
+            // A failure response whose body is not a JSON object, or has no "message" field, gives
+            // a log text of only the status code.
+            string? errorMessage;
+            try
+            {
+                errorMessage = JObject.Parse(responseContent)["message"]?.ToString();
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                errorMessage = null;
+            }
 
             arg.Logs.Add(GetLog(errorMessage, (int)response.StatusCode, arg));
             return DataUploaderRequestStatus.Failure;
