@@ -25,9 +25,13 @@ public static class ContractAnalysisHelper
             var calculator = new AnalysisCalculator(contract, analysisCalculatorData, contract.PerBaseForAnalysisUnit);
             calculator.CalculateAnalysisDisplayValues();
 
-            // A contract whose ingredient was not found gets null, which
-            // SetContractIngredientAnalysis does not guard against.
+            // A contract whose ingredient was not found gets null and is skipped, as
+            // SetContractIngredientAnalysis does not guard against it.
             var ingredient = ingredientIdMapping.GetValueOrDefault(contract.IngredientId);
+            if (ingredient == null)
+            {
+                continue;
+            }
             SetContractIngredientAnalysis(analysisCalculatorData, nutrientExpressionsCalculator, contract, ingredient);
         }
     }
