@@ -102,8 +102,8 @@ namespace Bestmix.Business.Helpers.DairySim
             }
             else
             {
-                // With a JSON body the status code alone never throws; a non-success response
-                // without an "error" or "errors" field is returned to the caller.
+                // With a JSON body an "error" or "errors" field is reported first; a non-success
+                // response without one is judged by its status code.
                 ThrowIfHasError(response, jsonResponse);
             }
 
@@ -167,6 +167,8 @@ namespace Bestmix.Business.Helpers.DairySim
                 // Any other status, including 200, with an error field still throws.
                 ThrowException(BestmixToken.ErrMsg_UnexpectedDairySimRequestError, nodeValue.ToString());
             }
+
+            ThrowIfHasError(response);
         }
 
         private static void ThrowException(NorrorelTranslateToken errorToken, string error = null)
