@@ -70,9 +70,20 @@ public class FormulaClassifier
         var ingredientRelationTable = relationTables.FirstOrDefault(x => x.Id == arg.IngredientRelationTableId);
         var formulaRelationTable = relationTables.FirstOrDefault(x => x.Id == arg.FormulaRelationTableId);
         var ingredientCasValues = await ingredientCasValuesTask;
-        // The language table is required. First throws if the language cross-reference id is null
-        // or not returned.
-        var languageCrossReferenceTable = relationTables.First(x => x.Id == arg.ExessLanguageCrossReferenceId);
+        // The language table is required. A configuration error is returned if the language
+        // cross-reference id is null or not returned.
+        var languageCrossReferenceTable = relationTables.FirstOrDefault(x => x.Id == arg.ExessLanguageCrossReferenceId);
+        if (languageCrossReferenceTable == null)
+            return new ClassifyFormulaResult
+            {
+                ClassifyErrors = new ClassifyErrors
+                {
+                    BestmixErrors =
+                    [
+                        new TokenWithParameters(BestmixToken.ErrMsg_ConnectorIsNotConfiguredCorrect),
+                    ],
+                },
+            };
         var exessProduct = ExessProductMapper.MapFormulaToProduct(
             arg,
             formulaRelationTable,

@@ -81,10 +81,23 @@ namespace Bestmix.Business.Helpers.Exess
             // from the request, so the ingredient table below may be null.
             var crossReferenceTables = await GetCrossReferenceTables(languageCrossReferenceTableId, ingredientCrossReferenceTableId);
 
-            // First throws if the language table was not returned. The ingredient table uses
-            // FirstOrDefault because it is optional and the mapper accepts null.
-            var languageCrossReferenceTable = crossReferenceTables.First(x =>
+            // A language table that was not returned is the same configuration error. The
+            // ingredient table is optional and the mapper accepts null.
+            var languageCrossReferenceTable = crossReferenceTables.FirstOrDefault(x =>
                 x.Id == languageCrossReferenceTableId);
+            if (languageCrossReferenceTable == null)
+            {
+                return new ClassifyIngredientResult()
+                {
+                    ClassifyErrors = new ClassifyErrors()
+                    {
+                        BestmixErrors = new[]
+                        {
+                            new TokenWithParameters(BestmixToken.ErrMsg_ConnectorIsNotConfiguredCorrect),
+                        }
+                    }
+                };
+            }
             var ingredientCrossReferenceTable = crossReferenceTables.FirstOrDefault(x =>
                 x.Id == ingredientCrossReferenceTableId);
 
