@@ -390,7 +390,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
                 newBatchWeight += toAddAmount.GetValueOrDefault();
                 // The batch weight has already been raised by the amount, which is zero when that
                 // amount is null, before deciding to drop an empty value.
-                if (toAddAmount is null || (toAddAmount is 0 && compositionValueToAddOrUpdate.AmountAbsolute is null or 0))
+                if ((toAddAmount is null or 0) && (compositionValueToAddOrUpdate.AmountAbsolute is null or 0))
                 {
                     mainComposition.RemoveByDomainKey(compositionValueToAddOrUpdate.DomainKey);
                     var materialToRemove = addedMaterialConstraints.FirstOrDefault(x => x.DomainKey == compositionValueToAddOrUpdate.DomainKey);
@@ -398,7 +398,7 @@ public abstract class ExtraIngredientsHelperBase<TFormula>
                     continue;
                 }
 
-                compositionValueToAddOrUpdate.AmountAbsolute = compositionValueToAddOrUpdate.AmountAbsolute + toAddAmount / batchWeight * total;
+                compositionValueToAddOrUpdate.AmountAbsolute = compositionValueToAddOrUpdate.AmountAbsolute + toAddAmount.GetValueOrDefault() / batchWeight * total;
             }
         }
 
