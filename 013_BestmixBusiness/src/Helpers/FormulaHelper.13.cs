@@ -96,14 +96,14 @@ namespace Bestmix.Business.Helpers
             // the originals are not divided later. Single throws if that constraint is absent or
             // duplicated.
             foreach (var materialConstraintTuple in materialConstraints.Where(x => x.IsRecipeBase &&
-                formula.GetTypedId().DomainTypeName != x.MaterialTypeName &&
-                x.Id != ((DomainObject)formula).Id).Select(x => (MaterialConstraint: x, EnzymeModel: GetEnzymeModelForIngredientRaise(x.ConcentrateOrEnzymeModel, x.GetTypedId())))
+                (formula.GetTypedId().DomainTypeName != x.MaterialTypeName ||
+                x.Id != ((DomainObject)formula).Id)).Select(x => (MaterialConstraint: x, EnzymeModel: GetEnzymeModelForIngredientRaise(x.ConcentrateOrEnzymeModel, x.GetTypedId())))
                 .Concat((IEnumerable<(MaterialConstraint MaterialConstraint, EnzymeModel? EnzymeModel)>) [new (isMainFormula ? null : materialConstraints.Single(x => x.IsRecipeBase &&
                     formula.GetTypedId().DomainTypeName == x.MaterialTypeName &&
                     x.Id == ((DomainObject)formula).Id), new EnzymeModel(null)
                     {
                         EnzymeInclusionRates = formula.EnzymeInclusionRates?.Select(y => y.Clone()).ToList()
-                    })]))
+                    })]).Where(t => t.MaterialConstraint != null))
             {
                 // Concentrates get no inclusion rate, so their enzyme amounts are never scaled.
                 await SetEnzymesInclusionRates(mainFormula, formula, animalTypeId, materialConstraintTuple.MaterialConstraint.IsConcentrate ? null : inclusionRate,
