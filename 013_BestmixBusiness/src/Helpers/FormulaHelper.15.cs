@@ -156,9 +156,8 @@ public sealed partial class FormulaHelper
             {
                 var includeConcentrateRecipe = ration.IncludedSubFormulas.First(x => x.IsConcentrate);
                 var concentrateComposition = includeConcentrateRecipe.Composition;
-                // Ration.Composition.Last() is taken as the concentrate's own composition entry;
-                // it relies on the first loop having added that entry last for each ration.
-                var mainComposition = ration.Composition.Last();
+                // The concentrate's own composition entry is looked up by its recipe material.
+                var mainComposition = ration.Composition.FirstOrDefault(x => x.MaterialTypeName == BestmixDomainType.Recipe.Name && x.Id == includeConcentrateRecipe.Id);
                 List<IngredientAnalysisValues>? ratioIngredientAnalysisValuesList = null;
 
                 if (concentrateComposition.Any(compositionValueOnDmOrRef))
@@ -195,9 +194,8 @@ public sealed partial class FormulaHelper
                             var denominator = ingredientAnalysisValues?.Analysis.GetByNutrientId(nutrientId.GetValueOrDefault())?.ValueAbsolute ?? 0;
 
                             // If the ingredient analysis or the nutrient value is missing, the
-                            // denominator is 0 and the division yields infinity or NaN, which then
-                            // goes into the total.
-                            amountOnBase /= denominator;
+                            // denominator is 0 and the entry adds nothing to the total.
+                            amountOnBase = denominator != 0 ? amountOnBase / denominator : 0;
                         }
                         else
                         {
@@ -208,7 +206,7 @@ public sealed partial class FormulaHelper
                                 ratioIngredientAnalysisValuesList);
 
                             var denominator = onDm(x) ? dryMatterRef.Item1 : dryMatterRef.Item2;
-                            amountOnBase /= denominator;
+                            amountOnBase = denominator != 0 ? amountOnBase / denominator : 0;
                         }
                     }
                     total += amountOnBase;
@@ -223,7 +221,10 @@ public sealed partial class FormulaHelper
                 }
                 // The concentrate entry on the ration gets the summed total, replacing the
                 // placeholder amount of 1. For example, entries of 2 and 3 give a total of 5.
-                mainComposition.AmountOnBase = total;
+                if (mainComposition != null)
+                {
+                    mainComposition.AmountOnBase = total;
+                }
             }
         }
 
