@@ -86,10 +86,9 @@ namespace Bestmix.Business.Helpers
             // material weights, but no analysis, prices or equations.
             if (!disableCalculateAnalysisAndPrices)
             {
-                await this.CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation, true);
+                return await this.CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation, true);
             }
-            // An empty wrapper is returned on every path. The equation result from
-            // CalculateAnalysisAndPrices is not passed on.
+            // An empty wrapper is returned when analysis and prices are disabled.
             return new FormulaEquationResultWrapper();
         }
 
