@@ -375,9 +375,11 @@ namespace Bestmix.Business.Helpers
     private void SetDataFromConcentrateInMainFormula(Formula mainFormula, Recipe includeConcentrateRecipe)
     {
       // Evaporation is stored as a fraction and shown as a percentage. For example, 0.05 becomes
-      // 5. This method reads includeConcentrateRecipe with no null check, even though the caller
-      // tests it for null only afterwards.
-      mainFormula.VisualConcentrateEvaporationOnTop.VisualValue = includeConcentrateRecipe.Evaporation * 100;
+      // 5. Without a concentrate recipe the value is left as it is.
+      if (includeConcentrateRecipe != null)
+      {
+        mainFormula.VisualConcentrateEvaporationOnTop.VisualValue = includeConcentrateRecipe.Evaporation * 100;
+      }
     }
 
     private static void CorrectConstraints(Formula formula)
@@ -447,9 +449,9 @@ namespace Bestmix.Business.Helpers
             composition.Remove(concentrateComposition);
           }
 
-          // The sub-formula's composition items are changed in place and added as they are,
-          // without cloning. Constraints, by contrast, are cloned.
-          composition.AddRange(subFormula.Composition.Select(x =>
+          // The sub-formula's composition items are cloned before they are changed and added,
+          // just as the constraints are.
+          composition.AddRange(subFormula.Composition.Clone().Select(x =>
           {
             x.IsConcentrate = true;
             x.AmountOnBase = x.AmountOnBase * total;
