@@ -30,7 +30,7 @@ namespace Bestmix.Business.Helpers
 		{
 			// Each formula's related data is stashed and replaced by a copy holding only
 			// ProductData, so the request sends no other related data. The originals are put back
-			// once the call returns.
+			// once the call ends.
 			List<Tuple<Formula, FormulaRelatedData>> formulaRelatedDatas = new List<Tuple<Formula, FormulaRelatedData>>();
 			List<Formula> formulas = new List<Formula> { formula };
 			// Included sub-recipes are stripped the same way only when includes are processed,
@@ -51,14 +51,20 @@ namespace Bestmix.Business.Helpers
 
 			// The result is returned separately. The formulas' own related data is not replaced by
 			// it.
-			List<FormulaRelatedData> result = await _businessServices.ExecuteTypedFunction<FormulaRefreshFormulaRelatedDataArg, List<FormulaRelatedData>>(
-				ApiFunction.FormulaRefreshFormulaRelatedData, formula,
-				new FormulaRefreshFormulaRelatedDataArg(formula, applyProductionProperties, processIncludes));
-
-			// Restores the objects stashed above, by reference, onto the same formula instances.
-			foreach (Tuple<Formula, FormulaRelatedData> tuple in formulaRelatedDatas)
+			List<FormulaRelatedData> result;
+			try
 			{
-				tuple.Item1.FormulaRelatedData = tuple.Item2;
+				result = await _businessServices.ExecuteTypedFunction<FormulaRefreshFormulaRelatedDataArg, List<FormulaRelatedData>>(
+					ApiFunction.FormulaRefreshFormulaRelatedData, formula,
+					new FormulaRefreshFormulaRelatedDataArg(formula, applyProductionProperties, processIncludes));
+			}
+			finally
+			{
+				// Restores the objects stashed above, by reference, onto the same formula instances.
+				foreach (Tuple<Formula, FormulaRelatedData> tuple in formulaRelatedDatas)
+				{
+					tuple.Item1.FormulaRelatedData = tuple.Item2;
+				}
 			}
 
 			return result;
