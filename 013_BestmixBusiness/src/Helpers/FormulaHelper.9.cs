@@ -62,6 +62,8 @@ namespace Bestmix.Business.Helpers
                             // concentrate recipes would still be fetched and joined below.
                             if (x is Ration r)
                                 concentrateRations.Remove(r);
+                            else if (x is Recipe rec)
+                                activeProductRecipes.Remove(rec);
                         });
                     }
                 }
