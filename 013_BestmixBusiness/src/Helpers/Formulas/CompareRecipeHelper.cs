@@ -423,6 +423,7 @@ public class CompareRecipeHelper
         // A formula with no dimension uses dimension id 0. The mapping dictionary must therefore
         // contain key 0 for such formulas, or the lookups below throw.
         var dimensionId = targetFormula.FormulaDimension != null ? targetFormula.FormulaDimension.DimensionId : 0;
+        var sourceSwingMaterialConstrainsByDimensionId = new Dictionary<int, List<SwingMaterialConstraint>>();
         var takenSourceTypedIdsByParentId = new Dictionary<int, List<NorrorelTypedId>>();
         var takenTargetTypedIdsByParentId = new Dictionary<int, List<NorrorelTypedId>>();
         foreach (var treeNode in diffTree.TreeNodesWithoutRoot)
@@ -493,9 +494,9 @@ public class CompareRecipeHelper
                 var targetMaterialConstraint = targetExtractDataFromParents.MaterialConstraint;
                 var targetMainMaterialConstraint = targetExtractDataFromParents.MainMaterialConstraint;
 
-                // The dimension is found from each formula, so the source and target swing limits
-                // may come from different dimension entries of the same cache.
-                var sourceSwingMaterialConstraint = await GetSwingMaterialConstraint(sharedState.SourceFormula, materialTypedId, swingMaterialConstrainsByDimensionId);
+                // The dimension is found from each formula. The source swing limits are kept in
+                // their own cache, apart from the target swing limits.
+                var sourceSwingMaterialConstraint = await GetSwingMaterialConstraint(sharedState.SourceFormula, materialTypedId, sourceSwingMaterialConstrainsByDimensionId);
                 var targetSwingMaterialConstraint = await GetSwingMaterialConstraint(targetFormula, materialTypedId, swingMaterialConstrainsByDimensionId);
                 addRow(dimensionId, materialTypedId, treeNode.ParentNodeId, treeNode, null, sourceCompositionValue, sourceMaterialConstraint, sourceMainMaterialConstraint, sourceSwingMaterialConstraint, targetCompositionValue, targetMaterialConstraint, targetMainMaterialConstraint, targetSwingMaterialConstraint);
             }
@@ -529,7 +530,7 @@ public class CompareRecipeHelper
                     takenTargetTypedIds.Add(targetMappedTypedId);
                 }
 
-                var sourceSwingMaterialConstraint = await GetSwingMaterialConstraint(sharedState.SourceFormula, materialTypedId, swingMaterialConstrainsByDimensionId);
+                var sourceSwingMaterialConstraint = await GetSwingMaterialConstraint(sharedState.SourceFormula, materialTypedId, sourceSwingMaterialConstrainsByDimensionId);
                 var targetSwingMaterialConstraint = await GetSwingMaterialConstraint(targetFormula, materialTypedId, swingMaterialConstrainsByDimensionId);
                 // The version is reported only when the target side has a matching sub-formula.
                 int? targetRecipeVersion = null;
