@@ -135,10 +135,11 @@ public class CorrectReferenceValuesHelper
                         // by zero.
                         var totalRefInWeight = foundFormula.Composition.Sum(x => x.ReferenceIngoingWeightConcentrate ?? 0);
                         var totalVisualRefInWeight = foundFormula.Composition.Sum(x => x.ReferenceVisualIngoingWeightConcentrate ?? 0);
+                        var concentrateFactor = helper.ApplyCompositionDisplayFactor(mainFormula, foundFormula);
                         foundFormula.Composition.ForEach(x =>
                         {
                             x.ReferencePercentConcentrate = totalRefInWeight != 0 ? x.ReferenceIngoingWeightConcentrate / totalRefInWeight : 0;
-                            x.ReferenceVisualPercentConcentrate = totalVisualRefInWeight != 0 ? x.ReferenceVisualIngoingWeightConcentrate / totalVisualRefInWeight * applyCompositionDisplayFactor : 0;
+                            x.ReferenceVisualPercentConcentrate = totalVisualRefInWeight != 0 ? x.ReferenceVisualIngoingWeightConcentrate / totalVisualRefInWeight * concentrateFactor : 0;
                         });
                     }
                     else
