@@ -138,9 +138,9 @@ public static class DosingPlaceHelper
         foreach (var material in providedMaterials)
         {
             var dosingPlaceId = helper.GetDosingPlaceId(material.Id);
-            // Without a default dosing place the values stay as they are, but the constraint is
-            // still flagged below.
-            if (dosingPlaceId != null)
+            // Without a default dosing place, or with a dimension loaded, the values stay as they
+            // are, but the constraint is still flagged below.
+            if (dosingPlaceId != null && recipeBase.NoDimensionLoaded())
             {
                 var ingredientDosingPlaceValue =
                     recipeBase.DosingPlaces.FirstOrDefault(x => x.IngredientId == material.Id);
