@@ -66,9 +66,9 @@ namespace Bestmix.Business.Helpers.Formulas
                     compositionValue.ReferenceVisualAmountAbsoluteRefMain = (parentCompositionValue.ReferenceVisualAmountAbsoluteRefMain * compositionValue.ReferenceVisualAmountPercentageRef) / compositionDisplayFactor;
 
                     compositionValue.ReferenceVisualFeedingRate = (parentCompositionValue.ReferenceVisualFeedingRate * compositionValue.ReferenceVisualAmountPercentage) / compositionDisplayFactor;
-                    // The DM feeding rate is scaled by the as-fed percentage, not the DM
-                    // percentage, unlike the DM absolute amount above.
-                    compositionValue.ReferenceVisualFeedingRateDM = (parentCompositionValue.ReferenceVisualFeedingRateDM * compositionValue.ReferenceVisualAmountPercentage) / compositionDisplayFactor;
+                    // The DM feeding rate is scaled by the DM percentage, like the DM absolute
+                    // amount above.
+                    compositionValue.ReferenceVisualFeedingRateDM = (parentCompositionValue.ReferenceVisualFeedingRateDM * compositionValue.ReferenceVisualAmountPercentageDM) / compositionDisplayFactor;
                     // Percentages of the main formula multiply down the tree. A child at 50
                     // (factor 100) under a parent at 40 of main comes out at 0.5 * 40 = 20.
                     compositionValue.ReferenceVisualAmountPercentageMain = (compositionValue.ReferenceVisualAmountPercentage / compositionDisplayFactor) * parentCompositionValue.ReferenceVisualAmountPercentageMain;
