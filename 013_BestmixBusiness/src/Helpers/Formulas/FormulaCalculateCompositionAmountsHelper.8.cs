@@ -43,9 +43,9 @@ namespace Bestmix.Business.Helpers.Formulas
                     // Falls back to 1 when no reference factor is supplied, so the value passes
                     // through unchanged.
                     compositionValue.PreviousSolutionAmountAbsoluteRefMain = compositionValue.PreviousSolutionVisualAmountAbsoluteRefMain / convertReferenceValueFromBaseFactorCalculated;
-                    compositionValue.PreviousSolutionAmountPercentage = compositionValue.PreviousSolutionVisualAmountPercentageMain / displayFactor;
-                    compositionValue.PreviousSolutionAmountPercentageDM = compositionValue.PreviousSolutionVisualAmountPercentageDMMain / displayFactor;
-                    compositionValue.PreviousSolutionAmountPercentageRef = compositionValue.PreviousSolutionVisualAmountPercentageRefMain / displayFactor;
+                    compositionValue.PreviousSolutionAmountPercentage = compositionValue.PreviousSolutionVisualAmountPercentageMain / currentDisplayFactor;
+                    compositionValue.PreviousSolutionAmountPercentageDM = compositionValue.PreviousSolutionVisualAmountPercentageDMMain / currentDisplayFactor;
+                    compositionValue.PreviousSolutionAmountPercentageRef = compositionValue.PreviousSolutionVisualAmountPercentageRefMain / currentDisplayFactor;
                 }
                 else
                 {
