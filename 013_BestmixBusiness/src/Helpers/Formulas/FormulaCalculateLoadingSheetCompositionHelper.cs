@@ -95,7 +95,7 @@ namespace Bestmix.Business.Helpers.Formulas
             var hasPermissionIgnoreBlockedRecipe = _businessServices.Context.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe, false);
 
             //calculate the possible materiales for the loadingsheet for every row in original composition
-            CalculatePossibleMaterialsForLoadingSheetComposition(possibleMaterialsForLoadingSheet, formula, formula, -1);
+            CalculatePossibleMaterialsForLoadingSheetComposition(possibleMaterialsForLoadingSheet, formula, formula, 1);
 
             var customerProductionProperties = formula.FormulaRelatedData.CustomerProductionProperties;
 
@@ -462,7 +462,7 @@ namespace Bestmix.Business.Helpers.Formulas
                                 }
 
                                 //call recursive, to get the materials from deeper levels
-                                CalculatePossibleMaterialsForLoadingSheetComposition(compositionFromSubFormula, mainFormula, subFormula, --level);
+                                CalculatePossibleMaterialsForLoadingSheetComposition(compositionFromSubFormula, mainFormula, subFormula, level + 1);
 
                                 //add before the original one
                                 var indexOfItem = possibleMaterialTuples.IndexOf(item);
