@@ -74,8 +74,8 @@ public class FormulaCalculateLoadingSheetCompositionWeightsHelper(IBestmixShared
             var compositionSum = recipe.Composition.Sum(x => x.VisualAmountAbsoluteMain);
 
             // Ratio of dry matter to total composition weight; displayed weights are divided by
-            // it. It falls back to 0 when the dry matter sum is zero.
-            dmFactor = compositionDMSum != 0 ? compositionDMSum / compositionSum : 0;
+            // it. It falls back to 1 when the dry matter sum is zero.
+            dmFactor = compositionDMSum != 0 ? compositionDMSum / compositionSum : 1;
         }
 
         VisualizeWeightCalculated(formula, false, dmFactor);

@@ -60,11 +60,11 @@ public static class RecipeFeedingRateHelper
 			}
 
 			visualFeedingRateDM = ConvertToVisualValue(recipe.FeedingRateValue, recipe, unitConverterComposition);
-            // A zero DM rate short-circuits to 0; otherwise a zero factor here divides by zero and
-            // gives infinity or NaN.
+            // A zero DM rate short-circuits to 0; a zero factor leaves it null instead of dividing
+            // by zero.
             visualFeedingRate = visualFeedingRateDM == 0
                 ? 0
-                : (visualFeedingRateDM / factor);
+                : factor == 0 ? null : (visualFeedingRateDM / factor);
         }
 
         recipe.VisualFeedingRate = visualFeedingRate;
@@ -123,7 +123,7 @@ public static class RecipeFeedingRateHelper
 			referenceVisualFeedingRateDM = ConvertToVisualValue(recipe.FormulaReferenceValuesOnTop.ReferenceFeedingRateValue, recipe, unitConverterComposition);
 			referenceVisualFeedingRate = referenceVisualFeedingRateDM == 0
 				? 0
-				: (referenceVisualFeedingRateDM / referenceFactor);
+				: referenceFactor == 0 ? null : (referenceVisualFeedingRateDM / referenceFactor);
 		}
 
 		recipe.VisualFeedingRateOnTop.ReferenceVisualValue = referenceVisualFeedingRate;
