@@ -10,10 +10,11 @@ namespace Bestmix.Business.Helpers.Formulas;
 
 public partial class FormulaCalculatePricesHelper
 {
-    public async Task ConvertCostPriceUnits(Formula formula, WorkingDataSet wds)
+    public async Task<double> ConvertCostPriceUnits(Formula formula, WorkingDataSet wds)
     {
         // factors
         var factor = 1d;
+        var referenceCurrencyFactor = 1d;
 
         // The factor stays 1 unless the formula has its own currency, that currency differs from
         // the target, and at least one budget price or the reference total price is non-zero.
@@ -69,11 +70,15 @@ public partial class FormulaCalculatePricesHelper
             formula.VisualMargin = formula.Margin * factor;
             formula.VisualAddedCost = formula.AddedCost * factor;
             formula.VisualAddedCostConcentrate = formula.AddedCostConcentrate * factor;
+
+            referenceCurrencyFactor = factor;
+            factor = 1d;
         }
 
         // top reference prices
         formula.ReferencePricesOnTop.ReferenceTotalPrice = formula.ReferencePricesOnTop.ReferenceTotalPrice * factor;
-        // Reference prices are scaled in place in both branches. Null values stay null, because
+        // Reference prices are scaled in place only when the stored prices are rewritten; the
+        // visualizing branch sets factor to 1 before this point. Null values stay null, because
         // multiplying a nullable double by a number keeps null.
         formula.ReferencePricesOnTop.ReferenceBasisPrice = formula.ReferencePricesOnTop.ReferenceBasisPrice * factor;
         formula.ReferencePricesOnTop.ReferenceConcentratePrice = formula.ReferencePricesOnTop.ReferenceConcentratePrice * factor;
@@ -95,6 +100,7 @@ public partial class FormulaCalculatePricesHelper
 
         formula.ReferencePricesOnTop.ReferenceActiveProductPrice = formula.ReferencePricesOnTop.ReferenceActiveProductPrice * factor;
         formula.ReferencePricesOnTop.ReferenceConcentrateActiveProductPrice = formula.ReferencePricesOnTop.ReferenceConcentrateActiveProductPrice * factor;
+        return referenceCurrencyFactor;
     }
 
     /// <summary>
@@ -102,7 +108,7 @@ public partial class FormulaCalculatePricesHelper
     /// again from those values, so calling this twice compounds the factor. Every other formula
     /// derives its Visual values from the stored prices.
     /// </summary>
-    public async Task VisualizeCostsWhenCalculatingPrices(WorkingDataSet wds, Formula formula)
+    public async Task VisualizeCostsWhenCalculatingPrices(WorkingDataSet wds, Formula formula, double currencyFactor = 1d)
     {
         var factor = await CalculateFactor(wds, formula);
 
@@ -123,7 +129,7 @@ public partial class FormulaCalculatePricesHelper
             formula.VisualOverlayPrice = formula.OverlayPrice * factor;
         }
 
-        CalculateReferenceValues(formula, factor);
+        CalculateReferenceValues(formula, factor, currencyFactor);
     }
 
     /// <summary>
@@ -147,14 +153,15 @@ public partial class FormulaCalculatePricesHelper
     /// This writes only the Visual reference fields and leaves the stored reference prices
     /// unchanged.
     /// </summary>
-    private static void CalculateReferenceValues(Formula formula, double factor)
+    private static void CalculateReferenceValues(Formula formula, double factor, double currencyFactor = 1d)
     {
-        // when absolute composition, factor of 1 needed
-        var refFactor = formula.HasAbsoluteComposition ? 1 : factor;
+        // when absolute composition, factor of 1 needed; a currency factor applies to all fields
+        var refFactor = (formula.HasAbsoluteComposition ? 1 : factor) * currencyFactor;
+        factor *= currencyFactor;
 
-        // With an absolute composition, these fields use refFactor, which is 1. The on-product
-        // prices, production cost, margin, added costs and active product prices always use the
-        // full factor.
+        // With an absolute composition, these fields use refFactor, which is then the currency
+        // factor alone. The on-product prices, production cost, margin, added costs and active
+        // product prices always use the full factor.
         formula.ReferencePricesOnTop.ReferenceVisualTotalPrice = formula.ReferencePricesOnTop.ReferenceTotalPrice * refFactor;
         formula.ReferencePricesOnTop.ReferenceVisualBasisPrice = formula.ReferencePricesOnTop.ReferenceBasisPrice * refFactor;
         formula.ReferencePricesOnTop.ReferenceVisualConcentratePrice = formula.ReferencePricesOnTop.ReferenceConcentratePrice * refFactor;

@@ -69,8 +69,8 @@ public partial class FormulaCalculatePricesHelper
   {
     Formula formula = mainFormula.GetSelfOrSubFormula(formulaTypedId);
     Product product = formula as Product;
-    await this.ConvertCostPriceUnits(formula,this._wds);
-    await this.VisualizeCostsWhenCalculatingPrices(this._wds,formula);
+    var currencyFactor = await this.ConvertCostPriceUnits(formula,this._wds);
+    await this.VisualizeCostsWhenCalculatingPrices(this._wds,formula,currencyFactor);
     bool isPriceOverlay = false;
     double? newPrice = new double?();
     double? hierarchyScrapPriceAdder = new double?();
