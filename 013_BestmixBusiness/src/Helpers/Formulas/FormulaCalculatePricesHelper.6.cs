@@ -108,6 +108,7 @@ namespace Bestmix.Business.Helpers.Formulas
             (formula.VisualConcentrateProductPriceOnTop.ValueDifference, formula.VisualConcentrateProductPriceOnTop.ValueDifferenceNumeric) = ValueComparisonHelper.CalculateSignedAndNumericDifference((double?)formula.VisualConcentrateProductPriceOnTop.VisualValue, (double?)formula.VisualConcentratePriceOnProductOnTop.VisualValue, formula.FormulaRelatedData?.Template?.PriceDifferenceName, formula.VisualConcentrateProductPriceOnTop.NumberOfDecimals);
 
             formula.VisualHistoricalProductPriceOnTop.VisualValue = formula.FormulaRelatedData?.ProductData?.VisualHistoricalProductPrice;
+            formula.VisualOverlayPriceOnTop.VisualValue = formula.OverlayPriceOnProduct;
             formula.VisualProductionCostOnTop.VisualValue = formula.VisualProductionCost;
             formula.VisualMarginOnTop.VisualValue = formula.VisualMargin;
             formula.VisualAddedCostOnTop.VisualValue = formula.VisualAddedCost;
@@ -124,7 +125,7 @@ namespace Bestmix.Business.Helpers.Formulas
             double factor = 1;
             // A null currency, or the working currency itself, leaves the factor at 1 and shows
             // the differences unconverted.
-            if (currencyId != null)
+            if (currencyId != null && !isPercentual)
             {
                 if (currencyId != wds.CurrencyId)
                 {
