@@ -29,9 +29,8 @@ namespace Bestmix.Business.Helpers.Formulas
 
             if (filterOutExisting)
             {
-                // Value throws when the price list id is null. The filter further down compares
-                // the nullable directly instead.
-                var mainPrices = mainFormula.Prices.Where(x => x.IngredientPricelistId == priceListToGet.IngredientPriceListId.Value && x.SiteId == priceListToGet.SiteId && x.CustomerId == priceListToGet.CustomerId).ToList();
+                // Compares the nullable price list id directly, like the filter further down.
+                var mainPrices = mainFormula.Prices.Where(x => x.IngredientPricelistId == priceListToGet.IngredientPriceListId && x.SiteId == priceListToGet.SiteId && x.CustomerId == priceListToGet.CustomerId).ToList();
 
                 existingIngredientIds = new HashSet<int>(mainPrices.Select(x => x.IngredientId));
             }
