@@ -45,9 +45,10 @@ public class FormulaCalculateProductionPropertiesHelper
         double totalRoundedWeight = 0;
         foreach (var consComp in product.FormulaConsolidatedComposition.Values)
         {
-            // A zero total ingoing weight gives NaN or infinity here. The tolerance checks below
-            // then leave the value unrounded.
-            var calculatedWeight = (consComp.IngoingWeight / totalIngoingWeight * batchWeight) ?? 0;
+            // A zero total ingoing weight gives zero weights and so avoids dividing by zero.
+            var calculatedWeight = Math.Abs(totalIngoingWeight) > _tolerance
+                ? (consComp.IngoingWeight / totalIngoingWeight * batchWeight) ?? 0
+                : 0;
             if (consComp.DomainKey == floaterDomainKey)
             {
                 floaterCompositionValue = consComp;
@@ -540,7 +541,7 @@ public class FormulaCalculateProductionPropertiesHelper
     public int? GetDosingPlaceId(int ingredientId)
     {
         ingredientId = OriginalId(BestmixDomainType.Ingredient.Name, ingredientId);
-        return _formula.FormulaRelatedData.IngredientProductionPropertiesForFormulaSite.GetValueForKey(ingredientId)?.DosingPlaceId;
+        return _formula.FormulaRelatedData.IngredientProductionPropertiesForFormulaSite?.GetValueForKey(ingredientId)?.DosingPlaceId;
     }
 
     public async Task<bool> IsAvailable(string materialTypeName, int id)
