@@ -225,7 +225,7 @@ namespace Bestmix.Business.Calculation
 				// When dry matter itself is recalculated in the end product, the on-dry-matter
 				// value is left untouched, because the source would be on a different dry-matter
 				// basis.
-				if (!NutrientsById[_dryMatterNutrientId].RecalculateInEndProduct)
+				if (NutrientsById.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
 					analysisValue.DisplayValueOnDryMatter.Value = tempAnalysisValue?.DisplayValueOnDryMatter.Value;
 
 				// The same rule applies to the reference nutrient: its basis changes when it is
@@ -243,7 +243,7 @@ namespace Bestmix.Business.Calculation
 				{
 					analysisValue.ReferenceDisplayValueOnProduct.Value = tempAnalysisValue?.ReferenceDisplayValueOnProduct.Value * factor;
 					analysisValue.PreviousSolutionDisplayValueOnProduct.Value = tempAnalysisValue?.PreviousSolutionDisplayValueOnProduct.Value * factor;
-					if (!NutrientsById[_dryMatterNutrientId].RecalculateInEndProduct)
+					if (NutrientsById.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
 					{
 						analysisValue.ReferenceDisplayValueOnDryMatter.Value = tempAnalysisValue?.ReferenceDisplayValueOnDryMatter.Value * factor;
 						analysisValue.PreviousSolutionDisplayValueOnDryMatter.Value = tempAnalysisValue?.PreviousSolutionDisplayValueOnDryMatter.Value * factor;
@@ -658,7 +658,7 @@ namespace Bestmix.Business.Calculation
 				// On-dry-matter values scale only for dry matter and moisture themselves, or when
 				// dry matter is not recalculated in the end product. Otherwise they keep the
 				// premix dry-matter basis.
-				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || !NutrientsById[_dryMatterNutrientId].RecalculateInEndProduct)
+				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || NutrientsById.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
 				{
 					analysisValue.DisplayValueOnDryMatter.Value = analysisValue.DisplayValueOnDryMatter.Value * inclusionRate;
 					analysisValue.DisplaySupplyValueOnDryMatterValue = analysisValue.DisplaySupplyValueOnDryMatterValue * inclusionRate;
@@ -1510,7 +1510,7 @@ namespace Bestmix.Business.Calculation
 			{
 				analysisValue.ReferenceDisplayValueOnProduct.Value = analysisValue.ReferenceDisplayValueOnProduct.Value * (hasPremixOption.InclusionRate ?? 1);
 				analysisValue.ReferenceDisplayValueAbsolute.Value = analysisValue.ReferenceDisplayValueAbsolute.Value * (hasPremixOption.InclusionRate ?? 1);
-				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || !NutrientsById[_dryMatterNutrientId].RecalculateInEndProduct)
+				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || NutrientsById.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
 					analysisValue.ReferenceDisplayValueOnDryMatter.Value = analysisValue.ReferenceDisplayValueOnDryMatter.Value * (hasPremixOption.InclusionRate ?? 1);
 				if (_referenceNutrientValue != null && !NutrientsById[_referenceNutrientValue.NutrientId].RecalculateInEndProduct)
 					analysisValue.ReferenceDisplayValueOnReferenceNutrient.Value = analysisValue.ReferenceDisplayValueOnReferenceNutrient.Value * (hasPremixOption.InclusionRate ?? 1);
@@ -1633,7 +1633,7 @@ namespace Bestmix.Business.Calculation
 			{
 				analysisValue.PreviousSolutionDisplayValueOnProduct.Value = analysisValue.PreviousSolutionDisplayValueOnProduct.Value * (hasPremixOption.InclusionRate ?? 1);
 				analysisValue.PreviousSolutionDisplayValueAbsolute.Value = analysisValue.PreviousSolutionDisplayValueAbsolute.Value * (hasPremixOption.InclusionRate ?? 1);
-				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || !NutrientsById[_dryMatterNutrientId].RecalculateInEndProduct)
+				if (analysisValue.NutrientId == _dryMatterNutrientId || analysisValue.NutrientId == _moistureNutrientId || NutrientsById.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
 					analysisValue.PreviousSolutionDisplayValueOnDryMatter.Value = analysisValue.PreviousSolutionDisplayValueOnDryMatter.Value * (hasPremixOption.InclusionRate ?? 1);
 				if (_referenceNutrientValue != null && !NutrientsById[_referenceNutrientValue.NutrientId].RecalculateInEndProduct)
 					analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient.Value = analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient.Value * (hasPremixOption.InclusionRate ?? 1);

@@ -108,9 +108,9 @@ namespace Bestmix.Business.Helpers.Formulas
                 }
             }
             // OnDM values are scaled only for the dry matter and moisture nutrients themselves, or
-            // for any nutrient when dry matter is not recalculated in the end product; this lookup
-            // throws if the dry matter setting is absent, since the id then defaults to 0.
-            if (nutrientId == _dryMatterNutrientId || nutrientId == _moistureNutrientId || !_nutrients[_dryMatterNutrientId].RecalculateInEndProduct)
+            // for any nutrient when dry matter is not recalculated in the end product; an absent
+            // dry matter setting (id 0) counts as not recalculated.
+            if (nutrientId == _dryMatterNutrientId || nutrientId == _moistureNutrientId || _nutrients.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true)
             {
                 if (constraintTypeName == BestmixFormulaNutrientValueType.OnDM.Name && (_nutrientsWithRecalculateOnEndProduct.Contains(nutrientId) | nutrientIsSum))
                 {

@@ -295,7 +295,7 @@ namespace Bestmix.Business.Helpers.Formulas
                         constraintValue *= factorForIHasPremix;
                     }
                     else if ((constraint.NutrientId == _dryMatterNutrientId || constraint.NutrientId == _moistureNutrientId ||
-                    !_nutrients[_dryMatterNutrientId].RecalculateInEndProduct) &&
+                    _nutrients.GetValueOrDefault(_dryMatterNutrientId)?.RecalculateInEndProduct != true) &&
                     constraint.ConstraintType.Name == BestmixFormulaNutrientValueType.OnDM.Name &&
                     (_nutrientsWithRecalculateOnEndProduct.Contains(constraint.NutrientId) | isSumNutrient))
                     {

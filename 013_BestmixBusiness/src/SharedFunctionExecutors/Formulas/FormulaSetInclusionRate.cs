@@ -98,7 +98,7 @@ public class FormulaSetInclusionRate : BestmixSharedFunctionExecutor<Formula>
                             {
                                 updateConstraint();
                             }
-                            else if ((constraint.NutrientId == dryMatterNutrientId || constraint.NutrientId == moistureNutrientId || !nutrientsDict[dryMatterNutrientId].RecalculateInEndProduct) && constraint.ConstraintType.Name == BestmixFormulaNutrientValueType.OnDM.Name)
+                            else if ((constraint.NutrientId == dryMatterNutrientId || constraint.NutrientId == moistureNutrientId || nutrientsDict.GetValueOrDefault(dryMatterNutrientId)?.RecalculateInEndProduct != true) && constraint.ConstraintType.Name == BestmixFormulaNutrientValueType.OnDM.Name)
                             {
                                 updateConstraint();
                             }
