@@ -206,11 +206,11 @@ public class FormulaDimensionHelper
 				formula.FormulaDimension.FormulaId = 0;
 			}
 			IEnumerable<Recipe> includedSubRecipes = formula.IncludedSubRecipes;
-			// Each included sub-recipe gets the same overrides, but the permission check is never
-			// skipped for children.
+			// Each included sub-recipe gets the same overrides except the formula id, but the
+			// permission check is never skipped for children.
 			foreach (Recipe childFormula in includedSubRecipes ?? Array.Empty<Recipe>())
 			{
-				await ApplyFormulaDimension(childFormula, overrideFormulaId, overrideParametersValues, overrideDimensionId, shouldOnlyTakeOverrideDimensionId, false);
+				await ApplyFormulaDimension(childFormula, null, overrideParametersValues, overrideDimensionId, shouldOnlyTakeOverrideDimensionId, false);
 			}
 		}
 	}
