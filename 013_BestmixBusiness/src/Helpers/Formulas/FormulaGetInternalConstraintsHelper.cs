@@ -106,14 +106,14 @@ public sealed class FormulaGetInternalConstraintsHelper
                                                                      IsConcentrate = isConcentrate,
                                                                      IsEnzyme = x.materialConstraint.IsEnzyme,
                                                                      IsActiveProduct = x.materialConstraint.IsActiveProduct,
-                                                                     VisualAmountAbsolute = x.compositionValue.VisualAmountAbsoluteMain,
-                                                                     VisualAmountAbsoluteDM = x.compositionValue.VisualAmountAbsoluteDMMain,
-                                                                     VisualAmountAbsoluteRef = x.compositionValue.VisualAmountAbsoluteRefMain,
-                                                                     VisualAmountPercentage = x.compositionValue.VisualAmountPercentageMain,
-                                                                     VisualAmountPercentageConcentrate = x.compositionValue.VisualAmountPercentageConcentrate,
-                                                                     VisualAmountPercentageDM = x.compositionValue.VisualAmountPercentageDMMain,
-                                                                     VisualAmountPercentageRef = x.compositionValue.VisualAmountPercentageRefMain,
-                                                                     IngredientOverlayDescription = x.compositionValue.IngredientOverlayDescription
+                                                                     VisualAmountAbsolute = x.compositionValue?.VisualAmountAbsoluteMain,
+                                                                     VisualAmountAbsoluteDM = x.compositionValue?.VisualAmountAbsoluteDMMain,
+                                                                     VisualAmountAbsoluteRef = x.compositionValue?.VisualAmountAbsoluteRefMain,
+                                                                     VisualAmountPercentage = x.compositionValue?.VisualAmountPercentageMain,
+                                                                     VisualAmountPercentageConcentrate = x.compositionValue?.VisualAmountPercentageConcentrate,
+                                                                     VisualAmountPercentageDM = x.compositionValue?.VisualAmountPercentageDMMain,
+                                                                     VisualAmountPercentageRef = x.compositionValue?.VisualAmountPercentageRefMain,
+                                                                     IngredientOverlayDescription = x.compositionValue?.IngredientOverlayDescription
                                                                  };
 
                                        internalMainMainRows.Add(internalMainMainRow);
