@@ -437,12 +437,13 @@ public sealed class FormulaOptimizer
                 totalPrice /= totalAmountAbsolute * priceWeight;
             }
             // The price is then scaled to the reference nutrient. For example, 0.25 × 0.9 / 0.88 ≈
-            // 0.256. Without a reference value, or with zero balance, the price is reported as 0.
+            // 0.256. Without a reference value the price stays unscaled; with a reference value but
+            // zero balance, the price is reported as 0.
             if (mainFormula.ReferenceNutrientValue != null && balance != 0.0)
             {
                 totalPrice *= mainFormula.ReferenceNutrientValue / balance;
             }
-            else
+            else if (mainFormula.ReferenceNutrientValue != null)
             {
                 totalPrice = 0.0;
             }
