@@ -85,18 +85,18 @@ public class FormulaPreviousSolutionHelper
                 analysisValue.PreviousSolutionSupplyValueOnVolume = originalFormulaAnalysisValue.PreviousSolutionSupplyValueOnVolume;
                 analysisValue.PreviousSolutionSupplyValueInConcentrate = originalFormulaAnalysisValue.PreviousSolutionSupplyValueInConcentrate;
                 //restore the previous solution amounts of the formula analysis for display. We overwrite this here manually because an AnalysisDisplayValue is always "Not changed" and therefore is sometimes not set by the previous solution restore functions 
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueAbsolute, originalFormulaAnalysisValue.PreviousSolutionDisplayValueAbsolute);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueInConcentrate, originalFormulaAnalysisValue.PreviousSolutionDisplayValueInConcentrate);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnDryMatter, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnDryMatter);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnProduct, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnProduct);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnReferenceNutrient);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnVolume, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnVolume);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueAbsolute, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueAbsolute);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueInConcentrate);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnProduct, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnProduct);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient);
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnVolume, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnVolume);
+                analysisValue.PreviousSolutionDisplayValueAbsolute = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueAbsolute, originalFormulaAnalysisValue.PreviousSolutionDisplayValueAbsolute);
+                analysisValue.PreviousSolutionDisplayValueInConcentrate = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueInConcentrate, originalFormulaAnalysisValue.PreviousSolutionDisplayValueInConcentrate);
+                analysisValue.PreviousSolutionDisplayValueOnDryMatter = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnDryMatter, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnDryMatter);
+                analysisValue.PreviousSolutionDisplayValueOnProduct = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnProduct, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnProduct);
+                analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnReferenceNutrient);
+                analysisValue.PreviousSolutionDisplayValueOnVolume = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnVolume, originalFormulaAnalysisValue.PreviousSolutionDisplayValueOnVolume);
+                analysisValue.PreviousSolutionDisplaySupplyValueAbsolute = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueAbsolute, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueAbsolute);
+                analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueInConcentrate);
+                analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter);
+                analysisValue.PreviousSolutionDisplaySupplyValueOnProduct = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnProduct, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnProduct);
+                analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient);
+                analysisValue.PreviousSolutionDisplaySupplyValueOnVolume = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnVolume, originalFormulaAnalysisValue.PreviousSolutionDisplaySupplyValueOnVolume);
             }
             else
             {
@@ -115,21 +115,21 @@ public class FormulaPreviousSolutionHelper
                 analysisValue.PreviousSolutionSupplyValueInConcentrate = null;
 
                 //clear the previous solution display values
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueAbsolute, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplayValueAbsolute = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueAbsolute, new AnalysisDisplayValue());
                 // The cleared in-concentrate display values keep IsOnDryMatterValue set to true,
                 // while every other cleared display value uses defaults.
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueInConcentrate, new AnalysisDisplayValue { IsOnDryMatterValue = true });
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnDryMatter, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnProduct, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnVolume, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplayValueInConcentrate = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueInConcentrate, new AnalysisDisplayValue { IsOnDryMatterValue = true });
+                analysisValue.PreviousSolutionDisplayValueOnDryMatter = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnDryMatter, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplayValueOnProduct = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnProduct, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnReferenceNutrient, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplayValueOnVolume = OverwriteFrom(analysisValue.PreviousSolutionDisplayValueOnVolume, new AnalysisDisplayValue());
 
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueAbsolute, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate, new AnalysisDisplayValue { IsOnDryMatterValue = true });
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnProduct, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient, new AnalysisDisplayValue());
-                OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnVolume, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplaySupplyValueAbsolute = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueAbsolute, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueInConcentrate, new AnalysisDisplayValue { IsOnDryMatterValue = true });
+                analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnDryMatter, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplaySupplyValueOnProduct = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnProduct, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnReferenceNutrient, new AnalysisDisplayValue());
+                analysisValue.PreviousSolutionDisplaySupplyValueOnVolume = OverwriteFrom(analysisValue.PreviousSolutionDisplaySupplyValueOnVolume, new AnalysisDisplayValue());
             }
         }
     }
