@@ -404,10 +404,9 @@ namespace Bestmix.Business.Helpers.Formulas
             {
                 var newConstraint = new ConsolidatedMaterialConstraint(consolidatedConstraintToApply.MaterialTypeName, consolidatedConstraintToApply.Id, consolidatedConstraintToApply.IsConcentrate) { Use = true };
 
-                // The new constraint is added to recipe.ConsolidatedMaterialConstraints even when
-                // the caller passed another collection.
-                recipe.ConsolidatedMaterialConstraints.Add(newConstraint);
+                // The new constraint is added to the collection the caller passed in.
                 constraint = newConstraint.Cast<TCompositionConstraint>();
+                constraints.Add(constraint);
 
                 constraintIdsWithConstraintType.Add(newConstraint.MaterialTypedId, newConstraint.ConstraintType.Cast<TConstraintType>());
             }

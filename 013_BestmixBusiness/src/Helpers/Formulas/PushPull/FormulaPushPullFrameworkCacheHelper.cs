@@ -457,10 +457,10 @@ public class FormulaPushPullFrameworkCacheHelper
         if (constraintToApply is ConsolidatedMaterialConstraint consolidatedConstraintToApply && existingConstraint is null)
         {
             var newConstraint = new ConsolidatedMaterialConstraint(consolidatedConstraintToApply.MaterialTypeName, consolidatedConstraintToApply.Id, consolidatedConstraintToApply.IsConcentrate) { Use = true, };
-            recipe.ConsolidatedMaterialConstraints.Add(newConstraint);
             // Cast is used because the generic type is known here only through the pattern match
-            // above.
+            // above. The new constraint is added to the collection the caller passed in.
             existingConstraint = newConstraint.Cast<TCompositionConstraint>();
+            constraints.Add(existingConstraint);
             constraintIdsWithConstraintType.Add(newConstraint.MaterialTypedId, newConstraint.ConstraintType.Cast<TConstraintType>());
         }
 
