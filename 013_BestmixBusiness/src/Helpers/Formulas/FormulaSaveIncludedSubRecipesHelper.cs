@@ -164,7 +164,18 @@ public class FormulaSaveIncludedSubRecipesHelper
                     {
                         if (isNew)
                         {
-                            await SaveRecipes(mainFormula, new List<Recipe>() { recipe });
+                            try
+                            {
+                                await SaveRecipes(mainFormula, new List<Recipe>() { recipe });
+                            }
+                            catch
+                            {
+                                if (recipe.Id == 0)
+                                {
+                                    recipe.Id = previousRecipeId;
+                                }
+                                throw;
+                            }
                             // Each saved new recipe adds one pair, for example -3 -> 1205.
                             // Dictionary.Add throws if the same negative id is saved twice in one
                             // call.
