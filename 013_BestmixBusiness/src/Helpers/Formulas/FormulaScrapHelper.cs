@@ -87,7 +87,7 @@ public static class FormulaScrapHelper
 			int? cloneFromId = material.Item2;
 			// Existing entries are matched by typed id only, so clone ids never cause a second
 			// entry for the same material.
-			if (!existingMaterials.Contains(materialTypedId))
+			if (existingMaterials.Add(materialTypedId))
 			{
 				// Entries created for a Product block the material fallback; all other recipe
 				// kinds leave it off.
