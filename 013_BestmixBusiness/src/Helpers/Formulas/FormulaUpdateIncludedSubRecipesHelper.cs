@@ -555,15 +555,15 @@ public partial class FormulaUpdateIncludedSubRecipesHelper
     {
         using StopWatchTimer sw = new StopWatchTimer(nameof(CacheSubFormulas), NorrorelTrackCategory.Helpers);
         List<RecipeBase> allFormulas = new List<RecipeBase>();
-        HashSet<NorrorelTypedId> allFormulasTypedIds = new HashSet<NorrorelTypedId>();
-        // Sub-formulas are loaded per dimension; across dimensions a typed id is kept only the
-        // first time it is seen.
+        HashSet<FormulaIdAndDimension> allFormulasTypedIds = new HashSet<FormulaIdAndDimension>();
+        // Sub-formulas are loaded per dimension; across dimensions a typed id and dimension pair
+        // is kept only the first time it is seen.
         foreach (var group in mainFormulas.GroupBy(x => x.FormulaDimension?.DimensionId))
         {
             int? dimensionId = group.Key;
             foreach (RecipeBase sf in await CacheSubFormulas(group, formulaByTypedId, dimensionId, ignorePermissionCheckOnDimension: ignorePermissionCheckOnDimension))
             {
-                NorrorelTypedId typedId = sf.GetTypedId();
+                FormulaIdAndDimension typedId = new FormulaIdAndDimension(sf);
                 if (allFormulasTypedIds.Add(typedId))
                 {
                     allFormulas.Add(sf);
