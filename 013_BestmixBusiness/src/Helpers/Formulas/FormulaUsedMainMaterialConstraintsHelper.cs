@@ -74,7 +74,7 @@ public class FormulaUsedMainMaterialConstraintsHelper
     /// </summary>
     public void ResurrectUsedMainMaterialConstraintsRecursive(Formula? mainFormula, Recipe? includedRecipe)
     {
-        if (!SaveMainConstraintsWithSubrecipe)
+        if (!SaveMainConstraintsWithSubrecipe || mainFormula is null)
         {
             return;
         }
