@@ -85,6 +85,11 @@ namespace Bestmix.Business.Helpers.Formulas
         public void RecalculateOwnMaterials()
         {
             var newDictionary = GetOwnMaterialsDictionary();
+            if (newDictionary == null)
+            {
+                _entity.OwnMaterialValuesDictionary = newDictionary;
+                return;
+            }
 
             // The keys are copied with ToList so that values can be overwritten inside the loop
             // without changing the collection being enumerated.
@@ -389,11 +394,10 @@ namespace Bestmix.Business.Helpers.Formulas
 
             if (parentFormulaTypedId.Id == _entity.GetTypedId().Id)
             {
-                // First throws when no included sub formula is a concentrate. This branch
-                // therefore relies on the main formula having one.
-                var recipe = _entity.IncludedSubFormulas.First(x =>
+                // When no included sub formula is a concentrate, no link is made in this branch.
+                var recipe = _entity.IncludedSubFormulas.FirstOrDefault(x =>
                     x.IsConcentrate); // remember, a concentrate sf can only contain one recipe!
-                if (noIngredientMatchRequired || recipe.Composition.Any(x => x.MaterialTypedId == materialTypedId))
+                if (recipe != null && (noIngredientMatchRequired || recipe.Composition.Any(x => x.MaterialTypedId == materialTypedId)))
                 {
                     linkedFormulaEntity = _entity;
                 }
