@@ -260,7 +260,7 @@ public partial class ProductGenerateProductsHelper
 			});
 		});
 		/* Remove rejected floater from product (with main-component optmization) */
-		if (product.FloaterId.HasValue && (DomainTypeHelper.IsRecipe(product.FloaterTypeName) || (!isRecipePostprocessing && DomainTypeHelper.IsProduct(product.FloaterTypeName) && rejectedFormulaIds.Contains(product.Id))))
+		if (product.FloaterId.HasValue && (DomainTypeHelper.IsRecipe(product.FloaterTypeName) || (!isRecipePostprocessing && DomainTypeHelper.IsProduct(product.FloaterTypeName) && rejectedFormulaIds.Contains(product.FloaterId.Value))))
 		{
 			// A floater may only point at a product. If the cache has no product for the floater
 			// id, the old FloaterId stays. The type name is still set to Product.
