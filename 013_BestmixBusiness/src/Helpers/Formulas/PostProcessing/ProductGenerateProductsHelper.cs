@@ -239,15 +239,20 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
             foreach (var productBySiteGrouping in _products.Where(x => x.DomainKey != _mainFormula.DomainKey).GroupBy(x => x.SiteId))
             {
                 var silos = ingredientProductionProperties.Where(x => x.OriginalSiteId == productBySiteGrouping.Key);
-                var ingredientProductionPropertiesForProductSite = silos.ToDictionary(
-                    x => x.IngredientId, // Key: Id
-                    x => new ProductionProperties(
-                        x.RoundingFactor,
-                        x.Threshold,
-                        x.Capacity,
-                        x.IsAvailable,
-                        x.DosingPlaceId
-                    )
+                var ingredientProductionPropertiesForProductSite = silos.GroupBy(x => x.IngredientId).ToDictionary(
+                    x => x.Key, // Key: Id
+                    x =>
+                    {
+                        var s = x.First();
+
+                        return new ProductionProperties(
+                            s.RoundingFactor,
+                            s.Threshold,
+                            s.Capacity,
+                            s.IsAvailable,
+                            s.DosingPlaceId
+                        );
+                    }
                 );
 
                 // A site with no returned rows gets an empty dictionary, not null.
