@@ -68,13 +68,13 @@ public class ProductPostProcessingProductCache : IPostProcessingProductCache
             value = _productByFormulaId.GetValueForKey(formulaId);
         }
 
-        if (value == null && _savedProductIdByFormulaId.ContainsKey(formulaId))
+        if (value == null && _productRepo != null && _savedProductIdByFormulaId.ContainsKey(formulaId))
         {
             var productId = _savedProductIdByFormulaId.GetValueForKey(formulaId);
             // Only instances built with backend services have a repository; on the other
-            // constructor this line throws once a saved id is reached. A null result is still
+            // constructor saved ids are not reloaded. A null result is still
             // stored by TryAdd, so later calls return null until the next clear.
-            value = await _productRepo!.GetById(productId, (EntityFieldMode)1);
+            value = await _productRepo.GetById(productId, (EntityFieldMode)1);
             _productByFormulaId.TryAdd(formulaId, value!);
         }
 
@@ -90,9 +90,9 @@ public class ProductPostProcessingProductCache : IPostProcessingProductCache
         // formulas hold the same product id. A product that is reloaded here is returned but not
         // put back into the cache, so each call repeats the repository read.
         var value = _productByFormulaId.Values.SingleOrDefault(product => product.Id == productId);
-        if (value == null && _savedProductIdByFormulaId.Values.Contains(productId))
+        if (value == null && _productRepo != null && _savedProductIdByFormulaId.Values.Contains(productId))
         {
-            value = await _productRepo!.GetById(productId, (EntityFieldMode)1);
+            value = await _productRepo.GetById(productId, (EntityFieldMode)1);
         }
 
 		return value;
@@ -121,9 +121,9 @@ public class ProductPostProcessingProductCache : IPostProcessingProductCache
     /// <param name="productMasterId"></param>
     public async Task<Product?> GetActiveProductForMaster(int productMasterId)
       {
-        // The active map stores a product id, but it is passed to GetValueForKey, which looks up
-        // by formula id. A hit therefore only happens when a formula id equals that product id.
-        return _activeProductIdByProductMasterId.TryGetValue(productMasterId, out var productId) ? await GetValueForKey(productId) : null;
+        // The active map stores a product id, which is passed to GetValueForTargetId to look up
+        // the product by its id.
+        return _activeProductIdByProductMasterId.TryGetValue(productMasterId, out var productId) ? await GetValueForTargetId(productId) : null;
     }
 
     /// <summary>
