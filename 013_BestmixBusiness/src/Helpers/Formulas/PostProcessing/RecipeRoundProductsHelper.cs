@@ -196,7 +196,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
               .ForEach(subProduct =>
               {
                 subProduct1.IncludedSubProducts.Remove(subProduct);
-                var newSubProduct = CloneAsSubProduct(subProduct1, subProduct);
+                var newSubProduct = CloneAsSubProduct(subProduct1, product);
                    newSubProduct.Composition.ForEach(x =>
                 {
                   x.VisualRoundedWeight = null;
