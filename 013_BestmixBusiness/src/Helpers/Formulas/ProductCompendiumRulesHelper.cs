@@ -24,7 +24,7 @@ public class ProductCompendiumRulesHelper(IBestmixSharedBusinessServices busines
 
         var usedRules = productMasters
             .Where(productMaster => productMaster.UsedCompendiumRules != null)
-            .SelectMany(productMaster => productMaster.UsedCompendiumRules.EntityIds, (productMaster, usedCompendiumRuleId) => new ProductMasterCompendiumRuleRow(productMaster.Id, usedCompendiumRuleId, true))
+            .SelectMany(productMaster => productMaster.UsedCompendiumRules.EntityIds, (productMaster, usedCompendiumRuleId) => (ProductMasterId: productMaster.Id, RuleId: usedCompendiumRuleId))
             .ToLookup(r => r.ProductMasterId);
 
         // Loads the products' recipes into the list cache in one batch before the loop.
@@ -35,9 +35,8 @@ public class ProductCompendiumRulesHelper(IBestmixSharedBusinessServices busines
             var currentProductRules = new List<ProductMasterCompendiumRuleRow>();
             if (usedRules.Contains(product.ProductMasterId) && (productsToReQuery == null || !productsToReQuery.Contains(product.Id)))
             {
-                var productRules = usedRules[product.ProductMasterId].ToList();
-                // These rows are shared through the lookup, so products with the same master
-                // overwrite each other's ProductId; only the last one's value stays.
+                var productRules = usedRules[product.ProductMasterId].Select(r => new ProductMasterCompendiumRuleRow(r.ProductMasterId, r.RuleId, true)).ToList();
+                // Each product gets its own rows, so products with the same master keep their own ProductId.
                 productRules.ForEach(r =>
                 {
                     r.ProductId = product.Id;
