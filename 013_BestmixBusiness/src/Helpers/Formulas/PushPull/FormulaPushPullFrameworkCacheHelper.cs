@@ -246,6 +246,11 @@ public class FormulaPushPullFrameworkCacheHelper
             _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context"),
         };
 
+        if (commandId is null)
+        {
+            return null;
+        }
+
         var commands = await CachePushPullCommands([(int)commandId]);
         var command = commands.Single();
 
@@ -286,6 +291,11 @@ public class FormulaPushPullFrameworkCacheHelper
             FormulaPushPullRestoreMode.MinMax => externalMaterialConstraint.MinMaxCommandId,
             _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context"),
         };
+
+        if (commandId is null)
+        {
+            return null;
+        }
 
         var commands = await CachePushPullCommands([(int)commandId]);
         var command = commands.Single();
