@@ -482,7 +482,7 @@ namespace Bestmix.Business.Helpers.Formulas
             if (pushedConstraint.DomainType.Name == BestmixDomainType.ProductMaster.Name &&
                 activeProductIdByProductMasterId.TryGetValue(pushedConstraint.Id, out var productId))
             {
-                return targetMaterialConstraints.FirstOrDefault(x => x.Id == productId);
+                return targetMaterialConstraints.FirstOrDefault(x => x.DomainType == BestmixDomainType.Product && x.Id == productId && x.IsConcentrate == pushedConstraint.IsConcentrate);
             }
 
             return targetMaterialConstraints
@@ -721,9 +721,9 @@ namespace Bestmix.Business.Helpers.Formulas
 
                 if (commandId.HasValue && isDifferentFrameworkFormula && isFrameworkValueOverwritten)
                 {
-                    // SingleOrDefault throws if the target holds the same typed id twice.
-                    var materialConstraintToClear = constraintCollection.SingleOrDefault(x => x.MaterialTypedId == materialTypedId);
-                    if (materialConstraintToClear != null)
+                    // Matches by typed id only, so concentrate and non-concentrate entries of one
+                    // material are both selected.
+                    foreach (var materialConstraintToClear in constraintCollection.Where(x => x.MaterialTypedId == materialTypedId))
                     {
                         constraintsToClear.Add(materialConstraintToClear);
                     }

@@ -275,9 +275,9 @@ namespace Bestmix.Business.Helpers.Formulas.PushPull
             // concentrate flag directly.
             if (pushedConstraint.DomainType.Name == BestmixDomainType.ProductMaster.Name && activeProductIdByProductMasterId.TryGetValue(pushedConstraint.Id, out int productId))
             {
-                // Only the id is compared here, so the concentrate flag is ignored for mapped
-                // products.
-                targetConstraint = targetMaterialConstraints.FirstOrDefault(x => x.Id == productId);
+                // The product domain type, the mapped id and the concentrate flag are compared for
+                // mapped products.
+                targetConstraint = targetMaterialConstraints.FirstOrDefault(x => x.DomainType == BestmixDomainType.Product && x.Id == productId && x.IsConcentrate == pushedConstraint.IsConcentrate);
             }
             else
             {
@@ -424,11 +424,9 @@ namespace Bestmix.Business.Helpers.Formulas.PushPull
                 // target keeps its value.
                 if (commandId.HasValue && isOtherFrameworkFormula && isFrameworkValueOverwritten)
                 {
-                    // SingleOrDefault throws if two target constraints share one typed id, so the
-                    // collection must hold each material at most once.
-                    T? constraintToClear = constraintCollection.SingleOrDefault(x => x.MaterialTypedId == materialTypedId);
-
-                    if (constraintToClear != null)
+                    // Matches by typed id only, so concentrate and non-concentrate entries of one
+                    // material are both selected.
+                    foreach (T constraintToClear in constraintCollection.Where(x => x.MaterialTypedId == materialTypedId))
                     {
                         constraintsToClear.Add(constraintToClear);
                     }
