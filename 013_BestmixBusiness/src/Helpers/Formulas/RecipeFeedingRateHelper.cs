@@ -87,9 +87,9 @@ public static class RecipeFeedingRateHelper
                 double? subRecipePercentageFactor = currentCompositionValue.VisualAmountPercentageMain == 0
                     ? 0
                     : (currentCompositionValue.VisualAmountPercentageMain / compositionVisualDisplayFactor);
-                // FeedingRate uses the raw FeedingRateValue, not the converted visual rate, so it
+                // FeedingRate uses the as-is visual rate converted back to base units, so it
                 // stays in base units.
-                currentCompositionValue.FeedingRate = subRecipePercentageFactor * recipe.FeedingRateValue;
+                currentCompositionValue.FeedingRate = subRecipePercentageFactor * ConvertToBaseValue(visualFeedingRate, recipe, unitConverterComposition);
                 currentCompositionValue.VisualFeedingRate = subRecipePercentageFactor * visualFeedingRate;
 
 				double? subRecipePercentageFactorDM = currentCompositionValue.VisualAmountPercentageDMMain == 0
