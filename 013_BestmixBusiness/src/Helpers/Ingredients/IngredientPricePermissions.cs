@@ -41,13 +41,13 @@ public class IngredientPricePermissions
         var (baseChangedPricesData, overlayChangedPricesData) = _changedPricesData
             .Where(x => x.IngredientPriceCustomerId == -1 && x.IngredientPriceSiteId == -1).Partition(x => x.IsCustomerIngredient is false);
 
-        // Nothing changed, or no price list to check against, means nothing is refused.
-        if ((baseChangedPricesData.Count == 0 && overlayChangedPricesData.Count == 0) || !_ingredientPricelistId.HasValue)
+        // Nothing changed means nothing is refused; base prices without a price list are not checked.
+        if (baseChangedPricesData.Count == 0 && overlayChangedPricesData.Count == 0)
         {
             return notAllowedIngredientIds;
         }
 
-        if (baseChangedPricesData.Count != 0) // Base pricelist has changed, these are the ingredient prices that have changed, so we can just return the ids of these ingredients.
+        if (baseChangedPricesData.Count != 0 && _ingredientPricelistId.HasValue) // Base pricelist has changed, these are the ingredient prices that have changed, so we can just return the ids of these ingredients.
         {
             var pricelist = _businessServices.ListObjectCache.Get<ListIngredientPricelist>(_ingredientPricelistId!.Value); // If there are base prices that have changed, the price list id must be set.
             // Update rights on the price list decide for every base price at once: either all of
