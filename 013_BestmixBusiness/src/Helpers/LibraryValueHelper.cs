@@ -14,10 +14,10 @@ public class LibraryValueHelper
             var entityLibraryValue = entity.LibraryValues.GetByDomainKey(templateLibraryValue.DomainKey);
             if (entityLibraryValue == null)
             {
-                // The template's own instance is added, not a clone, so the item and template then
+                // A clone of the template's value is added, so the item and template do not
                 // share that object; because entityLibraryValue stays null, neither overwrite
                 // branch below runs for it.
-                entity.LibraryValues.Add(templateLibraryValue);
+                entity.LibraryValues.Add(templateLibraryValue.Clone<LibraryValue>());
             }
             if (entityLibraryValue is { IsTypeFieldList: true })
             {
