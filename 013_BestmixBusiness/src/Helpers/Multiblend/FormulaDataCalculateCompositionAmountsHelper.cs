@@ -244,10 +244,10 @@ namespace Bestmix.Business.Helpers.Multiblend
             var applyFactorForAbsoluteConstraints = _visualValuesHelper.ApplyFactor100(mainFormula, 1.0, true);
 
             FormulaData parentFormula = mainFormula;
-            int prevParentNodeId = 0;
+            int prevParentNodeId = int.MinValue;
             bool isMainLevel = false;
             // factor is recomputed only when a new parent is percentual with absolute composition.
-            // Otherwise the value from the previous parent group stays in effect.
+            // Otherwise it is 1.0 for the new parent group.
             double factor = 1.0;
 
             var tree = formulaRelatedData.MaterialTreeByMainFormulaTypedId.GetValueForKey(mainFormula.Model.TypedId);
@@ -266,6 +266,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         parentFormula = FormulaDataMaterialTreeHelper.GetFormulaForNodeId(treeNode.ParentNodeId, tree, formulasByTypedId);
                     }
 
+                    factor = 1.0;
                     if (parentFormula.HasAbsoluteComposition && parentFormula.IsPercentual)
                     {
                         var absoluteTotal = CalculateAmountAbsoluteTotal(parentFormula);
@@ -402,6 +403,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                         // Unknown values
                         materialConstraint.VisualStepValue = null;
+                        materialConstraint.VisualCapacity = null;
                         materialConstraint.VisualProductionMinimum = null;
                         materialConstraint.StepValueFromMaterialInfo = false;
                         materialConstraint.ProductionMinimumFromMaterialInfo = false;
@@ -847,12 +849,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                     // 0.855.
                     evaporationFactor = parentNodeData.EvaporationFactor * formula.EvaporationFactor;
 
-                    if (registered)
-                    {
-                        // The distinct reference nutrient set is rebuilt only when this parent was
-                        // newly pushed onto the path.
-                        mainReferenceValue = CalculateFormulaReferenceNutrientIds(formulaReferenceNutrientIds);
-                    }
+                    // The distinct reference nutrient set of the current path is rebuilt for every
+                    // sub-recipe.
+                    mainReferenceValue = CalculateFormulaReferenceNutrientIds(formulaReferenceNutrientIds);
 
                     // A sub-recipe is flagged when its total is neither zero nor its expected full
                     // amount, within 1e-6. The expected full amount is the evaporation factor for
@@ -1113,7 +1112,9 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                 if (parentFormula.ReferenceNutrientId != null)
                 {
-                    referenceValueFormula = ConvertReferenceValueFromBase(mainFormula, referenceValueFormula, unitConverterNutrient);
+                    referenceValueFormula = mainFormula.HasAbsoluteComposition
+                        ? unitConverterNutrient.ConvertValueFromBaseToUnitSystemAbsolute(referenceValueFormula, parentFormula.ReferenceNutrientId.Value, false)
+                        : unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(referenceValueFormula, parentFormula.ReferenceNutrientId.Value, true);
                 }
 
                 compositionValue.VisualAmountAbsoluteRef = visualAmountsMain.VisualAmountAbsoluteMain * referenceValueFormula.GetValueOrDefault() * parentNodeData.EvaporationFactor;
