@@ -616,7 +616,7 @@ public class FormulaCalculateProductionPropertiesHelper
                     r = times.Round(MidpointRounding.AwayFromZero);
                     break;
             }
-            calculatedWeight = r * roundingFactor;
+            calculatedWeight = r * Math.Abs(roundingFactor.Value);
         }
         // The threshold and capacity are checked after rounding, so a weight that rounds below the
         // production minimum is dropped to zero even if it started above it.

@@ -183,9 +183,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                         break;
                 }
 
-                // The result keeps the sign of the step value, since the ratio was divided by its
-                // absolute value. For example ratio 4.6 rounded up gives 5 × 5 = 25.
-                weightAfterRounding = roundedRatio * roundingFactorNumber.Value;
+                // The result is scaled back by the absolute step value, since the ratio was divided by
+                // it. For example ratio 4.6 rounded up gives 5 × 5 = 25.
+                weightAfterRounding = roundedRatio * Math.Abs(roundingFactorNumber.Value);
             }
 
 
