@@ -227,8 +227,9 @@ public sealed class FormulaDataConsolidatedCompositionHelper
 
                 //merge the composition of the recipe base into the current dictionary, unless the recipe base is blocked, then it is not propagated to the parent node.
                 Dictionary<int, VisualConsolidatedAmounts> recipeBaseFormulaComposition =
-                    visualConsolidatedAmountsByIngredientIdByNodeId.GetValueForKey(
-                        treeNode.NodeId
+                    visualConsolidatedAmountsByIngredientIdByNodeId.GetOrAddValueForKey(
+                        treeNode.NodeId,
+                        () => new Dictionary<int, VisualConsolidatedAmounts>()
                     );
                 // A blocked recipe base is cleared, so it contributes nothing to its parent and
                 // its own node keeps an empty composition with no percentages. Users holding the
@@ -416,6 +417,13 @@ public sealed class FormulaDataConsolidatedCompositionHelper
         var consolidatedIngredientIds = new HashSet<int>();
         int previousParentNodeId = formulaNodeId;
 
+        // Blocked recipe bases do not pass their ingredients upward in the first pass, so their
+        // subtrees are skipped here as well.
+        bool ignoreNoMultiblend = _businessServices.Context.Permissions.HasFunctionPermission(
+            Bestmix.Domain.DomainObjectFunctionPermissions.BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe
+        );
+        var blockedNodeIds = new HashSet<int>();
+
         foreach (
             NorrorelTreeNode treeNode in treeNodes
         )
@@ -428,6 +436,14 @@ public sealed class FormulaDataConsolidatedCompositionHelper
                 previousParentNodeId = treeNode.ParentNodeId;
             }
 
+
+            if (blockedNodeIds.Contains(treeNode.ParentNodeId)
+                || (typedId.IsRecipeBase() && !ignoreNoMultiblend
+                    && FormulaDataMaterialTreeHelper.GetFormulaForNodeId(treeNode.NodeId, mainFormulaTree, formulasByTypedId).BlockedRecipe))
+            {
+                blockedNodeIds.Add(treeNode.NodeId);
+                continue;
+            }
 
             // HashSet.Add returns false for an ingredient already emitted, so an ingredient
             // occurring under several nodes yields a single row using its summed amounts.
