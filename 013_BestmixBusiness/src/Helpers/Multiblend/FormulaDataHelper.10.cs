@@ -93,8 +93,10 @@ namespace Bestmix.Business.Helpers.Multiblend
 
             // The split works on a copy of the list, so added entries never reach
             // mainFormula.Composition. The existing line objects are shared, though, so the
-            // subtraction below also changes the formula's own lines.
+            // subtraction below changes the formula's own lines until the analysis is done, when
+            // their earlier values are put back.
             List<CompositionValueWithCustomerSite> composition = mainFormula.Composition.ToList();
+            List<Action> restoreLines = new List<Action>();
             int id = -1;
             foreach (KeyValuePair<int, double> item in multiblendContractIds)
             {
@@ -151,14 +153,28 @@ namespace Bestmix.Business.Helpers.Multiblend
                     // The contract amount is taken off the original ingredient line, so the total
                     // stays the same. For example, ingredient Value 40 with a contract amount of
                     // 10 leaves 30 on the original and 10 on the new entry.
+                    var originalValue = calculationCompositionValue.Value;
+                    var originalValueOutgoing = calculationCompositionValue.ValueOutgoing;
+                    restoreLines.Insert(0, () =>
+                    {
+                        calculationCompositionValue.Value = originalValue;
+                        calculationCompositionValue.ValueOutgoing = originalValueOutgoing;
+                    });
                     calculationCompositionValue.Value -= compositionValueWithCustomerSite.Value;
                     calculationCompositionValue.ValueOutgoing -= compositionValueWithCustomerSite.ValueOutgoing;
                 }
             }
 
-            return await CalculateAnalysis(composition, mainFormula, string.Empty,
-                multiblendContractsById, materialTree,
-                formulasByTypedId, ingredientsById, globalFormulaRelatedData, recipeMultiblend, dimensionFormulaRelatedData, nutrientsById, usedHistoricalProductIds); ;
+            try
+            {
+                return await CalculateAnalysis(composition, mainFormula, string.Empty,
+                    multiblendContractsById, materialTree,
+                    formulasByTypedId, ingredientsById, globalFormulaRelatedData, recipeMultiblend, dimensionFormulaRelatedData, nutrientsById, usedHistoricalProductIds); ;
+            }
+            finally
+            {
+                restoreLines.ForEach(restore => restore());
+            }
         }
 
         private async Task<HasAnalysis> CalculateAnalysis(
