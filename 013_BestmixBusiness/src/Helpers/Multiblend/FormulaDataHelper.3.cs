@@ -226,8 +226,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                     if (valueTypedId.IsRecipeBase())
                     {
                         // Returns the set that was built for this recipe node's own children. The
-                        // reversed order guarantees those children were already visited.
-                        var recipeMaterialConstraintDomainKeys = childMaterialConstraintDomainKeyListByParentNodeId.GetValueForKey(node.NodeId);
+                        // reversed order guarantees those children were already visited; a recipe
+                        // node with no children has no set.
+                        var recipeMaterialConstraintDomainKeys = childMaterialConstraintDomainKeyListByParentNodeId.GetValueForKey(node.NodeId) ?? new HashSet<string>();
                         materialConstraintDomainKeys.AddRange(recipeMaterialConstraintDomainKeys);
                     }
 
@@ -250,7 +251,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     {
                         var formula = formulasByTypedId.GetValueForKey(valueTypedId);
                         // A recipe node with no children never had a set created for it in pass 1.
-                        var materialConstraintDomainKeys = childMaterialConstraintDomainKeyListByParentNodeId.GetValueForKey(node.NodeId);
+                        var materialConstraintDomainKeys = childMaterialConstraintDomainKeyListByParentNodeId.GetValueForKey(node.NodeId) ?? new HashSet<string>();
 
                         // ToList fixes the items to remove before RemoveRange changes the
                         // collection.
