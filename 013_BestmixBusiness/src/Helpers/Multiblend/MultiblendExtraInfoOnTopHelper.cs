@@ -273,7 +273,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
             results.CurrentTotalPriceProduction = currentTotalPriceProduction;
             results.InfoOnTopResults.TotalPriceProduction = (results.InfoOnTopResults.TotalPriceProduction ?? 0) + (results.CurrentTotalPriceProduction ?? 0);
-            results.InfoOnTopResults.TotalPriceDiffProduction = (results.InfoOnTopResults.TotalPriceDiffProduction ?? 0) + (results.InfoOnTopResults.TotalPrice ?? 0) - (results.InfoOnTopResults.TotalPriceProduction ?? 0);
+            results.InfoOnTopResults.TotalPriceDiffProduction = (results.InfoOnTopResults.TotalPriceDiffProduction ?? 0) + (results.CurrentTotalPrice ?? 0) - (results.CurrentTotalPriceProduction ?? 0);
             results.TotalVisualPriceProduction = (results.TotalVisualPriceProduction ?? 0) + (currentTotalVisualPriceProduction ?? 0);
             results.TotalVisualForecastProduction = (results.TotalVisualForecastProduction ?? 0) + (currentTotalVisualForecastProduction ?? 0);
 
@@ -299,8 +299,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                 results.TotalVisualPriceProductionFilter = ApplyFilterInfo(showFilterInfo, (results.TotalVisualPriceProductionFilter ?? 0) + viewTotalVisualPriceProduction);
                 results.TotalVisualForecastProductionFilter = ApplyFilterInfo(showFilterInfo, (results.TotalVisualForecastProductionFilter ?? 0) + viewTotalVisualForecastProduction);
 
+                // Both filtered totals already run over all dimensions, so their difference is
+                // taken, not added to the previous difference.
                 results.InfoOnTopResults.TotalPriceDiffProductionFilter = ApplyFilterInfo(showFilterInfo,
-                    (results.InfoOnTopResults.TotalPriceDiffProductionFilter ?? 0) +
                     results.InfoOnTopResults.TotalPriceFilter -
                     results.InfoOnTopResults.TotalPriceProductionFilter);
             }
