@@ -53,8 +53,8 @@ namespace Bestmix.Business.Helpers.Multiblend
                 // receives null.
                 if (exitIfNullConstraint) { return (rebuildModel, null); }
 
-                // The existing constraint is matched on material and site only, not on dimension.
-                var materialConstraintsList = materialConstraints.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId == siteId).ToList();
+                // The existing constraint is matched on material, site and dimension.
+                var materialConstraintsList = materialConstraints.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId == siteId && x.DimensionId == mappedDimensionId).ToList();
 
                 var materialConstraint = materialConstraintsList.FirstOrDefault();
 
@@ -252,9 +252,8 @@ namespace Bestmix.Business.Helpers.Multiblend
             foreach (int dimensionId1 in dimensionIds)
             {
 
-                // The dimension data is loaded only when no include list was passed in; otherwise
-                // it stays null.
-                var dimensionData = formulaIngredientDatasIncludes0 == null ? await GetDimensionData(dimensionId1) : null;
+                // The dimension data is always loaded, since the fixed amounts are read from it.
+                var dimensionData = await GetDimensionData(dimensionId1);
                 var formulaIngredientDatasIncludes = formulaIngredientDatasIncludes0 ?? dimensionData!.RecipeMultiblendDimensionOptimizationData.FormulaIngredientDatasIncludes;
 
                 // A supplied include list covers all dimensions, so in multi-dimension mode it is
@@ -273,8 +272,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                 formulaIngredientDatas.AddRange(formulaIngredientDatasIncludes);
 
-                // This dereferences dimensionData even when an include list was supplied, in which
-                // case it is null.
+                // The fixed amounts are read from the loaded dimension data.
                 allFixedAmountsMaterials.AddRange(getFixedAmountMaterials(dimensionData!));
             }
 
