@@ -464,7 +464,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         {
                             // With a true range the maximum lives on the second constraint.
                             // Otherwise it shares the first.
-                            if (constraintResponse.Minimum.HasValue && constraintResponse.Maximum.HasValue && constraintResponse.Minimum != constraintResponse.Maximum)
+                            if (minimum.HasValue && maximum.HasValue && minimum != maximum)
                                 solverConstraintToChange = constraintResponse.Constraints.Skip(1).FirstOrDefault();
                             if (!ChangeConstraint(solverConstraintToChange, constraintResponse.Maximum!.Value, maximum.Value))
                                 return false;
