@@ -51,9 +51,15 @@ public partial class MultiblendOptimizer
 
         // The study works on a clone so the caller's recipe is untouched; the original reference
         // is restored at the end.
+        var priceInfos = new List<(PriceData, double? ValueInPriceDimension, double? ValueInPriceOnProductDimension)>();
+        var priceInfos2 = new List<(PriceData, double? ValueInPriceDimension, double? ValueInPriceOnProductDimension)>();
         var recipeMultiblend0 = _recipeMultiblend;
         _recipeMultiblend = _recipeMultiblend.Clone(); 
         _showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions = false;
+        // Set once the prices can be stepped, so the restore below only re-initializes what was changed.
+        Func<Task>? initializeStockConstraintHelper = null;
+        try
+        {
 
         var priceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices);
         var unitConverter = await UnitConverterFactory.BuildUnitConverter(_businessServices);
@@ -86,8 +92,6 @@ public partial class MultiblendOptimizer
             }
         }
 
-        var priceInfos = new List<(PriceData, double? ValueInPriceDimension, double? ValueInPriceOnProductDimension)>();
-        var priceInfos2 = new List<(PriceData, double? ValueInPriceDimension, double? ValueInPriceOnProductDimension)>();
         var firstDimensionId = dimensionIds.First();
         var mappedDimensionId = dimensionHelper.GetMappedDimensionId(firstDimensionId);
 
@@ -229,6 +233,7 @@ public partial class MultiblendOptimizer
                 await SetGlobalMaterialMarketPrice(materialTypedId2, siteId, firstDimensionId);
             }
         }
+        initializeStockConstraintHelper = InitializeStockConstraintHelper;
 
         // Re-optimizes with the changed prices; the material's constraint then gives the price range
         // in which the solution stays the same.
@@ -355,6 +360,9 @@ public partial class MultiblendOptimizer
         } while (count < 50 && (Math.Abs(visualPriceCurrent - till) >= 0.0001 || visualPriceNext * sign <= till * sign));
 
         result.StoppedAtMaxStepCount = (count == 50);
+        }
+        finally
+        {
 
         // Writes back the visual prices saved before the loop in every dimension that shared the
         // pricelist.
@@ -372,15 +380,16 @@ public partial class MultiblendOptimizer
 
         // Re-solves the restored prices when possible, so the project again reports an optimal,
         // clean state.
-        if (CanRestart(false))
+        if (CanRestart(false) && initializeStockConstraintHelper != null)
         {
-            await InitializeStockConstraintHelper();
+            await initializeStockConstraintHelper();
             _sharedState.ProjectOptimizationStatus = BestmixFormulaOptimizationStatus.Optimal;
             _sharedState.ChangeManagement.SolverStatus.ClearDirty(MultiblendSolverStatus.AfterOptimization); // restore
         }
 
         _recipeMultiblend = recipeMultiblend0;
         _showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions;
+        }
         // Marks sensitivity results as present even when the study stopped early on an error.
         _sharedState.SensitivityCalculated = true;
 

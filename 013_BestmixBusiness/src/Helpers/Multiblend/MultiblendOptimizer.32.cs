@@ -39,6 +39,9 @@ namespace Bestmix.Business.Helpers.Multiblend
 			// never reach the caller's blend; the reference is put back at the end.
 			var backupMultiblend = _recipeMultiblend;
 			_recipeMultiblend = NorrorelCloner.Clone(_recipeMultiblend);
+			// The clone and the flag are put back even when a step throws.
+			try
+			{
 			// Alternative solutions and sensitivity are switched off on the clone so that each
 			// step runs only the plain optimisation.
 			_showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions = false;
@@ -138,9 +141,13 @@ namespace Bestmix.Business.Helpers.Multiblend
 			{
 				await OptimizeRecipeMultiblend(recipeMultiblendOptimizeArg).ConfigureAwait(false);
 			}
+			}
+			finally
+			{
 			// Restores the caller's blend and its alternative-solution flag, discarding the clone.
 			_recipeMultiblend = backupMultiblend;
 			_showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions;
+			}
 			// Marked as calculated so that the blend's sensitivity is not recomputed after the
 			// study.
 			_sharedState.SensitivityCalculated = true;
@@ -162,6 +169,9 @@ namespace Bestmix.Business.Helpers.Multiblend
 			}
 			var backupMultiblend = _recipeMultiblend;
 			_recipeMultiblend = NorrorelCloner.Clone(_recipeMultiblend);
+			// The clone and the flag are put back even when a step throws.
+			try
+			{
 			_showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions = false;
 			_recipeMultiblend.CalculateSensitivity = false;
 			var priceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices).ConfigureAwait(false);
@@ -232,8 +242,12 @@ namespace Bestmix.Business.Helpers.Multiblend
 			{
 				await OptimizeRecipeMultiblend(recipeMultiblendOptimizeArg).ConfigureAwait(false);
 			}
+			}
+			finally
+			{
 			_recipeMultiblend = backupMultiblend;
 			_showAlternativeSolutions = _recipeMultiblend.ShowAlternativeSolutions;
+			}
 			_sharedState.SensitivityCalculated = true;
 			return result;
 		}
