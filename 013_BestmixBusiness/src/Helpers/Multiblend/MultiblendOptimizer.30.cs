@@ -68,13 +68,13 @@ namespace Bestmix.Business.Helpers.Multiblend
             // Only constraints with no specific dimension (-1 or null) that carry a min, max,
             // lower or upper limit take part.
             var allFormulaStockMaterialConstraintDatas = internalMaterialConstraints.AllFormulaStockMaterialConstraintDatas
-                .Where(x => x.DimensionId.GetValueOrDefault()==-1
+                .Where(x => x.DimensionId.GetValueOrDefault(-1)==-1
                              && _hasMinMaxLowerUpperLimit.HasRestriction(x));
             var allFormulaConsolidatedMaterialConstraintDatas = internalMaterialConstraints.AllFormulaConsolidatedMaterialConstraintDatas
-                .Where(x => x.DimensionId.GetValueOrDefault()==-1
+                .Where(x => x.DimensionId.GetValueOrDefault(-1)==-1
                              && _hasMinMaxLowerUpperLimit.HasRestriction(x));
             var allFormulaExternalMaterialConstraintDatas = internalMaterialConstraints.AllFormulaExternalMaterialConstraintDatas
-                .Where(x => x.DimensionId.GetValueOrDefault()==-1
+                .Where(x => x.DimensionId.GetValueOrDefault(-1)==-1
                              && _hasMinMaxLowerUpperLimit.HasRestriction(x));
 
             {
@@ -127,7 +127,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                             signals[0].Item2.Add(stockConstraint);
                         if(null != marketConstraint)
                             signals[1].Item2.Add(marketConstraint);
-                        if(null != stockConstraintMaterial)
+                        if(null != stockConstraintMaterial && !ReferenceEquals(stockConstraintMaterial, stockConstraint))
                             signals[2].Item2.Add(stockConstraintMaterial);
 
                         foreach(var material in materials)
@@ -219,12 +219,14 @@ namespace Bestmix.Business.Helpers.Multiblend
                                     throw new NotImplementedException(
                                         $"It should not happen that stock is not the highest priority");
                                 case MultiblendOptimizerGlobalConsumptionMaterialDataType.FormulaMaterialMarketTransferConstraints:
-                                    IEnumerable<double>? stockMinima = materialContractStockTransferConstraintsMinimaByMaterialAndSite.GetValueForKey(x.Key);
+                                    IEnumerable<double>? stockMinima = x.Select(y => y.MaterialTypedId).Distinct()
+                                        .SelectMany(m => materialContractStockTransferConstraintsMinimaByMaterialAndSite.GetValueForKey((m, mappedDimensionId)) ?? Enumerable.Empty<double>());
                                     var stocksMinimumValues = stockMinima?.ToList();
                                     nextMinimumValue = stocksMinimumValues;
                                     break;
                                 case MultiblendOptimizerGlobalConsumptionMaterialDataType.FormulaMaterialStockTransferConstraints:
-                                    IEnumerable<double>? consolidatedStockMinima = materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueForKey(x.Key);
+                                    IEnumerable<double>? consolidatedStockMinima = x.Select(y => y.MaterialTypedId).Distinct()
+                                        .SelectMany(m => materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueForKey((m, mappedDimensionId)) ?? Enumerable.Empty<double>());
                                     var consolidatedStockMinimumValues = consolidatedStockMinima?.ToList();
                                     nextMinimumValue = consolidatedStockMinimumValues;
                                     break;
