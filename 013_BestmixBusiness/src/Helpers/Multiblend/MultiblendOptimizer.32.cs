@@ -185,21 +185,26 @@ namespace Bestmix.Business.Helpers.Multiblend
 			var signFactor = from <= till ? 1f : -1f;
 			var step = Math.Abs(fromTillStep.Step.Value) * signFactor;
 			var consumption = await GetDimensionData(currentDimensionId).ConfigureAwait(false);
+			var consolidateConstraint = GetConsolidatedMaterialConstraint(materialParentFormulaTypedId, materialTypedId, consumption);
 			string fieldName = "";
 			double? constraintValue = null;
 			switch (parametricsTarget.Name)
 			{
 				case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
 					fieldName = nameof(ConsolidatedMaterialConstraint.VisualMinimum);
+					constraintValue = consolidateConstraint?.VisualMinimum;
 					break;
 				case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
 					fieldName = nameof(ConsolidatedMaterialConstraint.VisualMaximum);
+					constraintValue = consolidateConstraint?.VisualMaximum;
 					break;
 				case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
 					fieldName = nameof(ConsolidatedMaterialConstraint.VisualLowerLimit);
+					constraintValue = consolidateConstraint?.VisualLowerLimit;
 					break;
 				case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
 					fieldName = nameof(ConsolidatedMaterialConstraint.VisualUpperLimit);
+					constraintValue = consolidateConstraint?.VisualUpperLimit;
 					break;
 				default:
 					throw new Exception("Unknow parametrics field");
