@@ -230,7 +230,10 @@ namespace Bestmix.Business.Helpers.Multiblend
                                     // Only an Ok status counts as feasible. Every other solver
                                     // status is treated as infeasible.
                                     bool feasible = solverSolution.Status == SolverStatus.Optimal;
-                                    allFeasible &= feasible;
+                                    if (!feasible)
+                                    {
+                                        allFeasible = false;
+                                    }
 
                                     // BP-2401
                                     bool getConstraintsAndOptimalSupplierCosts = feasible && (_recipeMultiblend.IsBatchProject || isBlendOptimization == false);
