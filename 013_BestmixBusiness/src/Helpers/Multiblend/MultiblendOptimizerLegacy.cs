@@ -138,11 +138,10 @@ namespace Bestmix.Business.Helpers.Multiblend
 							{
 								UpdateSolverVariableCoefficient(namedIngredientData.SolverVariable, namedIngredientData.SiteId, namedIngredientData.Forecast, namedIngredientData.ExtraCosts, cachePricesBySiteAndPriceListId, ingredientPricelistId);
 								// A named ingredient whose added cost was skipped for lack of a
-								// price cannot be corrected in place. It escalates to a rebuild
-								// only when a restart was requested.
+								// price cannot be corrected in place. It escalates to a rebuild.
 								if (namedIngredientData.NotAppliedAddedCostBecauseNoPrice)
 								{
-									rebuildModel = setRestart;
+									rebuildModel = true;
 									break;
 								}
 							}
@@ -323,7 +322,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 					{
 						if (ingredientPricelistId != 0 && dimensionData.IngredientPricelistId == ingredientPricelistId)
 						{
-							await SetGlobalMaterialMarketPrice(materialTypedId, siteId, _sharedState.CurrentDimensionId, false);
+							await SetGlobalMaterialMarketPrice(materialTypedId, siteId, dimensionId, false);
 							rebuildModel = !CanRestart(false);
 						}
 						// Unlike the market path, this runs even if the previous call already set
