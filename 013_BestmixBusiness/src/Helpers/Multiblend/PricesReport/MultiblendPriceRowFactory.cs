@@ -78,8 +78,8 @@ public class MultiblendPriceRowFactory
             var multiblendForecastHelper = new MultiblendForecastHelper(_multiblend, dimensionData.ForecastList);
             var mainRecipeIdsThatParticipate =
                 multiblendForecastHelper.GetMainRecipeIdsForPricesReport(dimensionId, notOptimized);
-            var selectedRecipeIdsDistinct = selectedRecipeIds.Where(x => mainRecipeIdsThatParticipate.Contains(x))
-                .ToHashSet();
+            var selectedRecipeIdsDistinct = (selectedRecipeIds?.Where(x => mainRecipeIdsThatParticipate.Contains(x))
+                ?? mainRecipeIdsThatParticipate).ToHashSet();
             var mainSelectedFormulas =
                 _multiblendSharedState.Dimensions.GetMainFormulasByRecipeIdsWithoutSyncData(_multiblend, dimensionId,
                     selectedRecipeIdsDistinct);
@@ -140,7 +140,7 @@ public class MultiblendPriceRowFactory
 
             var recipeMultiblendDataHelper = new RecipeMultiblendDataHelper(_businessServices, _multiblendSharedState, dimensionId, dimensionData, _multiblend);
 
-            selectedMaterialIdsDistinct = recipeMultiblendDataHelper.EnsureMaterialTrees(selectedRecipeIds.ToList()).Item2
+            selectedMaterialIdsDistinct = recipeMultiblendDataHelper.EnsureMaterialTrees(selectedRecipeIds?.ToList() ?? selectedRecipeIdsDistinct.ToList()).Item2
                 .Concat(linkedProductsByRecipeId.Values.Select(x => x.GetTypedId()))
                 .ToHashSet();
 
