@@ -46,7 +46,7 @@ public partial class RecipeMultiblendDataHelper
         var dimensionHelper = new RecipeMultiblendDimensionHelper(_entity);
         var mappedDimensionId = dimensionHelper.GetMappedDimensionId(_dimensionId);
         var dataSiteIds = _dimensionData.Formulas.Values.Select(x => x.SiteId).ToHashSet();
-        var dataSiteIngredientIds = dataSiteIds.SelectMany(siteId => _formulaCache.IngredientIdsYieldedBy(siteId));
+        var dataSiteIngredientIds = dataSiteIds.SelectMany(siteId => _formulaCache.IngredientIdsYieldedBy(siteId)).ToHashSet();
         var dataProductIds = _dimensionData.Formulas.Values.SelectMany(x => x.MaterialConstraints
             .Where(y => y.MaterialType.Name == BestmixDomainType.Recipe.Name)
             .Select(z => z.Id)
@@ -149,8 +149,8 @@ public partial class RecipeMultiblendDataHelper
             addedSitelIds =
                 addedSiteIds.SelectMany(siteId => _formulaCache.IngredientIdsYieldedBy(siteId)).ToHashSet();
             donorSiteIds = addedSiteIds.Except(dataSiteIds).ToHashSet();
-            // dataSiteIngredientIds is a deferred query. It is evaluated here, after the caching
-            // above, so it reads the cache as it is at this point.
+            // dataSiteIngredientIds was evaluated before the caching above, so it reflects the
+            // cache as it was at that point.
             donorProductIds = addedSitelIds.Except(dataSiteIngredientIds).ToHashSet();
             // newIngredientIds is never filled, so donorMaterialIds is always empty.
             donorMaterialIds = newIngredientIds.Except(formulaIngredientIds).ToHashSet();
