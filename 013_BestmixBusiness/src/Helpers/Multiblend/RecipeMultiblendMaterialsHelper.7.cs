@@ -42,7 +42,7 @@ public class RecipeMultiblendMaterialsHelper
             // The site lookup indexer throws if a recipe of the period has no definition entry.
             recipeFormulaKeys = recipesForDimension.RecipeIds.Select(recipeId => new RecipeIdWithSiteId(recipeId, siteIdByFormulaTypedId[BestmixDomainType.Recipe.CreateTypedId(recipeId)]));
 
-            var includeTypedIds = recipesForDimension.CompositionValues.Concat(project.InternalMaterials.BlobData!.Definition).Select(x => x.TypedId).Distinct().ToList();
+            var includeTypedIds = recipesForDimension.CompositionValues.Concat(internalMaterialsConstraints.Definition).Select(x => x.TypedId).Distinct().ToList();
             productFormulaKeys = includeTypedIds.Select(includeTypedId => new FormulaTypedIdWithSiteId(includeTypedId, siteIdByFormulaTypedId[includeTypedId]));
         }
 
@@ -90,10 +90,10 @@ public class RecipeMultiblendMaterialsHelper
                             continue;
                         }
 
-                        // The period key is the sum of both period ids and the amount is a
+                        // The period key is the recipe material's period id and the amount is a
                         // percentage of the product amount. For example, 40 / 100 * 250 = 100 at
-                        // period 1 + 2 = 3.
-                        AddCompositionValue(dimensionAmounts, recipeMaterial.DimensionId.Value + productMaterial.DimensionId.Value, recipeMaterial.InternalAmount / 100 * productMaterial.InternalAmount);
+                        // period 1.
+                        AddCompositionValue(dimensionAmounts, recipeMaterial.DimensionId.Value, recipeMaterial.InternalAmount / 100 * productMaterial.InternalAmount);
                     }
                 }
                 else
