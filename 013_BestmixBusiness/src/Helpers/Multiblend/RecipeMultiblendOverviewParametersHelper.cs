@@ -65,9 +65,9 @@ public class RecipeMultiblendOverviewParametersHelper(RecipeMultiblendDimensionD
 	{
 		foreach (var recipeIdAndParameterValue in recipeIdsAndParameterValues)
 		{
-			// Matches on Id alone and takes the first match. Ids not found are skipped without
+			// Matches recipe entries on Id and takes the first match. Ids not found are skipped without
 			// notice.
-			var recipeModel = _dimensionData.Formulas.Values.Where(x => x.Id == recipeIdAndParameterValue.recipeId).FirstOrDefault();;
+			var recipeModel = _dimensionData.Formulas.Values.Where(x => x.IsRecipe && x.Id == recipeIdAndParameterValue.recipeId).FirstOrDefault();;
 			
 			if (recipeModel != null)
 			{
