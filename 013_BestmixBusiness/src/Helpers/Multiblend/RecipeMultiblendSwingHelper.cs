@@ -112,9 +112,9 @@ public sealed class RecipeMultiblendSwingHelper
                         .ToDictionary(product => product.ProductMasterId, product => product.Id);
 
                     recipe.SwingUseConstraints = true;
-                    // The indexer throws if a recipe has references but no deviations entry for
-                    // this dimension.
-                    var swingDeviations = swingDeviationsByRecipeIdConcurrent[recipe.Id];
+                    // A recipe with references but no deviations entry for this dimension gets
+                    // null deviations.
+                    swingDeviationsByRecipeIdConcurrent.TryGetValue(recipe.Id, out var swingDeviations);
                     recipe.SwingConstraints = SwingConstraintsCalculations.CalculateConstraints(swingDeviations, swingReferences, productsForThisRecipe, _businessServices.WorkingDataSet.SwingBasedOnTypeName, calculateSwingFromAnimalType, recipe.MaterialConstraints, true);
                     dimensionData.DimensionFormulaRelatedData.SwingReferencesByRecipeId.TryAdd(recipe.Id, swingReferences); // store in case formula/model is saved from the UI
                     dimensionData.DimensionFormulaRelatedData.SwingDeviationsByRecipeId.TryAdd(recipe.Id, swingDeviations); // store in case formula/model is saved from the UI
