@@ -114,7 +114,12 @@ namespace Bestmix.Business.Helpers
                     {
                         // Groups 1 and 2 belong to the number, so groups 3 and 4 are the two ids,
                         // taken from the base class's _regexId.
-                        entity.Ratio.MultiplicationFactor = double.Parse(matchObject.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+                        var factorText = matchObject.Groups[1].Value;
+                        entity.Ratio.MultiplicationFactor = factorText == "" || factorText == "+"
+                            ? 1d
+                            : factorText == "-"
+                                ? -1d
+                                : double.Parse(factorText, System.Globalization.CultureInfo.InvariantCulture);
                         entity.Ratio.NumeratorNutrientId = int.Parse(matchObject.Groups[3].Value);
                         entity.Ratio.DenominatorNutrientId = int.Parse(matchObject.Groups[4].Value);
                     }
