@@ -32,7 +32,8 @@ namespace Bestmix.Business.Helpers
                 {
                     // Weight must be set before CalculateTotalWeight, which requires it.
                     packagingMaterialValue.Weight = unitConverter.ConvertValueFromBaseToUnit(packagingMaterialValue.PackagingMaterial.Weight, packagingMaterialValue.PackagingMaterial.WeightUnitId, false);
-                    CalculateTotalWeight(packagingMaterialValue, unitConverter, wds);
+                    if (packagingMaterialValue.Weight.HasValue)
+                        CalculateTotalWeight(packagingMaterialValue, unitConverter, wds);
                     packagingMaterialValue.MeasureDescription = packagingMaterialValue.PackagingMaterial.Measure?.DescriptionOrNoDescription;
                 }
             }

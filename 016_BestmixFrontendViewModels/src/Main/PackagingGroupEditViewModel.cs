@@ -200,7 +200,8 @@ public class PackagingGroupEditViewModel : EditViewModelBase<PackagingGroup>, IH
 	/// </summary>
 	private async Task OnQuantityIsEdited(RowCellValue value)
 	{
-		PackagingGroupHelper.CalculateTotalWeight((PackagingGroupMaterialValue)value.CurrentRow, _unitConverter, _wds);
+		if (((PackagingGroupMaterialValue)value.CurrentRow).Weight.HasValue)
+			PackagingGroupHelper.CalculateTotalWeight((PackagingGroupMaterialValue)value.CurrentRow, _unitConverter, _wds);
 		await Task.CompletedTask;
 	}
 
