@@ -283,18 +283,18 @@ public class ParametricsHelper
         // yields at least one entry. An axis with nothing configured yields a single null, which
         // keeps the nested loops in the enumerator running once for that axis.
         list.Add(start);
-        start += step;
+        start = AddStep(start, step);
         // Arithmetic on a null start, step or till gives null, and comparisons with null are
         // false, so any missing value leaves only the start. A step pointing away from the till
         // value also leaves only the start. Example: from 10, step 5, till 22 gives 10, 15, 20.
         if (step > 0 && start <= to)
         {
-            // Accumulating the step repeats floating-point rounding, so the till value itself can
-            // be missed when it is not reached exactly, for instance when stepping by 0.1.
+            // The step is added in decimal arithmetic, so fractional steps such as 0.1 reach the
+            // till value exactly instead of overshooting it.
             while (start <= to)
             {
                 list.Add(start);
-                start += step;
+                start = AddStep(start, step);
             }
         }
         else if (step < 0 && start >= to)
@@ -302,11 +302,14 @@ public class ParametricsHelper
             while (start >= to)
             {
                 list.Add(start);
-                start += step;
+                start = AddStep(start, step);
             }
         }
         return list;
     }
+
+    private static double? AddStep(double? value, double? step)
+        => value.HasValue && step.HasValue ? (double)((decimal)value.Value + (decimal)step.Value) : null;
 
     public IEnumerable<Equation> CreateParametricsEquationEnumerator(Equation equation, IHasParameterValues entity, Parametrics parametrics, Dictionary<int, EquationsFormulaData> formulaDatas, Action<ListIngredient, int, BestmixAnalysisBase, double?> setAnalysisValue, Action<Formula, Formula, int, double?> setIngredientPrice, Action<int, double?> setParameterValue, List<ParametricsEquationResult> parametricsResults)
     {

@@ -479,8 +479,8 @@ public class ParametricsEvaluationDataViewModel
         CalculateSteps(bool Yaxis)
     {
         // Walks from "from" toward "to" in steps of "step", counting both ends. For example, from
-        // 0, step 2.5 and till 10 gives 0, 2.5, 5, 7.5 and 10. Floating-point sums can drift, so
-        // the final value may be dropped when it lands just past "to".
+        // 0, step 2.5 and till 10 gives 0, 2.5, 5, 7.5 and 10. The steps are added in decimal
+        // arithmetic, as ParametricsHelper.CalculateSteps does, so a step such as 0.1 reaches "to".
         Parametrics parametrics = Entity!;
         var result = new List<double?>();
 
@@ -508,7 +508,7 @@ public class ParametricsEvaluationDataViewModel
 
         // The start value is always added, even when step is zero, null or points away from "to".
         // In those cases the list holds only "from".
-        from += step;
+        from = (double?)((decimal?)from + (decimal?)step);
 
         // step is positive
         if (step > 0 && from <= to)
@@ -517,7 +517,7 @@ public class ParametricsEvaluationDataViewModel
             {
                 result.Add(from);
 
-                from += step;
+                from = (double?)((decimal?)from + (decimal?)step);
             }
 
         // step is negative
@@ -527,7 +527,7 @@ public class ParametricsEvaluationDataViewModel
             {
                 result.Add(from);
 
-                from += step;
+                from = (double?)((decimal?)from + (decimal?)step);
             }
 
         return result;
