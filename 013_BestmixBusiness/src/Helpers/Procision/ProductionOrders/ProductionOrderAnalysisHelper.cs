@@ -58,7 +58,7 @@ public static class ProductionOrderAnalysisHelper
 								  Use = true,
 								  SubOptimal = true,
 							  },
-						  }).Select(x => new ProductionOrderAnalysisRow(x.analysisValue.Nutrient.Id,
+						  }).Select(x => new ProductionOrderAnalysisRow(x.analysisValue.NutrientId,
 				x.nutrientConstraint.ConstraintType,
 				previousProductionOrderAnalysisByNutrientId.GetValueForKey(x.analysisValue.NutrientId),
 				productAnalysisByNutrientId.GetValueForKey(x.analysisValue.NutrientId),
