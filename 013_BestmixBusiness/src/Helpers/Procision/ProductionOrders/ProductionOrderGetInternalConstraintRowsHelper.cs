@@ -20,9 +20,10 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         public static InternalMaterialConstraintRowCollection GetConsolidatedInternalConstraintSumMaterialsRows(InternalMaterialConstraintCollection internalMaterialConstraints, Dictionary<NorrorelTypedId, ProductionOrderMaterialNodeData> consolidatedNodeById, double? parentProductionOrderVisualAmountPercentageMain)
         {
             // This keeps only Sum constraints, so each material row gets one value per Sum
-            // constraint, in the collection's order.
+            // constraint, ordered by Id.
             var constraintsToGenerateRows = internalMaterialConstraints
                 .Where(x => x.ExtraConstraintType == BestmixInternalMaterialConstraintType.Sum)
+                .OrderBy(x => x.Id)
                 .ToList();
 
             return GetConsolidatedInternalConstraintMaterialsRows(constraintsToGenerateRows, consolidatedNodeById, parentProductionOrderVisualAmountPercentageMain);
@@ -33,6 +34,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
             // This keeps only Ratio constraints before the shared row builder runs.
             var constraintsToGenerateRows = internalMaterialConstraints
                 .Where(x => x.ExtraConstraintType == BestmixInternalMaterialConstraintType.Ratio)
+                .OrderBy(x => x.Id)
                 .ToList();
 
             return GetConsolidatedInternalConstraintMaterialsRows(constraintsToGenerateRows, consolidatedNodeById, parentProductionOrderVisualAmountPercentageMain);
