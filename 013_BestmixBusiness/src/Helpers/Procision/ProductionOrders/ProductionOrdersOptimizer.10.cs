@@ -299,6 +299,8 @@ public partial class ProductionOrdersOptimizer
 
 		public Dictionary<int, Bestmix.Domain.DomainObjects.StorageBin> storageBinsById;
 
+		public ProductionOrderCanOptimize productionOrderCanOptimize;
+
 		internal void PrepareLotConstraints(ProductionOrderCanOptimize productionOrderCanOptimizeCurrent)
 		{
 			// These two sets are rebuilt on every call, including recursive calls, so limits are
