@@ -37,6 +37,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
             // lookup below, so a material that only has such lots counts as having no lots.
             var notUsedLots = new HashSet<int>((Domain.Cache.Procision.LinkedMaterialUnavailable.GetAll(productionOrder, true, 0)).Select(x => x.LotId));
             var id = 0;
+            var existingInternalMaterialConstraints = productionOrderCanOptimize.InternalMaterialConstraints.ToList();
             Action<MaterialConstraint> action = (x) =>
             {
                 // These are the lots linked to this constraint's material. They are used both for
@@ -160,9 +161,9 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
             {
                 formulaVersionInformation.ActualMaterialConstraints.ForEach(action);
             }
-            // This pass enumerates the list it also appends to, so its result depends on the
-            // filters keeping out the constraints added here.
-            productionOrderCanOptimize.InternalMaterialConstraints.Where(internalMaterialConstraint => internalMaterialConstraint.ExtraConstraintTypeName != BestmixInternalMaterialConstraintType.MainComb.Name | useCombinationConstraints).Where(internalMaterialConstraint => internalMaterialConstraint.ExtraConstraintTypeName == BestmixInternalMaterialConstraintType.MainComb.Name & useCombinationConstraints).Where(x => productionOrderCanOptimize.ProductionOrder.AllowMultilevel || x.ExtraConstraintTypeName != BestmixInternalMaterialConstraintType.MainComb.Name).ForEach(internalMaterialConstraint =>
+            // This pass enumerates a copy of the constraints present before this method added
+            // any, so the constraints added here are not processed again.
+            existingInternalMaterialConstraints.Where(internalMaterialConstraint => internalMaterialConstraint.ExtraConstraintTypeName != BestmixInternalMaterialConstraintType.MainComb.Name | useCombinationConstraints).Where(x => productionOrderCanOptimize.ProductionOrder.AllowMultilevel || x.ExtraConstraintTypeName != BestmixInternalMaterialConstraintType.MainComb.Name).ForEach(internalMaterialConstraint =>
             {
                 var minimum = internalMaterialConstraint.Minimum;
                 var maximum = internalMaterialConstraint.Maximum;
