@@ -151,7 +151,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
                         SolverTerm
                                 solverTerm = solverVariablesFullUseBinary.Count * solverVariableCanUse;
-                        solverVariablesFullUseBinary.ForEach(x => { SolverTerm.Add(ref solverTerm, x); });
+                        solverVariablesFullUseBinary.ForEach(x => { SolverTerm.Add(ref solverTerm, -(SolverTerm)x); });
                         solverMatrix.AddConstraint($"Lot{y.Item1.Id}_WillUse", solverTerm <= 0);
                     }
                 });
