@@ -168,9 +168,9 @@ public partial class ProductionOrdersOptimizer
                 var blendOptimizationMethod = (BlendOptimizationMethod)(SolverHelper.GetIntSolverOption("BlendOptimizationMethod", ref blobAnalyticsResult) ?? (int)BlendOptimizationMethod.FixedCompositionScaled);
                 var blendOptimizationScaleFactor = SolverHelper.GetIntSolverOption("BlendOptimizationScaleFactor", ref blobAnalyticsResult) ?? SolverHelper.BlendOptimizationScaleFactorDefault;
                 var fixedCompositionScaleFactor = SolverHelper.GetIntSolverOption("FixedCompositionScaleFactor", ref blobAnalyticsResult) ?? SolverHelper.FixedCompositionScaleFactorDefault;
-                // optimizerSettings is optional but is dereferenced here without a null check, so
-                // a call without settings fails at this point.
-                using (var solverModel = SolverHelper.CreateSolverModel(solver, optimizerSettings.SubOptimal, optimizationType == BestmixFormulaOptimizationType.LeastCostPerRefNutr, applicationSettings, ref blobAnalyticsResult))
+                // optimizerSettings is optional; without settings the default sub-optimal value is
+                // used.
+                using (var solverModel = SolverHelper.CreateSolverModel(solver, optimizerSettings?.SubOptimal ?? default, optimizationType == BestmixFormulaOptimizationType.LeastCostPerRefNutr, applicationSettings, ref blobAnalyticsResult))
                 {
                     var unitConverter = await UnitConverterFactory.BuildUnitConverter(_businessServices);
 

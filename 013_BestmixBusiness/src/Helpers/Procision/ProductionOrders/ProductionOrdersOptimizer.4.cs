@@ -203,9 +203,9 @@ public partial class ProductionOrdersOptimizer
     {
         // Combination constraints are dropped for all orders when the setting is on, or only for
         // orders listed by id.
-        var useCombinationConstraints = !optimizerSettings.IgnoreCombinationConstraints &&
-                                        !optimizerSettings.ProductionOrderIdsWithIgnoredCombinationConstraints
-                                            .Contains(productionOrderCanOptimize.ProductionOrder.Id);
+        var useCombinationConstraints = optimizerSettings?.IgnoreCombinationConstraints != true &&
+                                        optimizerSettings?.ProductionOrderIdsWithIgnoredCombinationConstraints
+                                            .Contains(productionOrderCanOptimize.ProductionOrder.Id) != true;
         // With multilevel, every constraint is copied except combination ones while they are
         // ignored. Without multilevel, only the combination constraints are copied, and only while
         // they are in use.
@@ -246,9 +246,9 @@ public partial class ProductionOrdersOptimizer
     private void CreateConstraintsFromProductionOrderExternalMaterialConstraints(
         ProductionOrderCanOptimize productionOrderCanOptimize, ProductionOrdersOptimizerSettings optimizerSettings)
     {
-        var useCombinationConstraints = !optimizerSettings.IgnoreCombinationConstraints &&
-                                        !optimizerSettings.ProductionOrderIdsWithIgnoredCombinationConstraints
-                                            .Contains(productionOrderCanOptimize.ProductionOrder.Id);
+        var useCombinationConstraints = optimizerSettings?.IgnoreCombinationConstraints != true &&
+                                        optimizerSettings?.ProductionOrderIdsWithIgnoredCombinationConstraints
+                                            .Contains(productionOrderCanOptimize.ProductionOrder.Id) != true;
         var filter =
             new Func<ExternalMaterialConstraint, bool>(externalMaterialConstraint =>
                 externalMaterialConstraint.ExternalConstraint.DomainSubTypeName !=
