@@ -271,7 +271,7 @@ public partial class ProductionOrdersOptimizer
 
             // Bin outloading is written back only from an optimal solution. Other statuses leave
             // it unchanged.
-            if (solverSolution.Status == SolverStatus.Optimal)
+            if (solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
             {
                 SolutionBinOutloading(productionOrderCanOptimize, storageBinsById, lotsByStorageBinIds, solverSolution);
             }
