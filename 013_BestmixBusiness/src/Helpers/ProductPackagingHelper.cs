@@ -66,7 +66,7 @@ public class ProductPackagingHelper
 
 		var packagingSetsById = packagingSets.ToDictionary(set => set.Id);
 		var materialPriceListIds = relevantProducts
-			.Select(x => x.Recipe.MaterialPriceListId)
+			.Select(x => x.Recipe?.MaterialPriceListId)
 			.Where(x => x.HasValue)
 			.Select(x => x!.Value)
 			.Distinct()
