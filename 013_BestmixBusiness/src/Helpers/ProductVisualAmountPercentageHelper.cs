@@ -232,8 +232,8 @@ public class ProductVisualAmountPercentageHelper
                     mappedSourceMaterialTypedIds);
 
                 // A nested part that maps to a product records the recipe that product was made
-                // from; otherwise it records the id of the mapped source recipe.
-                if (sourceCompositionSubFormulaMaterialTypedId.IsProduct())
+                // from; otherwise it records the id of the mapped source recipe, if one is mapped.
+                if (sourceCompositionSubFormulaMaterialTypedId?.IsProduct() == true)
                 {
                     var product = mainActiveProductSubFormulasByTypedId.GetValueForKey(targetCompositionMaterialTypedId) as Product;
                     AddProductCompositionValue(sourceSubFormula, compositionValue, product.RecipeId);
@@ -241,7 +241,7 @@ public class ProductVisualAmountPercentageHelper
                 else
                 {
                     var recipe = mainRecipeSubFormulasByTypedId.GetValueForKey(sourceCompositionSubFormulaMaterialTypedId);
-                    AddProductCompositionValue(sourceSubFormula, compositionValue, recipe.Id);
+                    AddProductCompositionValue(sourceSubFormula, compositionValue, recipe?.Id);
                 }
 
                 if (sourceCompositionSubFormulaMaterialTypedId is not null)
