@@ -48,7 +48,7 @@ public static class ProductCompositionFilterEvaluator
     private static CompositionValue EvaluateForProductType(Formula formula, ProductCompositionValueFilter filter)
     {
         CompositionValue compositionValue = null;
-        // Without a version, a version whose absolute amount satisfies the filter is preferred;
+        // Without a version, a version whose amount on base satisfies the filter is preferred;
         // the last one that matches wins.
         if (!filter.Version.HasValue)
         {
@@ -59,7 +59,10 @@ public static class ProductCompositionFilterEvaluator
                 var childCompositionValue = formula.Composition.Find(new NorrorelTypedId { DomainTypeName = filter.MaterialTypeName, Id = linkableSubProduct.Id });
                 if (childCompositionValue != null)
                 {
-                    if (Evaluate(filter, childCompositionValue.AmountAbsolute))
+                    var childValue = filter.ValueTypeName == FormulaCompositionValueType.IngoingWeight.Name && formula.DomainSubTypeName == BestmixRecipeSubType.PercentualRecipe.Name
+                        ? childCompositionValue.AmountOnBase * 100
+                        : childCompositionValue.AmountOnBase;
+                    if (Evaluate(filter, childValue))
                     {
                         compositionValue = childCompositionValue;
                     }
