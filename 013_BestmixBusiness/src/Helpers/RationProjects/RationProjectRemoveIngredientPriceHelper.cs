@@ -292,10 +292,6 @@ public class RationProjectRemoveIngredientPriceHelper : RationProjectRemoveIngre
     private void UpdateChildSites(int filterSiteId,
         FormulaProjectMaterial formulaProjectMaterial, FormulaProjectMaterialPrice removedPrice)
     {
-        // The general site (-1) has no children to update.
-        if (filterSiteId == -1)
-            return;
-
         var childQueue = new Queue<int>(_hierarchyHelper.GetChildren(filterSiteId, true));
 
         // The first child entry is the filtered site itself and is dropped.
