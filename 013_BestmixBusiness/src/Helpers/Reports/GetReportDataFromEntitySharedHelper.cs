@@ -261,9 +261,8 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
                     formulaReportData ?? bulkResult);
                 sw.IntermediateResult($"GetReportEntityDataV2Batch {fetchAllReportDataAtOnce.ToString()}: AfterGetReportEntityData: ({i}/{domainEntities.Count}) {sw.ElapsedMilliseconds} ms");
                 i++;
+                reportEntities.Add(domainEntity);
             }
-
-            reportEntities.Add(domainEntity);
         }
 
         sw.IntermediateResult($"GetReportEntityDataV2Batch DONE: {fetchAllReportDataAtOnce}");
@@ -313,7 +312,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
         }
         else if (type == BestmixDomainType.Ration)
         {
-            formulas.Add((await formulaGetFormulasHelper.GetFormulas<Ration>(formulaArg)).Single());
+            formulas.AddRange(await formulaGetFormulasHelper.GetFormulas<Ration>(formulaArg));
         }
         else if (type == BestmixDomainType.Product)
         {
