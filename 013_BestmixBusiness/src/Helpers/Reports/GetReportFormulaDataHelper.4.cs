@@ -342,6 +342,8 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                         })
                         .ToList().ForEach(a =>
                             {
+                                if (a.analysis == null)
+                                    return;
                                 // Dry matter becomes the absolute difference between the current
                                 // and ingoing value. For example, 88 current and 92 ingoing give
                                 // 4. Every other nutrient gets the ingoing value scaled by the
@@ -371,6 +373,8 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                         })
                         .ToList().ForEach(a =>
                             {
+                                if (a.nutrientConstraints == null)
+                                    return;
                                 // Minimum and maximum constraints use the same rule as the
                                 // analysis values above. Missing bounds count as 0, so a
                                 // constraint without a bound gets a value after this step.
@@ -425,6 +429,7 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                     // Calculated minimum and maximum are stored in base units. They are scaled by
                     // the display factor of one unit for each nutrient and constraint type, so the
                     // report shows them in display units.
+                    if (recipeWithAnalysis.CalculatedMinMaxNutrientConstraints != null)
                     foreach (var constraint in recipeWithAnalysis.CalculatedMinMaxNutrientConstraints)
                     {
                         var factor = analysisCalculator.ConvertValueToDisplayValue(1, constraint.NutrientId,
