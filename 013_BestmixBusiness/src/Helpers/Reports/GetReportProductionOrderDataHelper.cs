@@ -111,14 +111,16 @@ public sealed class GetReportProductionOrderDataHelper : IGetReportEntityDataHel
 
                     getProductionOrderReportDataArg = null;
                 }
-                else if (entityId == productionOrder?.Id)
+                else if (entityId == productionOrder?.Id
+                         && (getReportDataArgForMainEntity.SideLoadedData?.EntityId == productionOrder.Id
+                             || reportDataByProductionOrderId.ContainsKey(productionOrder.Id)))
                 {
                     // Report for a production order without cached data, pass in parameters directly
                     productionOrderEntity = productionOrder;
 
                     // When the side-loaded data does not belong to the main order, this relies on
                     // the main order having been bulk loaded above. If it is missing from the
-                    // dictionary, the indexer throws.
+                    // dictionary, the shared-state branch below handles it instead.
                     getProductionOrderReportDataArg = getReportDataArgForMainEntity.SideLoadedData?.EntityId == productionOrder.Id
                         ? getReportDataArgForMainEntity
                         : CreateGetReportDataArgCopyWithSideLoadedData(getReportDataArgForMainEntity, reportDataByProductionOrderId[productionOrder.Id].SideLoadedData);
