@@ -127,6 +127,7 @@ public class RoslynExpressionHelper
             switch (node)
             {
                 case WhileStatementSyntax or ForStatementSyntax or ForEachStatementSyntax or DoStatementSyntax or UsingDirectiveSyntax:
+                case GotoStatementSyntax or LabeledStatementSyntax:
                 case ObjectCreationExpressionSyntax or TypeOfExpressionSyntax or DefaultExpressionSyntax:
                 case SimpleLambdaExpressionSyntax or ParenthesizedLambdaExpressionSyntax or StackAllocArrayCreationExpressionSyntax:
                 case CastExpressionSyntax or ElementAccessExpressionSyntax or RefTypeSyntax or RefExpressionSyntax or AnonymousMethodExpressionSyntax:
