@@ -33,7 +33,7 @@ public class SnapshotComparisonCompositionRowHelper
 	{
 		// Get the ordering from the current formula so only new items are added to the collection.
 		var materialTypedIdWithIsConcentrates = GetOrderedMaterialTypedIdWithIsConcentratesFromFormula(formula);
-		var (dicFormulas, materialTypedIdWithIsConcentratesFromSnapshots) = GetMaterialTypedIdWithIsConcentratesFromSnapshots(formula);
+		var (dicFormulas, materialTypedIdWithIsConcentratesFromSnapshots) = GetMaterialTypedIdWithIsConcentratesFromSnapshots(mainFormula);
 		foreach (var materialTypedIdWithIsConcentrateHierarchical in materialTypedIdWithIsConcentrates.Union(materialTypedIdWithIsConcentratesFromSnapshots))
 		{
 			var materialTypedId = materialTypedIdWithIsConcentrateHierarchical.MaterialTypedId;
@@ -140,9 +140,9 @@ public class SnapshotComparisonCompositionRowHelper
 	// This method gives the right results in a count that might be off and match with the desired ui result.
 	private void GetMaterialTypedIdWithIsConcentratesFromSnapshotsRecursive(Dictionary<(Formula, string), Formula> dicFormulas, Formula mainFormula, Formula formula, bool isConcentrate, List<MaterialTypedIdWithIsConcentrateHierarchical> materialTypedIdWithIsConcentrates, string parentHierarchicalKey)
 	{
-		// The key is (snapshot formula, parent key). It throws on a duplicate key, meaning the
-		// same nested key appearing twice in one snapshot.
-		dicFormulas.Add((mainFormula, parentHierarchicalKey), formula);
+		// The key is (snapshot formula, parent key). A repeated key keeps the first formula, so a
+		// concentrate sub-formula that reuses its parent key maps to that parent.
+		dicFormulas.TryAdd((mainFormula, parentHierarchicalKey), formula);
 		// This is a left join from composition to constraints. Values without a constraint still
 		// give a row, with enzyme and active product set to false.
 		formula.Composition
