@@ -32,7 +32,7 @@ public static class SwingCompositionReferenceCalculations
             })
             .ToList();
 
-        var subProductValues = GetSubProductValues(activeProduct.Composition, percentualCompositionValues);
+        var subProductValues = GetSubProductValues(activeProduct.FormulaComposition, percentualCompositionValues);
 
         // A duplicate ProductId throws. Every sub-product in the composition must have a link,
         // otherwise the indexer below throws.
