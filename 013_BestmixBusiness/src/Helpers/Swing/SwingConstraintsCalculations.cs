@@ -24,9 +24,8 @@ namespace Bestmix.Business.Helpers.Swing
 			bool includeNotActiveSwing)
 		{
 			// With no deviations or no reference product, all three lists come back empty.
-			// swingReferences is read without a null check here, so a null value throws instead of
-			// giving an empty result.
-			if (swingDeviations == null || swingReferences.NoReferenceProduct)
+			// A null swingReferences also gives an empty result.
+			if (swingDeviations == null || swingReferences == null || swingReferences.NoReferenceProduct)
 			{
 				return SwingConstraints.Empty();
 			}
