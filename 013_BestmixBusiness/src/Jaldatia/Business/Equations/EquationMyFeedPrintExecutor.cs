@@ -228,7 +228,7 @@ namespace Bestmix.Business.Equations
 			}
 
 			//Can't be done in constructor, because the site analysis is null at first
-			_ovlAnalysisValuesById = _SiteOvlAnalysis.ToDictionary(x => x.NutrientId);
+			_ovlAnalysisValuesById = _SiteOvlAnalysis?.ToDictionary(x => x.NutrientId);
 			// Both lookups assume one analysis value per NutrientId. ToDictionary throws on a
 			// duplicate.
 			_ingredientAnalysisValuesById = _ingredient.Analysis.ToDictionary(x => x.NutrientId);
@@ -538,7 +538,7 @@ namespace Bestmix.Business.Equations
 			// Only real exceptions are tracked. Plain warnings are just logged.
 			if (innerException != null)
 			{
-				var trackProperties = CreateTrackProperties(_queryParameters);
+				var trackProperties = _queryParameters != null ? CreateTrackProperties(_queryParameters) : new NorrorelTrackProperties();
 				trackProperties.Add("NorrorelExceptionCode", NorrorelExceptionCode.ScriptingMyFeedPrintError.Name);
 
 				NorrorelTracker.TrackException(innerException, trackProperties);
