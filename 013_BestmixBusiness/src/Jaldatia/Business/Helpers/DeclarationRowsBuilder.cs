@@ -316,10 +316,9 @@ namespace Bestmix.Business.Helpers
                             // these positions.
                             conflictingRow.Parents ??= [conflictingRow.Parent];
                             conflictingRow.Parents.Add(recipeDeclarationInputDto.Parent);
-                            // After a successful merge, the remaining matches are still checked. A
-                            // later match that cannot merge adds the input as a separate entry as
-                            // well.
-                            continue;
+                            // After a successful merge, the remaining matches are not checked, so
+                            // the input is never added as a separate entry as well.
+                            return;
                         }
                     }
 
@@ -1714,7 +1713,7 @@ namespace Bestmix.Business.Helpers
                     recalculateToHundred,
                     RecalculateToHundredKey(rowsDic, a.a.row),
                     a.detailRow?.Priorities ?? new List<LabelingListOfIngredientDetailPriorityRow>(),
-                    () => labelingComponentSettingsIngredientDetailsValue.GetConstraintDetailInfo() + ", " + a.detailRow.GetConstraintDetailInfo()
+                    () => labelingComponentSettingsIngredientDetailsValue.GetConstraintDetailInfo() + ", " + a.detailRow?.GetConstraintDetailInfo()
                     ))
                 .ToList();
         }
