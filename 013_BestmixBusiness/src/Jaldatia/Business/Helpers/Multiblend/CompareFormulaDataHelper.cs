@@ -351,7 +351,7 @@ public class CompareFormulaDataHelper
             // looping through all nodes since orderNr matching will not work in different node compositions
             var searchResult = targetTree.GetChildNodeIdsForParent(targetParentNodeId)
                 .Select(nodeId => (NodeId: nodeId, TypedId: targetTree.GetTypedIdForNodeId(nodeId, false)))
-                .SingleOrDefault(t => t.TypedId == materialTypedId);
+                .FirstOrDefault(t => t.TypedId == materialTypedId);
             
             // A default tuple has a null TypedId, which signals that no child matched.
             if (searchResult.TypedId != null)
@@ -394,7 +394,7 @@ public class CompareFormulaDataHelper
                 .Select(nodeId => (NodeId: nodeId, TypedId: targetTree.GetTypedIdForNodeId(nodeId, false)))
                 .Where(t => t.TypedId.IsRecipeBase())
                 .Select(t => (t.NodeId, Formula: formulasById.GetValueForKey(t.TypedId)))
-                .SingleOrDefault(t =>
+                .FirstOrDefault(t =>
                     t.Formula.ProductMasterId == sourceFormula.ProductMasterId);
             // A default tuple has a null Formula, which signals that no recipe with the same
             // product master exists under this parent.
