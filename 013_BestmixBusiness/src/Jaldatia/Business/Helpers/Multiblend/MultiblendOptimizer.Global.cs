@@ -248,6 +248,8 @@ public partial class MultiblendOptimizer
                         {
                             evaporation = 1;
                             siteId = mainFormula.FormulaData.SiteId;
+                            intermediatePrice = null;
+                            intermediateMargin = null;
                         }
                         else
                         {
