@@ -684,7 +684,7 @@ public partial class MultiblendOptimizer
                         timer.IntermediateResult("MultiblendOptimizer.OptimizeMultiblend creating consumption variables done");
                         // The fixed cost is entered into the objective through a variable bounded
                         // to exactly 1, so it acts as a constant term.
-                        if (totalExtraCost != 0.0)
+                        if (totalExtraCost != 0.0 && recipeMultiblendFormula == formulas[0])
                         {
                             var usedCostVariable = new SolverVariable("TotalExtraCost", 1, 1);
                             subModel.SolverMatrix.AddVariable(usedCostVariable);
