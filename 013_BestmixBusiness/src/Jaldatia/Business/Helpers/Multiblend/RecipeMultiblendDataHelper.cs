@@ -293,7 +293,7 @@ public partial class RecipeMultiblendDataHelper
             // A formula other than the main one that carries a historical price is not expanded;
             // its cached visual price is used as is, and 0 when the site, price list or formula is
             // not in the cache.
-            return pricesCacheBySiteAndPriceListId.GetValueForKey(formula.SiteId)?.GetValueForKey(ingredientPricelistId!.GetValueOrDefault())?.GetValueForKey(formula.GetTypedId()).VisualPrice ?? 0;
+            return pricesCacheBySiteAndPriceListId.GetValueForKey(formula.SiteId)?.GetValueForKey(ingredientPricelistId!.GetValueOrDefault())?.GetValueForKey(formula.GetTypedId())?.VisualPrice ?? 0;
         }
 
         // Amounts are normalised by their total, so composition values 30 and 70 give shares 0.3
