@@ -432,12 +432,12 @@ namespace Bestmix.Optimization.Solvers.HiGHS
             {
                 path = Path.GetDirectoryName(fileName);
                 Debug.Assert(path != null, "path != null for filename:" + fileName);
-                Directory.CreateDirectory(path);
+                if (!string.IsNullOrEmpty(path))
+                    Directory.CreateDirectory(path);
             }
             catch (Exception e)
             {
-                // Wraps any failure, including a missing directory part, with the path for
-                // diagnosis.
+                // Wraps any failure with the path for diagnosis.
                 throw new Exception("Solver_HiGHS.CreateLogFolder: Unable to create logging folder (" + path + ")", e);
             }
         }

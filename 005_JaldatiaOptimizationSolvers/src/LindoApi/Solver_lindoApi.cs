@@ -1129,7 +1129,8 @@ public abstract class Solver_lindoApi : ISolver, IDisposable
         {
             path = Path.GetDirectoryName(fileName);
             Debug.Assert(path != null, "path != null for filename:" + fileName);
-            Directory.CreateDirectory(path);
+            if (!string.IsNullOrEmpty(path))
+                Directory.CreateDirectory(path);
         }
         catch (Exception ex)
         {

@@ -328,7 +328,8 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
 			try {
 				f = System.IO.Path.GetDirectoryName(fileName);
 				Debug.Assert(f != null, "path != null for filename:" + fileName);
-				System.IO.Directory.CreateDirectory(f);
+				if (!string.IsNullOrEmpty(f))
+					System.IO.Directory.CreateDirectory(f);
 			}
 			catch (Exception ex)
 			{
