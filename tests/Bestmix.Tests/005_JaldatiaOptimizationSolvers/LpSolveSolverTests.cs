@@ -179,6 +179,28 @@ public class LpSolveSolverTests
     }
 
     [Fact]
+    public void Ratio_VariableWithNegativeMinimumGoesBelowZero()
+    {
+        // min (2a + d) / a with a + d = 1 and -0.5 <= d <= 0.5: (2 - d) / (1 - d) is least at d = -0.5, giving 5/3.
+        using ISolver solver = new Solver_lpsolve55();
+        solver.CreateModel();
+        var matrix = solver.CreateMatrix();
+        var a = new SolverVariable("a", 0, null);
+        var d = new SolverVariable("d", -0.5, 0.5);
+        matrix.AddVariables([a, d]);
+        matrix.SetObjectiveDenominator(a);
+        matrix.AddConstraint("total", 1 <= a + d <= 1);
+        solver.CommitMatrix(matrix);
+        solver.SetObjective("obj", ObjectiveKind.Minimize, 2 * a + d);
+
+        var solution = solver.Solve(new SolverOptions());
+
+        Assert.Equal(SolverStatus.Optimal, solution.Status);
+        Assert.Equal(5.0 / 3, solution.ObjectiveValue(), 6);
+        Assert.Equal(-0.5, solution.VariableValue(d), 6);
+    }
+
+    [Fact]
     public void Ratio_ClearedSolverSolvesAPlainModelNext()
     {
         // Multiblend optimizes one formula after another on one solver and clears the model between them.
