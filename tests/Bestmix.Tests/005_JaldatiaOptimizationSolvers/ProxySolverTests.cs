@@ -34,4 +34,17 @@ public class ProxySolverTests
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public void Ratio_PlainVariableAddedAfterTheDenominatorIsAccepted()
+    {
+        using ISolver solver = new Solver_proxy();
+        solver.CreateModel(new SolverSettings());
+        var matrix = solver.CreateMatrix();
+        var protein = new SolverVariable("protein", 0, null);
+        matrix.AddVariable(protein);
+        matrix.SetObjectiveDenominator(protein);
+
+        Assert.Null(Record.Exception(() => matrix.AddVariable(new SolverVariable("slack", 0, null))));
+    }
 }
