@@ -87,6 +87,25 @@ public sealed class FreshdeskFacadeTests : IDisposable
     }
 
     [Fact]
+    public void Accented_text_in_a_multipart_ticket_arrives_unchanged()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"support-{Guid.NewGuid():N}.txt");
+        File.WriteAllText(file, "log");
+        try
+        {
+            _facade.CreateTicket(TicketPriority.Low, TicketType.Bug, "Crème", "Qualité réduite", file);
+
+            var text = Assert.Single(_server.Requests).Text;
+            Assert.Contains("name=\"subject\"\r\n\r\nCrème\r\n", text);
+            Assert.Contains("name=\"description\"\r\n\r\nQualité réduite\r\n", text);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
     public void Unknown_types_go_as_Bug_and_priorities_are_clamped_to_1_to_4()
     {
         FreshdeskCaller.APIKey = "fd-key";
