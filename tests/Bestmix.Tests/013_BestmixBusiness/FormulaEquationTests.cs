@@ -33,7 +33,7 @@ namespace Bestmix.Tests.Business;
 [Collection("NorrorelCatalogues")]
 public class FormulaEquationTests : IClassFixture<DomainCatalogueFixture>
 {
-    const int EquationId = 21, ProteinId = 5;
+    const int EquationId = 21, ProteinId = 5, DryMatterId = 6;
 
     /// <summary>The server: only the UpH prediction data is asked for (none configured).</summary>
     sealed class Api : ICanExecuteTypedApiFunction
@@ -199,5 +199,21 @@ public class FormulaEquationTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal(BestmixToken.ErrMsg_EquationError.Name, error.DescriptionToken.Token);
         Assert.StartsWith("Equation code: EQ, Line: 1,", error.Message);
         Assert.Null(recipe.ReferenceNutrientId);
+    }
+
+    [Fact]
+    public async Task AValueOnTheReferenceNutrientAlsoSetsTheValueOnProduct()
+    {
+        // Reference nutrient dry matter, per 1 kg: 0.25 protein per kg dry matter at 0.8 dry matter per kg is 0.2 per kg.
+        var recipe = NewRecipe();
+        recipe.ReferenceNutrientId = DryMatterId;
+        recipe.ReferenceNutrientValue = 1;
+
+        var response = await Run(Services($"Recipe.Analysis.OnProduct(\"{DryMatterId}\") = 0.8\nRecipe.Analysis.OnReferenceNutrient(\"{ProteinId}\") = 0.25"), recipe);
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        var protein = recipe.Analysis.GetByNutrientId(ProteinId);
+        Assert.Equal(0.25, protein.SupplyValueOnReferenceNutrient);
+        Assert.Equal(0.2, protein.SupplyValueOnProduct!.Value, 12);
     }
 }
