@@ -216,4 +216,21 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         var shares = data.Formulas.Values.OrderBy(x => x.RecipeId).Select(f => f.Composition.OrderBy(x => x.Id).Select(x => Math.Round(x.AmountAbsolute!.Value, 6)).ToArray());
         Assert.Equal([[0.8, 0.2, 0], [0.4, 0, 0.6]], shares.ToArray());
     }
+
+    [Fact]
+    public async Task MainLevelAmountsOfAPercentualRecipeWithAbsoluteAmountsAreSharesOfItsTotal()
+    {
+        var (_, _, data) = await Project();
+        // R10 is kept as absolute amounts: 30 kg of A and 70 kg of B, so A is 0.3 of the recipe.
+        var r10 = data.Formulas.Values.Single(x => x.RecipeId == 10);
+        r10.Model.HasAbsoluteComposition = true;
+        foreach (var x in r10.Composition)
+        {
+            x.AmountAbsolute = x.Id == A ? 30 : x.Id == B ? 70 : 0;
+        }
+
+        await new FormulaDataCalculateCompositionAmountsHelper(new BestmixSharedBusinessServices(Services())).CalculateAmounts(r10, data.DimensionFormulaRelatedData, data.Formulas);
+
+        Assert.Equal([0.3, 0.7], r10.Composition.Where(x => x.Id != C).OrderBy(x => x.Id).Select(x => Math.Round(x.AmountOnBase!.Value, 6)).ToArray());
+    }
 }
