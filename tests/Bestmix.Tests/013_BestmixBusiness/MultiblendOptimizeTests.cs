@@ -3,6 +3,7 @@ using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Business.SharedFunctionExecutors.Formulas;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Swing.References;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -232,5 +233,19 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         await new FormulaDataCalculateCompositionAmountsHelper(new BestmixSharedBusinessServices(Services())).CalculateAmounts(r10, data.DimensionFormulaRelatedData, data.Formulas);
 
         Assert.Equal([0.3, 0.7], r10.Composition.Where(x => x.Id != C).OrderBy(x => x.Id).Select(x => Math.Round(x.AmountOnBase!.Value, 6)).ToArray());
+    }
+
+    [Fact]
+    public async Task ARecipeWithSwingReferencesButNoDeviationsInTheDimensionGetsNoSwingConstraints()
+    {
+        var (entity, state, data) = await Project();
+        // As the server answers RecipeMultiblendGetSwingDataForOptimize: references for R10, no deviations for it.
+        var swingData = new RecipeMultiblendGetSwingDataForOptimizeResult(new() { [10] = new SwingReferences() }, new() { [Dimension] = new() }, new());
+
+        await new RecipeMultiblendSwingHelper(new BestmixSharedBusinessServices(Services()), entity).ApplyRecipeConstraints(swingData, state);
+
+        var r10 = data.Formulas.Values.Single(x => x.Id == 10);
+        Assert.True(r10.SwingUseConstraints);
+        Assert.Empty(r10.SwingConstraints.MaterialConstraints);
     }
 }
