@@ -79,8 +79,8 @@ public class CompareFormulaDimensionGetRowsForExternalConstraintTabs : BestmixSh
                 
                 if (targetRow != null)
                 {
-                    targetRow.VisualSwingMinimum = targetSwingExternalConstraintsByDimension.GetValueForKey(kvp.Key).FirstOrDefault(x => x.ExternalConstraintId == targetRow?.Id)?.Minimum;
-                    targetRow.VisualSwingMaximum = targetSwingExternalConstraintsByDimension.GetValueForKey(kvp.Key).FirstOrDefault(x => x.ExternalConstraintId == targetRow?.Id)?.Maximum;
+                    targetRow.VisualSwingMinimum = targetSwingExternalConstraintsByDimension.GetValueForKey(kvp.Key)?.FirstOrDefault(x => x.ExternalConstraintId == targetRow?.Id)?.Minimum;
+                    targetRow.VisualSwingMaximum = targetSwingExternalConstraintsByDimension.GetValueForKey(kvp.Key)?.FirstOrDefault(x => x.ExternalConstraintId == targetRow?.Id)?.Maximum;
                 }
                 
                 // Every dimension gets an entry in every source row, with a null target when the
