@@ -75,14 +75,16 @@ public class FormulaCalculateAllergenControl : BestmixSharedFunctionExecutor<Rec
                 allergenValue.DisplayValueContributionAbsolute =
                     ingredientWeight * allergen.DisplayConcentrationValue / totalWeightRecipe;
                 // Percentage of the recipe's own value; e.g. 0.8 of a recipe value of 4 is 20
-                // percent. A recipe value of 0 makes this a division by zero.
-                allergenValue.ValueContributionPercentage =
-                    allergenValue.DisplayValueContributionAbsolute / allergenNotNull.DisplayConcentrationValue * 100;
+                // percent. A recipe value of 0 gives a percentage of 0.
+                allergenValue.ValueContributionPercentage = allergenNotNull.DisplayConcentrationValue == 0
+                    ? 0
+                    : allergenValue.DisplayValueContributionAbsolute / allergenNotNull.DisplayConcentrationValue * 100;
 
                 allergenValue.DisplayMaxCcValueContributionAbsolute =
                     ingredientWeight * allergen.DisplayMaxCcValue / totalWeightRecipe;
-                allergenValue.MaxCcValueContributionPercentage =
-                    allergenValue.DisplayMaxCcValueContributionAbsolute / allergenNotNull.DisplayMaxCcValue * 100;
+                allergenValue.MaxCcValueContributionPercentage = allergenNotNull.DisplayMaxCcValue == 0
+                    ? 0
+                    : allergenValue.DisplayMaxCcValueContributionAbsolute / allergenNotNull.DisplayMaxCcValue * 100;
 
                 ingredientValue.Allergens.Add(allergenValue);
             }
