@@ -23,8 +23,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)
 		{
-			FormulaCheckForCustomerSpecificArg customArg = args.Json.FromJson<FormulaCheckForCustomerSpecificArg>();
-			// When customArg itself is null, the assignment below throws a NullReferenceException.
+			FormulaCheckForCustomerSpecificArg customArg = args.Json.FromJson<FormulaCheckForCustomerSpecificArg>() ?? new FormulaCheckForCustomerSpecificArg();
+			// A missing argument is treated as one without a formula id, so the entity itself is checked.
 			if (customArg?.FormulaTypedId == null)
 			{
 				customArg.ContainsOnlyCustomerBaseMaterials = await CheckForCustomerSpecificMaterials(Entity);
