@@ -66,7 +66,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // Fixed or manual includes that are not percentual cannot be optimized together with a
             // free included sub-recipe.
             if (Entity.IncludedSubFormulas.Any(x => !FormulaHelper.IsMainFormula(Entity, x) && !x.IsPercentual
-                && x.CompositionStateIncName == BestmixFormulaCompositionState.Free.Name))
+                && x.CompositionStateIncName != null && x.CompositionStateIncName != BestmixFormulaCompositionState.Free.Name))
             {
                 return FunctionResponse.Fail(Domain.TranslateTokens.BestmixToken.ErrMsg_OptimizeFixedOrManualIncludedSubRecipesWithFreeIncludedSubRecipesNotAllowed, null, null);
             }
