@@ -30,7 +30,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             var formulaSetNutrientValueArg = args.Json.FromJson<FormulaFoodSetNutrientValueArg>();
             foreach (var valueArg in formulaSetNutrientValueArg.ValueArgs)
             {
-                // A missing constraint ends only this value argument; the remaining arguments
+                // A missing constraint skips only that related formula; the remaining arguments
                 // still run.
                 Execute(analysisCalculator, formulaSetNutrientValueArg, valueArg);
             }
@@ -77,9 +77,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     //when OnProduct(ornaming) nutrients is not present, and in Mixapp an OnProduct nutrient has been added also add it here
                     if (constraintTypeName != BestmixFormulaNutrientValueType.OnProduct.Name || valueArg.NewValue == null)
                     {
-                        // Returns from the whole method, so related formulas later in the list are
-                        // not updated either.
-                        return;
+                        // Skips only this related formula; later related formulas are still
+                        // updated.
+                        continue;
                     }
                     // Only a missing OnProduct nutrient with a new value is added, in use by
                     // default.

@@ -88,9 +88,9 @@ public class FormulaSetNutrientValue : BestmixSharedFunctionExecutor<Formula>
                 x.NutrientId == nutrientId && x.ConstraintTypeName == constraintTypeName);
             if (nutrientConstraint == null)
             {
-                // A null value with no existing constraint creates nothing and skips the remaining
-                // related formulas too.
-                if(valueArg.NewValue is null) return;
+                // A null value with no existing constraint creates nothing for this related
+                // formula; the remaining related formulas are still handled.
+                if(valueArg.NewValue is null) continue;
                 var systemValues = BusinessServices.ApplicationSettings;
                 var systemNutrientDryMatterId = systemValues.SystemNutrientDryMatterId;
                 var suboptimalDMForRation = relatedEntity is Ration ? systemValues.RationAllowSuboptimalDM : true;
