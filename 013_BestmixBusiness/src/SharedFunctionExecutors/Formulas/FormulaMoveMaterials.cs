@@ -192,7 +192,7 @@ public class FormulaMoveMaterials : BestmixSharedFunctionExecutor<Domain.DomainO
                 // moved constraints lose their floater flag.
                 if (!FormulaHelper.IsMainFormula(Entity, formula) || !FormulaHelper.IsMainFormula(Entity, dropFormula))
                 {
-                    if (formula.FloaterId.HasValue && materialConstraintsOfFormula.Any(x => x.Id == formula.FloaterId && x.MaterialTypeName == formula.FloaterTypeName && x.IsConcentrate == formula.FloaterIsConcentrate))
+                    if (formula.FloaterId.HasValue && materialConstraintsOfFormula.Any(x => x.Id == formula.FloaterId && x.MaterialTypeName == formula.FloaterTypeName && materialArg.IsConcentrate == formula.FloaterIsConcentrate))
                     {
                         formula.FloaterId = null;
                         formula.FloaterTypeName = null;
