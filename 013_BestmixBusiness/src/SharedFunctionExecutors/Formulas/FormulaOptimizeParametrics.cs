@@ -474,7 +474,7 @@ public class FormulaOptimizeParametrics : BestmixSharedFunctionExecutor<Domain.D
             }
             else if (row.NutrientTypeName == BestmixFormulaNutrientValueType.OnRef.Name)
             {
-                value = analysisValue.DisplaySupplyValueOnDryMatterValue ?? analysisValue.DisplayValueOnDryMatter.Value;
+                value = analysisValue.DisplaySupplyValueOnReferenceNutrientValue ?? analysisValue.DisplayValueOnReferenceNutrient.Value;
             }
             else if (row.NutrientTypeName == BestmixFormulaNutrientValueType.OnVolume.Name)
             {
