@@ -129,12 +129,12 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         }
 
                         SetPriceForOtherSites(formulaProjectMaterial, formulaSiteIdForFilter, listIngredient, priceValue, (forSiteId, priceValueForSite) => 
-                            priceValueForSite.IngredientPriceCustomerId.GetValueOrDefault() == -1 && thisAndParentSites.Contains(priceValueForSite.IngredientPriceSiteId) && thisAndChildSites.Contains(forSiteId));
+                            priceValueForSite.IngredientPriceCustomerId.GetValueOrDefault(-1) == -1 && thisAndParentSites.Contains(priceValueForSite.IngredientPriceSiteId) && thisAndChildSites.Contains(forSiteId));
                     }
                     else
                     {
                         // A global price replaces only other global, non-customer prices.
-                        SetPriceForOtherSites(formulaProjectMaterial, formulaSiteIdForFilter, listIngredient, priceValue, (forSiteId, priceValueForSite) => priceValueForSite.IngredientPriceSiteId == -1 && priceValueForSite.IngredientPriceCustomerId.GetValueOrDefault() == -1);
+                        SetPriceForOtherSites(formulaProjectMaterial, formulaSiteIdForFilter, listIngredient, priceValue, (forSiteId, priceValueForSite) => priceValueForSite.IngredientPriceSiteId == -1 && priceValueForSite.IngredientPriceCustomerId.GetValueOrDefault(-1) == -1);
                     }
                 }
 
