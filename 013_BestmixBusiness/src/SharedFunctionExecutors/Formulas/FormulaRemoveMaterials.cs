@@ -152,6 +152,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     }
                     // remove constraints
                     // Work with concentrates in central formula
+                    currentFormula = Entity.GetSelfOrSubFormula(formulaMaterialArgs.Key);
                     if (formulaRemoveMaterialArg.IsConcentrate && currentFormula == Entity)
                     {
                         currentFormula = Entity.IncludedSubFormulas.FirstOrDefault(x => x.IsConcentrate);
