@@ -42,8 +42,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
                 // A recipe cannot be put into a formula that is itself or contains the target
                 // formula, since that would make the formula include itself.
-                if ((newMaterialTypedId.IsRecipeBase()) && (FormulaOnHigherLevel(formula,
-                    formulaMaterialArg.MaterialParentFormulaTypedId, formulaReplaceMaterialArg.NewMaterialTypedId)))
+                if ((newMaterialTypedId.IsRecipeBase()) && (Entity.GetSelfOrSubFormula(newMaterialTypedId) is { } newFormula && FormulaOnHigherLevel(newFormula,
+                    formulaMaterialArg.MaterialParentFormulaTypedId, formulaMaterialArg.MaterialParentFormulaTypedId)))
                     return
                         FunctionResponse.Fail(BestmixToken.ErrMsg_CannotReplaceMaterialLoop);
 
