@@ -71,8 +71,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             var subRecipeDomainKey = customArg.SubRecipe.DomainKey;
             // The sub-recipe may not already be included, and it may not be the recipe being
             // edited. Otherwise it would end up containing itself.
-            if (Entity.IncludedSubRecipes.Any(x => Equals(x.DomainKey, subRecipeDomainKey)
-                || Entity is Recipe && Equals(Entity.DomainKey, subRecipeDomainKey)))
+            if (Entity.IncludedSubRecipes.Any(x => Equals(x.DomainKey, subRecipeDomainKey))
+                || Entity is Recipe && Equals(Entity.DomainKey, subRecipeDomainKey))
             {
                 return FunctionResponse.Fail(BestmixToken.ErrMsg_RecipeAlreadyExists);
             }
