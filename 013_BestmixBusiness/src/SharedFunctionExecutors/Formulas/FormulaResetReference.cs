@@ -76,9 +76,8 @@ public class FormulaResetReference : BestmixSharedFunctionExecutor<Formula>
         // object.
         Entity.VisualProductPriceOnTop.ReferenceValue = Entity.ReferencePricesOnTop.ReferenceVisualActiveProductPrice = Entity.ReferencePricesOnTop.ReferenceActiveProductPrice = (double?)null;
 
-        // The visual concentrate active product price is assigned twice here, and
-        // ReferenceConcentrateActiveProductPrice is not touched by this line.
-        Entity.VisualConcentrateProductPriceOnTop.ReferenceValue = Entity.ReferencePricesOnTop.ReferenceVisualConcentrateActiveProductPrice = Entity.ReferencePricesOnTop.ReferenceVisualConcentrateActiveProductPrice = (double?)null;
+        // The concentrate active product price clears its visual and raw references the same way.
+        Entity.VisualConcentrateProductPriceOnTop.ReferenceValue = Entity.ReferencePricesOnTop.ReferenceVisualConcentrateActiveProductPrice = Entity.ReferencePricesOnTop.ReferenceConcentrateActiveProductPrice = (double?)null;
 
         Entity.VisualProductionCostOnTop.ReferenceVisualValue = Entity.ReferencePricesOnTop.ReferenceVisualProductionCost = Entity.ReferencePricesOnTop.ReferenceProductionCost = (double?)null;
 
