@@ -45,6 +45,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             // The -1 passed here is the first constructor argument of SetIngredientPricesArg.
             var response = await ExecuteFunction(ApiFunction.FormulaProjectSaveIngredientPrices, new SetIngredientPricesArg(-1, changedPrices, removedMaterialPrices));
+            if (!response.Success)
+                return response;
 
             // Clear changed flags on material prices after save
             Entity.Materials

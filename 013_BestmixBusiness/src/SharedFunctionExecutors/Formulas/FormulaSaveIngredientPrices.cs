@@ -21,8 +21,9 @@ public class FormulaSaveIngredientPrices : BestmixSharedFunctionExecutor<Domain.
         var removedPricesToSave = Entity.RemovedPrices;
 
         var result = await ExecuteFunction(ApiFunction.SaveIngredientPrices, new SetIngredientPricesArg(Entity.SiteId, pricesToSave, removedPricesToSave));
-        // Change flags and removals are cleared even if the save result is a failure, because the
-        // result is not checked before clearing.
+        // Change flags and removals are cleared only when the save result is a success.
+        if (!result.Success)
+            return result;
         Entity.Prices.Where(x => x.HasChanges).ForEach(x => x.HasChanges = false);
         Entity.RemovedPrices.Clear();
         // Clears the dirty price flag so the formula no longer reports unsaved price changes.
