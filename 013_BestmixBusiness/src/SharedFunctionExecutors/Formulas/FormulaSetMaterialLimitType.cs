@@ -48,10 +48,10 @@ public class FormulaSetMaterialLimitType : BestmixSharedFunctionExecutor<Formula
       MaterialConstraint materialConstraint = selfOrSubFormula.MaterialConstraints.Find(norrorelTypedId, isConcentrate);
       if (materialConstraint == null)
       {
-        // Clearing a limit on a material without a constraint stops the whole loop, so later
-        // related formulas are left unchanged.
+        // Clearing a limit on a material without a constraint skips only this formula, so later
+        // related formulas are still handled.
         if (!limitTypeId.HasValue)
-          return FunctionResponse.OkTask();
+          continue;
         materialConstraint = new MaterialConstraint(norrorelTypedId, isConcentrate)
         {
           ConstraintTypeName = (isConcentrate || (object) selfOrSubFormula == (object) this.Entity ? BestmixFormulaMaterialConstraintType.Amount : BestmixFormulaMaterialConstraintType.AmountRecipe).Name,
