@@ -45,9 +45,9 @@ public class FormulaSetNutrientLimitType : BestmixSharedFunctionExecutor<Formula
             
             if (nutrientConstraint == null)
             {
-                // Clearing the limit type where no constraint exists is a no-op, but the return
-                // also stops processing of the remaining related formulas.
-                if (limitTypeId is null) return FunctionResponse.OkTask();
+                // Clearing the limit type where no constraint exists is a no-op; processing
+                // continues with the remaining related formulas.
+                if (limitTypeId is null) continue;
                 
                 var systemValues = BusinessServices.ApplicationSettings;
                 var systemNutrientDryMatterId = systemValues.SystemNutrientDryMatterId;
