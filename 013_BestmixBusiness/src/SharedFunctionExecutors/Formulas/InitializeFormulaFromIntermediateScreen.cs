@@ -131,6 +131,11 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         {
                             if (referenceFormula is Ration rationReferenceFormula)
                             {
+                                ration.BasisAnalysis.Clear();
+                                ration.ConcentrateAnalysis.Clear();
+                                ration.FormulaBasisNutrientConstraints.Clear();
+                                ration.FormulaConcentrateNutrientConstraints.Clear();
+
                                 ration.BasisAnalysis.AddRange(rationReferenceFormula.BasisAnalysis);
                                 ration.ConcentrateAnalysis.AddRange(rationReferenceFormula.ConcentrateAnalysis);
 
