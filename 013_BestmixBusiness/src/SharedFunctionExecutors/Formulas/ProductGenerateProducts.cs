@@ -43,11 +43,12 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             catch (NorrorelException e)
             {
                 // Only internal errors become a failed response. Any other NorrorelException is
-                // caught and falls through to Ok, and Products keeps its previous value.
+                // rethrown to the caller.
                 if (e.Code == NorrorelExceptionCode.Internal)
                 {
                     return FunctionResponse.Fail(e.MessageToken);
                 }
+                throw;
             }
 
             return FunctionResponse.Ok();
