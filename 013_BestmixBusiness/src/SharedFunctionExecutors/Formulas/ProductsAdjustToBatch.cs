@@ -36,8 +36,13 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             var formulaExtraIngredientsHelper = new FormulaExtraIngredientsHelper(BusinessServices, null, selectedProduct);
 
             var selectedMaterialCompositions = selectedProduct.Composition.Where(x => adjustToBatchArgs.MaterialsToAdjust.Contains(x.MaterialTypedId));
-            // If the chosen materials add up to zero weight, the share below divides by zero.
+            // If the chosen materials add up to zero weight, there is no share to spread, so the
+            // product is left as it is.
             var totalAddedAmount = selectedMaterialCompositions.Sum(x => x.VisualRoundedWeight);
+            if (totalAddedAmount == 0)
+            {
+                return FunctionResponse.Ok();
+            }
 
             foreach (var composition in selectedMaterialCompositions)
             {
