@@ -66,6 +66,8 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
             if (!hasRights)
                 return FunctionResponse.Fail(BestmixToken.ErrMsg_UpdateRecipeNoRights);
         }
+        if (concentrateRecipe == null)
+            return FunctionResponse.Fail(BestmixToken.ErrMsg_RecipeForConcentrateIsRequired);
         var concentrateTypedId = concentrate.GetTypedId();
 
         var formulaHelper = new FormulaHelper(BusinessServices);
@@ -520,6 +522,7 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
                 // MainComb counts materials instead of summing amounts, so it gets no numerator
                 // amount.
                 numerators = internalMaterialConstraint.ExtraConstraintTypeName == BestmixInternalMaterialConstraintType.MainComb.Name ? 0.0 : (from x in (from y in internalMaterialConstraint.Constraints.NumeratorConstraints where !y.IsConcentrate join z in (from y in unmixedComposition where !y.IsConcentrate select y) on new {y.Id, y.MaterialTypeName} equals new {z.Id, z.MaterialTypeName} select new {ExtraConstraintValue = y, CompositionValueWithCustomerSite = z}) select x.ExtraConstraintValue.Factor * (x.CompositionValueWithCustomerSite.Value ?? 0)).Sum();
+                denominators = internalMaterialConstraint.ExtraConstraintTypeName != BestmixInternalMaterialConstraintType.Ratio.Name ? 0.0 : (from x in (from y in internalMaterialConstraint.Constraints.DenominatorConstraints where !y.IsConcentrate join z in (from y in unmixedComposition where !y.IsConcentrate select y) on new {y.Id, y.MaterialTypeName} equals new {z.Id, z.MaterialTypeName} select new {ExtraConstraintValue = y, CompositionValueWithCustomerSite = z}) select x.ExtraConstraintValue.Factor * (x.CompositionValueWithCustomerSite.Value ?? 0)).Sum();
             }
 
             if (internalMaterialConstraint.ExtraConstraintTypeName == BestmixInternalMaterialConstraintType.Sum.Name)
@@ -547,12 +550,12 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
 
             if (internalMaterialConstraint.ExtraConstraintTypeName == BestmixInternalMaterialConstraintType.MainComb.Name)
             {
-                total = unmixedComposition.Sum(x => x.Value ?? 0);
+                var mainCombTotal = unmixedComposition.Sum(x => x.Value ?? 0);
 
                 // Counts the basis materials of this combination that actually occur, at a share
                 // of at least 0.00001 of the unmixed total. The concentrate only has to supply the
                 // rest. For example, a minimum of 3 with 2 basis materials present becomes 1.
-                var countByMaterialTypedId = total == 0 ? 0 : (from x in (from y in internalMaterialConstraint.Constraints.NumeratorConstraints where !y.IsConcentrate join z in (from y in unmixedComposition where !y.IsConcentrate select y) on new {y.Id, y.MaterialTypeName} equals new {z.Id, z.MaterialTypeName} select new {ExtraConstraintValue = y, CompositionValueWithCustomerSite = z}) select x.CompositionValueWithCustomerSite).Where(x => (x.Value ?? 0) / total >= 0.00001).Count();
+                var countByMaterialTypedId = mainCombTotal == 0 ? 0 : (from x in (from y in internalMaterialConstraint.Constraints.NumeratorConstraints where !y.IsConcentrate join z in (from y in unmixedComposition where !y.IsConcentrate select y) on new {y.Id, y.MaterialTypeName} equals new {z.Id, z.MaterialTypeName} select new {ExtraConstraintValue = y, CompositionValueWithCustomerSite = z}) select x.CompositionValueWithCustomerSite).Where(x => (x.Value ?? 0) / mainCombTotal >= 0.00001).Count();
                 internalMaterialConstraint.Minimum -= countByMaterialTypedId;
                 // After subtracting, a minimum or lower limit below 0.5 means no concentrate
                 // material is required, so it is removed rather than kept as 0 or a negative
