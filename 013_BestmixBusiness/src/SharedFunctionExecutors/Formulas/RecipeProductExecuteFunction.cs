@@ -48,14 +48,14 @@ public class RecipeProductExecuteFunction : BestmixSharedFunctionExecutor<Recipe
                     // The stale copy is swapped for a fresh clone of the updated product.
                     p.IncludedSubProducts.Remove(subProduct);
                     // Handling RelatedData for cloning when sub product
-                    var tmpIncludedSubProducts = subProduct.IncludedSubProducts;
+                    var tmpIncludedSubProducts = product.IncludedSubProducts;
                     // These references are detached so the clone does not copy them, and are put
-                    // back on the old copy afterwards.
-                    subProduct.IncludedSubProducts = null;
-                    var tmpRelatedData = subProduct.RelatedData;
-                    subProduct.RelatedData = null;
-                    var tmpIngredientsCache = subProduct.IngredientsCache;
-                    subProduct.IngredientsCache = null;
+                    // back on the product afterwards.
+                    product.IncludedSubProducts = null;
+                    var tmpRelatedData = product.RelatedData;
+                    product.RelatedData = null;
+                    var tmpIngredientsCache = product.IngredientsCache;
+                    product.IngredientsCache = null;
 
                     Product subProductNew = NorrorelCloner.Clone(product);
 
@@ -69,9 +69,9 @@ public class RecipeProductExecuteFunction : BestmixSharedFunctionExecutor<Recipe
                     p.IncludedSubProducts.Add(subProductNew);
                     
                     // Restoring RelatedData
-                    subProduct.IncludedSubProducts = tmpIncludedSubProducts;
-                    subProduct.RelatedData = tmpRelatedData;
-                    subProduct.IngredientsCache = tmpIngredientsCache;
+                    product.IncludedSubProducts = tmpIncludedSubProducts;
+                    product.RelatedData = tmpRelatedData;
+                    product.IngredientsCache = tmpIngredientsCache;
 
                     var formulaCalculateRoundedWeightsHelper = new FormulaCalculateProductionPropertiesHelper(BusinessServices, p, p);
                     
