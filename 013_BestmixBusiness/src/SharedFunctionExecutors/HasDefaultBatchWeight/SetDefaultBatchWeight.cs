@@ -67,7 +67,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.HasDefaultBatchWeight
 				{
 					throw new System.Exception("Template type not yet supported");
 				}
-				if (formula != null)
+				if (formula?.FormulaRelatedData != null)
 				{
 					formula.FormulaRelatedData.Template = template;
 				}
