@@ -104,10 +104,10 @@ public sealed class RecipeMultiblendAddRecipes : BestmixSharedFunctionExecutor<R
 
         // After the loop currentDimensionId holds the last dimension processed, which is the
         // shared state's current dimension unless this is a multi-dimension initial load; only ids
-        // loaded for that dimension are returned.
+        // loaded for the shared state's current dimension are returned.
         var result = new RecipeMultiblendAddRecipesResult(
             recipesToBeLoaded
-                .Where(x => x.DimensionId == currentDimensionId)
+                .Where(x => x.DimensionId == sharedState.CurrentDimensionId)
                 .Select(x => x.MaterialTypedId.Id).ToList());
 
         return FunctionResponse.Ok(result);
@@ -135,7 +135,7 @@ public sealed class RecipeMultiblendAddRecipes : BestmixSharedFunctionExecutor<R
             // would make that lookup throw.
             var listRecipes = BusinessServices.ListObjectCache.Get<ListRecipe>(idsToAdd);
             Dictionary<int, ListRecipe> recipesById = listRecipes.ToDictionary(listRecipe => listRecipe.Id);
-            Permissions.HasDataPermissionForAll(listRecipes, EntityPermission.Read);
+            Permissions.HasDataPermissionForAll(listRecipes, EntityPermission.Read, true);
 
             HashSet<int> existingIdsInMultiblend = projectFormulas.Select(x => x.Id).ToHashSet();
 
