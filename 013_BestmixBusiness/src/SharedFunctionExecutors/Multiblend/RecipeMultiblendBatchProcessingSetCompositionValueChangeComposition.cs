@@ -68,7 +68,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 {
                     // Pairs with no current batch row are skipped, so the materials list may hold
                     // pairs that produce no change.
-                    var materialConstraint = recipeRows.FirstOrDefault(x => x.RecipeId == recipeId && x.MaterialTypedId == materialTypedId)?.MaterialConstraint;
+                    var materialConstraint = recipeMaterialsWithFrameworkValueOverwritten.Any(x => x.RecipeId == recipeId && x.MaterialTypedId == materialTypedId)
+                        ? recipeRows.FirstOrDefault(x => x.RecipeId == recipeId && x.MaterialTypedId == materialTypedId)?.MaterialConstraint
+                        : null;
                     if (materialConstraint != null)
                     {
                         var materialConstraintConverted = _batchProcessingHelper.ConvertToMaterialConstraint(materialConstraint);
