@@ -83,9 +83,10 @@ public class RecipeMultiblendBuildExternalRatioDetailPerRecipeRows : BestmixShar
 				// Forecast list id -3 gets no per-row forecast value.
 				if (dimensionData.ForecastList?.Id != -3)
 					row.VisualForecastValue = dimensionData.ForecastList?.ForecastValues.Find(row.FormulaTypeName, row.FormulaTypedId.Id)?.VisualValue;
-				// Keyed by typed id, so a main formula is added once; a sub-formula already
+				// Keyed by typed id, so a main formula is added once and replaces a row that an
+				// earlier main formula added for it as a sub-formula; a sub-formula already
 				// present is skipped below rather than added twice.
-				rows.Add(mainFormulaTypedId, row);
+				rows[mainFormulaTypedId] = row;
 
 				if (recipeIdsThatParticipate.Contains(mainFormula.RecipeId))
 					foreach (NorrorelTypedId materialTypedId in numeratorConstraints!.Select(x => x.MaterialTypedId)) {

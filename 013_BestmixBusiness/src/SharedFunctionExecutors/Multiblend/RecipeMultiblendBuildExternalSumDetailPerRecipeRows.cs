@@ -156,7 +156,12 @@ public class RecipeMultiblendBuildExternalSumDetailPerRecipeRows : BestmixShared
                         ?.VisualValue;
             }
 
-            rowByTypedId .Add(mainFormulaTypedId, row);
+            if (rowByTypedId .TryGetValue(mainFormulaTypedId, out var existingParentRow) && existingParentRow.Consumption != null)
+            {
+                row.Consumption = (row.Consumption ?? 0) + existingParentRow.Consumption;
+            }
+
+            rowByTypedId [mainFormulaTypedId] = row;
 
             if (!recipeIdsThatParticipate.Contains(mainFormula.RecipeId))
             {
