@@ -58,9 +58,11 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // than throwing.
                 previousSolutionFormulaCompositionValuesByMainFormulaTypedId = sharedState.PreviousSolutionData.PreviousSolutionFormulaComposition.FormulaCompositionValuesByFormulaTypedIdBySiteIdByDimensionId
                     .GetValueForKey(currentDimensionId)?.GetValueForKey(mainFormula.SiteId)?.GetValueForKey(mainFormula.GetTypedId());
-                // This dereferences CompositionValuesByNodeId directly, so the lookup above must
-                // have found a value.
-                visualConsolidatedAmountAbsoluteAndPercentageByMaterialId = formulaDataHelper.GetVisualConsolidatedAmountsByIngredientId(mainFormula, dimensionData.DimensionFormulaRelatedData, previousSolutionFormulaCompositionValuesByMainFormulaTypedId.CompositionValuesByNodeId, dimensionData.Formulas);
+                compareWithPreviousSolution = previousSolutionFormulaCompositionValuesByMainFormulaTypedId != null;
+                // This dereferences CompositionValuesByNodeId directly, so it runs only when the
+                // lookup above found a value.
+                if (compareWithPreviousSolution)
+                    visualConsolidatedAmountAbsoluteAndPercentageByMaterialId = formulaDataHelper.GetVisualConsolidatedAmountsByIngredientId(mainFormula, dimensionData.DimensionFormulaRelatedData, previousSolutionFormulaCompositionValuesByMainFormulaTypedId!.CompositionValuesByNodeId, dimensionData.Formulas);
             }
             var isPercentual = mainFormula.IsPercentual;
             var forecastValue = dimensionData.ForecastList?.ForecastValues.Find(BestmixDomainType.Recipe.Name, formulaId);
