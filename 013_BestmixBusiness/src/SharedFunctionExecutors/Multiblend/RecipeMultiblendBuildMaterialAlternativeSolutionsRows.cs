@@ -115,10 +115,10 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // rule AddMaterialForSite uses when it marks a material under a limit.
                 var numeratorConstraintTypedMaterialIds = internalMaterialConstraint.Constraints.NumeratorConstraints.Where(numc => numc.Factor != 0).Select(numc => numc.MaterialTypedId);
                 // The site may have no entry in the used-materials map, for example when the
-                // solver state is dirty and the map is empty. The Intersect below then depends on
-                // what GetValueForKey returns for a missing key.
+                // solver state is dirty and the map is empty. A missing entry then counts as zero
+                // used materials.
                 var usedInSite = usedMaterialTypedIdsBySiteId.GetValueForKey(internalMaterialConstraint.SiteId);
-                internalMaterialConstraint.NumberUsed = usedInSite.Intersect(numeratorConstraintTypedMaterialIds).Count();
+                internalMaterialConstraint.NumberUsed = usedInSite?.Intersect(numeratorConstraintTypedMaterialIds).Count() ?? 0;
             }
 
             // Limits are sorted by Id within each site, so each row lists its bool cells in the
