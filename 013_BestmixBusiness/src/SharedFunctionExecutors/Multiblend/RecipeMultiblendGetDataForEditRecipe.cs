@@ -263,9 +263,9 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
             if (previousSolutionCompositionValues.CompositionValuesByNodeId.TryGetValue(nodeId, out var recipeValue))
             {
                 // A null amount makes the product null and falls back to 1. An amount of zero
-                // gives a zero product and a division by zero.
+                // gives a zero product and also keeps the factor at 1.
                 var visualQuantityOnBatchAbs = recipeValue.VisualAmountAbsoluteMain * convertQuantity ?? 1d;
-                rowToRowConversionFactor = 1d / visualQuantityOnBatchAbs;
+                rowToRowConversionFactor = visualQuantityOnBatchAbs == 0d ? 1d : 1d / visualQuantityOnBatchAbs;
             }
         }
 
