@@ -34,7 +34,7 @@ public class RecipeMultiblendGetRecipeForecast : BestmixSharedFunctionExecutor<R
         await UnitConverterFactory.BuildUnitConsumptionConverter(BusinessServices);
         // Forecast entries are keyed by formula type name and id, so only the recipe type is
         // searched.
-        var temp = dimensionData.ForecastList.ForecastValues.Find(BestmixDomainType.Recipe.Name, formulaId);
+        var temp = dimensionData.ForecastList?.ForecastValues.Find(BestmixDomainType.Recipe.Name, formulaId);
         return FunctionResponse.Ok().WithDouble(temp?.VisualValue);
     }
 
