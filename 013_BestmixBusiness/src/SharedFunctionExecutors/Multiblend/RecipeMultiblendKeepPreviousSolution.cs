@@ -294,7 +294,15 @@ public class RecipeMultiblendKeepPreviousSolution : BestmixSharedFunctionExecuto
 
             // ToDictionary throws on a duplicate NutrientId in the filtered selection values.
             var nutrientSelectionValuesByNutrientId = animalNutrientSelectionValues
-                .ToDictionary(x => x.NutrientId, x => x);
+                .ToDictionary(x => x.NutrientId, x => new NutrientSelectionValue
+                {
+                    NutrientId = x.NutrientId,
+                    Sequence = x.Sequence,
+                    Absolute = x.Absolute,
+                    OnProduct = x.OnProduct,
+                    OnDryMatter = x.OnDryMatter,
+                    OnReferenceNutrient = x.OnReferenceNutrient,
+                });
 
             var hasMinMaxLowerUpperLimit = new HasMinMaxLowerUpperLimit(BusinessServices, sharedState.GetSolverModelOptimizationType(), Entity.UseLocalLowerUpperLimits);
             mainFormula.NutrientConstraints
