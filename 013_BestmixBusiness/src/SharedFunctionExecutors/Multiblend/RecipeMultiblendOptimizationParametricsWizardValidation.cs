@@ -54,10 +54,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             foreach (var dimensionId in dimensionIds)
             {
-                // The formulas are looked up by mappedDimensionId rather than the loop's
-                // dimensionId, so every pass gets the same project formula set. Only the forecast
-                // and formula data below change per dimension.
-                var projectFormulas = recipeMultiblendDimensionHelper.GetProjectFormulas(mappedDimensionId);
+                // The formulas are looked up by the loop's mapped dimensionId, so each pass gets the
+                // project formula set of its own dimension, as do the forecast and formula data below.
+                var projectFormulas = recipeMultiblendDimensionHelper.GetProjectFormulas(recipeMultiblendDimensionHelper.GetMappedDimensionId(dimensionId));
                 hasRecipesTypeSingleblend |= projectFormulas.Any(x => x.OptimizationTypeName == BestmixMultiblendOptimizationType.Singleblend.Name);
 
                 var dimensionData = await sharedState.Dimensions.GetDimensionData(dimensionId);
