@@ -46,9 +46,6 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             {
                 var changeData = await sharedState.Dimensions.GetDimensionData(dimensionId);
                 changedPrices.AddRange(changeData.DimensionFormulaRelatedData.ChangedPrices);
-                // Clearing after copying keeps a later save in the same session from storing these
-                // prices again.
-                changeData.DimensionFormulaRelatedData.ChangedPrices.Clear(); // Make sure we don't save twice
             }
 
             changedPrices = UpdateVisualPrices(changedPrices);
@@ -59,6 +56,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             await ExecuteFunction(ApiFunction.RecipeMultiblendSaveIngredientPrices,
                                   new SetIngredientPricesArg(-1, ingredientsWithVisualPrices, ingredientsWithoutVisualPrices));
+
+            // Clearing after the save keeps a later save in the same session from storing these
+            // prices again.
+            foreach (var dimensionId in dimensionIdsToCheck)
+            {
+                var changeData = await sharedState.Dimensions.GetDimensionData(dimensionId);
+                changeData.DimensionFormulaRelatedData.ChangedPrices.Clear(); // Make sure we don't save twice
+            }
 
             // Runs only after the save call has returned, so the dirty flag stays set if that call
             // throws.
