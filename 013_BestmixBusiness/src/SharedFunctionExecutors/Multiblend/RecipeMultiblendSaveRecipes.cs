@@ -65,7 +65,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 if (!batchResult.Success)
                 {
                     result = FunctionResponse.Fail(batchResult.ReasonFailure);
-                    break;
+                    return result;
                 }
             }
 
@@ -81,8 +81,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                                                               Entity.AnalysisSiteId,
                                                               sharedState.MultiblendLockMode);
 
-            // The final save is queued even when a batch failed; that failure only changes the
-            // returned response.
+            // The final save is queued only when every batch was staged; a failed batch returns
+            // its failure response before this point.
             if (saveWithNoDimensionSet)
             {
                 sw.IntermediateResult("START ApiFunction.RecipeMultiblendSaveData SaveWithNoDimensionSet");
