@@ -74,9 +74,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             {
                 var (dryMatter, reference) = await formulaDataHelper.GetDryMatterAndReference(formula, formulaId1, formulaId2, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas);
                 var delta = propertyName == "VisualAmountAbsoluteDMMain" ? reference : dryMatter;
-                // For non-percentual formulas the factor is null, so null != 0 holds and the
-                // division gives null rather than 0.
-                var factor = formula.IsPercentual ? visualValuesHelper.ApplyFactor100(formula, 1, true) : null;
+                // For non-percentual formulas the factor is 1, so only the other component is
+                // subtracted.
+                var factor = formula.IsPercentual ? visualValuesHelper.ApplyFactor100(formula, 1, true) : 1;
                 // Example: value 50, delta 10, factor 2 gives 20 as the main value.
                 visualAmountValueToSet = factor != 0 ? (value - delta) / factor : 0;
                 propertyName = formula.IsPercentual ? "VisualAmountPercentageMain" : "VisualAmountAbsoluteMain";
