@@ -32,12 +32,12 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientReferenceTable
             RequireCondition(nutrientIds != null || nutrientIds.Count > 0, "No nutrientIds provided");
 
             // Create a dictionary of existing NutrientReferenceValues keyed by NutrientId
-            var existingValues = Entity.NutrientReferenceValues.ToDictionary(x => x.NutrientId, x => x);
+            var existingValues = Entity.NutrientReferenceValues.GroupBy(x => x.NutrientId).ToDictionary(g => g.Key, g => g.First());
 
             foreach (var nutrientId in nutrientIds)
             {
-                // Only the existing values are checked, not values added in this loop. A nutrient
-                // id passed twice is therefore added twice.
+                // Values added in this loop are recorded as well, so a nutrient
+                // id passed twice is added only once.
                 if (!existingValues.ContainsKey(nutrientId))
                 {
                     // Create a new NutrientReferenceValue if it doesn't exist
@@ -46,6 +46,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientReferenceTable
                         NutrientId = nutrientId
                     };
                     Entity.NutrientReferenceValues.Add(newReferenceValue);
+                    existingValues[nutrientId] = newReferenceValue;
                 }
             }
 
