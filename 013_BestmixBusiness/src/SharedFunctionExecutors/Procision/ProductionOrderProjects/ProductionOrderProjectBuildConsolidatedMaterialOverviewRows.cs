@@ -52,9 +52,9 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
     ProductionOrderProjectSharedState sharedState = (ProductionOrderProjectSharedState)args.PassThroughObject;
     var rows = new ProductionOrderProjectConsolidatedMaterialsOverviewRowCollection();
     UnitConverterComposition convertUnit = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);
-    // With synced null or false the dictionary stays empty, so the server branch below finds no
-    // project material for any key.
-    var materials = synced is null or false
+    // With synced null or false on a client the dictionary stays empty; on the server it is always
+    // filled, since the server branch below needs the project material.
+    var materials = synced is null or false && BusinessServices.Context is not INorrorelServerContext
       ? new Dictionary<NorrorelTypedId, ProcisionMaterial>()
       : new ProcisionMaterialsHelper(sharedState).GetMaterialsByMaterialTypedId(sharedState.ProductionOrdersRelatedData.AllInvolvedMainProductionOrderIds);
 
@@ -141,14 +141,14 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
 
   /// <summary>
   /// The outer lookup is asserted non-null, so the parent order must be present in
-  /// LotIdsByLinkedMaterialTypedIdByProductionOrderId. The inner lookup may return null when the
-  /// material has no linked lots.
+  /// LotIdsByLinkedMaterialTypedIdByProductionOrderId. When the material has no linked lots the
+  /// result is an empty list.
   /// </summary>
   private static List<int> GetLotIdsForMaterial(ProductionOrdersRelatedData productionOrdersRelatedData, ProductionOrder parentProductionOrder, NorrorelTypedId materialTypedId) =>
     productionOrdersRelatedData
       .LotIdsByLinkedMaterialTypedIdByProductionOrderId
       .GetValueForKey(parentProductionOrder.Id)!
-      .GetValueForKey(materialTypedId);
+      .GetValueForKey(materialTypedId) ?? new List<int>();
 
   /// <summary>
   /// Entries keyed by a production order are expanded recursively, while lot lists are flattened
