@@ -103,8 +103,8 @@ public class ProductionOrderProjectCalculateAnalysisForProductionOrder : Bestmix
 
         if (recalculatePreviousPoAnalysis && previousProductionOrder != null)
         {
-            // The previous order is calculated with the current order's product, not its own.
-            analysisCalculator = await CalculateAnalysisValuesForProductionOrder(previousProductionOrder, product, lotsById, cache, productsById, productionOrdersById, productionOrderCalculateAnalysisHelper);
+            // The previous order is calculated with its own product, when that is loaded.
+            analysisCalculator = await CalculateAnalysisValuesForProductionOrder(previousProductionOrder, productsById.GetValueForKey(previousProductionOrder.ProductId) ?? product, lotsById, cache, productsById, productionOrdersById, productionOrderCalculateAnalysisHelper);
 
             CalculateNutrientConstraintDisplayValues(previousProductionOrder.ProductionOrderNutrientConstraints, analysisCalculator);
         }
