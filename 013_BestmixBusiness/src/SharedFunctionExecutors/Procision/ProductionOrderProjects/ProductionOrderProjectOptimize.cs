@@ -451,6 +451,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 
                         // The callback adds extra constraints to the solver's sub-model after it
                         // is built.
+                        try
+                        {
                         optimizerResult = await productionOrdersOptimizer.Optimize(solver, Entity, productionOrders, sharedState, productionRules, optimizerSettings, sharedState.ProjectTemplate.SortingMethodName, null, (model, subModel, solverColumnsByPODict) =>
                          {
                              var subModelMatrix = subModel.SolverMatrix;
@@ -565,10 +567,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
                                  }
                              }
                          });
+                        }
+                        finally
+                        {
                         // Restores user availability, including on the failure path below.
                         foreach (var backupBinLot in backupLotsAvailability)
                         {
                             backupBinLot.Item1.UserAvailable = backupBinLot.Item2;
+                        }
                         }
 
                         // On a solver error the loop stops; orders still at price 0 are dropped
