@@ -35,15 +35,17 @@ public sealed class ProductionOrderProjectSetGlobalMaterialConstraint : BestmixS
       constraints.Add(materialConstraint);
     }
     else {
-      // An existing constraint gets only its base value updated, leaving its visible value and Use
-      // flag as they were.
+      // An existing constraint gets its base and visible value updated, leaving its Use
+      // flag as it was.
       switch (fieldName) {
         case nameof(MaterialConstraint.VisualMinimum):
           materialConstraint.Minimum = conv.ConvertValueFromUnitSystemToBase(newValue);
+          materialConstraint.VisualMinimum = newValue;
           break;
 
         case nameof(MaterialConstraint.VisualMaximum):
           materialConstraint.Maximum = conv.ConvertValueFromUnitSystemToBase(newValue);
+          materialConstraint.VisualMaximum = newValue;
           break;
 
         default:
