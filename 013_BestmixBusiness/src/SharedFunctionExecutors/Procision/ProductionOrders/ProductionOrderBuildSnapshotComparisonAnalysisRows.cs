@@ -85,11 +85,11 @@ public class ProductionOrderBuildSnapshotComparisonAnalysisRows : BestmixSharedF
             for (int snapshotIndex = 0; snapshotIndex < snapshotContexts.Count; snapshotIndex++)
             {
                 ProductionOrderSnapshotContext snapshotContext = snapshotContexts[snapshotIndex];
-                // Assumes every snapshot contains this nutrient and constraint type; a pair absent
-                // from one snapshot is not filled with a blank.
+                // A snapshot that lacks this nutrient and constraint type gets a blank value,
+                // shown with the decimals of another snapshot's entry.
                 SnapshotAnalysisData dataPerSnapshot = dataByContextIndex.GetValueForKey(snapshotIndex);
-                double? value1 = dataPerSnapshot.Value;
-                analysisRowValues.Add(new ProductionOrderSnapshotValue(snapshotContext.SnapshotTime, dataPerSnapshot.NumberOfDecimals).SetVisualValue(value1, previousValue, buildSnapshotRowsArg.ValueOptionName));
+                double? value1 = dataPerSnapshot?.Value;
+                analysisRowValues.Add(new ProductionOrderSnapshotValue(snapshotContext.SnapshotTime, (dataPerSnapshot ?? dataByContextIndex.Values.First()).NumberOfDecimals).SetVisualValue(value1, previousValue, buildSnapshotRowsArg.ValueOptionName));
                 previousValue = value1;
             }
 
