@@ -20,7 +20,7 @@ public class ProductionOrderClearSnapshots : BestmixSharedFunctionExecutor<Produ
         var productionOrderSharedState = (ProductionOrderSharedState)args.PassThroughObject;
         
         // Keep only the last one
-        var count = productionOrderSharedState.Snapshots.SnapshotContexts.Count - 1;
+        var count = Math.Max(0, productionOrderSharedState.Snapshots.SnapshotContexts.Count - 1);
         productionOrderSharedState.Snapshots.SnapshotContexts.RemoveRange(0, count);
         productionOrderSharedState.Snapshots.SnapshotData.RemoveRange(0, count);
         return FunctionResponse.Ok();
