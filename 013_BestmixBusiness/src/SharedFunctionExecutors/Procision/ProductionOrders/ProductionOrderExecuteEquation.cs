@@ -90,14 +90,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 				// units.
 				ApplyLotOverlayAnalysisValuesFromEquation(mainProductionOrder, lotsById, equationResultsWrapper);
 
-				SyncChangeManagement(sharedState, equationResultsWrapper?.First());
+				SyncChangeManagement(sharedState, equationResultsWrapper?.FirstOrDefault());
 				await RecalculateAnalysisDisplayValues(mainProductionOrder);
 			}
 			
 			// The last wrapper carries the overall outcome; the first carries the lot changes and
 			// change management used above.
-			var wrapper = equationResultsWrapper.Last();
-			if (wrapper.IsFailed)
+			var wrapper = equationResultsWrapper.LastOrDefault();
+			if (wrapper != null && wrapper.IsFailed)
 			{
 				return FunctionResponse.Fail(wrapper.FailureReason);
 			}
