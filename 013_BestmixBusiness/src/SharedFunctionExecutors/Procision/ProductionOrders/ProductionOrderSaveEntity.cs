@@ -56,8 +56,7 @@ public partial class ProductionOrderSaveEntity : BestmixSharedFunctionExecutor<P
 
         // Client side return object
         FunctionResponse response = FunctionResponse.Ok();
-        // The API result is copied even on failure, but the returned response itself is always
-        // marked Ok.
+        // The API result is copied even on failure; a failed API result is returned as is.
         response.Result.Json = result.Result.Json;
         
         // Copy save state information back to originating objects
@@ -72,7 +71,7 @@ public partial class ProductionOrderSaveEntity : BestmixSharedFunctionExecutor<P
             }
         }
 
-        return response;
+        return result.Success ? response : result;
     }
 
     /// <summary>
