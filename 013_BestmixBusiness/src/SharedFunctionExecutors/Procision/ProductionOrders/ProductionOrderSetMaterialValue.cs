@@ -174,7 +174,7 @@ public sealed class ProductionOrderSetMaterialValue : BestmixSharedFunctionExecu
                     // the minimum is set to the same value, which fixes the inclusion.
                     if (materialConstraint.IsEnzymeOnInclusionRate)
                     {
-                        visualMaximumAsDouble = productionOrderCompositionHelper.ConvertFromVisual(FormulaHelper.NearestEnzymeInclusionStep(materialConstraint, productionOrderCompositionHelper.ConvertFromVisual(visualMaximumAsDouble, materialConstraint.ConstraintTypeName))!, materialConstraint.ConstraintTypeName);
+                        visualMaximumAsDouble = productionOrderCompositionHelper.ConvertToVisual(FormulaHelper.NearestEnzymeInclusionStep(materialConstraint, productionOrderCompositionHelper.ConvertFromVisual(visualMaximumAsDouble, materialConstraint.ConstraintTypeName))!, materialConstraint.ConstraintTypeName);
                         materialConstraint.VisualMinimum = visualMaximumAsDouble;
                         materialConstraint.Minimum = productionOrderCompositionHelper.ConvertFromVisual(visualMaximumAsDouble, materialConstraint.ConstraintTypeName)!;
                     }
