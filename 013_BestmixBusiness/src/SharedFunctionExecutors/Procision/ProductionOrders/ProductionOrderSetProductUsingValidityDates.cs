@@ -51,9 +51,9 @@ public class ProductionOrderSetProductUsingValidityDates : BestmixSharedFunction
 
         if (validProducts.Any())
         {
-            // ValidTill is exclusive and a null ValidTill drops the product here, so an open-ended
-            // version is never chosen; if none remains the id becomes 0.
-            List<ListProduct> validTillProducts = validProducts.Where(product => product.ValidTill != null && productionDate < product.ValidTill).ToList();
+            // ValidTill is exclusive and a null ValidTill means open-ended, so such a version stays
+            // a candidate; if none remains the id becomes 0.
+            List<ListProduct> validTillProducts = validProducts.Where(product => product.ValidTill == null || productionDate < product.ValidTill).ToList();
             ListProduct validProduct = FindValidProduct(validTillProducts);
             selectedProductId = validProduct?.Id ?? 0;
             selectedProductEvaporationFactor = validProduct?.FormulaEvaporationFactor ?? 1;
