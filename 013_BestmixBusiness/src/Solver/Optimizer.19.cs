@@ -174,7 +174,7 @@ namespace Bestmix.Business.Solver
 
             // With an unbounded solution, or when sub-optimal is off, the compensation is zero and
             // the raw objective value is returned.
-            return solverSolution.ObjectiveValue() - highCostsCompensation;
+            return (solverSolution?.ObjectiveValue() ?? 0) - highCostsCompensation;
         }
 
         public double GetOverlayCorrection(int? mappedDimensionId, int ingredientPricelistId, SolverModel model, SolverSolution solverSolution, ConcurrentDictionary<int, ConcurrentDictionary<int, ConcurrentDictionary<NorrorelTypedId, PriceData>>> pricesCacheBySiteAndPriceListId)
