@@ -151,7 +151,7 @@ public sealed partial class Optimizer
                 }
                 else // To increase capacity by 5 percent in the internal the step value is 1+0.05
                 {
-                    if (mainEntity.IsPercentual && mainEntity.HasAbsoluteComposition)
+                    if (entity.IsPercentual && entity.HasAbsoluteComposition)
                     {
                         // If the formula is percentual multiply by total weight
                         stepValue *= entity.TotalWeight!
