@@ -25,7 +25,7 @@ public sealed partial class Optimizer
 		
 		private void CreateGeneralConstraints(SolverModel model, SolverSubModel subModel, List<SolverColumn> solverColumns, ICanOptimize mainEntity, ICanOptimize entity, int? mappedDimensionId, string prefix, bool relative)
 		{
-			if (entity.FormulateAsConcentrate && entity.GeneralConstraints != null)
+			if (entity.GeneralConstraints != null)
 			{
 				var hasConsolidatedAmountMaterial = entity.HasAbsoluteComposition || entity.HasEvaporationTill;
 
