@@ -2094,13 +2094,13 @@ namespace Bestmix.Business.Validators
                 // Two rows may not share the same site, customer, label definition and first
                 // language. For example, two rows with site 1, customer 2, label 3 and language 4
                 // are rejected.
-                var duplicates = entity.Settings.RecipeLabelSettings
+                var duplicates = entity.Settings?.RecipeLabelSettings?
                     .GroupBy(p => new { p.SiteId, p.CustomerId, p.LabelDefinitionId, p.Language1Id })
                     .Where(g => g.Count() > 1)
                     .Select(g => g.Key)
                     .ToList();
 
-                if (duplicates.Count != 0)
+                if (duplicates != null && duplicates.Count != 0)
                 {
                     return new TokenWithParameters(NorrorelTranslateToken.CombinationNotUnique);
                 }
