@@ -65,10 +65,10 @@ public static class QueryDefinitionCompleteHelper
 					 }
 
 					 // A group is rejected when it is null, when it holds a null filter, or when
-					 // it has filters but the top-level group's logical operator name is null or
+					 // it has filters but its own logical operator name is null or
 					 // empty. A group with no filters needs no operator.
 					 if (filterGroup == null || filterGroup.FiltersToUse.Any() &&
-						 string.IsNullOrEmpty(topLevelFilterGroup.FilterLogicalOperatorName) ||
+						 string.IsNullOrEmpty(filterGroup.FilterLogicalOperatorName) ||
 						 filterGroup.FiltersToUse.Any(x => x == null))
 					 {
 						 return false;
