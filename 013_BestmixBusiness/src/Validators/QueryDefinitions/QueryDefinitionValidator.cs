@@ -59,7 +59,7 @@ public class QueryDefinitionValidator : Validator<QueryDefinition>
 
     public bool ValidateQueryIsComplete(QueryDefinition query)
     {
-        return ValidateFilterGroupIsComplete(query?.Filter.FilterGroup);
+        return ValidateFilterGroupIsComplete(query?.Filter?.FilterGroup);
     }
 
     public List<FilterValidationResult> ValidateMaximumMaterialCount(QueryDefinition query)
