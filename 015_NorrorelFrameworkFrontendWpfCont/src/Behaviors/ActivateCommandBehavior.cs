@@ -33,15 +33,20 @@ public static class ActivateCommandBehavior
         // Elements that are not FrameworkElements are ignored. Nothing runs if the element is
         // already visible when Command is set; it waits for the next change to visible.
         if (d is FrameworkElement fe)
-            fe.IsVisibleChanged += (sender, args) =>
-            {
-                if (fe.IsVisible)
-                {
-                    // Read at event time so the latest bound command is used.
-                    var command = GetCommand(fe);
-                    if (command != null && command.CanExecute(null))
-                        command.Execute(null);
-                }
-            };
+        {
+            fe.IsVisibleChanged -= OnIsVisibleChanged;
+            fe.IsVisibleChanged += OnIsVisibleChanged;
+        }
+    }
+
+    private static void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs args)
+    {
+        if (sender is FrameworkElement fe && fe.IsVisible)
+        {
+            // Read at event time so the latest bound command is used.
+            var command = GetCommand(fe);
+            if (command != null && command.CanExecute(null))
+                command.Execute(null);
+        }
     }
 }
