@@ -19,7 +19,7 @@ public class ScreenshotProvider : IScreenshotProvider
         try
         {
             var windows = System.Windows.Application.Current.Windows.OfType<Window>();
-            // Starts as an empty rectangle at the origin, so the union always includes (0,0).
+            // Starts as an empty rectangle, which the first screen's bounds replace.
             Rectangle region = new();
 
             foreach (var window in windows)
@@ -28,7 +28,7 @@ public class ScreenshotProvider : IScreenshotProvider
                 var s = Screen.FromHandle(x.Handle);
                 // Screens are joined, not windows: two windows on one monitor add that monitor's
                 // bounds once in effect.
-                region = Rectangle.Union(region, s.Bounds);
+                region = region.IsEmpty ? s.Bounds : Rectangle.Union(region, s.Bounds);
             }
 
             // With no windows the region stays 0x0 and the Bitmap constructor throws, which the
