@@ -133,7 +133,7 @@ public class NorrorelMiniButton : NorrorelUserControl
         // value current at that moment.
         button.MouseLeftButtonDown += delegate (object sender, MouseButtonEventArgs args)
         {
-            ClickAction.Invoke();
+            ClickAction?.Invoke();
         };
 
         // Binding to the border's own IsMouseOver gives the hover highlight without a style or
