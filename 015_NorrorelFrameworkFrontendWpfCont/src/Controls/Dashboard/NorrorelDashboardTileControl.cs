@@ -38,7 +38,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Dashboard
 
         public static readonly DependencyProperty TileVisualTreeFactoryProperty = DependencyProperty.Register(
             nameof(TileVisualTreeFactory), typeof(IDashboardTileVisualTreeFactory), typeof(NorrorelDashboardTileControl),
-            new PropertyMetadata((PropertyChangedCallback)null));
+            new PropertyMetadata(null, OnTileDataChanged));
 
         public NorrorelDashboardTile TileData
         {
@@ -314,11 +314,17 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Dashboard
         }
 
         /// <summary>
-        /// Assumes TileVisualTreeFactory and TileData are both set. Either being null throws here,
-        /// and this runs from the TileData and redraw property callbacks.
+        /// Needs TileVisualTreeFactory and TileData both set. If either is null the content is
+        /// cleared. This runs from the TileData, factory and redraw property callbacks.
         /// </summary>
         public void UpdateTileContent()
         {
+            if (TileVisualTreeFactory == null || TileData == null)
+            {
+                _tileContentPresenter.Content = null;
+                return;
+            }
+
             _tileContentPresenter.Content = TileVisualTreeFactory.CreateTileVisualTree(TileData);
             // Clears the flag on the data after rebuilding so the same redraw request is not acted
             // on again.
