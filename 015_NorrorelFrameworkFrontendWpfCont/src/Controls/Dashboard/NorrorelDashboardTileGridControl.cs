@@ -190,7 +190,7 @@ public class NorrorelDashboardTileGridControl : System.Windows.Controls.ListView
                 : System.ComponentModel.ListSortDirection.Ascending);
 
         // Determine the sort property from the column binding
-        var columnBinding = (header.Column?.DisplayMemberBinding as System.Windows.Data.Binding)?.Path.Path;
+        var columnBinding = (header.Column?.DisplayMemberBinding as System.Windows.Data.Binding)?.Path?.Path;
         // A path from DisplayMemberBinding takes precedence; a string header is used only as a
         // fallback, so a template column sorts only when its header text matches a property name.
         var sortBy = columnBinding ?? (header.Column?.Header as string);
@@ -347,14 +347,16 @@ public class NorrorelDashboardTileGridControl : System.Windows.Controls.ListView
     private static T FindAncestor<T>(DependencyObject? current) where T : DependencyObject
     {
         // VisualTreeHelper.GetParent only accepts Visual or Visual3D; other elements such as a Run
-        // inside text would make it throw.
+        // inside text are walked through the logical tree instead.
         while (current != null)
         {
             if (current is T t)
             {
                 return t;
             }
-            current = VisualTreeHelper.GetParent(current);
+            current = current is Visual || current is System.Windows.Media.Media3D.Visual3D
+                ? VisualTreeHelper.GetParent(current)
+                : LogicalTreeHelper.GetParent(current);
         }
         return null!;
     }
