@@ -50,7 +50,8 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.DragDrop
 
         public void SetDraggingRowsData()
         {
-            DraggingRowsData = NorrorelRowImagesHelper.GetRowImages(TableView);
+            var tableView = TableView;
+            DraggingRowsData = tableView == null ? null : NorrorelRowImagesHelper.GetRowImages(tableView);
         }
 
         /// <summary>
