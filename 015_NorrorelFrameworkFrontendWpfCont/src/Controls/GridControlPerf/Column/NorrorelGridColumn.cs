@@ -41,6 +41,7 @@ public class NorrorelGridColumn: GridColumn, IHasTranslateToken, IDisposable
     
     protected override void OnInitialized(EventArgs e)
     {
+        base.OnInitialized(e);
         SetValue(HorizontalHeaderContentAlignmentProperty, HorizontalAlignment.Left);
         // The header and tooltip follow the token, so changing the language or TranslateToken
         // updates the header without setting Header directly.
