@@ -135,7 +135,7 @@ public class NorrorelGridFieldColumnBuilder
 
         // Custom sort mode applies when either the grid context or the field supplies a sort
         // handler, and always for multi-context fields, whose cells hold values of varying kinds.
-        if (parentGridContext.CustomSortHandler is not null || field.CustomSortHandler is not null || field.FieldType == NorrorelGridFieldType.MultiGridContext)
+        if (parentGridContext?.CustomSortHandler is not null || field.CustomSortHandler is not null || field.FieldType == NorrorelGridFieldType.MultiGridContext)
             gridColumn.SetValue(ColumnBase.SortModeProperty, ColumnSortMode.Custom);
 
         gridColumn.AutoFilterRowCellStyle = GridCellTemplateFactory.AutoFilteRowCellStyle;
