@@ -464,7 +464,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Views
 				if (gridControl.GridContext is not null && gridControl.GridContext.GetType()
 						.IsAssignableToGenericType(typeof(NorrorelGridContext<>)) &&
 					typeof(IHierarchicalTreeListViewItem).IsAssignableFrom(gridControl.GridContext.GetType()
-						.GetGenericArguments()[0]))
+						.GetGenericTypeArgumentFor(typeof(NorrorelGridContext<>))))
 				{
 					trv.KeyFieldName = "HierarchicalKey";
 					trv.ParentFieldName = "ParentHierarchicalKey";
