@@ -228,10 +228,11 @@ public class NorrorelListView : System.Windows.Controls.ListView
     }
 
     /// <summary>
-    /// The base implementation is not called.
+    /// The base implementation is called first.
     /// </summary>
     protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
     {
+        base.OnItemsChanged(e);
         // Outside a click or Enter hand-off, the first item is preselected only when the search
         // box has a selection. Otherwise the selection is cleared.
         if (Items.Count > 0 && !mouseOrEnterClicked)
@@ -239,12 +240,12 @@ public class NorrorelListView : System.Windows.Controls.ListView
             SelectedItem = SelectedItemFromSearchBox is null ? null : Items[0];
             ScrollIntoView(SelectedItem);
         }
-        // During a hand-off the list is deselected and scrolled to the top. Items[0] throws if the
-        // change left the list empty.
+        // During a hand-off the list is deselected and scrolled to the top, if any item is left.
         if (mouseOrEnterClicked)
         {
             UnselectAll();
-            ScrollIntoView(Items[0]);
+            if (Items.Count > 0)
+                ScrollIntoView(Items[0]);
         }
     }
 
@@ -259,13 +260,14 @@ public class NorrorelListView : System.Windows.Controls.ListView
     }
 
     /// <summary>
-    /// Requires at least one item and a Parent that is a NorrorelGrid with at least one child.
+    /// Requires a Parent that is a NorrorelGrid with at least one child. Scrolls only when items exist.
     /// Keyboard focus goes to that grid's first child.
     /// </summary>
     public void EntityAddedByMouseOrKeyboard()
     {
         UnselectAll();
-        ScrollIntoView(Items[0]);
+        if (Items.Count > 0)
+            ScrollIntoView(Items[0]);
         Keyboard.Focus(((NorrorelGrid)Parent).Children[0]);
     }
 
@@ -365,6 +367,7 @@ public class NorrorelListView : System.Windows.Controls.ListView
             panelFactory.AppendChild(imageControlFactory);
         }
 
+        if (fieldInfos is not null)
         foreach (var fieldInfo in fieldInfos)
         {
             // A field flagged ShowOnlyAsSubfield is skipped unless it is itself a subfield.
