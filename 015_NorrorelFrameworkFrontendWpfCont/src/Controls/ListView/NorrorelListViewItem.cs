@@ -85,7 +85,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.ListView
             if (AllowCustomFormatting)
             {
                 // Clearing here keeps repeated changes from stacking runs; the plain-text branch
-                // below does not clear, so each change there appends another run.
+                // below clears as well before adding its run.
                 this.Inlines.Clear();
 
                 var richTextInfo = RichTextParser.SegmentFormattedString(stringValue);
@@ -123,6 +123,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.ListView
             }
             else
             {
+                this.Inlines.Clear();
                 this.Inlines.Add(new Run() { Text = stringValue, FontWeight = FontWeights.Normal });
             }
         }
