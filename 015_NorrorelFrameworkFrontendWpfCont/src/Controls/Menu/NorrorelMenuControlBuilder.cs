@@ -81,9 +81,15 @@ public class NorrorelMenuControlBuilder : IDisposable
             }
         }
 
-        // Submenu items are attached as a context menu of the menu item, not as its child items,
-        // and they register shortcuts on the same owning control.
-        menuItem.ContextMenu = CreateContextMenu(item.Items, wpfcontrol);
+        // Submenu items are added as child items of the menu item, and they register shortcuts on
+        // the same owning control.
+        if (item.Items != null)
+        {
+            foreach (var subitem in item.Items)
+            {
+                menuItem.Items.Add(CreateMenuItem(subitem, wpfcontrol));
+            }
+        }
         return menuItem;
     }
 
