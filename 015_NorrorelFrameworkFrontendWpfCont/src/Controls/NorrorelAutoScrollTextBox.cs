@@ -11,8 +11,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         protected override void OnInitialized(System.EventArgs e)
         {
             base.OnInitialized(e);
-            // Disable scroll bars, if we don't do this the block text wont wrap.
-            this.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            // Hide the vertical scroll bar so the view can still scroll to the end, and disable the
+            // horizontal one, if we don't do this the block text wont wrap.
+            this.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
             this.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
         }
 
