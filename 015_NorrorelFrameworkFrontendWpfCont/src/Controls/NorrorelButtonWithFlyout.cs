@@ -34,7 +34,7 @@ public class NorrorelButtonWithFlyout : NorrorelUserControl
     private static void NorrorelButtonWithFlyout_Loaded(Object sender, RoutedEventArgs e)
     {
         var myBar = (NorrorelButtonWithFlyout)sender;
-        // This throws if FlyoutViewModel is still null at load time.
+        // FlyoutViewModel may still be null at load time.
         myBar.FlyoutViewModelChangedCallback(myBar.FlyoutViewModel);
     }
 
@@ -141,8 +141,8 @@ public class NorrorelButtonWithFlyout : NorrorelUserControl
 
     private void FlyoutViewModelChangedCallback(IFlyoutAware newViewModel)
     {
-        // This assumes a non-null view model. Clearing FlyoutViewModel to null throws here.
-        newViewModel.SetFlyoutProvider(_flyoutProvider);
+        // The view model may be null, for example when FlyoutViewModel is cleared.
+        newViewModel?.SetFlyoutProvider(_flyoutProvider);
 
         var contentControl = new ContentControl();
         // View.SetModel makes Caliburn.Micro locate and bind the view for the model inside this
