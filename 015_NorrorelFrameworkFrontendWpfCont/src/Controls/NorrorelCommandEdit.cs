@@ -159,8 +159,12 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                 if (e.Key == Key.Enter || e.Key == Key.Return)
                 {
                     // Runs the command with the button's bound parameter, which is EditValue or
-                    // CommandParameter. CanExecute is not checked first.
-                    CommandButton?.Command?.Execute(CommandButton.CommandParameter);
+                    // CommandParameter, only while the button is enabled and CanExecute allows it.
+                    var command = CommandButton?.Command;
+                    if (command != null && CommandButton.IsEnabled && command.CanExecute(CommandButton.CommandParameter))
+                    {
+                        command.Execute(CommandButton.CommandParameter);
+                    }
                 }
             }
         }
@@ -195,7 +199,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
             // Only a non-null image reapplies content. Clearing the image does not switch the
             // button back to text.
-            if (e.NewValue is NorrorelImage)
+            if (e.NewValue is NorrorelImage && editor._isCommandButtonNeeded)
             {
                 editor.ApplyButtonContent();
             }
@@ -228,6 +232,10 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         private static void CommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = d as NorrorelCommandEdit;
+            if (control?.CommandButton == null)
+            {
+                return;
+            }
             // A null or non-ICommand value only disables the button; the old command stays
             // assigned. When no button was created, this callback has nothing to act on.
             if (e.NewValue is not ICommand command)
