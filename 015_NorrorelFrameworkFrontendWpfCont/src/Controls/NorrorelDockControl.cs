@@ -46,7 +46,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         
         protected override void OnInitialized()
         {
-            base.OnLoaded();
+            base.OnInitialized();
             
             // One item instance is shared by both menus. Clicking it restores the initial settings
             // and discards the user's layout.
