@@ -62,13 +62,17 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         }
 
         /// <summary>
-        /// Hides the view of this panel's root item through the owning DockLayoutManager. It runs
-        /// on every change, including a change back to false, and the new value is not read.
+        /// Hides or shows the view of this panel's root item through the owning DockLayoutManager,
+        /// according to the new value. Does nothing while no manager is attached.
         /// </summary>
         private static void HiddenChangedCallback(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             var x = (NorrorelDockLayoutPanel)d;
-            x.GetRoot().GetDockLayoutManager().HideView(x.GetRoot());
+            var root = x.GetRoot();
+            var manager = root?.GetDockLayoutManager();
+            if (manager == null) return;
+            if ((bool)e.NewValue) manager.HideView(root);
+            else manager.ShowView(root);
         }
 
         /// <summary>

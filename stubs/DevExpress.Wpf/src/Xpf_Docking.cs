@@ -22,6 +22,8 @@ namespace DevExpress.Xpf.Docking
         public BarManagerActionCollection ItemSelectorMenuCustomizations { get; } = new BarManagerActionCollection();
         /// <summary>Hides the group's view: the stand-in collapses the group.</summary>
         public void HideView(LayoutGroup group) { group.Visibility = Visibility.Collapsed; }
+        /// <summary>Shows a hidden group's view again: the stand-in makes the group visible.</summary>
+        public void ShowView(LayoutGroup group) { group.Visibility = Visibility.Visible; }
         public static readonly DependencyProperty FloatingModeProperty = DependencyProperty.Register("FloatingMode", typeof(DevExpress.Xpf.Docking.FloatingMode), typeof(DockLayoutManager), new PropertyMetadata(DevExpress.Xpf.Docking.FloatingMode.Window));
         public DevExpress.Xpf.Docking.FloatingMode FloatingMode { get => (DevExpress.Xpf.Docking.FloatingMode)GetValue(FloatingModeProperty); set => SetValue(FloatingModeProperty, value); }
         public dynamic ClosedPanelsBarVisibility { get; set; }
