@@ -1473,6 +1473,8 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                         count);
                 count++;
             }
+
+            grid._isSorting = false;
         }
 
         public bool ForceSequencerOnSortingCleared
@@ -1684,7 +1686,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         private void OnCustomRowFilter(object sender, RowFilterEventArgs e) 
         {
             if (Sequencer == null) return;
-            var row = GetRow(e.ListSourceRowIndex);
+            var row = GetRowByListIndex(e.ListSourceRowIndex);
             if (row == null) return;
             e.Visible = Sequencer.GetSequenceForRow(row) != null || Sequencer.IsForcedIncluded(row);
             // Visible rows are left unhandled so the grid's own filter criteria can still hide
