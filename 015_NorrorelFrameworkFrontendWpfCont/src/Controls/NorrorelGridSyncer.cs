@@ -378,8 +378,8 @@ public class NorrorelGridSyncer : IDisposable
     private void InitScrollSync(bool hideAllButOne)
     {
         _syncedScrollViewers.Clear();
-        // Grids without a ScrollViewer give null, which the set keeps once; Dispose skips it.
-        _syncedScrollViewers.AddRange(_syncedGridControls.Select(InitScrollViewer));
+        // Grids without a ScrollViewer give null, which is left out of the set.
+        _syncedScrollViewers.AddRange(_syncedGridControls.Select(InitScrollViewer).Where(scrollViewer => scrollViewer != null));
 
         // Only the last viewer in set order keeps its horizontal scroll bar; the rest are hidden
         // but still follow it.
