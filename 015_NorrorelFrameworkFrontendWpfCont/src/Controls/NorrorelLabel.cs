@@ -166,6 +166,7 @@ public class NorrorelLabel : TextBlock, Framework.DomainObjectInterfaces.IHasTra
 						actualRun.Foreground = Brushes.White;
 						break;
 					case "RoundedBackgroundRed":
+						(wrapperBorder?.Child as TextBlock)?.Inlines.Remove(actualRun);
 						wrapperBorder = new Border
 						{
 							CornerRadius = new CornerRadius( 5 ),
@@ -180,6 +181,7 @@ public class NorrorelLabel : TextBlock, Framework.DomainObjectInterfaces.IHasTra
 						wrapperBorder.Child = insideTextBlock;
 						break;
 					case "RoundedBackgroundYellow":
+						(wrapperBorder?.Child as TextBlock)?.Inlines.Remove(actualRun);
 						wrapperBorder = new Border
 						{
 							CornerRadius = new CornerRadius( 5 ),
