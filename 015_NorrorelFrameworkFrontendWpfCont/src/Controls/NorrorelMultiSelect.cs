@@ -69,6 +69,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 		{
 			base.OnIsReadOnlyChanged();
 
+			AddClearButtonIfNeeded();
+			AddSelectFromListButtonIfNeeded();
+
 			// Hidden rather than Collapsed keeps the editor width stable when toggling read-only.
 			_clearButton.Visibility = IsReadOnly ? Visibility.Hidden : Visibility.Visible;
 			_selectFromListButton.Visibility = IsReadOnly ? Visibility.Hidden : Visibility.Visible;
@@ -77,8 +80,8 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 		private void AddSelectFromListButtonIfNeeded()
 		{
 			// The Contains check makes repeated calls from load and property callbacks add the
-			// button at most once. A command set while read-only adds nothing until load or
-			// another command change.
+			// button at most once. A command set while read-only adds nothing until load,
+			// another command change or read-only being switched off.
 			if(SelectFromListCommand != null && !IsReadOnly && !Buttons.Contains(_selectFromListButton))
 			{
 				ApplySelectFromListButtonContent();
