@@ -8,6 +8,7 @@ using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Xpf.NavBar;
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Data;
 
@@ -35,6 +36,15 @@ public class NorrorelNavigationControl : NavBarControl, ISupportsUserSettings
     /// item count.
     /// </summary>
     private int[] _navigationItemsOrder;
+    /// <summary>
+    /// Visibility each item had before the first filter was applied to it.
+    /// </summary>
+    private static readonly ConditionalWeakTable<NavBarItem, object> ConfiguredVisibility = new ConditionalWeakTable<NavBarItem, object>();
+
+    private static bool IsConfiguredVisible(NavBarItem navBarItem)
+    {
+        return (bool)ConfiguredVisibility.GetValue(navBarItem, x => x.IsVisible);
+    }
 
     public int? SelectedIndex
     {
@@ -294,7 +304,7 @@ public class NorrorelNavigationControl : NavBarControl, ISupportsUserSettings
             {
                 foreach (NavBarItem navBarItem in nav.Groups[0].Items)
                 {
-                    navBarItem.IsVisible = true;
+                    navBarItem.IsVisible = IsConfiguredVisible(navBarItem);
                 }
             }
             return;
@@ -311,7 +321,7 @@ public class NorrorelNavigationControl : NavBarControl, ISupportsUserSettings
         {
             // Case-insensitive match on the translated token; every item in the first group must
             // have a NorrorelNavigationItem tag.
-            navBarItem.IsVisible = ((NorrorelNavigationItem)navBarItem.Tag).Token.TokenTranslatedValue.ToUpper().Contains(filterText.ToUpper());
+            navBarItem.IsVisible = IsConfiguredVisible(navBarItem) && ((NorrorelNavigationItem)navBarItem.Tag).Token.TokenTranslatedValue.ToUpper().Contains(filterText.ToUpper());
         }
 
         itemToSelect = group.Items.FirstOrDefault(x => ((NavBarItem)x).IsVisible) as NavBarItem;
