@@ -44,8 +44,8 @@ public class NorrorelBackButton : System.Windows.Controls.Button, IHasTranslateT
         if (e.NewValue is not NorrorelTranslateToken token)
             return;
 
-        button.Content = token.TokenTranslatedValue;
-        button.ToolTip = token.TokenTranslatedTooltip;
+        button.SetCurrentValue(ContentProperty, token.TokenTranslatedValue);
+        button.SetCurrentValue(ToolTipProperty, token.TokenTranslatedTooltip);
     }
 
     public static readonly DependencyProperty IsHighlightedProperty = DependencyProperty.Register(
@@ -77,8 +77,8 @@ public class NorrorelBackButton : System.Windows.Controls.Button, IHasTranslateT
     }
 
     /// <summary>
-    /// These bindings follow the token's translated text; the change callback also writes Content
-    /// and ToolTip directly, so whichever runs last wins.
+    /// These bindings follow the token's translated text; the change callback sets only the
+    /// current Content and ToolTip, so the bindings stay in place.
     /// </summary>
     protected override void OnInitialized(EventArgs e)
     {

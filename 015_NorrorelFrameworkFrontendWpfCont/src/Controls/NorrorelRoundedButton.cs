@@ -120,8 +120,8 @@ public class NorrorelRoundedButton : System.Windows.Controls.Button, IHasTransla
         if (e.NewValue is not NorrorelTranslateToken token)
             return;
 
-        button.Content = token.TokenTranslatedValue;
-        button.ToolTip = token.TokenTranslatedTooltip;
+        button.SetCurrentValue(ContentProperty, token.TokenTranslatedValue);
+        button.SetCurrentValue(ToolTipProperty, token.TokenTranslatedTooltip);
 
         string automationId = AutomationIdHelper.GetAutomationIdForRoundedButton(token);
         button.SetValue(AutomationProperties.AutomationIdProperty, automationId);
