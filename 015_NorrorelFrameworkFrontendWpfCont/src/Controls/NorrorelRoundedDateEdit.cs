@@ -53,7 +53,8 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
         private void OnLoaded()
         {
-            if (EditValue == null && DefaultValue != null)
+            if (EditValue == null && DefaultValue != null
+                && DependencyPropertyHelper.GetValueSource(this, DefaultValueProperty).BaseValueSource != BaseValueSource.Default)
                 EditValue = DefaultValue;
             UpdateShowSemicolon();
         }
