@@ -30,9 +30,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 				}
 				else if (builder[i] == '\'')
 				{
-					// Apostrophes become '\0' characters; they are not removed, so the length
+					// Apostrophes become '_' characters; they are not removed, so the length
 					// stays the same.
-					builder[i] = '\0';
+					builder[i] = '_';
 				}
 			}
 			return builder.ToString();
