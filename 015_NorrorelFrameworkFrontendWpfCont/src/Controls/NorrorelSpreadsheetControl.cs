@@ -294,9 +294,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
 		public void Load()
 		{
-			if (!this.TriggerSave)
+			if (!this.TriggerSave && this.Layout != null)
 			{
-				// Layout must be valid base64; null or malformed text throws here.
+				// Layout must be valid base64; malformed text throws here.
 				var buffer = Convert.FromBase64String(this.Layout);
 
 				base.LoadDocument(buffer, DevExpress.Spreadsheet.DocumentFormat.OpenXml);
