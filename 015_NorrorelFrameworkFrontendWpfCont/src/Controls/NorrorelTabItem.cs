@@ -34,20 +34,20 @@ public class NorrorelTabItem : DXTabItem {
     "HasValidationError", typeof(bool), typeof(NorrorelTabItem), new PropertyMetadata(false, HasValidationErrorChanged));
 
   /// <summary>
-  /// Both stay null until SetStyle runs. HasValidationErrorChanged passes one of them straight to
-  /// ApplyStyle, which reads its members.
+  /// Both stay null until SetStyle runs. HasValidationErrorChanged passes one of them to
+  /// ApplyStyle, which reads its members, only once SetStyle has run.
   /// </summary>
   private NorrorelTabStyle DefaultTabStyle { get; set; }
   private NorrorelTabStyle ErrorTabStyle { get; set; }
 
   /// <summary>
-  /// Derives the error style once from the given style and then applies the default look, whatever
-  /// HasValidationError currently is.
+  /// Derives the error style once from the given style and then applies the look that
+  /// HasValidationError currently calls for.
   /// </summary>
   public void SetStyle(NorrorelTabStyle style) {
     DefaultTabStyle = style;
     ErrorTabStyle = CreateErrorStyle(style);
-    ApplyStyle(DefaultTabStyle);
+    ApplyStyle(HasValidationError ? ErrorTabStyle : DefaultTabStyle);
   }
 
   /// <summary>
@@ -377,6 +377,7 @@ public class NorrorelTabItem : DXTabItem {
   private static void HasValidationErrorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
     var tabItem = (NorrorelTabItem)d;
     var newValue = (bool)e.NewValue;
+    if (tabItem.DefaultTabStyle == null) return;
     tabItem.ApplyStyle(newValue ? tabItem.ErrorTabStyle : tabItem.DefaultTabStyle);
   }
 }
