@@ -24,6 +24,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
             AllowNullInput = true;
             LostFocus += OnLostFocus;
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
             SelectAllOnGotFocus = SelectAllOnMouseUp = true;
             // Registered with handledEventsToo so it still sees key presses the base editor has
             // already marked handled.
@@ -88,6 +89,17 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         {
             this.Unloaded -= OnUnloaded;
             this.LostFocus -= OnLostFocus;
+        }
+
+        /// <summary>
+        /// Re-attaches the handlers detached on unload when the control is loaded again.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            this.LostFocus -= OnLostFocus;
+            this.LostFocus += OnLostFocus;
+            this.Unloaded -= OnUnloaded;
+            this.Unloaded += OnUnloaded;
         }
 
         protected override void OnIsReadOnlyChanged()
