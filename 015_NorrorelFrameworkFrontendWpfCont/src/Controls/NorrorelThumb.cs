@@ -45,9 +45,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
             if (thumb.AllowHorizontalResize)
             {
-                // The new size is the current rendered size plus the drag delta, so it does not
-                // depend on a Width that is still NaN (auto).
-                double width = thumb.ResizeTarget.ActualWidth + e.HorizontalChange;
+                // The new size is the current rendered size plus the drag delta (negated for a left
+                // grip), so it does not depend on a Width that is still NaN (auto).
+                double width = thumb.ResizeTarget.ActualWidth + (thumb.ThumbPosition == NorrorelThumbPosition.TopLeft || thumb.ThumbPosition == NorrorelThumbPosition.BottomLeft ? -e.HorizontalChange : e.HorizontalChange);
                 // A NaN or infinite MinWidth counts as 0.
                 double minWidth = double.IsNaN(thumb.ResizeTarget.MinWidth) || double.IsInfinity(thumb.ResizeTarget.MinWidth) ? 0 : thumb.ResizeTarget.MinWidth;
                 // A change that would reach zero or MinWidth is dropped rather than clamped; for
@@ -60,7 +60,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
             if (thumb.AllowVerticalResize)
             {
-                double height = thumb.ResizeTarget.ActualHeight + e.VerticalChange;
+                double height = thumb.ResizeTarget.ActualHeight + (thumb.ThumbPosition == NorrorelThumbPosition.TopLeft || thumb.ThumbPosition == NorrorelThumbPosition.TopRight ? -e.VerticalChange : e.VerticalChange);
                 double minHeight = double.IsNaN(thumb.ResizeTarget.MinHeight) || double.IsInfinity(thumb.ResizeTarget.MinHeight) ? 0 : thumb.ResizeTarget.MinHeight;
                 if (height > 0 && height > minHeight)
                 {
