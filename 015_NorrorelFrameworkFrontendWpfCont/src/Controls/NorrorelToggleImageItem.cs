@@ -35,6 +35,7 @@ public class NorrorelToggleImageItem : Control
     /// </summary>
     protected override void OnInitialized(System.EventArgs e)
     {
+        base.OnInitialized(e);
         Template = CreateControlTemplate();
     }
 
