@@ -81,6 +81,11 @@ public class NorrorelTreeListControl : TreeListControl
         // handler.
         SelectionMode = MultiSelectMode.Row;
         Unloaded += OnUnloaded;
+        Loaded += (_, _) =>
+        {
+            SelectionChanged -= OnSelectionChanged;
+            SelectionChanged += OnSelectionChanged;
+        };
     }
 
     protected override void OnInitialized(EventArgs e)
@@ -92,8 +97,7 @@ public class NorrorelTreeListControl : TreeListControl
         InitTreeView();
         InitDragDrop();
         InitColumns();
-        // Subscribed in OnInitialized but removed in OnUnloaded, so a control that is loaded again
-        // no longer reports selection.
+        // Subscribed in OnInitialized, removed in OnUnloaded and subscribed again on Loaded.
         SelectionChanged += OnSelectionChanged;
     }
 
@@ -313,9 +317,11 @@ public class NorrorelTreeListControl : TreeListControl
     {
         var control = (NorrorelTreeListControl)d;
         var newValue = (bool)e.NewValue;
-        // Throws if ShowCheckBoxes changes while View is still null, because nothing checks it
-        // here.
-        control.View.ShowCheckboxes = newValue;
+        // While View is still null, InitTreeView copies ShowCheckBoxes into the new view.
+        if (control.View != null)
+        {
+            control.View.ShowCheckboxes = newValue;
+        }
     }
 
     public bool RecurseCheckboxes
