@@ -21,9 +21,10 @@ public class NorrorelUserControl : UserControl
 
     private void BindAutomationID()
     {
-        // Takes the style already set, or a new empty one. Setting the trigger on the existing
-        // style can throw if that style is sealed by use.
-        if ((GetValue(StyleProperty) ?? new Style(typeof(FrameworkElement))) is Style style)
+        // Creates a new style based on the style already set, if any, so the existing style
+        // is left untouched.
+        var baseStyle = GetValue(StyleProperty) as Style;
+        if (new Style(baseStyle?.TargetType ?? typeof(FrameworkElement), baseStyle) is Style style)
         {
             var path = "AutomationId";
             var trigger = new DataTrigger
