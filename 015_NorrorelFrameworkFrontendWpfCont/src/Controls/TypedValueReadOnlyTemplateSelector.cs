@@ -114,7 +114,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                         {
                             Mode                        = BindingMode.OneWay
                         };
-                        updatedValueMultiBinding.Bindings.Add(new Binding(ValueBindingPath)
+                        updatedValueMultiBinding.Bindings.Add(new Binding(valueBinding.Path.Path)
                         {
                             Mode                      = BindingMode.OneWay
                         });
@@ -127,7 +127,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                     }
                     else 
                     {
-                        var updatedValue = new Binding(ValueBindingPath)
+                        var updatedValue = new Binding(valueBinding.Path.Path)
                         {
                             Mode = BindingMode.OneWay,
                             Converter = new ConvertDoubleRoundedWithNumDecimals(2)
