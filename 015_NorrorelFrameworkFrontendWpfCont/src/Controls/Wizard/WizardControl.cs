@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Collections.Generic;
 using Norrorel.Framework.Extensions;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls.Wizard;
@@ -43,8 +44,20 @@ public class WizardControl : NorrorelUserControl
     private static readonly IValueConverter _showWarningsToUserMessageImageConverter =
         new ConvertBoolToNorrorelImage(NorrorelImage.WarningColor, NorrorelImage.Cancel);
 
+    private readonly List<KeyBinding> _pluginKeyBindings = new();
+
     private static void BuildVisualTree(WizardControl wizardControl, IWizardContext? wizardContext)
     {
+        foreach (var oldKeyBinding in wizardControl._pluginKeyBindings)
+            wizardControl.InputBindings.Remove(oldKeyBinding);
+        wizardControl._pluginKeyBindings.Clear();
+
+        if (wizardContext == null)
+        {
+            wizardControl.Content = null;
+            return;
+        }
+
         // Main Border
         var mainBorder = new Border
         {
@@ -308,7 +321,11 @@ public class WizardControl : NorrorelUserControl
                 // The shortcut is registered on the control only when a key is set. It fires while
                 // focus is inside the wizard and runs the same command instance as the button.
                 if (norrorelWizardPlugin.Key != Key.None)
-                    wizardControl.InputBindings.Add(new KeyBinding(pluginCommand, pluginCommand.ToKeyGesture()));
+                {
+                    var keyBinding = new KeyBinding(pluginCommand, pluginCommand.ToKeyGesture());
+                    wizardControl.InputBindings.Add(keyBinding);
+                    wizardControl._pluginKeyBindings.Add(keyBinding);
+                }
 
                 pluginButton.SetValue(ButtonBase.CommandProperty, pluginCommand);
                 // A local margin takes precedence over the margin setter in the plugin style.
