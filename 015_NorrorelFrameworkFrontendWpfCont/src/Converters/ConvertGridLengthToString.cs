@@ -20,9 +20,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var converter = new GridLengthConverter();
-            // Stars are removed first, so "2*" becomes an absolute length of 2 rather than a
-            // proportional one. Null input throws.
-            var val       = ((string)value).Replace("*", "");
+            // The string is parsed as given, so "2*" stays a proportional length.
+            // Null input throws.
+            var val       = (string)value;
             return (GridLength)converter.ConvertFromString(val);
         }
 
