@@ -130,13 +130,13 @@ namespace Norrorel.Framework.Frontend.WpfControls.Helpers
             {
                 Binding cloneOriginal = new Binding
                 {
-                    Source = source ?? binding.Source,
                     AsyncState = binding.AsyncState,
                     BindingGroupName = binding.BindingGroupName,
                     BindsDirectlyToSource = binding.BindsDirectlyToSource,
                     Converter = binding.Converter,
                     ConverterCulture = binding.ConverterCulture,
                     ConverterParameter = binding.ConverterParameter,
+                    Delay = binding.Delay,
                     FallbackValue = binding.FallbackValue,
                     IsAsync = binding.IsAsync,
                     Mode = binding.Mode,
@@ -152,6 +152,20 @@ namespace Norrorel.Framework.Frontend.WpfControls.Helpers
                     ValidatesOnExceptions = binding.ValidatesOnExceptions,
                     XPath = binding.XPath
                 };
+
+                // Only one kind of source may be set on a binding.
+                if (source == null && binding.RelativeSource != null)
+                {
+                    cloneOriginal.RelativeSource = binding.RelativeSource;
+                }
+                else if (source == null && binding.ElementName != null)
+                {
+                    cloneOriginal.ElementName = binding.ElementName;
+                }
+                else
+                {
+                    cloneOriginal.Source = source ?? binding.Source;
+                }
 
                 // Validation rules are shared by reference, not copied.
                 foreach (var validationRule in binding.ValidationRules)
