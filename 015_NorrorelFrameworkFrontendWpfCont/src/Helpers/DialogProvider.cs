@@ -83,21 +83,27 @@ public class DialogProvider : Norrorel.Framework.Frontend.Interfaces.Dialog.IDia
                     using (StartRequest(message?.TokenName, nameof(ShowClassicMessageBox)))
                     {
                         // We disable all parent frameElements to ensure messageBox will stay on top
-                        var topResult = DXMessageBox.Show(
-                            ownerWindow!,
-                            message ?? string.Empty,
-                            title ?? string.Empty,
-                            dxbuttons,
-                            dximage,
-                            GetDefaultButton(buttons, defaultButton),
-                            (MessageBoxOptions)0,
-                            showAsPopup ? FloatingMode.Popup : FloatingMode.Window
-                        );
-
-                        // Re-enabling happens only after a normal return; if Show throws, the
-                        // catch falls back to a plain MessageBox and the owner stays disabled.
-                        if (ownerWindow != null && disableOwner)
-                            ownerWindow.IsEnabled = true;
+                        MessageBoxResult topResult;
+                        try
+                        {
+                            topResult = DXMessageBox.Show(
+                                ownerWindow!,
+                                message ?? string.Empty,
+                                title ?? string.Empty,
+                                dxbuttons,
+                                dximage,
+                                GetDefaultButton(buttons, defaultButton),
+                                (MessageBoxOptions)0,
+                                showAsPopup ? FloatingMode.Popup : FloatingMode.Window
+                            );
+                        }
+                        finally
+                        {
+                            // Re-enabling happens whether Show returns or throws; if it throws, the
+                            // catch falls back to a plain MessageBox.
+                            if (ownerWindow != null && disableOwner)
+                                ownerWindow.IsEnabled = true;
+                        }
 
                         return topResult;
                     }
