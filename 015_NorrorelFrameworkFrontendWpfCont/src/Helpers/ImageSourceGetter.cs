@@ -117,7 +117,12 @@ public partial class ImageSourceGetter
             .GetOrAddValueForKey(image, () => new Dictionary<double, ImageSource>())
             .GetOrAddValueForKey(size, () =>
             {
+                var startPosition = image.CanSeek ? image.Position : 0;
                 var svgImage = SvgImageHelper.CreateImage(image!);
+                if (image.CanSeek)
+                {
+                    image.Position = startPosition;
+                }
                 return GetResizedImageSource(svgImage, size);
             });
     }
