@@ -61,6 +61,8 @@ namespace Norrorel.Framework.Frontend.WpfControls.Helpers
 		private void Unloaded(object sender, RoutedEventArgs e)
 		{
 			DetachFromWindow();
+			_elementWithKeyBindings.IsVisibleChanged -= IsVisibleChanged;
+			_elementWithKeyBindings.Unloaded -= Unloaded;
 		}
 
 		private void AttachToWindow()
