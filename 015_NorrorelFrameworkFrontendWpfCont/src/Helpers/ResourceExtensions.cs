@@ -146,7 +146,8 @@ public static class ResourceExtensions
     /// </summary>
     public static LinearGradientBrush ToLinearGradientColorBrush(this NorrorelColor color, double? opacityOverride = null)
     {
-        var startColor = color.ToSolidColorBrush(opacityOverride).Color;
+        var solidBrush = color.ToSolidColorBrush(opacityOverride);
+        var startColor = solidBrush.Color;
         var endColor = Lighten(startColor, 0.4);
 
         var gradientStops = new GradientStopCollection();
@@ -155,17 +156,19 @@ public static class ResourceExtensions
 
         // Runs diagonally from the base colour at the top-left corner to a lighter shade at the
         // bottom-right.
-        return new LinearGradientBrush(gradientStops, new Point(0, 0), new Point(1, 1));
+        return new LinearGradientBrush(gradientStops, new Point(0, 0), new Point(1, 1)) { Opacity = solidBrush.Opacity };
     }
 
     public static RadialGradientBrush ToRadialGradientColorBrush(this NorrorelColor color, double? opacityOverride = null)
     {
-        var startColor = color.ToSolidColorBrush(opacityOverride).Color;
+        var solidBrush = color.ToSolidColorBrush(opacityOverride);
+        var startColor = solidBrush.Color;
         var endColor = Lighten(startColor, 0.4);
 
         // The lighter shade sits at the centre and fades to the base colour at the edge.
         return new RadialGradientBrush
         {
+            Opacity = solidBrush.Opacity,
             Center = new Point(0.5, 0.5),
             GradientOrigin = new Point(0.5, 0.5),
             RadiusX = 0.5,
