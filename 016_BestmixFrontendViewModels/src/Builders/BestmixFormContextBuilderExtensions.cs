@@ -1017,7 +1017,7 @@ public static class BestmixFormContextBuilderExtensions {
 				        {
 					        // The view model is refreshed after the key is set, so that the form
 					        // shows values the server call may have changed.
-					        await SetForeignKey(viewmodel, fkIdInfo.FieldName, fkId, functionToExecute);
+					        await SetForeignKey(viewmodel, fkIdInfo?.FieldName, fkId, functionToExecute);
 					        
 					        (viewmodel as ViewModelBase)?.Refresh();
 				        }
@@ -1082,7 +1082,7 @@ public static class BestmixFormContextBuilderExtensions {
         {
             // The field becomes read-only for existing entities when either the fk object or its
             // id is marked read-only for existing entities. New entities stay editable.
-            if(fkObjectFieldInfo?.IsReadOnlyForExistingEntity == true || fkIdInfo.IsReadOnlyForExistingEntity)
+            if(fkObjectFieldInfo?.IsReadOnlyForExistingEntity == true || fkIdInfo?.IsReadOnlyForExistingEntity == true)
                 formField.IsReadOnly = !viewmodel.IsNewlyCreatedEntity;
         }
 
