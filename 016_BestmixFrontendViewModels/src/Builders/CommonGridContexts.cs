@@ -392,10 +392,10 @@ public static class CommonGridContexts
             // The header is built from already translated text rather than from a translation key.
             var tk = NorrorelTranslateToken.FromText(display);
 
-            // Every column here uses the same field name. The edit grid appends the parameter id
-            // to make each name distinct.
+            // The parameter id in the field name keeps each column name unique per parameter, as in
+            // the edit grid.
             ctx
-                .AddFieldVariableType("paramvisualvalue", tk,
+                .AddFieldVariableType($"paramvisualvalue {parameter.Id}", tk,
                     x => x.VisualValuesByParameter[domainKey].VisualValue,
                     x => x.VisualValuesByParameter[domainKey].DataType,
                     x => x.VisualValuesByParameter[domainKey].ListValues,
