@@ -38,9 +38,8 @@ public static class NorrorelPlusButtonBuilder
     public static NorrorelMenuFlyoutButton CreateGenericSelectFromGridFlyout(INorrorelGridContext ctx, NorrorelTranslateToken tooltipText,
         Key? shortcutKey = Key.Insert, ICommand? extraCommand = null)
     {
-        // Passing null for shortcutKey throws InvalidOperationException from .Value; the
-        // null-forgiving operator only silences the compiler.
-        var kg = new KeyGesture(shortcutKey!.Value);
+        // Passing null for shortcutKey builds the button without a key gesture.
+        var kg = shortcutKey.HasValue ? new KeyGesture(shortcutKey.Value) : null;
         return new(tooltipText, NorrorelImage.Plus)
         {
             FlyoutViewModel = new SelectDataFromGridControlFlyoutViewModel(ctx),
