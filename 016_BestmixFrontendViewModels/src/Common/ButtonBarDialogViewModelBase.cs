@@ -66,7 +66,7 @@ public abstract class ButtonBarDialogViewModelBase
     /// <summary>
     /// Has no setter, so the list can be changed in place but never replaced.
     /// </summary>
-    public List<DialogButton> DialogButtons { get; }
+    public List<DialogButton> DialogButtons { get; } = new();
 
     private bool dialogResult;
     public bool DialogResult
