@@ -297,8 +297,8 @@ public class CrossReferenceCNCPSDialogViewModel : ViewModelBase, ICanSaveAndClos
 
     /// <summary>
     /// The prompt result works in three ways. A null result cancels the close and returns false. A
-    /// true result saves first and then allows the close. A false result discards the edits and
-    /// allows the close.
+    /// true result saves first and allows the close only when the save succeeds. A false result
+    /// discards the edits and allows the close.
     /// </summary>
     public override async Task<bool> HandlePendingChanges(Func<Task>? confirmAction = null, Func<Task>? denyAction = null)
     {
@@ -314,7 +314,7 @@ public class CrossReferenceCNCPSDialogViewModel : ViewModelBase, ICanSaveAndClos
         }
         else if (result == true)
         {
-            await Save();
+            return await Save();
         }
 
         return true;
