@@ -241,6 +241,10 @@ namespace Bestmix.Frontend.ViewModels.Common
         }
 
         var response = await ((ViewModelBase)this).ExecuteFunction(NorrorelApiFunction.SaveApplicationSettings, new ApplicationSetting(), new FunctionArgument().WithJsonObject(diffPatch));
+        if (!response.Success)
+        {
+          return false;
+        }
 
         // If either system nutrient changed, both current values are sent to the permission
         // update. The one that did not change is taken from OriginalCopy.
