@@ -131,6 +131,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
     ctx.GetField(fieldname => fieldname.SustellInputParameterCrossReference).IsReadOnly = readOnly;
     ctx.GetField(fieldname => fieldname.SustellResultParameterCrossReference).IsReadOnly = readOnly;
     ctx.GetField(fieldname => fieldname.SustellNutrientCrossReference).IsReadOnly = readOnly;
+    ctx.GetField(fieldname => fieldname.SustellCustomerId).IsReadOnly = readOnly;
 
     // IDs are cleared only when locking. Unlocking leaves them null, so after the environment is
     // cleared and chosen again the user must pick each table again.
