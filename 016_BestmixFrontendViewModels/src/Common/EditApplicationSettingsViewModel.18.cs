@@ -117,23 +117,19 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 return Task.CompletedTask;
             });
 
-        // Without an OnlyOnRanToCompletion option, this continuation runs after a fault or cancel
-        // too, and task.Result then rethrows inside it. The outer await only completes after the
-        // dialog code has run.
-        await job.GetFunctionResponse().ContinueWith(task =>
+        // The response is awaited on the calling context, so the dialogs are shown on the UI
+        // thread. A fault of the job is rethrown here, for the command to report.
+        var verifyNotificationsResponse = await job.GetFunctionResponse();
+        if (verifyNotificationsResponse.Success)
         {
-            var verifyNotificationsResponse = task.Result;
-            if (verifyNotificationsResponse.Success)
-            {
-                DialogProvider.ShowHideableDialog(this, BestmixDomainType.ApplicationSetting.TranslateToken,
-                    BestmixToken.MsgBox_VerifyQueuedBackendNotificationsSuccess);
-            }
-            else
-            {
-                DialogProvider.ShowMessageBox(this, verifyNotificationsResponse.ReasonFailure,
-                    verifyNotificationsResponse.ReasonFailureTitle);
-            }
-        });
+            DialogProvider.ShowHideableDialog(this, BestmixDomainType.ApplicationSetting.TranslateToken,
+                BestmixToken.MsgBox_VerifyQueuedBackendNotificationsSuccess);
+        }
+        else
+        {
+            DialogProvider.ShowMessageBox(this, verifyNotificationsResponse.ReasonFailure,
+                verifyNotificationsResponse.ReasonFailureTitle);
+        }
     }
 
     private async Task CancelVerifyQueuedBackendNotificationsClicked()
@@ -167,14 +163,19 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
     private async Task SyncReadData()
     {
-        var response = await QueuedBackendClient.EnqueueFunction(BestmixDomainType.Recipe,
-            ApiFunction.SyncReadData);
+        try
+        {
+            var response = await QueuedBackendClient.EnqueueFunction(BestmixDomainType.Recipe,
+                ApiFunction.SyncReadData);
 
-        // This waits for the queued job itself, not only its enqueueing, before the flag is
-        // cleared. If the job throws, the flag stays true and later syncs stay blocked.
-        await response.Task;
-
-        SyncReadDataInProgress = false;
+            // This waits for the queued job itself, not only its enqueueing, before the flag is
+            // cleared. If the job throws, the flag is still cleared.
+            await response.Task;
+        }
+        finally
+        {
+            SyncReadDataInProgress = false;
+        }
         DialogProvider.ShowHideableDialog(this, BestmixDomainType.ApplicationSetting.TranslateTokenPlural,
             BestmixToken.UILabel_ClearAndUpdateReadDataComplete, BestmixToken.UILabel_SyncReadData,
             MsgBoxButton.OK, MsgBoxImage.Warning);
