@@ -644,11 +644,12 @@ namespace Bestmix.Frontend.ViewModels.Common
             {
                 if (Equals(dlrk, value))
                     return;
-                // Unlike the other validating sections, this setter raises a change only for
-                // HasValidationErrors and not for ValidationErrors. A binding on ValidationErrors
-                // is not told to re-read when this context is replaced.
+                // Like the other validating sections, this setter raises a change for both
+                // HasValidationErrors and ValidationErrors. A binding on ValidationErrors
+                // is told to re-read when this context is replaced.
                 dlrk = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
+                OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(HelpdeskFormContext));
             }
         }
