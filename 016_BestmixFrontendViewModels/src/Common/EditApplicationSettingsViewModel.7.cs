@@ -119,10 +119,10 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 displayWidth: DisplayWidth.Width300,
                 onFieldUserEdited: async o =>
                 {
-                    // This is a reference comparison. Closing the lookup on the already selected
+                    // This compares by Id. Closing the lookup on the already selected
                     // table, or on null while none is set, changes nothing and keeps any existing
                     // error.
-                    if (o == WorkingCopy.RecipeAuditTrailNutrientSelectionTable)
+                    if (o?.Id == WorkingCopy.RecipeAuditTrailNutrientSelectionTableId)
                         return;
                     // Only the Id is written, not the navigation property. The error check below
                     // also reads the Id, so the error is cleared as soon as a table is picked.
