@@ -439,6 +439,10 @@ namespace Bestmix.Frontend.ViewModels.Common
                     // pending-change checks compare against.
                     OriginalCopy = WorkingCopy;
                 }
+                else
+                {
+                    return false;
+                }
             }
             return true;
         }
