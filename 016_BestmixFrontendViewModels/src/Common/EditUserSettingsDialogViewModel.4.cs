@@ -398,7 +398,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
 
             if (WdsEdit.UserSettingsPriceWeightUnitId != Wds.UserSettingsPriceWeightUnitId)
             {
-                Wds.UserSettingsPriceWeightUnitId = WdsEdit.PriceWeightUnitId;
+                Wds.UserSettingsPriceWeightUnitId = WdsEdit.UserSettingsPriceWeightUnitId;
                 await EventAggregator.PublishAsync(BestmixWorkingDatasetKey.PriceWeightUnitId,
                     UiThreadInvoker.Invoke);
             }
