@@ -278,9 +278,8 @@ public class IntermediateParameterGridViewModel<T> : ViewModelBase, IHasEntity<T
         // The grid is hidden when no template is given or when none of its selections is marked
         // for this screen.
         ParameterGridVisible = template != null && template.ParameterSelections.Any(x => x.ShowOnNewIntermediateScreen);
-        // This runs after the visibility check, yet it dereferences the template without a null
-        // test, so a null template reaches an exception here.
-        ParameterValueFilter = CreateParameterValueFilter(template);
+        // This runs after the visibility check; a null template leaves the filter unset.
+        ParameterValueFilter = template != null ? CreateParameterValueFilter(template) : null;
     }
 
     private NorrorelFilter<ParameterValue> CreateParameterValueFilter(IHasParameterSelectionValues template)
