@@ -403,11 +403,11 @@ public class LibraryValuesViewModel : ViewModelBase
 		if (Entity.LibraryValues.IsNotNullOrEmpty())
 		{
 			// The earlier selection is kept across a refresh by matching LibraryId, because the
-			// refreshed entity holds new LibraryValue instances. First throws if that library is
-			// gone from the refreshed list, and also if no earlier selection exists and every
+			// refreshed entity holds new LibraryValue instances. If that library is gone from the
+			// refreshed list, the first visible value is selected instead, or none when every
 			// value is marked not present in the template.
 			var selectedLibraryValue = SelectedLibraryValue ?? Entity.LibraryValues.FirstOrDefault(x => x.IsNotPresentInTemplate == false);
-			SelectedLibraryValue = Entity.LibraryValues.First(x => x.LibraryId == selectedLibraryValue.LibraryId);
+			SelectedLibraryValue = Entity.LibraryValues.FirstOrDefault(x => x.LibraryId == selectedLibraryValue?.LibraryId) ?? Entity.LibraryValues.FirstOrDefault(x => x.IsNotPresentInTemplate == false);
 			await OnLibraryItemChanged(SelectedLibraryValue);
 			LibraryValuesContext.SelectedItem = SelectedLibraryValue;
 		}
@@ -825,7 +825,8 @@ public class LibraryValuesViewModel : ViewModelBase
 		}
 		else if (ShowFieldListTextContentSection && SelectedLibraryValue.FieldListCode.IsNotNullOrEmpty())
 		{
-			string text = SelectedLibraryValue.ListValues.GetByDomainKey(SelectedLibraryValue.FieldListCode).TextContent.GetText(SelectedLibraryValue.LanguageId);
+			var listValue = SelectedLibraryValue.ListValues.GetByDomainKey(SelectedLibraryValue.FieldListCode);
+			string text = listValue is not null ? listValue.TextContent.GetText(SelectedLibraryValue.LanguageId) : string.Empty;
 			ContentText = text;
 		}
 		else if (ShowFormattedTextContentSection)
@@ -834,7 +835,8 @@ public class LibraryValuesViewModel : ViewModelBase
 		}
 		else if (ShowFormattedFieldListTextContentSection && SelectedLibraryValue.FieldListCode.IsNotNullOrEmpty())
 		{
-			string text = SelectedLibraryValue.ListValues.GetByDomainKey(SelectedLibraryValue.FieldListCode).TextContent.GetText(SelectedLibraryValue.LanguageId);
+			var listValue = SelectedLibraryValue.ListValues.GetByDomainKey(SelectedLibraryValue.FieldListCode);
+			string text = listValue is not null ? listValue.TextContent.GetText(SelectedLibraryValue.LanguageId) : string.Empty;
 			ContentFormattedText = text;
 		}
 		return Task.CompletedTask;
