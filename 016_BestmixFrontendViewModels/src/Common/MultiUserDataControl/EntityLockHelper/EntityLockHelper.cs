@@ -36,6 +36,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 		private INorrorelClientContext ClientContext => ViewModelBase.ApplicationServices?.ClientContext;
 		private PermissionSet Permissions => ClientContext?.Permissions ?? PermissionSet.Unauthorized;
 		private readonly HashSet<NorrorelTypedId> _lockedEntityIds = new HashSet<NorrorelTypedId>();
+		public IReadOnlyCollection<NorrorelTypedId> LockedEntityIds => _lockedEntityIds;
 		private IListObjectCache ListObjectCache => ApiClient.ListObjectCache;
 		private INorrorelApiClient ApiClient => NorrorelApplication.CurrentApplication.ApiClient;
 		private IDialogProvider DialogProvider => ViewModelBase.ApplicationServices?.DialogProvider;

@@ -110,14 +110,15 @@ public class FormulaEditLockStrategy : IFormulaEditLockStrategy
         {
             // Same order as when creating the group, but added to the existing group: recipes
             // first, then dimensions.
+            var locksHeldBefore = _entityLockHelper.LockedEntityIds.ToList();
             lockResult = await _entityLockHelper.AddLocksToGroupOrShowMdcWithViewMode(editingAction, recipeIds, dialogOwner, true);
             if (lockResult == LockResultWithViewMode.EntitiesLocked)
             {
                 lockResult = await _entityLockHelper.AddLocksToGroupOrShowMdcWithViewMode(editingAction, formulaDimensionTypedIdsToLock, dialogOwner, withReadPermission);
-                // Unlocking here releases the entire group, including locks held for recipes
-                // opened earlier.
+                // Only the recipe locks just added are released here; locks held for recipes
+                // opened earlier stay in the group.
                 if (lockResult != LockResultWithViewMode.EntitiesLocked)
-                    await _entityLockHelper.UnlockEntityGroup();
+                    await _entityLockHelper.RemoveUnneededLocksFromGroup(locksHeldBefore);
             }
         }
         else
