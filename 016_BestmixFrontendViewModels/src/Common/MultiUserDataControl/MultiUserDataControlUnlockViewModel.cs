@@ -222,7 +222,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl
 		/// <summary>
 		/// Any ticked row, even a lock row ticked through its group, enables the unlock button.
 		/// </summary>
-		public override bool CanConfirm => _entityLockSelection.Any(x => x.IsSelected);
+		public override bool CanConfirm => _entityLockSelection?.Any(x => x.IsSelected) ?? false;
 
 		public override async Task<bool> Confirm()
 		{
