@@ -301,7 +301,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs
 			// With no incoming value, the logical operator defaults to Or.
 			SelectedOperatorName = value?.SelectedOperatorName ?? NorrorelEnum.GetByName<DialogLogicalOperator>(DialogLogicalOperator.Or.Name)!.Name;
 			NutrientConditionsRows = (await ExecuteSharedFunction<QueryDefinition>(SharedFunction.CalculateNutrientConditionsRows,
-				new(), new FunctionArgument().WithJsonObject(value.NutrientConditions))).Result.Json.FromJson<List<NutrientConditionsRow>>();
+				new(), new FunctionArgument().WithJsonObject(value?.NutrientConditions ?? []))).Result.Json.FromJson<List<NutrientConditionsRow>>();
 		}
 
 		/// <summary>
