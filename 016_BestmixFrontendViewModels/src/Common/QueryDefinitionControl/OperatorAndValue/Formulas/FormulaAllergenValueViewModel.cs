@@ -147,8 +147,8 @@ IOperatorAndValueViewModel, INotifyPropertyChanged
 
             field = value;
             OnPropertyChanged(nameof(Value));
-            // Any assigned selection clears the value error, even an empty one.
-            ValueHasErrors = false;
+            // A non-empty selection clears the value error; an empty one sets it.
+            ValueHasErrors = !value.SelectedIds.IsNotNullOrEmpty();
 
             // The sub editor is created once, on the first non-empty selection, and is kept
             // afterwards, even when the selection later becomes empty.
