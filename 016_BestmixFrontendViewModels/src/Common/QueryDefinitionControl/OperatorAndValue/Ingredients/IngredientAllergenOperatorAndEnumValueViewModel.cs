@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
         {
             NorrorelEnum enumValue;
             // The stored enum name is resolved against the enum for the filter's property. The
-            // operator is left at its IsIn default because the filter's operator name is not read.
+            // operator is restored from the filter's operator name.
             switch (filter.PropertyName)
             {
                 case nameof(IngredientAllergenValueProperty.Present):
@@ -71,6 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                     throw new System.NotSupportedException();
             }
             EditValue = enumValue;
+            Operator = NorrorelEnum.GetByName<ForeignKeyFilterOperator>(filter.OperatorName);
 
             return Task.CompletedTask;
         }
