@@ -186,6 +186,9 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                 case nameof(IngredientAllergenValueProperty.Value):
                     // Only allergens with weight units are converted to the user's unit system;
                     // any other unit type is shown unchanged.
+                    if (!baseValue.HasValue)
+                        return default;
+
                     if (_listAllergen.Unit.UnitType == BestmixUnitType.WeightUnit)
                     {
                         var visualAllergenWhPerWu = _allergenValueUnitConverter.ConvertWeightOrVolumeOrOtherFromBaseToUnitSystem(baseValue, _listAllergen);
