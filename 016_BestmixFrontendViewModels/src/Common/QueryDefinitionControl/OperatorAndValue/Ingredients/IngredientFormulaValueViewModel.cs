@@ -80,12 +80,12 @@ public class IngredientFormulaValueViewModel
 
   private static string GetDisplayTextForSingleFormula(IListObjectCache listObjectCache, QueryProperty formulaDomainType, List<int> ids)
   {
-    // Reached only with exactly one id; the cache lookup may return null, which this does not
-    // guard.
+    // Reached only with exactly one id; when the cache lookup returns null, the count text is
+    // shown instead.
     int id = ids.Single();
     var list = GetListFormulaBasedOnDomainType(listObjectCache, formulaDomainType, id);
 
-    return list.DisplayValue;
+    return list?.DisplayValue ?? BestmixToken.UILabel_NumberOfItemsSelected.WithParams(ids.Count).TokenTranslatedValue;
   }
 
   private static IListObject? GetListFormulaBasedOnDomainType(IListObjectCache listObjectCache, QueryProperty formulaDomainType, int formulaId)
