@@ -412,6 +412,8 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 
         private async Task SelectMaterial(object commandParameter)
         {
+            var previousMaterial = _material;
+
             if (_materialType == ProductCompositionMaterialType.Ingredient)
             {
                 await SelectIngredient();
@@ -432,7 +434,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 
             // After a material is picked, a visible value option defaults to ingoing weight.
             // Setting it also creates the matching sub-editor.
-            if (ShowMaterialFilterOption)
+            if (!ReferenceEquals(previousMaterial, _material) && ShowMaterialFilterOption)
             {
                 MaterialFilterOption = FormulaCompositionValueType.IngoingWeight;
             }
