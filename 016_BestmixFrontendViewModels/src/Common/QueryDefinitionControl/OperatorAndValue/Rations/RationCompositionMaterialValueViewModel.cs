@@ -56,7 +56,7 @@ public class RationCompositionMaterialValueViewModel
         {
             // Product masters are shown through their single active product version.
             // SingleOrDefault throws if more than one active version matches.
-            return listObjectCache.Get<ListProduct>().SingleOrDefault(p => p.ProductMasterId == MaterialId && p.ActiveVersion).DisplayValue;
+            return listObjectCache.Get<ListProduct>().SingleOrDefault(p => p.ProductMasterId == MaterialId && p.ActiveVersion)?.DisplayValue;
         }
 
         // Reached for any material type other than the three handled above.

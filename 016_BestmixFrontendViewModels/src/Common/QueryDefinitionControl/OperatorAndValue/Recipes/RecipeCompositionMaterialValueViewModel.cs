@@ -116,9 +116,9 @@ public class RecipeCompositionMaterialValueViewModel
         if (materialType.Name == RecipeCompositionMaterialType.ProductMaster.Name)
         {
             var productMasterId = materialId;
-            // Product masters are matched through the active product version; this assumes exactly
-            // one active version exists in the cache.
-            return listObjectCache.Get<ListProduct>().SingleOrDefault(p => p.ProductMasterId == productMasterId && p.ActiveVersion).DisplayValue;
+            // Product masters are matched through the active product version; this assumes at most
+            // one active version exists in the cache; with none the text is null.
+            return listObjectCache.Get<ListProduct>().SingleOrDefault(p => p.ProductMasterId == productMasterId && p.ActiveVersion)?.DisplayValue;
         }
 
         throw new System.ArgumentException();
