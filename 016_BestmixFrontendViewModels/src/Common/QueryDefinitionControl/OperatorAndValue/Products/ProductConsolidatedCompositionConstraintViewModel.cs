@@ -66,12 +66,10 @@ public class ProductConsolidatedCompositionConstraintViewModel : IProductComposi
                 return;
             }
 
-            // A null value would clear the name but GetFactor would then throw on
-            // constraintType.Name.
             _typeName = value?.Name;
             // Value is kept, so changing type changes what the user sees. Example: Value 0.5 with
             // Factor 100 shows 50.
-            Factor = GetFactor(value);
+            Factor = value == null ? (double?)null : GetFactor(value);
 
             ClearErrors();
         }

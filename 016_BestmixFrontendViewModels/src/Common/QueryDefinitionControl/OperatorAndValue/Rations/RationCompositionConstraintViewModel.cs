@@ -58,8 +58,7 @@ public partial class RationCompositionConstraintViewModel : IRationCompositionSu
             if (Equals(this.Type, value)) return;
 
             _typeName = value?.Name;
-            // Throws on a null type, because GetFactor reads its Name.
-            this.Factor = this.GetFactor(value);
+            this.Factor = value == null ? (double?)null : this.GetFactor(value);
 
             // Any edit clears all error flags; they return only on the next Validate.
             this.ClearErrors();

@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 				_typeName = value?.Name;
 				// Changing the type changes the scale, so VisualValue is recomputed while the
 				// stored Value stays the same.
-				Factor = GetFactor(value);
+				Factor = value == null ? (double?)null : GetFactor(value);
 				ClearErrors();
 				OnPropertyChanged(nameof(UnitDescription));
 				OnPropertyChanged();

@@ -63,9 +63,9 @@ public class RecipeCompositionConstraintViewModel : IRecipeCompositionSubViewMod
             }
 
             _typeName = value?.Name;
-            // GetFactor throws for any type other than the four absolute and amount kinds, and
-            // also for a null value, since it reads Name.
-            Factor = GetFactor(value);
+            // GetFactor throws for any type other than the four absolute and amount kinds; a null
+            // value gives no factor.
+            Factor = value == null ? (double?)null : GetFactor(value);
             ClearErrors();
             // UnitDescription depends on Type but has no setter of its own, so its change is
             // raised here.

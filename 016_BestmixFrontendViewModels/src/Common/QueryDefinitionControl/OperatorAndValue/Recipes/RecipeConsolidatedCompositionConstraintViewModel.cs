@@ -55,7 +55,7 @@ public class RecipeConsolidatedCompositionConstraintViewModel : IRecipeCompositi
             _typeName = value?.Name;
             // Factor must change together with the type, or the shown value would be converted
             // with the old scale.
-            Factor = GetFactor(value);
+            Factor = value == null ? (double?)null : GetFactor(value);
             
             ClearErrors();
             // UnitDescription depends on Type, so it needs its own notification.
