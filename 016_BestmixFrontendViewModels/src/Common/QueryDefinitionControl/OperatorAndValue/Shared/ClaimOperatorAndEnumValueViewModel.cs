@@ -518,8 +518,8 @@ public class ClaimValueViewModel : IOperatorAndValueViewModel, INotifyPropertyCh
 
 			_value = value;
 			OnPropertyChanged(nameof(Value));
-			// Any assigned selection clears the value error, including an empty one.
-			ValueHasErrors = false;
+			// A selection with at least one claim clears the value error; an empty one sets it.
+			ValueHasErrors = !value.SelectedIds.IsNotNullOrEmpty();
 			if (ClaimPropertySubViewModel == null)
 			{
 				// The sub view model is created only once, on the first selection that is not
