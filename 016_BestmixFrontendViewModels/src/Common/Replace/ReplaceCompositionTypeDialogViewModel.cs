@@ -79,9 +79,9 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
         public async override Task OnInitialized()
         {
             await base.OnInitialized();
-            // NewValue is required here regardless of _allowNull, so a null choice fails
+            // NewValue is required here unless _allowNull is set; otherwise a null choice fails
             // validation.
-            _validator.AddRule(x => x.NewValue, x => x.NewValue != null, new (NorrorelTranslateToken.RequiredValue));
+            _validator.AddRule(x => x.NewValue, x => _allowNull || x.NewValue != null, new (NorrorelTranslateToken.RequiredValue));
             var compositionListValues = ListValues;
             if (compositionListValues != null)
             {
@@ -143,7 +143,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
             NotifyOfPropertyChange(() => ListValues);
             // A value not present in the new list is cleared, forcing the user to pick again; the
             // cast assumes NewValue is null or a TEnum.
-            if (!ListValues.Contains((TEnum)InputFields.NewValue))
+            if (ListValues?.Contains((TEnum)InputFields.NewValue) != true)
             {
                 InputFields.NewValue = null;
             }

@@ -64,8 +64,8 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
         await base.OnInitialized();
 
         // The rule is added after base initialization, so NewValue must be non-null before the
-        // replace can run, even when the field itself allows null input.
-        _validator.AddRule(x => x.NewValue, x => x.NewValue != null, new TokenWithParameters(NorrorelTranslateToken.RequiredValue));
+        // replace can run, unless the field allows null input.
+        _validator.AddRule(x => x.NewValue, x => _allowNull || x.NewValue != null, new TokenWithParameters(NorrorelTranslateToken.RequiredValue));
 
         // Preselect the first allowed action; an empty list leaves NewValue null, and the required
         // rule then blocks the replace.
@@ -117,7 +117,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
         NotifyOfPropertyChange(() => AllowedActionNames);
 
         // Ha kiválasztunk egy új optiont, olyan opcióra, amire nem lehet ráklikkelni akkor legyen üres
-        if (!AllowedActionNames.Contains((TEnum)InputFields.NewValue))
+        if (AllowedActionNames?.Contains((TEnum)InputFields.NewValue) != true)
         {
             InputFields.NewValue = null;
         }
