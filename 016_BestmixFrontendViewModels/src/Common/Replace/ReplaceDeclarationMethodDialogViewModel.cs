@@ -52,7 +52,7 @@ public class ReplaceDeclarationMethodDialogViewModel : BestmixReplaceDialogBaseV
     private readonly bool _allowNull;
     /// <summary>
     /// The "from" list is shown as given, while the "to" list is rebuilt from allDeclarationMethods
-    /// with an empty entry first.
+    /// with an empty entry first when null is allowed.
     /// </summary>
     public ReplaceDeclarationMethodDialogViewModel(NorrorelTranslateToken columnDisplayToken,
                                                    Func<ReplaceInputFields, Task> replaceMethod,
@@ -68,10 +68,13 @@ public class ReplaceDeclarationMethodDialogViewModel : BestmixReplaceDialogBaseV
         // Each list entry is turned into a dto that carries only its Id, so the "to" choices are
         // built from ids alone.
         AllDeclarationMethods = allDeclarationMethods.Select(x => new IngredientDeclarationMethodDto(x.Id)).ToList();
-        // A null-id entry is always inserted at index 0, so the "to" list always offers an empty
-        // choice even when _allowNull is false; the field's AllowNullInput and SetFirstValue
+        // A null-id entry is inserted at index 0 only when null is allowed, so the "to" list offers
+        // an empty choice only then; the field's AllowNullInput and SetFirstValue
         // settings decide how it is used.
-        AllDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto(null));
+        if (allowNull)
+        {
+            AllDeclarationMethods.Insert(0, new IngredientDeclarationMethodDto(null));
+        }
         IsAllRowsEnabled = isAllRowsEnabled;
         _allowNull = allowNull;
     }
@@ -85,8 +88,8 @@ public class ReplaceDeclarationMethodDialogViewModel : BestmixReplaceDialogBaseV
         _validator.AddRule(x => x.OldValue, ValidateReplaceValueWithNotEmpty);
         if (AllDeclarationMethods is { } lst)
         {
-            // Preselects the first entry, which is the null-id entry inserted in the constructor,
-            // not a real declaration method.
+            // Preselects the first entry, which is the null-id entry inserted in the constructor
+            // when null is allowed, otherwise the first real declaration method.
             InputFields.NewValue = lst.FirstOrDefault();
         }
     }
