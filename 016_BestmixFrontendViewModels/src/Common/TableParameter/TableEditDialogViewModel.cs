@@ -38,8 +38,8 @@ namespace Bestmix.Frontend.ViewModels.Common.TableParameter
       this._parameterValueToEdit = parameterValueToEdit;
       // Edits go to a clone, so Cancel leaves the original value untouched. If the visual value is
       // null, an empty table for this parameter is used instead.
-      this.TableParameterValue = (TableParameterValue)this._parameterValueToEdit.VisualValue.Clone() ?? new TableParameterValue(parameterValueToEdit.ParameterId);
-      this.ReferenceTableParameterValue = (TableParameterValue)this._parameterValueToEdit?.ReferenceVisualValue.Clone();
+      this.TableParameterValue = (TableParameterValue)this._parameterValueToEdit.VisualValue?.Clone() ?? new TableParameterValue(parameterValueToEdit.ParameterId);
+      this.ReferenceTableParameterValue = (TableParameterValue)this._parameterValueToEdit?.ReferenceVisualValue?.Clone();
     }
 
     /// <summary>
