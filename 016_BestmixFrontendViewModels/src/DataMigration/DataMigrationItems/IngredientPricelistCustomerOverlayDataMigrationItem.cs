@@ -161,7 +161,7 @@ public class IngredientPricelistCustomerOverlayDataMigrationItem : IDataMigratio
             var visibleItems = ctx.VisibleItems?.Invoke() ?? new List<ListSite>();
             ctx.Items.Where(x => visibleItems.Contains(x)).ForEach(x => { x.IsSelected = value; });
             
-            ImportSettings.IngredientPricelistCustomerIds = ctx.Items.Select(x => x.Id).ToList();
+            ImportSettings.IngredientPricelistCustomerIds = ctx.Items.Where(x => x.IsSelected).Select(x => x.Id).ToList();
         };
     }
 }
