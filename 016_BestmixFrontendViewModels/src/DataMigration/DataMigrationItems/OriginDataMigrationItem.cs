@@ -54,8 +54,8 @@ public class OriginDataMigrationItem : DataMigrationItem<Origin>
     /// <param name="originTypeCode">The type of the origin code.</param>
     public OriginDataMigrationItem(string originTypeCode)
     {
-        // This constructor never sets ImportSettings, and OriginTypeCode writes straight through
-        // to it, so this assignment fails with a NullReferenceException.
+        // OriginTypeCode writes straight through to ImportSettings, so it is created here first.
+        ImportSettings = new GeneralDataMigrationSettings();
         OriginTypeCode = originTypeCode;
     }
 
