@@ -69,8 +69,8 @@ public class DeclarationCategoryRow : OverwritableObject, IHasFormattedTextValue
     }
 
     /// <summary>
-    /// Both flags are true when the entity has no threshold. Threshold's setter raises no event for
-    /// them, so bindings to either one are not refreshed when the threshold changes.
+    /// Both flags are true when the entity has no threshold. Threshold's setter raises events for
+    /// them, so bindings to either one are refreshed when the threshold changes.
     /// </summary>
     public bool IsDisabled => !Entity.Threshold.HasValue;
     public bool IsThresholdNull => !Entity.Threshold.HasValue;
@@ -177,6 +177,8 @@ public class DeclarationCategoryRow : OverwritableObject, IHasFormattedTextValue
             }
 
             Entity.Threshold = value;
+            NotifyOfPropertyChange(nameof(IsDisabled));
+            NotifyOfPropertyChange(nameof(IsThresholdNull));
             NotifyOfPropertyChange(nameof(Threshold));
         }
     }
