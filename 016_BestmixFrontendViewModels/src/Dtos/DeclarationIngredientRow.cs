@@ -208,6 +208,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos
                 // Boxed Equals on double?: null equals only null, and 0.0 and null differ.
                 if (Equals(Threshold, value)) return;
                 Entity.Threshold = value;
+                NotifyOfPropertyChange(() => IsThresholdNull);
                 NotifyOfPropertyChange(() => Threshold);
             }
         }
