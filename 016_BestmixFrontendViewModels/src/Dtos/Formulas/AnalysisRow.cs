@@ -120,9 +120,12 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
         private void Notify()
         {
             NotifyOfPropertyChange(nameof(CalculatedDisplayValueOnType));
+            NotifyOfPropertyChange(nameof(HasValue));
             NotifyOfPropertyChange(nameof(ReferenceCalculatedDisplayValueOnType));
             NotifyOfPropertyChange(nameof(VisualDifferenceAbsolute));
             NotifyOfPropertyChange(nameof(VisualDifferencePercentage));
+            NotifyOfPropertyChange(nameof(ProductDiffPercent));
+            NotifyOfPropertyChange(nameof(ProductDiffAbs));
             NotifyOfPropertyChange(nameof(DiffDisplayValueOnType));
             NotifyOfPropertyChange(nameof(DiffCalculatedDisplayValueOnType));
             NotifyOfPropertyChange(nameof(PreviousSolutionCalculatedDisplayValueOnType));
@@ -767,7 +770,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
             // The row is blocked only when all three conditions hold: there is no read permission
             // on the nutrient, the constraint is empty or default, and both swing bounds are null.
             // Any constraint content or swing bound makes the row visible again.
-            get => !Nutrient.HasReadPermission && !NutrientConstraint.IsNotEmptyOrDefault && IsSwingEmptyOrDefault;
+            get => !(Nutrient?.HasReadPermission ?? false) && !(NutrientConstraint?.IsNotEmptyOrDefault ?? false) && IsSwingEmptyOrDefault;
             set
             {
                 // Writing the current value back is accepted silently so that two-way bindings do
