@@ -127,6 +127,9 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
         /// </summary>
         private void Notify()
         {
+            NotifyOfPropertyChange(nameof(HasValue));
+            NotifyOfPropertyChange(nameof(VisualDifferenceAbsolute));
+            NotifyOfPropertyChange(nameof(VisualDifferencePercentage));
             NotifyOfPropertyChange(nameof(DisplayValueOnType));
         }
         #endregion NutrientConstraint
