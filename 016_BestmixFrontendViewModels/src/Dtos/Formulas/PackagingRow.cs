@@ -482,13 +482,13 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
         {
             if (IsPackagingMaterial)
             {
-                // The lookup by Id has to find the material here, or reading its key fails.
-                return PackagingMaterial.DomainKey;
+                // A material that the lookup by Id does not find gives an empty key.
+                return PackagingMaterial?.DomainKey ?? string.Empty;
             }
 
             if (IsPackagingGroup)
             {
-                return PackagingGroup.DomainKey;
+                return PackagingGroup?.DomainKey ?? string.Empty;
             }
 
             return string.Empty;
