@@ -75,10 +75,9 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
         [JsonIgnore]
         public bool BlockedBySecurity
         {
-            // This dereferences PackagingProperty without a null check, so it requires the id to
-            // resolve to a list object. AutomationId below guards the same lookup with ?. and does
-            // not.
-            get => !PackagingProperty.HasReadPermission;
+            // When the id does not resolve to a list object the row is not treated as blocked,
+            // matching AutomationId below, which guards the same lookup with ?.
+            get => !(PackagingProperty?.HasReadPermission ?? true);
             set
             {
                 // Writing the current value is allowed so that two-way bindings that echo the
