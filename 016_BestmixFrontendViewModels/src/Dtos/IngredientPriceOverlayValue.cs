@@ -94,7 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos
 
         [JsonIgnore]
         public string DisplayUnit =>
-                $"{CurrencyUnit.DescriptionOrNoDescription} / {PriceWeightUnit.DescriptionOrNoDescription} {Ingredient.PriceBase.TranslateToken.TokenTranslatedValue}";
+                $"{CurrencyUnit?.DescriptionOrNoDescription} / {PriceWeightUnit?.DescriptionOrNoDescription} {Ingredient?.PriceBase?.TranslateToken?.TokenTranslatedValue}";
 
         [JsonIgnore]
         public bool HasValues => VisualValues.Any(x => x.Value.HasValue || x.FixedCostValue.HasValue);
