@@ -7,9 +7,9 @@ public class PublicApiProblemDetails
     public string? Detail { get; set; }
 
     /// <summary>
-    /// Extensions and Errors have no setter, so they are never assigned by this class.
+    /// Extensions and Errors are assigned when the response is deserialized.
     /// </summary>
-    public IDictionary<string, object> Extensions { get; }
+    public IDictionary<string, object> Extensions { get; set; } = new Dictionary<string, object>();
 
     public string? Instance { get; set; }
 
@@ -17,7 +17,7 @@ public class PublicApiProblemDetails
 
     public string? Title { get; set; }
 
-    public IDictionary<string, string[]>? Errors { get; }
+    public IDictionary<string, string[]>? Errors { get; set; }
 
     public string? Type { get; set; }
 }
