@@ -517,6 +517,11 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
                         var processingViewModel = new EntityProcessingIngredientPricelistOverlayPricesViewModel<ListCustomer, IngredientPricelist, ListIngredient>(entity, ingredientPricelistEditViewModel.Entity, true){IsViewMode = viewModel.IsViewMode};
                         await viewModel.DialogProvider.ShowWindow(processingViewModel, isModal: true, owner: viewModel);
                     }
+                    else if (entity.DomainType3Name == BestmixDomainType.Site.Name)
+                    {
+                        var processingViewModel = new EntityProcessingIngredientPricelistOverlayPricesViewModel<ListSite, IngredientPricelist, ListIngredient>(entity, ingredientPricelistEditViewModel.Entity, true){IsViewMode = viewModel.IsViewMode};
+                        await viewModel.DialogProvider.ShowWindow(processingViewModel, isModal: true, owner: viewModel);
+                    }
                     await ingredientPricelistEditViewModel.OnAfterOverlaysBatchProcessing();
                 }
                 else
