@@ -405,10 +405,10 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
         // Must run after the template is loaded: the nutrient selection table choices are derived
         // from _ingredientTemplate.
         await GetFiltersFromUserSettings();
-        // These flags are set to the negation of the selected value types, unlike InitializeData
-        // and OnNutrientTypeFilterEdited, which set them to the plain result.
-        VisibleColumnOnProduct = !SelectedNutrientTypeValues.Exists(x => x.Name == BestmixIngredientNutrientValueType.OnProduct.Name);
-        VisibleColumnOnDm = !SelectedNutrientTypeValues.Exists(x => x.Name == BestmixIngredientNutrientValueType.OnDM.Name);
+        // These flags follow the selected value types, as in InitializeData and
+        // OnNutrientTypeFilterEdited.
+        VisibleColumnOnProduct = SelectedNutrientTypeValues.Exists(x => x.Name == BestmixIngredientNutrientValueType.OnProduct.Name);
+        VisibleColumnOnDm = SelectedNutrientTypeValues.Exists(x => x.Name == BestmixIngredientNutrientValueType.OnDM.Name);
         // Builds the filter dropdown from the values just read, so it must follow
         // GetFiltersFromUserSettings.
         await BuildAnalysisButtons();
