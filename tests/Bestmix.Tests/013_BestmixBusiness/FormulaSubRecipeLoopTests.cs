@@ -44,4 +44,20 @@ public class FormulaSubRecipeLoopTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal(BestmixToken.ErrMsg_CannotReplaceMaterialLoop.Name, response.ReasonFailure?.Token);
         Assert.Contains(sub.MaterialConstraints, x => x.Id == B && x.IsIngredient);
     }
+
+    [Fact]
+    public async Task MaterialsOfARecipeWithoutSubRecipesDoNotBecomeTheRecipeItself()
+    {
+        var recipe = FormulaOptimizeTests.Recipe(0.20, (A, 0.10, 1.00), (B, 0.40, 4.00));
+        var sameRecipe = new Recipe { Code = recipe.Code, SiteId = recipe.SiteId, CustomerId = recipe.CustomerId, Version = recipe.Version };
+        sameRecipe.InitializeFormula();
+        var materials = new FormulaMaterialsArg([new FormulaMaterialArg(recipe.GetTypedId(), NorrorelTypedId.Create(BestmixDomainType.Ingredient, A), false)]);
+        var arg = new FormulaReplaceOrMergeMaterialsWithSubRecipeArg(sameRecipe, materials, false, false, false);
+
+        var response = await FormulaOptimizeTests.Services().ExecuteSharedFunction(SharedFunction.FormulaReplaceOrMergeMaterialsWithSubRecipe, recipe,
+            new FunctionArgument { Json = arg.ToJson() });
+
+        Assert.Equal(BestmixToken.ErrMsg_RecipeAlreadyExists.Name, response.ReasonFailure?.Token);
+        Assert.Empty(recipe.IncludedSubRecipes);
+    }
 }
