@@ -28,6 +28,8 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Notifications.Interfaces;
+using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.SharedFunctions;
@@ -233,6 +235,30 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         await new FormulaDataCalculateCompositionAmountsHelper(new BestmixSharedBusinessServices(Services())).CalculateAmounts(r10, data.DimensionFormulaRelatedData, data.Formulas);
 
         Assert.Equal([0.3, 0.7], r10.Composition.Where(x => x.Id != C).OrderBy(x => x.Id).Select(x => Math.Round(x.AmountOnBase!.Value, 6)).ToArray());
+    }
+
+    /// <summary>A server the client cannot reach.</summary>
+    sealed class Unreachable : ICanExecuteTypedApiFunction
+    {
+        public Task<FunctionResponse> ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument = null, IProgressNotificationHandler progressHandler = null) => throw new HttpRequestException();
+        public Task ExecuteTypedFunction<TArgs>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new HttpRequestException();
+        public Task<TResult> ExecuteTypedFunction<TArgs, TResult>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new HttpRequestException();
+    }
+
+    [Fact]
+    public async Task APriceEditWhoseSaveFailsIsKeptForTheNextSave()
+    {
+        var (entity, state, data) = await Project();
+        // The user has changed the price of A at the site to 0.90.
+        var edit = new ChangedPriceData(Pricelist, Site, -1, A) { VisualPrice = 0.9 };
+        data.DimensionFormulaRelatedData.ChangedPrices.Add(edit);
+        var s = Services();
+        var services = new SharedBusinessServices(new SharedFunctionExecutorFactory(), new Unreachable(), s.ListObjectCache, s.Context, s.DomainObjectCache, s.SecurityManager, null);
+
+        await Assert.ThrowsAsync<HttpRequestException>(() =>
+            services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendSaveIngredientPrices, entity, new FunctionArgument { PassThroughObject = state }));
+
+        Assert.Same(edit, Assert.Single(data.DimensionFormulaRelatedData.ChangedPrices));
     }
 
     [Fact]
