@@ -262,6 +262,19 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
+    public async Task ARecipeOfADimensionWithoutForecastListHasNoForecast()
+    {
+        // As RecipeMultiblendInitializeDimensionLists leaves a dimension without forecast list (not a batch project).
+        var (entity, state, data) = await Project();
+        data.ForecastList = null;
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendGetRecipeForecast, entity, new FunctionArgument { PassThroughObject = state }.WithInt(10));
+
+        Assert.True(response.Success);
+        Assert.Null(response.Result.Double);
+    }
+
+    [Fact]
     public async Task ARecipeWithSwingReferencesButNoDeviationsInTheDimensionGetsNoSwingConstraints()
     {
         var (entity, state, data) = await Project();
