@@ -30,6 +30,7 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Queue;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.SharedFunctions;
@@ -237,12 +238,25 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal([0.3, 0.7], r10.Composition.Where(x => x.Id != C).OrderBy(x => x.Id).Select(x => Math.Round(x.AmountOnBase!.Value, 6)).ToArray());
     }
 
-    /// <summary>A server the client cannot reach.</summary>
-    sealed class Unreachable : ICanExecuteTypedApiFunction
+    /// <summary>The server: every api function gets the given answer; queued jobs are only noted.</summary>
+    sealed class Server(Func<FunctionResponse> answer) : ICanExecuteTypedApiFunction, ICanExecuteQueuedFunction
     {
-        public Task<FunctionResponse> ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument = null, IProgressNotificationHandler progressHandler = null) => throw new HttpRequestException();
-        public Task ExecuteTypedFunction<TArgs>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new HttpRequestException();
-        public Task<TResult> ExecuteTypedFunction<TArgs, TResult>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new HttpRequestException();
+        public readonly List<NorrorelApiFunction> Queued = [];
+        public Task<FunctionResponse> ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument = null, IProgressNotificationHandler progressHandler = null) => Task.FromResult(answer());
+        public Task ExecuteTypedFunction<TArgs>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new NotSupportedException();
+        public Task<TResult> ExecuteTypedFunction<TArgs, TResult>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new NotSupportedException();
+        public Task<Guid> ExecuteQueuedFunction(NorrorelDomainType domainType, int entityId, int workingCopyId, NorrorelApiFunction apiFunction, FunctionArgument functionArgument) => throw new NotSupportedException();
+        public Task<Guid> ExecuteQueuedFunction(Guid jobId, NorrorelDomainType domainType, int entityId, int workingCopyId, NorrorelApiFunction apiFunction, FunctionArgument functionArgument)
+        {
+            Queued.Add(apiFunction);
+            return Task.FromResult(jobId);
+        }
+
+        public SharedBusinessServices Services()
+        {
+            var s = MultiblendOptimizeTests.Services();
+            return new(new SharedFunctionExecutorFactory(), this, s.ListObjectCache, s.Context, s.DomainObjectCache, s.SecurityManager, this);
+        }
     }
 
     [Fact]
@@ -252,13 +266,27 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         // The user has changed the price of A at the site to 0.90.
         var edit = new ChangedPriceData(Pricelist, Site, -1, A) { VisualPrice = 0.9 };
         data.DimensionFormulaRelatedData.ChangedPrices.Add(edit);
-        var s = Services();
-        var services = new SharedBusinessServices(new SharedFunctionExecutorFactory(), new Unreachable(), s.ListObjectCache, s.Context, s.DomainObjectCache, s.SecurityManager, null);
+        var server = new Server(() => throw new HttpRequestException()); // not reachable
 
         await Assert.ThrowsAsync<HttpRequestException>(() =>
-            services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendSaveIngredientPrices, entity, new FunctionArgument { PassThroughObject = state }));
+            server.Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendSaveIngredientPrices, entity, new FunctionArgument { PassThroughObject = state }));
 
         Assert.Same(edit, Assert.Single(data.DimensionFormulaRelatedData.ChangedPrices));
+    }
+
+    [Fact]
+    public async Task RecipesAreNotSavedWhenTheServerRefusesABatchOfThem()
+    {
+        var (entity, state, _) = await Project();
+        // The user has changed a limit of R10.
+        state.ChangeManagement.RecipeChanges.MakeDirty(10, FormulaChanges.MaterialConstraints);
+        var server = new Server(() => FunctionResponse.Fail(BestmixToken.ErrMsg_YouCannotSaveBecauseYouHaveInsufficientPermission));
+
+        var response = await server.Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendSaveRecipes, entity,
+            new FunctionArgument { PassThroughObject = state, Json = new RecipeMultiblendSaveRecipesArg(false, true, false, "").ToJson() });
+
+        Assert.False(response.Success);
+        Assert.Empty(server.Queued);
     }
 
     [Fact]
