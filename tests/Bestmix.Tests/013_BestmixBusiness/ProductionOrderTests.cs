@@ -1,0 +1,61 @@
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.FunctionArguments.ProductionOrders;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Tests.Domain;
+using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Notifications.Interfaces;
+using Norrorel.Framework.SharedFunctions;
+using Xunit;
+
+namespace Bestmix.Tests.Business;
+
+/// <summary>
+/// The production order screen as the client runs it (services of FormulaOptimizeTests): the product version is
+/// picked by the production date, and a save goes to the server through ProductionOrderSaveEntity.
+/// </summary>
+[Collection("NorrorelCatalogues")]
+public class ProductionOrderTests : IClassFixture<DomainCatalogueFixture>
+{
+    /// <summary>The server refusing the save, as its validation does for a code already taken.</summary>
+    sealed class Api : ICanExecuteTypedApiFunction
+    {
+        public Task<FunctionResponse> ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument = null, IProgressNotificationHandler progressHandler = null) =>
+            apiFunction == ApiFunction.ProductionOrderSaveEntity
+                ? Task.FromResult(FunctionResponse.Fail(NorrorelTranslateToken.NotUnique))
+                : throw new NotSupportedException(apiFunction.Name);
+        public Task ExecuteTypedFunction<TArgs>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new NotSupportedException();
+        public Task<TResult> ExecuteTypedFunction<TArgs, TResult>(NorrorelApiFunction apiFunction, IDomainObject domainObject, TArgs functionArgument) => throw new NotSupportedException();
+    }
+
+    static SharedBusinessServices Services()
+    {
+        var s = FormulaOptimizeTests.Services();
+        return new SharedBusinessServices(new SharedFunctionExecutorFactory(), new Api(), s.ListObjectCache, s.Context, s.DomainObjectCache, s.SecurityManager, null);
+    }
+
+    [Fact]
+    public async Task TheCurrentVersionWithoutEndDateIsPickedForTheProductionDate()
+    {
+        // Version 1 ran from January till March; version 2 started in March and has no end yet.
+        var order = new ProductionOrder { Id = 31, Code = "PO" };
+        var versions = new List<ListProduct>
+        {
+            new() { Id = 1, Code = "P", ValidFrom = new DateTime(2026, 1, 1), ValidTill = new DateTime(2026, 3, 1), FormulaEvaporationFactor = 1 },
+            new() { Id = 2, Code = "P", ValidFrom = new DateTime(2026, 3, 1), FormulaEvaporationFactor = 1.05 },
+        };
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.ProductionOrderSetProductUsingValidityDates, order,
+            new FunctionArgument { Json = new ProductionOrderSetProductUsingValidityDatesArg(new DateTime(2026, 4, 1), versions).ToJson() });
+
+        Assert.True(response.Success);
+        Assert.Equal(2, order.ProductId);
+        Assert.Equal(1.05, order.ProductEvaporationFactor);
+    }
+}
