@@ -58,4 +58,16 @@ public class ProductionOrderTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal(2, order.ProductId);
         Assert.Equal(1.05, order.ProductEvaporationFactor);
     }
+
+    [Fact]
+    public async Task ASaveTheServerRefusesIsReportedAsFailed()
+    {
+        var order = new ProductionOrder { Id = 31, Code = "PO" };
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.ProductionOrderSaveEntity, order,
+            new FunctionArgument { PassThroughObject = new ProductionOrderSharedState(0, []) });
+
+        Assert.False(response.Success);
+        Assert.Equal(NorrorelTranslateToken.NotUnique.Name, response.ReasonFailure.Token);
+    }
 }
