@@ -1,5 +1,8 @@
 using Bestmix.Business.Validators;
+using Bestmix.Business.Validators.QueryDefinitions;
 using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Dtos.QueryDefinitions.Recipe;
+using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Tests.Domain;
 using Norrorel.Framework.ApiInterfaces;
@@ -7,6 +10,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Notifications.Interfaces;
+using Norrorel.Framework.Security;
 using Xunit;
 
 namespace Bestmix.Tests.Business;
@@ -73,5 +77,20 @@ public class ValidatorTests : IClassFixture<DomainCatalogueFixture>
         var rep = NewSupplier("S3");
         rep.RepresentativeEmail = "a@";
         Assert.Equal(BestmixToken.ErrMsg_InvalidEmail.Name, await ErrorOf(rep, "RepresentativeEmail"));
+    }
+
+    [Fact]
+    public void ANestedFilterGroupWithoutItsOwnOperatorLeavesTheQueryIncomplete()
+    {
+        // As the query screen's validator (EditQueryViewModel) asks before the query is saved: code AND (name filter
+        // with name filter), the inner group's And/Or not chosen; the search would throw on that group.
+        var validator = new QueryDefinitionValidator(new KeyServer(), new FormulaOptimizeTests.Lists(), PermissionSet.FullyAuthorized(NorrorelDomain.Bestmix));
+        static RecipeFilterSwitch Text(string property) => new() { StringFilter = new StringFilter { PropertyName = property, OperatorName = "Contains", Value = "x" } };
+        var inner = new RecipeFilterGroup { Filters = [Text("Description"), Text("Description2")] };
+        var query = new RecipeFilterGroup { FilterLogicalOperatorName = "And", Filters = [Text("Code"), new RecipeFilterSwitch { FilterGroup = inner }] };
+
+        Assert.False(validator.ValidateFilterGroupIsComplete(query));
+        inner.FilterLogicalOperatorName = "Or";
+        Assert.True(validator.ValidateFilterGroupIsComplete(query));
     }
 }
