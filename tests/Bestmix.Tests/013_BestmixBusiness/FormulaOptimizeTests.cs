@@ -262,4 +262,29 @@ public class FormulaOptimizeTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal(1, sub.Composition.Single(x => x.Id == B).AmountAbsolute!.Value, 6);
         Assert.Equal(2.00, recipe.VisualTotalPriceOnProduct!.Value, 6);
     }
+
+    [Fact]
+    public async Task AGeneralConstraintOfARationNotFormulatedAsConcentrateBindsTheBlend()
+    {
+        // A percentual ration of A, B and C as above, with C at 0.50 dry matter (A and B 0.88) and at most 0.80 dry
+        // matter in total: 0.88 (1 - c) + 0.50 c <= 0.80 gives c >= 0.08 / 0.38 = 0.210526; the protein minimum on
+        // the rest, 0.10a + 0.40b >= 0.20 - 0.042105 with a + b = 0.789474, gives b = 0.263158 and a = 0.526316.
+        var recipe = Recipe(0.20, (A, 0.10, 1.00), (B, 0.40, 4.00), (C, 0.20, 2.50));
+        recipe.FormulaRelatedData.FormulaCache.IngredientsById[C].Analysis.Single(x => x.NutrientId == DryMatterId).PersistedValue = 0.50;
+        var ration = new Ration { Id = 1, Code = "R", CustomerId = -1, SiteId = -1, DomainSubTypeName = BestmixRationSubType.PercentualRation.Name,
+            IngredientPricelistIdOverride = PricelistId, Prices = recipe.Prices };
+        ration.InitializeFormula();
+        ration.EvaporationFactor = 1.0;
+        recipe.MaterialConstraints.ForEach(ration.MaterialConstraints.Add);
+        recipe.NutrientConstraints.ForEach(ration.NutrientConstraints.Add);
+        ration.FormulaRelatedData = recipe.FormulaRelatedData;
+        ration.GeneralConstraints.Add(new GeneralConstraint(BestmixFormulaGeneralConstraintType.DMPercentageTotal.Name) { Use = true, Maximum = 0.80 });
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.FormulaOptimize, ration,
+            new FunctionArgument { Json = new FormulaOptimizeArg(SubOptimal.None, false, false, false, false, false, null, null).ToJson() });
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(BestmixFormulaOptimizationStatus.Optimal.Name, ration.OptimizationStatusName);
+        Assert.Equal([0.526316, 0.263158, 0.210526], ration.Composition.OrderBy(x => x.Id).Select(x => Math.Round(x.AmountAbsolute!.Value, 6)));
+    }
 }
