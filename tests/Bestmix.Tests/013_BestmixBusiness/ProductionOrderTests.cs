@@ -1,8 +1,10 @@
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Tests.Domain;
 using Norrorel.Framework.ApiInterfaces;
@@ -18,7 +20,8 @@ namespace Bestmix.Tests.Business;
 
 /// <summary>
 /// The production order screen as the client runs it (services of FormulaOptimizeTests): the product version is
-/// picked by the production date, and a save goes to the server through ProductionOrderSaveEntity.
+/// picked by the production date, a save goes to the server through ProductionOrderSaveEntity, and snapshots are
+/// compared side by side.
 /// </summary>
 [Collection("NorrorelCatalogues")]
 public class ProductionOrderTests : IClassFixture<DomainCatalogueFixture>
@@ -69,5 +72,29 @@ public class ProductionOrderTests : IClassFixture<DomainCatalogueFixture>
 
         Assert.False(response.Success);
         Assert.Equal(NorrorelTranslateToken.NotUnique.Name, response.ReasonFailure.Token);
+    }
+
+    [Fact]
+    public async Task ANutrientMissingFromAnEarlierSnapshotIsComparedAsBlank()
+    {
+        // The dry matter limit was added to the order after the first snapshot was taken: only the second holds it.
+        static ProductionOrderSnapshotData Snapshot(params SnapshotAnalysisData[] analysis)
+        {
+            var data = new ProductionOrderSnapshotAnalysisData();
+            data.SnapshotAnalysisData.AddRange(analysis);
+            return new ProductionOrderSnapshotData(null, data, null, null);
+        }
+        static SnapshotAnalysisData Value(int nutrientId, double value) => new(nutrientId, BestmixFormulaNutrientValueType.OnProduct, value, 2);
+        var state = new ProductionOrderSharedState(6, []);
+        state.Snapshots.SnapshotContexts.AddRange([new(new DateTime(2026, 4, 1, 8, 0, 0), BestmixFormulaOptimizationStatus.Optimal.Name, "1"),
+            new(new DateTime(2026, 4, 1, 9, 0, 0), BestmixFormulaOptimizationStatus.Optimal.Name, "2")]);
+        state.Snapshots.SnapshotData.AddRange([Snapshot(Value(5, 0.20)), Snapshot(Value(5, 0.21), Value(6, 0.88))]);
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.ProductionOrderBuildSnapshotComparisonAnalysisRows, new ProductionOrder { Id = 31 },
+            new FunctionArgument { Json = new ProductionOrderBuildSnapshotComparisonAnalysisRowsArg(BestmixSequenceComparisonValue.Value.Name).ToJson(), PassThroughObject = state });
+
+        Assert.True(response.Success);
+        var dryMatter = response.ResultTo<ProductionOrderSnapshotComparisonAnalysisRowCollection>().Single(x => x.NutrientId == 6);
+        Assert.Equal([null, 0.88], dryMatter.SnapshotValues.Select(x => x.Value));
     }
 }
