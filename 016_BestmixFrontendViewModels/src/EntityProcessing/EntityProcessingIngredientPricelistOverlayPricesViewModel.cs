@@ -500,7 +500,7 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
 
 					OverlayPricesRows.Add(overlayPriceRow);
 				}
-				else
+				else if (baseRow != null)
 				{
 					// Only the currency is copied onto an existing row. A visual currency switch
 					// changes CurrencyId on the base rows, and that change has to reach the grid
