@@ -327,6 +327,7 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
         // otherwise the reason is cleared so a stale one is not sent with the save.
         if (_applicationSettings.IngredientAuditTrailAskReasonForChange && _applicationSettings.IngredientAuditTrailAnalysisValues && HasChanges)
         {
+            ReasonForChange ??= new AuditTrailReasonForChange();
             ReasonForChangeViewModel reasonForChangeViewModel = new(ReasonForChange);
             // Cancelling the reason dialog aborts the whole save and reports false without calling
             // the base save.

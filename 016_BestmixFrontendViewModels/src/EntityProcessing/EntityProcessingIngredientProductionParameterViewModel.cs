@@ -31,7 +31,7 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
 
 
     /// <summary>
-    /// reasonForChange may be null; Save dereferences it only when the audit settings require a
+    /// reasonForChange may be null; Save then creates one when the audit settings require a
     /// reason and there are changes.
     /// </summary>
     public EntityProcessingIngredientProductionParameterViewModel(Configuration configuration, string entityDisplayValue, bool hasCustomer, AuditTrailReasonForChange reasonForChange = null)
@@ -69,6 +69,7 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
         // Cancelling the dialog aborts the save and returns false.
         if (_applicationSettings.IngredientAuditTrailAskReasonForChange && _applicationSettings.IngredientAuditTrailProductionParameters && HasChanges)
         {
+            ReasonForChange ??= new AuditTrailReasonForChange();
             ReasonForChangeViewModel dialog = new(ReasonForChange);
             if (await DialogProvider.ShowDialog(dialog, this) is not true)
             {
