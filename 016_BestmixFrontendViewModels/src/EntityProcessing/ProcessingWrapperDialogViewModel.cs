@@ -131,12 +131,15 @@ public class ProcessingWrapperDialogViewModel : ViewModelBase, ICanSaveAndClose,
     }
 
     /// <summary>
-    /// Closes after the save task finishes, even when Save returns false; the result is not
-    /// checked.
+    /// Closes after the save task finishes, only when Save returns true.
     /// </summary>
     public async Task SaveAndClose()
     {
-        await Save();
+        if (!await Save())
+        {
+            return;
+        }
+
         await TryCloseAsync();
     }
 }
