@@ -8,6 +8,7 @@ using Bestmix.ImportExport.Domain.Transformations.Dtos;
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
@@ -50,9 +51,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AppendHelpers
             var importedNode = doc.ImportNode(newDoc.DocumentElement!, true);
             var newProductCommunications = importedNode.SelectNodes("ProductCommunications/ProductCommunication")!;
 
-            // AppendChild moves each node out of the imported tree, but SelectNodes has already
-            // taken the whole list, so every node is still visited.
-            foreach (XmlNode productNode in newProductCommunications)
+            // AppendChild moves each node out of the imported tree, so the nodes are copied into
+            // a list first and every node is still visited.
+            foreach (XmlNode productNode in newProductCommunications.Cast<XmlNode>().ToList())
             {
                 communicationsElement!.AppendChild(productNode);
             }
