@@ -35,7 +35,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail
             _isEnabledInApplicationSettings = _applicationSettings.IngredientAuditTrailActive;
             // The returned task is stored so that StopSession can wait for the start call to
             // finish before stopping.
-            _startAuditSessionTask = Start(new EntityIdBlobCollection(BestmixDomainType.Ingredient)
+            _startAuditSessionTask ??= Start(new EntityIdBlobCollection(BestmixDomainType.Ingredient)
             {
                 EntityIds = new Norrorel.Framework.Core.NorrorelObservableCollection<int>(ingredientIds)
             });
@@ -45,7 +45,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail
         public Task StartRecipeSession(IEnumerable<int> recipeIds)
         {
             _isEnabledInApplicationSettings = _applicationSettings.RecipeAuditTrailActive;
-            _startAuditSessionTask = Start(new EntityIdBlobCollection(BestmixDomainType.Recipe)
+            _startAuditSessionTask ??= Start(new EntityIdBlobCollection(BestmixDomainType.Recipe)
             {
                 EntityIds = new Norrorel.Framework.Core.NorrorelObservableCollection<int>(recipeIds)
             });
@@ -55,7 +55,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail
         public Task StartPOSession(IEnumerable<int> productionOrderIds)
         {
             _isEnabledInApplicationSettings = _applicationSettings.ProductionOrderAuditTrailActive;
-            _startAuditSessionTask = Start(new EntityIdBlobCollection(BestmixDomainType.ProductionOrder)
+            _startAuditSessionTask ??= Start(new EntityIdBlobCollection(BestmixDomainType.ProductionOrder)
             {
                 EntityIds = new Norrorel.Framework.Core.NorrorelObservableCollection<int>(productionOrderIds)
             });
@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail
 
         /// <summary>
         /// Does nothing when auditing is off for the last started entity type. Throws when no start
-        /// was ever requested.
+        /// was requested since the last completed stop.
         /// </summary>
         public async Task StopSession()
         {
@@ -116,6 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail
             };
 
             await _canExecuteApiFunction.ExecuteFunction(ApiFunction.StopAuditSession, funcArg);
+            _startAuditSessionTask = null;
         }
     }
 }
