@@ -348,7 +348,7 @@ public class BatchProcessingRationChangeCompositionHelper
         else
         {
             rationMaterialConstraints = ration.MaterialConstraints
-                .Where(x => materialTypedIdsFilteredForCustomer.Contains(x.MaterialTypedId)).ToList();
+                .Where(x => !x.IsConcentrate && materialTypedIdsFilteredForCustomer.Contains(x.MaterialTypedId)).ToList();
         }
 
         return rationMaterialConstraints;
