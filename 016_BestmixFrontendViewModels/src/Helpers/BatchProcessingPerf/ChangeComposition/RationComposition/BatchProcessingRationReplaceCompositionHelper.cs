@@ -320,8 +320,8 @@ public class BatchProcessingRationReplaceCompositionHelper
             var newMaterialsTypedIdsPossibleToReplace = possibleMaterialsForCustomerRation.ToList();
 
             // Only changes whose source material is allowed for this ration's customer take part.
-            // The other changes stay in MaterialsTypedIdsByRationId unless
-            // ReplaceMaterialConstraints removes them.
+            // The other changes are removed from MaterialsTypedIdsByRationId by
+            // ReplaceMaterialConstraints.
             var materialsTypedIdsPossibleToReplace = changedMaterials.Where(x => newMaterialsTypedIdsPossibleToReplace.Contains(x.SourceMaterialTypedId)).ToList();
 
             await ReplaceMaterialConstraints(ration, materialsTypedIdsPossibleToReplace);
@@ -338,7 +338,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                     {
                         var materialRow = _sharedState.CompositionRows
                             .FirstOrDefault(x => x.MaterialTypedId == numeratorConstraint.MaterialTypedId);
-                        if (materialRow?.MaterialType != null)
+                        if (materialRow?.MaterialType != null && materialsTypedIdsPossibleToReplace.Any(c => c.SourceMaterialTypedId == materialRow.MaterialTypedId && c.IsTargetValid == true))
                         {
                             if (internalConstraint.Constraints.NumeratorConstraints
                                     .FirstOrDefault(x => x.MaterialTypedId == materialRow.ReplaceWithMaterialTypedId) != null)
@@ -361,7 +361,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 {
                     var materialRow = _sharedState.CompositionRows
                         .FirstOrDefault(x => x.MaterialTypedId == mainMaterialConstraint.MaterialTypedId);
-                    if (materialRow?.MaterialType != null)
+                    if (materialRow?.MaterialType != null && materialsTypedIdsPossibleToReplace.Any(c => c.SourceMaterialTypedId == materialRow.MaterialTypedId && c.IsTargetValid == true))
                     {
                         if (ration.MainMaterialConstraints
                                 .FirstOrDefault(x => x.MaterialTypedId == materialRow.ReplaceWithMaterialTypedId) != null)
@@ -383,7 +383,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 {
                     var materialRow = _sharedState.CompositionRows
                         .FirstOrDefault(x => x.MaterialTypedId == materialInfoConstraint.MaterialTypedId);
-                    if (materialRow?.MaterialType != null)
+                    if (materialRow?.MaterialType != null && materialsTypedIdsPossibleToReplace.Any(c => c.SourceMaterialTypedId == materialRow.MaterialTypedId && c.IsTargetValid == true))
                     {
                         if (ration.FormulaMaterialInfos
                                 .FirstOrDefault(x => x.MaterialTypedId == materialRow.ReplaceWithMaterialTypedId) != null)
@@ -404,7 +404,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 {
                     var materialRow = _sharedState.CompositionRows
                         .FirstOrDefault(x => x.MaterialTypedId == consolidatedConstraint.MaterialTypedId);
-                    if (materialRow?.MaterialType != null)
+                    if (materialRow?.MaterialType != null && materialsTypedIdsPossibleToReplace.Any(c => c.SourceMaterialTypedId == materialRow.MaterialTypedId && c.IsTargetValid == true))
                     {
                         if (ration.ConsolidatedMaterialConstraints
                                 .FirstOrDefault(x => x.MaterialTypedId == materialRow.ReplaceWithMaterialTypedId) != null)
@@ -616,9 +616,9 @@ public class BatchProcessingRationReplaceCompositionHelper
             }
         }
 
-        // Changes whose source material is absent from this ration are dropped, so the row builder
-        // and SaveChanges see only real replacements.
-        MaterialsTypedIdsByRationId[ration.Id].RemoveAll(missingSourceMaterials.Contains);
+        // Changes whose source material is absent from this ration or not allowed for it are
+        // dropped, so the row builder and SaveChanges see only real replacements.
+        MaterialsTypedIdsByRationId[ration.Id].RemoveAll(x => missingSourceMaterials.Contains(x) || !materialsToChangeInComposition.Contains(x));
 
         UpdateVisualValuesOfComposition(ration, materialConstraintsToVisualize);
     }
@@ -918,7 +918,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                         compositionToReplace = ration.Composition.Find(x.SourceMaterialTypedId);
                     }
 
-                    if (compositionToReplace != null)
+                    if (compositionToReplace != null && x.IsTargetValid == true)
                     {
                         CompositionValue? compositionValueToMergeInto;
                         MaterialConstraint? materialConstraint;
