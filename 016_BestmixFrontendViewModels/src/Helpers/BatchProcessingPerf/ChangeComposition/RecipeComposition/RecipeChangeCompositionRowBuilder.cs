@@ -137,7 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposit
                             // This branch adds the source's own percentage to the target's, not
                             // the replacement's. It keeps the target in percent when the
                             // replacement gives no percentage and no absolute amount.
-                            targetMaterialCompositionValue.VisualAmountPercentage = (sourceMaterialCompositionValue.VisualAmountPercentage ?? 0) + (targetMaterialCompositionValue.VisualAmountPercentage ?? 0);
+                            targetMaterialCompositionValue.VisualAmountPercentage = (sourceMaterialCompositionValue?.VisualAmountPercentage ?? 0) + (targetMaterialCompositionValue.VisualAmountPercentage ?? 0);
                         }
 
                         // This check runs after the percentage block. So when the replacement
@@ -151,7 +151,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposit
                         }else if( replacementComposition.CompositionValue.VisualAmountPercentage == null && materialTypedId.TargetExists ){ // the target material has a composition in absolute required to set %
                             // This adds the source's absolute amount to the target's, with missing
                             // values counted as 0. Example: source 4 plus target 6 gives 10.
-                            targetMaterialCompositionValue.VisualAmountAbsolute = (sourceMaterialCompositionValue.VisualAmountAbsolute ?? 0) + (targetMaterialCompositionValue.VisualAmountAbsolute ?? 0);
+                            targetMaterialCompositionValue.VisualAmountAbsolute = (sourceMaterialCompositionValue?.VisualAmountAbsolute ?? 0) + (targetMaterialCompositionValue.VisualAmountAbsolute ?? 0);
                         }
 
                         // A unit given by the replacement overrides whichever amount the blocks
