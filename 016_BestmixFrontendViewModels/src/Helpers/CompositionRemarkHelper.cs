@@ -33,9 +33,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     if (ration.FormulateAsConcentrate)
                     {
                         // Only the first included sub-recipe flagged as concentrate supplies the
-                        // concentrate constraints; if none exists, the next line fails on null.
+                        // concentrate constraints; if none exists, the concentrate remarks are left as they are.
                         var concentrate = ration.IncludedSubRecipes.FirstOrDefault(x => x.IsConcentrate);
-                        SyncComposotionRemarksWithComposition(ration, ration.FormulaCompositionRemark.Where(x => x.IsConcentrate), concentrate.MaterialConstraints);
+                        if (concentrate != null)
+                            SyncComposotionRemarksWithComposition(ration, ration.FormulaCompositionRemark.Where(x => x.IsConcentrate), concentrate.MaterialConstraints);
                     }
                 }
                 
