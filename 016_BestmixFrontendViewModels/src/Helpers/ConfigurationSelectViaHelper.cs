@@ -40,7 +40,20 @@ public class ConfigurationSelectViaHelper
 		// the list. The flag is cleared before the await.
 		if (isListControlViewModelInitialized && !configuration.RefreshSelection) return;
 
+		var refreshRequested = configuration.RefreshSelection;
 		configuration.RefreshSelection = false;
+		if (refreshRequested)
+		{
+			await _determineSelectedEntityIdsLock.WaitAsync();
+			try
+			{
+				_queryDefinitionCacheById.Clear();
+			}
+			finally
+			{
+				_determineSelectedEntityIdsLock.Release();
+			}
+		}
 		// ToList copies the ids before the Clear below. On the items path the result is this same
 		// EntityIds list, so clearing first would wipe the ids just read.
 		var selectedEntityIds = (await DetermineSelectedEntityIds(configuration, objectIndex, domainTypeName)).ToList();
