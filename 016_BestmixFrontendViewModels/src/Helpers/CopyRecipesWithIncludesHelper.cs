@@ -506,7 +506,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 {
                     Code = row.Code,
                     SiteId = row.SiteId,
-                    CustomerId = customer?.Id ?? 0,
+                    CustomerId = customer?.Id ?? -1,
                     Version = row.Version,
                 };
                 await CopyToNewVersionHelper.SetNextRecipeVersion(_viewModelBase, recipeForDomainKey, null);
@@ -515,7 +515,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             }
 
             // A null customer is stored as -1, the base customer, and not as 0. The version lookup
-            // above uses 0 instead, so the two paths pass different values for "no customer".
+            // above uses the same value for "no customer".
             row.CustomerId = customer?.Id ?? -1;
             // Set copy state for current row
             await UpdateRowState(row);
@@ -626,12 +626,11 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         {
             // Only non-base customers go upward. Setting a child back to base never changes its
             // parents.
-            if (dto.CustomerId != -1)    // 1. Set parent customer to 'private' if current is not base
+            if (dto.CustomerId != -1 && dto.ParentHierarchicalKey != null)    // 1. Set parent customer to 'private' if current is not base
             {
                 var parentKey = dto.ParentHierarchicalKey;
-                // The do/while reads ParentHierarchicalKey before it checks for null. A row
-                // without a parent would make First() below throw, so callers have to pass rows
-                // that have a parent.
+                // The do/while reads ParentHierarchicalKey before it checks for null. Rows
+                // without a parent are skipped by the condition above.
                 do
                 {
                     var parent = _copyItems.First(c => c.HierarchicalKey == parentKey);
