@@ -73,11 +73,11 @@ public class DeviationReportWizardHelper<TDomain, TList> where TDomain:class, ID
         // The 1 passed here is kept as given and is not otherwise explained in this code.
         var saveConfigurationPlugin = new SaveConfigurationPlugin(selectConfigurationPage,hasSelectionViewModels, 1);
        
-        // The title reads the entity from _viewModelBase as an EditViewModelBase<TDomain>. Unlike
-        // line 144, there is no fallback here, so the helper assumes an edit view model. The
+        // The title reads the entity from _viewModelBase as an EditViewModelBase<TDomain>. When
+        // the view model is not an edit view model, the entity name is left empty. The
         // window defaults to 1400 x 800 when no stored size exists.
         var batchPartnerWizardSettings = new WizardSettings(
-            BestmixToken.UILabel_DeviationReportEntities.WithParams($"- {(_viewModelBase as EditViewModelBase<TDomain>).Entity.DisplayValue}"),
+            BestmixToken.UILabel_DeviationReportEntities.WithParams($"- {(_viewModelBase as EditViewModelBase<TDomain>)?.Entity?.DisplayValue}"),
             BestmixImage.DeviationReport,
             _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.ReportDefinition.Name, domainType.Name, BestmixConfigurationType.DeviationReport.Name), 1400, 800),
             UserSettingKey.WizardProgressBarIsCollapsed);
