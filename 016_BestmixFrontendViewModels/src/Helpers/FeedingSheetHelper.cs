@@ -56,9 +56,9 @@ public static class FeedingSheetHelper
             {
                 await SetFeedingSheetPropertyValue(hasWorkingCopy, viewModel, entity, 
                     nameof(Ration.VisualFeedingSheetFrom), o);
-                // Unlike the parameter callback, this assumes a non-null callback; passing null
-                // for changed throws here once a value is edited.
-                changed!.Invoke();
+                // Like the parameter callback, this tolerates passing null for changed once a
+                // value is edited.
+                changed?.Invoke();
             });
         // Read-only and required are evaluated on demand, so they follow the current parameter
         // without the fields being rebuilt.
@@ -73,7 +73,7 @@ public static class FeedingSheetHelper
             {
                 await SetFeedingSheetPropertyValue(hasWorkingCopy, viewModel, entity, 
                     nameof(Ration.VisualFeedingSheetTill), o);
-                changed!.Invoke();
+                changed?.Invoke();
             });
         feedingSheetParameterRangeTill.DynamicIsReadOnly = () => entity.FeedingSheetParameterRangeNotAllowed;
         feedingSheetParameterRangeTill.DynamicIsRequired = () => entity.FeedingSheetParameterRangeAllowed;
@@ -86,7 +86,7 @@ public static class FeedingSheetHelper
             {
                 await SetFeedingSheetPropertyValue(hasWorkingCopy, viewModel, entity, 
                     nameof(Ration.VisualFeedingSheetStep), o);
-                changed!.Invoke();
+                changed?.Invoke();
             });
         feedingSheetParameterRangeStep.DynamicIsReadOnly = () => entity.FeedingSheetParameterRangeNotAllowed;
         feedingSheetParameterRangeStep.DynamicIsRequired = () => entity.FeedingSheetParameterRangeAllowed;
