@@ -89,7 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.FlashReports
                     report.DataSource.Add(BestmixDomainType.Recipe.TranslateToken, typeof(FlashReportRecipeDto), flashReportRecipeDto);
                     report.DataSource.Add("Working dataset", wds);
                     report.DataSource.Add("User info", user);
-                    report.DataSource.Add("Remark", configuration.Settings.Remark);
+                    report.DataSource.Add("Remark", configuration.Settings?.Remark);
                     report.DataSource.Add("Report parameters", reportParameters);
                     // The report language falls back to the working dataset's data language when
                     // Settings is null. If that value is also absent, the null-forgiving access
