@@ -206,8 +206,9 @@ public class ForecastListComparePreviewHelper
                 // Every row takes the same unit, the consumption weight unit, rather than a unit
                 // read from the row itself.
                 row.Add(Unit?.DescriptionOrNoDescription);
-                // The inclusion rate is always read from Recipe, in the ration layout as well.
-                row.Add(listCompareRow.Recipe.VisualInclusionRate);
+                // The inclusion rate is read from Recipe in the recipe layout. The ration list object
+                // carries no inclusion rate, so the cell stays empty in the ration layout.
+                row.Add(bestmixForecastForType == BestmixForecastForType.Recipes ? listCompareRow.Recipe.VisualInclusionRate : null);
                 sourceTable.Rows.Add(row.ToArray());
             }
         }
