@@ -47,6 +47,8 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
     private readonly bool _hasPermissionForChangeState;
     private readonly bool _hasPermissionForChangeMultilevelState;
 
+    private bool _multilevelLockFailed;
+
     public FormulaChangeCompositionStateHelper(FormulaCompositionControlViewModel<TFormula> viewModel, bool isUsedInProject)
     {
         _viewModel = viewModel;
@@ -213,6 +215,10 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         // Locks are requested first, then overlay prices are cleared, then the state is sent. This
         // way every recipe is covered by the lock group before it is modified.
         await MultilevelLockEntities(compositionState, selectedRecipeWithSubRecipesByTypedId);
+        if (_multilevelLockFailed)
+        {
+            return;
+        }
 
         await MultilevelClearOverlayPrice(compositionState, selectedRecipe, selectedRecipeWithSubRecipesRowsByTypedId,
             selectedRecipeWithSubRecipesByTypedId);
@@ -279,13 +285,13 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
             }
         }
 
-        // ToDictionary throws on a duplicate key, so the same sub-recipe id must not appear twice
-        // under the selected recipe.
-        selectedRecipeWithSubRecipesRowsByTypedId.AddRange(selectedRecipeWithSubRecipesRows.ToDictionary(x => x.MaterialTypedId));
+        // ToDictionary throws on a duplicate key, so a sub-recipe that appears in several branches
+        // under the selected recipe is kept only once.
+        selectedRecipeWithSubRecipesRowsByTypedId.AddRange(selectedRecipeWithSubRecipesRows.DistinctBy(x => x.MaterialTypedId).ToDictionary(x => x.MaterialTypedId));
         // Rows whose sub-formula cannot be resolved are left out here, so this dictionary can hold
         // fewer entries than the row dictionary. Locking and overlay checks only see resolved
         // recipes, while the state change is sent for every row.
-        selectedRecipeWithSubRecipesByTypedId.AddRange(selectedRecipeWithSubRecipes.ToDictionary(x => x.GetTypedId()));
+        selectedRecipeWithSubRecipesByTypedId.AddRange(selectedRecipeWithSubRecipes.DistinctBy(x => x.GetTypedId()).ToDictionary(x => x.GetTypedId()));
     }
 
     private async Task MultilevelLockEntities(BestmixFormulaCompositionState compositionState, Dictionary<NorrorelTypedId, RecipeBase> selectedRecipeWithSubRecipesByTypedId)
@@ -293,6 +299,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         // Switching to Fixed never requests locks. Other states request a lock for each resolved
         // recipe, and only when ShouldLockEntities allows it for the formula, the permissions and
         // the view mode.
+        _multilevelLockFailed = false;
         if (!(compositionState == BestmixFormulaCompositionState.Fixed) && EntityLockHelper.ShouldLockEntities(_formula, _viewModel.Permissions, _viewModel.IsViewMode))
         {
             var entityLocks = new List<(NorrorelTypedId typedId, string ts)>();
@@ -302,7 +309,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
                 entityLocks.Add((recipeWithSubRecipe.GetTypedDatabaseId(), recipeWithSubRecipe.Ts));
             }
 
-            await _viewModel.Controller.FormulaEditLockStrategy.AddLocksToGroupOrShowMdc(EntityLockActionType.ChangingCompositionStateInc(compositionState), entityLocks, _viewModel.FormulaCompositionViewModel.FormulaEditViewModel);
+            _multilevelLockFailed = await _viewModel.Controller.FormulaEditLockStrategy.AddLocksToGroupOrShowMdc(EntityLockActionType.ChangingCompositionStateInc(compositionState), entityLocks, _viewModel.FormulaCompositionViewModel.FormulaEditViewModel) != LockResult.EntitiesLocked;
         }
     }
 
