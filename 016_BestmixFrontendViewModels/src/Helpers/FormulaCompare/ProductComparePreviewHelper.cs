@@ -622,10 +622,6 @@ namespace Bestmix.Frontend.ViewModels.Helpers.FormulaCompare
             columnCaptions.Add("Alternative site");
             columnCaptions.Add("Inclusion rate");
             columnCaptions.Add("Product version information");
-            columnCaptions.Add("Minimum");
-            columnCaptions.Add("Maximum");
-            columnCaptions.Add("Lower limit");
-            columnCaptions.Add("Upper limit");
 
             return columnCaptions;
         }
