@@ -51,13 +51,17 @@ public class FormulaProjectEditDialogViewModelHelper<TFormula> where TFormula: F
             return false;
 
         _alreadyConfirmed = true;
-
-        // send edited data back to server
-        var editedJson = EditViewModel.Entity.ToJsonWithoutRelatedData();
-        await EditViewModel.ExecuteFunction(ApiFunction.ApplyEditedFormula, _initialFormula, new() { Json = editedJson });
-
-        // Reset only after the apply call completes, so a later confirm can run again.
-        _alreadyConfirmed = false;
+        try
+        {
+            // send edited data back to server
+            var editedJson = EditViewModel.Entity.ToJsonWithoutRelatedData();
+            await EditViewModel.ExecuteFunction(ApiFunction.ApplyEditedFormula, _initialFormula, new() { Json = editedJson });
+        }
+        finally
+        {
+            // Reset only after the apply call completes or fails, so a later confirm can run again.
+            _alreadyConfirmed = false;
+        }
         return true;
     }
 }
