@@ -719,7 +719,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 {
 
                     QueuedFunctionResult queuedFunctionResult = completedNotification.Message.FromJson<QueuedFunctionResult>();
-                    var failedTopLevelFrameworkIds = queuedFunctionResult.FunctionResponse.Result.Json.FromJson<List<int>>();
+                    var failedTopLevelFrameworkIds = queuedFunctionResult.IsFaulted
+                        ? new List<int>()
+                        : queuedFunctionResult.FunctionResponse.Result.Json.FromJson<List<int>>();
                     // A faulted job goes to the global exception handler, with the server stack
                     // trace attached.
                     if (queuedFunctionResult.IsFaulted)
