@@ -539,7 +539,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
 
             // Every source gets every requested definition, in id order within each source.
-            foreach (var dataSource in dataSources)
+            foreach (var dataSource in dataSources ?? new List<NorrorelReportDataSource>())
             {
                 foreach (var id in reportDefinitionIds)
                 {

@@ -70,7 +70,7 @@ public class ProductReportProcessor
     public async Task FetchDataSource(List<int> productIds)
     {
         var dataSources = await GetReportDataSourceV2(productIds.Select(x => (int?)x).ToList());
-        foreach (var dataSource in dataSources)
+        foreach (var dataSource in dataSources ?? new List<NorrorelReportDataSource>())
         {
             // Wrapped in completed tasks so the queue holds already fetched data sources for later
             // processing.
