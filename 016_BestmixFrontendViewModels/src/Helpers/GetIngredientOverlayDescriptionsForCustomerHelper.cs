@@ -13,13 +13,14 @@ using System.Threading.Tasks;
 namespace Bestmix.Frontend.ViewModels.Helpers;
 
 /// <summary>
-/// Fetches a customer's ingredient overlay descriptions from the server and keeps the first fetched
-/// dictionary on this instance for reuse by later calls.
+/// Fetches a customer's ingredient overlay descriptions from the server and keeps the last fetched
+/// dictionary on this instance for reuse by later calls for the same customer.
 /// </summary>
 public class GetIngredientOverlayDescriptionsForCustomerHelper
 {
     private readonly ICanExecuteApiFunction _canExecuteApiFunction;
     private Dictionary<int, string> _overlayDictionary;
+    private int _overlayCustomerId;
 
     public GetIngredientOverlayDescriptionsForCustomerHelper(ICanExecuteApiFunction canExecuteApiFunction)
     {
@@ -43,9 +44,9 @@ public class GetIngredientOverlayDescriptionsForCustomerHelper
         // cached.
         if (customerId != -1)
         {
-            if (_overlayDictionary != null)
+            if (_overlayDictionary != null && _overlayCustomerId == customerId)
             {
-                // Later calls hand out the same instance, so every caller shares it.
+                // Later calls for the same customer hand out the same instance, so those callers share it.
                 overlayDictionary = _overlayDictionary;
             }
             else
@@ -53,6 +54,7 @@ public class GetIngredientOverlayDescriptionsForCustomerHelper
                 var functionResponse = await _canExecuteApiFunction.ExecuteFunction(ApiFunction.GetIngredientOverlayDescriptionsForCustomer, new Ingredient(), new FunctionArgument().WithInt(customerId));
 
                 _overlayDictionary = overlayDictionary = functionResponse.Result.Json.FromJson<Dictionary<int, string>>();
+                _overlayCustomerId = customerId;
             }
         }
         else
