@@ -256,6 +256,7 @@ public static class GridValueReplaceHelper
                     // anything is written.
                     if (inputFields.ExpressionResults.IsNullOrEmpty()) return;
                     if (!inputFields.ExpressionResults.TryGetValue(row, out string replacementText)) continue;
+                    replacedValue ??= new MultiLanguageText();
                     replacedValue.SetText(currentDataLangauageId, replacementText);
                 }
                 else

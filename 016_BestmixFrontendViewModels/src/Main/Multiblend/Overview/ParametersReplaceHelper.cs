@@ -292,6 +292,7 @@ public class ParametersReplaceHelper
 
                     // Only the text for the current data language is written. This is done on the
                     // MultiLanguageText taken from the row's VisualValue.
+                    currentValue ??= new MultiLanguageText();
                     currentValue.SetText(MultiLanguageTextExtensions.GetCurrentDataLanguageId(), expressionValue);
                     newValue = currentValue;
                 }
