@@ -110,9 +110,9 @@ public partial class ImportExportWizardHelper
 
             var importEntities = await GetImportEntities<ListProductionOrder>();
 
-            // Only entities whose Id is 0 get ProductionDateLocal filled from ProductionDate.
+            // Only entities whose Id is 0 or below get ProductionDateLocal filled from ProductionDate.
             // Entities with any other Id keep the value they already have.
-            foreach (var participant in importEntities.Where(x => x.Id == 0))
+            foreach (var participant in importEntities.Where(x => x.Id <= 0))
             {
                 participant.ProductionDateLocal = participant.ProductionDate;
             }
