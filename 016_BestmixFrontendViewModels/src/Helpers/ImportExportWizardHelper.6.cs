@@ -240,7 +240,7 @@ public partial class ImportExportWizardHelper
         (_sharedState.ImportExportFile as ImportExportRationTemplates)!.RationTemplates 
             = GetFilteredImportEntities().OfType<ImportExportRationTemplate>().ToList();
 
-        return await Import<ListProduct>(
+        return await Import<ListRationTemplate>(
            BestmixToken.UiLabel_ImportRationTemplates,
            BestmixToken.UiLabel_RationTemplatesAreSuccessfullyImported,
            BestmixToken.UiLabel_RationTemplatesAreNotSuccessfullyImported,
