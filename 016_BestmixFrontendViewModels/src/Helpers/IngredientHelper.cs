@@ -366,7 +366,7 @@ public static class IngredientHelper
                         await UpdateWorkingCopy(viewmodel);
                     }
 
-                    changeLockSiteAnalysis?.Invoke(x);
+                    await (changeLockSiteAnalysis?.Invoke(x) ?? Task.CompletedTask);
                 })
             .WithKey(FormFieldKeys.IngredientFormFieldKey.LockSiteAnalysis)
             .WithIsReadOnly(formOrigin.HasFlag(IngredientFormOrigin.SampleProcessingUpdateIngredient) ||
@@ -381,7 +381,7 @@ public static class IngredientHelper
                         await UpdateWorkingCopy(viewmodel);
                     }
 
-                    changeLockCustomerAnalysis?.Invoke(x);
+                    await (changeLockCustomerAnalysis?.Invoke(x) ?? Task.CompletedTask);
                 })
             .WithKey(FormFieldKeys.IngredientFormFieldKey.LockCustomerAnalysis)
             .WithIsReadOnly(formOrigin.HasFlag(IngredientFormOrigin.SampleProcessingUpdateIngredient) ||
