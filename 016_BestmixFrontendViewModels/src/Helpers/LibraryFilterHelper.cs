@@ -26,31 +26,31 @@ public static class LibraryFilterHelper
 			BestmixLibraryType.ImageType.Name,
 			parenthesisMode: NorrorelFilterFieldParenthesisMode.None);
 		libraryFilter.AddFilterField(
-			NorrorelBooleanOperator.And,
+			NorrorelBooleanOperator.Or,
 			x => x.DomainSubTypeName,
 			NorrorelFilterOperator.Equal,
 			BestmixLibraryType.ImageTypeFieldList.Name,
 			parenthesisMode: NorrorelFilterFieldParenthesisMode.None);
 		libraryFilter.AddFilterField(
-			NorrorelBooleanOperator.And,
+			NorrorelBooleanOperator.Or,
 			x => x.DomainSubTypeName,
 			NorrorelFilterOperator.Equal,
 			BestmixLibraryType.TextFormatted.Name,
 			parenthesisMode: NorrorelFilterFieldParenthesisMode.None);
 		libraryFilter.AddFilterField(
-			NorrorelBooleanOperator.And,
+			NorrorelBooleanOperator.Or,
 			x => x.DomainSubTypeName,
 			NorrorelFilterOperator.Equal,
 			BestmixLibraryType.TextFormattedTypeFieldList.Name,
 			parenthesisMode: NorrorelFilterFieldParenthesisMode.None);
 		libraryFilter.AddFilterField(
-			NorrorelBooleanOperator.And,
+			NorrorelBooleanOperator.Or,
 			x => x.DomainSubTypeName,
 			NorrorelFilterOperator.Equal,
 			BestmixLibraryType.Text.Name,
 			parenthesisMode: NorrorelFilterFieldParenthesisMode.None);
 		libraryFilter.AddFilterField(
-			NorrorelBooleanOperator.And,
+			NorrorelBooleanOperator.Or,
 			x => x.DomainSubTypeName,
 			NorrorelFilterOperator.Equal,
 			BestmixLibraryType.TextTypeFieldList.Name,
