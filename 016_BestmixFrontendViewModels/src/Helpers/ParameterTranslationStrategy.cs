@@ -98,9 +98,9 @@ internal class ParameterTranslationStrategy : BaseTranslationStrategy
             var localeValues = (IEnumerable<LocaleValue>)listValue.Value;
             foreach (var language in settings.Languages)
             {
-                // First throws if a selected language has no locale value; a null text becomes an
+                // A missing locale value or a null text for a selected language becomes an
                 // empty cell.
-                csv.WriteField(localeValues.First(l => l.Language == language).Text ?? "");
+                csv.WriteField(localeValues.FirstOrDefault(l => l.Language == language)?.Text ?? "");
             }
             csv.NextRecord();
         }
@@ -116,7 +116,7 @@ internal class ParameterTranslationStrategy : BaseTranslationStrategy
         var localeValues = (IEnumerable<LocaleValue>)listParameter.Value;
         foreach (var language in settings.Languages)
         {
-            csv.WriteField(localeValues.First(l => l.Language == language).Text ?? "");
+            csv.WriteField(localeValues.FirstOrDefault(l => l.Language == language)?.Text ?? "");
         }
         csv.NextRecord();
     }
