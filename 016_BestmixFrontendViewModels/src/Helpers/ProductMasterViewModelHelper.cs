@@ -194,7 +194,7 @@ public static class ProductMasterViewModelHelper
         batchWeightField.NumberOfDecimals = 2;
 
         formContext.AddFieldNumeric(BestmixToken.Field_Scrap, x => x.VisualScrap, DisplayWidth.W150)
-            .WithKey(FormFieldKeys.FormulaFormFieldKey.Scrap)
+            .WithKey(FormFieldKeys.ProductMasterFormFieldKey.Scrap)
             .WithNumberOfDecimals(2)
             .WithPostfixToken(NorrorelTranslateToken.FromText("%"));
 

@@ -180,7 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             form.AddFieldNumeric(BestmixToken.Field_Scrap,
                                  x => x.VisualScrap,
                                  Norrorel.Framework.Enums.DisplayWidth.Small)
-                .WithKey(FormulaFormFieldKey.Scrap)
+                .WithKey(ProductMasterFormFieldKey.Scrap)
                 .WithNumberOfDecimals(2)
                 .WithPostfixToken(NorrorelTranslateToken.FromText("%"));
 
