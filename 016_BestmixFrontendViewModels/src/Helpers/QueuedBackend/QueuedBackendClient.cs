@@ -76,7 +76,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
             var isPerpetual = apiFunction == ApiFunction.EnsurePeriodicJobsAreScheduled;
             var job = new QueuedFunctionJob(jobId, apiFunction.Name, isPerpetual);
             // Add throws on a duplicate id, so a caller-supplied jobId must be unique.
-            _jobsById.Add(jobId.ToString(), job);
+            lock (_jobsById) _jobsById.Add(jobId.ToString(), job);
             return job;
         }
 
@@ -114,7 +114,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
         {
             // Notifications for jobs this client did not enqueue are ignored.
             if (notification.LongRunningTaskId == null) return;
-            if (_jobsById.TryGetValue(notification.LongRunningTaskId, out var job))
+            if (TryGetJob(notification.LongRunningTaskId, out var job))
             {
                 await ProcessNotificationForQueuedFunctionJob(job, notification);
             }
@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
         async Task IHandle<QueuedBackendCompletedNotification>.HandleAsync(QueuedBackendCompletedNotification notification, CancellationToken cancellationToken)
         {
             if (notification.LongRunningTaskId == null) return;
-            if (_jobsById.TryGetValue(notification.LongRunningTaskId, out var job))
+            if (TryGetJob(notification.LongRunningTaskId, out var job))
             {
                 await ProcessNotificationForQueuedFunctionJob(job, notification);
             }
@@ -132,7 +132,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
         public IQueuedFunctionJob GetJob(Guid jobId)
         {
             var id = jobId.ToString();
-            return _jobsById.GetValueOrDefault(id);
+            lock (_jobsById) return _jobsById.GetValueOrDefault(id);
+        }
+
+        private bool TryGetJob(string jobId, out QueuedFunctionJob job)
+        {
+            lock (_jobsById) return _jobsById.TryGetValue(jobId, out job);
         }
 
         private async Task ProcessNotificationForQueuedFunctionJob(QueuedFunctionJob job, QueuedBackendProgressNotification notification,
@@ -231,7 +236,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
                 // Local entries are removed only if the server delete succeeds. After a failure
                 // the job stays tracked, but its task is already complete, so polling skips it.
                 _handlersById.Remove(jobId);
-                _jobsById.Remove(jobId);
+                lock (_jobsById) _jobsById.Remove(jobId);
             }
             catch (Exception exception) //Exceptions are results.... not perfect
             {
@@ -248,17 +253,18 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
             try
             {
                 // The keys are copied because completions remove entries while the loop runs.
-                var jobIds = _jobsById.Keys.ToList();
+                List<string> jobIds;
+                lock (_jobsById) jobIds = _jobsById.Keys.ToList();
                 foreach (var jobId in jobIds)
                 {
                     // Jobs heard from within the minimum gap are skipped. With a 30 second gap, a
                     // job notified 10 seconds ago waits about 20 more seconds.
-                    if(!_jobsById.TryGetValue(jobId, out var job) || job.IsPerpetual 
+                    if(!TryGetJob(jobId, out var job) || job.IsPerpetual 
                        || DateTime.UtcNow - job.LastTimeNotifiedOrPolled < _minTimeBetweenPolls) continue;
 
                     if (job.Task.IsFaulted)
                     {
-                        _jobsById.Remove(jobId);
+                        lock (_jobsById) _jobsById.Remove(jobId);
                         NorrorelTracker.TrackTrace(NorrorelTrackCategory.QueuedBackendClient, "Queued function failed. Job id: {JobId}. Exception message: {ExceptionWithStackTrace}.", 
                             NorrorelTrackSeverity.Error, new NorrorelTrackProperties
                         {
