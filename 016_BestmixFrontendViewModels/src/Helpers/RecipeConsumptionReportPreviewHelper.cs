@@ -201,7 +201,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             List<(int RecipeId, int ProductId)> selectedFormulas)
         {
             //Semaphore is acquired, because bulk exports cause too many database connections at one moment, which causes timeouts.
-            semaphore.Wait();
+            await semaphore.WaitAsync();
 
             var args = new CalculateMaterialConsumptionReportRowsArg(selectedFormulas
                     .Where(x => x.RecipeId != 0).Select(x => x.RecipeId)
