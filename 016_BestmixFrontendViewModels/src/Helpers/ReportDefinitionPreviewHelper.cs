@@ -403,7 +403,7 @@ public class ReportDefinitionPreviewHelper
 
                     // As with nutrients, the first row of the group is mutated and kept as the
                     // averaged material row.
-                    var first = materials.First();
+                    var first = materials.FirstOrDefault(r => !r.IsPlaceHolder) ?? materials.First();
 
                     // Placeholder rows added during alignment, and rows without an amount, are
                     // excluded. Otherwise they would pull the average down, since they would count
@@ -422,7 +422,7 @@ public class ReportDefinitionPreviewHelper
 
                 // Keeps the averaged material columns in the same Id order that was established
                 // for all animals.
-                averageTempRow.MaterialRows.AddRange(averagedMaterials.OrderBy(m => balanceMaterials.IndexOf(m.Material)));
+                averageTempRow.MaterialRows.AddRange(averagedMaterials.OrderBy(m => balanceMaterials.FindIndex(b => b.GetTypedId().Equals(m.MaterialTypedId))));
 
                 averageResultTempRows.Add(averageTempRow);
             }

@@ -794,7 +794,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
                 foreach (var group in materialGroup)
                 {
                     var filteredRows = group.Where(x => !x.IsPlaceHolder && x.VisualAmountAbsolute.HasValue).ToList();
-                    var firstRow = group.First();
+                    var firstRow = group.FirstOrDefault(x => !x.IsPlaceHolder) ?? group.First();
                     
                     // Placeholder cells and empty amounts are left out of the average, so a
                     // material that only some animals in the stage receive is averaged over those
