@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // A per-template user key is built only for item reports opened from an edit view of
             // TDomain. Overview reports and other callers pass null, and the default configuration
             // is looked up without it.
-            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity).Name : null;
+            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity)?.Name : null;
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, selectedEntitiesForConfiguration, null, userTemplateKey);
             var selectConfigurationUserSettingKeysForBatchProcessing = UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ReportDefinition.Name, domainType.Name, _configurationTypeName);
 
@@ -160,7 +160,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var reportDefinitions = (await _viewModelBase.ApiClient.GetListObjects<ListReportDefinition>()).Where(x => x.HasReadPermission && x.IsOverviewReport == !_isItemReport && x.DomainTypeName == domainType.Name).ToList();
             var defaultReportDefinitions = await GetDefaultReportDefinitions(domainType);
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(defaultReportDefinitions, selectedEntityItems ?? new List<int>(), false);
-            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity).Name : null;
+            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity)?.Name : null;
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, selectedEntitiesForConfiguration, null, userTemplateKey);
             var selectConfigurationUserSettingKeysForBatchProcessing = UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ReportDefinition.Name, domainType.Name, _configurationTypeName);
 
@@ -205,7 +205,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var reportDefinitions = (await _viewModelBase.ApiClient.GetListObjects<ListReportDefinition>()).Where(x => x.HasReadPermission && x.IsOverviewReport == !_isItemReport && x.DomainTypeName == domainType.Name).ToList();
             var defaultReportDefinitions = await GetDefaultReportDefinitions(domainType);
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(defaultReportDefinitions, selectedEntityItems ?? new List<int>(), false);
-            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity).Name : null;
+            var userTemplateKey = _isItemReport && _viewModelBase is EditViewModelBase<TDomain> editViewModelBase ? GetOrCreateUserTemplateKey(editViewModelBase.Entity)?.Name : null;
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, selectedEntitiesForConfiguration, null, userTemplateKey);
             var selectConfigurationUserSettingKeysForBatchProcessing = UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ReportDefinition.Name, domainType.Name, _configurationTypeName);
 
@@ -265,6 +265,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         private NorrorelUserSettingKey GetOrCreateUserTemplateKey(TDomain entity)
         {
             var templateTypedId = GetTemplateTypedId(entity);
+            if (templateTypedId == null) return null;
             var userSettingsCategory = GetUserSettingsCategory(entity);
             var userSettingKey = GetUserSettingKey(entity);
             // Production order keys use only the template id; every other entity type also appends
