@@ -153,13 +153,15 @@ internal class SendProductsViewModelHelper
             {
                 // All labels of one dispatch share one export file. The first label that fails
                 // ends the loop, and labels already written stay in the file.
+                var labelActionName = sendLabelDispatchData.LabelActionName;
                 foreach (var sendLabelDispatchDataLabelData in sendLabelDispatchData.SendLabelDataByLabelId)
                 {
                     // XML layouts are written as text. Every other layout is decoded from base64
                     // print data and handed to the report export helper.
                     if (sendLabelDispatchData.FileLayoutName == Norrorel.Framework.NorrorelEnums.BestmixFileLayoutType.XML.Name)
                     {
-                        WriteLabelXmlToFile(sendLabelDispatchData.ExportLabelFilePath, sendLabelDispatchDataLabelData.Value.XmlData, sendLabelDispatchData.LabelActionName, sendLabelDispatchData.XmlRootPlural);
+                        WriteLabelXmlToFile(sendLabelDispatchData.ExportLabelFilePath, sendLabelDispatchDataLabelData.Value.XmlData, labelActionName, sendLabelDispatchData.XmlRootPlural);
+                        labelActionName = BestmixFileActionType.Append.Name;
                     }
                     else
                     {
@@ -188,7 +190,10 @@ internal class SendProductsViewModelHelper
                 continue;
             }
 
-            sendProductsViewModelHelperDto.SuccessfullySendProductCommunicationIds.Add(sendLabelDispatchData.ProductCommunicationId);
+            if (sendLabelDispatchData.BestmixCommunicationRouteTypeName != BestmixCommunicationRouteType.ProductsAndLabels.Name)
+            {
+                sendProductsViewModelHelperDto.SuccessfullySendProductCommunicationIds.Add(sendLabelDispatchData.ProductCommunicationId);
+            }
             sendProductsViewModelHelperDto.DispatchedProductIds.AddRange(sendLabelDispatchData.ProductIds);
         }
     }
