@@ -238,6 +238,7 @@ public class SiteOverlayAnalysisManager : IManageOverlaysData
         CurrentOverlay.Analysis = OriginalSiteAnalysisChanges.Clone();
 
         HydrateCurrentOverlayValues();
+        UpdateOverlayValues();
 
         return new List<AnalysisOverlayRow>();
     }
@@ -282,7 +283,7 @@ public class SiteOverlayAnalysisManager : IManageOverlaysData
                     analysisValue = valueForOverlayAndNutrient[overlayValue.NutrientId];
                     // A value that already exists is marked read-only if it is a sum, a ratio
                     // without an expression, or on a level the user may not write. A placeholder
-                    // only takes the nutrient rule, because it is not stored on the overlay.
+                    // takes the same rules.
                     analysisValue.IsReadOnlyFE = isInternalReadOnly || !hasWritePermissionForLevel;
                 }
                 else
@@ -290,7 +291,7 @@ public class SiteOverlayAnalysisManager : IManageOverlaysData
                     analysisValue = new AnalysisValue()
                     {
                         DisplayValueOnProduct = new(),
-                        IsReadOnlyFE = isInternalReadOnly,
+                        IsReadOnlyFE = isInternalReadOnly || !hasWritePermissionForLevel,
                         NutrientId = overlayValue.NutrientId
                     };
                 }
