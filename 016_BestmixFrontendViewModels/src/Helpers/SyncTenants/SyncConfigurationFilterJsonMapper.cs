@@ -434,15 +434,17 @@ public static class SyncConfigurationFilterJsonMapper
 
         var conditions = filterGroup
             .SelectMany(x => x.Conditions)
-            .GroupBy(x => x.Table)
-            .Select(x => x.First())
             .ToList();
             
-        return new Filter
+        var mergedFilter = new Filter
         {
             Table = table,
             Conditions = conditions
         };
+
+        MergeSameConditions([mergedFilter]);
+
+        return mergedFilter;
     }
 
     private static void MergeSameConditions(List<Filter> filters)
