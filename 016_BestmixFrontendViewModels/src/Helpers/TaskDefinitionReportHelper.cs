@@ -293,7 +293,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         }
                     }
                     int loop = 0;
-                    foreach (int? entityId in entityIds)
+                    foreach (int? entityId in inMemoryDomainObjectIds.Concat(entityWithoutAMemoryObject))
                     {
                         foreach (int _ in reportDefinitionIds)
                         {
