@@ -306,7 +306,7 @@ public class UsedInRecipePreviewHelper(
         
         _viewModelBase.ApiClient.ListObjectCache.Get<ListProduct>(productIds);
 
-        return materialValues.Select(x =>
+        return materialValues.Where(x => materials.ContainsKey(NorrorelTypedId.Create(x.MaterialTypeName, x.MaterialId))).Select(x =>
         {
             // The key is rebuilt from the value's own type name and id, so it must use the same
             // type names used when filling the dictionary above.
@@ -361,7 +361,7 @@ public class UsedInRecipePreviewHelper(
             .Where(x => x.HasReadPermission)
             .ToDictionary(x => x.Id);
 
-        return nutrientValues.Select(x =>
+        return nutrientValues.Where(x => nutrients.ContainsKey(x.NutrientId)).Select(x =>
         {
             var nutrient = nutrients[x.NutrientId];
             // The formatter is taken per nutrient, so decimals and unit match the weight-base
