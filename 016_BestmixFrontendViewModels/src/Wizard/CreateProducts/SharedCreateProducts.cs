@@ -247,7 +247,7 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
                     // already opened for an earlier product so it is opened only once and every
                     // product edits the same object.
                     var existingIngredient = ProductsWithIngredients
-                        .SingleOrDefault(x => x.Value?.Id == product.SaveAsIngredientId).Value;
+                        .FirstOrDefault(x => x.Value?.Id == product.SaveAsIngredientId).Value;
 
                     if (existingIngredient == null)
                     {

@@ -753,7 +753,7 @@ public class SharedCreateLegacyProducts : SharedConfiguration, ISharedCreateLega
                 // Reuses an ingredient already opened for another product in this run, so two
                 // products saved as the same ingredient share one instance instead of opening it
                 // twice.
-                var ingredient = this.ProductsWithIngredients.SingleOrDefault(x => x.Value?.Id == product.SaveAsIngredientId).Value;
+                var ingredient = this.ProductsWithIngredients.FirstOrDefault(x => x.Value?.Id == product.SaveAsIngredientId).Value;
 
                 if (ingredient == null)
                 {
