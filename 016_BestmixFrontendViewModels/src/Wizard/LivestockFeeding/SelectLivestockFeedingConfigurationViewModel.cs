@@ -259,8 +259,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
         // waits for it at the WhenAll above.
         Task<Configuration> openTask = ApiClient.Open<Configuration>(selectionValue.Value.Id);
         OpenConfigurationTasks.Add(openTask);
-        SelectedConfiguration = await openTask;
-        OpenConfigurationTasks.Remove(openTask);
+        try
+        {
+          SelectedConfiguration = await openTask;
+        }
+        finally
+        {
+          OpenConfigurationTasks.Remove(openTask);
+        }
       }
       // The previous configuration is closed only after the new one is open. Re-ticking the same
       // row therefore opens it again and then closes the earlier copy.

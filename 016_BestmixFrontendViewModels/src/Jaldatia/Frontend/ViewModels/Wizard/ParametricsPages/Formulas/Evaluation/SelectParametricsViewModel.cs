@@ -150,8 +150,14 @@ public class SelectParametricsViewModel:WizardPageViewModelBase
                 // wait on it above.
                 var openTask = ApiClient.Open<Parametrics>(selectionValue.Value.Id);
                 OpenParametricsTasks.Add(openTask);
-                _selectedParametrics = await openTask;
-                OpenParametricsTasks.Remove(openTask);
+                try
+                {
+                    _selectedParametrics = await openTask;
+                }
+                finally
+                {
+                    OpenParametricsTasks.Remove(openTask);
+                }
     
             }
             //must close previous parametrics
