@@ -195,7 +195,9 @@ public class ConfigurationCrossReferenceTableViewModel : EditViewModelPartBase<C
                                 || Entity.Settings.DeclarationMethodCrossReferenceTableId.HasValue
                                 || Entity.Settings.DeclarationIngredientCrossReferenceTableId.HasValue
                                 || Entity.Settings.DeclarationCategoryCrossReferenceTableId.HasValue
-                                || Entity.Settings.OriginCrossReferenceTableId.HasValue;
+                                || Entity.Settings.OriginCrossReferenceTableId.HasValue
+                                || Entity.Settings.ForecastListCrossReferenceTableId.HasValue
+                                || Entity.Settings.MultiblendProjectCrossReferenceTableId.HasValue;
 
         if (isImport)
         {
@@ -323,7 +325,9 @@ public class ConfigurationCrossReferenceTableViewModel : EditViewModelPartBase<C
            || Entity.Settings.DeclarationMethodCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.DeclarationMethodCrossReferenceTableId)
            || Entity.Settings.DeclarationIngredientCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.DeclarationIngredientCrossReferenceTableId)
            || Entity.Settings.DeclarationCategoryCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.DeclarationCategoryCrossReferenceTableId)
-           || Entity.Settings.OriginCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.OriginCrossReferenceTableId);
+           || Entity.Settings.OriginCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.OriginCrossReferenceTableId)
+           || Entity.Settings.ForecastListCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.ForecastListCrossReferenceTableId)
+           || Entity.Settings.MultiblendProjectCrossReferenceTableId != null && propertyName != nameof(Configuration.Settings.MultiblendProjectCrossReferenceTableId);
 
         // The "only with references" checkbox is disabled while no table is selected. It is reset
         // here so that a hidden true value is not saved once the last table is cleared.
