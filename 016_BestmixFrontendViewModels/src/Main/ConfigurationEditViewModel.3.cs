@@ -107,11 +107,11 @@ namespace Bestmix.Frontend.ViewModels.Main
 
 		private void UpdateAllRequiredPermissions()
 		{
-			// Only one pass is needed here because every row is visited; recursion would re-walk
-			// dependent chains that this loop reaches anyway.
+			// Each row cascades down its dependent chain, so rows visited earlier in the list are
+			// still updated when a later prerequisite is denied.
 			foreach (var functionPermission in FunctionalPermissions)
 			{
-				UpdateRequiredPermissions(functionPermission, recursive: false);
+				UpdateRequiredPermissions(functionPermission);
 			}
 		}
 
@@ -196,19 +196,17 @@ namespace Bestmix.Frontend.ViewModels.Main
 
 			var deleteReportDefinitionFilePathCollection = BestmixToken.Button_RemoveEntities
 				.WithParams(domainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization());
-			// The collection is captured once when the grid is built; if Entity or Settings is
-			// null here, the items provider and the delete command both hold null, and the delete
-			// command's Any call would throw.
-			var reportDefinitionFilePaths = Entity?.Settings?.ReportDefinitionFilePathCollection;
+			// The collection is read each time it is needed, so removals that replace it are
+			// reflected; absent settings leave nothing to select.
 
-			// The selection is reset to the first entry of the captured collection, not a freshly
-			// read one.
+			// The selection is reset to the first entry of the freshly read collection.
 			var deleteReportDefinitionFilePathCollectionCommand = CommandBuilder.CreateAsync(async o =>
 			{
 				await Common.EntityIdBlobCollectionHelper.RemoveFromCollection(this, domainType, ApiFunction.RemoveIdsReportDefinitionFilePathObjectCollection, ctx.SelectedItems);
 				ctx.SelectedItems.Clear();
 
-				if (reportDefinitionFilePaths.Any())
+				var reportDefinitionFilePaths = Entity?.Settings?.ReportDefinitionFilePathCollection;
+				if (reportDefinitionFilePaths != null && reportDefinitionFilePaths.Any())
 				{
 					ctx.SelectedItems.Add(reportDefinitionFilePaths.First());
 				}
@@ -217,7 +215,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			ctx.ContextMenuItems = new NorrorelMenuItemCollection(
 				new NorrorelMenuButton(deleteReportDefinitionFilePathCollection, NorrorelImage.Delete, deleteReportDefinitionFilePathCollectionCommand, () => HasAccessRead));
 
-			ctx.DynamicItems = () => reportDefinitionFilePaths;
+			ctx.DynamicItems = () => Entity.Settings.ReportDefinitionFilePathCollection;
 
 			return ctx;
 		}
