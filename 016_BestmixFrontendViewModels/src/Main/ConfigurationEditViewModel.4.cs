@@ -52,7 +52,6 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
         ctx.AddFieldNumeric( BestmixToken.Field_Maximum, x => x.VisualMaximum, true, numberOfDecimals, arg => SetMaterialConstraintValue( arg, nameof(MaterialEvaluationIngredient.VisualMaximum) ) )
            .WithDecorator<MaterialEvaluationIngredient>( x => MinMaxConstraintsDecorator( x, nameof(MaterialEvaluationIngredient.VisualMaximum) ), nonVisibleFields );
         ctx.AddFieldComboboxStyleLookup( NorrorelTranslateToken.Field_Type, x => x.TranslatedMaterialType, TranslatedMaterialEvaluationConstraintTypes, (row, constraint) => ConstraintTypeChanged( row, constraint ), false );
-        ctx.AddFieldEnumLookup( NorrorelTranslateToken.Field_Type, x => x.TranslatedMaterialType, TranslatedMaterialEvaluationConstraintTypes, ConstraintTypeChanged, false );
         var actionRemove = BestmixToken.Button_RemoveEntities.WithParams( BestmixDomainType.Ingredient.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization() );
         var removeMaterialEvaluationIngredientsObjectCollectionCommand = CommandBuilder.CreateAsync( async o =>
         {
