@@ -41,7 +41,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
             var ingredientPricelist = await ApiClient.GetListObjects<ListIngredientPricelist>();
             var ingredientPricelistsFilter = new NorrorelFilter<ListIngredientPricelist>(NorrorelBooleanOperator.And,
-                new NorrorelFilter<ListRecipePricelist>(x => x.HasUpdatePermission, NorrorelFilterOperator.Equal, true)
+                new NorrorelFilter<ListIngredientPricelist>(x => x.HasUpdatePermission, NorrorelFilterOperator.Equal, true)
             );
 
             // The task definitions are handed to the lookup through an expression. Both the items
