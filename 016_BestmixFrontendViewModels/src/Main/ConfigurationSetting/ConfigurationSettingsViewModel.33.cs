@@ -193,6 +193,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 				row.AlternativeSetId = null;
 				row.AlternativeSetIsCleared = true;
 			}
+			else if (value != null)
+			{
+				row.AlternativeSetId = null;
+				row.AlternativeSetIsCleared = false;
+			}
 		}
 		return Task.CompletedTask;
 	}
