@@ -86,7 +86,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formulaFolderSource.ContextPropertyName = nameof(ListFolder);
             formulaFolderSource.SelectedUpdateFunc = o => SetSettingsForeignKey(o, "ImportRecipeFolderId");
 
-            ctx.SetLookup(Sec.ImportSearchRecipeFolder, formulaImportFolderLookup);
+            ctx.SetLookup(Sec.ImportRecipeFolder, formulaImportFolderLookup);
 
 
             var formRecipeTemplateFilterAbs = new NorrorelFilter<ListRecipeTemplate>();
