@@ -779,7 +779,8 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                                                                     || isBatchProcessingIngredientDetail || isBatchProcessingCustomerDetail
                                                                     || isBatchProcessingLotsDetail || isBatchProcessingSamplesDetail || isBatchProcessingProductionOrdersDetail
                                                                     || isApproveProductionOrders || isBatchProcessingProductsRecursiveUpdate || isBatchProcessingIngredientsUpdatePremixIngredients 
-                                                                    || isBatchProcessingRecipesAssignLabelSelections || isBatchProcessingProductMastersDetail;
+                                                                    || isBatchProcessingRecipesAssignLabelSelections || isBatchProcessingProductMastersDetail
+                                                                    || isBatchProcessingProductsRefresh;
 
         PostProcessingSubTabsVisible = isPostProcessingRecipe;
         PostProcessingProductSubTabVisible = isPostProcessingRecipe && ShowProductPrices;
