@@ -318,11 +318,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             if (row.DisplayDeclarationSetId == value?.Id)
                 return;
 
-            // DeclarationSetId is only overwritten when the chosen set differs from the one the
-            // label definition gives; choosing the label definition's own set leaves it as it was.
+            // DeclarationSetId is only set to the chosen set when it differs from the one the
+            // label definition gives; choosing the label definition's own set clears it.
             // A null value stands for no set.
             if (row.LabelDefinitionDeclarationSetId != value?.Id)
                 row.DeclarationSetId = value?.Id;
+            else
+                row.DeclarationSetId = null;
 
             // A new declaration set makes the old alternative set meaningless, so it is cleared
             // before the alternative lists are rebuilt for the row.

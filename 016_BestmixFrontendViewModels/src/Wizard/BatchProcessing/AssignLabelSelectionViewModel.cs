@@ -309,10 +309,14 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
         }
 
         // A manual declaration set is stored only when it differs from the label definition's one.
-        // Picking the label definition's set again leaves DeclarationSetId as it was.
+        // Picking the label definition's set again clears DeclarationSetId.
         if (row.LabelDefinitionDeclarationSetId != value?.Id)
         {
             row.DeclarationSetId = value?.Id;
+        }
+        else
+        {
+            row.DeclarationSetId = null;
         }
 
         // The alternative set is reset because the sets that can be chosen depend on the
