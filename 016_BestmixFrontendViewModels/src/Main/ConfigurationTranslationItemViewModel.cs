@@ -78,7 +78,7 @@ public class ConfigurationTranslationItemViewModel : EditViewModelPartBase<Confi
             {
                 Entity.Settings.ExportItem = entityType.Name;
                 Entity.Settings.ExportFields = new List<string>();
-                Entity.Settings.ExportFieldBindings = new Dictionary<string, bool>();
+                UpdateExportFieldBindings(Entity);
             }
         }
 

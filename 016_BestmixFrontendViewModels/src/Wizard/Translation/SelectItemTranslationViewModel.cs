@@ -113,7 +113,7 @@ public class SelectItemTranslationViewModel : WizardPageViewModelBase
         // The stored value is the name looked up from the selection, not the raw argument.
         _sharedState.Configuration.Settings.ExportItem  = BestmixTranslationType.GetByName(arg).Name;
         _sharedState.Configuration.Settings.ExportFields =  new List<string>();
-        _sharedState.Configuration.Settings.ExportFieldBindings =  new Dictionary<string, bool>();
+        Main.ConfigurationTranslationItemViewModel.UpdateExportFieldBindings(_sharedState.Configuration);
         return Task.CompletedTask;
     }
 
