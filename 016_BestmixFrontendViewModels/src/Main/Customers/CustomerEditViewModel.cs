@@ -558,8 +558,8 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
     }
 
     /// <summary>
-    /// Returns without change when no entity is open. The template is only fetched when none is
-    /// held yet, so the first template loaded is kept for later calls.
+    /// Returns without change when no entity is open. The template is fetched on every call, so
+    /// the template current for the entity is used.
     /// </summary>
     private async Task ApplyTemplateSettings(NorrorelFormContext<Customer> formContext)
     {
@@ -568,7 +568,7 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
             return;
         }
 
-        CustomerTemplate ??= await ApiClient.Get<CustomerTemplate>(Entity.TemplateId);
+        CustomerTemplate = await ApiClient.Get<CustomerTemplate>(Entity.TemplateId);
 
         // The customer template's intermediate screen settings define which header fields are
         // shown and how.
