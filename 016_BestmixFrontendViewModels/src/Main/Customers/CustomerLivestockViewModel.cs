@@ -254,6 +254,9 @@ public class CustomerLivestockViewModel : EditViewModelPartBase<Customer>
         ExtraInformationViewModel = new CustomerLivestockExtraInformationViewModel();
         BuildExtraInformation();
 
+        AverageLivestockAnimalParameterValues = new List<LivestockAnimalParameterValue>();
+        AnimalDataHasPendingChanges = true;
+
         await SetAnimalDataAllowedLivestockStages();
     }
 
@@ -1061,6 +1064,7 @@ public class CustomerLivestockViewModel : EditViewModelPartBase<Customer>
     private async Task ImportAnimals()
     {
         var functionResult = await ExecuteFunction(ApiFunction.ImportCustomerAnimals, Entity);
+        AnimalDataHasPendingChanges = true;
         ExtraInformationViewModel?.RefreshData();
         var importResult = functionResult.Result.Json.FromJson<Bestmix.ImportExport.Domain.ImportExportDtos.ImportResult>();
 
