@@ -195,9 +195,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
             var answer = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_CustomerRemoveLocation.WithParams(locationToDelete.DisplayValue),
                 BestmixToken.MsgBox_CustomerRemoveLocationTitle, MsgBoxButton.OKCancel, MsgBoxImage.Question);
 
-            // Any answer other than an explicit false, including null, goes on to remove the
-            // location.
-            if (answer == false)
+            // Only an explicit true goes on to remove the location.
+            if (answer != true)
                 return;
 
             using (new BusyIndicator(this, LocationValuesContext))
