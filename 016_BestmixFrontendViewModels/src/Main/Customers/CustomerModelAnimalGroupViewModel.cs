@@ -302,7 +302,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
             // Removal goes to the server only after the user answers Yes; No or a closed dialog
             // (null) both return.
             bool? messageBoxResult = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_CustomerRemoveAnimalGroup.WithParams(animalGroupToDelete.DisplayValue), BestmixToken.MsgBox_CustomerRemoveAnimalGroupTitle, MsgBoxButton.YesNo, MsgBoxImage.QuestionMark);
-            if (!messageBoxResult ?? false)
+            if (messageBoxResult != true)
             {
                 return;
             }
@@ -364,7 +364,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
                         ParameterValuesForAnimalGroups.Add(new ParameterValuePerBlobValueRow
                         {
                             Parameter = availableParameterValues[parameterId].Parameter,
-                            ParameterValues = Entity.AnimalGroupsParameterValues.ToDictionary(x => x.Code, x => x.ParameterValues[$"{parameterId}"])
+                            ParameterValues = Entity.AnimalGroupsParameterValues.Where(x => x.ModelAnimalGroupName == ModelAnimalGroup.Name).ToDictionary(x => x.Code, x => x.ParameterValues[$"{parameterId}"])
                         });
                     }
                 }
