@@ -30,10 +30,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
         IHasButtonBarAutomationID
     {
         /// <summary>
-        /// Static, so every instance of this dialog shares one row list; opening a second dialog
-        /// replaces the rows the first one saves and compares.
+        /// Each instance of this dialog keeps its own row list, which it saves and compares.
         /// </summary>
-        private static List<CustomerCrossReferenceTableRow> _crossReferenceTablesCodeRows { get; set; } = new();
+        private List<CustomerCrossReferenceTableRow> _crossReferenceTablesCodeRows { get; set; } = new();
 
         private readonly Customer _customer;
         private readonly INorrorelViewModel _parent;
@@ -106,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
 
         /// <summary>
         /// Order matters: the button bar exists before the load finishes, and the grid is built
-        /// only after the rows and their snapshot are set, because it reads the static list.
+        /// only after the rows and their snapshot are set, because it reads the row list.
         /// </summary>
         public override async Task OnInitialized()
         {
