@@ -604,7 +604,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             ctx.AddEnumFilterCheckFieldsOr(BestmixEntityViewFilter.GetAll(), BestmixEntityViewFilter.GetByName(ForecastFilterValueName), BestmixToken.UiLabel_EntityView.WithParams(BestmixDomainType.Ration),
                 OnForecastFilterEdited);
             ctx.DefaultFilterValues.Add(BestmixEntityViewFilter.All);
-            RationForecastFilterValueToken = BestmixToken.UiLabel_EntityView.WithParams(BestmixDomainType.Recipe);
+            RationForecastFilterValueToken = BestmixToken.UiLabel_EntityView.WithParams(BestmixDomainType.Ration);
             ctx.SelectedFilterValues.Add(RationForecastFilterValueToken, []);
             ctx.SelectedFilterValues[RationForecastFilterValueToken].Add(ForecastFilterValueName);
             RationForecastFilterDropdownContext = ctx;
