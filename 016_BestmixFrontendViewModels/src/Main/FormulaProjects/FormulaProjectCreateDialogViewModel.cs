@@ -165,8 +165,8 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 		{
 			// Settings are keyed per template, for example
 			// "Project_Create_Dialog_12_RecipeProjectTemplate", so each template keeps its own
-			// layout. Needs a template on the entity, otherwise TemplateTypedId is null and this
-			// throws.
+			// layout. Without a template on the entity the plain key is used.
+			if (TemplateTypedId == null) return userSettingKey;
 			return NorrorelUserSettingKey.GetOrCreateKey(UserSettingCategory,
 				$"{userSettingKey.Name}_{TemplateTypedId.Id}_{TemplateTypedId.DomainTypeName}");
 		}
