@@ -1569,14 +1569,21 @@ public abstract class
         return await base.CanClose();
     }
 
-    public override Task SaveAndClose()
+    public override async Task SaveAndClose()
     {
         using (ClosingTracker.BeginClosing())
         {
             // In view mode nothing is saved, so CanClose must still ask. Only a real
             // save-and-close skips the close prompt.
             _isSaveAndClose = !IsViewMode;
-            return base.SaveAndClose();
+            try
+            {
+                await base.SaveAndClose();
+            }
+            finally
+            {
+                _isSaveAndClose = false;
+            }
         }
     }
 
