@@ -574,11 +574,11 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
             ConcentrateIngredientPricelistIdOverride = (Entity as RationProject)?.ConcentrateIngredientPricelistId ?? 0
         };
 
-        ListCustomer customer = ApiClient.ListObjectCache.Get<ListCustomer>(workingDataSet.CustomerId);
+        ListCustomer customer = ApiClient.ListObjectCache.Get<ListCustomer>(Entity.CustomerId);
 
         // Generic projects skip the customer check. Customer-specific projects need create
         // permission for that customer, otherwise a message names the customer instead.
-        if (!_isCustomerSpecificProject || (_isCustomerSpecificProject && CanUserCreateEntityWithSpecificCustomer(workingDataSet.CustomerId, customer))) {
+        if (!_isCustomerSpecificProject || (_isCustomerSpecificProject && CanUserCreateEntityWithSpecificCustomer(Entity.CustomerId, customer))) {
             CreateNewFormulaTask = new TaskCompletionSource<TFormula>();
 
             FormulaCreateDialogViewModel<TFormula> dialog;
@@ -605,6 +605,7 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
                 await formulaHelper.CalculateVisualAmountsFormula(formulaEntity, formulaEntity);
                 await formulaHelper.CalculateVisualAmountsMain(formulaEntity, formulaEntity.FormulaRelatedData.FormulaCache, true);
 
+                try {
                 FunctionResponse response = await ExecuteFunction(NorrorelApiFunction.SaveEntityWithoutWorkingCopy, formulaEntity, new FunctionArgument {
                     Json = formulaEntity.ToJsonWithoutRelatedData(),
                 });
@@ -629,6 +630,10 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
                 // The result is set before the site list and edit dialog run, so selection changes
                 // made from here on do not wait on this task.
                 CreateNewFormulaTask.SetResult(formulaEntity);
+                } catch {
+                    CreateNewFormulaTask.TrySetResult(default);
+                    throw;
+                }
 
                 // A formula created for a site not yet in the site filter adds that site. The list
                 // stays sorted by description, and a site missing from the cache is left out.
