@@ -73,21 +73,21 @@ public class FormulaProjectRationEditDialogViewModel : RationEditViewModel
         return await _formulaProjectEditDialogHelper.Confirm();
     }
 
-    public override Task SaveAndClose()
+    public override async Task SaveAndClose()
     {
         using (ClosingTracker.BeginClosing())
         {
             if (FormulaOpenedFrom == FormulaOpenedFrom.Copy)
             {
-                // This call is not awaited, so adding the formula to the project, copying the
-                // prices and closing can happen before the server function completes.
-                this.ExecuteFunction(ApiFunction.ProjectAddFormulas, _formulaProject, new Norrorel.Framework.Core.FunctionArgument().WithIntList(new List<int> { Entity.Id }));
+                // This call is awaited, so the formula is added to the project before the
+                // prices are copied and the dialog closes.
+                await this.ExecuteFunction(ApiFunction.ProjectAddFormulas, _formulaProject, new Norrorel.Framework.Core.FunctionArgument().WithIntList(new List<int> { Entity.Id }));
                 // The prices are applied to the saved Entity here, not to the initial formula,
                 // because the copy only now belongs to the project.
                 new FormulaProjectFormulaEditDialogViewModelHelper().SetChangedPrices(Entity, _formulaProject);
             }
 
-            return base.SaveAndClose();
+            await base.SaveAndClose();
         }
     }
 }

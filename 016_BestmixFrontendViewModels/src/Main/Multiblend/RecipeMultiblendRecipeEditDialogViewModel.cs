@@ -171,7 +171,7 @@ public sealed class RecipeMultiblendRecipeEditDialogViewModel : RecipeEditViewMo
         return Task.FromResult(true);
     }
 
-    public override Task SaveAndClose()
+    public override async Task SaveAndClose()
     {
         using (ClosingTracker.BeginClosing())
         {
@@ -180,7 +180,7 @@ public sealed class RecipeMultiblendRecipeEditDialogViewModel : RecipeEditViewMo
             // every recipe.
             if (FormulaOpenedFrom == Enums.FormulaOpenedFrom.Copy)
             {
-                ExecuteSharedFunction(SharedFunction.RecipeMultiblendAddRecipes,
+                await ExecuteSharedFunction(SharedFunction.RecipeMultiblendAddRecipes,
                     _multiblend,
                     new FunctionArgument().WithIntList([Entity.Id]));
 
@@ -189,7 +189,7 @@ public sealed class RecipeMultiblendRecipeEditDialogViewModel : RecipeEditViewMo
 
             // This runs inside the closing scope, so the add above and the base save both happen
             // while the dialog is treated as closing.
-            return base.SaveAndClose();
+            await base.SaveAndClose();
         }
     }
 
