@@ -55,19 +55,18 @@ public class FormulaProjectRecipeEditDialogViewModel : RecipeEditViewModel
         return await _formulaProjectEditDialogHelper.Confirm();
     }
 
-    public override Task SaveAndClose()
+    public override async Task SaveAndClose()
     {
         using (ClosingTracker.BeginClosing())
         {
             if (FormulaOpenedFrom == FormulaOpenedFrom.Copy)
             {
-                // This is not awaited, so the add-to-project call may still be running when the
-                // dialog closes.
-                this.ExecuteFunction(ApiFunction.ProjectAddFormulas, _formulaProject, new Norrorel.Framework.Core.FunctionArgument().WithIntList(new List<int> { Entity.Id }));
+                // The add-to-project call completes before the project prices are applied.
+                await this.ExecuteFunction(ApiFunction.ProjectAddFormulas, _formulaProject, new Norrorel.Framework.Core.FunctionArgument().WithIntList(new List<int> { Entity.Id }));
                 new FormulaProjectFormulaEditDialogViewModelHelper().SetChangedPrices(Entity, _formulaProject);
             }
 
-            return base.SaveAndClose();
+            await base.SaveAndClose();
         }
     }
 }
