@@ -31,9 +31,9 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             }
             var usedAnalysisRowKeys = new HashSet<string>();
             var requiredAnalyseRowKeys = new HashSet<string>();
-            // With no selection table, rows that carry constraints and the dry matter row on
+            // With a selection table, rows that carry constraints and the dry matter row on
             // product must stay visible, so their keys are collected here.
-            if (this.NutrientSelectionTable is null)
+            if (this.NutrientSelectionTable is not null)
             {
                 var dmAnalysisRows = this.Entity.AnalysisRows.Where(x => x.HasConstraints || (x.NutrientId == this.DryMatterId && x.NutrientValueTypeName == BestmixFormulaNutrientValueType.OnProduct.Name));
                 foreach (var row in dmAnalysisRows)
