@@ -241,9 +241,13 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
 		public override async Task OnAfterPricelistChanged()
 		{
-			// Prices from the previous pricelist are dropped first, so the refresh fills prices
-			// only from the new pricelist and no old price survives on a material.
-			Entity.Materials.ForEach(x => x.Prices.Clear());
+			// Unless a formula blocks the project (the refresh is then skipped), prices from the
+			// previous pricelist are dropped first, so the refresh fills prices only from the new
+			// pricelist and no old price survives on a material.
+			if (!FormulaProjectHelper.HasBlockingFormula(Entity))
+			{
+				Entity.Materials.ForEach(x => x.Prices.Clear());
+			}
 			SetPricelistExtraInformationOnTop();
 			await RefreshMaterials();
 			// Runs only when automatic running is allowed for ration projects. Otherwise the new
