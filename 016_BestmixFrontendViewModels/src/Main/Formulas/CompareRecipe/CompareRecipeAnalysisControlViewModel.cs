@@ -58,7 +58,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
         {
             _gridUserSettingKey = gridUserSettingKey;
             // The working data set is used only to ask whether swing is enabled when the grid
-            // columns are built.
+            // columns are built and when the filter is applied.
             _wds = new WorkingDataSet((INorrorelContext)base.ClientContext);
         }
 
@@ -309,14 +309,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.SourceConstraintUpperLimit));
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.TargetConstraintUpperLimit));
                 }
-                // These conditions depend only on the visibility setting, not on whether the swing
-                // bands were built in CreateAnalysisContext.
-                if (IsSwingMinVisible)
+                // These conditions apply only when swing is enabled, as the swing bands are built
+                // in CreateAnalysisContext only then.
+                if (IsSwingMinVisible && _wds.SwingEnabled())
                 {
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.SourceConstraintSwingMinimum));
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.TargetConstraintSwingMinimum));
                 }
-                if (IsSwingMaxVisible)
+                if (IsSwingMaxVisible && _wds.SwingEnabled())
                 {
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.SourceConstraintSwingMaximum));
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.TargetConstraintSwingMaximum));
@@ -350,11 +350,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 {
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.UpperLimitDifference));
                 }
-                if (IsSwingMinVisible)
+                if (IsSwingMinVisible && _wds.SwingEnabled())
                 {
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.SwingMinimumDifference));
                 }
-                if (IsSwingMaxVisible)
+                if (IsSwingMaxVisible && _wds.SwingEnabled())
                 {
                     FilterOutZeroAndNullValues(norrorelFilter, (Expression<Func<CompareRecipeAnalysisRow, object>>)((CompareRecipeAnalysisRow x) => x.SwingMaximumDifference));
                 }

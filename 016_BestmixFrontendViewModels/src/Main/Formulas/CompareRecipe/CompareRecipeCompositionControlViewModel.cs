@@ -543,14 +543,14 @@ public class CompareRecipeCompositionControlViewModel : CompareRecipeTabViewMode
                 FilterOutZeroAndNullValues(actualFilter, x => x.TargetVisualUpperLimit);
             }
 
-            if (IsSwingMinVisible)
+            if (IsSwingMinVisible && _wds.SwingEnabled())
             {
                 actualFilter.AddFilterField(NorrorelBooleanOperator.OR, x => x.IsValuesParentShown, NorrorelFilterOperator.EqualTo, true);
                 FilterOutZeroAndNullValues(actualFilter, x => x.SourceVisualSwingMinimum);
                 FilterOutZeroAndNullValues(actualFilter, x => x.TargetVisualSwingMinimum);
             }
 
-            if (IsSwingMaxVisible)
+            if (IsSwingMaxVisible && _wds.SwingEnabled())
             {
                 actualFilter.AddFilterField(NorrorelBooleanOperator.OR, x => x.IsValuesParentShown, NorrorelFilterOperator.EqualTo, true);
                 FilterOutZeroAndNullValues(actualFilter, x => x.SourceVisualSwingMaximum);
@@ -598,13 +598,13 @@ public class CompareRecipeCompositionControlViewModel : CompareRecipeTabViewMode
                 FilterOutZeroAndNullValues(actualFilter, x => x.VisualUpperLimitDifference);
             }
 
-            if (IsSwingMinVisible)
+            if (IsSwingMinVisible && _wds.SwingEnabled())
             {
                 actualFilter.AddFilterField(NorrorelBooleanOperator.OR, x => x.IsDifferenceParentShown, NorrorelFilterOperator.EqualTo, true);
                 FilterOutZeroAndNullValues(actualFilter, x => x.VisualSwingMinimumDifference);
             }
 
-            if (IsSwingMaxVisible)
+            if (IsSwingMaxVisible && _wds.SwingEnabled())
             {
                 actualFilter.AddFilterField(NorrorelBooleanOperator.OR, x => x.IsDifferenceParentShown, NorrorelFilterOperator.EqualTo, true);
                 FilterOutZeroAndNullValues(actualFilter, x => x.VisualSwingMaximumDifference);

@@ -30,7 +30,7 @@ public class CompareRecipeDimensionAnalysisControlViewModel : CompareRecipeTabVi
         : base(viewModelHelper)
     {
         _gridUserSettingKey = gridUserSettingKey;
-        // SwingEnabled is asked on this instance only while the grid is being built. A change to
+        // SwingEnabled is asked on this instance while the grid is built and the filter applied. A change to
         // the swing setting shows in the columns only after the next RebuildGrid.
         _wds = new WorkingDataSet(ClientContext);
     }
@@ -457,13 +457,13 @@ public class CompareRecipeDimensionAnalysisControlViewModel : CompareRecipeTabVi
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetUpperLimit, NorrorelFilterOperator.Equals, true);
             }
 
-            if (IsSwingMinimumVisible)
+            if (IsSwingMinimumVisible && _wds.SwingEnabled())
             {
                 FilterOutZeroAndNullValues(filter, x => x.SourceAnalysisValue.ConstraintSwingMinimum);
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetSwingMinimum, NorrorelFilterOperator.Equals, true);
             }
 
-            if (IsSwingMaximumVisible)
+            if (IsSwingMaximumVisible && _wds.SwingEnabled())
             {
                 FilterOutZeroAndNullValues(filter, x => x.SourceAnalysisValue.ConstraintSwingMaximum);
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetSwingMaximum, NorrorelFilterOperator.Equals, true);
@@ -489,10 +489,10 @@ public class CompareRecipeDimensionAnalysisControlViewModel : CompareRecipeTabVi
             if (IsUpperlimitVisible)
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceUpperLimit, NorrorelFilterOperator.Equals, true);
 
-            if (IsSwingMinimumVisible)
+            if (IsSwingMinimumVisible && _wds.SwingEnabled())
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceSwingMinimum, NorrorelFilterOperator.Equals, true);
 
-            if (IsSwingMaximumVisible)
+            if (IsSwingMaximumVisible && _wds.SwingEnabled())
                 filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceSwingMaximum, NorrorelFilterOperator.Equals, true);
         }
 

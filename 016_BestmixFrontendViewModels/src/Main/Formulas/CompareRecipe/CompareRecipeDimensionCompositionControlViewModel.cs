@@ -605,7 +605,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         operation: NorrorelFilterOperator.Equal,
                         filterValue: true);
                 }
-                if (IsSwingMinimumVisible)
+                if (IsSwingMinimumVisible && _wds.SwingEnabled())
                 {
                     newFilter.AddFilterField(
                        andOr: NorrorelBooleanOperator.OrOperator,
@@ -621,7 +621,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         operation: NorrorelFilterOperator.Equal,
                         filterValue: true);
                 }
-                if (IsSwingMaximumVisible)
+                if (IsSwingMaximumVisible && _wds.SwingEnabled())
                 {
                     newFilter.AddFilterField(
                         andOr: NorrorelBooleanOperator.OrOperator,
@@ -732,7 +732,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         filterValue: true);
                 }
 
-                if (IsSwingMinimumVisible)
+                if (IsSwingMinimumVisible && _wds.SwingEnabled())
                 {
                     newFilter.AddFilterField(
                         andOr: NorrorelBooleanOperator.OrOperator,
@@ -747,7 +747,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         filterValue: true);
                 }
 
-                if (IsSwingMaximumVisible)
+                if (IsSwingMaximumVisible && _wds.SwingEnabled())
                 {
                     newFilter.AddFilterField(
                         andOr: NorrorelBooleanOperator.OrOperator,

@@ -543,15 +543,15 @@ public class CompareRecipeDimensionExternalSumControlViewModel : CompareRecipeTa
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetUpperLimit, NorrorelFilterOperator.IsEqual, true);
             }
 
-            // These checks depend only on the swing visibility settings. They do not check whether
-            // swing is enabled for the working data set.
-            if (IsSwingMinVisible == true)
+            // These checks apply only when swing is enabled for the working data set, as the swing
+            // bands are built only then.
+            if (IsSwingMinVisible == true && _wds.SwingEnabled())
             {
                 FilterOutZeroAndNullValues(fixedFilter, x => x.SourceExternalConstraintValue.VisualSwingMinimum);
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetSwingMinimum, NorrorelFilterOperator.IsEqual, true);
             }
 
-            if (IsSwingMaxVisible == true)
+            if (IsSwingMaxVisible == true && _wds.SwingEnabled())
             {
                 FilterOutZeroAndNullValues(fixedFilter, x => x.SourceExternalConstraintValue.VisualSwingMaximum);
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyTargetSwingMaximum, NorrorelFilterOperator.IsEqual, true);
@@ -577,10 +577,10 @@ public class CompareRecipeDimensionExternalSumControlViewModel : CompareRecipeTa
             if (IsUpperlimitVisible == true)
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceUpperLimit, NorrorelFilterOperator.IsEqual, true);
 
-            if (IsSwingMinVisible == true)
+            if (IsSwingMinVisible == true && _wds.SwingEnabled())
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceSwingMinimum, NorrorelFilterOperator.IsEqual, true);
 
-            if (IsSwingMaxVisible == true)
+            if (IsSwingMaxVisible == true && _wds.SwingEnabled())
                 fixedFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceSwingMaximum, NorrorelFilterOperator.IsEqual, true);
         }
 

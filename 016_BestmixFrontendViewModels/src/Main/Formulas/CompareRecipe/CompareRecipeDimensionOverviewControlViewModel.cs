@@ -1739,7 +1739,7 @@ public class
                     NorrorelFilterOperator.Eq, true);
             }
 
-            if (IsSwingMinGridBandVisible)
+            if (IsSwingMinGridBandVisible && _wds.SwingEnabled())
             {
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsValuesParentShown, NorrorelFilterOperator.Eq, true);
                 FilterOutZeroAndNullValues(filter, x => x.SourceOverviewValue.VisualSwingMinimum);
@@ -1747,7 +1747,7 @@ public class
                     NorrorelFilterOperator.Eq, true);
             }
 
-            if (IsSwingMaxGridBandVisible)
+            if (IsSwingMaxGridBandVisible && _wds.SwingEnabled())
             {
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsValuesParentShown, NorrorelFilterOperator.Eq, true);
                 FilterOutZeroAndNullValues(filter, x => x.SourceOverviewValue.VisualSwingMaximum);
@@ -1893,14 +1893,14 @@ public class
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasAnyDifferenceUpperLimit,
                     NorrorelFilterOperator.Eq, true);
             }
-            if (IsSwingMinGridBandVisible)
+            if (IsSwingMinGridBandVisible && _wds.SwingEnabled())
             {
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Eq,
                     true);
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasAnyDifferenceSwingMinimum,
                     NorrorelFilterOperator.Eq, true);
             }
-            if (IsSwingMaxGridBandVisible)
+            if (IsSwingMaxGridBandVisible && _wds.SwingEnabled())
             {
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Eq,
                     true);

@@ -1198,14 +1198,14 @@ public class CompareRecipeOverviewControlViewModel : CompareRecipeTabViewModelBa
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.SourceUpperLimit);
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.TargetUpperLimit);
             }
-            if (IsSwingMinGridBandVisible)
+            if (IsSwingMinGridBandVisible && _wds.SwingEnabled())
             {
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.OpAnd, x => x.IsValuesParentShown, NorrorelFilterOperator.EqualTo,
                     true, NorrorelFilterFieldParenthesisMode.Neutral);
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.SourceSwingMinimum);
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.TargetSwingMinimum);
             }
-            if (IsSwingMaxGridBandVisible)
+            if (IsSwingMaxGridBandVisible && _wds.SwingEnabled())
             {
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.OpAnd, x => x.IsValuesParentShown, NorrorelFilterOperator.EqualTo,
                     true, NorrorelFilterFieldParenthesisMode.Neutral);
@@ -1333,13 +1333,13 @@ public class CompareRecipeOverviewControlViewModel : CompareRecipeTabViewModelBa
                     true, NorrorelFilterFieldParenthesisMode.Neutral);
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.UpperLimitDifference);
             }
-            if (IsSwingMinGridBandVisible)
+            if (IsSwingMinGridBandVisible && _wds.SwingEnabled())
             {
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.OpAnd, x => x.IsDifferenceParentShown, NorrorelFilterOperator.EqualTo,
                     true, NorrorelFilterFieldParenthesisMode.Neutral);
                 FilterOutZeroAndNullValues(dynamicFilter, x => x.SwingMinimumDifference);
             }
-            if (IsSwingMaxGridBandVisible)
+            if (IsSwingMaxGridBandVisible && _wds.SwingEnabled())
             {
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.OpAnd, x => x.IsDifferenceParentShown, NorrorelFilterOperator.EqualTo,
                     true, NorrorelFilterFieldParenthesisMode.Neutral);
