@@ -1863,7 +1863,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                             new Product(),
                             functionArgument: new FunctionArgument().WithInt(TargetProductMaster.Id));
 
-                        List<ListProduct> temp = functionResponse.Result.Json.FromJson<List<ListProduct>>();
+                        List<ListProduct> temp = functionResponse != null && functionResponse.Success
+                            ? functionResponse.Result.Json.FromJson<List<ListProduct>>()
+                            : new List<ListProduct>();
                         IOrderedEnumerable<ListProduct> products = temp.OrderBy(p => p.Version);
                         AllTargetVersions.ReplaceAll(products);
                         // The active version is preferred. Without one, the last entry is taken,
