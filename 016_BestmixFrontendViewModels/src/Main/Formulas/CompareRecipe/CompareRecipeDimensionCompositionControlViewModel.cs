@@ -667,7 +667,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 
                     newFilter.AddFilterField(
                         andOr: NorrorelBooleanOperator.OrOperator,
-                        filterProperty: x => x.HasAnyDifferenceAbsoluteMain,
+                        filterProperty: x => x.HasAnyDifferencePercentageMain,
                         operation: NorrorelFilterOperator.Equal,
                         filterValue: true);
                 }

@@ -429,7 +429,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 
                 if (IsPercentBatchVisible)
                 {
-                    filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceAbsoluteMain, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.IsEqualOrGreaterThan, true);
+                    filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.Or, x => x.HasAnyDifferencePercentageMain, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.IsEqualOrGreaterThan, true);
                 }
 
                 if (IsMinimumVisible)
