@@ -243,8 +243,8 @@ public class CompareRecipeDimensionDeclarationControlViewModel
                     {
                         NorrorelTranslateToken dimensionDescriptionToken = $"{dimension.Code} - {dimension.DescriptionText}".AsToken();
                         ctx.AddFieldNumeric(dimensionDescriptionToken, x => x.TargetDeclarationValues[dimension.Id].RehydratedValue, false, _compositionDecimals).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsValueVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(bandRehydrated);
-                        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetDeclarationValues[dimension.Id].RehydratedValueDifference, false, _compositionDecimals).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(bandValue);
-                        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetDeclarationValues[dimension.Id].RehydratedValueDifferencePerc, false, 2).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(bandValue);
+                        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetDeclarationValues[dimension.Id].RehydratedValueDifference, false, _compositionDecimals).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(bandRehydrated);
+                        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetDeclarationValues[dimension.Id].RehydratedValueDifferencePerc, false, 2).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(bandRehydrated);
 
                         ctx.AddFieldNumeric(dimensionDescriptionToken, x => x.TargetDeclarationValues[dimension.Id].NonWater, false, _compositionDecimals).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTargetVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(bandNonWater);
                         ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetDeclarationValues[dimension.Id].NonWaterDifference, false, _compositionDecimals).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(bandNonWater);
@@ -517,6 +517,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
         {
             if (IsValueVisible)
             {
+                dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Equals, true);
                 // The value, non-water and rehydrated differences are all tied to the value
                 // toggle, so one flag covers columns from every QUID rule.
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceValue, NorrorelFilterOperator.Equals, true);
@@ -526,12 +527,14 @@ public class CompareRecipeDimensionDeclarationControlViewModel
 
             if (IsTargetVisible)
             {
+                dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceTarget, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceNonWater, NorrorelFilterOperator.Equals, true);
             }
 
             if (IsMinimumVisible)
             {
+                dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceMinimum, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceNonWaterValueMinimum, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceRehydratedMinimum, NorrorelFilterOperator.Equals, true);
@@ -539,6 +542,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
 
             if (IsMaximumVisible)
             {
+                dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.IsDifferenceParentShown, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceMaximum, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceNonWaterValueMaximum, NorrorelFilterOperator.Equals, true);
                 dynamicFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasAnyDifferenceRehydratedMaximum, NorrorelFilterOperator.Equals, true);
