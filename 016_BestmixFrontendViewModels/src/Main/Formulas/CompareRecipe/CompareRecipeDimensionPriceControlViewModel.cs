@@ -108,7 +108,7 @@ public class CompareRecipeDimensionPriceControlViewModel :
                 .WithHeaderImage(BestmixImage.CompareReport);
 
             context.AddFieldNumeric(BestmixToken.Field_Difference,
-                    x => x.TargetTotalPrices[dimension.Id].TotalPrice, false, _priceDecimals)
+                    x => x.TargetTotalPrices[dimension.Id].TotalPriceDifference, false, _priceDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible);
