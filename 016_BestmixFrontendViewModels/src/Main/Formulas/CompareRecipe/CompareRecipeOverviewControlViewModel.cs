@@ -207,7 +207,7 @@ public class CompareRecipeOverviewControlViewModel : CompareRecipeTabViewModelBa
                                    (IsInputParametersVisible && Configuration.Settings.InputParameterMinimum) ||
                                    (IsResultParametersVisible && Configuration.Settings.ResultParameterMinimum) ||
                                    (IsExternalSumVisible && Configuration.Settings.ExternalSumMinimum) ||
-                                   (IsExternalRatioVisible && Configuration.Settings.ExternalSumMinimum) ||
+                                   (IsExternalRatioVisible && Configuration.Settings.ExternalRatioMinimum) ||
                                    (IsExternalCombinationVisible && Configuration.Settings.ExternalCombinationMinimum) ||
                                    (IsDeclarationVisible && Configuration.Settings.DeclarationMinimum);
 
@@ -217,7 +217,7 @@ public class CompareRecipeOverviewControlViewModel : CompareRecipeTabViewModelBa
                                    (IsInputParametersVisible && Configuration.Settings.InputParameterMaximum) ||
                                    (IsResultParametersVisible && Configuration.Settings.ResultParameterMaximum) ||
                                    (IsExternalSumVisible && Configuration.Settings.ExternalSumMaximum) ||
-                                   (IsExternalRatioVisible && Configuration.Settings.ExternalSumMaximum) ||
+                                   (IsExternalRatioVisible && Configuration.Settings.ExternalRatioMaximum) ||
                                    (IsExternalCombinationVisible && Configuration.Settings.ExternalCombinationMaximum) ||
                                    (IsDeclarationVisible && Configuration.Settings.DeclarationMaximum);
 
