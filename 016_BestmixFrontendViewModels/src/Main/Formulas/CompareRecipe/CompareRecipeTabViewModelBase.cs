@@ -245,8 +245,7 @@ public abstract class CompareRecipeTabViewModelBase<TCompareRecipeRowCollection,
         // Keeps rows whose value is not within 1e-6 of zero: the condition is AND (value >
         // 0.000001 OR value < -0.000001). Null fails both comparisons and drops out, and 0.0000005
         // is treated as zero.
-        filter.AddFilterField(NorrorelBooleanOperator.AND, valueField, NorrorelFilterOperator.Equals, true);
-        filter.AddFilterField(NorrorelBooleanOperator.OR, valueField, NorrorelFilterOperator.GreaterThan, 0.000001, parenthesisMode: NorrorelFilterFieldParenthesisMode.Open);
-        filter.AddFilterField(NorrorelBooleanOperator.AND, valueField, NorrorelFilterOperator.LessThan, -0.000001, parenthesisMode: NorrorelFilterFieldParenthesisMode.Close);
+        filter.AddFilterField(NorrorelBooleanOperator.AND, valueField, NorrorelFilterOperator.GreaterThan, 0.000001, parenthesisMode: NorrorelFilterFieldParenthesisMode.Open);
+        filter.AddFilterField(NorrorelBooleanOperator.OR, valueField, NorrorelFilterOperator.LessThan, -0.000001, parenthesisMode: NorrorelFilterFieldParenthesisMode.Close);
     }
 }
