@@ -61,10 +61,10 @@ public class MaterialCostConstraintRow : INotifyPropertyChanged
       public string MaterialExtendedDescription => Material.ExtendedDescriptionText;
 
       /// <summary>
-      /// Hard cast: throws InvalidCastException for a material that does not implement
-      /// IHasCustomer, unlike the soft casts below.
+      /// Soft cast: yields null for a material that does not implement
+      /// IHasCustomer, like the soft casts below.
       /// </summary>
-      public string Customer => ((IHasCustomer)Material).Customer?.DescriptionOrNoDescription;
+      public string Customer => (Material as IHasCustomer)?.Customer?.DescriptionOrNoDescription;
 
       public string Status => (Material as IHasStatus)?.Status?.DescriptionOrNoDescription;
 
