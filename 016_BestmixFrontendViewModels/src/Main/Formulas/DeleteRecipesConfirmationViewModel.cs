@@ -107,7 +107,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // Recomputed here because undoing cascades above changes both the cascade count
                 // and whether any reference still blocks.
                 row.NumCascadedDeleteEntities = ReferencesPerEntity[recipeToDelete.Id].Count(x => x.IsCascadeDelete);
-                row.CanBeDeleted = Permissions.HasDataPermission(row.Entity, EntityPermission.Delete) && !ReferencesPerEntity[recipeToDelete.Id].Any(x => x.IsBlocked);
+                row.CanBeDeleted = Permissions.HasDataPermission(row.Entity, EntityPermission.Delete) && !ReferencesPerEntity[recipeToDelete.Id].Any(x => x.IsBlocked)
+                    && (!_deleteWithSubRecipes || !ReferencesPerEntity[recipeToDelete.Id].Any(x => _recipeIdsRemovedFromDeletion.Contains(x.SourceEntityId)));
             }
         }
 
