@@ -159,15 +159,15 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
         // because the grids read the stored filter objects.
         ServingsFilter = new  NorrorelFilter<AnalysisRow>(NorrorelBooleanOperator.And, AnalysisFilter, filterPerServing);
         
-        var filterPerServingOnProduct = new  NorrorelFilter<AnalysisRow>(x=>x.NutrientConstraint.ConstraintTypeName, NorrorelFilterOperator.NorrorelFilterOperatorNotEqual, 
+        var filterPerServingOnProduct = new  NorrorelFilter<AnalysisRow>(x=>x.NutrientConstraint.ConstraintTypeName, NorrorelFilterOperator.Equal, 
             BestmixFormulaNutrientValueType.OnProduct.Name);
         if (Formula.LiquidRecipe)
         {
             // For liquid recipes a second condition on the OnVolume constraint type is joined to
-            // the on-product exclusion with Or, so only the serving-on-product grid depends on
+            // the on-product condition with Or, so only the serving-on-product grid depends on
             // LiquidRecipe.
             filterPerServingOnProduct.AddFilterField(NorrorelBooleanOperator.Or,x => x.NutrientConstraint.ConstraintTypeName,
-                NorrorelFilterOperator.NorrorelFilterOperatorNotEqual,BestmixFormulaNutrientValueType.OnVolume.Name,NorrorelFilterFieldParenthesisMode.None);
+                NorrorelFilterOperator.Equal,BestmixFormulaNutrientValueType.OnVolume.Name,NorrorelFilterFieldParenthesisMode.None);
         }
         ServingsOnProductFilter = new  NorrorelFilter<AnalysisRow>(NorrorelBooleanOperator.And, AnalysisFilter, filterPerServingOnProduct);
         
