@@ -19,6 +19,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         private static void UpdateGridNutrientLimitAndRemark(AnalysisRow row)
         {
+            if (row == null)
+            {
+                return;
+            }
+
             // DefaultIfEmpty(null) makes Max return null instead of throwing when the row has no
             // limit values. Max over a nullable selector skips nulls, so null comes back only if
             // every entry is null or there are none.
@@ -488,13 +493,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Main and swing rows may share a nutrient id. Grouping merges them into one row per
             // nutrient. Limits, remarks and swing values come from the first row in the group, and
             // RecipeValues from every row are concatenated.
-            Rows = Rows.GroupBy(x => x.Nutrient.Id).Select(x => new AnalysisRow
+            Rows = Rows.GroupBy(x => x.Nutrient.Id).Select(x =>
             {
-                AnalysisSwingLimitValues = x.First().AnalysisSwingLimitValues,
-                Nutrient = x.First().Nutrient,
-                RemarkValues = x.First().RemarkValues,
-                AnalysisLimitValues = x.First().AnalysisLimitValues,
-                RecipeValues = x.SelectMany(mm => mm.RecipeValues).ToList()
+                var row = x.First();
+                row.RecipeValues = x.SelectMany(mm => mm.RecipeValues).ToList();
+                return row;
             }).ToCollection();
 
             // Final order is by the nutrient's ImportOrder, regardless of the order in which main
