@@ -167,6 +167,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
         
         foreach (var (analysisValue, analysisRemark, nutrientConstraint) in analysisRows)
         {
+            if (analysisValue is null) continue;
             analysisValue.UnitSystemId = unitSystemId;
 
             var constraintType = nutrientConstraint.ConstraintType;
