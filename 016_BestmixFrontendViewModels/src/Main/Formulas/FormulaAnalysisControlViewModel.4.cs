@@ -58,23 +58,23 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
 
         // Each nutrient yields one row per entry in formulaNutrientValueTypes, which holds only
         // OnProduct, so each nutrient gives one row per matching constraint. The Union keeps
-        // analysed nutrients missing from the fetched list. Missing analysis or constraint matches
-        // leave nulls through DefaultIfEmpty, and the member accesses below assume both are
-        // present.
+        // analysed nutrients missing from the fetched list. Nutrients without an analysis value
+        // are skipped, and a row without a matching constraint uses the joined value type.
         foreach (var joinedData in nutrients.Union(formulaAnalysis.Select(x => x.Nutrient))
                      .OrderBy(x => x.Id)
                      .GroupJoin(formulaAnalysis, a => a.Id, nav => nav.NutrientId, (a, nav) => new { a, nav })
                      .SelectMany(x => x.nav.DefaultIfEmpty(), (x, anl) => new { x, anl })
                      .SelectMany(y => formulaNutrientValueTypes, (y, type) => new { y, type })
-                     .GroupJoin(formulaNutrientConstraints, x => new { x.y.anl.NutrientId, ConstraintTypeName = x.type.Name }, ntc => new { ntc.NutrientId, ntc.ConstraintTypeName }, (x, ntcs) => new { x, ntcs })
-                     .SelectMany(y => y.ntcs.DefaultIfEmpty(), (x, ntc) => new { AnalysisValue = x.x.y.anl, NutrientConstraint = ntc }))
+                     .GroupJoin(formulaNutrientConstraints, x => new { NutrientId = x.y.x.a.Id, ConstraintTypeName = x.type.Name }, ntc => new { ntc.NutrientId, ntc.ConstraintTypeName }, (x, ntcs) => new { x, ntcs })
+                     .SelectMany(y => y.ntcs.DefaultIfEmpty(), (x, ntc) => new { AnalysisValue = x.x.y.anl, NutrientConstraint = ntc, Type = x.x.type }))
         {
+            if (joinedData.AnalysisValue == null) continue;
             // Stamping the unit system on the analysis value comes before the display helpers, so
             // they use the working data set's units. With no unit system set, 0 is used.
             joinedData.AnalysisValue.UnitSystemId = unitSystemId;
             var nutrient = joinedData.AnalysisValue.Nutrient;
             var nutrientConstraint = joinedData.NutrientConstraint;
-            var constraintType = nutrientConstraint.ConstraintType;
+            var constraintType = nutrientConstraint?.ConstraintType ?? joinedData.Type;
             var displayValue = AnalysisDisplayValueHelper.DisplayValueOnType(joinedData.AnalysisValue, constraintType);
             var ingoingAnalysisRow = new IngoingAnalysisRow
             {
