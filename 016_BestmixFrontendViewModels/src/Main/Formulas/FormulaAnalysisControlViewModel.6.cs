@@ -63,10 +63,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 else if (NutrientViewName == BestmixRecipeViewAnalysis.WithConstraints.Name)
                 {
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.NutrientConstraint.HasConstraintWithoutApplyUse, NorrorelFilterOperator.EqualTo, true);
-                    // These pass when a swing flag is false or unset; NotEqualTo true keeps
-                    // null-valued rows that EqualTo false would drop.
-                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMinimum, NorrorelFilterOperator.NotEqualTo, true);
-                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMaximum, NorrorelFilterOperator.NotEqualTo, true);
+                    // These pass when a swing value is set; rows without one do not pass.
+                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMinimum, NorrorelFilterOperator.IsNotNull, null);
+                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMaximum, NorrorelFilterOperator.IsNotNull, null);
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.NutrientConstraint.HasGuaranteedConstraint, NorrorelFilterOperator.EqualTo, true);
                     concentrateRatioAnalysisFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasConstraintWithoutApplyUse, NorrorelFilterOperator.EqualTo, true);
                 }
