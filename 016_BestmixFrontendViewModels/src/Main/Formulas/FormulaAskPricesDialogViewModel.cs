@@ -211,9 +211,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             await base.CanClose();
 
-            // If no price call has ever finished, nothing was changed, so the dialog closes with
-            // no revert or reset call.
-            if (_setPricesToRevert) return true;
+            // A pending price call is awaited first. If no price call has ever started, nothing
+            // was changed, so the dialog closes with no revert or reset call.
+            if (_formulaSetMaterialPriceTask != null) await _formulaSetMaterialPriceTask;
+            if (_setPricesToRevert && _formulaSetMaterialPriceTask == null) return true;
 
             // This disables both Confirm and Cancel while the revert or reset runs, so neither can
             // start a second shared function. Nothing shown sets it back.
