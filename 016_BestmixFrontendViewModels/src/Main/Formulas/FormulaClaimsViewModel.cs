@@ -247,9 +247,8 @@ public abstract class FormulaClaimsViewModel<TRecipeBase> : FormulaEditViewModel
 
     private async Task GetClaimSelectionTableFromUserSettings(bool refreshFilters)
     {
-        // The direct cast expects the related template to carry claim selection tables; unlike the
-        // other lookups there is no null fallback here.
-        var claimSelectionTableIds = (FormulaEditViewModel.FormulaRelatedTemplate as IHasClaimSelectionTableSelection).ClaimSelectionTables;
+        // A template without claim selection tables yields null here, as in the other lookups.
+        var claimSelectionTableIds = (FormulaEditViewModel.FormulaRelatedTemplate as IHasClaimSelectionTableSelection)?.ClaimSelectionTables;
         var userSettingKey = GetOrCreateUserTemplateKey(UserSettings_ClaimSelectionTable);
         var userDbValue = UserSettingsService.Data.GetValueForKey(userSettingKey.Name);
 
