@@ -248,8 +248,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			         || fieldName == nameof(CompositionRow.MaterialConstraint.VisualCapacity) && (row.MaterialConstraint?.VisualCapacity != null)
 			         && ((row.MaterialConstraint?.CapacityFromMaterialInfo != true) || (row.MaterialConstraint?.CapacityFromProductionParameters ?? false))
 			         || fieldName == nameof(CompositionRow.MaterialConstraint.VisualStepValue) && (row.MaterialConstraint?.VisualStepValue != null)
-			         && ((row.MaterialConstraint?.StepValueFromMaterialInfo != true) &&
-			            !(row.MaterialConstraint?.StepValueFromProductionParameters ?? false) &&
+			         && (((row.MaterialConstraint?.StepValueFromMaterialInfo != true) ||
+			            (row.MaterialConstraint?.StepValueFromProductionParameters ?? false)) &&
 			             (row.MaterialConstraint?.StepValueFromLoadingSheet != true)))
 			{
 				result.Icons.Add(new NorrorelGridIcon(BestmixImage.ProductionParameters,
