@@ -408,10 +408,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         .Select(item => new FormulaMaterialArg(parentFormulaTypedId, item.MaterialTypedId, false))
                         .ToList()),
                     AutomaticRunEvaluationEquation, AutomaticRunFinancialEquation, true);
-                var result = (await ExecuteSharedFunction(SharedFunction.FormulaRemoveMaterials, Formula, removeMaterialsArg)).Result;
+                var response = await ExecuteSharedFunction(SharedFunction.FormulaRemoveMaterials, Formula, removeMaterialsArg);
                 // The shared-function result comes back as JSON. It is deserialized and handed to
                 // the edit view model before the grid is rebuilt from the changed composition.
-                var serializedResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
+                var serializedResult = response.Success ? response.Result.Json.FromJson<ExecutedFormulaFunctionResult>() : new ExecutedFormulaFunctionResult(false);
                 await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterExecutedFormulaFunction(serializedResult);
                 await BuildComposition();
             }

@@ -321,10 +321,11 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             FunctionResponse resp = await ExecuteSharedFunction<Formula>(
                 SharedFunction.FormulaRemoveMaterials, Formula, arg);
 
-            // The result JSON is read without checking resp.Success first. The per-formula
+            // The result JSON is read only when resp.Success is set. The per-formula
             // constraint refresh below runs only on success.
-            var executedFormulaFunctionResult =
-                resp.Result.Json.FromJson<ExecutedFormulaFunctionResult>();
+            var executedFormulaFunctionResult = resp.Success
+                ? resp.Result.Json.FromJson<ExecutedFormulaFunctionResult>()
+                : new ExecutedFormulaFunctionResult(false);
 
             await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterExecutedFormulaFunction(
                 executedFormulaFunctionResult);

@@ -120,7 +120,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                                 // The remove result is passed to the edit view model so the screen
                                 // reflects the formula as it is after the removal.
-                                var executedFormulaFunctionResult = result2.Result.Json.FromJson<ExecutedFormulaFunctionResult>();
+                                var executedFormulaFunctionResult = result2.Success ? result2.Result.Json.FromJson<ExecutedFormulaFunctionResult>() : new ExecutedFormulaFunctionResult(false);
                                 await FormulaCompositionViewModel.FormulaEditViewModel
                                     .OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
                             }
