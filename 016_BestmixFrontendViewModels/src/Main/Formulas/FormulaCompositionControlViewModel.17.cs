@@ -988,13 +988,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                     _compositionDecimals).WithHeaderImage(
                                     BestmixImage.PreviousSolution)
                                 .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PrevSolPercentBatchRef;
-                            // Both previous-solution columns in this group bind
-                            // PreviousSolutionVisualAmountPercentageRefMain; only the header
-                            // differs.
+                            // The second previous-solution column in this group binds
+                            // PreviousSolutionDiffVisualAmountPercentageRefMain, the difference to
+                            // the previous solution.
                             ctx.AddFieldNumeric(Controller.TranslatedEnumHelper.ToBatchWeight
                                     ? BestmixToken.Field_Diff_BatchRef
                                     : BestmixToken.Field_Diff_PercentageRef,
-                                x => x.CompositionValue.PreviousSolutionVisualAmountPercentageRefMain, false,
+                                x => x.CompositionValue.PreviousSolutionDiffVisualAmountPercentageRefMain, false,
                                 _compositionDecimals).WithHeaderImage(
                                     BestmixImage.PreviousSolution)
                                 .Key =
