@@ -158,11 +158,16 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             );
         }
 
-        // Composition values are walked after the constraints, so a material found in both
-        // collections is added twice. Unlike the constraint loop, no use-permission check is made
+        // Composition values are walked after the constraints; values already handled by the
+        // constraint loop are skipped. As in the constraint loop, the use permission is checked
         // before expanding a sub-recipe here.
         foreach (var productValue in formula.Composition.Where(x => x.IsActiveIngredientRecipeOrProduct))
         {
+            if (formula.MaterialConstraints.Any(x => x.IsActiveIngredientRecipeOrProduct && formula.Composition.GetByDomainKey(x.DomainKey) == productValue))
+            {
+                continue;
+            }
+
             if (formula != Formula || !productValue.IsRecipeBase || !productValue.IsConcentrate)
             {
                 var materialConstraint = new MaterialConstraint(productValue.MaterialTypeName, productValue.Id, productValue.IsConcentrate);
@@ -197,6 +202,13 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             }
 
             var subRecipe = Formula.GetSubFormula(productValue.MaterialTypedId);
+
+            if (!subRecipe.IsConcentrate && !Permissions.HasDataPermission(subRecipe, EntityPermission.Read))
+            {
+                subRecipe.ConvertToObjectWithoutPermissions();
+
+                continue;
+            }
 
             if (subRecipe.BlockedRecipe && !Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
             {
