@@ -111,12 +111,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                 await BuildComposition(addedMaterialTypedIds);
                             }
                             break;
-                        // Any answer other than Yes undoes the addition by removing the same
-                        // parent/material pairs that were sent to the add call.
+                        // Any answer other than Yes undoes the addition by removing the
+                        // parent/material pairs that the add call reported as added.
                         default:
                             {
                                 var result2 = await ExecuteSharedFunction(SharedFunction.FormulaRemoveMaterials, Formula,
-                                    new FormulaRemoveMaterialsArg(new FormulaMaterialsArg(formulaMaterialArgs.Cast<FormulaMaterialArg>().ToList()), AutomaticRunEvaluationEquation, AutomaticRunFinancialEquation));
+                                    new FormulaRemoveMaterialsArg(new FormulaMaterialsArg(addedMaterialTypedIds.Select(typedId => new FormulaAddMaterialArg(parentFormulaTypedId, typedId, overrideIsConcentrate ?? _isConcentrate)).Cast<FormulaMaterialArg>().ToList()), AutomaticRunEvaluationEquation, AutomaticRunFinancialEquation));
 
                                 // The remove result is passed to the edit view model so the screen
                                 // reflects the formula as it is after the removal.
@@ -488,7 +488,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         /// <summary>
         /// Builds (customer match AND (general OR assigned at site)), then ORs in the availability
-        /// image and enzyme conditions. Example: for customer 7 an ingredient must have CustomerId
+        /// image condition and ANDs in the enzyme condition. Example: for customer 7 an ingredient must have CustomerId
         /// 7 and also CustomerId -1 or be assigned, so only assigned customer ingredients pass.
         /// </summary>
         public async Task<NorrorelFilter<FormulaListIngredientWrapper>> FilterIngredients(Formula formula, bool allowFilteringAvailabilityByImage, bool filterOutEnzymes = false)
@@ -527,14 +527,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 filter = new NorrorelFilter<FormulaListIngredientWrapper>(NorrorelBooleanOperator.Or, new INorrorelFilter[] { filter, availableStatusSubfilter });
             }
 
-            // Also ORed in: every ingredient with no enzyme type passes whatever the earlier
-            // conditions say.
+            // ANDed in: only ingredients with no enzyme type pass, on top of the earlier
+            // conditions.
             if (filterOutEnzymes)
             {
                 var enzymeTypeNameSubfilter = new NorrorelFilter<FormulaListIngredientWrapper>(x => x.EnzymeTypeName,
                     NorrorelFilterOperator.IsNull, null);
 
-                filter = new NorrorelFilter<FormulaListIngredientWrapper>(NorrorelBooleanOperator.Or, new INorrorelFilter[] { filter, enzymeTypeNameSubfilter });
+                filter = new NorrorelFilter<FormulaListIngredientWrapper>(NorrorelBooleanOperator.And, new INorrorelFilter[] { filter, enzymeTypeNameSubfilter });
             }
 
             return filter;
