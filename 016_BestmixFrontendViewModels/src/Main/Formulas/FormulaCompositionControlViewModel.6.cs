@@ -270,13 +270,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public void UpdateOwnMaterialLinkedRows(CompositionRow updatedRow)
         {
-            // Rows whose parent formula belongs to the same customer share the own-material state
-            // of the edited row.
+            // Rows of the same material whose parent formula belongs to the same customer share
+            // the own-material state of the edited row.
             var customerOfUpdatedRow = Formula.GetSelfOrSubFormula(updatedRow.ParentFormulaTypedId).CustomerId;
 
             // The edited row itself is excluded, because its value and helper entry are already
             // set.
-            foreach (var row in Composition.Where(o => o != updatedRow).Except([updatedRow]))
+            foreach (var row in Composition.Where(o => o != updatedRow && Equals(o.MaterialTypedId, updatedRow.MaterialTypedId)).Except([updatedRow]))
             {
                 var rowParentFormula = Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId);
                 if (rowParentFormula.CustomerId == customerOfUpdatedRow)
