@@ -285,11 +285,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                 // The refresh runs in finally, so charts and analysis are
                                 // refreshed even when the recalculation throws. This happens
                                 // before EndUpdate releases the notifications.
-                                await RefreshAfterSetMaterialValue(fieldName);
-                                Composition.ForEach(x => x.CompositionValue.EndUpdate());
-                                foreach (var prop in Formula.GetType().GetProperties().Where(x => x.PropertyType == typeof(ExtraInformationTypedValue)))
+                                try
                                 {
-                                    ((ExtraInformationTypedValue)prop.GetValue(Formula)).EndUpdate();
+                                    await RefreshAfterSetMaterialValue(fieldName);
+                                }
+                                finally
+                                {
+                                    Composition.ForEach(x => x.CompositionValue.EndUpdate());
+                                    foreach (var prop in Formula.GetType().GetProperties().Where(x => x.PropertyType == typeof(ExtraInformationTypedValue)))
+                                    {
+                                        ((ExtraInformationTypedValue)prop.GetValue(Formula)).EndUpdate();
+                                    }
                                 }
                             }
                         });
