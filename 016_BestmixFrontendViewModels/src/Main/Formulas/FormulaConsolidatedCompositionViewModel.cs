@@ -669,10 +669,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
               consolidatedCompositionRowTo.PreviousSolutionVisualAmountPercentageRef = consolidatedCompositionRowFrom.PreviousSolutionVisualAmountPercentageRef;
             }
           });
-        // Rewires the deserialized rows to the entity's own ConsolidatedMaterialConstraint
+        // Rewires the merged rows to the entity's own ConsolidatedMaterialConstraint
         // instances, matched by DomainKey. Edits made in the grid then act on the entity's
         // constraints. Rows with no matching constraint keep the deserialized one.
-        consolidateCompositionRows
+        ConsolidatedComposition
           .Join(
             Entity.ConsolidatedMaterialConstraints,
             consolidatedCompositionRow => consolidatedCompositionRow.DomainKey,
