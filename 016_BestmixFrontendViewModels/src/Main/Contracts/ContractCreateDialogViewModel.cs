@@ -276,8 +276,9 @@ public sealed class ContractCreateDialogViewModel
 
             return false;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
             return false;
         }
     }

@@ -279,8 +279,9 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 				DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.SaveNoCreateRightsOnTemplate, NorrorelExceptionCode.Security.TranslateToken, MsgBoxButton.Ok, MsgBoxImage.Error);
 				return false;
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
 				return false;
 			}
 		}

@@ -173,8 +173,9 @@ public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSett
       DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.SaveNoCreateRightsOnTemplate, NorrorelExceptionCode.Security.TranslateToken, MsgBoxButton.Ok, MsgBoxImage.Warning);
       return false;
     }
-    catch (Exception)
+    catch (Exception ex)
     {
+      DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
       return false;
     }
   }

@@ -288,8 +288,9 @@ public class RecipeMultiblendCreateDialogViewModel : ViewModelBase, IEntityCreat
 			DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.SaveNoCreateRightsOnTemplate, NorrorelExceptionCode.Security.TranslateToken);
 			return false;
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
 			return false;
 		}
 	}

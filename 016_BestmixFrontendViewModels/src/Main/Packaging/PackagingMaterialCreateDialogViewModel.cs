@@ -238,9 +238,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Packaging
                 var result = await ApiClient.ExecuteFunction(NorrorelApiFunction.Save, Entity);
                 return result.Success;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any exception is turned into false, so SaveAndClose leaves the dialog open.
+                DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
                 return false;
             }
         }

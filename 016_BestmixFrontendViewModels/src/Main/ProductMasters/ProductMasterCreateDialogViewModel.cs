@@ -404,8 +404,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                    false, false, MsgBoxResult.Yes);
                 return false;
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
                 return false;
             }
         }

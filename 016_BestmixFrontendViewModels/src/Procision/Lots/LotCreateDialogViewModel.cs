@@ -386,8 +386,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
                 DialogProvider.ShowMessageBox(this, ex.MessageToken.ToTranslateToken(), NorrorelExceptionCode.Security.TranslateToken, MsgBoxButton.Ok, MsgBoxImage.Exclamation);
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
                 return false;
             }
         }

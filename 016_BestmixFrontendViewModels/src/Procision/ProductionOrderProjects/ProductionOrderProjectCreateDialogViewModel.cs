@@ -375,8 +375,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                 DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.SaveNoCreateRightsOnTemplate, NorrorelExceptionCode.Security.TranslateToken, MsgBoxButton.OK, MsgBoxImage.Information);
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
                 return false;
             }
 

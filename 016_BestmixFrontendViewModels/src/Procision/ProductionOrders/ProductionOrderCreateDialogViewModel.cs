@@ -278,10 +278,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     NorrorelExceptionCode.Security.TranslateToken);
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any other error is swallowed and reported only as a failed save, so the dialog
-                // stays open.
+                DialogProvider.ShowMessageBox(this, ex.Message.AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle);
                 return false;
             }
         }
