@@ -382,10 +382,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 formulaToUse = Entity.IncludedSubRecipes.FirstOrDefault(x => x.IsConcentrate);
             }
 
-            // With force set, this runs even when formulaToUse is null or has no product master
-            // id. The null-conditional only protects the test, so the next line dereferences
-            // formulaToUse.
-            if (formulaToUse?.ActiveProductProductMasterId != null || force)
+            // With force set, this runs even when formulaToUse has no product master id. It never
+            // runs when formulaToUse is null.
+            if (formulaToUse != null && (formulaToUse.ActiveProductProductMasterId != null || force))
             {
                 await HandleActiveProductMasterChanged(formulaToUse, formulaToUse.ActiveProductProductMasterId);
 
