@@ -320,14 +320,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // The first composition control that is present supplies the view name: total first,
             // then concentrate, then basis. If none is present, it falls back to "All". The
             // availability name below follows the same order.
-            var materialViewName = FormulaCompositionViewModel.FormulaTotalCompositionControl?.MaterialViewName
-                                   ?? FormulaCompositionViewModel.FormulaConcentrateCompositionControl?.MaterialViewName
-                                   ?? FormulaCompositionViewModel.FormulaBasisCompositionControl?.MaterialViewName
+            var materialViewName = FormulaCompositionViewModel?.FormulaTotalCompositionControl?.MaterialViewName
+                                   ?? FormulaCompositionViewModel?.FormulaConcentrateCompositionControl?.MaterialViewName
+                                   ?? FormulaCompositionViewModel?.FormulaBasisCompositionControl?.MaterialViewName
                                    ?? BestmixRecipeFilterMaterials.All.Name;
 
-            var availabilityViewName = FormulaCompositionViewModel.FormulaTotalCompositionControl?.MaterialAvailabilityName
-                                       ?? FormulaCompositionViewModel.FormulaConcentrateCompositionControl?.MaterialAvailabilityName
-                                       ?? FormulaCompositionViewModel.FormulaBasisCompositionControl?.MaterialAvailabilityName
+            var availabilityViewName = FormulaCompositionViewModel?.FormulaTotalCompositionControl?.MaterialAvailabilityName
+                                       ?? FormulaCompositionViewModel?.FormulaConcentrateCompositionControl?.MaterialAvailabilityName
+                                       ?? FormulaCompositionViewModel?.FormulaBasisCompositionControl?.MaterialAvailabilityName
                                        ?? BestmixFormulaViewAvailability.All.Name;
 
             if (!HasFunctionPriceComparison)
