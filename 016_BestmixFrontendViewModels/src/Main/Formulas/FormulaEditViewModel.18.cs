@@ -57,9 +57,9 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
         {
             optimize.Add(new NorrorelMenuButton(BestmixToken.Button_RootOptimization, BestmixImage.OptimizeRoot, CommandBuilder.CreateAsync(OnRootOptimizationClicked, () => Entity != null), () => HasAccessRead, 111));
         }
-        // This button has no IsProduct check of its own. It only depends on the sub-recipe
-        // exclusion folded into hasOptimizeButton.
-        if (hasOptimizeButton && HasFunctionOptimizeWithCostConstraints)
+        // This button depends on the IsProduct check and on the sub-recipe exclusion folded
+        // into hasOptimizeButton.
+        if (IsProduct == false && hasOptimizeButton && HasFunctionOptimizeWithCostConstraints)
         {
             optimize.Add(new NorrorelMenuButton(() => OptimizeWithCostConstraintsToken, () => BestmixImage.OptimizeCostConstraint, CommandBuilder.CreateAsync(OnOptimizeWithCostConstraintsClicked), () => HasAccessRead, 112, BestmixToken.Button_OptimizeWithCostConstraints.Name));
         }
