@@ -88,9 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // Passes on whether the evaluation equation ran, so the follow-up handler
                 // refreshes evaluation results to match.
                 var executedFormulaFunctionResult = new ExecutedFormulaFunctionResult(result.RunEvaluationEquation);
-                // This dereferences FormulaCompositionViewModel without a null check, while the
-                // calls below guard against null.
-                await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
+                await OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
 
                 if (FormulaCompositionViewModel != null)
                 {

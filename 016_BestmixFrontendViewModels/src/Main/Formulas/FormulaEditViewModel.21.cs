@@ -106,7 +106,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
             if (formulaOptimizeResult is not null)
             {
                 // The follow-up refresh only runs when an optimization actually produced a result.
-                await FormulaCompositionViewModel!.FormulaEditViewModel.OnAfterExecutedFormulaFunction(new ExecutedFormulaFunctionResult(
+                await OnAfterExecutedFormulaFunction(new ExecutedFormulaFunctionResult(
                     formulaOptimizeResult.RunEvaluationEquation));
             }
 
@@ -189,7 +189,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                         // The result is parsed again so that the error token and the sub-optimal
                         // formulas come from the rerun, not the first run.
                         formulaOptimizeResult = optimizeResult.Result.Json.FromJson<FormulaOptimizeResult>();
-                        await FormulaCompositionViewModel!.FormulaEditViewModel.OnAfterExecutedFormulaFunction(
+                        await OnAfterExecutedFormulaFunction(
                             new ExecutedFormulaFunctionResult(formulaOptimizeResult.RunEvaluationEquation));
                     }
                     else
