@@ -118,9 +118,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     // as pending.
                     if (customerOwnMaterialValues is not null && customerOwnMaterialValues.Any())
                     {
-                        await ExecuteFunction(ApiFunction.UpdateCustomerOwnMaterials,
+                        var customerOwnMaterialResponse = await ExecuteFunction(ApiFunction.UpdateCustomerOwnMaterials,
                             Entity,
                             new FunctionArgument().WithJsonObject(customerOwnMaterialValues).WithInt(Entity.CustomerId));
+
+                        if (!customerOwnMaterialResponse.Success)
+                        {
+                            ShowSaveFailedMessage(Entity, customerOwnMaterialResponse);
+                            return false;
+                        }
 
                         Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.OwnMaterials);
                     }
@@ -198,18 +204,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                 .WithJsonObject(copyArgument));
                                     }
 
-                                    // The copy path counts as successful whatever the response
-                                    // says, and then returns early. This skips the constraint
+                                    // A successful copy returns early. This skips the constraint
                                     // restore, OnAfterEntitySaved and the part hooks.
-                                    success = true;
-
-                                    // The copy argument is used once; after it is cleared, later
-                                    // saves take the normal path because FormulaOpenedFrom is set
-                                    // back to Overview.
-                                    Controller.CopyAndOpenArg = null;
+                                    success = funcResponse.Success;
 
                                     if (success)
                                     {
+                                        // The copy argument is used once; after it is cleared, later
+                                        // saves take the normal path because FormulaOpenedFrom is set
+                                        // back to Overview.
+                                        Controller.CopyAndOpenArg = null;
+
                                         FormulaOpenedFrom = FormulaOpenedFrom.Overview;
                                         _inSave = false;
 
