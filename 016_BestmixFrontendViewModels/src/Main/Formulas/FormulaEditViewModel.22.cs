@@ -51,15 +51,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             using (_ = StartRequest("Save"))
             {
                 // Only set when the old constraints must be restored after the save; it is awaited
-                // later in the restore block, so the backup runs in parallel with the save itself.
+                // at once, so the backup completes before the steps below change the entity.
                 Task<FormulaBackupConstraintsManager>? backupOldConstraintTask = null;
 
                 if (!IsProduct && !_isSaveAndClose
                                && Entity.ChangeManagement.ConstraintsChanged && !IsSavedAsState && !AlwaysSaveConstraints)
                 {
-                    // The backup is started before the view mode check, so even a save that
-                    // returns false from view mode may leave this task running unobserved.
+                    // The backup is taken before the view mode check.
                     backupOldConstraintTask = Task.Run(() => BackupEntity(Entity));
+                    await backupOldConstraintTask;
                 }
 
                 // View mode never saves; this check comes after the old-constraint backup has
@@ -331,7 +331,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         {
                             using (NorrorelTracker.StartRequest("FormulaEditViewModel BackupEntity"))
                             {
-                                // Awaited only here; on the else branch the task is not awaited.
+                                // The backup result is used only here.
                                 var backupOld = await backupOldConstraintTask!;
                                 SyncBackup(backupOld);
                             }

@@ -36,13 +36,14 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
     {
         using var saveInDimension = StartRequest("SaveInDimension");
 
-        // The backup starts on a worker thread before any early return, so it runs concurrently
-        // with the checks below; it is only awaited when constraints stay saved and changed after
-        // the save.
+        // The backup runs on a worker thread before any early return and is awaited at once, so it
+        // completes before the steps below change the entity; its result is only used when
+        // constraints stay saved and changed after the save.
         var backupTask = !IsProduct && !_isSaveAndClose && Entity.ChangeManagement.ConstraintsChanged &&
                          !IsSavedAsState && !AlwaysSaveConstraints
             ? Task.Run(() => BackupEntity(Entity))
             : null;
+        if (backupTask is not null) await backupTask;
         if (IsViewMode) return false;
         var preparationResult = false;
         // Copied before the save because the server round trip can change the list; every path
@@ -193,9 +194,8 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
     {
         if (IsCompositionVisible)
         {
-            // The null-conditional gives null rather than false when no view model exists yet, so
-            // this branch never runs in that case and the creation inside it is unreachable.
-            if (FormulaCompositionViewModel?.IsInitialized == false)
+            // The branch runs when no view model exists yet or it is not yet initialized.
+            if (FormulaCompositionViewModel?.IsInitialized != true)
             {
                 if (FormulaCompositionViewModel == null)
                 {
