@@ -747,7 +747,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         {
             // Only the Sum grid is refreshed, because it is the only grid with swing columns. Its
             // decorators read SwingUseConstraints again when they redraw.
-            ExternalConstraintsSumContext.RefreshData();
+            ExternalConstraintsSumContext?.RefreshData();
         }
 
         return Task.CompletedTask;
