@@ -447,10 +447,10 @@ public sealed class FormulaExtraInformationViewModel<TFormula> : ExtraInformatio
     {
         List<TypedValueWithSequence> typedValues = [];
 
-        // Unlike the total-composition variant, this does not filter out entries with a null
-        // InformationOnTopProperty, so any such entry makes ToDictionary throw here.
+        // Like the total-composition variant, entries with a null InformationOnTopProperty are
+        // left out before ToDictionary.
         Dictionary<BestmixInformationOnTopProperty, ExtraGeneralParameterInformationValue> extraInformationValuesByProperty =
-            HasExtraInformationValues.ExtraGeneralParameterInformationValues.ToDictionary(x => x.InformationOnTopProperty, x => x);
+            HasExtraInformationValues.ExtraGeneralParameterInformationValues.Where(x => x.InformationOnTopProperty != null).ToDictionary(x => x.InformationOnTopProperty, x => x);
 
         AddGeneralExtraInformationTypedValueForBasisCompositionIfApplicable(Entity.VisualBasisWeightOnTop, shouldUseCompositionDecimalsFromUserSettings: true);
         AddGeneralExtraInformationTypedValueForBasisCompositionIfApplicable(Entity.VisualBasisAmountOnTop, shouldUseCompositionDecimalsFromUserSettings: true);
@@ -515,7 +515,7 @@ public sealed class FormulaExtraInformationViewModel<TFormula> : ExtraInformatio
         List<TypedValueWithSequence> typedValues = [];
 
         Dictionary<BestmixInformationOnTopProperty, ExtraGeneralParameterInformationValue> extraInformationValuesByProperty =
-            HasExtraInformationValues.ExtraGeneralParameterInformationValues.ToDictionary(x => x.InformationOnTopProperty, x => x);
+            HasExtraInformationValues.ExtraGeneralParameterInformationValues.Where(x => x.InformationOnTopProperty != null).ToDictionary(x => x.InformationOnTopProperty, x => x);
 
         AddGeneralExtraInformationTypedValueForConcentrateCompositionIfApplicable(Entity.VisualConcentrateWeightOnTop, shouldUseCompositionDecimalsFromUserSettings: true);
         AddGeneralExtraInformationTypedValueForConcentrateCompositionIfApplicable(Entity.VisualConcentrateAmountOnTop, shouldUseCompositionDecimalsFromUserSettings: true);
