@@ -215,10 +215,14 @@ public abstract class FormulaGhsViewModel<TRecipeBase> : FormulaEditViewModelPar
     if (this.WorkingDataSet.DimensionId.HasValue)
     {
       // After a refresh with a dimension selected, the rows are set to null and the grids show
-      // nothing. Refresh never repopulates, so rows stay as they were after opening when no
-      // dimension is selected.
+      // nothing. Without a dimension, the rows are rebuilt from the refreshed entity.
       this.GhsClassificationRows = null;
       this.GhsIngredientRows = null;
+    }
+    else
+    {
+      this.GhsClassificationRows = this.MapToGhsClassificationRows(this.Entity.GhsClassifications.EntityIds);
+      this.GhsIngredientRows = this.MapToGhsIngredientRows(this.Entity.GhsClassificationsPerIngredient);
     }
 
     return Task.CompletedTask;
