@@ -446,7 +446,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
 
       if (Entity.FormulateAsConcentrate)
       {
-        var addedCostConcentrateField = ctx.AddFieldNumeric(BestmixToken.Field_AddedCostConcentrate, x => x.VisualAddedCostConcentrate, DisplayWidth.s, SetAddedCostConcentrate).WithKey(FormulaFormFieldKey.AddedCostConcentrate);
+        var addedCostConcentrateField = ctx.AddFieldNumeric(BestmixToken.Field_AddedCostConcentrate, x => x.VisualAddedCostConcentrate, DisplayWidth.s, SetAddedCostConcentrate).WithKey(FormulaFormFieldKey.AddedCostConcentrate).WithIsReadOnly(IsProduct || IsReadOnly);
         addedCostConcentrateField.PostfixToken = NorrorelTranslateToken.FromText(currencyPerWeightUnit);
         addedCostConcentrateField.NumberOfDecimals = Controller.PriceValuesDecimals;
       }
