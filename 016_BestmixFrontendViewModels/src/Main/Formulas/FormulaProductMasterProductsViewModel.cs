@@ -245,8 +245,11 @@ where TFormula : Formula
             this.ProductsGridContext = ctx;
         }
 
+        private int? loadedRecipeId;
+
         public async Task GetAndSetLinkedProducts(int productMasterId, int? recipeId = null)
         {
+            loadedRecipeId = recipeId;
             var result = await ExecuteFunction(ApiFunction.GetProductsLinkedToMaster, new Product(), new FunctionArgument().WithInt(productMasterId));
 
             var listProducts = result.Result.Json.FromJson<List<ListProduct>>();
@@ -366,9 +369,9 @@ where TFormula : Formula
                 // list means nothing is loaded yet, so the notification is ignored.
                 if (LinkedProducts?.Any(x => x.Id == linkedProduct.Id) ?? false)
                 {
-                    // The reload passes no recipeId, so any recipe filter from the first load is
-                    // dropped and all readable products of the master are listed again.
-                    await GetAndSetLinkedProducts(linkedProduct.ProductMasterId);
+                    // The reload passes the recipeId of the previous load, so any recipe filter
+                    // is kept.
+                    await GetAndSetLinkedProducts(linkedProduct.ProductMasterId, loadedRecipeId);
                 }
             }
         }
