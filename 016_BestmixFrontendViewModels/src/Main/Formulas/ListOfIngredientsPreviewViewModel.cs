@@ -196,6 +196,7 @@ public class ListOfIngredientsPreviewViewModel : ViewModelBase
                 NorrorelTranslateToken.MsgBox_SelfReferencingLoopForLabelsDetected.WithParams(ex.ExtraInfo),
                 NorrorelTranslateToken.MsgBox_SelfReferencingLoopDetectedTitle,
                 image: MsgBoxImage.Error);
+            return;
         }
 
         var jsonResult = response.Result.Json.FromJson<GetLayoutComponentDataForPreviewInRecipeResult>();
