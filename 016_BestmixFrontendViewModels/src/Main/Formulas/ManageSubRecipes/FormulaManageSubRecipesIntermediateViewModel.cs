@@ -173,7 +173,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.ManageSubRecipes
 
             // A temporary code is set when auto-generation is selected but no code has been
             // generated yet, so code validation can pass.
-            if (FormulaIntermediate.Entity is { } iae)
+            if (FormulaIntermediate?.Entity is { } iae)
             {
                 iae.GenerationInProgress = false;
                 if (iae.IsAutoGenerationSelected && iae.GeneratedCode == string.Empty)
