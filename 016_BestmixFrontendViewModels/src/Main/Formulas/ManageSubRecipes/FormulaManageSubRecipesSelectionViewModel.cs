@@ -181,8 +181,8 @@ public class FormulaManageSubRecipesSelectionViewModel<TFormula, TFormulaTemplat
 
                 // A customer id of -1 marks a material with no customer, which fits any
                 // sub-recipe; every other material must belong to the sub-recipe's customer.
-                // Customer is dereferenced without a null check here, unlike in the join key.
-                if (!materialsSelected.All(x => Equals(x.Customer.Id, -1) || Equals(x.Customer.Id, customerId)))
+                // A row with no customer object is treated like a material with no customer.
+                if (!materialsSelected.All(x => x.Customer == null || Equals(x.Customer.Id, -1) || Equals(x.Customer.Id, customerId)))
                 {
                     this.Errors.Add(BestmixToken.UILabel_InvalidMaterialsAccordingToCustomer);
                 }
