@@ -57,9 +57,9 @@ public class FormulaManageSubRecipesWizardHelper
             formulaSource = ownerFormula.GetSelfOrSubFormula(_selectedMaterials.First().Item1) ?? ownerFormula;
 
         // True when the source formula has customer id -1 or any selected material carries a
-        // customer other than -1; a null Item4 counts as 0 and therefore as not -1.
+        // customer other than -1; a null Item4 counts as -1.
         var isCurrentCustomerSelectedAndSourcedFromOneTheSpecificCustomers = formulaSource.CustomerId == -1 ||
-                                                                             _selectedMaterials.Any(x => x.Item4.GetValueOrDefault() != -1);
+                                                                             _selectedMaterials.Any(x => x.Item4.GetValueOrDefault(-1) != -1);
         isCurrentCustomerSelectedAndSourcedFromOneTheSpecificCustomers |= isCustomerSelectedInFilter;
         var sharedState = new FormulaManageSubRecipesSettings(formulaSource, _customerFilter, _selectedMaterials, onWizardFinish, possibleRecipeTemplates, defaultRecipeTemplateId,
                                                               isCurrentCustomerSelectedAndSourcedFromOneTheSpecificCustomers, isCustomerSpecific, _isConcentrate);
