@@ -243,10 +243,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             DeclarationValues = new NorrorelObservableCollection<IngredientDeclarationValue>(NorrorelCloner.Clone(_selectedDeclarationCompositionValue.DeclarationValues));
 
             // The dialog opens in overwrite mode only when an override already exists.
-            // UpdateOverwriteStatus must run before InitializeDeclarationMethods, because
-            // disabling the picker resets SelectedDeclarationMethod.
-            UpdateOverwriteStatus(_selectedDeclarationCompositionValue.OverwrittenDeclarationValues != null);
+            // UpdateOverwriteStatus must run after InitializeDeclarationMethods, because
+            // disabling the picker resets SelectedDeclarationMethod to the first entry.
             InitializeDeclarationMethods();
+            UpdateOverwriteStatus(_selectedDeclarationCompositionValue.OverwrittenDeclarationValues != null);
             CalculatePercentageSum();
         }
 
@@ -310,6 +310,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             SelectedDeclarationMethod = method;
             SetDeclarationValuesFilter();
+            CalculatePercentageSum();
 
             // In overwrite mode a method change discards the edits and reloads the original
             // values, which also leaves overwrite mode.
@@ -398,7 +399,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             IsDeclarationMethodEnabled = isEnabled;
 
             if (!IsDeclarationMethodEnabled)
+            {
                 SelectedDeclarationMethod = DeclarationMethods.FirstOrDefault();
+                SetDeclarationValuesFilter();
+                CalculatePercentageSum();
+            }
         }
 
         private void DeclarationIngredientsSelected(object? sender, EntitiesSelectedEventArgs args)
@@ -485,9 +490,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private bool IsDeclared()
         {
-            // An override needs at least one non-zero percentage. Every row counts here, not only
-            // the ones Confirm keeps.
-            if (IsOverwriteDeclarationSelected && DeclarationValues!.Where(x => x.Percentage.IsNonZeroNumericValue()).IsNullOrEmpty())
+            // An override needs at least one non-zero percentage. Only the rows Confirm keeps
+            // count here.
+            if (IsOverwriteDeclarationSelected && DeclarationValues!.Where(x => x.Percentage.IsNonZeroNumericValue() && x.DeclarationMethodId == null).IsNullOrEmpty())
             {
                 DialogProvider!.ShowMessageBox(this, BestmixToken.MsgBox_NotPossibleToRemoveAllDeclarationIngredients, BestmixToken.MsgBox_RemoveSelectedDeclarationIngredientsTitle, MsgBoxButton.Ok);
 
