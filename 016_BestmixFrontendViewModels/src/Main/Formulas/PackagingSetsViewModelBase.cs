@@ -607,7 +607,7 @@ public abstract class PackagingSetsViewModelBase<TFormula> : FormulaEditViewMode
     protected virtual async Task OnQuantityChanged(RowCellValue value)
     {
         SelectedPackagingSet?.MakeDirty();
-        PackagingRows.ForEach(x => x.NotifyOfPropertyChange(nameof(OnQuantityChanged)));
+        PackagingRows.ForEach(x => x.NotifyOfPropertyChange(nameof(PackagingRow.TotalWeight)));
         
         ExtraInformationViewModel?.RefreshData();
 
