@@ -59,6 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private List<PriceComparisonProductRow> _productComparisonRows;
         private string _currentView;
         private List<Int32> _selectedPricelistIds;
+        private List<Int32> _shownPricelistIds;
         private Int32? _referencePricelistId;
         private NorrorelFilterDropdownContext _compositionFilterDropdownContext;
         private NorrorelFilter<PriceComparisonCompositionRow> _compositionFilter;
@@ -569,8 +570,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public async Task RefreshGridContext()
         {
-            ContributionComparisonGridContext = await CreateComparisonGridContext(true, false, _selectedPricelistIds);
-            PriceComparisonGridContext = await CreateComparisonGridContext(false, true, _selectedPricelistIds);
+            var pricelistIds = _shownPricelistIds ?? _selectedPricelistIds;
+            ContributionComparisonGridContext = await CreateComparisonGridContext(true, false, pricelistIds);
+            PriceComparisonGridContext = await CreateComparisonGridContext(false, true, pricelistIds);
             ProductGridContext = CreateProductGridContext();
         }
 
@@ -581,6 +583,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 .WithIntList(_selectedPricelistIds);
             var ret = await ExecuteSharedFunction<Formula>(SharedFunction.FormulaComposePriceComparisonRows, Entity, jsonArg);
             var arg = ret.Result.Json.FromJson<FormulaPriceComparisonRowsArg>();
+            _shownPricelistIds = arg.IngredientPricelistIds;
             // The server may return fewer price lists than requested; a reference that is no
             // longer among them is dropped so the difference columns hide
             // (DifferenceColumnsVisible) instead of comparing against a missing list.
