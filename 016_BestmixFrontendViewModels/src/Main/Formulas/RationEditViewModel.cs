@@ -89,7 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public RationEditViewModel(FormulaOpenedFrom formulaOpenedFrom, Func<Task> onAfterEquationExecuted = null) : base(formulaOpenedFrom, onAfterEquationExecuted)
         {
-
+            _applicationSettings = new ApplicationSettings(ClientContext);
         }
 
         #endregion
