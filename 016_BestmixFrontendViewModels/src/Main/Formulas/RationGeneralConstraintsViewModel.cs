@@ -82,6 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // The context is rebuilt after a refresh because the price columns and user settings
             // are fixed at creation time.
             GeneralConstraintsContext = CreateGeneralConstraintsContext();
+            Filter();
 
             // Recalculation only runs for the visible tab; a hidden tab recalculates in
             // OnTabActivated instead.
