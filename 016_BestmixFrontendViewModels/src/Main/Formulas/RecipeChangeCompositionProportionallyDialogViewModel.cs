@@ -273,9 +273,9 @@ public class RecipeChangeCompositionProportionallyDialogViewModel : DialogViewMo
         var materialIds = args.Entities.Select(x => x.Id).ToList();
         if (materialType.Name == BestmixDomainType.ProductMaster.Name)
         {
-            // Assumes the main recipe always has an active product master; the null-forgiving
-            // Value throws if it has none. The recipe cannot contain its own active product.
-            if (materialIds.Contains(_recipe.ActiveProductProductMasterId!.Value))
+            // The check applies only when the main recipe has an active product master. The
+            // recipe cannot contain its own active product.
+            if (_recipe.ActiveProductProductMasterId.HasValue && materialIds.Contains(_recipe.ActiveProductProductMasterId.Value))
             {
                 this.DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_Composition_CannotAddActiveProductOfMainRecipe, BestmixToken.Field_ProductVersion, MsgBoxButton.Ok,
                     MsgBoxImage.Info_BlueBalloonI, false, false, MsgBoxResult.Ok);
@@ -285,10 +285,9 @@ public class RecipeChangeCompositionProportionallyDialogViewModel : DialogViewMo
             var existingProductRows = Materials.Where(row => row.MaterialType == BestmixDomainType.Product).Select(x => x.Material as ListProduct);
             var topLevelProducts = _recipe.Composition.Where(x => x.MaterialTypeName == BestmixDomainType.Product.Name).Select(x => x.Id).ToList();
             // Rejects a product master whose version is already a top-level product of the recipe.
-            // Because of the second clause, once any product row exists in the grid, any new
-            // product master selection is rejected.
+            // It also rejects a product master already present as a product row in the grid.
             if (_recipe.IncludedSubProducts.Where(x => topLevelProducts.Contains(x.Id))
-                    .Any(x => materialIds.Contains(x.ProductMasterId) || existingProductRows.Any(c => materialIds.Contains(c.ProductMasterId))))
+                    .Any(x => materialIds.Contains(x.ProductMasterId)) || existingProductRows.Any(c => materialIds.Contains(c.ProductMasterId)))
             {
                 this.DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_Composition_MultipleVersionsOfSameProduct, BestmixToken.Field_ProductVersion, MsgBoxButton.Ok,
                     MsgBoxImage.Info_BlueBalloonI, false, false, MsgBoxResult.Ok);
