@@ -308,7 +308,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 				if (ProductMasters.Any())
 				{
 					var pm = ProductMasters.First();
-					ProductMastersContext.Select(pm.Id);
+					ProductMastersContext?.Select(pm.Id);
 					SelectedProductMaster = pm;
 					SelectedProductMastersDisplayValue = pm.DisplayToken;
 				}
@@ -899,7 +899,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			var saveArgs = new RecipeSaveDeclarationTabProductMasterSettingsArg(productMasterIds,
 				allRows,
 				ProductMasterCompendiumRulesRows.Where(x => x.Use));
-			await ExecuteFunction(ApiFunction.RecipeSaveDeclarationTabProductMasterSettings, _recipe, new FunctionArgument().WithJsonObject(saveArgs));
+			var saveResult = await ExecuteFunction(ApiFunction.RecipeSaveDeclarationTabProductMasterSettings, _recipe, new FunctionArgument().WithJsonObject(saveArgs));
+			if (!saveResult.Success)
+			{
+				return false;
+			}
 
 			// Collects every declaration set still in use. Use the row's own set where one is
 			// chosen. Otherwise use the set inherited from the label definition. Example: rows
