@@ -61,6 +61,8 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 			if (!splitCategory)
 				RemoveChildRowConstraints(row);
 		}
+
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 	}
 
 	protected override Task OnRemoveEdited(RowCellValue arg)
@@ -339,7 +341,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 			row.NotifyOfPropertyChange(nameof(row.PrintValue));
 		}
 
-		foreach (var row in rows.Where(x => !x.IsDeclarationIngredientRow && !x.CompositionRow))
+		foreach (var row in rows.Where(x => !x.IsDeclarationIngredientRow && !x.CompositionRow && x.DeclarationCategoryId.HasValue))
 		{
 			var declarationCategory = SelectedDeclarationCategories.GetValueForKey(row.DeclarationCategoryId.Value);
 			row.PrintValue = SelectedLabelingComponent.PrintValue && declarationCategory.PrintValue;

@@ -154,7 +154,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         row.NotifyOfPropertyChange(() => row.Remove);
       }
 
-      foreach (var row in rows.Where(x => !x.IsDeclarationIngredientRow && !x.CompositionRow))
+      foreach (var row in rows.Where(x => !x.IsDeclarationIngredientRow && !x.CompositionRow && x.DeclarationCategoryId.HasValue))
       {
         var declarationCategory = SelectedDeclarationCategories.GetValueForKey(row.DeclarationCategoryId.Value);
         row.Remove = declarationCategory.Remove;
