@@ -257,9 +257,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         return;
       }
       var applicationSettings = new ApplicationSettings(SharedBusinessServices.Context);
-      // New constraints built here always start at 0, unlike AddDefaultExtraConstraintForPriority,
-      // which reads the application setting. applicationSettings is not read in this method.
-      var minimumDifferencePerc = 0d;
+      // New constraints built here start at the application setting, as in
+      // AddDefaultExtraConstraintForPriority.
+      var minimumDifferencePerc = applicationSettings.VisualRecipeMinimumDifferencePerc;
 
       foreach (var priorityId in priorityIds)
       {
