@@ -310,9 +310,9 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
                     .TryCloseAsync();
             }
 
-            // Mirrors the start in OnAfterEntityOpened: only editable screens have a session to
-            // stop.
-            if (!IsViewMode)
+            // Mirrors the start in OnAfterEntityOpened: only screens that started a session have
+            // one to stop.
+            if (_startAuditSessionTask != null)
             {
                 await _auditSessionHelper.StopSession();
             }
