@@ -68,14 +68,13 @@ public sealed class RecipeInternalConstraintsViewModel : FormulaInternalConstrai
     #endregion
 
     /// <summary>
-    /// Unlike the visibility properties, this dereferences the template without null checks, so it
-    /// needs a RecipeTemplate with settings.
+    /// Like the visibility properties, a missing template or settings falls back to the Sum tab.
     /// </summary>
     protected override void ActivateDefaultTab()
     {
         // Indices follow the tab order Sum 0, Ratio 1, Combination 2, Nutrient contribution 3;
         // reordering tabs means changing these.
-        switch (_recipeTemplate.TemplateSettings.SubTabSettings.GetDefaultSubTabName(FormulaTabKey.InternalConstraints.Name))
+        switch (_recipeTemplate?.TemplateSettings?.SubTabSettings?.GetDefaultSubTabName(FormulaTabKey.InternalConstraints.Name))
         {
             case nameof(FormulaSubTabKey.InternalConstraintsSum):
                 SelectedSubTabIndex = 0;

@@ -35,8 +35,8 @@ public sealed class RecipeLoadingSheetViewModel : FormulaLoadingSheetViewModel<R
     #region Overrides
     protected override void ActivateDefaultTab()
     {
-        // Indices are Options 0 and Composition 1; this needs a non-null template and settings.
-        switch (_recipeTemplate.TemplateSettings.SubTabSettings.GetDefaultSubTabName(FormulaTabKey.LoadingSheet.Name))
+        // Indices are Options 0 and Composition 1; a missing template or settings selects no tab.
+        switch (_recipeTemplate?.TemplateSettings?.SubTabSettings?.GetDefaultSubTabName(FormulaTabKey.LoadingSheet.Name))
         {
             case nameof(FormulaSubTabKey.LoadingSheetOptions):
                 SelectedTabIndex = 0;
