@@ -142,16 +142,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             else
             {
                 var wds = new WorkingDataSet(ClientContext);
+                var recipe = _selectedRecipe;
                 if (ActiveItem.Equals(RecipeDetailCompositionViewModel))
                 {
                     // Skipped when the same recipe id and dimension are already shown, unless
                     // forced.
                     if (_selectedRecipe?.Id == _recipeShownInDetailCompositionPanel?.Id && wds.DimensionId == _dimensionIdShownInDetailCompositionPanel && forceRefresh == false) { return; }
-                    await RecipeDetailCompositionViewModel.RefreshDetailPanel(_selectedRecipe, wds.DimensionId);
-                    DetailPanelTitle = NorrorelTranslateToken.FromText(_selectedRecipe?.DisplayValue);
+                    await RecipeDetailCompositionViewModel.RefreshDetailPanel(recipe, wds.DimensionId);
+                    DetailPanelTitle = NorrorelTranslateToken.FromText(recipe?.DisplayValue);
                     // Recorded only after a load completes, so a load that throws is retried next
                     // time.
-                    _recipeShownInDetailCompositionPanel = _selectedRecipe;
+                    _recipeShownInDetailCompositionPanel = recipe;
                     _dimensionIdShownInDetailCompositionPanel = wds.DimensionId;
                     return;
                 }
@@ -164,9 +165,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         _recipeShownInDetailCompositionPanel = null;
                     }
                     if (_selectedRecipe?.Id == _recipeShownInDetailAnalysisPanel?.Id && wds.DimensionId == _dimensionIdShownInDetailAnalysisPanel && forceRefresh == false) { return; }
-                    await RecipeDetailAnalysisViewModel.RefreshDetailPanel(_selectedRecipe, wds.DimensionId);
-                    DetailPanelTitle = NorrorelTranslateToken.FromText(_selectedRecipe?.DisplayValue);
-                    _recipeShownInDetailAnalysisPanel = _selectedRecipe;
+                    await RecipeDetailAnalysisViewModel.RefreshDetailPanel(recipe, wds.DimensionId);
+                    DetailPanelTitle = NorrorelTranslateToken.FromText(recipe?.DisplayValue);
+                    _recipeShownInDetailAnalysisPanel = recipe;
                     _dimensionIdShownInDetailAnalysisPanel = wds.DimensionId;
                 }
             }
