@@ -164,7 +164,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		// Maps the template's default sub-tab name to a tab position: inputs are 0, results 1 and
 		// settings 2. An unknown or missing name falls back to the input tab. These indexes must
 		// follow the order of the sub-tabs in the view.
-		string defaultSubTabName = _recipeTemplate.TemplateSettings.SubTabSettings.GetDefaultSubTabName(TabKeys.FormulaTabKey.Parameters.Name);
+		string defaultSubTabName = _recipeTemplate?.TemplateSettings?.SubTabSettings?.GetDefaultSubTabName(TabKeys.FormulaTabKey.Parameters.Name);
 		switch (defaultSubTabName)
 		{
 		case "InputParameters":
