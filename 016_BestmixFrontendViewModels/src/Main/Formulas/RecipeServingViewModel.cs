@@ -65,11 +65,11 @@ public class RecipeServingViewModel: FormulaServingsViewModel<Recipe>
             ? new NorrorelFilter<ListServing>(x => x.Id, nonRelatedServingIds, false)
             : new();
 
-        // When LiquidRecipe is false, the offered servings are restricted to those whose portion
-        // unit type is the volume unit.
+        // When LiquidRecipe is false, servings whose portion unit type is the volume unit are not
+        // offered.
         if (Entity.LiquidRecipe == false)
         {
-            filter.AddFilterField(NorrorelBooleanOperator.And, x => x.PortionUnitTypeName, NorrorelFilterOperator.Equal,
+            filter.AddFilterField(NorrorelBooleanOperator.And, x => x.PortionUnitTypeName, NorrorelFilterOperator.NotEqual,
                 BestmixUnitType.VolumeUnit.Name);
         }
 
