@@ -418,6 +418,10 @@ public sealed class RecipeVersionsManageDialogViewModel : DialogViewModelBase, I
     {
         // This uses the same rule as a double-click, but takes the grid selection, which is null
         // when no row is selected.
+        if (GridContext.SelectedItem == null)
+        {
+            return;
+        }
         if (GridContext.SelectedItem.Id != _entity.Id)
         {
             await VersionsSwitchState.SwitchEntity(GridContext.SelectedItem.Id);
