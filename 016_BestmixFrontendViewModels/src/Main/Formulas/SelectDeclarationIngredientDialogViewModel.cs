@@ -100,6 +100,7 @@ public class SelectDeclarationIngredientDialogViewModel : DialogViewModelBase, I
         {
           // The pick is kept locally instead of on the entity, so nothing changes until Confirm.
           _selectedDeclarationIngredient = declarationIngredient;
+          OnPropertyChanged(nameof(CanConfirm));
           return Task.CompletedTask;
         },
         true)
