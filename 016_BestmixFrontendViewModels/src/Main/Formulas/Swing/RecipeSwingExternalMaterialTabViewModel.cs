@@ -449,7 +449,7 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
         // The selected value is stored under this token. OnSwingFilterEdited has to use the same
         // token to find and replace it.
         _swingFilterNameToken =
-            BestmixToken.UiLabel_EntityView.WithParams(BestmixToken.UiLabel_Material);
+            BestmixToken.UiLabel_EntityView.WithParams(BestmixToken.Navigation_IngredientsSum);
         swingFilterDropdown.SelectedFilterValues.Add(_swingFilterNameToken, []);
         swingFilterDropdown.SelectedFilterValues[_swingFilterNameToken].Add(_swingFilterName);
 
