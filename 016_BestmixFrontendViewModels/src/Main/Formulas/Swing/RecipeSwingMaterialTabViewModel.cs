@@ -321,8 +321,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Swing
             // other filter name shows all rows.
             if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
             {
-                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMinimum, NorrorelFilterOperator.Equals, true);
-                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMaximum, NorrorelFilterOperator.Equals, true);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMinimum, NorrorelFilterOperator.IsNotNull);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualSwingMaximum, NorrorelFilterOperator.IsNotNull);
             }
 
             SwingMaterialsContext.FixedFilter = filter;

@@ -434,8 +434,8 @@ public sealed class RecipeSwingNutrientTabViewModel : ViewModelBase, IHandle<Rec
         // row.
         if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
         {
-            filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.AND, x => x.VisualSwingMinimum, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.Equals, true );
-            filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.AND, x => x.VisualSwingMaximum, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.Equals, true );
+            filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.AND, x => x.VisualSwingMinimum, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.IsNotNull );
+            filter.AddFilterField(Norrorel.Framework.DynamicQueries.NorrorelBooleanOperator.AND, x => x.VisualSwingMaximum, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.IsNotNull );
         }
         SwingNutrientContext.FixedFilter = filter;
     }
