@@ -37,14 +37,14 @@ public sealed class RecipeSwingViewModel : FormulaEditViewModelPartBase<Recipe>
         RecipeSwingVisualValueHelper swingVisualValueHelper)
     {
         // The null-conditional reads below allow a missing template or missing settings and treat
-        // every sub-tab as hidden. The default-name lookup at 43 dereferences them directly, so it
-        // needs the template and its sub-tab settings.
+        // every sub-tab as hidden. The default-name lookup reads them the same way and leaves the
+        // default sub-tab name null when they are missing.
         var recipeTemplate = (RecipeTemplate)controller.FormulaRelatedTemplate;
 
         _isMaterialTabVisible = recipeTemplate?.TemplateSettings?.SubTabSettings?.IsTabVisible(NorrorelEnums.TabKeys.FormulaSubTabKey.Materials.Name) ?? false;
         _isNutrientTabVisible = recipeTemplate?.TemplateSettings?.SubTabSettings?.IsTabVisible(NorrorelEnums.TabKeys.FormulaSubTabKey.Nutrients.Name) ?? false;
         _isExternalMaterialTabVisible = recipeTemplate?.TemplateSettings?.SubTabSettings?.IsTabVisible(NorrorelEnums.TabKeys.FormulaSubTabKey.IngredientsSum.Name) ?? false;
-        _defaultSubTabName = recipeTemplate.TemplateSettings.SubTabSettings.GetDefaultSubTabName(NorrorelEnums.TabKeys.FormulaTabKey.Swing.Name);
+        _defaultSubTabName = recipeTemplate?.TemplateSettings?.SubTabSettings?.GetDefaultSubTabName(NorrorelEnums.TabKeys.FormulaTabKey.Swing.Name);
 
         AddSubTabs(controller, swingHelper, swingVisualValueHelper);
         ActivateDefaultSubTab();
