@@ -46,11 +46,11 @@ namespace Bestmix.Frontend.ViewModels.Management {
         }
 
         public string Customer {
-            get => (ListObject as IHasCustomer).Customer?.DescriptionOrNoDescription;
+            get => (ListObject as IHasCustomer)?.Customer?.DescriptionOrNoDescription;
         }
 
         public string Site {
-            get => (ListObject as IHasSite)?.Site.DescriptionOrNoDescription;
+            get => (ListObject as IHasSite)?.Site?.DescriptionOrNoDescription;
         }
 
         public int? Version {

@@ -40,17 +40,16 @@ public class SwingMaterialRow : INotifyPropertyChanged
     public string MaterialDescription => FormulaMaterialDescriptionHelper.GetDescription(_materialConstraint, (CompositionValue)null);
 
     /// <summary>
-    /// This is a hard cast, unlike the "as" casts below. A material that does not implement
-    /// IHasCustomer throws InvalidCastException here.
+    /// Like the casts below, a material that does not implement IHasCustomer yields null here.
     /// </summary>
-    public string Customer => ((IHasCustomer)Material).Customer?.DescriptionOrNoDescription;
+    public string Customer => (Material as IHasCustomer)?.Customer?.DescriptionOrNoDescription;
 
     public string Status => (Material as IHasStatus)?.Status?.DescriptionOrNoDescription;
 
     /// <summary>
-    /// Only the material is null-checked. A site-bearing material with a null Site throws here.
+    /// Both the material and its Site are null-checked. A site-bearing material with a null Site yields null.
     /// </summary>
-    public string Site => (Material as IHasSite)?.Site.DescriptionOrNoDescription;
+    public string Site => (Material as IHasSite)?.Site?.DescriptionOrNoDescription;
 
     public int? Version => (Material as IHasVersion)?.DisplayVersion;
 
