@@ -68,9 +68,8 @@ public class ParameterExtraInformationTypedValueHelper
 
             if (parameterValue == null)
             {
-                // A single parameter with no value stops the whole loop, so every later row keeps
-                // its previous editor, not only this one.
-                return;
+                // A parameter with no value skips only this row, which keeps its previous editor.
+                continue;
             }
 
             IEditableExtraInformation? editableExtraInformation = null;
