@@ -653,9 +653,9 @@ public class ManageMultipleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveA
         var allCurrencies = await ApiClient.GetListObjects<ListUnit>(new ApiFilter { { "DomainSubTypeName", BestmixUnitType.CurrencyUnit.Name } });
 
         int visualCurrencyId = VisualCurrencyUserSetting;
-        // The saved currency id must match one of the currency units; First throws when none
-        // matches.
-        VisualCurrency = allCurrencies.First(x => x.Id == visualCurrencyId);
+        // The saved currency id is looked up among the currency units; when none matches, the
+        // first currency unit is shown.
+        VisualCurrency = allCurrencies.FirstOrDefault(x => x.Id == visualCurrencyId) ?? allCurrencies.FirstOrDefault();
 
         CreateVisualCurrencyFormContext(allCurrencies);
     }
