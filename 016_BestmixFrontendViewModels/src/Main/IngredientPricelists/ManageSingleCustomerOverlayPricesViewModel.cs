@@ -490,7 +490,8 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             // check.
             if (_workingDataSet.CustomerId != -1 && _workingDataSet.CustomerId != -2)
             {
-                this.SelectedCustomer = CachedListCustomers.FirstOrDefault(s => s.Id == _workingDataSet.CustomerId);
+                this.SelectedCustomer = CachedListCustomers.FirstOrDefault(s => s.Id == _workingDataSet.CustomerId)
+                    ?? CachedListCustomers.FirstOrDefault(x => x.Id != -1 && x.Id != -2);
             }
             else
             {
