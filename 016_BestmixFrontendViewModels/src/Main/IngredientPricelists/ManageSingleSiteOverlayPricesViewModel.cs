@@ -554,7 +554,8 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
         // if it is in the list. Otherwise the first other site is used. If neither is found,
         // SelectedSite stays null, and the code that reads SelectedSite!.Id then throws.
         if (_workingDataSet.SiteId != -1 && _workingDataSet.SiteId != -2)
-            SelectedSite = CachedListSites.FirstOrDefault(s => s.Id == _workingDataSet.SiteId);
+            SelectedSite = CachedListSites.FirstOrDefault(s => s.Id == _workingDataSet.SiteId)
+                           ?? CachedListSites.FirstOrDefault(x => x.Id != -1 && x.Id != -2);
         else
             SelectedSite = CachedListSites.FirstOrDefault(x => x.Id != -1 && x.Id != -2);
     }
