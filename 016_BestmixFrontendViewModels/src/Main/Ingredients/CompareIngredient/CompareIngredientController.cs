@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
             {
                 var siteOverlay = await CreateOrOpenOverlay<IngredientSiteOverlay>(selections.IngredientId.Value, selections.Site.Id);
                 _entity = siteOverlay;
-                return GetAnalysis(_entity);
+                return _entity == null ? null : GetAnalysis(_entity);
             }
             else if (CustomerIsSelected(selections))
             {
@@ -103,7 +103,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
                 // treat as "none".
                 var customerOverlay = await CreateOrOpenOverlay<IngredientCustomerOverlay>(selections.IngredientId.Value, -1, selections.Customer.Id);
                 _entity = customerOverlay;
-                return GetAnalysis(_entity);
+                return _entity == null ? null : GetAnalysis(_entity);
             }
 
             return null;
