@@ -63,6 +63,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
             var visualDifference = CompareDifferenceHelper.CalculateDifference(visualSourceValue, visualTargetValue);
             VisualDifference = visualDifference;
             VisualDifferencePerc = CompareDifferenceHelper.CalculateNumericDifferencePercentage(visualSourceValue, visualTargetValue, visualDifference);
+
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(VisualSourceValue)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(VisualTargetValue)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(VisualDifference)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(VisualDifferencePerc)));
         }
     }
 }
