@@ -1199,6 +1199,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
         /// </summary>
         private async Task CopyAndSave(bool copyTargetToSource)
         {
+            if (CanCompare() == false)
+            {
+                return;
+            }
+
             var fromController = copyTargetToSource ? _targetEntityController : _sourceEntityController;
             var toController = !copyTargetToSource ? _targetEntityController : _sourceEntityController;
             // Each nutrient has two rows, one on product and one on dry matter, so selecting
