@@ -119,7 +119,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
     {
         if (IsCustomerSpecific)
         {
-            if (await SingleEditViewmodel.Confirm() == false)
+            if (SingleEditViewmodel != null && await SingleEditViewmodel.Confirm() == false)
             {
                 return false;
             }
@@ -256,8 +256,8 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
             ValueRows.ForEach(r => r.SetSnapshot());
 
             var single = ValueRows.FirstOrDefault();
-            // SingleEditViewmodel stays null when the server returns no row; Save then calls
-            // Confirm on it in customer-specific mode.
+            // SingleEditViewmodel stays null when the server returns no row; Save then skips
+            // the confirmation in customer-specific mode.
             if (single != null) SingleEditViewmodel = new OriginValuesEditControlViewModel(BestmixToken.UILabel_AssignOriginValues.WithParams($"{single.IngredientOrigin.Customer.Code} - {single.IngredientOrigin.Customer.DescriptionOrNoDescription}"), single.IngredientOrigin.OriginValues, single.IsReadOnly);
         }
         else
