@@ -619,8 +619,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 				// type name is used, and with no stored name the default is Site.
 				OverlayTypeName = listObject == null ? !string.IsNullOrEmpty(lastOverlayTypeName) ? lastOverlayTypeName : BestmixOverlayType.Site.Name : listObject is ListSite ? BestmixOverlayType.Site.Name : BestmixOverlayType.Customer.Name;
 				// This runs before BuildOverlayButtons. OverlayTypeChanged sets OverlayViewModel,
-				// which ClearCommand binds to, so reversing the order would pass a null overlay
-				// view model into the command.
+				// which the overlay commands read, so it is set before they are first evaluated.
 				await OverlayTypeChanged(OverlayTypeName);
 				BuildOverlayButtons();
 			}
@@ -1173,9 +1172,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 		#region functions overlays
 		private void BuildOverlayButtons()
 		{
-			// ClearCommand is bound to the overlay active at build time and is not rebuilt when
-			// the type changes.
-			ClearCommand = CommandBuilder.Create(OverlayViewModel.ClearSelectedOverlayObject);
+			// ClearCommand reads OverlayViewModel when invoked, so it always acts on the overlay
+			// currently shown.
+			ClearCommand = CommandBuilder.Create(() => OverlayViewModel.ClearSelectedOverlayObject());
 			SaveOverlayCommand = CommandBuilder.CreateAsync(() => SaveCurrentOverlays(), () => SaveOverlayEnabled);
 			ResetOverlayCommand = CommandBuilder.Create(ResetOverlay, () => ResetOverlayEnabled);
 			OverlayTypeLookupContext = BuildOverlayTypeLookupContext();
