@@ -1185,7 +1185,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
       OverlayAnalysisManager.CurrentOverlay.ReasonForChange = null;
     }
 
-    await _onBeforeSave?.Invoke();
+    await (_onBeforeSave?.Invoke() ?? Task.CompletedTask);
     return await ApiClient.Save(OverlayAnalysisManager.CurrentOverlay);
   }
 
