@@ -157,14 +157,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
       this.AddBand(result, generalCustomer, BestmixToken.Field_General.TokenTranslatedValue);
       foreach (var listCustomer in customerList.Where<ListCustomer>((System.Func<ListCustomer, bool>) (customer => customer.Id != -1)))
       {
-        // For a customer with SiteIdForOverlayValues set, one read-only band is added for every
-        // allowed site, not just for the linked one. These bands come before the customer's own
+        // For a customer with SiteIdForOverlayValues set, one read-only band is added for the
+        // linked site when it is among the allowed sites. This band comes before the customer's own
         // editable band.
         if (listCustomer.SiteIdForOverlayValues.HasValue)
         {
-          foreach (var keyValuePair in dictionary)
+          ListSite site;
+          if (dictionary.TryGetValue(listCustomer.SiteIdForOverlayValues.Value, out site))
           {
-            var site = keyValuePair.Value;
             string caption = $"{site.Code} - {site.DescriptionOrNoDescription}";
             this.AddBand(result, listCustomer, site, caption);
           }
