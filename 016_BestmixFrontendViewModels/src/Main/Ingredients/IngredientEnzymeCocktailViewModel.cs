@@ -359,7 +359,7 @@ public class IngredientEnzymeCocktailViewModel
                                                                                                                           Key.Delete,
                                                                                                                           ModifierKeys.None,
                                                                                                                           true),
-                                                                                                     () => HasAccessRead,
+                                                                                                     () => HasAccessUpdate,
                                                                                                      noHintInTooltip: false));
 
         // Both grids share one user setting key, so column layout settings apply to the percentual
