@@ -144,7 +144,7 @@ public class IngredientFrameworkViewModel : EditViewModelPartBase<Entity>
     // build time.
     ICommand removeCommand = CommandBuilder.Create(o => { RemoveIngredients(ctx.SelectedItems); }, null, Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand: true);
 
-    ctx.ContextMenuItems = new(new NorrorelMenuButton(removeToken, NorrorelImage.Delete, removeCommand, () => HasAccessRead));
+    ctx.ContextMenuItems = new(new NorrorelMenuButton(removeToken, NorrorelImage.Delete, removeCommand, () => HasAccessUpdate));
 
     // Linked ingredients the user may not see are hidden instead of shown as blocked rows.
     ctx.HideEntitiesBlockedBySecurity = true;
