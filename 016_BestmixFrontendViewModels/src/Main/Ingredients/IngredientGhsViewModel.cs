@@ -312,9 +312,10 @@ public class IngredientGhsViewModel :
 
             var errors = classifyResult.ClassifyErrors.GetErrors();
             // Errors are written to a log and offered to the user; the current hazard entries are
-            // left as they are in that case.
+            // cleared in that case.
             if (errors.Any())
             {
+                Entity.GhsLibraries.EntityIds.RemoveAll();
                 ClassificationErrorFrontendLogHelper.WriteToLogFileAndShowOpenLogFileDialog(this, "ClassifyIngredientErrors", errors);
                 ShowClassificationLabel = true;
                 return;
