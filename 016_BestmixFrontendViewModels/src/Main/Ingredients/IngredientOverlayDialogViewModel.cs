@@ -1196,6 +1196,14 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
             var tryAskToSave = TryAskToSaveChanges();
             if (tryAskToSave is true)
             {
+                if (!await AskReasonForChange())
+                {
+                    var prevSelection = SelectedEntity;
+                    SelectedEntity = null;
+                    SelectedEntity = prevSelection;
+                    return;
+                }
+
                 using (WaitCursor.CreateWaitCursor())
                 using (new BusyIndicator(this))
                 {
