@@ -597,9 +597,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
 			await ExecuteFunction(ApiFunction.IngredientAddIdsToProductSources, Entity,
 				new FunctionArgument().WithJsonObject(productsWithSites));
+			DetermineAllowAddProductSources();
 
 			// The selections are cleared after a successful add, ready for the next pick.
-			// AllowAddProductSources is not recomputed here.
+			// AllowAddProductSources is recomputed above from the updated source list.
 			SelectedSite = null;
 			SelectedProductMaster = null;
 			SelectedProductId = null;
