@@ -362,6 +362,20 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
               overlay.CurrentPersistedValue = overlay.OriginalPersistedValue;
             }
           }
+          foreach (var row in RecipeRows)
+          {
+            foreach (var overlay in row.OverlaysByCustomerId.Values)
+            {
+              overlay.CurrentPersistedValue = overlay.OriginalPersistedValue;
+            }
+          }
+          foreach (var row in ProductRows)
+          {
+            foreach (var overlay in row.OverlaysByCustomerId.Values)
+            {
+              overlay.CurrentPersistedValue = overlay.OriginalPersistedValue;
+            }
+          }
         }
         else // Cancel
         {

@@ -294,9 +294,25 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 					await SaveChanges();
 					break;
 				case false:
-					// The discard branch restores original values only for ingredient rows; recipe
-					// and product rows keep their edited values until the reload replaces them.
+					// The discard branch restores original values for ingredient, recipe and
+					// product rows.
 					foreach (var row in IngredientRows)
+					{
+						foreach (var overlay in row.OverlaysBySiteId.Values)
+						{
+							overlay.CurrentPersistedValue = overlay.OriginalPersistedValue;
+							overlay.CurrentFixedCostValue = overlay.OriginalFixedCostValue;
+						}
+					}
+					foreach (var row in RecipeRows)
+					{
+						foreach (var overlay in row.OverlaysBySiteId.Values)
+						{
+							overlay.CurrentPersistedValue = overlay.OriginalPersistedValue;
+							overlay.CurrentFixedCostValue = overlay.OriginalFixedCostValue;
+						}
+					}
+					foreach (var row in ProductRows)
 					{
 						foreach (var overlay in row.OverlaysBySiteId.Values)
 						{
