@@ -503,9 +503,10 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
             CachedListCustomers = customers;
 
-            SelectedCustomer = _workingDataSet.CustomerId is not (GeneralSettingsId or AllSettingsId)
+            SelectedCustomer = (_workingDataSet.CustomerId is not (GeneralSettingsId or AllSettingsId)
                 ? CachedListCustomers.FirstOrDefault(s => s.Id == _workingDataSet.CustomerId)
-                : CachedListCustomers.FirstOrDefault(x => x.Id is not (GeneralSettingsId or AllSettingsId));
+                : null)
+                ?? CachedListCustomers.FirstOrDefault(x => x.Id is not (GeneralSettingsId or AllSettingsId));
         }
 
         private async Task CreateAndSetCustomerSelectionFormContext()
