@@ -499,7 +499,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
         // A saved general or matrix site id cannot be the single site here, so the first real site
         // is taken instead. If nothing matches, SelectedSite is null.
         SelectedSite = this._workingDataSet.SiteId is not (GeneralSiteId or MatrixSiteId)
-            ? CachedListSites.FirstOrDefault(s => s.Id == this._workingDataSet.SiteId)!
+            ? (CachedListSites.FirstOrDefault(s => s.Id == this._workingDataSet.SiteId) ?? CachedListSites.FirstOrDefault(x => x.Id != GeneralSiteId && x.Id != MatrixSiteId))!
             : CachedListSites.FirstOrDefault(x => x.Id != GeneralSiteId && x.Id != MatrixSiteId)!;
     }
 
