@@ -722,15 +722,14 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
 
   private async Task OnVisualCurrencySelected(ListUnit currency)
   {
-    // Selecting the currency already shown does nothing, so re-applying the stored setting on
-    // refresh is cheap.
-    if (currency.Id == _parentViewModel.VisualCurrency?.Id)
+    // Selecting the currency already shown keeps the parent's currency as it is, but the setting
+    // and conversion are still applied to the current rows.
+    if (currency.Id != _parentViewModel.VisualCurrency?.Id)
     {
-      return;
+      // The parent's currency, its stored user setting and the conversion are updated together so
+      // display and setting stay in step.
+      _parentViewModel.VisualCurrency = currency;
     }
-    // The parent's currency, its stored user setting and the conversion are updated together so
-    // display and setting stay in step.
-    _parentViewModel.VisualCurrency = currency;
 
     _parentViewModel.VisualCurrencyUserSetting = currency.Id;
     await _parentViewModel.ApplyVisualCurrency(currency);
