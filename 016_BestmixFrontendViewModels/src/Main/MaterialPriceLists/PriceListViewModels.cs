@@ -128,7 +128,7 @@ public class ProductPriceListViewModel : PriceListViewModel<ListProduct>
     protected override async void OnFilterControlQueryResultChanged()
     {
         var versionFilter = GetVersionFilterSelection();
-        VersionViewName = versionFilter.Name;
+        VersionViewName = versionFilter?.Name;
 
         await ApplyFilterVersionView();
 
