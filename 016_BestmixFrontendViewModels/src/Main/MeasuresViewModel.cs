@@ -90,9 +90,9 @@ public class MeasuresViewModel<THasMeasures>
         // Must be set before the grid is built, because weight edits depend on this converter.
         _unitConverter = unitConverter;
 
-        // Reset on each initialization, so ids from an earlier load do not block adding measures
-        // again.
-        _addedMeasureIds = [];
+        // Reset on each initialization from the loaded entity, so ids from an earlier load do not
+        // block adding measures again.
+        _addedMeasureIds = [.. Entity.MeasureValues.Select(x => x.MeasureId)];
 
         Buttons = new NorrorelMenuItemCollection { CreatePlusButton() };
         Context = CreateContext();
@@ -118,7 +118,7 @@ public class MeasuresViewModel<THasMeasures>
                 {
                     // Ids already added in this session are skipped, so selecting the same measure
                     // twice from the flyout never creates a duplicate measure value. The set
-                    // starts empty, so it only covers measures added here.
+                    // starts with the entity's existing measures, so those are covered too.
                     if (!_addedMeasureIds.Contains(measureId))
                     {
                         Entity.MeasureValues.Add(new MeasureValue
