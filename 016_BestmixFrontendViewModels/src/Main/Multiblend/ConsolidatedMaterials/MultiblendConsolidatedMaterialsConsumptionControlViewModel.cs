@@ -595,6 +595,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 			if (_disableRefreshDetail)
 				return;
 
+			SelectedConsolidatedMaterialTypedId = row?.MaterialTypedId;
 			await MaterialsDetailControl.SelectedMaterialChanged(row);
 		}
 
@@ -805,10 +806,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 				return selectedItem.HasFormulasForSiteFilter;
 
 			if (FilterViewName == BestmixMultiblendViewMaterials.WithConsumption.Name)
-				return selectedItem.WithConsumption || selectedItem.WithProductConsumption;
+				return selectedItem.HasFormulasForSiteFilter && (selectedItem.WithConsumption || selectedItem.WithProductConsumption);
 
 			if (FilterViewName == BestmixMultiblendViewMaterials.Rejected.Name)
-				return selectedItem.Rejected && selectedItem.RejectedProduct;
+				return selectedItem.HasFormulasForSiteFilter && selectedItem.Rejected && selectedItem.RejectedProduct;
 
 			// Any view name other than these four throws. FilterViewName can come from a stored
 			// user setting, so a stored value must be one of these names.
