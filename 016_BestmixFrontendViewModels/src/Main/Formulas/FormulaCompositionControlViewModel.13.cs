@@ -365,7 +365,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
                     if (inputFields.SelectedReplaceOptionName == NorrorelReplaceDialogOption.ReplaceValueWith.Name)
                     {
                         var oldValue = inputFields.OldValue as BestmixFormulaMaterialConstraintType;
-                        newRows = newRows.Where(r => r.TranslatedConstraintType.Name == oldValue.Name);
+                        newRows = newRows.Where(r => r.TranslatedConstraintType?.Name == oldValue.Name);
                     }
 
                     if (onlySubLevelsSelected)

@@ -884,9 +884,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
                             BestmixFormulaMaterialConstraintType oldConstraintType =
                                 inputFields.OldValue as BestmixFormulaMaterialConstraintType;
                             // For a value-for-value replace, only rows whose current type equals
-                            // the old value are kept. The Name is read without a null check.
+                            // the old value are kept. A row without a type is not kept.
                             selectedRowsToEdit = selectedRowsToEdit.Where(r =>
-                                r.TranslatedConstraintType.Name == oldConstraintType.Name).ToList();
+                                r.TranslatedConstraintType?.Name == oldConstraintType.Name).ToList();
                         }
 
                         if (onlySubLevelsSelected)
