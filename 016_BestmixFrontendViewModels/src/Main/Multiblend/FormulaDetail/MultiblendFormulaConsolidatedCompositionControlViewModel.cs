@@ -666,8 +666,8 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
 
     private async Task SetConsolidatedCompositionConstraintType(RecipeMultiblendConsolidatedMaterialCompositionRow row, BestmixFormulaConsolidatedMaterialConstraintType constraintType)
     {
-        // The type is sent as the row's ConstraintTypeName.
-        var argument = new FormulaDataSetConsolidatedCompositionConstraintTypeArg(Formula!.Id, row.MaterialId, row.IsConcentrate, row.ConstraintTypeName);
+        // The type is sent as the name of the chosen constraint type.
+        var argument = new FormulaDataSetConsolidatedCompositionConstraintTypeArg(Formula!.Id, row.MaterialId, row.IsConcentrate, ((NorrorelEnum)constraintType).Name);
 
         await _controller.OnConsolidatedCompositionConstraintTypeEdited(argument);
     }
