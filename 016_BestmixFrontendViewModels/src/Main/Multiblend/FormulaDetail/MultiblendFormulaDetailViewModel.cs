@@ -361,6 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 		{
 			if (IsInitialized && IsActive)
 			{
+				Clear();
 				await RefreshFormulaDetail();
 			}
 			else
