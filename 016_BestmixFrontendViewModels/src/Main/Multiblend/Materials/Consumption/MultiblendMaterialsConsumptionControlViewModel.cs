@@ -488,9 +488,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
             {
                 _ when MaterialViewName == BestmixMultiblendViewMaterials.WithConstraints.Name => x => x.HasFormulasForSiteFilter && x.HasConstraint,
                 _ when MaterialViewName == BestmixMultiblendViewMaterials.All.Name => x => x.HasFormulasForSiteFilter,
-                _ when MaterialViewName == BestmixMultiblendViewMaterials.LimitedBySwing.Name => x => x.IsLimitedBySwing,
-                _ when MaterialViewName == BestmixMultiblendViewMaterials.WithConsumption.Name => x => x.WithConsumption || x.WithProductConsumption,
-                _ when MaterialViewName == BestmixMultiblendViewMaterials.Rejected.Name => x => x.Rejected && x.RejectedProduct,
+                _ when MaterialViewName == BestmixMultiblendViewMaterials.LimitedBySwing.Name => x => x.HasFormulasForSiteFilter && x.IsLimitedBySwing,
+                _ when MaterialViewName == BestmixMultiblendViewMaterials.WithConsumption.Name => x => x.HasFormulasForSiteFilter && (x.WithConsumption || x.WithProductConsumption),
+                _ when MaterialViewName == BestmixMultiblendViewMaterials.Rejected.Name => x => x.HasFormulasForSiteFilter && x.Rejected && x.RejectedProduct,
                 _ => throw new NotImplementedException("MaterialViewName " + MaterialViewName)
             };
 
