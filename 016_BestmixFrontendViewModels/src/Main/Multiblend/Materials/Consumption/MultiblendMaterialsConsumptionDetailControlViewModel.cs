@@ -22,6 +22,7 @@ public class MultiblendMaterialsConsumptionDetailControlViewModel : ViewModelBas
 	#region View defines
 	/// <summary>
 	/// Tab indices must match the order of the tabs in the view. -1 means no tab is selected.
+	/// Without a per-site tab, the transfer tab sits at index TabPerSite.
 	/// </summary>
 	const int TabPerRecipe = 0;
 	const int TabPerSite = 1;
@@ -281,7 +282,7 @@ public IMultiblendMaterialsConsumptionDetailPerRecipeControlViewModel MaterialsD
 	{
 		if (!SolutionAvailable)
 			return;
-		switch (SelectedDetailTab)
+		switch (!HasPerSite && SelectedDetailTab == TabPerSite ? TabTransfer : SelectedDetailTab)
 		{
 			// The tab control reports -1 while it has no selection, for example during rebuilding,
 			// so this case is ignored rather than treated as unknown.
@@ -333,16 +334,16 @@ public IMultiblendMaterialsConsumptionDetailPerRecipeControlViewModel MaterialsD
 		{
 			Clear();
 			// The header is reset even when row is null, so deselecting a material leaves an empty
-			// header. SelectedMaterialTypedId keeps its previous value in that case.
+			// header. SelectedMaterialTypedId is cleared in that case.
 			MaterialDetailHeader = NorrorelTranslateToken.NullToken;
+			SelectedMaterialTypedId = row?.MaterialTypedId;
 			if (row is not null)
 			{
-				SelectedMaterialTypedId = row.MaterialTypedId;
 				if (SolutionAvailable)
 				{
 					MaterialDetailHeader =
 						_controller.GetProjectMaterialHeader(SelectedMaterialTypedId, false, DimensionIdForFilter);
-					switch (SelectedDetailTab)
+					switch (!HasPerSite && SelectedDetailTab == TabPerSite ? TabTransfer : SelectedDetailTab)
 					{
 						case -1:
 							break;
@@ -447,7 +448,7 @@ public IMultiblendMaterialsConsumptionDetailPerRecipeControlViewModel MaterialsD
 			}
 			// If the remembered tab is -1, for example before any selection, no case matches and
 			// the selection stays unchanged.
-			switch (previousDetailSite)
+			switch (!HasPerSite && previousDetailSite == TabPerSite ? TabTransfer : previousDetailSite)
 			{ 
 				case TabPerRecipe:
 					if (MaterialsDetailPerRecipeControl.IsVisible)
@@ -455,7 +456,7 @@ public IMultiblendMaterialsConsumptionDetailPerRecipeControlViewModel MaterialsD
 					else if (HasPerSite && MaterialsDetailPerSiteControl.IsVisible)
 						SelectedDetailTab = TabPerSite;
 					else if (HasTransfer && MaterialsDetailTransferControl.IsVisible)
-						SelectedDetailTab = TabTransfer;
+						SelectedDetailTab = HasPerSite ? TabTransfer : TabPerSite;
 					else
 						SelectedDetailTab = previousDetailSite;
 					return;
@@ -473,7 +474,7 @@ public IMultiblendMaterialsConsumptionDetailPerRecipeControlViewModel MaterialsD
 					return;
 				case TabTransfer:
 					if (MaterialsDetailTransferControl.IsVisible)
-						SelectedDetailTab = TabTransfer;
+						SelectedDetailTab = HasPerSite ? TabTransfer : TabPerSite;
 					else if (MaterialsDetailPerRecipeControl.IsVisible)
 						SelectedDetailTab = TabPerRecipe;
 					else if (HasPerSite && MaterialsDetailPerSiteControl.IsVisible)
