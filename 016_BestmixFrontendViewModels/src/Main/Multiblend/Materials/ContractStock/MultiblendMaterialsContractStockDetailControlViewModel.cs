@@ -211,11 +211,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
             if (!SolutionAvailable)
                 return;
 
-            switch (SelectedDetailTab)
+            switch (HasPerSite || SelectedDetailTab == -1 ? SelectedDetailTab : TabTransfer)
             {
                 case TabPerSite:
-                    // If a tab index is selected whose child was not created, the child is null
-                    // and this dereference throws.
                     if (!MaterialsDetailPerSiteControl.Initialized && SelectedMaterialTypedId != null)
                     {
                         FormulaMultiblendMaterialsDetailPerSiteRowCollection =
@@ -265,19 +263,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                 Clear();
                 MaterialDetailHeader = NorrorelTranslateToken.NullToken;
 
-                // On a null material, SelectedMaterialTypedId keeps its previous value; only the
-                // header and the rows are reset.
+                // On a null material, SelectedMaterialTypedId is cleared too, so a later tab
+                // switch loads nothing.
+                SelectedMaterialTypedId = materialTypedId;
                 if (materialTypedId != null)
                 {
-                    SelectedMaterialTypedId = materialTypedId;
-
                     if (SolutionAvailable)
                     {
                         // The header uses the current dimension filter, so it reflects the
                         // filtered dimension when one is set.
                         MaterialDetailHeader = _controller.GetProjectMaterialHeader(SelectedMaterialTypedId, false, DimensionIdForFilter);
 
-                        switch (SelectedDetailTab)
+                        switch (HasPerSite || SelectedDetailTab == -1 ? SelectedDetailTab : TabTransfer)
                         {
                             case TabPerSite:
                                 FormulaMultiblendMaterialsDetailPerSiteRowCollection =
@@ -384,7 +381,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                         SelectedDetailTab = TabPerSite;
 
                     else if (HasTransfer && MaterialsDetailTransferControl.IsVisible)
-                        SelectedDetailTab = TabTransfer;
+                        SelectedDetailTab = HasPerSite ? TabTransfer : 0;
 
                     else
                         SelectedDetailTab = previousLastIndex; // Put it back again
@@ -393,7 +390,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
 
                 case 1:
                     if (HasTransfer && MaterialsDetailTransferControl.IsVisible)
-                        SelectedDetailTab = TabTransfer;
+                        SelectedDetailTab = HasPerSite ? TabTransfer : 0;
 
                     else if (HasPerSite && MaterialsDetailPerSiteControl.IsVisible)
                         SelectedDetailTab = TabPerSite;
