@@ -340,15 +340,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                 await ApplyMaterialPrices();
 
                 // This predicate must match ApplyMaterialFilter view for view, so the chosen row
-                // is one the grid shows. The WithConsumption and Rejected views do not check
-                // HasFormulasForSiteFilter here, but the grid filter still ANDs in the site
-                // filter. Adding a view name without adding it here throws.
+                // is one the grid shows. Every view checks HasFormulasForSiteFilter here, since the
+                // grid filter ANDs in the site filter. Adding a view name without adding it here throws.
                 Predicate<RecipeMultiblendMaterialStockOverviewRow> filterPredicate = FilterViewName switch
                 {
                     _ when FilterViewName == BestmixMultiblendViewMaterials.WithConstraints.Name => x => x.HasFormulasForSiteFilter && x.HasConstraint,
                     _ when FilterViewName == BestmixMultiblendViewMaterials.All.Name => x => x.HasFormulasForSiteFilter,
-                    _ when FilterViewName == BestmixMultiblendViewMaterials.WithConsumption.Name => x => x.WithConsumption || x.WithProductConsumption,
-                    _ when FilterViewName == BestmixMultiblendViewMaterials.Rejected.Name => x => x.Rejected && x.RejectedProduct,
+                    _ when FilterViewName == BestmixMultiblendViewMaterials.WithConsumption.Name => x => x.HasFormulasForSiteFilter && (x.WithConsumption || x.WithProductConsumption),
+                    _ when FilterViewName == BestmixMultiblendViewMaterials.Rejected.Name => x => x.HasFormulasForSiteFilter && x.Rejected && x.RejectedProduct,
                     _ => throw new NotImplementedException("FilterViewName " + FilterViewName)
                 };
 
