@@ -195,14 +195,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
         {
             if (SolutionAvailable is false) return;
 
-            switch (SelectedDetailTab)
+            switch (HasPerSite || SelectedDetailTab == -1 ? SelectedDetailTab : TabTransfer)
             {
                 case -1:
                     break;
 
                 case TabPerSite:
-                    // The null-forgiving assumes index 0 is only selected while the per-site child
-                    // exists.
+                    // Index 0 reaches this case only while the per-site child exists; without it,
+                    // index 0 is the transfer tab.
                     if (MaterialsDetailPerSiteControl!.Initialized is false && SelectedMaterialTypedId is not null)
                     {
                         FormulaMultiblendMaterialsDetailPerSiteRowCollection = await _controller.BuildMaterialMarketDetailPerSiteRows(SelectedMaterialTypedId);
@@ -253,18 +253,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
 
                 MaterialDetailHeader = NorrorelTranslateToken.NullToken;
 
-                if (materialTypedId is not null)
-                {
-                    // A null argument leaves the previous SelectedMaterialTypedId in place.
-                    SelectedMaterialTypedId = materialTypedId;
+                // A null argument clears SelectedMaterialTypedId, so later tab switches load nothing.
+                SelectedMaterialTypedId = materialTypedId;
 
+                if (SelectedMaterialTypedId is not null)
+                {
                     if (SolutionAvailable)
                     {
                         MaterialDetailHeader = _controller.GetProjectMaterialHeader(SelectedMaterialTypedId, false, DimensionIdForFilter);
 
                         // Only the visible tab is filled here; the other tab stays uninitialized
                         // until SelectedTabChanged loads it.
-                        switch (SelectedDetailTab)
+                        switch (HasPerSite || SelectedDetailTab == -1 ? SelectedDetailTab : TabTransfer)
                         {
                             case -1:
                                 break;
@@ -376,7 +376,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
                     }
                     else if (HasTransfer && MaterialsDetailTransferControl!.IsVisible)
                     {
-                        SelectedDetailTab = TabTransfer;
+                        SelectedDetailTab = HasPerSite ? TabTransfer : 0;
                     }
                     else
                     {
@@ -388,7 +388,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
                 case TabTransfer:
                     if (HasTransfer && MaterialsDetailTransferControl!.IsVisible)
                     {
-                        SelectedDetailTab = TabTransfer;
+                        SelectedDetailTab = HasPerSite ? TabTransfer : 0;
                     }
                     else if (HasPerSite && MaterialsDetailPerSiteControl!.IsVisible)
                     {
