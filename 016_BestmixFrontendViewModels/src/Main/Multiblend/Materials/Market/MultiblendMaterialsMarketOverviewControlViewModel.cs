@@ -395,9 +395,9 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
                 : FilterViewName == BestmixMultiblendViewMaterials.All.Name
                     ? (x) => x.HasFormulasForSiteFilter
                     : FilterViewName == BestmixMultiblendViewMaterials.WithConsumption.Name
-                        ? (x) => x.WithConsumption || x.WithProductConsumption
+                        ? (x) => x.HasFormulasForSiteFilter && (x.WithConsumption || x.WithProductConsumption)
                         : FilterViewName == BestmixMultiblendViewMaterials.Rejected.Name
-                            ? (x) => x.Rejected && x.RejectedProduct
+                            ? (x) => x.HasFormulasForSiteFilter && x.Rejected && x.RejectedProduct
                             : throw new InvalidOperationException("FilterViewName " + FilterViewName);
             // Restores the previous selection by material identity rather than row instance, since
             // a refresh may produce new row objects; for each remembered id only the first row
