@@ -10,7 +10,7 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 {
     /// <summary>
-    /// Keeps, for each snapshot tab, the grid that first reported focus, and builds the argument
+    /// Keeps, for each snapshot tab, the grid that last reported focus, and builds the argument
     /// for the parametric optimisation wizard from that grid's selected cell.
     /// </summary>
     public class MultiblendFormulaDetailFocussedGridManager
@@ -21,19 +21,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
         public void SetCompositionGridFocus(INorrorelGridContext gridContext)
         {
-            // ??= keeps the first grid passed in and ignores later calls, so the stored grid never
-            // changes once set.
-            _compositionTabLastGridThatHadFocus ??= gridContext;
+            // Each call replaces the stored grid, so the most recently focused grid is kept.
+            _compositionTabLastGridThatHadFocus = gridContext;
         }
 
         public void SetConsolidatedCompositionGridFocus(INorrorelGridContext gridContext)
         {
-            _consolidatedCompositionTabLastGridThatHadFocus ??= gridContext;
+            _consolidatedCompositionTabLastGridThatHadFocus = gridContext;
         }
 
         public void SetAnalysisGridFocus(INorrorelGridContext gridContext)
         {
-            _analysisTabLastGridThatHadFocus ??= gridContext;
+            _analysisTabLastGridThatHadFocus = gridContext;
         }
 
         /// <summary>
