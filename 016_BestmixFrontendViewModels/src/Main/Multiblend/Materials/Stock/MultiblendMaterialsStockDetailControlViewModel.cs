@@ -227,7 +227,7 @@ public class MultiblendMaterialsStockDetailControlViewModel : ViewModelBase,
             return;
         }
 
-        switch (SelectedDetailTab)
+        switch (!HasPerSite && SelectedDetailTab == TabPerSite ? TabTransfer : SelectedDetailTab)
         {
             // -1 means no tab is selected, for example while the tab control is rebuilding, and is
             // ignored rather than thrown on.
@@ -288,11 +288,10 @@ public class MultiblendMaterialsStockDetailControlViewModel : ViewModelBase,
             Clear();
 
             MaterialDetailHeader = NorrorelTranslateToken.NullToken;
+            SelectedMaterialTypedId = materialTypedId;
 
             if (materialTypedId != (NorrorelTypedId) null)
             {
-                SelectedMaterialTypedId = materialTypedId;
-
                 if (SolutionAvailable)
                 {
                     MaterialDetailHeader =
@@ -300,7 +299,7 @@ public class MultiblendMaterialsStockDetailControlViewModel : ViewModelBase,
 
                     // Only the visible tab is loaded now; the other is filled later in
                     // SelectedTabChanged because its Initialized flag is still false after Clear.
-                    switch (SelectedDetailTab)
+                    switch (!HasPerSite && SelectedDetailTab == TabPerSite ? TabTransfer : SelectedDetailTab)
                     {
                         case -1:
                             break;
@@ -408,7 +407,7 @@ public class MultiblendMaterialsStockDetailControlViewModel : ViewModelBase,
                 }
                 else if (HasTransfer && MaterialsDetailTransferControl.IsVisible)
                 {
-                    SelectedDetailTab = TabTransfer;
+                    SelectedDetailTab = HasPerSite ? TabTransfer : 0;
                 }
                 else
                 {
@@ -421,7 +420,7 @@ public class MultiblendMaterialsStockDetailControlViewModel : ViewModelBase,
             case TabTransfer:
                 if (HasTransfer && MaterialsDetailTransferControl.IsVisible)
                 {
-                    SelectedDetailTab = TabTransfer;
+                    SelectedDetailTab = HasPerSite ? TabTransfer : 0;
                 }
                 else if (HasPerSite && MaterialsDetailPerSiteControl.IsVisible)
                 {
