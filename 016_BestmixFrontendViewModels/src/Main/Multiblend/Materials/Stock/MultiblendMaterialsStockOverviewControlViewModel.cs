@@ -412,9 +412,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
                 else if (FilterViewName == BestmixMultiblendViewMaterials.All.Name)
                     filterPredicate = x => x.HasFormulasForSiteFilter;
                 else if (FilterViewName == BestmixMultiblendViewMaterials.WithConsumption.Name)
-                    filterPredicate = x => x.WithConsumption || x.WithProductConsumption;
+                    filterPredicate = x => x.HasFormulasForSiteFilter && (x.WithConsumption || x.WithProductConsumption);
                 else if (FilterViewName == BestmixMultiblendViewMaterials.Rejected.Name)
-                    filterPredicate = x => x.Rejected && x.RejectedProduct;
+                    filterPredicate = x => x.HasFormulasForSiteFilter && x.Rejected && x.RejectedProduct;
                 else
                     throw new NotImplementedException("FilterViewName " + FilterViewName);
 
