@@ -264,6 +264,7 @@ public class MultiblendParametersDimensionsControlViewModel : ViewModelBase
         // after it completes.
         await ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendAddDimensions, Entity, new FunctionArgument().WithIntList(args.Entities.Select(x => ((IHasId)x).Id)));
         ApplyNewSequencers();
+        UpdateFirstRowStockDisplay();
         HasDimensionsChanged = true;
     }
 
@@ -354,6 +355,7 @@ public class MultiblendParametersDimensionsControlViewModel : ViewModelBase
             await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendRemoveDimensions, new FunctionArgument().WithIntList(dimensionIdsToDelete));
 
             ApplyNewSequencers();
+            UpdateFirstRowStockDisplay();
             // The selection is cleared because it points at rows that no longer exist.
             ParametersDimensionsGridContext.ResetSelectedItem();
             HasDimensionsChanged = true;
