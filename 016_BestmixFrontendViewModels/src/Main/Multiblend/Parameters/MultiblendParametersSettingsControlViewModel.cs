@@ -722,6 +722,13 @@ public sealed class MultiblendParametersSettingsControlViewModel : ViewModelBase
 
 	private async Task OnDimensionChanged(ListDimension listDimension)
 	{
+		if (ListsAreDeterminedByDimension && !DeleteSnapshotsIfUserWantsToContinue())
+		{
+			// revert navigation property
+			Entity.NotifyOfPropertyChange(nameof(Entity.Dimension));
+			return;
+		}
+
 		// The id is set before the server call, so with a null dimension ApplyDimensionToEntity
 		// falls back to the working data set's dimension.
 		Entity.DimensionId = listDimension?.Id;
