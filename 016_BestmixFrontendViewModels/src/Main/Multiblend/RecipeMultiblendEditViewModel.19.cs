@@ -154,6 +154,9 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // the failure path.
         IsPostProcessingInProgress = true;
 
+        var stagingCompleted = false;
+        try
+        {
         _currentPerformanceTimings = new List<PerformanceTiming>();
 
         // Build and save the forecast list
@@ -163,15 +166,14 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         CreateReportProcessor(sharedInfo.SubSaveProducts, sharedInfo.SubGenerateReports, sharedInfo.SubAutoPrintReport, sharedInfo.SubReportConfiguration,
             out var subSaveProducts, out var subXtraSaveableEntities);
 
-        // The forecast list is loaded only when main products are saved. Sub products reuse the
-        // same list, and there is no separate load when only sub products are saved. This relies
-        // on ForecastListId being set; Single throws if the server returns no list or more than
-        // one.
-        if (mainXtraSaveableEntities != null)
+        // The forecast list is loaded once when main or sub products are saved, and both reuse the
+        // same list. This relies on ForecastListId being set; Single throws if the server returns
+        // no list or more than one.
+        if (mainXtraSaveableEntities != null || subXtraSaveableEntities != null)
         {
             var forecastList = (await SharedBusinessServices.ExecuteFunction<List<ForecastList>>(ApiFunction.GetForecastListsByIds,
                 new FunctionArgument().WithIntList(new[] { Entity.ForecastListId!.Value }))).Single();
-            mainXtraSaveableEntities.SaveForecastList(forecastList);
+            mainXtraSaveableEntities?.SaveForecastList(forecastList);
             if (subXtraSaveableEntities != null)
             {
                 subXtraSaveableEntities.SaveForecastList(forecastList);
@@ -229,6 +231,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // Staging must finish before the trigger, because the server processes what is in the
         // staging table for this id.
         await SavePostProcessingToStagingTable(PostProcessingQueuedState, sharedInfo, postProcessingProgressSettings);
+        stagingCompleted = true;
         var batchRootSizesByBatchIndex = queuedBatches.ToDictionary(x => x.Index, x => x.BatchRootSize);
         
         // Kept as object so the failure can be handled after the try block. A captured exception
@@ -273,6 +276,16 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         recipeIdsWithMultipleOccurrences = null;
         queuedBatches = null;
         postProcessingProgressSettings = null;
+        }
+        catch (Exception) when (!stagingCompleted)
+        {
+            if (fixedIncludedRecipeTypedIds.Any())
+            {
+                await _lockViewModelHelper.RemoveFixedSubRecipeLocksAfterPostProcessing(fixedIncludedRecipeTypedIds);
+            }
+            IsPostProcessingInProgress = false;
+            throw;
+        }
     }
 
     #endregion Open
