@@ -205,7 +205,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
         // Function call
         await _viewModelHelper.ExecuteFunctionPassingSharedState(
-            Domain.SharedFunctions.SharedFunction.RecipeMultiblendOptimizeChangeGlobalMaterialConsumptionConstraint,
+            Domain.SharedFunctions.SharedFunction.RecipeMultiblendOptimizeChangeGlobalMaterialConsumptionTransferConstraint,
             new Domain.FunctionArguments.Multiblend.
                 RecipeMultiblendOptimizeChangeGlobalMaterialConsumptionTransferConstraintArg(e.MaterialTypedId,
                     e.IsConcentrate,
