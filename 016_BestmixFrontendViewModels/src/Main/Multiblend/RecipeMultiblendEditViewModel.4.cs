@@ -613,14 +613,14 @@ public sealed partial class RecipeMultiblendEditViewModel
     public async Task OnAfterFormulaEdited(NorrorelTypedId formulaTypedId)
     {
         // The edited formula is marked changed with a forced rebuild before the materials are
-        // reset. The materials tab is not null-checked here.
+        // reset. The materials tab is skipped when it has not been created.
         SetMainFormulaChanged(formulaTypedId, true, true);
 
         await ResetMaterialsForDimensions();
 
         await ResetProductCompareAnalysis();
 
-        FormulaMultiblendMaterialsViewModel.OnAfterFormulasChanged();
+        FormulaMultiblendMaterialsViewModel?.OnAfterFormulasChanged();
 
         RefreshOtherTabsOnNextActivate();
     }
