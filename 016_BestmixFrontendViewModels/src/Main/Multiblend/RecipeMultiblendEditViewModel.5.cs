@@ -362,10 +362,15 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // follows the save does not prompt for changes that were just saved.
         _saveAndClosing = true;
 
-        await base.SaveAndClose();
-
-        // Only reached when the base save-and-close returns normally; if it throws, the flag stays
-        // true and later pending-change checks keep returning false.
-        _saveAndClosing = false;
+        try
+        {
+            await base.SaveAndClose();
+        }
+        finally
+        {
+            // Cleared whether the base save-and-close returns normally or throws, so later
+            // pending-change checks work again.
+            _saveAndClosing = false;
+        }
     }
 }
