@@ -272,7 +272,7 @@ public sealed class RecipeMultiblendExtraInformationViewModel : ExtraInformation
                 _lastPricesManager.LastAveragePrice,
                 _lastPricesManager.LastAveragePriceSingleblend,
                 updateOptimizeResults,
-                2,
+                _priceValuesDecimals,
                 CompareWithProduction);
             var argument = new RecipeMultiblendBuildInfoOnTopTypedValuesArg(dimension, ingredientPricelist, siteId, dimensionId, updateDimension, calculateData);
 
