@@ -171,7 +171,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 {
                     int? dimensionId = _dimensionHelper!.GetMappedDimensionId(_viewModelHelper.CurrentDimensionId);
 
-                    foreach (var row in rows)
+                    foreach (var row in rows.Where(r => formulaIdsAdded.Contains(r.Id)))
                     {
                         row.IsLoaded = true;
                         row.SetOptimizationStatus(BestmixFormulaOptimizationStatus.Loaded, row.OptimizationType);
