@@ -315,12 +315,16 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 					return;
 			}
 
-			// The validated ids are added first; AddedFormulasToMultiblend then receives the
-			// recipes of all selected entities, not only those the add reported as loaded.
-			await AddRecipesToMultiblend(formulaIds);
+			// The validated ids are added first; AddedFormulasToMultiblend then receives only the
+			// recipes of the selected entities that the add reported as loaded.
+			var addedRecipeIds = await AddRecipesToMultiblend(formulaIds);
+
+			if (addedRecipeIds == null)
+				return;
 
 			await AddedFormulasToMultiblend(
-				args.Entities.Cast<RecipeMultiblendListRecipeWrapper>().Select(w => w.Recipe));
+				args.Entities.Where(x => addedRecipeIds.Contains(x.Id))
+					.Cast<RecipeMultiblendListRecipeWrapper>().Select(w => w.Recipe));
 		}
 	}
 
