@@ -258,8 +258,8 @@ public sealed class RecipeMultiblendGeneralViewModel : EditViewModelPartBase<Rec
     }
 
     /// <summary>
-    /// A null site adds a SiteId filter on the fixed value -2. Any other site leaves the formula
-    /// overview filter empty, so this method never narrows the overview to one specific site.
+    /// A null site adds a SiteId filter on the fixed value -2. Any other site adds a SiteId filter
+    /// on that site's Id, so the overview is narrowed to the selected site.
     /// </summary>
     private async Task OnSiteChanged(ListSite? site)
     {
@@ -267,6 +267,8 @@ public sealed class RecipeMultiblendGeneralViewModel : EditViewModelPartBase<Rec
 
         if (site == null)
             filter.AddFilterField(NorrorelBooleanOperator.And, x => x.SiteId, NorrorelFilterOperator.Equals, -2);
+        else
+            filter.AddFilterField(NorrorelBooleanOperator.And, x => x.SiteId, NorrorelFilterOperator.Equals, site.Id);
 
         // The parent handles the new site first. Only after that await does the formulas page get
         // its filter and rebuild its buttons, so the buttons reflect the updated parent state.
