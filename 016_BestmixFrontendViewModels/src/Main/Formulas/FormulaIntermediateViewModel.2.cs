@@ -64,10 +64,12 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
         {
             NorrorelTracker.TrackException(ex);
         }
+        _validator!.Dispose();
         // Errors raised under the previous template are cleared so they do not stay on fields the
         // new template may have changed.
         Entity.FieldErrors.Clear();
         _validator = CreateValidator();
+        _validator.Subscribe(Entity);
     }
 
     private async Task LoadTemplate()

@@ -197,8 +197,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         public async Task RefreshTemplate()
         {
             await LoadTemplate();
+            _validator.Dispose();
             this.Entity.FieldErrors.Clear();
             _validator = CreateValidator();
+            _validator.Subscribe(Entity, SubscriptionMode.InitialChanges);
             ApplyTemplateToFormContext(FormContext);
             IntermediateParameterGridViewModel.ApplyTemplateToGridContext(RecipeProjectTemplate);
         }
