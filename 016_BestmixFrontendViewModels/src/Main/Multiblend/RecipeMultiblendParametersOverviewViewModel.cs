@@ -230,6 +230,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         private async Task InitializeOverview()
         {
             await RefreshOverview();
+            OverviewParametersContext = null;
             await BuildOverviewContext();
         }
         
@@ -250,9 +251,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
         private async Task BuildOverviewContext()
         {
-            // The grid context is built only once. Later calls, from the site filter or after an
-            // equation, return here while a context exists. The columns reflect
-            // OverviewParameterIds as they were on the first build.
+            // The grid context is built once per InitializeOverview, which drops the previous one.
+            // Later calls, from the site filter or after an equation, return here while a context
+            // exists. The columns reflect OverviewParameterIds as they were on the last build.
             if (OverviewParametersContext != null)
             {
                 return;
@@ -366,7 +367,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             
             if (IsInitialized)
             {
-                await RefreshOverview();
+                await InitializeOverview();
             }
         }
         
