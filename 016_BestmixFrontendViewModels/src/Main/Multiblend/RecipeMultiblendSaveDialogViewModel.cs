@@ -243,7 +243,7 @@ public class RecipeMultiblendSaveDialogViewModel : DialogViewModelBase,
     /// The reason for the change is asked for only when local constraints are saved and the result
     /// allows the prompt.
     /// </summary>
-    public bool ReasonForChangeVisible => SaveDialogResult.SaveLocalConstraints && SaveDialogResult.ShowReasonForChange;
+    public bool ReasonForChangeVisible => SaveLocalConstraints && SaveDialogResult.ShowReasonForChange;
 
     public int? PricelistSetting { get; }
 
@@ -261,6 +261,8 @@ public class RecipeMultiblendSaveDialogViewModel : DialogViewModelBase,
             {
                 _saveLocalConstraints = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(ReasonForChangeVisible));
+                OnPropertyChanged(nameof(CanConfirm));
                 if (!_saveLocalConstraints)
                 {
                     SaveSwing = false;
