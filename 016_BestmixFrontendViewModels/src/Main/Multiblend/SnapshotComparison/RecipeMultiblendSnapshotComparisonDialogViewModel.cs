@@ -298,9 +298,9 @@ public class RecipeMultiblendSnapshotComparisonDialogViewModel : DialogViewModel
             await ActivateItemAsync(_consumptionControl);
         else
         {
-            // This cast and chain are not null-checked, unlike the visibility properties. It needs
-            // a template with TabSettings.
-            var defaultTabName = ((FormulaProjectTemplate)_viewModelHelper.ProjectTemplate).TemplateSettings.TabSettings.DefaultTabName;
+            // Like the visibility properties, this cast and chain are null-checked. Without a
+            // template with TabSettings the info-on-top tab is activated.
+            var defaultTabName = ((FormulaProjectTemplate)_viewModelHelper.ProjectTemplate)?.TemplateSettings?.TabSettings?.DefaultTabName;
             if (IsFormulasVisible && defaultTabName == "Recipes")
                 await ActivateItemAsync(_recipesControl);
             else if (IsConsolidatedMaterialsVisible && defaultTabName == "ConsolidatedMaterials")
