@@ -727,7 +727,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
 
             // Without the blocked recipe permission the report wizard only offers products whose
             // recipe is not blocked.
-            var blockedRecipeFilter = new NorrorelFilter<ListProduct>(x => x.BlockedRecipe, NorrorelFilterOperator.NotMatching, false);
+            var blockedRecipeFilter = new NorrorelFilter<ListProduct>(x => x.BlockedRecipe, NorrorelFilterOperator.NotMatching, true);
 
             await reportWizardHelper.ShowReportWizard(
                 reportEntityFilter: displayBlockedRecipe ? null : blockedRecipeFilter,
