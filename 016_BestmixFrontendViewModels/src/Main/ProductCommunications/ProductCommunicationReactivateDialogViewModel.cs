@@ -203,6 +203,7 @@ public class ProductCommunicationReactivateDialogViewModel : DialogViewModelBase
                 // selection, so no selected item is left pointing at a row that has been removed.
                 ProductCommunicationRows.RemoveRange(ProductCommunicationContext.SelectedItems);
                 ProductCommunicationContext.SelectedItems.Clear();
+                ProductCommunicationContext.RefreshData();
             }
         }
     }
