@@ -197,6 +197,7 @@ public class ProductMasterGeneralViewModel : EditViewModelPartBase<ProductMaster
         {
             // Packaging sets are filtered by the entity's current RecipeId, which is why a recipe
             // change needs a rebuild.
+            _lastLoadedRecipeId = Entity.RecipeId;
             var packagingSetsToAdd = await ApiClient.GetListObjects<ListPackagingSet>(ApiFilter.ForField("RecipeId", Entity.RecipeId));
 
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_PackagingSet, x => x.PackagingSet, () => packagingSetsToAdd)
