@@ -146,12 +146,13 @@ public class DeleteProductsConfirmationViewModel : DeleteConfirmationViewModel
                     catch (NorrorelException exception)
                     {
                         ExceptionHandler.Handle(exception);
+                        counter++;
+                        continue;
                     }
 
                     // A product is added to the deleted list and dropped from EntitiesToDeleteDict
-                    // even when DeleteSingle threw and the exception was handled, so
-                    // ProductActionsAfterDelete also receives products whose delete raised a
-                    // NorrorelException.
+                    // only when DeleteSingle succeeded, so ProductActionsAfterDelete does not
+                    // receive products whose delete raised a NorrorelException.
                     deletedProducts.Add(product);
                     if (product.ActiveVersion)
                     {
@@ -175,6 +176,8 @@ public class DeleteProductsConfirmationViewModel : DeleteConfirmationViewModel
                 // call.
                 await ExecuteFunction(ApiFunction.ProductActionsAfterDelete, new Product(), new FunctionArgument().WithJsonObject(functionArg));
             }
+
+            IsProcessing = false;
         }
     }
 }
