@@ -281,9 +281,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Samples
                 {
                     NorrorelFilter<ListSample> filter = new();
                     filter.AddFilterField(NorrorelBooleanOperator.And, x => x.AdvisorCode, NorrorelFilterOperator.IsNull, filterValue: NorrorelFilterFieldParenthesisMode.OpeningParenthesis);
-                    // The username is wrapped in single quotes here, unlike the "My" filter above,
-                    // which passes it bare.
-                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.AdvisorCode, NorrorelFilterOperator.Is, $"'{ClientContext.Session.Username}'", NorrorelFilterFieldParenthesisMode.ClosingParenthesis);
+                    // The username is passed bare here, like the "My" filter above.
+                    filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.AdvisorCode, NorrorelFilterOperator.Is, ClientContext.Session.Username, NorrorelFilterFieldParenthesisMode.ClosingParenthesis);
                     filters.Add(filter);
                 }
             }
