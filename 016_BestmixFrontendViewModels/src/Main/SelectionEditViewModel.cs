@@ -260,7 +260,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                 key: System.Windows.Input.Key.Delete,
                 modifier: System.Windows.Input.ModifierKeys.None);
 
-            ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(removeButtonText, NorrorelImage.Delete, removeButtonCommand, () => HasAccessRead));
+            ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(removeButtonText, NorrorelImage.Delete, removeButtonCommand, () => HasAccessUpdate));
             // Items the user may not see are hidden instead of being shown as blocked rows.
             ctx.HideEntitiesBlockedBySecurity = true;
 
