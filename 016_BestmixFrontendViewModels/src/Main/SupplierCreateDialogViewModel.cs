@@ -234,8 +234,8 @@ public class SupplierCreateDialogViewModel :
     /// <returns>Whether the entity has been saved</returns>
     public async Task<bool> Save()
     {
-        // When the header form is invalid or missing, the API calls are skipped entirely. The
-        // method then returns false only if the entity already has field errors.
+        // When the header form is invalid or missing, the API calls are skipped entirely and the
+        // method returns false.
         if (!HasValidationErrors)
         {
             AlreadyConfirmed = true;
@@ -264,7 +264,7 @@ public class SupplierCreateDialogViewModel :
 
         // This check runs whether or not the save was attempted, so errors raised by the copy
         // step, or errors that were already there, block closing.
-        if (Entity.FieldErrors.HasErrors())
+        if (HasValidationErrors || Entity.FieldErrors.HasErrors())
         {
             DialogProvider.ShowMessageBox(
                 this,
