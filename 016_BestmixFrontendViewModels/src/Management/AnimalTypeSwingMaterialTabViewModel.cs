@@ -360,6 +360,8 @@ namespace Bestmix.Frontend.ViewModels.Management
         ISelectModelsFromSearchableFlyoutViewModel CreateSearchableProductMastersFlyoutViewModel()
         {
             bool visible = Permissions.HasFeature(BestmixFeature.UseProducts, false);
+            if (!visible)
+                return null;
 
             var model = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<FormulaListProductMasterWrapper>
             (
