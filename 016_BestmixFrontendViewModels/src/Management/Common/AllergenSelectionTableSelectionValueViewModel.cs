@@ -257,12 +257,12 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
             ctx.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingKey);
 
             // The remove entry is also bound to the Delete key. It is shown only when the parent
-            // reports HasAccessRead.
+            // reports HasAccessUpdate.
             ctx.ContextMenuItems = new NorrorelMenuItemCollection
             {
                 new NorrorelMenuButton(BestmixToken.Button_RemoveAllergenSelectionTables,
                     NorrorelImage.Delete,
-                    CommandBuilder.CreateAsync(async _ => await RemoveAllergenSelectionTableSelections(), null, Key.Delete), () => _parentViewModel.HasAccessRead)
+                    CommandBuilder.CreateAsync(async _ => await RemoveAllergenSelectionTableSelections(), null, Key.Delete), () => _parentViewModel.HasAccessUpdate)
             };
             AllergenSelectionTableGridContext = ctx;
         }
