@@ -220,7 +220,7 @@ public class ClaimSelectionTableSelectionValueViewModel<TParentViewModel> : View
                     async _ => await RemoveClaimSelectionTableSelections(), 
                     canExecute: null, 
                     Key.Space),
-                    () => _parentViewModel.HasAccessRead));
+                    () => _parentViewModel.HasAccessUpdate));
         
         ClaimSelectionTableGridContext = grdCtx;
     }
