@@ -392,11 +392,16 @@ public class DefaultLabelSelectionViewModel<TParentViewModel>
             return Task.CompletedTask;
         }
 
-        // As with the declaration set, choosing the definition's own alternative set leaves
-        // AlternativeSetId unchanged instead of storing it as an override.
+        // As with the declaration set, choosing the definition's own alternative set stores null
+        // in AlternativeSetId instead of storing it as an override.
         if (value != null && row.LabelDefinitionAlternativeSetId != value.Id)
         {
             row.AlternativeSetId = value.Id;
+        }
+        else if (value != null)
+        {
+            row.AlternativeSetId = default;
+            row.AlternativeSetIsCleared = false;
         }
         else if (row.LabelDefinitionDeclarationSetId != null && value == null)
         {
@@ -409,16 +414,15 @@ public class DefaultLabelSelectionViewModel<TParentViewModel>
 
     private async Task InitializeAlternativeSetLists(RecipeLabelSettingsValue row)
     {
-        // A row with no effective alternative set, or whose current one the user may not read,
-        // gets an empty list instead of a server lookup.
-        if (row.DisplayAlternativeSetId == null || row.DisplayAlternativeSet?.HasReadPermission == false)
+        // A row with no effective declaration set, or whose current alternative set the user may
+        // not read, gets an empty list instead of a server lookup.
+        if (row.DisplayDeclarationSetId == null || row.DisplayAlternativeSet?.HasReadPermission == false)
         {
             row.AlternativeSets = new List<ListAlternativeSet>();
         }
         else
         {
-            // DisplayDeclarationSetId is dereferenced without a check here, so this branch assumes
-            // a row with an effective alternative set also has an effective declaration set.
+            // DisplayDeclarationSetId was checked for null above, so it has a value here.
             var declSet = await this.ApiClient.Get<DeclarationSet>(row.DisplayDeclarationSetId!.Value);
             var alternativeSets = await this.ApiClient.GetListObjects<ListAlternativeSet>();
 
