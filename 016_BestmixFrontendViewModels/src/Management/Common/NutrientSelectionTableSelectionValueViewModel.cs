@@ -362,7 +362,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
         grid.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingKeyPerNst);
 
         grid.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrientSelectionTables, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrientSelectionTableSelections()),
-            () => _parentViewModel.HasAccessRead));
+            () => _parentViewModel.HasAccessUpdate));
 
         _nutrientSelectionTableGridContext = grid;
     }
@@ -379,7 +379,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
         grid.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingKeyPerFolder);
 
         grid.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrientSelectionTables, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrientSelectionTableSelections()),
-            () => _parentViewModel.HasAccessRead));
+            () => _parentViewModel.HasAccessUpdate));
 
         _nutrientSelectionTableFolderGridContext = grid;
 

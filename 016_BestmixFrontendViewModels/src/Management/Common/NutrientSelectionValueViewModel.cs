@@ -183,7 +183,7 @@ public sealed class NutrientSelectionValueViewModel<TParentViewModel, TFormulaTe
         formContext.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingGridKey);
 
         // The Delete key triggers the same command as this menu item.
-        formContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrients(), key: Key.Delete), () => _parentViewModel.HasAccessRead, noHintInTooltip: true));
+        formContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrients(), key: Key.Delete), () => _parentViewModel.HasAccessUpdate, noHintInTooltip: true));
 
         NutrientGridContext = formContext; 
     }

@@ -153,7 +153,7 @@ public class PackagingPropertySelectionViewModel<TParentViewModel>
                 BestmixToken.Button_RemovePackagingProperties,
                 NorrorelImage.Delete,
                 CommandBuilder.CreateAsync(async _ => await RemovePackagingProperty()),
-                () => _parentViewModel.HasAccessRead)
+                () => _parentViewModel.HasAccessUpdate)
         ];
 
         PackaginPropertySelectionGridContext = result;

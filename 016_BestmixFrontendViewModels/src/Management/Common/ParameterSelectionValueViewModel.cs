@@ -334,7 +334,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
                     {
                         await RemoveParameterSelections();
                     }, null, Key.Delete), 
-                    () => _parentViewModel.HasAccessRead)
+                    () => _parentViewModel.HasAccessUpdate)
             };
             context.ContextMenuItems.Add(
                 new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, CommandBuilder.Create(() => SetSelectColumns(true), CanSetSelectColumn), () => _parentViewModel.HasAccessUpdate));

@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
 					BestmixToken.Button_RemoveProductMasterFolderSelection,
 					NorrorelImage.Delete,
 					CommandBuilder.Create(_ => RemoveProductMasterFolderSelections(), null, Key.Delete),
-					() => _parentViewModel.HasAccessRead),
+					() => _parentViewModel.HasAccessUpdate),
 			};
 
 			ProductMasterFolderSelectionsGridContext = gridContext;

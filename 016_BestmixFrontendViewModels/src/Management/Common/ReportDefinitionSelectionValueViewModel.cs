@@ -153,7 +153,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
                     image: Norrorel.Framework.NorrorelEnums.NorrorelImage.Delete,
                     command: _parentViewModel.CommandBuilder.CreateAsync(
                         async o => await RemoveReportDefinitionSelections()),
-                    hasAccess: () => _parentViewModel.HasAccessRead),
+                    hasAccess: () => _parentViewModel.HasAccessUpdate),
             };
 
             gridContext.DragDropMode =

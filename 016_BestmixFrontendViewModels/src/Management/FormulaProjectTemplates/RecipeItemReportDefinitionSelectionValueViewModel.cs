@@ -157,7 +157,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaProjectTemplates
                     async o =>
                     {
                         await RemoveReportDefinitionSelections();
-                    },key:Key.Delete), ()=>_parentViewModel.HasAccessRead),
+                    },key:Key.Delete), ()=>_parentViewModel.HasAccessUpdate),
             };
 			gridContext.DragDropMode = NorrorelGridDragDropMode.Both;
 			// The grid moves the rows itself; the after-drop handler only renumbers them.
