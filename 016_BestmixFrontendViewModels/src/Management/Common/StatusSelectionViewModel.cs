@@ -159,7 +159,7 @@ public class StatusSelectionViewModel<TParentViewModel> : ViewModelBase
                                                                         BestmixToken.Button_RemoveStatuses,
                                                                         NorrorelImage.Delete,
                                                                         CommandBuilder.CreateAsync(async _ => await RemoveStatus(), null, System.Windows.Input.Key.Delete),
-                                                                        () => _parentViewModel.HasAccessRead));
+                                                                        () => _parentViewModel.HasAccessUpdate));
 
         StatusSelectionGridContext = gridContext;
     }
