@@ -634,12 +634,13 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             this.Entity.ModelAnimalGroups.Where(ma => visibleItems.Contains(ma))
                 .ToList().ForEach(ag => ag.Selected = selected);
             
-            // On deselect, the names of all groups are passed, not just the visible ones. Any
-            // parameter values for any group are removed.
+            // On deselect, only the names of the visible groups are passed. Parameter values of
+            // hidden groups are kept.
             if (!selected)
             {
                 await RemoveModelAnimalGroupParameters(this
-                    .Entity.ModelAnimalGroups.Select(g => g.ModelAnimalGroupPropertyName)
+                    .Entity.ModelAnimalGroups.Where(g => visibleItems.Contains(g))
+                    .Select(g => g.ModelAnimalGroupPropertyName)
                     .ToHashSet());
             }
             
