@@ -123,7 +123,7 @@ public class CustomerTemplateLocationParametersViewModel : EditViewModelPartBase
             NorrorelImage.Delete, CommandBuilder.CreateAsync(async (_) =>
             {
                await RemoveParameter(ctx.SelectedItems);
-            }, null, Key.Delete), () => HasAccessRead, false));
+            }, null, Key.Delete), () => HasAccessUpdate, false));
 
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.CustomerTemplate_Edit_LocationsParametersGrid);
         // The grid reads the entity's list on demand instead of holding a copy, so it reflects the
