@@ -152,7 +152,7 @@ public class TabValidator<T> where T : class, IDomainObject
         if (Entity == null)
             return;
 
-        if (_viewModel is IHasSubTabIndexValidation hasSubTabIndex)
+        if (_viewModel is IHasSubTabIndexValidation hasSubTabIndex && hasSubTabIndex.SubTabErrors?.Length > tabIndex)
         {
             List<string> fieldsToValidate = hasSubTabIndex.GetFieldsOnSubTab(tabIndex.Value, subTabIndex.Value).Where(x => x != null).ToList();
             this.AddForeignKeys(fieldsToValidate);

@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
         protected abstract NorrorelDomainType FormulaType { get; }
         public abstract NorrorelTranslateToken DefaultFormulaTemplateToken { get; }
 
-        public bool[][] SubTabErrors { get; } = [new bool[_tabCount]];
+        public bool[][] SubTabErrors { get; } = Enumerable.Range(0, _tabCount).Select(_ => new bool[_tabCount]).ToArray();
 
         protected FormulaTemplateEditViewModel()
         {
