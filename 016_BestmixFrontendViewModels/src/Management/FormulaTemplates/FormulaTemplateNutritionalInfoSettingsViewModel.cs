@@ -299,7 +299,7 @@ public class FormulaTemplateNutritionalInfoSettingsViewModel<TFormulaTemplate> :
 			// Builds a map from each information property to its sequence. When several values
 			// share a property, only the first one's sequence is kept. For example, three values
 			// on property A with sequences 2, 2 and 5 map A to 2.
-			var sequenceForProperties = Entity!.NutritionalInfoSettings.NutrientInfoSettings.GetByDomainKey(masterRow.GroupId!).NutrientInfoValues.GroupBy(v => v.InformationProperty).ToDictionary(g => g.Key, g => g.Select(l => l.Sequence!).First());
+			var sequenceForProperties = Entity!.NutritionalInfoSettings.NutrientInfoSettings.GetByDomainKey(settingsForEditing.DomainKey).NutrientInfoValues.GroupBy(v => v.InformationProperty).ToDictionary(g => g.Key, g => g.Select(l => l.Sequence!).First());
 
 			var settings = new SharedNutrientSettings()
 			{
