@@ -154,7 +154,7 @@ public class NutrientSelectionFeedingSheetViewModel<TParentViewModel> : ViewMode
 			new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate ()
 			{
 				await RemoveNutrientSelections();
-			}, null, Key.Delete), () => _parentViewModel.HasAccessRead)
+			}, null, Key.Delete), () => _parentViewModel.HasAccessUpdate)
 		};
 		NutrientSelectionGridContext = norrorelGridContext;
 	}
