@@ -109,7 +109,7 @@ public class ParameterSelectionFeedingSheetViewModel : EditViewModelPartBase<Rat
 			new NorrorelMenuButton(BestmixToken.Button_RemoveParameters, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate ()
 			{
 				await RemoveParameterSelections();
-			}, null, Key.Delete), () => HasAccessRead)
+			}, null, Key.Delete), () => HasAccessUpdate)
 		};
 		ParameterSelectionGridContext = norrorelGridContext;
 	}
