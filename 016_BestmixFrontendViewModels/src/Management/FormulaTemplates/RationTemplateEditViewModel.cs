@@ -238,6 +238,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             // parameter list.
             Validator = new RationTemplateValidator(this, allParameters);
 
+            _allUserSettingsTables ??= UserSettingsTables;
             SetAllowedUserSettingTablesFilter();
         }
 
@@ -254,14 +255,18 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             TranslatedFeedingSheetConstraintTypes = types;
         }
 
+        private IList<ListUserSettingsTable> _allUserSettingsTables;
+
         /// <summary>
         /// Narrows UserSettingsTables to the one table type that matches the subtype and
-        /// concentrate flag. It filters the current list rather than the full set, so a second call
-        /// after the mode changes can only narrow an already filtered list further. Any subtype
+        /// concentrate flag. It filters the full set captured when the entity was opened, so a
+        /// second call after the mode changes starts again from that set. Any subtype
         /// other than these two leaves the list untouched.
         /// </summary>
         private void SetAllowedUserSettingTablesFilter()
         {
+            UserSettingsTables = _allUserSettingsTables;
+
             switch (Entity.DomainSubTypeName)
             {
                 case nameof(BestmixRationSubType.AbsoluteRation):
