@@ -293,7 +293,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
 
         var contextMenuItems = new NorrorelMenuItemCollection();
         contextMenuItems.Add(new NorrorelMenuButton(BestmixToken.MsgBox_RemoveSelectedParametersTitle, NorrorelImage.Delete,
-            CommandBuilder.CreateAsync(RemoveParameters, () => ParametersGridContext.SelectedItem != null, Key.Delete), () => HasAccessRead));
+            CommandBuilder.CreateAsync(RemoveParameters, () => ParametersGridContext.SelectedItem != null, Key.Delete), () => HasAccessUpdate));
         parametersGridContext.ContextMenuItems = contextMenuItems;
 
         // The grid reads Parameters through a delegate on every load, so it picks up the new list
