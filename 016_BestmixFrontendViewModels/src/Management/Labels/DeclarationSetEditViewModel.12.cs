@@ -105,6 +105,12 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Domain.Doma
                 var parameterDict = parameters.Where(x => allParameterIds.Contains(x.Id))
                     .ToDictionary(x => x.Id);
 
+                var declarationIngredientIds = functionResult.LinkedDeclarationIngredientsByParameterId.SelectMany(x => x.Value).ToList();
+
+                var declarationIngredients = await ApiClient.GetListObjects<ListDeclarationIngredient>(null);
+                var declarationIngredientsDict = declarationIngredients.Where(x => declarationIngredientIds.Contains(x.Id))
+                    .ToDictionary(x => x.Id);
+
                 var ingredientIds = functionResult.LinkedIngredientsByParameterId.SelectMany(x => x.Value).ToList();
 
                 var ingredients = await ApiClient.GetListObjects<ListIngredient>();
@@ -124,7 +130,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Domain.Doma
                     foreach (var usedIngredient in usedIngredients)
                     {
                         var paramName = parameterDict.GetValueForKey(paramId).DisplayValue;
-                        var ingredientName = ingredientsDict.GetValueForKey(usedIngredient).DisplayValue;
+                        var ingredientName = declarationIngredientsDict.GetValueForKey(usedIngredient).DisplayValue;
                         message += "\n" + BestmixToken.MsgBox_ParameterUsedInDeclarationIngredient.WithParams(paramName, ingredientName);
                     }
                 }
