@@ -321,6 +321,11 @@ public abstract class EntitySetEditViewModelWrapper<TDomainObject, TPlusButtonEn
 
 	private async Task PlusButtonEntitiesSelected(EntitiesSelectedEventArgs arg)
 	{
+		if (AnimalTypesGridContext.SelectedItem == null)
+		{
+			return;
+		}
+
 		// Sends the selected animal type id first and the picked entity ids second. The grid is
 		// refreshed only when the server call succeeds.
 		if ((await ExecuteSharedFunction(AddPerSelectedAnimalTypeValuesFunction, Entity, new FunctionArgument().WithInt(AnimalTypesGridContext.SelectedItem.Id).WithIntList(arg.Entities.Select((IListObject x) => x.Id))).ConfigureAwait(true)).Success)
