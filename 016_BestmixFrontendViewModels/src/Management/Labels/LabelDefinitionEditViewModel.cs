@@ -961,8 +961,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         }
 
         /// <summary>
-        /// Only one group can be edited at a time. An empty selection reaches selectedItem as null
-        /// and fails on the Code read.
+        /// Only one group can be edited at a time. An empty selection does nothing.
         /// </summary>
         private Task EditXmlStructureNode(NorrorelObservableCollection<ExportXmlItemNode> selectedItems)
         {
@@ -979,6 +978,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
 
             var selectedItem = selectedItems.FirstOrDefault();
+            if (selectedItem == null)
+            {
+                return Task.CompletedTask;
+            }
+
             var oldCode = selectedItem.Code;
 
             var editDialog = new EditGroupDialogViewModel(this, selectedItem, Entity);
