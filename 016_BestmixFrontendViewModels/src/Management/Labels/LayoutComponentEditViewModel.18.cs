@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 // Columns. Both bind to the same property, and only one of them is visible at a
                 // time.
                 ctx.AddFieldCheckBox(BestmixToken.Field_ShowStatementCodeText,
-                        x => x.LayoutSettingsGhs.ShowStatementCode, HStatementsUserEdited)
+                        x => x.LayoutSettingsGhs.ShowStatementCode)
                     .WithIndentation(25d)
                     .WithDynamicIsVisible(() => IsGhsContinuousFormat);
                 ctx.AddFieldText(BestmixToken.Field_Delimiter,
@@ -216,7 +216,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithIndentation(25d)
                     .WithDynamicIsVisible(() => IsGhsColumnsFormat);
                 ctx.AddFieldCheckBox(BestmixToken.Field_ShowStatementCodeText,
-                        x => x.LayoutSettingsGhs.ShowStatementCode, HStatementsUserEdited)
+                        x => x.LayoutSettingsGhs.ShowStatementCode)
                     .WithIndentation(25d)
                     .WithDynamicIsVisible(() => IsGhsColumnsFormat);
                 ctx.AddFieldCheckBox(BestmixToken.Field_SeparateLanguageColumns,
