@@ -207,13 +207,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ApplyNewColumnOrderSequencers(ServingColumnOrderGridContext);
         }
         /// <summary>
-        /// The checkbox value is copied to every listed column except the guaranteed minimum and
-        /// maximum.
+        /// The checkbox value is copied to every listed column.
         /// </summary>
         private void ServingColumnOrderShowCheckBoxChanged(bool show)
         {
             LayoutSettingsServing.DescriptionColumnOrder.Show = show;
             LayoutSettingsServing.ValueColumnOrder.Show = show;
+            if (LayoutSettingsServing.PrintGuaranteedAnalysis == LayoutComponentPrintGuaranteedAnalysis.InTwoColumns.Name)
+            {
+                LayoutSettingsServing.GuaranteedMinimumColumnOrder.Show = show;
+                LayoutSettingsServing.GuaranteedMaximumColumnOrder.Show = show;
+            }
             LayoutSettingsServing.UnitColumnOrder.Show = show;
             LayoutSettingsServing.RiColumnOrder.Show = show;
             LayoutSettingsServing.SpacerWidthColumnOrder.Show = show;

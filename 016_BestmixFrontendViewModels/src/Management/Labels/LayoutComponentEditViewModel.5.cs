@@ -111,8 +111,8 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
     private void AnalysisColumnOrderShowCheckBoxChanged(bool show)
     {
         // This chained assignment gives one Show value to every listed column regardless of which
-        // row's checkbox was ticked. The guaranteed minimum and maximum columns are not in the
-        // chain and keep their own flags.
+        // row's checkbox was ticked. The guaranteed minimum and maximum columns join in while
+        // they are listed, that is when guaranteed analysis prints in two columns.
         LayoutSettingsAnalysis.DescriptionColumnOrder.Show = 
         LayoutSettingsAnalysis.ValueColumnOrder.Show = 
         LayoutSettingsAnalysis.UnitColumnOrder.Show = 
@@ -120,6 +120,11 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         LayoutSettingsAnalysis.MaximumColumnOrder.Show = 
         LayoutSettingsAnalysis.TargetColumnOrder.Show = 
         LayoutSettingsAnalysis.EndProductValueColumnOrder.Show = show;
+        if (LayoutSettingsAnalysis.PrintGuaranteedAnalysis == LayoutComponentPrintGuaranteedAnalysis.InTwoColumns.Name)
+        {
+            LayoutSettingsAnalysis.GuaranteedMinimumColumnOrder.Show =
+            LayoutSettingsAnalysis.GuaranteedMaximumColumnOrder.Show = show;
+        }
     }
 
     #endregion AnalysisColumnOrder
