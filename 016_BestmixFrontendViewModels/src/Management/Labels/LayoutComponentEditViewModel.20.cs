@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // through FilteredUnits each time.
             var filteredVolumeUnits = _availableUnits.Where(x => x.UnitType == BestmixUnitType.VolumeUnit).ToList();
             var volumeUnitContext = GridContextBuilder.CreateLookupEditContext(() => filteredVolumeUnits)
-                .WithSelectFromListButton(AnalysisLayoutUnitSelected);
+                .WithSelectFromListButton(ServingAnalysisLayoutAnalysisVolumeUnitSelected);
             volumeUnitContext.HideEntitiesBlockedBySecurity
                 = volumeUnitContext.HideLookupEditValueWhenNoPermission
                     = volumeUnitContext.HideSystemEntities = true;

@@ -146,7 +146,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         // The volume unit list is filtered once, when the form is built, unlike the weight list,
         // which is read through FilteredUnits each time it is shown.
         var filteredVolumeUnits = _availableUnits.Where(x => x.UnitType == BestmixUnitType.VolumeUnit).ToList();
-        var volumeUnitsContext = GridContextBuilder.CreateLookupEditContext<ListUnit>(() => filteredVolumeUnits).WithSelectFromListButton(AnalysisLayoutUnitSelected);
+        var volumeUnitsContext = GridContextBuilder.CreateLookupEditContext<ListUnit>(() => filteredVolumeUnits).WithSelectFromListButton(AnalysisLayoutAnalysisVolumeUnitSelected);
         volumeUnitsContext.HideLookupEditValueWhenNoPermission = volumeUnitsContext.HideSystemEntities = volumeUnitsContext.HideEntitiesBlockedBySecurity = true;
         context.AddFieldLookupedit(BestmixToken.Field_AnalysisVolumeUnit, x => x.LayoutSettingsAnalysis.AnalysisVolumeUnit, volumeUnitsContext, DisplayWidth.Fixed300, AnalysisLayoutAnalysisVolumeUnitSelected)
             .WithDynamicIsVisible(() => AnalysisVolumeUnitIsVisible)
