@@ -15,7 +15,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
     public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation, IHasVersionLinkedToProduct, IHasIncludedProductionOrders
     {
-        public bool[] TabErrors { get; } = new bool[30];
+        public bool[] TabErrors { get; } = new bool[37];
 
         private bool _isDirty = true;
 
