@@ -65,30 +65,24 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             formContext.AddFieldNumericSpin(BestmixToken.Field_NumberOfColumns, x => x.LayoutSettingsClaim.NumberOfColumns, DisplayWidth.UltraWide, FldLngMinLength, FldLngMaxLength)
                 .WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
             formContext.AddFieldCheckBox(BestmixToken.Field_SeparateLanguageColumns, x => x.LayoutSettingsClaim.SeparateLanguageColumns).WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
-            // The status checkboxes are placed by the format at build time, not by dynamic
-            // visibility, so the three shared bindings appear in exactly one spot: nested under
-            // the column settings here, or under the claim detail further down.
-            if (IsClaimColumnsFormat)
-            {
-                formContext.AddFieldLabel(BestmixToken.Field_PrintClaimWhen).WithIndentation(RowIndent);
-                formContext.AddFieldCheckBox(NorrorelTranslateToken.Yes, x => x.LayoutSettingsClaim.PrintClaimWhenYes, OnPrintYesClaimStatusChanged).WithIndentation(ColumnIndent);
-                formContext.AddFieldCheckBox(NorrorelTranslateToken.No, x => x.LayoutSettingsClaim.PrintClaimWhenNo, OnPrintNoClaimStatusChanged).WithIndentation(ColumnIndent);
-                formContext.AddFieldCheckBox(BestmixToken.Field_Unknown, x => x.LayoutSettingsClaim.PrintClaimWhenUnknown, OnPrintUnknownClaimStatusChanged).WithIndentation(ColumnIndent);
-            }
+            // The status checkboxes follow the format through dynamic visibility, so the three
+            // shared bindings show in exactly one spot: nested under the column settings here,
+            // or under the claim detail further down.
+            formContext.AddFieldLabel(BestmixToken.Field_PrintClaimWhen).WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
+            formContext.AddFieldCheckBox(NorrorelTranslateToken.Yes, x => x.LayoutSettingsClaim.PrintClaimWhenYes, OnPrintYesClaimStatusChanged).WithIndentation(ColumnIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
+            formContext.AddFieldCheckBox(NorrorelTranslateToken.No, x => x.LayoutSettingsClaim.PrintClaimWhenNo, OnPrintNoClaimStatusChanged).WithIndentation(ColumnIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
+            formContext.AddFieldCheckBox(BestmixToken.Field_Unknown, x => x.LayoutSettingsClaim.PrintClaimWhenUnknown, OnPrintUnknownClaimStatusChanged).WithIndentation(ColumnIndent).WithDynamicIsVisible(() => IsClaimColumnsFormat);
             // Claim detail
             formContext.AddFieldEnumLookup<LayoutComponent, LayoutComponentClaimDescription>(BestmixToken.Field_ClaimDescription,
                        x => x.LayoutSettingsClaim.ClaimDescription, NorrorelEnum.GetAll<LayoutComponentClaimDescription>(), null, DisplayWidth.UltraWide).WithIsOneWayBinding(false);
             formContext.AddFieldEnumLookup<LayoutComponent, LayoutComponentPrintClaims>(BestmixToken.Field_PrintClaims,
                        x => x.LayoutSettingsClaim.PrintClaimsName, NorrorelEnum.GetAll<LayoutComponentPrintClaims>(), null, DisplayWidth.UltraWide).WithIsOneWayBinding(false).WithDynamicIsVisible(() => IsClaimContinuousFormat);
             // This is the other half of the split at the column block. Exactly one of the two
-            // blocks is added per build, so the yes/no/unknown checkboxes never show twice.
-            if (IsClaimContinuousFormat)
-            {
-                formContext.AddFieldLabel(BestmixToken.Field_PrintClaimWhen);
-                formContext.AddFieldCheckBox(NorrorelTranslateToken.Yes, x => x.LayoutSettingsClaim.PrintClaimWhenYes, OnPrintYesClaimStatusChanged).WithIndentation(RowIndent);
-                formContext.AddFieldCheckBox(NorrorelTranslateToken.No, x => x.LayoutSettingsClaim.PrintClaimWhenNo, OnPrintNoClaimStatusChanged).WithIndentation(RowIndent);
-                formContext.AddFieldCheckBox(BestmixToken.Field_Unknown, x => x.LayoutSettingsClaim.PrintClaimWhenUnknown, OnPrintUnknownClaimStatusChanged).WithIndentation(RowIndent);
-            }
+            // blocks is visible at a time, so the yes/no/unknown checkboxes never show twice.
+            formContext.AddFieldLabel(BestmixToken.Field_PrintClaimWhen).WithDynamicIsVisible(() => IsClaimContinuousFormat);
+            formContext.AddFieldCheckBox(NorrorelTranslateToken.Yes, x => x.LayoutSettingsClaim.PrintClaimWhenYes, OnPrintYesClaimStatusChanged).WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimContinuousFormat);
+            formContext.AddFieldCheckBox(NorrorelTranslateToken.No, x => x.LayoutSettingsClaim.PrintClaimWhenNo, OnPrintNoClaimStatusChanged).WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimContinuousFormat);
+            formContext.AddFieldCheckBox(BestmixToken.Field_Unknown, x => x.LayoutSettingsClaim.PrintClaimWhenUnknown, OnPrintUnknownClaimStatusChanged).WithIndentation(RowIndent).WithDynamicIsVisible(() => IsClaimContinuousFormat);
             // Bound through a lambda so the form keeps following Entity if the instance is
             // replaced after the form is built.
             formContext.DynamicEntity = () => Entity;

@@ -63,30 +63,32 @@ public partial class LayoutComponentEditViewModel
                .WithIndentation(indentation)
                .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
-      // These checkboxes are added only when the context is built, unlike the fields above that
-      // use WithDynamicIsVisible. They match the format at build time, and SetAllergensFormat only
-      // raises notifications, so a later format change does not add or remove them here. The same
-      // applies to the continuous-format block below.
-      if (IsAllergensColumnsFormat) {
-         contextFormAllergens.AddFieldLabel(BestmixToken.Field_PrintAllergenWhen)
-               .WithIndentation(indentation);
+      // These checkboxes follow the format through WithDynamicIsVisible like the fields above,
+      // because SetAllergensFormat only raises notifications and does not rebuild the form. The
+      // same applies to the continuous-format block below.
+      contextFormAllergens.AddFieldLabel(BestmixToken.Field_PrintAllergenWhen)
+            .WithIndentation(indentation)
+            .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Present,
-                  x => x.LayoutSettingsAllergens.PrintAllergenWhenPresent, OnPrintPresentStatusChanged)
-               .WithIndentation(indentationPrintWhen);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Present,
+               x => x.LayoutSettingsAllergens.PrintAllergenWhenPresent, OnPrintPresentStatusChanged)
+            .WithIndentation(indentationPrintWhen)
+            .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_CrossContaminationLabels,
-                  x => x.LayoutSettingsAllergens.PrintAllergenWhenCrossContamination, OnPrintCrossContaminationStatusChanged)
-               .WithIndentation(indentationPrintWhen);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_CrossContaminationLabels,
+               x => x.LayoutSettingsAllergens.PrintAllergenWhenCrossContamination, OnPrintCrossContaminationStatusChanged)
+            .WithIndentation(indentationPrintWhen)
+            .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Absent,
-                  x => x.LayoutSettingsAllergens.PrintAllergenWhenAbsent, OnPrintAbsentStatusChanged)
-               .WithIndentation(indentationPrintWhen);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Absent,
+               x => x.LayoutSettingsAllergens.PrintAllergenWhenAbsent, OnPrintAbsentStatusChanged)
+            .WithIndentation(indentationPrintWhen)
+            .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Unknown,
-                  x => x.LayoutSettingsAllergens.PrintAllergenWhenUnknown, OnPrintUnknownStatusChanged)
-               .WithIndentation(indentationPrintWhen);
-      }
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Unknown,
+               x => x.LayoutSettingsAllergens.PrintAllergenWhenUnknown, OnPrintUnknownStatusChanged)
+            .WithIndentation(indentationPrintWhen)
+            .WithDynamicIsVisible(() => IsAllergensColumnsFormat);
 
       contextFormAllergens.AddFieldEnumLookup(BestmixToken.Field_AllergenDescription, x => x.LayoutSettingsAllergens.AllergenDescription,
                NorrorelEnum.GetAll<LayoutComponentAllergenDescription>(), null, DisplayWidth.Auto)
@@ -98,27 +100,30 @@ public partial class LayoutComponentEditViewModel
             .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
       // This is the continuous-format counterpart of the columns block. The same four status
-      // properties and handlers are used, so only one of the two blocks exists in a built form.
+      // properties and handlers are used, so only one of the two blocks is visible at a time.
       // Here the label has no indentation and the checkboxes use the smaller indent.
-      if (IsAllergensContinuousFormat) {
-         contextFormAllergens.AddFieldLabel(BestmixToken.Field_PrintAllergenWhen);
+      contextFormAllergens.AddFieldLabel(BestmixToken.Field_PrintAllergenWhen)
+            .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Present,
-               x => x.LayoutSettingsAllergens.PrintAllergenWhenPresent, OnPrintPresentStatusChanged)
-            .WithIndentation(indentation);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Present,
+            x => x.LayoutSettingsAllergens.PrintAllergenWhenPresent, OnPrintPresentStatusChanged)
+         .WithIndentation(indentation)
+         .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_CrossContaminationLabels,
-               x => x.LayoutSettingsAllergens.PrintAllergenWhenCrossContamination, OnPrintCrossContaminationStatusChanged)
-            .WithIndentation(indentation);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_CrossContaminationLabels,
+            x => x.LayoutSettingsAllergens.PrintAllergenWhenCrossContamination, OnPrintCrossContaminationStatusChanged)
+         .WithIndentation(indentation)
+         .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Absent,
-               x => x.LayoutSettingsAllergens.PrintAllergenWhenAbsent, OnPrintAbsentStatusChanged)
-            .WithIndentation(indentation);
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Absent,
+            x => x.LayoutSettingsAllergens.PrintAllergenWhenAbsent, OnPrintAbsentStatusChanged)
+         .WithIndentation(indentation)
+         .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
-         contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Unknown,
-               x => x.LayoutSettingsAllergens.PrintAllergenWhenUnknown, OnPrintUnknownStatusChanged)
-            .WithIndentation(indentation);
-      }
+      contextFormAllergens.AddFieldCheckBox(BestmixToken.Field_Unknown,
+            x => x.LayoutSettingsAllergens.PrintAllergenWhenUnknown, OnPrintUnknownStatusChanged)
+         .WithIndentation(indentation)
+         .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 
       // A delegate rather than the current instance, so the form always reads whatever Entity
       // holds at that moment.
