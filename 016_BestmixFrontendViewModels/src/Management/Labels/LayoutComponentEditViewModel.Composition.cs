@@ -246,16 +246,16 @@ public partial class LayoutComponentEditViewModel
         var value = (double)arg.CellValue;
         var decoration = new NorrorelGridCellDecoration();
         var roundingFactors = LayoutSettingsComposition.RoundingFactors;
-        // Single throws unless exactly one row is flagged IsSmallerThan, so the rounding factor
-        // list must always hold exactly one such row.
-        var validValue = roundingFactors.Single(x => x.IsSmallerThan);
+        // Single throws unless exactly one row is not flagged IsSmallerThan, so the rounding
+        // factor list must always hold exactly one such row (the first one added).
+        var validValue = roundingFactors.Single(x => !x.IsSmallerThan);
         if (value < 0)
         {
             decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel, BestmixToken.ErrMsg_PositiveValue));
         }
 
-        // The "smaller than" row is also compared with its own value, so this check flags only
-        // values above that row's current value.
+        // Every "smaller than" row is compared with the value of the one row that is not, so this
+        // check flags values above the boundary.
         if (item.IsSmallerThan && value > validValue.Value)
         {
             decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel,
