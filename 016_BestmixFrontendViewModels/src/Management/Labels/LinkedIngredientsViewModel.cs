@@ -280,7 +280,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 	/// <summary>
 	/// Gets whether there are pending changes that are not saved yet.
 	/// </summary>
-	public bool HasChanges => IngredientDeclarationRows?.Any(x => x.SaveRow) ?? RowsToRemoveByIngredientId.Any();
+	public bool HasChanges => (IngredientDeclarationRows?.Any(x => x.SaveRow) ?? false) || RowsToRemoveByIngredientId.Any();
 
 	/// <summary>
 	/// Gets the ingredient to edit: contains declaration data and info.
@@ -483,6 +483,11 @@ public class LinkedIngredientsViewModel : ViewModelBase
 	public override async Task OnActivated()
 	{
 		await base.OnActivated();
+
+		if (this.DeclarationSet is null)
+		{
+			return;
+		}
 
 		// The current selection is kept so the rebuilt navigation reselects the same declaration
 		// ingredient.
@@ -1219,6 +1224,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 			// The rows leave the visible list at once but are only deleted on the server at save,
 			// through RowsToRemoveByIngredientId.
 			this.IngredientDeclarationRows.RemoveRange(rowsToRemove);
+			this.RemovedRows.AddRange(rowsToRemove);
 
 			List<int> removedIngredientIds = rowsToRemove.Select(x => x.IngredientId).ToList();
 			// sameIngredients is evaluated lazily against the list after removal. The loop only
@@ -1428,10 +1434,10 @@ public class LinkedIngredientsViewModel : ViewModelBase
 		foreach (IngredientDeclarationRow row in this.IngredientDeclarationRows.Where(x => !x.Key.HasValue))
 		{
 			// Every row still without a key must have a match among the returned rows; First
-			// throws if the server returned none for the same declaration ingredient and category
-			// pair. Matching ignores IngredientId, so two new rows sharing declaration ingredient
-			// and category both get the first returned key.
+			// throws if the server returned none for the same ingredient, declaration ingredient
+			// and category combination.
 			IngredientDeclarationRow keyingRow = newlyAddedRows.First(x =>
+				x.IngredientId == row.IngredientId &&
 				x.DeclarationIngredientId == row.DeclarationIngredientId &&
 				x.DefaultCategoryId == row.DefaultCategoryId);
 
@@ -1468,6 +1474,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 
 		// Remove rows that were deleted via the "Additives" action menu
 		this.RowsToRemoveByIngredientId = new Dictionary<int, List<IngredientDeclarationRow>>();
+		this.RemovedRows.Clear();
 
 		// Rows whose percentage is null are dropped from the local list after saving, so they no
 		// longer show in either grid.
