@@ -260,6 +260,10 @@ namespace Bestmix.Frontend.ViewModels.Management
 		/// </summary>
 		public override async Task<bool> OnBeforeEntitySave()
 		{
+			if (base.Entity?.IsFieldList ?? false)
+			{
+				await CopyValidListValuesToEntity();
+			}
 			CleanupEmptyLanguages();
 			SurroundWithPreTagsIfNecessary();
 			if (!ValidateEmbeddedParametersBeforeSave())
@@ -651,9 +655,9 @@ namespace Bestmix.Frontend.ViewModels.Management
 				}
 				_contentFormattedTextFieldList = value;
 				this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(ContentFormattedTextFieldList)));
-				// This compares against the entity's own text in its language, not the item's.
+				// This compares against the selected item's own text in its language.
 				// When the two are equal, the item is not updated.
-				if (base.Entity != null && value != base.Entity.TextContent.GetText(base.Entity.LanguageId) && ShowFieldListFormattedTextContent && SelectedListValue != null && SelectedListValue.LanguageId != 0)
+				if (base.Entity != null && ShowFieldListFormattedTextContent && SelectedListValue != null && SelectedListValue.LanguageId != 0 && value != SelectedListValue.TextContent.GetText(SelectedListValue.LanguageId))
 				{
 					SelectedListValue.TextContent.SetText(SelectedListValue.LanguageId, value, forceCopyToOthers: false);
 				}
@@ -1341,6 +1345,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			{
 				Picture = null;
 				PicturePath = null;
+				_newPicture = null;
 				base.Entity.Picture = null;
 			}
 			else
@@ -1397,12 +1402,15 @@ namespace Bestmix.Frontend.ViewModels.Management
 				_picturePathField.SetFailureReason(NorrorelTranslateToken.RequiredValue);
 				return false;
 			}
-			if (base.Entity.DomainSubTypeName == BestmixLibraryType.ImageTypeFieldList.Name && SelectedListValue.Picture == null)
+			if (base.Entity.DomainSubTypeName == BestmixLibraryType.ImageTypeFieldList.Name && SelectedListValue != null && SelectedListValue.Picture == null)
 			{
-				_picturePathField.SetFailureReason(NorrorelTranslateToken.RequiredValue);
+				_picturePathField?.SetFailureReason(NorrorelTranslateToken.RequiredValue);
 				return false;
 			}
-			_picturePathField.IsRequired = false;
+			if (_picturePathField != null)
+			{
+				_picturePathField.IsRequired = false;
+			}
 			_picturePathField?.SetFailureReason(null);
 			return true;
 		}
