@@ -1315,6 +1315,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
         if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedRows, BestmixToken.MsgBox_RemoveSelectedRowsTitle, MsgBoxButton.OkCancel, MsgBoxImage.Question) == true)
         {
             await ExecuteFunction(ApiFunction.RemoveTableParameterRows, Entity, new FunctionArgument().WithIntList(indexesOfRowsToRemove));
+            _tableParameterVisualValuesRows.OverwriteFrom(MapTableParameterValueToVisualValuesRows());
         }
     }
 
