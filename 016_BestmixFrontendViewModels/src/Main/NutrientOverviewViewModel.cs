@@ -233,8 +233,8 @@ public class NutrientOverviewViewModel : BestmixOverviewViewModel<ListNutrient>
             }
         }
 
-        // The base class receives only this client's notifications, not the full list.
-        await base.HandleAsync(selfNotifications, cancellationToken);
+        // The base class receives every notification, so changes made by other clients show too.
+        await base.HandleAsync(notifications, cancellationToken);
     }
 
     #endregion

@@ -56,8 +56,8 @@ namespace Bestmix.Frontend.ViewModels.Management
 
         public override async Task HandleAsync(List<Norrorel.Framework.Notifications.EntityNotification> notifications, CancellationToken cancellationToken)
         {
-            // Only self-originated notifications are considered here and passed on to the base
-            // handler; the rest are dropped.
+            // Only self-originated notifications are considered for the unit-system check; all
+            // notifications are passed on to the base handler.
             List<Norrorel.Framework.Notifications.EntityNotification> selfOriginatedNotifications = notifications.Where(x => x.IsSelfOriginated).ToList();
             List<Norrorel.Framework.Notifications.EntityNotification> unitSystemNotifications = selfOriginatedNotifications.Where(x => x.DomainObjectType == "UnitSystem").ToList();
 
@@ -75,7 +75,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 }
             }
 
-            await base.HandleAsync(selfOriginatedNotifications, cancellationToken);
+            await base.HandleAsync(notifications, cancellationToken);
         }
 
         private void BatchProcessing()
