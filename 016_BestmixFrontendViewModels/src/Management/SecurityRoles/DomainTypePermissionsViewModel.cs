@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
         /// </summary>
         private void SetPropertyPermissions()
         {
-            SubViewModels.Clear();
+            _subViewModels = new List<INorrorelViewModel>();
             SelectedSubViewModel = null;
 
             if (HasPermissionVersion)
@@ -387,15 +387,15 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
             foreach (var norrorelEnum in enums)
             {
                 var maxLevel = enumsByLevel.Keys.Max();
-                // Passes only the parent's own name, not its full path, so for three or more
-                // levels a deep wrapper's name holds just the last two parts.
+                // The parent passes its full path, so a deep wrapper's name holds every part
+                // from the top level down.
                 var currentVersionName = parentVersionName == null ? norrorelEnum.Name : SecurityPropertyPermission.ToPermissionVersionName([parentVersionName, norrorelEnum.Name]);
                 var wrapper = new VersionWrapperViewModel(norrorelEnum, level == maxLevel ? EVersionWrapperView.PermissionsView : EVersionWrapperView.SubVersionView, currentVersionName,
                     BestmixToken.UiLabel_SetAuthorizationOnVersionDomainType.WithParamsToLower(norrorelEnum.DisplayToken, DomainType.TranslateTokenPlural));
                 viewModels[level].Add(wrapper);
                 if (level != maxLevel)
                 {
-                    BuildMultiLevelVersionViewModelsRecursive(viewModels, enumsByLevel[level + 1], enumsByLevel, level + 1, norrorelEnum.Name);
+                    BuildMultiLevelVersionViewModelsRecursive(viewModels, enumsByLevel[level + 1], enumsByLevel, level + 1, currentVersionName);
                     var subViewModels = new List<INorrorelViewModel>();
                     // Children are picked from the shared next-level list by substring match on
                     // the parent's name, not by exact prefix, so one enum name contained in
@@ -463,6 +463,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
             await SecurityRole.SetAuthorizationMode(arg.PermissionMode, DomainType.Name);
             DomainTypeAuthorizationMode = arg;
             SetPropertyPermissions();
+            OnPropertyChanged(nameof(SubViewModels));
             UpdatePermissionImages(DomainType);
         }
 
