@@ -56,10 +56,9 @@ public class PropertyPermissionRow : PropertyChangedBase
     public bool Update => Permission.HasFlag(EntityPermission.Update);
     public bool Create => Permission.HasFlag(EntityPermission.Create);
     /// <summary>
-    /// HasFlag is true only when every bit of Full is set, so if Full combines other flags, a
-    /// partial grant leaves this false.
+    /// True when the Delete bit is set, whether or not the other bits of Full are granted.
     /// </summary>
-    public bool Delete => Permission.HasFlag(EntityPermission.Full);
+    public bool Delete => Permission.HasFlag(EntityPermission.Delete);
 
     #endregion Properties
 }
