@@ -764,6 +764,12 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
             ?.ForEach(r =>
             {
                 r.Allowed = selected;
+                if (r.PermissionName == NorrorelFunctionPermission.FullFunctionPermission.Name)
+                    TabFunctionalEnabled = !selected;
+                if (r.PermissionName == NorrorelFunctionPermission.FullDataPermission.Name)
+                    TabDataEnabled = !selected;
+                if (r.PermissionName == NorrorelFunctionPermission.ShowPrices.Name)
+                    SetFunctionalPermissionForShowPrices(selected);
             });
     }
 
