@@ -77,9 +77,10 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                     {
                         var pix = new PermissionMode(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityId.ToString(), SecurityPropertyMode.NotSet, NorrorelTranslateToken.Empty);
                         securityPixs.Add(new PropertyPermissionsViewModel(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityId.ToString(), DomainType.TranslateToken, new List<PermissionMode> { pix}, logicalParent));
-                        // This early return skips the selection at the end, so
-                        // SelectedPropertyViewModel stays unset in the entity-level case.
+                        // This early return skips the selection at the end, so the single
+                        // entity-level entry is selected here.
                         PropertyViewModels.AddRange(securityPixs);
+                        SelectedPropertyViewModel = PropertyViewModels.FirstOrDefault();
                         return;
                     }
                     
@@ -111,7 +112,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                         {
                             var foreignEntityType = NorrorelDomainType.GetByType(property.ForeignObjectType);
                             availablePixs.Add(new PermissionMode(SecurityRole, DomainType, StoredVersionName, property.FieldName, SecurityPropertyMode.ForAllInstances, BestmixToken.UiLabel_Security_ForAllEntities.WithParams(foreignEntityType.TranslateTokenPlural)));
-                            availablePixs.Add(new PermissionMode(SecurityRole, DomainType, StoredVersionName, property.FieldName, SecurityPropertyMode.NoInstance, BestmixToken.UiLabel_Security_PerEntity.WithParams(foreignEntityType.TranslateToken)));
+                            availablePixs.Add(new PermissionMode(SecurityRole, DomainType, StoredVersionName, property.FieldName, SecurityPropertyMode.ForInstanceAssignment, BestmixToken.UiLabel_Security_PerEntity.WithParams(foreignEntityType.TranslateToken)));
                         }
 
 
