@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
 
                 var contextMenuItems = new NorrorelMenuItemCollection();
                 contextMenuItems.Add(new NorrorelMenuButton(remove, NorrorelImage.Delete, CommandBuilder.CreateAsync(() => RemoveSelectedItems(ctx, message, title), () => CanDelete(ctx), Key.Delete, ModifierKeys.None, true),
-                    () => HasAccessRead, false));
+                    () => HasAccessUpdate, false));
                 ctx.ContextMenuItems = contextMenuItems;
                 ctx.DynamicItems = () => collection;
                 ctx.HideEntitiesBlockedBySecurity = !shouldShowBlocked;
