@@ -347,8 +347,8 @@ public class SiteHierarchyViewModel : ViewModelBase, ICanSaveAndClose, ICanRefre
         }
         if (entityNotification.Action == EntityAction.Create || entityNotification.Action == EntityAction.Update)
         {
-            // A create or update elsewhere replaces Sites, which also resets HasStructureChanged.
-            await LoadSites();
+            // A create or update elsewhere reloads Sites, asking first when there are unsaved moves.
+            await RefreshData(true);
         }
     }
 
