@@ -132,7 +132,11 @@ namespace Bestmix.Frontend.ViewModels.Management
                 return false;
             }
 
-            await base.OnBeforeEntitySave();
+            if (!await base.OnBeforeEntitySave())
+            {
+                return false;
+            }
+
             // The entity's settings are replaced only once validation passed, so HasPendingChanges
             // keeps comparing against the saved state until then.
             Entity.StatusSettings = Settings;
@@ -253,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                     action,
                     savedSetting = this.Entity.StatusSettings.FirstOrDefault(x => x.ActionName == action.Name)
                 })
-                .Select(a => a.savedSetting ?? new StatusSetting(a.action, false))
+                .Select(a => new StatusSetting(a.action, a.savedSetting?.IsEnabled ?? false))
             );
         }
 
