@@ -261,7 +261,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                     // A read-only profile has no plan code of its own, so the first read-only plan
                     // on offer is used. If none is on offer, the code is null.
                     _baseSubscriptionPlanCode = _userEntitlements.Readonly
-                        ? _availablePlans.FirstOrDefault(x => x.Code.IsReadOnlyPlan())?.Code
+                        ? _availablePlans?.FirstOrDefault(x => x.Code.IsReadOnlyPlan())?.Code
                         : _userEntitlements.Entitlement;
 
                     this.Entity.SubscriptionPlanCode = _baseSubscriptionPlanCode;
