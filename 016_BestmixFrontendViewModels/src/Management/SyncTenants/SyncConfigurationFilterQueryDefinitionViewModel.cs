@@ -170,7 +170,7 @@ public class SyncConfigurationFilterQueryDefinitionViewModel
         // loop runs.
         foreach (NorrorelEnum property in clause.Properties.ToList())
         {
-            if (_allowedPropertiesByName.Contains(property.Name))
+            if (_allowedPropertiesByName == null || _allowedPropertiesByName.Contains(property.Name))
             {
                 continue;
             }
