@@ -116,7 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             // Users already in the selection are skipped, so picking the same user twice from the
             // flyout adds no duplicate row. Except also drops duplicates within the incoming
             // batch.
-            var usersToAdd = users.Except(UserSelection);
+            var usersToAdd = users.Cast<ListUser>().Except(UserSelection);
             UserSelection.AddRange(usersToAdd);
         }
 
