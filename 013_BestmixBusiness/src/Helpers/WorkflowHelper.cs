@@ -68,7 +68,7 @@ public class WorkflowHelper
                 // The recipe starts at the first step's status, or at the final status when the
                 // workflow has no steps.
                 recipe.StatusId = applicableWorkflow.WorkflowSteps.Any()
-                    ? applicableWorkflow.WorkflowSteps.FirstOrDefault()?.StatusId
+                    ? applicableWorkflow.WorkflowSteps.OrderBy(x => x.Sequence).FirstOrDefault()?.StatusId
                     : applicableWorkflow.WorkflowSettings.FinalStepStatusId;
 
                 // Checked after assignment because the permission is evaluated against the recipe

@@ -211,7 +211,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 			{
 				// Recipes return to the first step's status; with no steps they fall back to the
 				// final step status.
-				var statusId = Entity.WorkflowSteps.FirstOrDefault()?.StatusId ?? Entity.WorkflowSettings.FinalStepStatusId;
+				var statusId = Entity.WorkflowSteps.OrderBy(x => x.Sequence).FirstOrDefault()?.StatusId ?? Entity.WorkflowSettings.FinalStepStatusId;
 				var argument = new FunctionArgument()
 					.WithInt(statusId)
 					.WithBool(Entity.WorkflowSettings.ChangeSubRecipeStatus);

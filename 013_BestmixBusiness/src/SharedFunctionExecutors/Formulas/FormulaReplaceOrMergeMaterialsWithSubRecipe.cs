@@ -740,7 +740,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     customArg.SubRecipe.WorkflowId = currentWorkflow.Id;
                     if (currentWorkflow.WorkflowSteps.Any())
                     {
-                        customArg.SubRecipe.StatusId = currentWorkflow.WorkflowSteps.FirstOrDefault().StatusId;
+                        customArg.SubRecipe.StatusId = currentWorkflow.WorkflowSteps.OrderBy(x => x.Sequence).FirstOrDefault().StatusId;
                     }
                     else
                     {
