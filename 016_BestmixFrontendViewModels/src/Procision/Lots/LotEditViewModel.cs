@@ -236,7 +236,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
         protected async Task ActivateDefaultTab()
         {
             // An unknown name, or a hidden tab, leaves the tab activation to the base class.
-            switch (this.LotTemplate.TemplateSettings.TabSettings.DefaultTabName)
+            switch (this.LotTemplate?.TemplateSettings?.TabSettings?.DefaultTabName)
             {
                 case "General":
                     await this.ActivateItemAsync(this.GeneralViewModel, default);
@@ -395,9 +395,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
                     {
                         // fetch the equation as the entity only contain the one to used to calculate the ingredient
                         var equations = await this.ApiClient.GetListObjects<ListEquation>();
-                        // Throws if the configured id is no longer in the equation list. The
-                        // NorrorelException catch below does not cover that exception type.
-                        equation = equations.First(s => s.Id == alternativeEquationId);
+                        // Stops if the configured id is no longer in the equation list.
+                        equation = equations.FirstOrDefault(s => s.Id == alternativeEquationId);
+                        if (equation == null)
+                        {
+                            return;
+                        }
                         equationId = alternativeEquationId;
                     }
 
