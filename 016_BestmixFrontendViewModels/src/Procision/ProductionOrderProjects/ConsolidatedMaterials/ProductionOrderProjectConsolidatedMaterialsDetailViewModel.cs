@@ -23,6 +23,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Consolid
         private INorrorelGridContext _consolidatedMaterialsContext;
         private ProductionOrderProjectConsolidatedMaterialsDetailRowCollection _consolidatedMaterialRows;
         private ProductionOrderProjectConsolidatedMaterialsOverviewRow _selectedConsolidatedMaterialOverviewRow;
+        private int _detailRowsLoadVersion;
 
         public ProductionOrderProjectConsolidatedMaterialsDetailViewModel(ProductionOrderProjectViewModelHelper viewModelHelper, IProductionOrderProjectConsolidatedMaterialsController productionOrdersController)
         {
@@ -104,6 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Consolid
                 // Clearing first empties the previous material's rows in place, so the grid never
                 // shows stale rows while the new ones are awaited.
                 Clear();
+                var loadVersion = ++_detailRowsLoadVersion;
                 SelectedConsolidatedMaterialOverviewRow = consolidatedMaterialRow;
                 // The grid context is built once, on the first selection after initialization, and
                 // reused for every later material; its DynamicItems reads ConsolidatedMaterialRows
@@ -116,7 +118,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Consolid
 
                 // consolidatedMaterialRow is dereferenced here, so a null selection would throw;
                 // OnAfterEntityRefresh resets the selection without passing through this method.
-                ConsolidatedMaterialRows = await _consolidatedMaterialsController.BuildConsolidatedMaterialDetailRows(consolidatedMaterialRow.MaterialTypedId);
+                var detailRows = await _consolidatedMaterialsController.BuildConsolidatedMaterialDetailRows(consolidatedMaterialRow.MaterialTypedId);
+                if (loadVersion == _detailRowsLoadVersion)
+                    ConsolidatedMaterialRows = detailRows;
             }
         }
 
