@@ -48,7 +48,8 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
     private readonly NorrorelUserSettingKey _analysisTypeFilterSettingKey;
     private readonly List<NorrorelGridTemplateSetting> _analysisGridTemplateSettings;
     /// <summary>
-    /// Set after the first load of an analysis; later loads keep the sequence already built.
+    /// Set after the first load of an analysis with rows for the current production order; later
+    /// loads keep the sequence already built.
     /// </summary>
     private bool _nutrientSelectionTableLoaded;
     /// <summary>
@@ -453,13 +454,14 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
             await ChangeProductionOrder(productionOrder, product);
         }
         Analysis = analysis;
-        // The selection sequence is built only on the first analysis load; later loads keep the
-        // existing sequence and only make sure the selected nutrient is still present.
+        // The selection sequence is built on the first analysis load with rows for this order;
+        // later loads keep the existing sequence and only make sure the selected nutrient is
+        // still present.
         if (!_nutrientSelectionTableLoaded)
         {
             //Make a new sequence/check for new objects
             ApplyNutrientSelectionTable();
-            _nutrientSelectionTableLoaded = true;
+            _nutrientSelectionTableLoaded = Analysis is { Count: > 0 };
         }
         else
         {
@@ -473,6 +475,7 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
     {
         ProductionOrder = productionOrder;
         LinkedProduct = product;
+        _nutrientSelectionTableLoaded = false;
         AllNutrientValueTypes = FormulaNutrientConstraintHelper.GetAllNonConcentrate(true);
         // Value types that cannot be calculated for this product are removed: OnRef without a
         // valid reference nutrient and value, OnVolume without a density.
