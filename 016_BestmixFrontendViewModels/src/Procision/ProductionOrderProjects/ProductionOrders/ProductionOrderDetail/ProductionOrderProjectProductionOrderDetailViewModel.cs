@@ -208,7 +208,7 @@ public sealed class ProductionOrderProjectProductionOrderDetailViewModel
         await ProductionOrderCompositionControl.OnSelectedMaterialChanged(materialTypedId, parentProductionOrderId, parentNodeId, productMasterId);
 
         // Selected material changed
-        if (MainProductionOrder!.AllowMultilevel
+        if (MainProductionOrder is { AllowMultilevel: true }
             && materialTypedId != NorrorelTypedId.None
             && parentNodeId != PreviousParentNodeId)
         {
