@@ -988,6 +988,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             }
 
             RulesAndSettingsForProductionLine productionRulesAndSettings = await _productionOrdersController.GetRulesAndSettingsForProductionLine(Entity);
+            if (productionRulesAndSettings is null)
+            {
+                return false;
+            }
 
             // The first attempt uses all production rules and no relaxation.
             ProductionOrderProjectOptimizeResult result = await _productionOrdersController.Optimize(

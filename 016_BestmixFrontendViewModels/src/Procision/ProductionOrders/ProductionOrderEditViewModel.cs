@@ -1183,6 +1183,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         {
             ReportIngredientsWithMaxZero();
             var productionRulesAndSettings = await _productionOrderManager.GetRulesAndSettingsForProductionLine(Entity.ProductionLineId);
+            if (productionRulesAndSettings is null)
+            {
+                return false;
+            }
             
             // Production rules the user marked as sub-optimal in the open infeasible-constraints
             // window are left out of this run. With no window open the set is empty, so every rule

@@ -32,8 +32,8 @@ public sealed class ProductionOrderManager(
 	}
 
 	/// <summary>
-	/// Only the main production order's id is sent. The returned JSON is read as a bool without
-	/// first checking Success.
+	/// Only the main production order's id is sent. The returned JSON is read as a bool only when
+	/// the function succeeds; otherwise false is returned.
 	/// </summary>
 	public async Task<bool> ReinitializeLots(bool saveAfterSync)
 	{
@@ -41,7 +41,7 @@ public sealed class ProductionOrderManager(
 			SharedFunction.Procision_ReinitializeLots,
 			(FunctionArgument)(
 				new ReinitializeLotsArg([_viewModelStateHelper.MainProductionOrder.Id], saveAfterSync)));
-		return functionResponse.Result.Json.FromJson<bool>();
+		return functionResponse.Success && functionResponse.Result.Json.FromJson<bool>();
 	}
 
 	public async Task AddIngredients(List<int> ingredientIds, string defaultConstraintTypeName)
@@ -287,8 +287,8 @@ public sealed class ProductionOrderManager(
 			SharedFunction.Procision_GetRulesAndSettingsForProductionLine,
 			functionArguments);
 
-		// Success is not checked here, so the JSON is parsed whatever the response was.
-		return fr.Result.Json.FromJson<RulesAndSettingsForProductionLine>();
+		// The JSON is parsed only when the function succeeds; otherwise null is returned.
+		return fr.Success ? fr.Result.Json.FromJson<RulesAndSettingsForProductionLine>() : null;
 	}
 
 	/// <summary>
