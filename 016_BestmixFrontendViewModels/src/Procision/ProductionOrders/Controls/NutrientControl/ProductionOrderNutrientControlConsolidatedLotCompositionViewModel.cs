@@ -113,8 +113,8 @@ public sealed class ProductionOrderNutrientControlConsolidatedLotCompositionView
         _selectedLotTypedId = selectedLotTypedId;
         _compositionDecimals = compositionDecimals;
         _dynamicAnalysisRows = dynamicAnalysisRows;
-        CreateConsolidatedLotCompositionContext(dynamicLotCompositionFilter);
         CreateAnalysisContext(dynamicAnalysisFilter, dynamicAnalysisSequencer);
+        CreateConsolidatedLotCompositionContext(dynamicLotCompositionFilter);
         // The initial load waits for activation, and only happens when this screen starts out
         // selected.
         _reloadData = selected;
@@ -140,10 +140,9 @@ public sealed class ProductionOrderNutrientControlConsolidatedLotCompositionView
         LotCompositionRows = lotCompositionRows;
         var dynamicLotCompositionFilter = LotCompositionContext?.DynamicFixedFilter;
         CreateConsolidatedLotCompositionContext(dynamicLotCompositionFilter);
-        // The field is refreshed from the current context because SelectMaterial may have replaced
-        // the context's items with an empty list. That empty list is then kept until a lot is
-        // selected again.
-        _dynamicAnalysisRows = AnalysisContext?.DynamicItems;
+        // The field keeps the shared rows instead of the current context's items, because
+        // SelectMaterial may have replaced the context's items with an empty list.
+        _dynamicAnalysisRows ??= AnalysisContext?.DynamicItems;
         var dynamicAnalysisFilter = AnalysisContext?.DynamicFixedFilter;
         var dynamicAnalysisSequencer = AnalysisContext?.DynamicSequencer;
         CreateAnalysisContext(dynamicAnalysisFilter, dynamicAnalysisSequencer);
