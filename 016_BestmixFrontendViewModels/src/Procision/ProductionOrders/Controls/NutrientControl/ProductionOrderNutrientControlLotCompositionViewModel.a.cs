@@ -186,10 +186,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Nutrie
             // This must be assigned before CreateAnalysisContext, which copies it into the new
             // grid context.
             _dynamicAnalysisRows = dynamicAnalysisRows;
-            // The lot context is built first because SelectMaterial, its selection callback, reads
-            // AnalysisContext.
-            CreateLotCompositionContext(dynamicLotCompositionFilter);
+            // The analysis context is built first because SelectMaterial, the lot context's
+            // selection callback, reads AnalysisContext.
             CreateAnalysisContext(dynamicAnalysisFilter, dynamicAnalysisSequencer);
+            CreateLotCompositionContext(dynamicLotCompositionFilter);
 
             // The first activation loads data only when this tab starts out selected; otherwise
             // the load waits until Invalidate marks it.
@@ -214,10 +214,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Nutrie
             this.LotCompositionRows = lotCompositionRows;
             CreateLotCompositionContext(dynamicLotCompositionFilter);
 
-            // The analysis grid's row source, filter and sequencer are carried over from the old
-            // context, so constructor arguments stay in effect after UpdateEntity; with no old
-            // context they become null.
-            var dynamicAnalysisRows = AnalysisContext?.DynamicItems;
+            // The analysis grid's row source is kept from the field, and its filter and sequencer
+            // are carried over from the old context, so constructor arguments stay in effect after
+            // UpdateEntity; with no old context the filter and sequencer become null.
+            var dynamicAnalysisRows = _dynamicAnalysisRows;
             var dynamicAnalysisFilter = AnalysisContext?.DynamicFixedFilter;
             var dynamicAnalysisSequencer = AnalysisContext?.DynamicSequencer;
             // This keeps the field in step with the context being rebuilt, because SelectMaterial
