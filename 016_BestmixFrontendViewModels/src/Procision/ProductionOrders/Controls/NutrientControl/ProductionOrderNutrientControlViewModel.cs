@@ -207,11 +207,9 @@ public sealed class ProductionOrderNutrientControlViewModel : ViewModelBase, IHa
             await TryCloseAsync();
         });
         ProductionOrder = productionOrder;
-        // The setter runs here before Initialize has built any child view model, so ReloadData
-        // meets null children and reloads nothing. When the start value is true, the setter also
-        // writes the per-lot setting back at once. If the start value is false, the field already
-        // holds false, so nothing is raised or saved.
-        IsPerLotView = StartOnPerLotView();
+        // The field is set directly, so no reload runs and no setting is written before
+        // GetStartTabIndex reads the stored tab choice.
+        _isPerLotView = StartOnPerLotView();
         // This must follow the ProductionOrder assignment and the template flag, because
         // ShowConsolidatedComposition compares each included order with ProductionOrder's site and
         // customer.
@@ -246,11 +244,11 @@ public sealed class ProductionOrderNutrientControlViewModel : ViewModelBase, IHa
     private int GetStartTabIndex()
     {
         var storedUserSettingString = UserSettingsService.Data.GetValueForKey(UserSettingKey.ProductionOrder_NutrientControl_OpenOnCompositionTab.Name);
-        // A stored choice wins even when it points at the consolidated tab and that tab is not
+        // A stored choice wins unless it points at the consolidated tab and that tab is not
         // shown in this window. Without a stored choice, the composition tab is picked if it was
         // the last focused tab section or the consolidated tab is hidden.
         var startOnCompositionTab = storedUserSettingString is not null 
-            ? storedUserSettingString.FromJson<bool>()
+            ? storedUserSettingString.FromJson<bool>() || !IsConsolidatedCompositionShown
             : _viewModelStateHelper.LastFocusedTabSection == EFocusedTabSection.Composition || !IsConsolidatedCompositionShown;
         // The result maps to the index constants. For example, startOnCompositionTab == true gives
         // 0, and false gives 1.
@@ -398,14 +396,15 @@ public sealed class ProductionOrderNutrientControlViewModel : ViewModelBase, IHa
             ProductionOrder = productionOrder;
             var productionOrderNutrientControlLotCompositionRows = await _viewModelStateHelper.GetLotCompositionRowsForNutrientControl(ProductionOrder, lotCompositionRows);
 
-            // Every child gets the same per-order rows here, the consolidated ones included.
-            // Unlike Initialize, these rows are not consolidated first.
+            // The per-order children get the per-order rows here, and the consolidated children
+            // get those rows consolidated, as in Initialize.
             LotCompositionViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlLotCompositionRows);
             AnalysisViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlLotCompositionRows);
             if (IsConsolidatedCompositionShown)
             {
-                ConsolidatedLotCompositionViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlLotCompositionRows);
-                ConsolidatedAnalysisViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlLotCompositionRows);
+                var productionOrderNutrientControlConsolidatedLotCompositionRows = ProductionOrderCompositionHelper.ConsolidateNutrientControlLotCompositionRows(productionOrderNutrientControlLotCompositionRows, ProductionOrder.VisualAllocatedQuantity);
+                ConsolidatedLotCompositionViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlConsolidatedLotCompositionRows);
+                ConsolidatedAnalysisViewModel.UpdateEntity(ProductionOrder, productionOrderNutrientControlConsolidatedLotCompositionRows);
             }
         }
         
