@@ -619,6 +619,8 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
                 filteredAudit.ModifiedOn = auditRecord.ModifiedOn;
                 filteredAudit.UserCode = auditRecord.UserCode;
                 filteredAudit.ReasonForChange = auditRecord.ReasonForChange;
+                filteredAudit.IsInserted = auditRecord.IsInserted;
+                filteredAudit.CopiedFromId = auditRecord.CopiedFromId;
 
                 historyEntries.Add((historyEntry, filteredAudit));
             }

@@ -384,9 +384,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 };
                 if (_includedProductionOrders.IsNotNullOrEmpty())
                 {
-                    // Only the first included order per product contributes its id. The HashSet
+                    // Every included order contributes its id. The HashSet
                     // collapses an included order that is the main order itself.
-                    var includedIds = _includedProductionOrders.DistinctBy(x => x.ProductId).Select(p => p.Id);
+                    var includedIds = _includedProductionOrders.DistinctBy(x => x.Id).Select(p => p.Id);
                     productionOrderIds.UnionWith(includedIds);
                 }
 
@@ -603,6 +603,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                     // ModifiedOn to find the record again.
                     filteredRecord.UserCode = record.UserCode;
                     filteredRecord.ReasonForChange = record.ReasonForChange;
+                    filteredRecord.IsInserted = record.IsInserted;
+                    filteredRecord.CopiedFromId = record.CopiedFromId;
 
                     auditFilteredRecords.Add((historyEntry, filteredRecord));
                 }
