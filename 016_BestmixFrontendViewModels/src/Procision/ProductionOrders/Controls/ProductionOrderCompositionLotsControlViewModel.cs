@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 ctx.ContextMenuItems = new NorrorelMenuItemCollection
                 {
                     new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(BestmixDomainType.Lot.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
-                        NorrorelImage.Edit, CommandBuilder.CreateAsync(async () => await EditLot(ctx.SelectedItem),
+                        NorrorelImage.Edit, CommandBuilder.CreateAsync(async () => { if (ctx.SelectedItem != null) { await EditLot(ctx.SelectedItem); } },
                             () => IsNotArchived), () => true)
                     {
                         AutomationTokenParams = [BestmixDomainType.Lot.TranslateToken]
