@@ -144,8 +144,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             ShowReferenceValues = false;
 
-            // LoadInfoOnTop reads ReferenceNutrientId with the ! operator, so an order without a
-            // reference nutrient throws here.
+            // LoadInfoOnTop reads ReferenceNutrientId with its default value, so an order without a
+            // reference nutrient gets items with the default nutrient id.
             LoadInfoOnTop();
         }
 
@@ -412,9 +412,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             UpdateValue(ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientAbsolute, typedValue =>
             {
-                // This overload writes NutrientId on the first matching nutrient item of
-                // InfoOnTopCollection, not on typedValue itself, and throws if no visible item
-                // matches; it is called for items found in either collection.
+                // This overload writes NutrientId on typedValue itself when it is a nutrient item;
+                // it is called for items found in either collection.
                 UpdateValue(typedValue, ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientAbsolute);
                 typedValue.NumberOfDecimals = _productionOrder.ReferenceNutrientDisplayFormatter?.AbsoluteNumberOfDecimals ?? 0;
             });
@@ -436,10 +435,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             ExtraInformationTypedValue typedValue,
             ProductionOrderTemplateInformationOnTopProperty productionOrderTemplateInformationOnTopProperty)
         {
-            InfoOnTopCollection
-                .OfType<NutrientExtraInformationTypedValue>()
-                .FirstOrDefault(x => x.ValueDescriptionTokenName == productionOrderTemplateInformationOnTopProperty.TranslateToken.Name)
-                .NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault();
+            if (typedValue is NutrientExtraInformationTypedValue nutrientTypedValue)
+            {
+                nutrientTypedValue.NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault();
+            }
 
             typedValue.DescriptionOvl = $"{ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrient.TranslateToken.TokenTranslatedValue} ({_productionOrder.ReferenceNutrient?.DescriptionOrNoDescription})";
             // The template entry may be absent, for example after the project constructor removed
@@ -629,7 +628,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 (ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientAbsolute,
                     new NutrientExtraInformationTypedValue
                     {
-                        NutrientId = _productionOrder.ReferenceNutrientId!.Value,
+                        NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault(),
                         ConstraintTypeName = BestmixFormulaNutrientValueType.Absolute.Name,
                         InformationPropertyName = BestmixNutrientConstraintProperty.Value.Name,
                         InformationOnTopPropertyName = ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientAbsolute.Name,
@@ -640,7 +639,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 (ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientOnProduct,
                     new NutrientExtraInformationTypedValue
                     {
-                        NutrientId = _productionOrder.ReferenceNutrientId!.Value,
+                        NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault(),
                         ConstraintTypeName = BestmixFormulaNutrientValueType.OnProduct.Name,
                         InformationPropertyName = BestmixNutrientConstraintProperty.Value.Name,
                         InformationOnTopPropertyName = ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientOnProduct.Name,
@@ -652,7 +651,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 (ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientOnDryMatter,
                     new NutrientExtraInformationTypedValue
                     {
-                        NutrientId = _productionOrder.ReferenceNutrientId!.Value,
+                        NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault(),
                         ConstraintTypeName = BestmixFormulaNutrientValueType.OnDM.Name,
                         InformationPropertyName = BestmixNutrientConstraintProperty.Value.Name,
                         InformationOnTopPropertyName = ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrientOnDryMatter.Name,
