@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             _resyncConstraints = false;
             _syncingComposition = false;
             // Without multilevel, the sum and ratio controls and ConstraintsController stay null,
-            // so every later use of them checks AllowMultilevel first.
+            // so every later use of them checks that the controls were created first.
             if (viewModelStateHelper.MainProductionOrder.AllowMultilevel)
             {
                 _constraintsSumControl = new ProductionOrderConsolidatedExternalConstraintsSumControlViewModel(mainProductionOrderId,
@@ -105,9 +105,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             // External constraints are synchronized before the child grid events are wired.
             await _viewModelStateHelper.ExecuteFunctionPassingSharedState(SharedFunction.ProductionOrderSynchronizeExternalConstraints);
 
-            // Checks the controller's entity, which must match the order that was checked in the
-            // constructor, or the sum and ratio fields may be null.
-            if (_constraintsController.Entity.AllowMultilevel)
+            // Checks whether the sum and ratio controls were created in the constructor.
+            if (_constraintsSumControl != null)
             {
                 _constraintsSumControl.RefreshRequested += OnRefreshRequested;
                 _constraintsRatioControl.RefreshRequested += OnRefreshRequested;
@@ -130,7 +129,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         /// </summary>
         protected override Task OnCleanup()
         {
-            if (_constraintsController.Entity.AllowMultilevel)
+            if (_constraintsSumControl != null)
             {
                 _constraintsSumControl.RefreshRequested -= OnRefreshRequested;
                 _constraintsRatioControl.RefreshRequested -= OnRefreshRequested;
@@ -156,7 +155,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             // While set, refresh requests raised by the children skip their own sync, so the
             // constraints are not synchronized once per grid.
             _syncingComposition = true;
-            if (_constraintsController.Entity.AllowMultilevel)
+            if (_constraintsSumControl != null)
             {
                 await ConstraintsSumControl.OnSyncComposition();
                 await ConstraintsRatioControl.OnSyncComposition();
