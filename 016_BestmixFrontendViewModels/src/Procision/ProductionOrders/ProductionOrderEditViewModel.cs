@@ -1744,7 +1744,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             // The composition tab takes precedence. The consolidated tab only supplies a material,
             // with lot and parent 0. With neither active, the result is NorrorelTypedId.None with
             // zeros.
-            if (CompositionViewModel.IsActive && CompositionViewModel.ProductionOrderCompositionControl.Initialized)
+            if ((CompositionViewModel?.IsActive ?? false) && CompositionViewModel.ProductionOrderCompositionControl.Initialized)
             {
                 return new ProductionOrderCompositionSelectedRows(
                     CompositionViewModel.ProductionOrderCompositionControl.SelectedMaterialTypedId,
@@ -1761,7 +1761,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
         public void SetSelectedRows(ProductionOrderCompositionSelectedRows selectedRows)
         {
-            if (CompositionViewModel.IsActive && CompositionViewModel.ProductionOrderCompositionControl.Initialized)
+            if ((CompositionViewModel?.IsActive ?? false) && CompositionViewModel.ProductionOrderCompositionControl.Initialized)
             {
                 CompositionViewModel.ProductionOrderCompositionControl.CompositionMaterialsControl?.SelectMaterialRow(
                     selectedRows.SelectedMaterialTypedId, selectedRows.SelectedMaterialParentId);
