@@ -1005,7 +1005,7 @@ public static class ProductionOrderViewModelHelper
                 ownerViewModel.NotifyEntityProductVersionUpdated();
 
                 var productionLinesForSite = await GetListProductionLinesForSite(ownerViewModel,
-                    ownerViewModel.Entity.Product.SiteId);
+                    ownerViewModel.Entity.Product?.SiteId);
                 await ValidateProductionLine(ownerViewModel, productionLinesForSite);
                 hasProductionLines.ProductionLines = productionLinesForSite;
                 if (applyResult.HasError)
@@ -1216,7 +1216,10 @@ public static class ProductionOrderViewModelHelper
                         }
                     }
 
-                    ProcessIncludedProductionOrders(ownerViewModel, applyResult);
+                    if (applyResult != null)
+                    {
+                        ProcessIncludedProductionOrders(ownerViewModel, applyResult);
+                    }
                     foreach (var productionOrder in ownerViewModel.IncludedProductionOrders.Prepend(ownerViewModel.Entity))
                     {
                         await ownerViewModel.ExecuteSharedFunction(SharedFunction.ProductionOrderApplyParameterValuesFromProduct, productionOrder);
