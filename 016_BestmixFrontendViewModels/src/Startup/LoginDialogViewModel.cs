@@ -272,10 +272,10 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             string? tenantGuidPassedByLauncher = ConfigurationAppSettings.Get("JaldatiaTenantGuid");
             if (!string.IsNullOrEmpty(tenantGuidPassedByLauncher))
             {
-                // A tenant GUID passed by the launcher must match exactly one entry in Tenants,
-                // because Single throws on zero or several matches. If Tenants is null, no tenant
-                // is selected.
-                selectedTenant = Tenants?.Single(x => x.TenantGuid == tenantGuidPassedByLauncher);
+                // A tenant GUID passed by the launcher selects a tenant only when it matches
+                // exactly one entry in Tenants. If Tenants is null, no tenant is selected.
+                List<LoginSettings>? matches = Tenants?.Where(x => x.TenantGuid == tenantGuidPassedByLauncher).ToList();
+                selectedTenant = matches?.Count == 1 ? matches[0] : null;
             }
             else if (Tenants?.Count == 1)
             {
@@ -288,10 +288,19 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
                 LoginSettings.TenantGuid = selectedTenant.TenantGuid;
                 LoginSettings.ServerUrl = selectedTenant.ServerUrl;
                 // The dialog closes only when the logon succeeds. On failure it stays open, and
-                // the form is not built on this path.
+                // the form is built so the user can retry.
                 if (await Confirm())
                 {
                     await CloseDialog.Invoke(true);
+                }
+                else
+                {
+                    UiThreadInvoker.Invoke(() =>
+                    {
+                        IsUpdating = false;
+                        LoginFormContext = CreateLoginFormContext();
+                        LoginFormContext.SetFocus(x => x!.TenantDescription);
+                    });
                 }
             }
             else
@@ -319,6 +328,10 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             {
                 await CloseDialog.Invoke(true);
             }
+            else
+            {
+                IsUpdating = false;
+            }
 
             _authenticationRefreshTimer.ScheduleAutomatedRefresh(TimeSpan.FromMinutes(29));
         }
@@ -327,6 +340,7 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             // Launcher failures are only written to the startup dump. The footer is not updated
             // here.
             _startupDump.LogException(exc, "LoginDialogViewModel.LoginFromLauncher");
+            IsUpdating = false;
         }
     }
 
@@ -534,13 +548,17 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
     public override async Task<bool> Confirm()
     {
         // The busy indicator created here is not disposed on success. It stays until the dialog
-        // closes, where TryCloseAsync disposes it. It is disposed earlier only on an exception.
+        // closes, where TryCloseAsync disposes it. It is disposed earlier when the logon fails.
         using var token = NorrorelTracker.StartRequest(this.GetType().Name + ".Confirm");
         _indicator = new BusyIndicator(this);
         Refresh();
 
         // Logon is abandoned if any tab or popped-out tab is still open after CloseAll.
-        if (!await TryCloseAllTabsAndWindows()) return false;
+        if (!await TryCloseAllTabsAndWindows())
+        {
+            _indicator?.Dispose();
+            return false;
+        }
 
         // Any existing session is logged off first. The finally block clears the session state
         // even when saving settings or logging off fails, so the new logon never reuses it.
@@ -580,9 +598,10 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             FooterText = "Logging in (Subscription Manager) ...";
             var session = await ClientContext.LoginServer.Logon(LoginSettings!, LoginSettings.SubscriptionPlanName!);
             // A missing or blank session token counts as a failed logon without throwing. The busy
-            // indicator is not disposed on this path.
+            // indicator is disposed on this path too.
             if (string.IsNullOrWhiteSpace(session?.SessionToken))
             {
+                _indicator?.Dispose();
                 FooterText = "Login failed. Login as: " + LoginSettings.LoginAs;
                 return false;
             }
