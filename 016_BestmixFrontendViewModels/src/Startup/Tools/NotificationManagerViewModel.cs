@@ -29,6 +29,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
         private bool sendInBatch;
         private bool isConnected = false;
         private bool isForceDisconnected;
+        private EntityNotification formattedNotification;
 
         public bool IsConnected
         {
@@ -254,7 +255,9 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
         /* ======================================================= */
         public void FormatJson()
         {
-            if (this.CurrentNotification == null)
+            if (this.CurrentNotification == null
+                || ReferenceEquals(this.CurrentNotification, this.formattedNotification)
+                || this.CurrentNotification.EntityJson == null)
             {
                 return;
             }
@@ -264,11 +267,12 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
             // the form re-reads the value through DynamicEntity.
             EntityNotification notification = this.CurrentNotification.Clone();
             
-            // Assumes the stored payload is compressed. A payload that is already formatted is
-            // unzipped again, and a null EntityJson reaches Unzip unchecked.
+            // Assumes the stored payload is compressed. A payload that was already formatted here,
+            // or a null EntityJson, is skipped above.
             notification.EntityJson = this.CurrentNotification.EntityJson.Unzip().FormatJson();
 
             this.CurrentNotification = notification;
+            this.formattedNotification = notification;
         }
 
 
