@@ -27,6 +27,7 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
 {
     #region Fields
     private string _longRunningTaskId;
+    private bool _cancelRequested;
     private NorrorelGridContext<ParameterValuesCleanupInfo> _parameterValuesCleanupInfoContext;
     private string _processLog;
     private int _currentProgress;
@@ -236,6 +237,7 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
             return;
         }
         
+        _cancelRequested = false;
         CurrentProgress = 0;
 
         var startime = DateTime.Now;
@@ -271,6 +273,12 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
                     return;
                 }
 
+                if (_cancelRequested)
+                {
+                    LongRunningTaskId = null;
+                    return;
+                }
+
                 var info = response.Result.Json.FromJson<ParameterValuesCleanupInfo>();
                 selected.CopyProgress(info);
             }
@@ -296,8 +304,8 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
     
     public async void CancelProcessing()
     {
+        _cancelRequested = true;
         await NotificationApiClient.CancelLongRunningTask(LongRunningTaskId);
-        LongRunningTaskId = null;
     }
     #endregion
 }

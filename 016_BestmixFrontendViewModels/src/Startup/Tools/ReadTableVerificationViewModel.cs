@@ -32,6 +32,7 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
     #region LongRunningTaskId (property)
 
     private string _LongRunningTaskId;
+    private bool _cancelRequested;
     public string LongRunningTaskId
     {
         get => _LongRunningTaskId;
@@ -316,6 +317,7 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
             return;
         }
 
+        _cancelRequested = false;
         CurrentProgress = 0;
         var startime = DateTime.Now;
         foreach (var selected in activeItems)
@@ -349,6 +351,12 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
                         return;
                     }
 
+                    if (_cancelRequested)
+                    {
+                        LongRunningTaskId = null;
+                        return;
+                    }
+
                     var rtvInfo = response.Result.Json.FromJson<ReadTableVerificationInfo>();
                     selected.CopyProgress(rtvInfo);
                 }
@@ -375,12 +383,12 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
     public bool CanCancelProcessing => LongRunningTaskId != null;
 
     /// <summary>
-    /// Clearing the id immediately re-enables Start even though StartProcessing may still be
-    /// awaiting the cancelled batch.
+    /// The id is cleared by StartProcessing once the cancelled batch returns, so Start is only
+    /// re-enabled after the running loop has stopped.
     /// </summary>
     public async void CancelProcessing()
     {
+        _cancelRequested = true;
         await NotificationApiClient.CancelLongRunningTask(LongRunningTaskId);
-        LongRunningTaskId = null;
     }
 }

@@ -19,6 +19,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
     public class TableParameterCleanupViewModel : DialogViewModelBase
     {
         private string _longRunningTaskId;
+        private bool _cancelRequested;
 
         public string LongRunningTaskId
         {
@@ -209,6 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
 
         public async void StartProcessing()
         {
+            _cancelRequested = false;
             CurrentProgress = 0;
             DateTime startTime = System.DateTime.Now;
             ProcessLog += $"Start cleaning up ... ";
@@ -236,6 +238,12 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                     LongRunningTaskId = null;
                     return;
                 }
+
+                if (_cancelRequested)
+                {
+                    LongRunningTaskId = null;
+                    return;
+                }
                 
                 // Re-reads processed flags after the batch; if no row changes state this loop
                 // repeats with the same rows.
@@ -260,13 +268,13 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
         public bool CanCancelProcessing => LongRunningTaskId != null;
 
         /// <summary>
-        /// Clears the id locally after the cancel request, so the buttons reset even while the
-        /// running StartProcessing await has not yet returned.
+        /// The id is cleared by StartProcessing once the cancelled batch returns, so Start is only
+        /// re-enabled after the running loop has stopped.
         /// </summary>
         public async void CancelProcessing()
         {
+            _cancelRequested = true;
             await NotificationApiClient.CancelLongRunningTask(LongRunningTaskId);
-            LongRunningTaskId = null;
         }
     }
 }

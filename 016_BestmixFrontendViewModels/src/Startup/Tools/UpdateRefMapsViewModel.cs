@@ -33,6 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
     public class UpdateRefMapsViewModel : DialogViewModelBase
     {
         private string longRunningTaskId;
+        private bool cancelRequested;
         private NorrorelGridContext<RefMapUpdateInfo> refMapUpdateInfoContext;
 
         private string processLog;
@@ -356,6 +357,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
             }   
             
             
+            this.cancelRequested = false;
             this.CurrentProgress = 0;  
             var startime= DateTime.Now;
             foreach (var selected in selection)
@@ -384,6 +386,11 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                         if (!response.Success)
                         {
                             this.DialogProvider.ShowMessageBox(this, response.ReasonFailure.ToTranslateToken(),BestmixToken.MsgBox_Failed);
+                            LongRunningTaskId = null;
+                            return;
+                        }
+                        if (this.cancelRequested)
+                        {
                             LongRunningTaskId = null;
                             return;
                         }
@@ -417,13 +424,13 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
         public bool CanCancelProcessing { get =>LongRunningTaskId!=null;  }
 
         /// <summary>
-        /// This also clears the id right away, which turns Start back on before the server has
-        /// confirmed the cancel.
+        /// The id is cleared by StartProcessing once the cancelled batch returns, so Start is only
+        /// re-enabled after the running loop has stopped.
         /// </summary>
         public async void CancelProcessing()
         {
+             this.cancelRequested = true;
              await this.NotificationApiClient.CancelLongRunningTask(LongRunningTaskId);
-             LongRunningTaskId = null;
         }
 
         public async Task SaveLastRefMapDate()

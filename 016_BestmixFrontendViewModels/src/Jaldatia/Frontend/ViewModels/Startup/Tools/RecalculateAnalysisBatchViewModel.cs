@@ -21,6 +21,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools;
 public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 {
 	private string _longRunningTaskId;
+	private bool _cancelRequested;
 
 	public string LongRunningTaskId
 	{
@@ -294,6 +295,7 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 			return;
 		}
 
+		_cancelRequested = false;
 		CurrentProgress = 0;
 		DateTime startime = DateTime.Now;
 		foreach (var info in infos)
@@ -317,6 +319,12 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 					if (!response.Success)
 					{
 						DialogProvider.ShowMessageBox(this, response.ReasonFailure.ToTranslateToken(), BestmixToken.MsgBox_Failed, MsgBoxButton.OK, MsgBoxImage.Error);
+						LongRunningTaskId = null;
+						return;
+					}
+
+					if (_cancelRequested)
+					{
 						LongRunningTaskId = null;
 						return;
 					}
@@ -347,12 +355,12 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 	public bool CanCancelProcessing => LongRunningTaskId != null;
 
 	/// <summary>
-	/// Clears the id right after the cancel request; the running loop may still receive a failed
-	/// response and stop on its own.
+	/// The id is cleared by StartProcessing once the cancelled batch returns, so Start is only
+	/// re-enabled after the running loop has stopped.
 	/// </summary>
 	public async void CancelProcessing()
 	{
+		_cancelRequested = true;
 		await NotificationApiClient.CancelLongRunningTask(LongRunningTaskId);
-		LongRunningTaskId = null;
 	}
 }
