@@ -21,6 +21,8 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
 {
     #region Properties
 
+    private bool _cancelRequested;
+
     #region LongRunningTaskId
 
     private string? _longRunningTaskId;
@@ -326,6 +328,7 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
     /// </summary>
     public async void StartProcessing()
     {
+        _cancelRequested = false;
         ProcessLog = "Start processing ... \n";
         // Clears the per-row counts from a previous run before the new one starts.
         RecalculateConsolidatedCompositionUpdateInfoContext.Items.ForEach(x => x.ProcessedNumberOfItems = null);
@@ -360,7 +363,7 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
                 // argument, then copies the returned progress back into it. The loop ends only
                 // when the server's result makes IsProcessing false, so a result that never
                 // advances would keep it running.
-                while (selected.IsProcessing)
+                while (selected.IsProcessing && !_cancelRequested)
                 {
                     // A new handler is made per batch, so LongRunningTaskId changes on every call
                     // and cancel always targets the batch now running.
@@ -384,6 +387,11 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
                     selected.CopyProgress(resultInfo);
                 }
             }
+            if (_cancelRequested)
+            {
+                LongRunningTaskId = null;
+                return;
+            }
             selected.FinishProcessing();
             // This jumps to 100 after each type, even though later types still follow.
             CurrentProgress = 100;
@@ -404,14 +412,13 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
     public bool CanCancelProcessing => LongRunningTaskId != null;
 
     /// <summary>
-    /// This is only reachable while a task id exists. The id is cleared after the cancel request,
-    /// which re-enables start, even though the StartProcessing loop may still be awaiting that
-    /// batch.
+    /// This is only reachable while a task id exists. After the cancel request the StartProcessing
+    /// loop stops once the current batch returns, and it clears the id, which re-enables start.
     /// </summary>
     public async void CancelProcessing()
     {
+        _cancelRequested = true;
         await NotificationApiClient.CancelLongRunningTask(LongRunningTaskId!);
-        LongRunningTaskId = null;
     }
 
     #endregion Functions
