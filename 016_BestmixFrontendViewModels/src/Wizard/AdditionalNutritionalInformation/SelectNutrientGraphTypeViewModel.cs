@@ -156,8 +156,8 @@ public sealed class SelectNutrientGraphTypeViewModel : SelectGraphTypeViewModel
     private void EnsureAllNutrientSettingsColorsAssigned()
     {
         List<NutrientNutritionalInfoColorSetting> notYetAssigned = this.ColorSettings.Where(c => string.IsNullOrEmpty(c.ColorName)).ToList();
-        // Nothing is assigned when no setting has a colour yet, including an empty list.
-        if(notYetAssigned.Count < this.ColorSettings.Count)
+        // Nothing is assigned when every setting already has a colour, including an empty list.
+        if(notYetAssigned.Count > 0)
         {
             List<string> colorNames = NorrorelColorPalette.OfficePalette.ColorNames;
             for(int i = 0; i < notYetAssigned.Count; i++)
