@@ -117,12 +117,20 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         }
 
         /// <summary>
-        /// Only base rows without a floater keep a snapshot. Rows with a floater are left untouched
+        /// Only rows without a floater keep a snapshot. Rows with a floater are left untouched
         /// both here and in RefreshResult.
         /// </summary>
         protected void SetChangeCompositionResultNameBefore()
         {
             BaseProcessingRows
+                ?.Where(x => !x.HasFloater)
+                .ForEach(x => x.ChangeCompositionResultNameBefore = x.ChangeCompositionResultName);
+
+            MaterialProcessingRows
+                ?.Where(x => !x.HasFloater)
+                .ForEach(x => x.ChangeCompositionResultNameBefore = x.ChangeCompositionResultName);
+
+            RecipeAndMaterialProcessingRows
                 ?.Where(x => !x.HasFloater)
                 .ForEach(x => x.ChangeCompositionResultNameBefore = x.ChangeCompositionResultName);
         }
