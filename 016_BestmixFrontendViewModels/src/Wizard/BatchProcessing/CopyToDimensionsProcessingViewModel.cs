@@ -48,6 +48,7 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
 
     private List<FormulaCopyDimensionsRecipeSettings> _sourceRecipeSettings;
     private List<FormulaCopyDimensionsTargetDimensionSetting> _targetDimensionSettings;
+    private TaskCompletionSource<bool> _rowsCreated;
 
     public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_Processing;
 
@@ -94,6 +95,10 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
 
     public async Task<bool> OnFinish()
     {
+        if (_rowsCreated == null || !await _rowsCreated.Task)
+        {
+            return false;
+        }
         // Get settings
         int? sourceDimensionId = _sharedConfiguration.Configuration.Settings.DimensionToCopyFromId;
         // Only recipes without errors are sent to the job. Recipes with only warnings are still
@@ -285,6 +290,10 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
     /// </summary>
     private async void CreateCopyToDimensionsRows()
     {
+        TaskCompletionSource<bool> rowsCreated = new TaskCompletionSource<bool>();
+        _rowsCreated = rowsCreated;
+        try
+        {
         // Get source recipes
         List<ListRecipe> sourceRecipes = _sharedConfiguration.Configuration.Selections.ObjectCollection1.ListObjects.OfType<ListRecipe>().ToList();
         // Returns an empty list when copying sub-recipe values is turned off.
@@ -333,6 +342,13 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
         // Set collection
         BatchProcessingCopyToDimensionsRows.Clear();
         BatchProcessingCopyToDimensionsRows.AddRange(batchProcessingCopyToDimensionsRows);
+            rowsCreated.TrySetResult(true);
+        }
+        catch
+        {
+            rowsCreated.TrySetResult(false);
+            throw;
+        }
     }
 
      /// <summary>
@@ -352,9 +368,14 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
                 DimensionId = DimensionId
             };
 
+            var subRecipeResponse =
+                await ExecuteFunction(ApiFunction.GetAllSubRecipeIdsWithParentIds, new Recipe(), getAllSubRecipesIdsWithParentIdsArg);
+            if (!subRecipeResponse.Success)
+            {
+                return new List<ListRecipe>();
+            }
             List<MaterialWithParent> materialWithParent =
-                (await ExecuteFunction(ApiFunction.GetAllSubRecipeIdsWithParentIds, new Recipe(), getAllSubRecipesIdsWithParentIdsArg))
-                    .Result.Json.FromJson<List<MaterialWithParent>>();
+                subRecipeResponse.Result.Json.FromJson<List<MaterialWithParent>>();
             // A sub-recipe used by several parents appears once per parent. The HashSet keeps each
             // id only once.
             HashSet<int> subRecipeIds = materialWithParent.Distinct().Select(x => x.MaterialId).ToHashSet();
