@@ -155,6 +155,8 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
         if (_sharedConfiguration.HasPendingChanges)
         {
             BatchProcessingCopyToSitesRows.Clear();
+            TargetEntityIds.Clear();
+            TargetSubRecipeIds.Clear();
             var hadNoErrors = await CreateCopyToSitesRows();
 
             if (hadNoErrors)
@@ -249,8 +251,8 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
         {
             // This maps each template id to the status a new recipe should get, or null if there
             // is none. It is only loaded for recipes, so for rations the template lookups below
-            // find nothing. TemplateId.Value assumes every recipe in the list has a template.
-            formulaTemplatePermissions = await ExecuteTypedFunction<List<int>, Dictionary<int, int?>>(ApiFunction.GetRecipeTemplateStatusses, new Recipe(), targetFormulas.Select(x => x.TemplateId.Value).ToList());
+            // find nothing. Recipes without a template are left out of the request.
+            formulaTemplatePermissions = await ExecuteTypedFunction<List<int>, Dictionary<int, int?>>(ApiFunction.GetRecipeTemplateStatusses, new Recipe(), targetFormulas.Where(x => x.TemplateId.HasValue).Select(x => x.TemplateId.Value).ToList());
             var statuses = await ApiClient.GetListObjects<ListStatus>();
         }
 
@@ -611,11 +613,25 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
         }
     }
 
+    private void AddErrorIfOneOfSubRecipesIsOpened(IEnumerable<int> recipeIds)
+    {
+        var recipeDomainType = NorrorelDomainType.GetByType(typeof(Recipe));
+        foreach (var id in recipeIds)
+        {
+            if (TabManager.GetEditTab(recipeDomainType.DomainObjectType, id) != null)
+            {
+                Errors.Add(BestmixToken.NotPossibleToCopy_EntityIsOpened.WithParamsToLower(recipeDomainType.TranslateToken));
+                return;
+            }
+        }
+    }
+
     private async Task AddErrorIfTargetEntityIsLocked()
     {
         // When there are no update targets, nothing is locked and the sub-recipe lookup is
         // skipped. Create-only copies pass this check.
-        var norrorelTypedIds = TargetEntityIds.Select(x => new NorrorelTypedId() { DomainTypeName = DomainType.Name, Id = x }).ToList();
+        var isRation = DomainType.Name == BestmixDomainType.Ration.Name;
+        var norrorelTypedIds = TargetEntityIds.Select(x => new NorrorelTypedId() { DomainTypeName = isRation && TargetSubRecipeIds.Contains(x) ? BestmixDomainType.Recipe.Name : DomainType.Name, Id = x }).ToList();
         if (norrorelTypedIds.IsNullOrEmpty())
         {
             return;
@@ -634,14 +650,14 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
         }
         else if (DomainType.Name == BestmixDomainType.Ration.Name)
         {
-            var subRecipeIds = (await ExecuteFunction(ApiFunction.GetSubRecipeIdsToLockForRations, new Ration(), new FunctionArgument().WithIntList(new List<int>(TargetEntityIds)))).Result.Json.FromJson<List<int>>();
+            var subRecipeIds = (await ExecuteFunction(ApiFunction.GetSubRecipeIdsToLockForRations, new Ration(), new FunctionArgument().WithIntList(new List<int>(TargetEntityIds.Except(TargetSubRecipeIds))))).Result.Json.FromJson<List<int>>();
 
 
             if (subRecipeIds.Any())
             {
-                norrorelTypedIds.AddRange(subRecipeIds.Select(id => new NorrorelTypedId() { DomainTypeName = DomainType.Name, Id = id }));
+                norrorelTypedIds.AddRange(subRecipeIds.Select(id => new NorrorelTypedId() { DomainTypeName = BestmixDomainType.Recipe.Name, Id = id }));
             }
-            AddErrorIfOneOfFormulasIsOpened(subRecipeIds);
+            AddErrorIfOneOfSubRecipesIsOpened(subRecipeIds.Concat(TargetSubRecipeIds));
 
         }
 
