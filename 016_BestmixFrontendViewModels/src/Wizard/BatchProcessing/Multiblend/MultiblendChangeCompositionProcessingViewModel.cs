@@ -568,9 +568,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 // DynamicFixedFilter.
                 _recipeNavigationContext.SelectedItemChanged = async (ListRecipe recipe) =>
                 {
-                    RecipeFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerRecipeRow>(
-                        x => x.RecipeId,
-                        recipe.Id);
+                    RecipeFilter = recipe == null
+                        ? null
+                        : new NorrorelFilter<BatchProcessingChangeCompositionPerRecipeRow>(
+                            x => x.RecipeId,
+                            recipe.Id);
 
                     await Task.CompletedTask;
                 };

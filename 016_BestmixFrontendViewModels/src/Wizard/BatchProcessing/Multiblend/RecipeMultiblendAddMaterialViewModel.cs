@@ -121,8 +121,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext.DynamicItems = () => Materials;
                 MaterialNavigationContext.SelectedItemChanged = (async ( BatchProcessingChangeCompositionMaterialRow? material ) =>
                 {
-                    // The selected row is dereferenced without a null check, so clearing the
-                    // selection would throw here.
+                    if (material == null)
+                    {
+                        MaterialFilter = null;
+                        return;
+                    }
+
                     var materialFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>( x => x.MaterialId, material.MaterialId );
                     var materialTypeNameFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>( x => x.MaterialTypeName, material.MaterialTypeName );
 

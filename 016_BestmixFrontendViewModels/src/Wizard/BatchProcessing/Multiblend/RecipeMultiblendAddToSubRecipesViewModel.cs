@@ -136,6 +136,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext.SelectedItemChanged =
                     async (BatchProcessingChangeCompositionMaterialRow material) =>
                     {
+                        if (material == null)
+                        {
+                            MaterialFilter = null;
+                            return;
+                        }
+
                         // A material is matched by id together with type name, since the same id
                         // can appear under different material types.
                         var materialFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>(

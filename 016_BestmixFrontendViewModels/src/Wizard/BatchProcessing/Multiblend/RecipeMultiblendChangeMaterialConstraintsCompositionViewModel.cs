@@ -150,6 +150,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext.DynamicItems = () => Materials;
                 MaterialNavigationContext.SelectedItemChanged = (BatchProcessingChangeCompositionMaterialRow material) =>
                 {
+                    if (material == null)
+                    {
+                        MaterialFilter = null;
+                        return Task.CompletedTask;
+                    }
+
                     var filter1 = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>(x => x.MaterialId, material.MaterialId);
                     var filter2 = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>(x => x.MaterialTypeName, material.MaterialTypeName);
 

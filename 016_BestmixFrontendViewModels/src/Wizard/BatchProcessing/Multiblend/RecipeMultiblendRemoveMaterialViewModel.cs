@@ -70,6 +70,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext.DynamicItems = () => Materials;
                 MaterialNavigationContext.SelectedItemChanged = async material =>
                 {
+                    if (material == null)
+                    {
+                        MaterialFilter = null;
+                        return;
+                    }
+
                     var materialFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>(x => x.MaterialId, material.MaterialId);
                     var materialTypeFilter = new NorrorelFilter<BatchProcessingChangeCompositionPerMaterialRow>(x => x.MaterialTypeName, material.MaterialTypeName);
                     // The detail rows are narrowed to those matching both the material id and the

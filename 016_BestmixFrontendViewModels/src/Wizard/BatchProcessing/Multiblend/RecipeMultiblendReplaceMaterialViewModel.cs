@@ -130,6 +130,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext.DynamicItems = () => Materials;
                 MaterialNavigationContext.SelectedItemChanged = async (material) =>
                 {
+                    if (material == null)
+                    {
+                        MaterialFilter = null;
+                        return;
+                    }
+
                     // Product masters are filtered as Product with the product id, matching how
                     // the pairs are built in ExecuteCalculateBatchProcessingRows.
                     var materialId = material.ReplaceByMaterialTypeName == BestmixDomainType.ProductMaster.Name
