@@ -317,8 +317,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             // The finisher is switched before the grid and plus button are rebuilt, so later pages
             // match the chosen option.
             await ProcessingManager.SwitchActiveFinisher(arg, Wizard);
+            var isSelectedRecipesIdsNotChanged = _isSelectedRecipesIdsNotChanged;
+            _isSelectedRecipesIdsNotChanged = false;
             if (_getPossibleMaterialsFromRecipes)
                 await GetPossibleMaterialTypedIds();
+            _isSelectedRecipesIdsNotChanged = isSelectedRecipesIdsNotChanged;
             
             var plusButton = CreatePlusButton();
             CompositionMaterialPlusButton = plusButton == null ? new NorrorelMenuItemCollection() : new NorrorelMenuItemCollection { plusButton };
@@ -694,6 +697,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             if (!_isSelectedRecipesIdsNotChanged)
             {
                 _sharedState.CompositionRows.Clear();
+                _sharedState.ConsolidatedCompositionRows.Clear();
+                _sharedState.MaterialTypedIds.Clear();
                 NotifyOfPropertyChange(nameof(IsChangeConstraintsForOptionEnabled));
             }
             
@@ -716,7 +721,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             // recipes differ. The old rows belonged to the previous selection, so they are dropped
             // and the page will not continue until new materials are added.
             if (_sharedState.HasPendingChanges && !HasPendingChanges && !_isSelectedRecipesIdsNotChanged)
+            {
                 _sharedState.CompositionRows.Clear();
+                _sharedState.ConsolidatedCompositionRows.Clear();
+                _sharedState.MaterialTypedIds.Clear();
+            }
             
             // The page can continue only with at least one material to change.
             var canContinue = _sharedState.CompositionRows.Any();
