@@ -297,11 +297,15 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 }
 
                 // Additions run when there were no snapshots, or when the user confirmed and they
-                // were removed; a cancelled dialog skips saving entirely but the method still
-                // returns true, so callers cannot tell a cancel from a save.
+                // were removed; a cancelled dialog skips saving entirely and the method returns
+                // false, so callers can tell a cancel from a save.
                 if (!hasSnapshots || hasSnapshots && snapshotsRemoved)
                 {
                     await _processingHelper.ExecuteAddMaterials( BaseProcessingRows );
+                }
+                else
+                {
+                    return false;
                 }
             }
 

@@ -437,11 +437,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             }
 
             // Processing runs when there were no snapshots, or when the user confirmed deletion
-            // and they were removed; declining the dialog skips the add but Save still returns
-            // true.
+            // and they were removed; declining the dialog skips the add and Save returns false.
             if (!hasSnapshots || hasSnapshots && continueWithProcessing is not false)
             {
                 await _processingHelper.ExecuteAddToSubRecipes(BaseProcessingRows);
+            }
+            else
+            {
+                return false;
             }
 
             return await Task.FromResult(true);

@@ -109,8 +109,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 {
                     await _processingHelper.ExecuteRemoveMaterials(BaseProcessingRows!);
                 }
+                else
+                {
+                    return false;
+                }
             }
-            // Save reports true even when the user declined and nothing was removed.
             return await Task.FromResult(true);
         }
     }

@@ -299,6 +299,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                     {
                         await _processingHelper.ExecuteReplaceMaterials(BaseProcessingRows, _materialsTypedIds);
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             return await Task.FromResult(true);

@@ -140,9 +140,9 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         if (await DialogProvider!.ShowWizard(wizardContext, _wizardOwner))
         {
             // Only the page of type TProcessingViewModel is saved, and only when the wizard is
-            // confirmed; a cancelled wizard leaves every recipe unchanged and returns false.
-            await wizardContext.GetPage<TProcessingViewModel>().Save();
-            return true;
+            // confirmed; a cancelled wizard, or a save the page reports as not done, leaves every
+            // recipe unchanged and returns false.
+            return await wizardContext.GetPage<TProcessingViewModel>().Save();
         }
 
         return false;
