@@ -646,7 +646,7 @@ public class ChangeConsolidatedCompositionProcessingViewModel : BatchProcessingB
         // The id lists only limit which projected rows are refreshed afterwards. Example: in the
         // recipe view with recipe 12 selected and 3 visible materials, recipeIds is [12] and
         // materialTypedIds holds those 3 materials.
-        var recipeIds = recipeProcessingContext ? [selectedMaterialRow.RecipeId] : constraintRows.Select(x => x.RecipeId).ToList();
+        var recipeIds = recipeProcessingContext ? constraintRows.Select(x => x.RecipeId).Distinct().ToList() : constraintRows.Select(x => x.RecipeId).ToList();
         var materialTypedIds = recipeProcessingContext ? constraintRows.Select(x => x.MaterialTypedId).ToList() : [selectedMaterialRow.MaterialTypedId];
 
         var restoreMode = fieldName.DetermineRestoreMode();

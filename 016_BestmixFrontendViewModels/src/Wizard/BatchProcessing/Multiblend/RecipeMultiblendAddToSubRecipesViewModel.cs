@@ -326,10 +326,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 // Returns when there are no visible rows, so no empty request goes to the server.
                 if (rows.IsNullOrEmpty()) return;
 
-                // In recipe context the update is limited to the selected row's recipe; otherwise
-                // it covers every visible row's recipe.
+                // In recipe context the update covers the recipes of the visible rows, once each;
+                // otherwise it covers every visible row's recipe.
                 var recipeIds =
-                    recipeProcessingContext ? new List<int> { selectedMaterial.RecipeId } :
+                    recipeProcessingContext ? rows.Select(x => x.RecipeId).Distinct().ToList() :
                     rows.Select(x => x.RecipeId).ToList();
 
                 var materialTypedIds = recipeProcessingContext

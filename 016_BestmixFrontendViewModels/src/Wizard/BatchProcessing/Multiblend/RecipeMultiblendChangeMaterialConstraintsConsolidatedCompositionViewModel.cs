@@ -869,7 +869,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
         }
         else
         {
-            recipeIds = new List<int> { selectedRow.RecipeId };
+            recipeIds = listRowCellArg.Select(x => x.RecipeId).Distinct().ToList();
         }
 
         if (!recipeProcessingContext)
@@ -1025,16 +1025,22 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
 
         await this._processingHelper.SetMaterialConstraintValues(row, constraintType);
 
-        // Only the constraint type name is mirrored here. Any limit values the helper changed on
-        // this row are not copied by these calls.
-        this.UpdateMaterialProcessingRows([row.MaterialTypedId], [row.RecipeId], nameof(BatchProcessingChangeConsolidatedCompositionMaterialRow.ConsolidatedMaterialConstraint.ConstraintTypeName));
-        this.UpdateRecipeAndMaterialProcessingRows([row.MaterialTypedId], [row.RecipeId], nameof(BatchProcessingChangeConsolidatedCompositionMaterialRow.ConsolidatedMaterialConstraint.ConstraintTypeName));
-
         // A row with no pending action becomes an update. Rows that already carry another result
-        // keep it.
+        // keep it. The base row is updated too, so the mirroring below carries the status.
+        var baseRow = this.BaseProcessingRows.FirstOrDefault(x => x.RecipeId == row.RecipeId && x.MaterialTypedId == row.MaterialTypedId);
         if (row.ChangeCompositionResultName == BestmixChangeCompositionResult.NoAction.Name)
         {
             row.ChangeCompositionResultName = BestmixChangeCompositionResult.Update.Name;
         }
+
+        if (baseRow != null && baseRow.ChangeCompositionResultName == BestmixChangeCompositionResult.NoAction.Name)
+        {
+            baseRow.ChangeCompositionResultName = BestmixChangeCompositionResult.Update.Name;
+        }
+
+        // Only the constraint type name is mirrored here. Any limit values the helper changed on
+        // this row are not copied by these calls.
+        this.UpdateMaterialProcessingRows([row.MaterialTypedId], [row.RecipeId], nameof(BatchProcessingChangeConsolidatedCompositionMaterialRow.ConsolidatedMaterialConstraint.ConstraintTypeName));
+        this.UpdateRecipeAndMaterialProcessingRows([row.MaterialTypedId], [row.RecipeId], nameof(BatchProcessingChangeConsolidatedCompositionMaterialRow.ConsolidatedMaterialConstraint.ConstraintTypeName));
     }
 }
