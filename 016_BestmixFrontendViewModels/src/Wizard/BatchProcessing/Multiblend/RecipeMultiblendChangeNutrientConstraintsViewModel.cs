@@ -611,9 +611,9 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         ctx.ShowAutoFilterRow = true;
         ctx.DynamicItems = () => BaseProcessingRows;
         ctx.EnableCustomRowColoring = true;
-        // The combined view passes true as well, so Set All there sends push-pull data only for
-        // the selected row's recipe.
-        ctx.ContextMenuItems = CreateContextMenuButtons(true);
+        // The combined view passes false, so Set All there sends push-pull data for every recipe
+        // among the visible rows.
+        ctx.ContextMenuItems = CreateContextMenuButtons(false);
         return ctx;
     }
 
