@@ -272,6 +272,8 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
             await GetPossibleMaterialTypedIds(recipeIds, false);
         }
 
+        _selectedRecipeIds = _sharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.ToList();
+
         if (_showIngredientForConstraintForm)
         {
             await CreateIngredientForConstraintFormContext();
@@ -287,7 +289,7 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
     {
         // The non-short-circuit | still reads both flags; the server call is skipped only when the
         // recipe selection is unchanged and no reload is forced. The flag is refreshed only by
-        // IsSelectedRecipesIdsNotChanged, which runs from EvaluatePage.
+        // IsSelectedRecipesIdsNotChanged, which runs from EvaluatePage and on reactivation.
         if (!_isSelectedRecipesIdsNotChanged | forceReload)
         {
             RecipeTypedIdsSource recipeTypedIdSource = RecipeTypedIdsSourceExtensions.DetermineTypedIdSource(_sharedState.ChangeConstraintsFor, _getMaterialsFromRecipesComposition);
@@ -393,9 +395,8 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
             List<int> recipeIds = _sharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.ToList();
 
             // The possible materials depend on the target through DetermineTypedIdSource. This
-            // call does not force a reload, so once the selection has been evaluated as unchanged,
-            // the cached list stays.
-            await GetPossibleMaterialTypedIds(recipeIds, false);
+            // call forces a reload, so the list always matches the chosen target.
+            await GetPossibleMaterialTypedIds(recipeIds, true);
         }
 
         NorrorelMenuFlyoutButton plusButton = CreatePlusButton();
@@ -812,6 +813,8 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         // The customer list is cleared here and rebuilt by CreatePlusButton through
         // DeterminePossibleCustomerIds.
         _possibleCustomerIds.Clear();
+
+        IsSelectedRecipesIdsNotChanged();
 
         if (_getPossibleMaterialsFromRecipes)
         {
