@@ -278,8 +278,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             // Two separate filter instances so the weight/volume lookups and the absolute lookup
             // each get their own filter object.
-            var unitFilter1 = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, NorrorelFilterOperator.NotEqualsTo);
-            var unitFilter2 = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, NorrorelFilterOperator.NotEqualsTo);
+            var unitFilter1 = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, NorrorelFilterOperator.EqualsTo);
+            var unitFilter2 = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, NorrorelFilterOperator.EqualsTo);
 
             // The weight-based and volume-based lookups share unitFilter1, so they are filtered
             // the same way; only the absolute lookup uses unitFilter2.
