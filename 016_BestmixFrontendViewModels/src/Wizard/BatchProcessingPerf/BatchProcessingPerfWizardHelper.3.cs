@@ -59,13 +59,15 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new NorrorelFilter<ListIngredient>(x => x.CustomerId, [-1]),
             };
-            // Appends the read security filter to the same Or list, so it widens the result next
-            // to the CustomerId filter rather than narrowing it.
-            FilterHelper.AddSecurityFilter<ListIngredient>(EntityPermission.Read, additionalFilters);
+            // The read security filter is kept in its own list and And-combined with the Or
+            // result, so it narrows the ingredients rather than widening them.
+            var securityFilters = new List<INorrorelFilter>();
+            FilterHelper.AddSecurityFilter<ListIngredient>(EntityPermission.Read, securityFilters);
             additionalFilters.Add(FilterHelper.GetIngredientSiteFilters<ListIngredient>());
             // Or over every filter in the list; adding a filter here can only make more
             // ingredients visible.
-            var ingredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.Or, additionalFilters.ToArray());
+            securityFilters.Add(new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.Or, additionalFilters.ToArray()));
+            var ingredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, securityFilters.ToArray());
 
             var batchProcessingHelper = new BatchProcessingIngredientCustomerOverlayAnalysisHelper(_wizardOwner.SharedBusinessServices);
             var batchProcessingSharedViewModelBase =
@@ -121,9 +123,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new NorrorelFilter<ListIngredient>(x => x.CustomerId, [-1]),
             };
-            FilterHelper.AddSecurityFilter<ListIngredient>(EntityPermission.Read, additionalFilters);
+            var securityFilters = new List<INorrorelFilter>();
+            FilterHelper.AddSecurityFilter<ListIngredient>(EntityPermission.Read, securityFilters);
             additionalFilters.Add(FilterHelper.GetIngredientSiteFilters<ListIngredient>());
-            var ingredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.Or, additionalFilters.ToArray());
+            securityFilters.Add(new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.Or, additionalFilters.ToArray()));
+            var ingredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, securityFilters.ToArray());
 
             // -1 is left out, as for customers, so the special entry cannot be picked as a target.
             var sites = (await ApiClient.GetListObjects<ListSite>(null)).Where(s =>
