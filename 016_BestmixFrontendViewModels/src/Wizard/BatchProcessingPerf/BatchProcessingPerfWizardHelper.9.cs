@@ -69,9 +69,10 @@ public partial class BatchProcessingPerfWizardHelper
             var userSettingKey = UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name);
 
             // The dialog needs the lock helper, so the lock group must be in place before it is
-            // constructed. The result is not checked here, unlike the refresh wizard, so the
-            // dialog opens even if the lock step returns a cancel result.
-            await tryCreateLockGroupTask;
+            // constructed. As in the refresh wizard, a cancel result from the lock step stops here
+            // before anything is closed or shown.
+            if (await tryCreateLockGroupTask == LockResult.CancelCurrentAction)
+                return;
 
             var removeFrameworkDialog = new FormulaRemoveFrameworkDialogViewModel<ListRecipe>(userSettingKey, recipeFilter, _selectedItemIds, entityLockHelper);
             // The launching view model is closed before the dialog opens, so the dialog runs
