@@ -249,7 +249,7 @@ public partial class BatchProcessingPerfWizardHelper
          // Without a dimension, the recipe list uses only the read-permission filter.
          if (_bestmixSharedBusinessServices.WorkingDataSet.DimensionId.HasValue)
          {
-             recipeFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListRecipe.PushPullFrameworkId), NorrorelFilterOperator.Equal, true, NorrorelFilterFieldParenthesisMode.None);
+             recipeFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListRecipe.PushPullFrameworkId), NorrorelFilterOperator.IsNull, true, NorrorelFilterFieldParenthesisMode.None);
          }
          
          // dit doen we omdat anders zonder dat we het weten, we al sneller lock van workingdataset hebben dan de createlockgroup kan lopen
