@@ -419,10 +419,10 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         RationNavigationContext = CommonGridContexts.CreateEntityNavigationGridContext<ListRation>(() => SelectedRations);
 
         // Choosing a ration narrows the per-ration grid to rows whose FormulaId equals the
-        // ration's Id. The handler reads ration.Id without a null check.
+        // ration's Id. With no ration selected, an empty filter is set instead.
         RationNavigationContext.SelectedItemChanged = ration =>
                                                       {
-                                                          ViewPerRationFilter = new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>(x => x.FormulaId, ration.Id);
+                                                          ViewPerRationFilter = ration == null ? new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>() : new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>(x => x.FormulaId, ration.Id);
                                                           return Task.CompletedTask;
                                                       };
     }

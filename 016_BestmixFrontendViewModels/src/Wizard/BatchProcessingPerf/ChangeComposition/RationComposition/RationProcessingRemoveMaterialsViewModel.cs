@@ -348,7 +348,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             // raises the change notification.
             RationNavigationContext.SelectedItemChanged = (ration) =>
             {
-                ViewPerRationFilter = new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>(x => x.RationId, ration.Id);
+                ViewPerRationFilter = ration is null ? new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>() : new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>(x => x.RationId, ration.Id);
 
                 return Task.CompletedTask;
             };
@@ -496,6 +496,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             // shown.
             MaterialNavigationContext.SelectedItemChanged = (material) =>
             {
+                if (material is null)
+                {
+                    ViewPerMaterialFilter = new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>();
+                    return Task.CompletedTask;
+                }
+
                 var codeFilter = new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>(x => x.MaterialId, material.MaterialId);
                 var materialTypeNameFilter = new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>(x => x.MaterialTypeName, material.MaterialTypeName);
                 ViewPerMaterialFilter = new NorrorelFilter<BatchProcessingRationRemoveCompositionRow>(NorrorelBooleanOperator.And, codeFilter, materialTypeNameFilter);

@@ -171,10 +171,11 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
         RationNavigationContext =
             CommonGridContexts.CreateEntityNavigationGridContext<ListRation>(() => SelectedRations);
         // Picking a ration shows only the rows whose FormulaId equals that ration's id. The filter
-        // is replaced, not combined, so only one ration is shown at a time.
+        // is replaced, not combined, so only one ration is shown at a time. With no ration
+        // selected, an empty filter is set instead.
         RationNavigationContext.SelectedItemChanged = ration =>
         {
-            ViewPerRationFilter = new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>(x => x.FormulaId, ration.Id);
+            ViewPerRationFilter = ration == null ? new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>() : new NorrorelFilter<BatchProcessingRationChangeCompositionPerRationRow>(x => x.FormulaId, ration.Id);
             return Task.CompletedTask;
         };
     }
@@ -556,6 +557,12 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
         // because the same id can exist under different material types.
         MaterialNavigationContext.SelectedItemChanged = material =>
         {
+            if (material == null)
+            {
+                ViewPerMaterialFilter = new NorrorelFilter<BatchProcessingRationChangeCompositionPerMaterialRow>();
+                return Task.CompletedTask;
+            }
+
             var currentMaterialId = material.ReplaceByMaterialTypeName == BestmixDomainType.ProductMaster.Name
                 ? material.ReplaceWithProductId
                 : material.ReplaceWithMaterialId;
