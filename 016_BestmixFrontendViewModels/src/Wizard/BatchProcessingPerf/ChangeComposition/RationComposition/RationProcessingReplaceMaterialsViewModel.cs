@@ -327,6 +327,11 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
                 break;
         }
 
+        if (fieldName == null)
+        {
+            return;
+        }
+
         // The source row is matched by DomainKey and left out, because it already holds the value.
         var otherRows = visibleRows.Where(r => r.DomainKey != selectedRow.DomainKey).ToList();
         var gridCellsUserEdited = new List<RowCellValue>();
@@ -485,6 +490,11 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
                 break;
         }
 
+        if (fieldName == null)
+        {
+            return;
+        }
+
         // The selected row is skipped by DomainKey, so only the other visible rows are changed.
         var otherRows = visibleRows.Where(r => r.DomainKey != selectedRow.DomainKey).ToList();
         var gridCellsUserEdited = new List<RowCellValue>();
@@ -595,7 +605,17 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
         ViewPerMaterialFilter = material == null
             ? new NorrorelFilter<BatchProcessingRationChangeCompositionPerMaterialRow>()
             : new NorrorelFilter<BatchProcessingRationChangeCompositionPerMaterialRow>(
-                x => x.Material, material.Id);
+                NorrorelBooleanOperator.And,
+                [
+                    new NorrorelFilter<BatchProcessingRationChangeCompositionPerMaterialRow>(x => x.MaterialId,
+                        material.ReplaceByMaterialTypeName == BestmixDomainType.ProductMaster.Name
+                            ? material.ReplaceWithProductId
+                            : material.ReplaceWithMaterialId),
+                    new NorrorelFilter<BatchProcessingRationChangeCompositionPerMaterialRow>(x => x.MaterialTypeName,
+                        material.ReplaceByMaterialTypeName == BestmixDomainType.ProductMaster.Name
+                            ? BestmixDomainType.Product.Name
+                            : material.ReplaceByMaterialTypeName)
+                ]);
     }
 
     public NorrorelGridCellDecoration CompositionCodeDecorator(
@@ -727,6 +747,11 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
                 fieldName = nameof(BatchProcessingRationChangeCompositionPerRationRow.Use);
                 value = selectedRow.Use;
                 break;
+        }
+
+        if (fieldName == null)
+        {
+            return;
         }
 
         var otherRows = visibleRows.Where(r => r.DomainKey != selectedRow.DomainKey).ToList();
