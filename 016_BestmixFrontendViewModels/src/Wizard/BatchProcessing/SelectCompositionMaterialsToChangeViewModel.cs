@@ -827,6 +827,8 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         if (!_isSelectedRecipesIdsNotChanged)
         {
             _sharedState.CompositionRows.Clear();
+            _sharedState.MaterialTypedIds.Clear();
+            _sharedState.ProductMasterIdByActiveProductId.Clear();
             NotifyOfPropertyChange(nameof(IsChangeConstraintsForOptionEnabled));
         }
 
@@ -848,6 +850,8 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
             if (!_isSelectedRecipesIdsNotChanged)
             {
                 _sharedState.CompositionRows.Clear();
+                _sharedState.MaterialTypedIds.Clear();
+                _sharedState.ProductMasterIdByActiveProductId.Clear();
             }
         }
 

@@ -165,6 +165,8 @@ public class SelectRationCompositionMaterialsToChangeViewModel : WizardPageViewM
 
             // Clear the grid when the user went back to the previous page and has altered the selection
             _sharedState.CompositionRows.Clear();
+            _sharedState.MaterialTypedIds.Clear();
+            _sharedState.ProductMasterIdByActiveProductId.Clear();
 
             NotifyOfPropertyChange(nameof(IsChangeConstraintsForOptionEnabled));
 

@@ -204,6 +204,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         if (_rationSelectionChanged)
         {
             _sharedState.CompositionRows.Clear();
+            _sharedState.MaterialTypedIds.Clear();
             // Rows are cleared before the enabled flag is computed. The flag is therefore always
             // true after a selection change.
             ConcentrateOptionVisible = _sharedState.Configuration.Selections.ObjectCollection1.ListObjects.OfType<ListRation>().Any(r => r.FormulateAsConcentrate);

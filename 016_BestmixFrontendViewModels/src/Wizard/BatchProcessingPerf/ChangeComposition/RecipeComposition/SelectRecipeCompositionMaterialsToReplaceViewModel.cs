@@ -295,6 +295,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
             // activation would discard the user's composition rows.
             _selectedRecipeIds = _sharedState.Configuration.Selections.ObjectCollection1.EntityIds.ToList();
             _sharedState.CompositionRows.Clear();
+            _sharedState.MaterialTypedIds.Clear();
             await GetPossibleMaterialTypedIds();
             RefreshPlusButton();
         }
