@@ -162,9 +162,9 @@ public class SelectRationCompositionMaterialsToRemoveViewModel : WizardPageViewM
             ConcentrateOptionEnabled = _sharedState.CompositionRows.Count == 0;
         }
 
-        // The plus button is rebuilt only when this page or the shared state has marked a change.
-        // Both flags are then reset together.
-        if (HasPendingChanges || _sharedState.HasPendingChanges)
+        // The plus button is rebuilt when the ration selection changed or when this page or the
+        // shared state has marked a change. Both flags are then reset together.
+        if (_rationSelectionChanged || HasPendingChanges || _sharedState.HasPendingChanges)
         {
             await RefreshPlusButton();
             _sharedState.HasPendingChanges = HasPendingChanges = false;

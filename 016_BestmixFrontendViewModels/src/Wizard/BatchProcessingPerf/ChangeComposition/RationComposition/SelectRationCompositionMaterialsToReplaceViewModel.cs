@@ -214,7 +214,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
             ConcentrateOptionEnabled = _sharedState.CompositionRows.Count == 0;
         }
 
-        if (HasPendingChanges || _sharedState.HasPendingChanges)
+        if (_rationSelectionChanged || HasPendingChanges || _sharedState.HasPendingChanges)
         {
             // This empties the shared customer list. RefreshPlusButton then recomputes it through
             // DeterminePossibleCustomerIds before any filter is built.
