@@ -782,13 +782,13 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
     {
         foreach (var compositionRow in selection)
         {
-            if (compositionRow.MaterialType != BestmixDomainType.Product)
+            if (compositionRow.MaterialType != BestmixDomainType.Product || !compositionRow.MaterialAsActiveProduct)
             {
                 _sharedState.MaterialTypedIds.Remove(compositionRow.MaterialTypedId);
             }
             else
             {
-                // Product rows were registered under their product master id, so that id is the
+                // Active product rows were registered under their product master id, so that id is the
                 // one removed. The cast requires Material to be a ListProduct.
                 _sharedState.MaterialTypedIds.Remove(NorrorelTypedId.Create(BestmixDomainType.ProductMaster.Name, ((ListProduct)compositionRow.Material).ProductMasterId));
             }
@@ -972,7 +972,6 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
             var materialId = selectedMaterial.Id;
             var miKind = row.ReplaceByTypeName;
 
-            RemoveFromMaterialTypedIds(new NorrorelObservableCollection<BatchProcessingChangeCompositionMaterialRow>() { row });
             // An active product needs an active product id. Without one the pick is rejected.
             if (miKind == BestmixDomainType.ActiveProduct.Name)
             {

@@ -296,14 +296,14 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
     }
 
     /// <summary>
-    /// Product rows are tracked under their product master's typed id, so that key is removed
+    /// Active product rows are tracked under their product master's typed id, so that key is removed
     /// rather than the product's own typed id.
     /// </summary>
     private void RemoveFromMaterialTypedIds(NorrorelObservableCollection<BatchProcessingChangeCompositionMaterialRow> selection)
     {
         foreach (var compositionRow in selection)
         {
-            if (compositionRow.MaterialType != BestmixDomainType.Product)
+            if (compositionRow.MaterialType != BestmixDomainType.Product || !compositionRow.MaterialAsActiveProduct)
             {
                 // Remove materials which are not a product immediately
                 _sharedState.MaterialTypedIds.Remove(compositionRow.MaterialTypedId);
