@@ -440,7 +440,9 @@ public class CoefficientSetProcessingViewModel
         CoefficientNavigationGridContext!.SelectedItemChanged = chosenCoefficient =>
         {
             ViewPerCoefficientFilter =
-                new NorrorelFilter<CoefficientValuesPerCoefficientRow>(x => x.CoefficientId, chosenCoefficient.Id);
+                chosenCoefficient == null
+                    ? new NorrorelFilter<CoefficientValuesPerCoefficientRow>()
+                    : new NorrorelFilter<CoefficientValuesPerCoefficientRow>(x => x.CoefficientId, chosenCoefficient.Id);
 
             return Task.CompletedTask;
         };
