@@ -230,11 +230,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
     {
       if (!(arg.CurrentRow is SelectionValue<ListConfiguration> entity))
         return;
-      // Every row is locked before the await and unlocked afterwards. If the open or close throws,
-      // the rows stay locked.
+      // Every row is locked before the await and unlocked afterwards, also when the open or close
+      // throws.
       ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = true);
-      await OnEntityIsSelectedEdited(entity);
-      ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = false);
+      try
+      {
+        await OnEntityIsSelectedEdited(entity);
+      }
+      finally
+      {
+        ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = false);
+      }
     }
 
     private List<Task> _openConfigurationTasks = new List<Task>();

@@ -158,11 +158,17 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         if (arg.CurrentRow is SelectionValue<ListConfiguration> selectionValue)
         {
             // Every row is locked while the selection is processed, so a second checkbox click
-            // cannot start a competing load. They are unlocked again only after the load and the
-            // page sync finish; if OnEntityIsSelectedEdited throws, the rows stay read-only.
+            // cannot start a competing load. They are unlocked again once the load and the
+            // page sync finish, also when OnEntityIsSelectedEdited throws.
             ConfigurationSelectionValues.ForEach(sv => { sv.IsReadOnly = true;});
-            await OnEntityIsSelectedEdited(selectionValue);
-            ConfigurationSelectionValues.ForEach(sv => { sv.IsReadOnly = false;});
+            try
+            {
+                await OnEntityIsSelectedEdited(selectionValue);
+            }
+            finally
+            {
+                ConfigurationSelectionValues.ForEach(sv => { sv.IsReadOnly = false;});
+            }
             // The callback runs after the pages have been resynced, so listeners see the final
             // page set for the new choice.
             _onConfigurationChanged?.Invoke();
@@ -192,15 +198,21 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         else
         {
             // Each task is kept in GetConfigurationTasks while it runs, so the next edit can wait
-            // for it. A fetch that throws is never removed from the list, and the next WhenAll
-            // will rethrow its error.
+            // for it. A fetch that throws is removed from the list as well, so a later WhenAll
+            // does not rethrow its error.
             var getTask = ApiClient!.Get<Configuration>(selectionValue.Value.Id);
             GetConfigurationTasks.Add(getTask);
-            SelectedConfiguration = await getTask;
-            // RefreshSelection is set only on a configuration that was actually fetched; a null
-            // result just leaves SelectedConfiguration null.
-            if (SelectedConfiguration != null) SelectedConfiguration.RefreshSelection = true;
-            GetConfigurationTasks.Remove(getTask);
+            try
+            {
+                SelectedConfiguration = await getTask;
+                // RefreshSelection is set only on a configuration that was actually fetched; a null
+                // result just leaves SelectedConfiguration null.
+                if (SelectedConfiguration != null) SelectedConfiguration.RefreshSelection = true;
+            }
+            finally
+            {
+                GetConfigurationTasks.Remove(getTask);
+            }
         }
 
         // Pending wizard changes are pushed before the object collections are filled and the pages

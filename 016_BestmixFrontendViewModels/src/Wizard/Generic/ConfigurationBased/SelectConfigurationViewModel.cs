@@ -287,8 +287,14 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
         if (arg.CurrentRow is SelectionValue<ListConfiguration> selectionValue)
         {
             ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = true);
-            await OnEntityIsSelectedEdited(selectionValue);
-            ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = false);
+            try
+            {
+                await OnEntityIsSelectedEdited(selectionValue);
+            }
+            finally
+            {
+                ConfigurationSelectionValues.ForEach(sv => sv.IsReadOnly = false);
+            }
             _onConfigurationChanged?.Invoke();
         }
     }
