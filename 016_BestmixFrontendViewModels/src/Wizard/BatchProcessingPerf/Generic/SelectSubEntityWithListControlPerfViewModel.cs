@@ -87,12 +87,19 @@ public class SelectSubEntityWithListControlPerfViewModel<TList> : SelectWithList
 		}
 		else
 		{
-			_entitiesFunctionIsExecuting = true;
 			result = _executedEntitiesFunction = _entitiesFunction!();
+			_entitiesFunctionIsExecuting = true;
 		}
 
-		var list = await result;
-		_entitiesFunctionIsExecuting = false;
+		List<TList> list;
+		try
+		{
+			list = await result;
+		}
+		finally
+		{
+			_entitiesFunctionIsExecuting = false;
+		}
 		_sharedState.HasExecutedEntitiesFunction = true;
 
 		return list;

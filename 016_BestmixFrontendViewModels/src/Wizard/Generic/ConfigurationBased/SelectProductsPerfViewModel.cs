@@ -146,9 +146,15 @@ public class SelectProductsPerfViewModel : SelectWithListControlPerfViewModel<Li
             functionResult = _executedEntitiesFunction;
         }
 
-        var result = await functionResult;
-
-        _entitiesFunctionIsExecuting = false;
+        List<ListProduct> result;
+        try
+        {
+            result = await functionResult;
+        }
+        finally
+        {
+            _entitiesFunctionIsExecuting = false;
+        }
         // Both flags are set on every completion, including calls that only awaited an already
         // running fetch.
         _sharedState.HasExecutedEntitiesFunction = true;
