@@ -128,10 +128,15 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
                 return false;
             }
 
-            await ExecuteFunction(ApiFunction.AssignLabelSelections, new Recipe(), new RecipeAssignLabelsArg(rowsToSave), null);
-            // The unlock runs after ExecuteFunction returns; if that call throws, this line is not
-            // reached and the group stays locked.
-            await _entityLockHelper.UnlockEntityGroup();
+            try
+            {
+                await ExecuteFunction(ApiFunction.AssignLabelSelections, new Recipe(), new RecipeAssignLabelsArg(rowsToSave), null);
+            }
+            finally
+            {
+                // The unlock runs whether or not ExecuteFunction throws, so the group is released.
+                await _entityLockHelper.UnlockEntityGroup();
+            }
         }
 
         return true;
@@ -345,6 +350,11 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
         {
             row.AlternativeSetId = null;
             row.AlternativeSetIsCleared = true;
+        }
+        else if (value != null)
+        {
+            row.AlternativeSetId = null;
+            row.AlternativeSetIsCleared = false;
         }
 
         NotifyOfPropertyChange(() => row.ToolTip);
