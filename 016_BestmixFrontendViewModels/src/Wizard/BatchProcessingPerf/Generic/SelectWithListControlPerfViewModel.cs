@@ -367,7 +367,7 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
             List<NorrorelTypedId> entitiesToLock = null;
 
             // Locks are only taken for a saved configuration or when the grid has checked items. A
-            // new configuration with nothing picked skips locking and keeps the flag false.
+            // new configuration with nothing picked skips locking and sets the flag to true.
             if (SharedState.Configuration.IsNotNew || ListControlViewModel?.SelectedItems.Any() is true)
             {
                 // With recipe versions on, every listed version that shares a selected formula
@@ -394,6 +394,8 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
                 _noLockingEntities = true;
                 entitiesToLock = null;                
             }
+            else
+                _noLockingEntities = true;
 
             // The multi-user data control is offered once per forward leave. Later evaluations,
             // such as CanFinish, lock without showing it.
@@ -538,15 +540,15 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
 
     /// <summary>
     /// On a fast finish this page may never have been shown, so the list is initialized first. This
-    /// call is not awaited.
+    /// call is awaited.
     /// </summary>
-    protected override Task<bool> CanFinish()
+    protected override async Task<bool> CanFinish()
     {
         if (ListControlViewModel != null && Wizard.Finisher == this && FinishFast &&
             !ListControlViewModel.IsInitialized)
-            ListControlViewModel.OnInitialized();
+            await ListControlViewModel.OnInitialized();
 
-        return EvaluatePage();
+        return await EvaluatePage();
     }
 
     public Task OnAfterCopyPaste()
