@@ -65,7 +65,7 @@ public class BatchProcessingIngredientAnalysisHelper : IHasEquationPreview.ICanE
 
         _allNutrients = _bestmixSharedBusinessServices.ListObjectCache.Get<ListNutrient>().ToDictionary(n => n.Id);
     }
-    public async Task<(List<IngredientAnalysisByNutrientRow>, List<IngredientAnalysisRow>)> GetIngredientAnalysisRows(
+    public async Task<(List<IngredientAnalysisByNutrientRow>, List<IngredientAnalysisRow>)> GetIngredientAnalysisRows(ViewModelBase origin,
         List<ListIngredient> listIngredients,
         List<ListNutrient> listNutrients)
     {
@@ -108,6 +108,13 @@ public class BatchProcessingIngredientAnalysisHelper : IHasEquationPreview.ICanE
         }
 
         FunctionResponse[] functionResponses = await Task.WhenAll(parallelTasks);
+
+        FunctionResponse? failedResponse = functionResponses.FirstOrDefault(r => !r.Success);
+        if (failedResponse != null)
+        {
+            origin.DialogProvider.ShowMessageBox(origin, failedResponse.ReasonFailure!, failedResponse.ReasonFailureTitle!);
+            return (new List<IngredientAnalysisByNutrientRow>(), new List<IngredientAnalysisRow>());
+        }
 
         // Responses are flattened without regard to order. Rows are later matched by ingredient
         // id.

@@ -100,7 +100,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnaly
         /// </summary>
         private async Task GetBatchProcessingRows()
         {
-            (this.ViewPerIngredientRows, this.ViewPerNutrientRows) = await this.BatchProcessingIngredientAnalysisHelper.GetIngredientAnalysisRows(SelectedIngredients, SelectedNutrients);
+            (this.ViewPerIngredientRows, this.ViewPerNutrientRows) = await this.BatchProcessingIngredientAnalysisHelper.GetIngredientAnalysisRows(this, SelectedIngredients, SelectedNutrients);
         }
 
         private void CreateOptionViewContext()
