@@ -37,9 +37,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ProductMasterDe
         
             var changeBatchWeight = configuration.Settings.DoChangeBatchWeight ? configuration.Settings.BatchWeight : null;
             var usePriceOptionName = configuration.Settings.DoChangeUseHistoricalRecalculatedPrice ? configuration.Settings.UseHistoricalRecalculatedPrice : null;
-            // The analysis option is gated by the same historical-recalculated-price flag as the
-            // price option, so both follow that one setting and neither can be changed alone.
-            var useAnalysisOptionName = configuration.Settings.DoChangeUseHistoricalRecalculatedPrice ? configuration.Settings.UseHistoricalRecalculatedAnalysis : null;
+            // The analysis option is gated by its own historical-recalculated-analysis flag, so it
+            // can be changed independently of the price option.
+            var useAnalysisOptionName = configuration.Settings.DoChangeUseHistoricalRecalculatedAnalysis ? configuration.Settings.UseHistoricalRecalculatedAnalysis : null;
 
             var changePPConfigurationMainRecipeId = configuration.Settings.DoChangePPConfigurationMainRecipe ? configuration.Settings.PostProcessingConfigurationMainRecipeId : null;
             var changePPConfigurationSubRecipeId = configuration.Settings.DoChangePPConfigurationSubRecipe ? configuration.Settings.PostProcessingConfigurationSubRecipeId : null;
