@@ -369,7 +369,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
         /// </summary>
         private Task ViewChanged(string viewOptionName)
         {
-            if (_sharedConfiguration.HasPendingChanges || ViewOptionName != viewOptionName)
+            if (_sharedConfiguration.HasPendingChanges || !_isInitialized || ViewOptionName != viewOptionName)
             {
                 ViewOptionName = viewOptionName;
                 IsViewPerParametersActive = ViewOptionName == BestmixDomainType.Parameter.Name;
@@ -738,6 +738,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
             foreach (RowCellValue rowCell in rowCells)
             {
                 BatchProcessingProductParameterRow parameterValue = (BatchProcessingProductParameterRow) rowCell.CurrentRow;
+                value = rowCell.CellValue;
                 valueByParameterIdByProductId.Add(parameterValue.ProductId, new Dictionary<int, object?> {{ parameterValue.ParameterId, rowCell.CellValue }});
                 bool isFrameworkOverrideApplicable = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(parameterValue, true);
 
