@@ -513,10 +513,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
 
         private void AddErrorIfTargetEntityIsOpened()
         {
-            // Uses the target set by CreateAndSetTargetEntity on leaving this page, so
-            // CopyContext.TargetEntity must be non-null whenever the page is evaluated. Only an
-            // open edit tab blocks the copy.
-            if (TabManager?.GetEditTab(DomainType.DomainObjectType, CopyContext.TargetEntity.Id) != null)
+            // Uses the currently selected entity, which the copy writes into; nothing is checked
+            // while no entity is selected. Only an open edit tab blocks the copy.
+            if (SelectedEntity != null && TabManager?.GetEditTab(DomainType.DomainObjectType, SelectedEntity.Id) != null)
             {
                 Errors.Add(BestmixToken.NotPossibleToCopy_EntityIsOpened.WithParamsToLower(DomainType.TranslateToken));
             }
