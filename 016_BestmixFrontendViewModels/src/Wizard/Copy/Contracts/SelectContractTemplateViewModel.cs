@@ -99,11 +99,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Contracts
             // A TemplateId of 0 means no template is chosen; this is checked separately from the
             // validator and always adds its own error.
             var templateMissing = Entity!.TemplateId == 0;
-            // The validator runs only on the active page and assumes a template has been picked
-            // earlier so that it exists.
-            if (IsActive)
+            // The validator runs only on the active page and only once a template has been picked
+            // so that it exists.
+            if (IsActive && _validator is not null)
             {
-                await _validator!.Validate(Entity, nameof(Entity.TemplateId));
+                await _validator.Validate(Entity, nameof(Entity.TemplateId));
             }
             if (templateMissing)
             {
