@@ -369,6 +369,12 @@ public class CopyMultipleFactory
                 // Copies from a formula project keep their customer; the dialog may not change it.
                 copyMultipleContext.CustomerIsReadOnly = true;
                 dialogWrappable = await CreateCopyMultipleDialogViewModel<TDomainObject, TListObject>(copyMultipleContext);
+
+                if (dialogWrappable == null)
+                {
+                    await CloseWorkingCopies<TDomainObject, TListObject>(copyMultipleContext);
+                    return null;
+                }
             }
 
             // Unlike GenericCopy, the dialog result decides whether the copies are returned.
