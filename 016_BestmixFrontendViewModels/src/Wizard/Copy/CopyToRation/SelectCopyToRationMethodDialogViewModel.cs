@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.CopyToRation
                     var template =
                         await ApplicationServices.SharedBusinessServices.DomainObjectCache.Cache<RationTemplate>(
                             ration.TemplateId);
-                    var rationEditVm = viewModelFactory.CreateRationEditViewModelOpenedFromOverview(template, TabManager);
+                    var rationEditVm = viewModelFactory.CreateRationEditViewModelOpenedFromOverview(template, _overviewViewModel.TabManager);
                     await _overviewViewModel.TabManager.OpenTab(rationEditVm, rationEditVm.DomainType);
                     await rationEditVm.OpenEntity(ration.Id, possiblePassword);
                 }
