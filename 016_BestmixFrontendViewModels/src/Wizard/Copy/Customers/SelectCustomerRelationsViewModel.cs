@@ -342,9 +342,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Customers
                 while (!info.IsFinished)
                 {
                     response = await ExecuteFunction(ApiFunction.CopyCustomer, CopyContext.TargetEntity, new FunctionArgument().WithJsonObject(info), handler);
-                    // Each round the server returns the next progress state. The loop ends only
-                    // when that state reports IsFinished, so every server response must eventually
-                    // set it.
+                    if (!response.Success)
+                        break;
+                    // Each round the server returns the next progress state. An unsuccessful round
+                    // ends the loop at once; otherwise the loop ends only when that state reports
+                    // IsFinished, so every successful server response must eventually set it.
                     info = response.Result.Json.FromJson<CopyCustomerProgressInfo>();
                     // The deserialized state is patched with the source id and the local selection
                     // list again, so every round sends the same source and the same selection
