@@ -157,7 +157,10 @@ public class ChangeFormulaProjectFieldsViewModel<TFormulaProject, TFormula> : Wi
             CopyContext.TargetEntity.CustomerId !=
             (CopyContext.SourceEntity as IListFormulaProject).CustomerId;
         
-        CopyContext.ParameterValueChanged = FormulaProjectIntermediate.IntermediateParameterGridViewModel.ParameterValueChanged;
+        if (FormulaProjectIntermediate != null)
+        {
+            CopyContext.ParameterValueChanged = FormulaProjectIntermediate.IntermediateParameterGridViewModel.ParameterValueChanged;
+        }
 
         // Only a customer-specific copy to new moves the copied formulas to the new customer, one
         // shared function call per formula in CopyContext.Formulas.
