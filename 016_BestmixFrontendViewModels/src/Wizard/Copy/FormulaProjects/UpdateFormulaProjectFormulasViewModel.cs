@@ -313,7 +313,8 @@ public class UpdateFormulaProjectFormulasViewModel<TFormulaProject, TFormula, TL
     public async Task<bool> OnFinish()
     {
         Errors.Clear();
-        await ValidateFormulas();
+        if (CopyFormulas)
+            await ValidateFormulas();
         
         if (CopiedEntities.Any(x => !x.IsValid))
         {
