@@ -855,10 +855,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
 
             var response = await ExecuteFunction(ApiFunction.RecipeCopyCustomerSpecificClusterToNewGeneral,
                 CopyContext.TargetEntity, copyClusterArg);
-            // A Json result that does not deserialize leaves this null, and reading HasWarnings
-            // then throws.
+            if (!response.Success)
+            {
+                return response;
+            }
+            // A missing Json result is reported as a failed copy.
             RecipeCopyCustomerSpecificToNewGeneralResult result = response.Result.Json
                 .FromJson<RecipeCopyCustomerSpecificToNewGeneralResult>();
+            if (result == null)
+            {
+                return new FunctionResponse { Success = false };
+            }
 
             if (result.HasWarnings)
             {
