@@ -330,12 +330,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 IsCodeAutoGenerationSwitchEnabled = false;
             }
 
-            var result = CopyIncludedRecipes ? await ChangeRecipesWithIncludedViewModel.Save() : await ChangeRecipesWithoutIncludedViewModel.Save();
-
-            // Reset after the save so the dialog can close again; an exception from the save would
-            // leave both locked.
-            IsCodeAutoGenerationSwitchEnabled = true;
-            CanCloseDialog = true;
+            bool result;
+            try
+            {
+                result = CopyIncludedRecipes ? await ChangeRecipesWithIncludedViewModel.Save() : await ChangeRecipesWithoutIncludedViewModel.Save();
+            }
+            finally
+            {
+                // Reset after the save so the dialog can close again, also when the save throws.
+                IsCodeAutoGenerationSwitchEnabled = true;
+                CanCloseDialog = true;
+            }
 
             return result;
         }
