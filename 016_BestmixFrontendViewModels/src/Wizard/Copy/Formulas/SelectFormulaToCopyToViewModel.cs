@@ -443,7 +443,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
         // OnInitialized. A HashSet drops duplicate pairs.
         HashSet<Tuple<int, bool?>> userSettingValues = new();
 
-        foreach (FormulaSelectionItem item in FormulaCopyContext.FormulaSelectionItems)
+        foreach (FormulaSelectionItem item in FormulaCopyContext.FormulaSelectionItems ?? Enumerable.Empty<FormulaSelectionItem>())
         {
             userSettingValues.Add(new Tuple<int, bool?>(item.Id, item.IsSelected));
         }
@@ -454,7 +454,10 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
         {
             ((IUserSettingsVault) this.UserSettingsService.Data).SetValueForKey(UserSettingKey.UserSettingsRecipe_CopyToExistingTypeName.Name, BestmixCopyToExistingTypeName.ToJson());
         }
-        ((IUserSettingsVault) this.UserSettingsService.Data).SetValueForKey(SelectionUserSettingsKey, userSettingValues.ToList().ToJson());
+        if (SelectionUserSettingsKey != null)
+        {
+            ((IUserSettingsVault) this.UserSettingsService.Data).SetValueForKey(SelectionUserSettingsKey, userSettingValues.ToList().ToJson());
+        }
     }
 
     public override async Task<bool> EvaluatePage()
