@@ -122,6 +122,7 @@ public class SelectRecipeTemplateViewModel : SelectFormulaTemplateViewModel<Reci
             // A hidden checkbox must not leave sub-recipe copying switched on, so the flag is
             // reset whenever the option cannot be seen.
             Formula.IsCopySubRecipes = false;
+            await OnCopySubRecipesToNewSubRecipesEdited(false);
         }
     }
 
