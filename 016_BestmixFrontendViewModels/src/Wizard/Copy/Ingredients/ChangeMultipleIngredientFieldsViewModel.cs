@@ -163,6 +163,7 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
         {
             var task = await Task.WhenAny(taskList);
             taskList.Remove(task);
+            await task;
         }
     }
 }
