@@ -182,6 +182,8 @@ public class SelectiveIngredientViewModel
                 ApiFunction.IngredientCopySelectiveToNew,
                 entity: IngredientCopyContext.TargetEntity,
                 arg: new FunctionArgument().WithJsonObject(itemsSelectionDictionary));
+            if (!response.Success)
+                return false;
             // The server reply becomes the CopyArgument used for the copy, replacing any earlier
             // one.
             IngredientCopyContext.CopyArgument = response.Result.Json.FromJson<CopyIngredientArgument>();
