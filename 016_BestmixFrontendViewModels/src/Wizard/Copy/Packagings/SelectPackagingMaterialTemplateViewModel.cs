@@ -121,7 +121,7 @@ public class SelectPackagingMaterialTemplateViewModel : WizardPageViewModelBase,
         }
 
         // Always set, even if template deleted
-        await ApiClient.ExecuteFunction(ApiFunction.PackagingMaterialSetTemplate, _packagingMaterial, new FunctionArgument().WithInt(arg.Id));
+        await ApiClient.ExecuteFunction(ApiFunction.PackagingMaterialSetTemplate, _packagingMaterial, arg != null ? new FunctionArgument().WithInt(arg.Id) : new FunctionArgument());
 
         // Raises pending changes so the fields page rebuilds its editor for the new template when
         // it is next activated.
