@@ -247,6 +247,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateLabels
                     return false;
                 }
             }
+            else if (_sharedCreateLabel.HasComplianceStep)
+            {
+                await Wizard.UnregisterPage<ComplianceCheckViewModel>();
+                _sharedCreateLabel.HasComplianceStep = false;
+            }
 
             // This is reached when HasErrors is false or only compliance errors were found, so the
             // valid products are kept even while a compliance step is pending.
