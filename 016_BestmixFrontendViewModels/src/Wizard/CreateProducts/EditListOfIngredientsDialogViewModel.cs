@@ -183,8 +183,8 @@ public class EditListOfIngredientsDialogViewModel : DialogViewModelBase, ICanCan
         UseModernStyle = false;
         EditListOfIngredientsUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(
             NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts, EditListOfIngredientsUserSettingKey.Name));
-        // This is the label's own dictionary instance, not a copy. Confirm assigns it back.
-        ManualCompositionComponentsDictionary = previewLabel.RawData.LayoutComponentData.ManualCompositionComponentsDictionary;
+        // This is a copy of the label's dictionary, so cancelling discards edits. Confirm assigns it back.
+        ManualCompositionComponentsDictionary = new Dictionary<ManualCompositionComponentsKey, string>(previewLabel.RawData.LayoutComponentData.ManualCompositionComponentsDictionary);
     }
 
     public override async Task OnInitialized()
@@ -378,7 +378,10 @@ public class EditListOfIngredientsDialogViewModel : DialogViewModelBase, ICanCan
     {
         // Flush the currently selected row's edit, which no row switch has saved yet, before
         // writing the dictionary back to the label.
-        AddOrUpdateManualCompositionDictionary();
+        if (SelectedCompositionRow is not null)
+        {
+            AddOrUpdateManualCompositionDictionary();
+        }
         PreviewLabel.RawData.LayoutComponentData.ManualCompositionComponentsDictionary = ManualCompositionComponentsDictionary;
         return await base.Confirm();
     }
