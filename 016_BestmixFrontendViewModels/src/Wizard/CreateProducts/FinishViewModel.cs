@@ -119,11 +119,13 @@ public sealed class FinishViewModel : WizardExPageViewModelBase, IWizardExFinish
             includedSubRecipesByProductId.Add(includedSubProduct.Id, includedSubProduct.IncludedSubRecipes);
             ingredientsCacheByProductId.Add(includedSubProduct.Id, includedSubProduct.IngredientsCache);
         }
+        var mainProductData = new List<(Formula Formula, OverwritableCollection<Recipe> SubRecipes, FormulaIngredientsCache Cache)>();
         // This runs after the stash above, because clearing first would save nulls. It slims down
         // every product sent to the api, not only the included sub-products.
         foreach (var product in _sharedState.Entity.Products)
         {
             var formula = (Formula)product;
+            mainProductData.Add((formula, formula.IncludedSubRecipes, formula.IngredientsCache));
             formula.IncludedSubRecipes = null!;
             formula.IngredientsCache = null!;
             formula.IncludedSubProducts.ForEach(subProduct => subProduct.FormulaRelatedData = null!);
@@ -162,6 +164,11 @@ public sealed class FinishViewModel : WizardExPageViewModelBase, IWizardExFinish
             _sharedState.SharedProductTags.LinkedTags, _sharedState.Labels.OfType<Label>().ToList(), previousVersionValidToDateProductMasterIds);
         // The argument goes out as zipped JSON, and the result string is unzipped the same way.
         var response = await ExecuteFunction(ApiFunction.RecipeBaseCreateProducts, _sharedState.Entity, new FunctionArgument().WithString(createProductArg.ToJson().Zip()));
+        foreach (var (formula, subRecipes, cache) in mainProductData)
+        {
+            formula.IncludedSubRecipes = subRecipes;
+            formula.IngredientsCache = cache;
+        }
 
         canFinish = response is { Success: true };
         // If the call fails, an empty result is used so that the queued tasks and later steps
