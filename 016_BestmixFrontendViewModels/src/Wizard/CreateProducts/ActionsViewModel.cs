@@ -897,7 +897,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         await RegisterOrUnregisterIngredientsPage(selected);
     }
 
-    private void SetMainLevelSaveProductPriceSelected(bool selected)
+    private async void SetMainLevelSaveProductPriceSelected(bool selected)
     {
         var selectedRows = MainLevelGridContext.VisibleItems();
         if (selectedRows == null)
@@ -907,6 +907,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
 
         _sharedState.MainLevelActionRows.Where(a => !a.SaveProductPriceReadOnly && selectedRows.Contains(a)).ForEach(a => a.SaveProducts |= a.SaveProductPrice = selected);
         _sharedState.MainLevelActionRows.Where(a => !a.SaveProductPriceReadOnly && selectedRows.Contains(a)).ForEach(a => a.SaveProductsReadonly = a.ShouldDisableSaveProducts);
+        await SyncSaveSubProducts();
         UpdateSaveProductPriceProductMasterIds(selected, true);
     }
 
@@ -932,7 +933,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         {
             foreach (var mainLevelRow in _sharedState.MainLevelActionRows)
             {
-                if (isSelected)
+                if (isSelected && mainLevelRow.SendProducts)
                 {
                     _sharedState.SendProductProductMasterIds.Add(mainLevelRow.ProductMasterId);
                 }
@@ -946,7 +947,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         {
             foreach (var subLevelRow in _sharedState.SubLevelActionRows)
             {
-                if (isSelected)
+                if (isSelected && subLevelRow.SendProducts)
                 {
                     _sharedState.SendProductProductMasterIds.Add(subLevelRow.ProductMasterId);
                 }

@@ -1300,8 +1300,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
         await SyncSaveSubProducts();
 
-        // Every main row's master id is added or removed, not only the visible editable rows that
-        // were changed above.
+        // Main row master ids are added only for rows that now send, and removed for the others.
         UpdateSendProductProductMasterIds(selected, true);
     }
 
@@ -1380,7 +1379,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         await RegisterOrUnregisterIngredientsPage(selected);
     }
 
-    private void SetMainLevelSaveProductPriceSelected(bool selected)
+    private async void SetMainLevelSaveProductPriceSelected(bool selected)
     {
         var visibleItems = MainLevelGridContext.VisibleItems();
 
@@ -1397,6 +1396,8 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
         _sharedState.MainLevelActionRows.Where(a => a.SaveProductPriceReadOnly is false && visibleItems.Contains(a))
             .ForEach(a => a.SaveProductsReadonly = a.ShouldDisableSaveProducts);
+
+        await SyncSaveSubProducts();
 
         UpdateSaveProductPriceProductMasterIds(selected, true);
     }
@@ -1426,7 +1427,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         {
             foreach (var mainLevelActionRow in _sharedState.MainLevelActionRows)
             {
-                if (isSelected)
+                if (isSelected && mainLevelActionRow.SendProducts)
                 {
                     _sharedState.SendProductProductMasterIds.Add(mainLevelActionRow.ProductMasterId);
                 }
@@ -1440,7 +1441,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         {
             foreach (var subLevelActionRow in _sharedState.SubLevelActionRows)
             {
-                if (isSelected)
+                if (isSelected && subLevelActionRow.SendProducts)
                 {
                     _sharedState.SendProductProductMasterIds.Add(subLevelActionRow.ProductMasterId);
                 }
