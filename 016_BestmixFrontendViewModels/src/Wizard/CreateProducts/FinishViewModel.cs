@@ -239,21 +239,25 @@ public sealed class FinishViewModel : WizardExPageViewModelBase, IWizardExFinish
             });
         }
 
+        bool ingredientsReasonGiven = true;
         if (_sharedState.HasIngredientsStep)
         {
             // The reason dialog appears only for an existing ingredient when both audit-trail
-            // settings are on. Cancelling returns false after products were already saved and
-            // tasks queued.
+            // settings are on. Cancelling skips only the ingredient save; the products were
+            // already saved and tasks queued.
             if (_sharedState.IsExistingIngredient && _applicationSettings.IngredientAuditTrailAskReasonForChange && _applicationSettings.IngredientAuditTrailAnalysisValues)
             {
                 var reasonObserver = new ReasonForChangeViewModel(_reasonForChange);
                 if (!await DialogProvider.ShowDialog(reasonObserver, this))
                 {
-                    return false;
+                    ingredientsReasonGiven = false;
                 }
             }
 
-            await SaveProductsAsIngredients(recipeCreateProductsResult.SavedProductIdsWithDomainKey);
+            if (ingredientsReasonGiven)
+            {
+                await SaveProductsAsIngredients(recipeCreateProductsResult.SavedProductIdsWithDomainKey);
+            }
         }
 
         // Rule ids from all saved versions of one product master are merged into one list per
@@ -281,7 +285,7 @@ public sealed class FinishViewModel : WizardExPageViewModelBase, IWizardExFinish
             includedSubProduct.IngredientsCache = ingredientsCacheByProductId.GetValueForKey(includedSubProduct.Id);
         }
 
-        return canFinish;
+        return canFinish && ingredientsReasonGiven;
     }
 
     public NorrorelTranslateToken GoToFinishButtonText => NorrorelTranslateToken.Button_WizardFinish;

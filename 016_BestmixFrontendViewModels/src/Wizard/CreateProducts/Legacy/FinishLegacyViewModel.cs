@@ -103,11 +103,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 await ExecuteSharedFunction<Product>(SharedFunction.FormulaChangeAllClonesToBase, product, new FunctionArgument());
             }
 
-            // The sub products' recipe and cache fields are parked here and put back at the end of
-            // the method; a duplicate sub product id would make Add throw.
+            // The products' recipe and cache fields are parked here and put back at the end of
+            // the method; a duplicate product id would make Add throw.
             var includedSubRecipesByProductId = new Dictionary<int, OverwritableCollection<Recipe>>();
             var ingredientsCacheByProductId = new Dictionary<int, FormulaIngredientsCache>();
-            foreach (Formula subProduct in _sharedState.Entity.IncludedSubProducts)
+            foreach (Formula subProduct in _sharedState.Entity.Products)
             {
                 includedSubRecipesByProductId.Add(subProduct.Id, subProduct.IncludedSubRecipes);
                 ingredientsCacheByProductId.Add(subProduct.Id, subProduct.IngredientsCache);
@@ -233,6 +233,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 }
             });
 
+            bool ingredientsReasonGiven = true;
             if (_sharedState.HasIngredientsStep)
             {
                 // The reason for change is asked before the ingredients are saved; cancelling
@@ -242,11 +243,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                     var reasonForChangeViewModel = new ReasonForChangeViewModel(_reasonForChange, null);
                     if (!await DialogProvider.ShowDialog(reasonForChangeViewModel, this))
                     {
-                        return false;
+                        ingredientsReasonGiven = false;
                     }
                 }
 
-                await SaveProductsAsIngredients(recipeCreateProductsResult.SavedProductIdsWithDomainKey);
+                if (ingredientsReasonGiven)
+                {
+                    await SaveProductsAsIngredients(recipeCreateProductsResult.SavedProductIdsWithDomainKey);
+                }
             }
 
             // Compendium rules are stored only after a successful save, grouped per product master
@@ -265,7 +269,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 
             // This restores the fields cleared before the save; a missing id gives whatever
             // GetValueForKey returns for an absent key.
-            foreach (Formula subProduct in _sharedState.Entity.IncludedSubProducts)
+            foreach (Formula subProduct in _sharedState.Entity.Products)
             {
                 subProduct.IncludedSubRecipes = includedSubRecipesByProductId.GetValueForKey(subProduct.Id);
                 subProduct.IngredientsCache = ingredientsCacheByProductId.GetValueForKey(subProduct.Id);
@@ -273,7 +277,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 
             // This reports whether the product save succeeded; the queued label and sending tasks
             // may still be running.
-            return canFinish;
+            return canFinish && ingredientsReasonGiven;
         }
 
         public NorrorelTranslateToken GoToFinishButtonText => NorrorelTranslateToken.Button_WizardFinish;
