@@ -137,8 +137,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 
         public override async Task<bool> EvaluatePage()
         {
-            // Only moving back evaluates the page; any other direction returns false here.
-            if (_pageDirection != WizardExPageDirection.Prev) return false;
+            // Only moving forward evaluates the page; moving back returns false here, as in
+            // ProductsViewModel.EvaluatePage.
+            if (_pageDirection != WizardExPageDirection.Next) return false;
             return await Evaluate();
         }
     }
