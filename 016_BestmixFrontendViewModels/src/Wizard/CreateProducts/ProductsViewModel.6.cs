@@ -131,9 +131,9 @@ public partial class ProductsViewModel : WizardExPageViewModelBase,
                 Errors.Add(BestmixToken.ErrMsg_CreateProductsMissingRequiredField);
             }
 
-            // Missing tags or missing shared settings block the page even if every product then
-            // validates cleanly. The loop below can only turn canContinue to false.
-            canContinue = batchWeightAreValid && !atLeastOneRequiredFieldIsMissing;
+            // Missing tags, missing shared settings or a floater material error block the page even
+            // if every product then validates cleanly. The loop below can only turn canContinue to false.
+            canContinue = batchWeightAreValid && !atLeastOneRequiredFieldIsMissing && !floaterMaterialIsTurnedOn;
 
             HasGeneralErrors = false;
             HasParametersSettingsErrors = !batchWeightAreValid;

@@ -102,9 +102,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 }
 
                 // This replaces the selection result. The page can only continue with valid batch
-                // weights and no missing post-processing fields, and the product loop may still
-                // set it to false.
-                canContinue = batchWeightAreValid && !postProcessingSettingsMissing;
+                // weights, no missing post-processing fields and no floater material error, and the
+                // product loop may still set it to false.
+                canContinue = batchWeightAreValid && !postProcessingSettingsMissing && !batchIsNotNullValues;
                 HasGeneralErrors = false;
                 HasParametersSettingsErrors = !batchWeightAreValid;
                 
