@@ -238,9 +238,9 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
             NotifyOfPropertyChange(nameof(AddRecipeLinks));
         }
 
-        // Without compendium rules every user gets the tab; with them, at least one main or
-        // sub-level row must generate a label.
-        HasAccessCompendiumRules = !_applicationSettings.UseCompendiumRules || SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name) || SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name);
+        // Access requires UseCompendiumRules and at least one main or sub-level row that
+        // generates a label.
+        HasAccessCompendiumRules = _applicationSettings.UseCompendiumRules && (SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name) || SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name));
 
         SetBaseTabsVisibility();
 

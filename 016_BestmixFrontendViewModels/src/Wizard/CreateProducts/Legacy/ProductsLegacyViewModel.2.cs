@@ -109,10 +109,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 // those steps see rounded products.
                 await ExecuteSharedFunction(SharedFunction.ProductRoundProducts, SharedState.Entity, new RecipeRoundProductsArg(_automaticRunEvaluationEquation, _automaticRunFinancialEquation));
 
-                // The UseCompendiumRules setting gates only the main-level rows; a sub-level row
-                // asking to generate a label grants access even when the setting is off.
-                if ((_applicationSettings.UseCompendiumRules && SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name))
-                                                              || SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name))
+                // Access requires UseCompendiumRules and a GenerateLabel row on the main or sub level.
+                if (_applicationSettings.UseCompendiumRules && (SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name)
+                                                              || SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == BestmixProductLabelAction.GenerateLabel.Name)))
                 {
                     HasAccessCompendiumRules = true;
                 }

@@ -90,10 +90,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 this._isInitializing = false;
                 return;
             }
-            // Add throws on a duplicate typed id, so this line assumes main products have distinct
-            // typed ids and that the dictionary holds none of them from an earlier pass.
+            // Only typed ids not yet stored are added, so the weight recorded on an earlier pass
+            // is kept.
             foreach (Product product in this.SharedState.Entity.Products.Where(x => x.IsMainProduct))
-                this._originalVisualBatchWeightByTypedId.Add(product.GetTypedId(), product.VisualBatchWeight);
+                if (!this._originalVisualBatchWeightByTypedId.ContainsKey(product.GetTypedId()))
+                    this._originalVisualBatchWeightByTypedId.Add(product.GetTypedId(), product.VisualBatchWeight);
             this.ProductMasterTemplate = await this.SharedState.GetProductMasterTemplateCache(this.SelectedProduct.TemplateId);
             await this.RefreshValidator(this.SelectedProduct, this.ProductMasterTemplate);
             this.GridLayoutWithProductsGridUserSetting = this.UserSettingsService.Controls.GetOrCreateUserSetting(this.GetOrCreateUserTemplateKey(this.GridLayoutWithProductsGridUserSettingKey));
@@ -163,10 +164,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 }
                 this.NotifyOfPropertyChange("AddRecipeLinks");
             }
-            // && binds tighter than ||, so a sub level GenerateLabel row grants access even when
-            // UseCompendiumRules is off; the setting gates only the main level rows.
-            this.HasAccessCompendiumRules = this._applicationSettings.UseCompendiumRules && this.SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == ((NorrorelEnum) BestmixProductLabelAction.GenerateLabel).Name)
-                || this.SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == ((NorrorelEnum) BestmixProductLabelAction.GenerateLabel).Name);
+            // Access requires UseCompendiumRules and a GenerateLabel row on the main or sub level.
+            this.HasAccessCompendiumRules = this._applicationSettings.UseCompendiumRules && (this.SharedState.MainLevelActionRows.Any(r => r.ProductLabelActionName == ((NorrorelEnum) BestmixProductLabelAction.GenerateLabel).Name)
+                || this.SharedState.SubLevelActionRows.Any(r => r.ProductLabelActionName == ((NorrorelEnum) BestmixProductLabelAction.GenerateLabel).Name));
             // Tab visibility is settled before the default tab is activated, so the activation
             // sees the final set of tabs.
             this.SetBaseTabsVisibility();
