@@ -269,9 +269,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
         public async Task SelectedProductParametersTabChanged()
         {
             // Re-entrancy guard: a tab change raised while the tab content is being built is
-            // ignored. The flag is cleared only after a normal finish; if
-            // BuildSelectedProductTabContent throws, _isInitializing stays true and later tab
-            // changes do nothing.
+            // ignored. The flag is cleared even when BuildSelectedProductTabContent throws.
             if (_isInitializing)
             {
                 return;
@@ -279,9 +277,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
 
             _isInitializing = true;
 
-            await BuildSelectedProductTabContent();
-
-            _isInitializing = false;
+            try
+            {
+                await BuildSelectedProductTabContent();
+            }
+            finally
+            {
+                _isInitializing = false;
+            }
         }
 
         private async Task BuildSelectedProductTabContent()

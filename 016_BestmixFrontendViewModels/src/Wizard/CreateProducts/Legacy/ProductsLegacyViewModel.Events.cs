@@ -487,11 +487,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             }
 
             // The flag both blocks nested rebuilds and makes SelectedProductChanged ignore events
-            // raised during the build. An exception in the build leaves it set, which blocks
-            // further rebuilds and product changes.
+            // raised during the build. It is cleared even when the build throws.
             _isInitializing = true;
-            await BuildSelectedProductTabContent();
-            _isInitializing = false;
+            try
+            {
+                await BuildSelectedProductTabContent();
+            }
+            finally
+            {
+                _isInitializing = false;
+            }
         }
 
         private async Task BuildSelectedProductTabContent()
