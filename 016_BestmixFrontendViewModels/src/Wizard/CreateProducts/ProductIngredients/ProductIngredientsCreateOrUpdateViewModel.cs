@@ -285,14 +285,23 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
             if (SaveAsIngredientType == type && !_isInitialViewModelCreation)
                 return;
             
+            // The customer is looked up before the permission check because both the data
+            // permission check and the refusal message need it.
+            var selectedListCustomerInFilter = ApiClient.ListObjectCache.Get<ListCustomer>(_wds.CustomerId, true);
+
+            // Without permission for the filtered customer nothing is switched or discarded.
+            if (type == EProcessToIngredient.CustomerSpecific && !CanUserCreateEntityWithSpecificCustomer(_wds.CustomerId, selectedListCustomerInFilter))
+            {
+                await Task.FromResult(DialogProvider.ShowMessageBox(this,
+                    BestmixToken.MsgBox_NoCreatePermissionsForSpecificCustomer.WithParams(selectedListCustomerInFilter.Code, selectedListCustomerInFilter.DescriptionOrNoDescription),
+                    BestmixToken.MsgBox_NoPermissions));
+                return;
+            }
+
             SaveAsIngredientType = type;
             // The shared state is told whether an existing ingredient is being updated before any
             // child viewmodel initializes, since every child reads this shared state.
             _sharedState.IsExistingIngredient = IsExistingIngredient;
-
-            // The customer is looked up before the permission check because both the data
-            // permission check and the refusal message need it.
-            var selectedListCustomerInFilter = ApiClient.ListObjectCache.Get<ListCustomer>(_wds.CustomerId, true);
 
             // Pending ingredient changes are dropped before the new child viewmodel is built, so
             // edits made under the previous choice do not carry over into the new one.
@@ -311,9 +320,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
                 }
                 else
                 {
-                    // When the check fails, the type has already been switched to CustomerSpecific
-                    // but no child viewmodel is set, so SelectedProductIngredientsViewModel keeps
-                    // showing the previous choice.
+                    // A failing check is already handled before any state is switched, so this
+                    // branch is kept only as a fallback.
                     await Task.FromResult(DialogProvider.ShowMessageBox(this,
                         BestmixToken.MsgBox_NoCreatePermissionsForSpecificCustomer.WithParams(selectedListCustomerInFilter.Code, selectedListCustomerInFilter.DescriptionOrNoDescription), 
                         BestmixToken.MsgBox_NoPermissions));
