@@ -397,8 +397,8 @@ public class ProductIngredientsCreateViewModel : ViewModelBase, IHasEntity<Ingre
             await _validator.Validate(Entity);
         }
 
-        // Reads the entity's field errors even when no validator exists yet, so Entity must not be
-        // null here.
-        HasEntityErrors = Entity.FieldErrors.Any();
+        // Reads the entity's field errors even when no validator exists yet; without an entity
+        // there are none.
+        HasEntityErrors = Entity?.FieldErrors.Any() ?? false;
     }
 }
