@@ -242,7 +242,7 @@ public class ProductIngredientsViewModel : WizardExPageViewModelBase
     private Task SelectedProductChanged(Product product)
     {
         // Reselecting the same product, or null over no selection, is ignored. A null product with
-        // a current selection passes this check and fails on the dictionary lookup below.
+        // a current selection clears the selection and the detail view model.
         if (SelectedProduct?.DomainKey == product?.DomainKey)
         {
             return Task.CompletedTask;
@@ -251,7 +251,9 @@ public class ProductIngredientsViewModel : WizardExPageViewModelBase
         SelectedProduct = product;
         // Throws if the product has no view model; every product in ProductsToIngredients got one
         // in CreateIngredientViewmodels.
-        SelectedProductIngredientsCreateOrUpdateViewModel = _sharedState.ProductsWithIngredientToCreateOrUpdate[SelectedProduct.DomainKey];
+        SelectedProductIngredientsCreateOrUpdateViewModel = SelectedProduct == null
+            ? null
+            : _sharedState.ProductsWithIngredientToCreateOrUpdate[SelectedProduct.DomainKey];
 
         return Task.CompletedTask;
     }
