@@ -557,9 +557,15 @@ public class ProductLabelPreviewViewModel : WizardExPageViewModelBase, ICanHaveM
                         return;
                     }
 
+                    if (validSelectedLanguages.Count == 0)
+                    {
+                        await UpdateLabelPreview(SelectedLabel);
+                        return;
+                    }
+
                     // The first selected id becomes the label's main LanguageId and the rest
                     // become ExtraLanguages. Selecting A, B, C gives LanguageId A and
-                    // ExtraLanguages [B, C]. An empty selection makes First() throw.
+                    // ExtraLanguages [B, C]. An empty selection redraws the unfiltered preview.
                     var languageIds = validSelectedLanguages.Select(lo => lo.Id);
 
                     // Ensure that the primary language is the first in the ExtraLanguages
@@ -768,7 +774,13 @@ public class ProductLabelPreviewViewModel : WizardExPageViewModelBase, ICanHaveM
             }
 
             // Every path reads CachedLabelDefinition.DataSource, so a label that still has no
-            // cached definition throws here.
+            // cached definition shows no preview.
+            if (label.CachedLabelDefinition == null)
+            {
+                PreviewLabel = null;
+                return;
+            }
+
             PreviewLabel = label.CachedLabelDefinition;
             label.PrnxDataBase64 = prnxHelper.GetPrnxFromLabelDefinitionAndDataSource(label.CachedLabelDefinition, label.CachedLabelDefinition.DataSource);
             label.XmlData = xmlHelper.CreateXmlContentForLabelDefinition(label.CachedLabelDefinition);
