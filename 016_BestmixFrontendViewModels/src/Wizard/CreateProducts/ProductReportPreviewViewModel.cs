@@ -297,10 +297,11 @@ public class ProductReportPreviewViewModel : WizardExPageViewModelBase, ICanHave
 
         var postProcessingReportConfiguration = await ApiClient.Get<Bestmix.Domain.DomainObjects.Configuration>(row.ReportConfigurationId.Value);
 
-        // Without both domain type names the configuration cannot be shown; Reports then keeps the
-        // previous product's report while SelectedProduct already points to the new one.
+        // Without both domain type names the configuration cannot be shown; Reports is then set to
+        // an empty composite report for the newly selected product.
         if (postProcessingReportConfiguration?.DomainTypeName == null || postProcessingReportConfiguration.DomainType2Name == null)
         {
+            Reports = reports;
             return;
         }
 

@@ -255,7 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 var configuration = await ApiClient.Get<Configuration>(row.ReportConfigurationId.Value);
 
                 // Reports are only built when both domain types of the configuration are set;
-                // otherwise Reports keeps the previous preview.
+                // otherwise Reports is set to an empty composite report.
                 if (configuration?.DomainTypeName != null && configuration.DomainType2Name != null)
                 {
                     var entityIds = configuration.Selections.ObjectCollection1.EntityIds;
@@ -284,9 +284,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                             await FrontEndReportHelper.AddReportDefinition(this, reports, configuration, entityIds,
                                 reportDefinitionDict, domainObjectIds, _sharedState, domainObjectIds.Count > 1);
                     }
-
-                    Reports = reports;
                 }
+
+                Reports = reports;
             }
         }
     }
