@@ -110,9 +110,9 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
 
         foreach (var product in SharedState.Entity.Products.Where(x => x.IsMainProduct))
         {
-            // Add throws on a duplicate key, so this assumes typed ids of main products are unique
-            // and that this point is reached only once per instance.
-            _originalVisualBatchWeightByTypedId.Add(product.GetTypedId(), product.VisualBatchWeight);
+            // TryAdd keeps the weight stored on an earlier activation, so the first recorded value
+            // stays the original one.
+            _originalVisualBatchWeightByTypedId.TryAdd(product.GetTypedId(), product.VisualBatchWeight);
         }
 
         // The template must be resolved before the validator and controller are built, since both
