@@ -376,11 +376,14 @@ public partial class ProductsViewModel : WizardExPageViewModelBase,
                 // newly added rows.
                 ProductCompendiumRuleRows
                    .ForEach(r => r.Use = usedRules.Contains(r.DomainKeyByProduct));
+
+                rulesGroupedByProduct = ProductCompendiumRuleRows
+                                       .GroupBy(r => r.ProductId)
+                                       .ToList();
             }
 
-            // rulesGroupedByProduct was built from the rows before any rebuild. This check
-            // therefore sees the earlier grouping. Only the first product with no rule in use is
-            // reported.
+            // rulesGroupedByProduct is regrouped from the current rows after a rebuild. Only the
+            // first product with no rule in use is reported.
             foreach (var productRules in rulesGroupedByProduct)
             {
                 if (productRules.Any() && !productRules.Any(r => r.Use))

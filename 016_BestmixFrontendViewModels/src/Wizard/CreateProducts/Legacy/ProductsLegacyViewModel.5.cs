@@ -332,9 +332,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 
                     // Restore used rules
                     ProductCompendiumRules.ForEach(r => r.Use = usedRules.Contains(r.DomainKeyByProduct));
+
+                    rulesGroupedByProduct = ProductCompendiumRules.GroupBy(r => r.ProductId).ToList();
                 }
 
-                // This uses the groups built before the reload. The first product without a used
+                // This uses the groups rebuilt after a reload. The first product without a used
                 // rule stops the page, and it flags the selected-product error only if that
                 // product is the selected one.
                 foreach (var g in rulesGroupedByProduct)
