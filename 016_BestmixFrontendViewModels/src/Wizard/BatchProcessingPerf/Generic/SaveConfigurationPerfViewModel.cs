@@ -267,9 +267,13 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
             ShowSaveFailedMessage(Entity);
             return false;
         }
-        // The dialog closes and Entity is released even when saveResult is unsuccessful; the
-        // caller learns of the failure only from the returned flag.
+        // A failed save keeps the dialog and Entity open, as a failed validation does.
         var saveResult = await ApiClient.Save(Entity);
+        if (!saveResult.Success)
+        {
+            ShowSaveFailedMessage(Entity);
+            return false;
+        }
         await ApiClient.Close(Entity);
         Entity = null;
         await CloseDialog(true);

@@ -792,6 +792,11 @@ public class SaveConfigurationViewModel : DialogViewModelBase, IHasEntity<Config
         }
 
         var response = await ApiClient.Save(Entity);
+        if (!response.Success)
+        {
+            ShowSaveFailedMessage(Entity, null);
+            return false;
+        }
 
         await ApiClient.Close(Entity);
         // Entity is cleared after closing, so Cleanup does not close it a second time.
