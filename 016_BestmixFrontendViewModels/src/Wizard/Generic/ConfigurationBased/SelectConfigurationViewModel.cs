@@ -516,7 +516,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                 {
                     await RemoveSelectionPage<ListParameter>();
                 }
-                else if (!Wizard.HasPage<SelectWithListControlViewModel<ListParameter>>())
+                else if (selectedConfiguration?.Settings.ExportFileLayoutName == BestmixImportExportFileLayoutType.BestmixJSON.Name && !Wizard.HasPage<SelectWithListControlViewModel<ListParameter>>())
                 {
                     var userSwitchableParameter = (await ApiClient.GetListObjects<ListParameter>(null)).Where(x => x.HasReadPermission)!.ToList();
                     var parameterSelectionViewModel = new SelectWithListControlViewModel<ListParameter>(SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, true, userSwitchableParameter);
