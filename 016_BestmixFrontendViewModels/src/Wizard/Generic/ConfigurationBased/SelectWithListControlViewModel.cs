@@ -344,8 +344,8 @@ public class SelectWithListControlViewModel<TList> : WizardIntermediateFinisherV
         if (_entityLockHelper != null)
         {
             // Reset before locking so a previous successful run cannot let the page pass if this
-            // lock attempt returns early; it becomes true again only after locks were added or the
-            // user accepted the multi-user dialog.
+            // lock attempt returns early; it becomes true again only after locks were added, the
+            // user accepted the multi-user dialog, or there was nothing to lock.
             _noLockingEntities = false;
             if (_sharedState.Configuration.IsNotNew || (ListControlViewModel?.SelectedItems.Any() ?? false))
             {
@@ -365,6 +365,11 @@ public class SelectWithListControlViewModel<TList> : WizardIntermediateFinisherV
                     return false;
                 }
 
+                _noLockingEntities = true;
+            }
+            else
+            {
+                // A new configuration without selected items has nothing to lock.
                 _noLockingEntities = true;
             }
 
