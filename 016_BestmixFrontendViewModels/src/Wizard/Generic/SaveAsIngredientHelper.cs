@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
             {
                 SelectedAnalysisModeName = _saveAnalysisSiteSpecific && analysisModes.Exists(x => x.Name == BestmixIngredientSaveAs.SiteSpecific.Name)
                                                ? BestmixIngredientSaveAs.SiteSpecific.Name
-                                               : analysisModes.FirstOrDefault().Name;
+                                               : analysisModes.FirstOrDefault()?.Name;
             }
 
             return analysisModes;
