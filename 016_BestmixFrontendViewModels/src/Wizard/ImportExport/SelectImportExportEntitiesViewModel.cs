@@ -106,7 +106,18 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
         if (GetEntitiesTaskSource == null)
         {
             GetEntitiesTaskSource = new TaskCompletionSource<List<TList>>();
-            var entities = await _entitiesFunction(Wizard.CurrentPage);
+            List<TList> entities;
+            try
+            {
+                entities = await _entitiesFunction(Wizard.CurrentPage);
+            }
+            catch (Exception ex)
+            {
+                var failedSource = GetEntitiesTaskSource;
+                GetEntitiesTaskSource = null;
+                failedSource.TrySetException(ex);
+                throw;
+            }
 
             _cachedEntities = entities;
             GetEntitiesTaskSource.SetResult(entities);
