@@ -298,13 +298,13 @@ public class RationOverviewViewModel : WizardExPageViewModelBase
             SharedState.HasPendingChanges = SharedState.CustomerChanged = false;
             await InitializeRationOverviewData();
 
-            if (!SharedState.Customer.LivestockData.LivestockStageSelection.IsNullOrEmpty() && SharedState.LivestockRationSelection.All(s => s.SelectedRation != null))
+            if (SharedState.Customer != null && !SharedState.Customer.LivestockData.LivestockStageSelection.IsNullOrEmpty() && SharedState.LivestockRationSelection.All(s => s.SelectedRation != null))
                 await SyncOverviewData();
         }
 
         // Returning false here without adding errors is deliberate; the normal finish path then
         // runs EvaluatePage, which reports the missing stage or ration.
-        if (SharedState.Customer.LivestockData.LivestockStageSelection.IsNullOrEmpty() || SharedState.LivestockRationSelection.Any(s => s.SelectedRation == null))
+        if (SharedState.Customer == null || SharedState.Customer.LivestockData.LivestockStageSelection.IsNullOrEmpty() || SharedState.LivestockRationSelection.Any(s => s.SelectedRation == null))
             return false; // try finish will run again and then do the error report
 
         return true;
