@@ -132,9 +132,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
             }
             else
             {
-                if (SharedState.Configuration.Settings.FeedingLivestockCustomerId is not null && SharedState.Configuration.Settings.FeedingLivestockCustomer.HasReadPermission && !SelectionValues.Any(v=>v.IsSelected))
+                if (SharedState.Configuration.Settings.FeedingLivestockCustomerId is not null && SharedState.Configuration.Settings.FeedingLivestockCustomer.HasReadPermission && !SelectionValues.Any(v=>v.IsSelected) && SelectionValues.Any(sv=>sv.Value.Id == SharedState.Configuration.Settings.FeedingLivestockCustomerId.Value))
                 {
-                    // First throws when the stored id is not among the loaded customers. This
+                    // The stored id must be among the loaded customers for it to be selected. This
                     // branch only runs when no row is selected yet, so a choice the user made in
                     // this session is never overwritten.
                     SelectionValues.First(sv=>sv.Value.Id == SharedState.Configuration.Settings.FeedingLivestockCustomerId.Value).IsSelected = true;
@@ -196,7 +196,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
             // always reload after pending changes.
             SharedState.CustomerChanged = true;
 
-            var availableCustomerIds = _customers.Select(c => c.Id).ToHashSet();
+            var availableCustomerIds = (_customers ?? new List<ListCustomer>()).Select(c => c.Id).ToHashSet();
             
             // The guard on _initialized is always true here, because OnActivated sets the flag
             // before calling this method. Checking the id against the loaded customers keeps the
