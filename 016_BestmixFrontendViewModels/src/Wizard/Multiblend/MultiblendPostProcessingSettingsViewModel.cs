@@ -1447,11 +1447,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
             var subRecipePriceListInvalid = SharedState.SubRecipePriceList == null || RecipePriceLists == null || !RecipePriceLists.Any(x => x.Id == SharedState.SubRecipePriceListId);
 
             var mainRecipePriceListRequired = SharedState.MainSaveRecipePrice && mainRecipePriceListInvalid;
-            // A sub-recipe price list is required only while the sub section is shown and both sub
-            // save-as-ingredient and sub recipe price saving are on.
-            var subRecipePriceListRequired = ShowActionsForSubRecipes && SharedState.SubSaveAsIngredient && SharedState.SubSaveRecipePrice && subRecipePriceListInvalid;
+            // A sub-recipe price list is required only while the sub section is shown and sub
+            // recipe price saving is on.
+            var subRecipePriceListRequired = ShowActionsForSubRecipes && SharedState.SubSaveRecipePrice && subRecipePriceListInvalid;
             var mainIngredientPriceListRequired = SharedState.MainSaveAsIngredient && SharedState.MainSaveAsIngredientPrice && SharedState.MainSaveAsIngredientPriceList == null;
-            var subIngredientPriceListRequired = SharedState.SubSaveAsIngredientPrice && SharedState.SubSaveAsIngredientPriceList == null;
+            var subIngredientPriceListRequired = ShowActionsForSubRecipes && SharedState.SubSaveAsIngredient && SharedState.SubSaveAsIngredientPrice && SharedState.SubSaveAsIngredientPriceList == null;
 
             bool hasError = mainRecipePriceListRequired || subRecipePriceListRequired || mainIngredientPriceListRequired || subIngredientPriceListRequired;
             if (hasError)
