@@ -218,7 +218,12 @@ public class ParametricsAxisViewModel : WizardPageViewModelBase, IHasEntity<Doma
         ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Empty, ingredientPropertyExpression, 
                 () => _ingredientsWithCustomerOverlays, null, 
                 ApiFunction.Nothing, 
-                async (o) => await OnAfterForeignKeySet(o, axis), false)
+                async (o) =>
+                {
+                    if (o == null || o.Id == 0)
+                        SetCustomerOverlayAxis(axis, null);
+                    await OnAfterForeignKeySet(o, axis);
+                }, false)
             .WithDynamicIsReadOnly(dynamicIsReadOnlyExpression)
             .WithDynamicHideClear(dynamicIsReadOnlyExpression)
             .WithDynamicIsRequired(dynamicIsRequiredExpression)
