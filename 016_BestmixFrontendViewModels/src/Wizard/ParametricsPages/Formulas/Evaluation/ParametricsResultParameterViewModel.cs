@@ -156,6 +156,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluatio
         {
             await base.OnActivated();
 
+            // Reload only after another page changed shared data; otherwise the local edits stay
+            // in place.
+            if (_sharedState.HasPendingChanges)
+            {
+                // Reset the local Entity to get updated property values from the shared business object
+                Entity.OverwriteFrom(_sharedState.Parametrics);
+            }
+
             // If the current selection is not valid for the NEW template, set to empty
             if (Entity.ResultParameterId != 0 && !_validParameterIds.Contains(Entity.ResultParameterId))
             {
@@ -164,14 +172,6 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluatio
                     String = "ResultParameterId",
                     Int = 0
                 });
-            }
-
-            // Reload only after another page changed shared data; otherwise the local edits stay
-            // in place.
-            if (_sharedState.HasPendingChanges)
-            {
-                // Reset the local Entity to get updated property values from the shared business object
-                Entity.OverwriteFrom(_sharedState.Parametrics);
             }
 
             // Cleared on every activation, so a change flagged earlier causes one reload only.
@@ -212,7 +212,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluatio
         public override async Task Cleanup()
         {
             await base.Cleanup();
-            ((IDisposable)_validator).Dispose();
+            ((IDisposable)_validator)?.Dispose();
         }
     }
 }
