@@ -98,6 +98,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Multiblend.Optimiz
 
             MaterialTypedId = parametricsArg.MaterialTypedId;
 
+            OtherMaterialTypedIds = parametricsArg.OtherMaterialTypedIds;
+
             ColumnHeaderToken = parametricsArg.ColumnHeaderToken;
 
             ParametricsTargetName = parametricsArg.ParametricsTarget;
