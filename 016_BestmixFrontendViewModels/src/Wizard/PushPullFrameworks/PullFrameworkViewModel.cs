@@ -194,6 +194,8 @@ public class PullFrameworkViewModel : WizardExPageViewModelBase, IWizardExFinish
                 // candidate may be pulled.
                 return FormulaPushPullFrameworkFilterToPredicateMapper.ToPredicate(filter, x.recipe, queryEmptyValuesAsEmpty)(_recipe).Value;
             })
+            .GroupBy(x => x.recipe.Id)
+            .Select(g => g.First())
             .Select(x => new PullFrameworkRecipeRow(x.recipe, x.framework))
             .ToList();
 
