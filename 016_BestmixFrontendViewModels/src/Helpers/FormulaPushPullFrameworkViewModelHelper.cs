@@ -709,8 +709,18 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         public static async Task StartMultiPushJob(ViewModelBase viewModelBase, ViewModelBase wizardOwner, FormulaExecuteMultiPushArg multiPushArg, Dictionary<int, ListRecipe> frameworkRecipesById,
             Func<Task> unlockEntityGroup)
         {
-            var job = await viewModelBase.QueuedBackendClient
-                .EnqueueFunction(BestmixDomainType.Recipe, ApiFunction.FormulaExecuteMultiPush, multiPushArg);
+            Norrorel.Framework.ApiInterfaces.IQueuedFunctionJob job;
+            try
+            {
+                job = await viewModelBase.QueuedBackendClient
+                    .EnqueueFunction(BestmixDomainType.Recipe, ApiFunction.FormulaExecuteMultiPush, multiPushArg);
+            }
+            catch
+            {
+                // Nothing was queued, so the locks taken for the push are released here.
+                await unlockEntityGroup();
+                throw;
+            }
 
             // The handler is not stored. It is only created so that it reacts to the job's
             // completion notification.

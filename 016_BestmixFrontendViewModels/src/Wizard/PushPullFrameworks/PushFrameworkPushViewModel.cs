@@ -364,8 +364,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
             }
 
             // The target recipes are locked before the job is queued. The lock is released only in
-            // QueuedFunctionJob after the backend function completes. If the enqueue or the
-            // awaited task throws, UnlockEntityGroup is not reached.
+            // QueuedFunctionJob after the backend function completes or fails.
             var entityLockHelper = new EntityLockHelper();
             var lockGroupResult = await entityLockHelper.CreateLockGroupOrShowMdc(
                 EntityLockActionType.PushingFrameworkRecipe,
@@ -398,8 +397,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
             // The outer await only enqueues the function. The inner Task completes when the
             // backend has finished the push, so unlocking and the completion dialog come after the
             // work is done.
-            await (await QueuedBackendClient.EnqueueFunction(BestmixDomainType.Recipe, ApiFunction.FormulaSaveAndExecutePushCommands, customArg)).Task;
-            await entityLockHelper.UnlockEntityGroup();
+            try
+            {
+                await (await QueuedBackendClient.EnqueueFunction(BestmixDomainType.Recipe, ApiFunction.FormulaSaveAndExecutePushCommands, customArg)).Task;
+            }
+            finally
+            {
+                await entityLockHelper.UnlockEntityGroup();
+            }
             // The completion dialog goes through the caller's view model, because this wizard page
             // has usually been closed by the time the job ends.
             _callerViewModel.DialogProvider.ShowHideableDialog(
