@@ -121,7 +121,7 @@ public class EditQueryViewModel : WizardPageViewModelBase
     public override Task<bool> EvaluatePage()
     {
         Errors.Clear();
-        QueryDefinitionControlViewModel.ShowValidationErrors();
+        QueryDefinitionControlViewModel?.ShowValidationErrors();
         
         if (!_sharedState.QueryDefinitionInitialized)
         {
