@@ -405,11 +405,12 @@ public class FindUsedInRecipeResultSideBySideViewModel : WizardPageViewModelBase
 		List<NutrientValue> nutrientValues = _usedInRecipeResults.First((UsedInRecipeResult x) => x.RecipeId == selectedRecipe.Id).NutrientValues;
 		IEnumerable<int> idList = nutrientValues.Select((NutrientValue x) => x.NutrientId).Distinct();
 		// Nutrients without read permission are dropped here. Any nutrient value that refers to
-		// one of them then throws KeyNotFoundException in the projection below.
+		// one of them is then skipped in the projection below.
 		Dictionary<int, ListNutrient> nutrients = (from x in _listObjectCache.Get<ListNutrient>(idList)
 			where x.HasReadPermission
 			select x).ToDictionary((ListNutrient x) => x.Id);
 		List<NutrientRow> flattenedResults = (from x in nutrientValues
+			where nutrients.ContainsKey(x.NutrientId)
 			select new NutrientRow
 			{
 				Code = nutrients[x.NutrientId].Code,
@@ -457,11 +458,11 @@ public class FindUsedInRecipeResultSideBySideViewModel : WizardPageViewModelBase
 		// Loads all parent products in one call before the row loop. Inside the loop each
 		// ParentProduct is then fetched one id at a time.
 		_listObjectCache.Get<ListProduct>(materialValues.Where((MaterialValue x) => x.ParentProductId.HasValue).Select((MaterialValue x) => x.ParentProductId.Value));
-		List<MaterialRow> flattenedMaterialResults = materialValues.Select(delegate(MaterialValue x)
+		List<MaterialRow> flattenedMaterialResults = materialValues.Where((MaterialValue x) => materials.ContainsKey(NorrorelTypedId.Create(x.MaterialTypeName, x.MaterialId))).Select(delegate(MaterialValue x)
 		{
 			// Ingredients, recipes and product masters without read permission were left out of
-			// the dictionary above. A value that refers to one of them throws KeyNotFoundException
-			// here.
+			// the dictionary above. A value that refers to one of them is skipped before this
+			// point.
 			IMaterial material = materials[NorrorelTypedId.Create(x.MaterialTypeName, x.MaterialId)];
 			// Percentage values are stored as fractions and scaled by 100 for display, so 0.125
 			// shows as 12.5; every other value type goes through the composition unit converter
