@@ -458,10 +458,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
         private async Task OpenExistingQueryDefinition(ListQueryDefinition? queryDefinition)
         {
             // The lookup calls back here via onValueChanged after the setter has already stored
-            // the value, so a repeat of the current non-null selection returns early instead of
+            // the value, so a selection of the already open saved entity returns early instead of
             // closing and reopening the same entity. A null selection always goes through, so the
             // open entity is closed.
-            if (queryDefinition != null && SelectedQueryDefinition == queryDefinition)
+            if (queryDefinition != null && Entity != null && !Entity.IsNew && Entity.Id == queryDefinition.Id)
             {
                 return;
             }

@@ -338,7 +338,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
         {
             // Picking the selection that is already open does nothing. A null pick still runs on,
             // so the open entity is closed and Entity ends up null.
-            if (selection != null && SelectedSelection == selection) return;
+            if (selection != null && Entity != null && !Entity.IsNew && Entity.Id == selection.Id) return;
 
             using (WaitCursor.CreateWaitCursor())
             {
