@@ -596,9 +596,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
                 return false;
             }
 
-            // The entity is closed and the dialog closed even when the save response fails. The
-            // failure shows only in the return value.
             FunctionResponse response = await ApiClient.Save(Entity);
+            if (!response.Success)
+            {
+                this.ShowSaveFailedMessage(Entity);
+                return false;
+            }
+
             await ApiClient.Close(Entity);
             // Clearing Entity stops Cleanup from closing the entity a second time.
             Entity = null;

@@ -448,6 +448,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
             Entity.Selections = GetSelections();
 
             var response = await ApiClient.Save(Entity);
+            if (!response.Success)
+            {
+                this.ShowSaveFailedMessage(Entity);
+                return false;
+            }
             
             // Close EntityContext Document (used for Query Execution)
             await ApiClient.Close(Entity);
