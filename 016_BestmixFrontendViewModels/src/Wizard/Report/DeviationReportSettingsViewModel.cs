@@ -99,7 +99,7 @@ public class DeviationReportSettingsViewModel(
 
     private async Task<Product?> GetActiveProductFormula(Recipe sourceRecipe)
     {
-        if (sourceRecipe.ActiveProductProductMasterId != null)
+        if (sourceRecipe?.ActiveProductProductMasterId != null)
         {
             var activeProductResponse = await ApiClient.ExecuteFunction
                 (ApiFunction.GetActiveProductIdByMasterId, new Product(), new FunctionArgument().WithInt

@@ -499,7 +499,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report
         {
             Product activeProduct = null;
 
-            if (sourceRecipe.ActiveProductProductMasterId != null)
+            if (sourceRecipe?.ActiveProductProductMasterId != null)
             {
                 var activeProductResult = await ApiClient.ExecuteFunction(ApiFunction.GetActiveProductInitializedForClientByMasterId, new Product(), new FunctionArgument().WithInt(sourceRecipe.ActiveProductProductMasterId.Value));
 
