@@ -127,9 +127,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
             // the same value excluded from the site and customer lists below.
             SaveAsIngredientHelper.IsAnalysisModeDropdownDisabled = _sharedState.Ingredient.CustomerId != -1;
 
-            // When only overlay values are edited the current mode is kept, otherwise a locked
-            // dropdown is forced to General so it matches the rule checked in EvaluatePage.
-            if (SaveAsIngredientHelper.IsAnalysisModeDropdownDisabled && !_sharedState.OnlyEditOverlayValues)
+            // A locked dropdown is forced to General so it matches the rule checked in EvaluatePage.
+            if (SaveAsIngredientHelper.IsAnalysisModeDropdownDisabled)
             {
                 SaveAsIngredientHelper.SelectedAnalysisModeName = BestmixIngredientSaveAs.General.Name;
             }
