@@ -38,7 +38,6 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
     private bool _isNewlyCreatedEntity = true;
     private bool _canSave = true;
     private LotTemplate? _lotTemplate;
-    private double? _visualAvailableQuantity;
     private WorkingDataSet _wds;
     private List<ListProduct>? _productsFromMaster;
     private INorrorelFormContext? _formContext;
@@ -128,17 +127,8 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
     /// <inheritdoc />
     double? IHaveAvailableQuantity.VisualAvailableQuantity
     {
-        get => _visualAvailableQuantity;
-        set
-        {
-            if (double.Equals(_visualAvailableQuantity, value))
-            {
-                return;
-            }
-
-            _visualAvailableQuantity = value;
-            OnPropertyChanged(nameof(VisualAvailableQuantity));
-        }
+        get => VisualAvailableQuantity;
+        set => VisualAvailableQuantity = value;
     }
 
     private bool CanSave
@@ -493,6 +483,7 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
             await ExecuteFunction(ApiFunction.VisualizeLotTolerance, Entity);
             if (Entity.ToleranceValues.IsNotNullOrEmpty())
             {
+                bool warningShown = false;
                 foreach (ToleranceValue toleranceValue in Entity.ToleranceValues)
                 {
                     // Any error value blocks saving, but this returns true so the wizard still
@@ -509,8 +500,8 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
 
                     // Only the first warning is shown; answering No cancels the finish, and Yes or
                     // a closed dialog continues to save.
-                    if (toleranceValue!.DisplayMaxWarningDM != null || toleranceValue.DisplayMaxWarningProduct != null ||
-                        toleranceValue.DisplayMinWarningDM != null || toleranceValue.DisplayMinWarningProduct != null)
+                    if (!warningShown && (toleranceValue!.DisplayMaxWarningDM != null || toleranceValue.DisplayMaxWarningProduct != null ||
+                        toleranceValue.DisplayMinWarningDM != null || toleranceValue.DisplayMinWarningProduct != null))
                     {
                         bool? result = DialogProvider.ShowMessageBox(this,
                             BestmixToken.WarnMsg_NutrientToleranceTableHasWarnings,
@@ -520,9 +511,8 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
                             return false;
                         }
 
-                        // Stops after the first warning, so later values are not checked for
-                        // errors either.
-                        break;
+                        // Later values are still checked for errors.
+                        warningShown = true;
                     }
                 }
             }
