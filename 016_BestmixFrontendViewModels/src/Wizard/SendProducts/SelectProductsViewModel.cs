@@ -120,8 +120,8 @@ public class SelectProductsViewModel : WizardPageViewModelBase
         if (!await base.EvaluatePage()) return false;
         Errors.Clear();
         // ProductIds is only set after a selection change; when nothing has been selected or
-        // preselected it can be null, and Any would throw.
-        if (!_sharedSendProductsInfo.ProductIds.Any()) Errors.Add(BestmixToken.UILabel_YouNeedToSelectAtLeastOneItem.WithParamsToLower(BestmixDomainType.Product.TranslateToken));
+        // preselected it can be null, which counts as no selection.
+        if (_sharedSendProductsInfo.ProductIds == null || !_sharedSendProductsInfo.ProductIds.Any()) Errors.Add(BestmixToken.UILabel_YouNeedToSelectAtLeastOneItem.WithParamsToLower(BestmixDomainType.Product.TranslateToken));
         return !Errors.Any();
     }
 }
