@@ -17,6 +17,7 @@ namespace Norrorel.Framework.Backend.Factories
     {
         static IContainer _container = null;
         static HashSet<string> InitializedAssemblies = new HashSet<string>();
+        static List<Assembly> RegisteredAssemblies = new List<Assembly>();
         public static void InitializeForAssembly(Assembly assemblyContainingEntityProcessors)
         {
             // Locking the set makes a concurrent second call for the same assembly wait and then
@@ -36,15 +37,17 @@ namespace Norrorel.Framework.Backend.Factories
                         .As<object>()
                         .WithMetadata("type", t => t.BaseType.GetGenericArguments()[0].Name);
 
-                builder.RegisterAssemblyTypes(assemblyContainingEntityProcessors)
+                var assemblies = RegisteredAssemblies.Append(assemblyContainingEntityProcessors).ToArray();
+                builder.RegisterAssemblyTypes(assemblies)
                         .Where(t => t.IsAssignableToGenericType(typeof(EntityProcessorBase<>)) &&
                                         !t.IsAbstract && t.BaseType.GetGenericArguments().Any())
                         .As<object>()
                         .WithMetadata("type", t => t.BaseType.GetGenericArguments()[0].Name);
 
-                // Each new assembly rebuilds the container with the framework processors plus only
-                // that assembly, replacing the previous container.
+                // Each new assembly rebuilds the container with the framework processors plus all
+                // assemblies initialized so far, replacing the previous container.
                 _container = builder.Build();
+                RegisteredAssemblies.Add(assemblyContainingEntityProcessors);
                 InitializedAssemblies.Add(assemblyContainingEntityProcessors.FullName);
             }
         }
