@@ -20,11 +20,11 @@ namespace Norrorel.Framework.Backend.Factories
         {
             lock (InitializedAssemblies)
             {
-                // Each assembly is scanned once. The framework's own assembly is scanned again on
-                // every new assembly, but its entries only overwrite themselves.
+                // Each assembly is scanned once. The framework's own assembly is scanned together
+                // with the first assembly only.
                 if (InitializedAssemblies.Contains(assemblyContainingFunctionExecutors.FullName)) return;
 
-                IEnumerable<Type> FunctionExecutorTypes = typeof(FunctionExecutor<>).Assembly.GetTypes().Where(t => t.Is<IFunctionExecutor>() && !t.IsAbstract && !t.IsInterface);
+                IEnumerable<Type> FunctionExecutorTypes = InitializedAssemblies.Contains(typeof(FunctionExecutor<>).Assembly.FullName) ? Enumerable.Empty<Type>() : typeof(FunctionExecutor<>).Assembly.GetTypes().Where(t => t.Is<IFunctionExecutor>() && !t.IsAbstract && !t.IsInterface);
                 FunctionExecutorTypes = FunctionExecutorTypes.Union(assemblyContainingFunctionExecutors.GetTypes().Where(t => t.Is<IFunctionExecutor>() && !t.IsAbstract && !t.IsInterface));
 
                 foreach (Type type in FunctionExecutorTypes)
@@ -54,6 +54,7 @@ namespace Norrorel.Framework.Backend.Factories
                     }
                 }
                 InitializedAssemblies.Add(assemblyContainingFunctionExecutors.FullName);
+                InitializedAssemblies.Add(typeof(FunctionExecutor<>).Assembly.FullName);
             }
         }
 

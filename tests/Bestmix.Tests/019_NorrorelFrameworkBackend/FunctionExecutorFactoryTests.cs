@@ -53,6 +53,18 @@ public class FunctionExecutorFactoryTests
     }
 
     [Fact]
+    public void SecondAssembly_IsAddedAfterTheFramework()
+    {
+        var factory = CreateFactory();
+
+        // A host registers its own assembly after the framework's; the framework's executors
+        // must not be registered a second time.
+        FunctionExecutorFactory.InitializeForAssembly(typeof(FunctionExecutorFactoryTests).Assembly);
+
+        Assert.IsType<DeleteExecutor>(factory.GetFunctionExecutor(NorrorelApiFunction.Delete, Services(factory)));
+    }
+
+    [Fact]
     public void EachCallGetsItsOwnExecutor()
     {
         var factory = CreateFactory();
