@@ -75,6 +75,9 @@ public class DeleteExecutor : FunctionExecutor<IDomainObject>
             if (!cascadeResponse.Success)
                 return cascadeResponse;
 
+            if (refMaps.Any(x => x.DeleteAction == DeleteActions.CascadeDeleteEntity))
+                return FunctionResponse.Ok();
+
             // A false result means the time budget ran out partway through; Ok is returned without
             // IsFinished, so the next call resumes.
             if (!await DeleteDbForeignKeys(refMaps))
