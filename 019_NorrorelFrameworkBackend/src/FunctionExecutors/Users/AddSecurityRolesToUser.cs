@@ -34,12 +34,11 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.Users
 			// once.
 			var existingIds = new HashSet<int>(Entity.BelongsToSecurityRoleIds);
 			// This loop iterates the requested ids, not the loaded roles. An id that matched no
-			// role is still added to the user, because the check above only covered roles that
-			// were found.
+			// role is skipped, because the check above only covered roles that were found.
 			foreach (var id in roleIds)
 			{
 				// Should not exist for user, but just to be safe
-				if (existingIds.Contains(id))
+				if (existingIds.Contains(id) || !newRoles.ContainsKey(id))
 					continue;
 
 				existingIds.Add(id);
