@@ -56,7 +56,11 @@ public class CachedSessionManager<T> : ISessionManager<T> where T : NorrorelSess
 			TryScheduledCleanup();
 			// A cache hit is returned without checking whether it has expired; expired entries
 			// remain until the next scheduled cleanup.
-			T cachedSession = Cache.GetValueForKey(token);
+			T cachedSession;
+			lock (CacheLock)
+			{
+				cachedSession = Cache.GetValueForKey(token);
+			}
 			if (cachedSession != null)
 			{
 				return cachedSession;
@@ -94,12 +98,6 @@ public class CachedSessionManager<T> : ISessionManager<T> where T : NorrorelSess
 	{
 		using (new StopWatchTimer($"CachedSessionManager.AddToCache({MaskToken(session.SessionToken)}) (ExpirationTime: {session.ExpirationTime:dd-MM-yyyy, hh:mm:ss})", NorrorelTrackCategory.Session))
 		{
-			// Check without the lock first, then again under it: a concurrent add may win between
-			// the two checks, and a duplicate token would make Dictionary.Add throw.
-			if (Cache.ContainsKey(session.SessionToken))
-			{
-				return;
-			}
 			lock (CacheLock)
 			{
 				if (Cache.ContainsKey(session.SessionToken))
@@ -123,13 +121,9 @@ public class CachedSessionManager<T> : ISessionManager<T> where T : NorrorelSess
 	{
 		using (new StopWatchTimer("CachedSessionManager.RemoveFromCache(" + MaskToken(sessionToken) + ")", NorrorelTrackCategory.Session))
 		{
-			if (!Cache.TryGetValue(sessionToken, out var session))
-			{
-				return;
-			}
 			lock (CacheLock)
 			{
-				if (!Cache.ContainsKey(sessionToken))
+				if (!Cache.TryGetValue(sessionToken, out var session))
 				{
 					return;
 				}
