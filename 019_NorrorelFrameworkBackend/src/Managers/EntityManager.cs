@@ -254,7 +254,7 @@ namespace Norrorel.Framework.Backend.Managers
 
             await _entityRepository.Save(entity);
 
-            await _entityProcessor.OnAfterEntitySaved(entity, true);
+            await _entityProcessor.OnAfterEntitySaved(entity, notNew);
 
             // The patch runs from the pre-save clone to the saved entity; an entity the server
             // leaves unchanged yields an empty patch.
