@@ -239,9 +239,9 @@ public class ServerSecurityManager : ISecurityManager, IManager
 
 		var entities = await BackendServices.ListObjectServerCache.Cache(domainType.ListObjectType, ids);
 		
-		// worksOnListObjects is passed through even though the cached entities are list objects;
-		// it selects which property accessor reads the foreign keys.
-		await EnsureRequiredForeignObjectsAreCached(domainType, entities, worksOnListObjects);
+		// The cached entities are list objects, so the list-object property accessor reads the
+		// foreign keys.
+		await EnsureRequiredForeignObjectsAreCached(domainType, entities, true);
 		return Permissions.HasDataPermissionForAll( entities, requiredPermission );
 	}
 
