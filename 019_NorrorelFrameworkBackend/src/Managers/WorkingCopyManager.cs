@@ -185,9 +185,17 @@ public class WorkingCopyManager : IWorkingCopyManager
         }
         else
         {
-            // The database path passes true to the repository here whatever
-            // throwExceptionIfNotFound says.
-            var workingCopy = _repo.Get(workingCopyId, true);
+            // The repository's second argument is onlyLatest. It throws for a missing id, which
+            // is passed on only when throwExceptionIfNotFound asks for it.
+            WorkingCopy workingCopy;
+            try
+            {
+                workingCopy = _repo.Get(workingCopyId, true);
+            }
+            catch (NorrorelException) when (!throwExceptionIfNotFound)
+            {
+                return null;
+            }
             var domainObject = workingCopy.CreateObject(true);
             result = domainObject;
         }
@@ -290,9 +298,13 @@ public class WorkingCopyManager : IWorkingCopyManager
     {
         if (UsesMemoryCache)
         {
-            var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
-            // Removal happens outside the lock that Create takes on the shared cache.
-            var success = referenceCacheForCurrentTenant.Remove(workingCopyId);
+            bool success;
+            // Removal takes the same lock that Create takes on the shared cache.
+            lock (MemoryWorkingCopyCache)
+            {
+                var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
+                success = referenceCacheForCurrentTenant.Remove(workingCopyId);
+            }
             if (!success)
             {
                 throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.WorkingCopy, $"Should have found working copy (to remove) with id:{workingCopyId}, for tenant {_tenant}");
@@ -308,17 +320,21 @@ public class WorkingCopyManager : IWorkingCopyManager
     {
 	    if (UsesMemoryCache)
 	    {
-		    var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
+		    // Removal takes the same lock that Create takes on the shared cache.
+		    lock (MemoryWorkingCopyCache)
+		    {
+    		    var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
 
-            foreach (var workingCopyId in workingCopyIds)
-            {
-	            // Ids before a missing one are already removed when the exception is thrown.
-	            var success = referenceCacheForCurrentTenant.Remove(workingCopyId);
-	            if (!success)
-	            {
-		            throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.WorkingCopy, $"Should have found working copy (to remove) with id:{workingCopyId}, for tenant {_tenant}");
-	            }
-            }
+                foreach (var workingCopyId in workingCopyIds)
+                {
+    	            // Ids before a missing one are already removed when the exception is thrown.
+    	            var success = referenceCacheForCurrentTenant.Remove(workingCopyId);
+    	            if (!success)
+    	            {
+    		            throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.WorkingCopy, $"Should have found working copy (to remove) with id:{workingCopyId}, for tenant {_tenant}");
+    	            }
+                }
+		    }
 	    }
 	    else
         {
