@@ -148,7 +148,7 @@ public class DomainObjectServerCache : IDomainObjectServerCache
             // Filters run in memory against the cached full list, so the filter must translate to
             // a Dynamic LINQ string; no filter means "true", returning everything.
             if (existingList != null && !forceRefetch)
-                return existingList.AsQueryable().Where(filter?.ToDynamicLinqString(domainObjectType) ?? "true");
+                return existingList.AsQueryable().Cast(domainObjectType).Where(filter?.ToDynamicLinqString(domainObjectType) ?? "true").Cast<IDomainObject>();
 
             var repo = _repoFactory.GetRepository(NorrorelDomainType.GetByType(domainObjectType));
 
@@ -171,7 +171,7 @@ public class DomainObjectServerCache : IDomainObjectServerCache
         //Always refetch all if requested
         if (forceRefetch)
         {
-            // Refetch reloads the requested ids but leaves ExistingList holding the old instances.
+            // Refetch reloads the requested ids; matching items in ExistingList are replaced below.
             idsToFetch.AddRange(ids);
         }
         else
@@ -185,8 +185,19 @@ public class DomainObjectServerCache : IDomainObjectServerCache
         {
             var repo = _repoFactory.GetRepository(NorrorelDomainType.GetByType(domainObjectType));
             var newlist = await repo.GetByIds(idsToFetch, Repositories.EntityFieldMode.AllFields);
+            var fetchedById = new Dictionary<int, IDomainObject>();
             foreach (var domainobject in newlist)
+            {
                 existingDictionary[domainobject.Id] = domainobject;
+                fetchedById[domainobject.Id] = domainobject;
+            }
+
+            var currentList = cachedEntities.ExistingList;
+            if (currentList != null && fetchedById.Count > 0)
+            {
+                cachedEntities.ExistingList = currentList.Select(listItem =>
+                    fetchedById.TryGetValue(listItem.Id, out var fetched) ? fetched : listItem).ToReadOnlyCollection();
+            }
         }
 
         //Compose result from cache

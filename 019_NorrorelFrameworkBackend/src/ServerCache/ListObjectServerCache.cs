@@ -159,6 +159,10 @@ public class ListObjectServerCache : IListObjectServerCache
             {
                 dict[listObject.Id] = listObject;
             }
+            if (existingList != null)
+            {
+                cachedEntities.ExistingList = dict.Values.ToReadOnlyCollection();
+            }
 
             if (cachedIdByDomainKeys != null)
             {
