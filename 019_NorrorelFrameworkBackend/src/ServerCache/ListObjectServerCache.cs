@@ -194,6 +194,10 @@ public class ListObjectServerCache : IListObjectServerCache
         IListObject listObject = domainObject.ConvertToListObject();
         var entitiesByType = GetCachedListObjects(listObject.GetType());
         entitiesByType.ExistingDictionary[listObject.Id] = listObject;
+        if (entitiesByType.ExistingList != null)
+        {
+            entitiesByType.ExistingList = entitiesByType.ExistingDictionary.Values.ToReadOnlyCollection();
+        }
 
         var idByDomainKeysByType = GetCachedIdByDomainKeys(listObject.GetType());
         if (idByDomainKeysByType != null)
@@ -214,6 +218,10 @@ public class ListObjectServerCache : IListObjectServerCache
         foreach (var listObject in listObjects)
         {
             entitiesByType.ExistingDictionary[listObject.Id] = listObject;
+        }
+        if (entitiesByType.ExistingList != null)
+        {
+            entitiesByType.ExistingList = entitiesByType.ExistingDictionary.Values.ToReadOnlyCollection();
         }
 
         var idByDomainKeysByType = GetCachedIdByDomainKeys(listObjectType);
@@ -385,11 +393,11 @@ public class ListObjectServerCache : IListObjectServerCache
 
     private void EnsureListObjectsAreCached(Type listObjectType)
     {
-        if (!_cachedListObjectsByType.ContainsKey(listObjectType))
+        if (_cachedListObjectsByType.GetValueForKey(listObjectType)?.ExistingList == null)
         {
             using var timer = new StopWatchTimer("ServerCache Lazy loading listobjects of type " + listObjectType.Name, NorrorelTrackCategory.Performance, Environment.StackTrace);
             // This blocks the calling thread on the async load. It runs only when the type has no
-            // entry yet; once a type entry exists, even an empty one, it is never reloaded here.
+            // full list yet; once the full list is loaded, even an empty one, it is never reloaded here.
             AsyncHelpers.RunSync(() => Cache(listObjectType));
         }
     }
