@@ -244,10 +244,10 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
         }
 
         /// <summary>
-        /// Checks Read permission on the type, not Create, although the name says create.
+        /// Checks Create permission on the type.
         /// </summary>
         public bool HasAccessCreateForDomainType
-            => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Read);
+            => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create);
 
         public virtual bool HasAccessCreate
             => Permissions.HasDataPermission(Entity, EntityPermission.Create);
