@@ -191,11 +191,11 @@ public abstract class EditViewModelPartBase<T> : ViewModelBase, IEditViewModelPa
 
     public virtual List<string> GetFieldsForValidation()
     {
-        // Collects every public property whose type implements INorrorelFormContext; null values
+        // Collects every public property whose type is or implements INorrorelFormContext; null values
         // are dropped in GetBoundFields.
         IEnumerable<INorrorelFormContext> norrorelContexts = GetType()
             .GetProperties()
-            .Where(x => x.PropertyType.GetInterfaces().Contains(typeof(INorrorelFormContext)))
+            .Where(x => typeof(INorrorelFormContext).IsAssignableFrom(x.PropertyType))
             .Select(x => x.GetValue(this) as INorrorelFormContext);
 
         return GetBoundFields(norrorelContexts);
