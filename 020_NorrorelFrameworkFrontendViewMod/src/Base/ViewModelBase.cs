@@ -559,7 +559,8 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
     {
         bool flag = await CanCloseAllChildItems();
         if (flag)
-            Items.ToList().ForEach(item => DeactivateItemAsync(item, true, CancellationToken.None));
+            foreach (IScreen item in Items.ToList())
+                await DeactivateItemAsync(item, true, CancellationToken.None);
         return flag;
     }
 
