@@ -203,8 +203,9 @@ public abstract class WizardExViewModelBase : ViewModelBase, IDialog, INorrorelV
                 if (!await GoToPage(WizardContext.Finisher.PageIndex))
                 {
                     // When the finisher cannot be reached, the wizard jumps to the first invalid
-                    // page so the user sees what blocks finishing.
-                    await GoToPage(WizardContext.Pages.First(page => !page.IsValid).ViewModel.PageIndex);
+                    // page, if there is one, so the user sees what blocks finishing.
+                    if (WizardContext.Pages.Any(page => !page.IsValid))
+                        await GoToPage(WizardContext.Pages.First(page => !page.IsValid).ViewModel.PageIndex);
 
                     await WizardContext.SyncPages();
                     // The wizard stays open here, so no closed event may be raised.
@@ -214,8 +215,7 @@ public abstract class WizardExViewModelBase : ViewModelBase, IDialog, INorrorelV
                 {
                     bool finish = WizardContext.CloseWizardOnSuccessFullFastFinish;
 
-                    if (finish)
-                        raiseClosed = await HandleFinishAndClose(finisher);
+                    raiseClosed = finish && await HandleFinishAndClose(finisher);
                 }
                 WizardContext.IsFinishingFast = false;
             }
