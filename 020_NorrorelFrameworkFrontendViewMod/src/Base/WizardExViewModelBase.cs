@@ -157,10 +157,9 @@ public abstract class WizardExViewModelBase : ViewModelBase, IDialog, INorrorelV
     /// <returns></returns>
     public async Task GoToPreviousPage()
     {
-        // A refused backward move throws, while a refused forward move in GoToNextPage is silently
-        // ignored.
-        if (!await GoToPage(WizardContext.CurrentPage.PageIndex - 1))
-            throw new InvalidOperationException(NorrorelTranslateToken.ErrMsg_Wizard_InvalidState.TokenTranslatedValue);
+        // A refused backward move leaves the wizard on the current page, as a refused forward move
+        // in GoToNextPage does.
+        await GoToPage(WizardContext.CurrentPage.PageIndex - 1);
     }
     /// <summary>
     /// Moves the wizard to the next page

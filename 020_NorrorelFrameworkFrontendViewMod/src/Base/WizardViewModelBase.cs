@@ -267,9 +267,9 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
     {
         if (!await GoToPage(WizardContext.CurrentPage.PageIndex - 1))
         {
-            // Going back only fails if OnLeave vetoes it or an earlier page is invalid; both are
-            // treated as an invalid wizard state.
-            throw new InvalidOperationException(NorrorelTranslateToken.ErrMsg_Wizard_InvalidState.TokenTranslatedValue);
+            // Going back only fails if OnLeave vetoes it or an earlier page is invalid; in both
+            // cases the wizard stays on the current page.
+            return;
         }
     }
 
@@ -317,12 +317,14 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
             }
 
             // When finishing from another page, navigate to the finisher first. If that is
-            // refused, jump to the first invalid page; First throws when every page is valid.
+            // refused, try to jump to the first invalid page, if there is one; otherwise stay.
             if (!await GoToPage(WizardContext.Finisher.PageIndex))
             {
-                if (!await GoToPage(WizardContext.Pages.First(page => !page.IsValid).ViewModel.PageIndex))
+                var firstInvalidPage = WizardContext.Pages.FirstOrDefault(page => !page.IsValid);
+
+                if (firstInvalidPage is not null)
                 {
-                    throw new InvalidOperationException(NorrorelTranslateToken.ErrMsg_Wizard_InvalidState.TokenTranslatedValue);
+                    await GoToPage(firstInvalidPage.ViewModel.PageIndex);
                 }
 
                 closeDialog = false;
