@@ -1134,13 +1134,13 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
 
     private async Task<bool> MoveToFolder(IList<IListObject> listObjects, HierarchicalSelectionValue<IFolder> target, DragDropTargetMode mode, INorrorelGridContext source)
     {
-        // Every dropped item must carry a folder id, and every item's domain type must equal the
-        // target folder's domain type.
+        // Every dropped item must carry a folder id, and every item's domain type, or the type it
+        // represents, must equal the target folder's domain type.
         if (listObjects.Any(x => x is not IHasFolderId))
         {
             throw new NorrorelException(NorrorelExceptionCode.WpfFramework, "Dropped items on a folder that don't belong in folders !");
         }
-        if (listObjects.Any(x => NorrorelDomainType.GetByType(x.GetType()) != target.Entity.DomainType))
+        if (listObjects.Any(x => GetFolderDomainType(x) != target.Entity.DomainType))
         {
             throw new NorrorelException(NorrorelExceptionCode.WpfFramework, "Dropped items on a folder that belong in other type of folders !");
         }
@@ -1153,6 +1153,12 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
         await ApiClient.ExecuteFunction(NorrorelApiFunction.MoveToFolder, domainObject, argument);
 
         return true;
+    }
+
+    private static NorrorelDomainType GetFolderDomainType(IListObject listObject)
+    {
+        var domainType = NorrorelDomainType.GetByType(listObject.GetType());
+        return domainType.RepresentedDomainType != null ? NorrorelDomainType.GetByType(domainType.RepresentedDomainType) : domainType;
     }
 
     private async Task<bool> MoveToFolder(IList<OverviewObject> overviewObjects, HierarchicalSelectionValue<IFolder> target, DragDropTargetMode mode, INorrorelGridContext source)
@@ -1364,13 +1370,13 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
             _filteredEntities = filteredEntities.ToHashSet();
             _filteredEntityIds = _filteredEntities.Select(e => e.Id).ToHashSet();
         }
-        if (!ShowEmptyFolders)
+        if (!ShowEmptyFolders || filteredEntitySelectionValues != null)
         {
             if (filteredEntitySelectionValues != null)
             {
                 Ensure.NotNull(filteredEntitySelectionValues, "filteredEntitySelectionValues cannot be null in MultiSelectMode");
-                // These maps exist only when empty folders are hidden and entity selection values
-                // are supplied. SyncFolderCheckStates reads _entitySelectionValuesById.
+                // These maps exist only when entity selection values are supplied.
+                // SyncFolderCheckStates reads _entitySelectionValuesById.
                 _entitySelectionValuesById = filteredEntitySelectionValues.ToDictionary(selectionValue => selectionValue.Value.Id);
                 _entitySelectionValuesByFolderId = filteredEntitySelectionValues
                     .GroupBy(x => ((IHasFolderId)x.Value).FolderId)
