@@ -132,11 +132,11 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             if (!HasCanBeBlockedBySecurity || !ctx.HideEntitiesBlockedBySecurity)
                 return false;
 
-            // When Items is null, the DynamicItems expression is compiled on every call. On an
-            // empty list, All is true, so an empty result counts as blocked here.
+            // When Items is null, the DynamicItems expression is compiled on every call. An
+            // empty result does not count as blocked here.
             var items = (ctx.Items ?? ctx.DynamicItems.Compile().Invoke()).Cast<object>().ToList();
-            if (items.OfType<ISecurityItem>().All(i => !i.HasReadPermission)) return true;
-            if (items.OfType<ICanBeBlockedBySecurity>().All(i => i.BlockedBySecurity)) return true;
+            if (items.OfType<ISecurityItem>().Any() && items.OfType<ISecurityItem>().All(i => !i.HasReadPermission)) return true;
+            if (items.OfType<ICanBeBlockedBySecurity>().Any() && items.OfType<ICanBeBlockedBySecurity>().All(i => i.BlockedBySecurity)) return true;
 
             return false;
         }
