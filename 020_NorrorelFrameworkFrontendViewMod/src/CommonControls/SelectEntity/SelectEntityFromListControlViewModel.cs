@@ -413,40 +413,44 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
         protected override async Task<IEnumerable<int>?> CurrentQueryDefinitionChanged(IQueryDefinition queryDefinition,
             List<int>? cachedIds = null)
         {
-            // Set to busy before the query runs. SetIdle at the end is reached only if no step in
-            // between throws.
+            // Set to busy before the query runs. SetIdle in the finally block is always reached.
             ItemsContext.BusyStatus.SetBusy(NorrorelTranslateToken.UILabel_RunningQueryDefinition);
 
             IEnumerable<int>? filteredUnderlyingEntityIds;
-            // Cached ids avoid running the stored query again on the server.
-            if (cachedIds is not null)
+            try
             {
-                filteredUnderlyingEntityIds = cachedIds;
+                // Cached ids avoid running the stored query again on the server.
+                if (cachedIds is not null)
+                {
+                    filteredUnderlyingEntityIds = cachedIds;
+                }
+                else
+                {
+                    filteredUnderlyingEntityIds = (await QueryExecutor(queryDefinition.Id))?.ToList();
+                }
+
+                // A null result from the executor is treated as missing read rights on the query's
+                // clauses.
+                _hasReadRightsOnSelectedQueryDefinitionClauses = filteredUnderlyingEntityIds != null;
+
+                var baseFilter = new NorrorelFilter<TList>(
+                    x => ((IHasId)x).Id,
+                    filteredUnderlyingEntityIds, true);
+
+                //Set base filter and also merge with custom filter (or nothing)
+                _entityBaseFilter = new NorrorelFilter<TList>(NorrorelBooleanOperator.And, FixedFilter, baseFilter);
+
+                //Reload
+                if (!_initializeOnEmptyList)
+                {
+                    //Now filter and show items by updated definition
+                    MergeWithBaseFilter(_customFilter, repopulate: false);
+                }
             }
-            else
+            finally
             {
-                filteredUnderlyingEntityIds = (await QueryExecutor(queryDefinition.Id))?.ToList();
+                ItemsContext.BusyStatus.SetIdle();
             }
-
-            // A null result from the executor is treated as missing read rights on the query's
-            // clauses.
-            _hasReadRightsOnSelectedQueryDefinitionClauses = filteredUnderlyingEntityIds != null;
-
-            var baseFilter = new NorrorelFilter<TList>(
-                x => ((IHasId)x).Id,
-                filteredUnderlyingEntityIds, true);
-
-            //Set base filter and also merge with custom filter (or nothing)
-            _entityBaseFilter = new NorrorelFilter<TList>(NorrorelBooleanOperator.And, FixedFilter, baseFilter);
-
-            //Reload
-            if (!_initializeOnEmptyList)
-            {
-                //Now filter and show items by updated definition
-                MergeWithBaseFilter(_customFilter, repopulate: false);
-            }
-
-            ItemsContext.BusyStatus.SetIdle();
             return filteredUnderlyingEntityIds;
         }
 

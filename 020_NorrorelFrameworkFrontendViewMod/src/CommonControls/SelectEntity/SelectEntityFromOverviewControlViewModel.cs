@@ -654,21 +654,25 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
         var currentlyBusyService = _overviewGridContext.BusyStatus;
         currentlyBusyService.SetBusy(NorrorelTranslateToken.UILabel_RunningQueryDefinition);
         
-        // Cached ids from the navigation take precedence over running the query again. A null
-        // result from the executor is treated as missing permission for the query's clauses.
-        var queryResult = cachedIds?.ToHashSet() ?? (await _queryExecutor(queryDefinition.Id))?.ToHashSet();
-        _showNoPermissionForQueryDefinitionClauses = queryResult == null;
+        try
+        {
+            // Cached ids from the navigation take precedence over running the query again. A null
+            // result from the executor is treated as missing permission for the query's clauses.
+            var queryResult = cachedIds?.ToHashSet() ?? (await _queryExecutor(queryDefinition.Id))?.ToHashSet();
+            _showNoPermissionForQueryDefinitionClauses = queryResult == null;
 
-        // With a null query result the subset is empty, and the empty state callback then shows
-        // the blocked message.
-        _listObjectsFilteredByLeftNavigation = Entities.Where(x => queryResult?.Contains(x.Id) ?? false).ToList();
-        UpdateSelectionValues();
+            // With a null query result the subset is empty, and the empty state callback then shows
+            // the blocked message.
+            _listObjectsFilteredByLeftNavigation = Entities.Where(x => queryResult?.Contains(x.Id) ?? false).ToList();
+            UpdateSelectionValues();
 
-        // SetIdle is not reached if the executor throws, so the grid stays marked busy in that
-        // case.
-        currentlyBusyService.SetIdle();
-        
-        return queryResult;
+            return queryResult;
+        }
+        finally
+        {
+            // SetIdle in the finally block is reached also when the executor throws.
+            currentlyBusyService.SetIdle();
+        }
     }
 
     private void FilterControlQueryResultChanged()
