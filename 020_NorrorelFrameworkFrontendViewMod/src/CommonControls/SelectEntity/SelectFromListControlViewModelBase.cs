@@ -185,7 +185,7 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
     public async Task HandlePasteContent(INorrorelGridContext ctx, string pasteContent, IList visibleRows, IEnumerable<string> visibleColumns)
     {
         var provider = this.DialogProvider;
-        var rowIds = SelectFromListPasteContentHelper.SelectFromPastedClipboard(pasteContent, visibleRows.Cast<SelectionValue<TList>>().ToList(), provider, this, this.DomainType);
+        var rowIds = SelectFromListPasteContentHelper.SelectFromPastedClipboard(pasteContent, visibleRows.Cast<SelectionValue<TRow>>().ToList(), provider, this, this.DomainType);
         // A paste that matches no rows returns early, so no refresh or notification fires.
         if (!rowIds.Any()) return;
         if (this.IsFolderNavigationShown)
