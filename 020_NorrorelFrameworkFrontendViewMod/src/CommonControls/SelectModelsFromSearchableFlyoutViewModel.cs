@@ -521,7 +521,11 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
 
             // This covers the command created in the constructor, which holds an empty list and
             // loads the items only when it is run.
-            if (!listItems.Any()) listItems = await _listItemsProvider();
+            if (!listItems.Any())
+            {
+                var providedItems = await _listItemsProvider();
+                listItems = providedItems as IList<TList> ?? providedItems.ToList();
+            }
 
             // Unlike the grid context, this uses the SelectFromList filter in place of the flyout
             // filter.
