@@ -563,12 +563,13 @@ public class DeleteConfirmationViewModel : ViewModelBase
         var result = new List<RefMapRelationDto>();
 
         var targetEntityId = NorrorelTypedId.Create(parentRefmap.SourceDomainTypeName, parentRefmap.SourceEntityId);
-        // Stops cycles in cascade chains. The set is passed down to recursive calls but never
-        // filled here, so this check only takes effect if the caller supplies a filled set.
+        // Stops cycles in cascade chains. The set is passed down to recursive calls and filled
+        // here with each visited entity.
         if (processedEntities.Contains(targetEntityId))
         {
             return result;
         }
+        processedEntities.Add(targetEntityId);
 
         var parentRefmaps = await GetRefMapRelationsForEntity(targetEntityId);
 
@@ -740,6 +741,10 @@ public class DeleteConfirmationViewModel : ViewModelBase
             if (result.Success)
             {
                 info.IsFinished = true;
+            }
+            else
+            {
+                throw new NorrorelException(NorrorelExceptionCode.ApiFunction, result.ReasonFailure!);
             }
             return;
         }
