@@ -45,7 +45,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Helpers
                     if (result.HasValue && result.Value)
                         return await RecursiveCheckPassword(parent, passwordProtectedEntity);
                     else
-                        return entityPassword;
+                        return null;
                 }
                 throw;
             }
