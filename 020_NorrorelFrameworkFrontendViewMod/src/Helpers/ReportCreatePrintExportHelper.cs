@@ -306,7 +306,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Helpers
                         await ExportAsync(xtraReport, exportFilePath, exportFileLayoutTypeName);
                     else
                     {
-                        xtraReport.CreateDocument();
+                        if (!(report is NorrorelCompositeReport))
+                            xtraReport.CreateDocument();
                         xtraReport.SaveDocument(prnxStream);
                         prnxStream.Position = 0;
                     }
@@ -334,6 +335,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Helpers
             string exportFilePath = null, string exportFileLayoutTypeName = null, string filePath = "")
         {
             XtraReport xtraReport;
+            bool appendText = false;
             if (report is NorrorelCompositeReport compositeReport)
             {
                 xtraReport = new XtraReport();
@@ -342,7 +344,15 @@ namespace Norrorel.Framework.Frontend.ViewModels.Helpers
                     XtraReport xtraReport2 = CreateReport(report2);
                     xtraReport2.CreateDocument();
                     if (exportFileLayoutTypeName == BestmixFileLayoutType.TXT.Name && exportFilePath.IsNotNullOrEmpty())
-                        Export(xtraReport2, exportFilePath, exportFileLayoutTypeName);
+                    {
+                        using (MemoryStream textStream = new MemoryStream())
+                        {
+                            xtraReport2.ExportToText(textStream);
+                            using (FileStream fileStream = new FileStream(exportFilePath, appendText ? FileMode.Append : FileMode.Create))
+                                textStream.WriteTo(fileStream);
+                        }
+                        appendText = true;
+                    }
                     xtraReport.Pages.AddRange(xtraReport2.Pages);
                 }
             }
@@ -358,7 +368,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Helpers
                     if (print)
                         xtraReport.Print(filePath);
 
-                    if (exportFileLayoutTypeName != BestmixFileLayoutType.TXT.Name && exportFilePath.IsNotNullOrEmpty())
+                    if ((exportFileLayoutTypeName != BestmixFileLayoutType.TXT.Name || !(report is NorrorelCompositeReport)) && exportFilePath.IsNotNullOrEmpty())
                         Export(xtraReport, exportFilePath, exportFileLayoutTypeName);
                 }
                 catch (Exception ex)

@@ -117,8 +117,14 @@ namespace DevExpress.XtraPrinting
         }
 
         /// <summary>Writes the texts of all pages, one line each, a form feed between pages.</summary>
-        public void ExportToText(string path) =>
-            File.WriteAllText(path, string.Join("\f", Pages.Select(x => string.Join(Environment.NewLine, Lines(x)) + Environment.NewLine)));
+        public void ExportToText(string path)
+        {
+            using var file = File.Create(path);
+            ExportToText(file);
+        }
+
+        public void ExportToText(Stream stream) =>
+            stream.Write(Encoding.UTF8.GetBytes(string.Join("\f", Pages.Select(x => string.Join(Environment.NewLine, Lines(x)) + Environment.NewLine))));
 
         /// <summary>Writes a Word document with one paragraph per line and a page break between pages.</summary>
         public void ExportToDocx(string path)

@@ -204,6 +204,12 @@ namespace DevExpress.XtraReports.UI
             PrintingSystem.ExportToText(path);
         }
 
+        public void ExportToText(Stream stream)
+        {
+            EnsureDocument();
+            PrintingSystem.ExportToText(stream);
+        }
+
         public Task ExportToTextAsync(string path) => Task.Run(() => ExportToText(path));
 
         public void ExportToDocx(string path)
