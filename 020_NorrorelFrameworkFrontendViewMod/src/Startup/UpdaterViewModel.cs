@@ -146,7 +146,7 @@ public class UpdaterViewModel : ViewModelBase
 
             // Strips backslashes and double quotes from both ends, because the version is returned
             // as a JSON string.
-            return response.Content.Trim(new[] { '\\', '"' });
+            return response.Content?.Trim(new[] { '\\', '"' });
         });
 
         getBackendVersion.Wait();
