@@ -349,9 +349,9 @@ public sealed class MultiLanguageText : INotifyPropertyChanged, IBlob, IMetaMode
     {
         if (Text is null)
         {
-            // When this text is null and the other is not, the arguments are swapped, so the sign
-            // is reversed compared with the branch below.
-            return (obj as MultiLanguageText)?.Text is null ? 0 : (obj as MultiLanguageText)!.Text.CompareTo(Text);
+            // When this text is null and the other is not, the arguments are swapped, so the result
+            // is negated to keep the sign consistent with the branch below.
+            return (obj as MultiLanguageText)?.Text is null ? 0 : -(obj as MultiLanguageText)!.Text.CompareTo(Text);
         }
 
         return Text.CompareTo((obj as MultiLanguageText)?.Text);
@@ -424,10 +424,9 @@ public sealed class MultiLanguageText : INotifyPropertyChanged, IBlob, IMetaMode
 
     public override int GetHashCode()
     {
-        // The hash uses whichever form is live. When the locale list exists its result replaces
-        // the dto part.
-        var hashCode = _dto?.GetHashCode() ?? 0;
-        hashCode = _localeValues?.Aggregate(hashCode, (current, x) => current * 397 ^ (x?.GetHashCode() ?? 0)) ?? 0;
+        // The hash uses the text of each available language through GetText, as equality does,
+        // so both forms give the same result. Null and empty text hash alike.
+        var hashCode = GetAvailableDataLanguages().Aggregate(0, (current, x) => current * 397 ^ (GetText(x.Id) is { Length: > 0 } text ? text.GetHashCode() : 0));
 
         return hashCode;
     }
