@@ -102,8 +102,13 @@ namespace Norrorel.Framework.Core
         private static string ToTypedLiteral(System.Type propertyType, string value)
         {
             // Conversion only checks the value, throwing if it does not parse for the type; the
-            // original text is what goes into the expression.
+            // original text is what goes into the expression, quoted for date and GUID types.
             TypeDescriptor.GetConverter(propertyType).ConvertFromInvariantString(value);
+            System.Type underlyingType = System.Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+            if (underlyingType == typeof(System.DateTime) || underlyingType == typeof(System.DateTimeOffset) || underlyingType == typeof(System.Guid))
+            {
+                return ToStringLiteral(value);
+            }
             return value;
         }
     }
