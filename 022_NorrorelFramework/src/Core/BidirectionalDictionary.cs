@@ -24,18 +24,28 @@ public sealed class BidirectionalDictionary<TKey, TValue> : IDictionary<TKey, TV
     public TValue this[TKey key]
     {
         get => Forward[key];
-        // Overwriting a key leaves its old value in the reverse map, so the two maps can drift
-        // apart.
-        set => (Forward[key], Reverse[value]) = (value, key);
+        // Overwriting a key removes its old value from the reverse map, keeping the two maps in
+        // step.
+        set
+        {
+            if (Forward.TryGetValue(key, out var oldValue))
+                Reverse.Remove(oldValue);
+            (Forward[key], Reverse[value]) = (value, key);
+        }
     }
 
     // Index by value. O(1)
     public TKey this[TValue key]
     {
         get => Reverse[key];
-        // Same as the key setter: the key previously mapped from this value stays in the forward
-        // map.
-        set => (Reverse[key], Forward[value]) = (value, key);
+        // Same as the key setter: the key previously mapped from this value is removed from the
+        // forward map.
+        set
+        {
+            if (Reverse.TryGetValue(key, out var oldKey))
+                Forward.Remove(oldKey);
+            (Reverse[key], Forward[value]) = (value, key);
+        }
     }
 
     #region Constructor(s)
@@ -83,7 +93,9 @@ public sealed class BidirectionalDictionary<TKey, TValue> : IDictionary<TKey, TV
     public void Add(TKey key, TValue value)
     {
         // Uses the indexer, so Add replaces instead of throwing; a replaced value's reverse entry
-        // is not removed.
+        // is removed.
+        if (Forward.TryGetValue(key, out var oldValue))
+            Reverse.Remove(oldValue);
         Forward[key] = value;
         Reverse[value] = key;
     }
