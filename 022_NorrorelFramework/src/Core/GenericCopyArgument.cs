@@ -25,9 +25,9 @@ namespace Norrorel.Framework.Core
 
         public static GenericCopyArgument Create<TCopyArgument>(TCopyArgument copyArgument) where TCopyArgument : class, ICopyArgument
         {
-            // The type is taken from the generic parameter, so a derived object passed through a
-            // base-typed variable is rebuilt as that base type.
-            return new GenericCopyArgument() { CopyArgument = copyArgument, CopyArgumentTypeJson = typeof(TCopyArgument).ToJson() };
+            // The type is taken from the object itself, so a derived object passed through a
+            // base-typed variable is rebuilt as its own type.
+            return new GenericCopyArgument() { CopyArgument = copyArgument, CopyArgumentTypeJson = (copyArgument?.GetType() ?? typeof(TCopyArgument)).ToJson() };
         }
         public static GenericCopyArgument Create<TCopyArgument>(TCopyArgument copyArgument, string copyArgumentTypeJson) where TCopyArgument : class, ICopyArgument
         {
