@@ -32,7 +32,10 @@ namespace Norrorel.Framework.Core
                 while (Count > Size)
                 {
                     // Always drops the oldest items, which sit at index 0.
-                    TryDequeue(out var dequeuedItem);
+                    if (!TryDequeue(out var dequeuedItem))
+                    {
+                        break;
+                    }
                     
                     var dequeuedItemArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, dequeuedItem, 0);
                     OnCollectionChanged(dequeuedItemArgs);
