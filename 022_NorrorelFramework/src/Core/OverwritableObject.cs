@@ -211,11 +211,11 @@ public abstract class OverwritableObject : IOverwritable, INotifyPropertyChanged
                 var myValue = property.GetValue(this);
                 var otherValue = property.GetValue(newObject);
                 var myValueAsOverWritable = myValue as IOverwritable;
-                // The nested call is made even when otherValue is null; the nested
-                // NeedsOverwriting(object) then receives null.
+                // When otherValue is null the nested object counts as changed, and the nested
+                // call is not made.
                 if (myValueAsOverWritable != null)
                 {
-                    if (myValueAsOverWritable.NeedsOverwriting(otherValue))
+                    if (otherValue == null || myValueAsOverWritable.NeedsOverwriting(otherValue))
                     {
                         return true;
                     }
