@@ -579,6 +579,10 @@ namespace Norrorel.Framework.DomainMetaModel
             }
 
             var foreignKeyObjectPropInfo = GetRelatedTypeProperty(fieldinfo.FieldPropInfo, foreignKeyIdAttribute.ForeignObjectPropertyName);
+            if (foreignKeyObjectPropInfo == null)
+            {
+                return;
+            }
             var foreignKeyObjectPropertyTye = VerifyObjectType(foreignKeyObjectPropInfo, typeof(IListObject), "ForeignkeyObject");
             VerifyAttributeExistence<JsonIgnoreAttribute>(foreignKeyObjectPropInfo, true, "ForeignkeyObject");
 
@@ -633,9 +637,16 @@ namespace Norrorel.Framework.DomainMetaModel
             var foreignKeyTypeNamePropInfo = GetRelatedTypeProperty(fieldinfo.FieldPropInfo, foreignKeyVarTypeAttribute.ForeignTypeNamePropertyName);
             // The type name property holds the name of the target domain type, and it has to be a
             // string.
-            VerifyObjectType(foreignKeyTypeNamePropInfo, typeof(string), "ForeignkeyIdVariableType TypeNamePropertyName should be of type 'string' (and contains the name of an NorrorelDomainType)");
+            if (foreignKeyTypeNamePropInfo != null)
+            {
+                VerifyObjectType(foreignKeyTypeNamePropInfo, typeof(string), "ForeignkeyIdVariableType TypeNamePropertyName should be of type 'string' (and contains the name of an NorrorelDomainType)");
+            }
 
             var foreignKeyObjectPropInfo = GetRelatedTypeProperty(fieldinfo.FieldPropInfo, foreignKeyVarTypeAttribute.ForeignObjectPropertyName);
+            if (foreignKeyObjectPropInfo == null)
+            {
+                return;
+            }
             // The target object property must be [JsonIgnore] and read-only, the same as with a
             // fixed-type foreign key.
             VerifyAttributeExistence<JsonIgnoreAttribute>(foreignKeyObjectPropInfo, true, "ForeignkeyIdVariableType target object");
@@ -681,6 +692,10 @@ namespace Norrorel.Framework.DomainMetaModel
                 // property there. Each match is stored on the field info for later use.
                 var fieldInfhos = NorrorelMetaModel.GetClassInfo(dmType).GetAllFieldInfos().Where(x => x.IsFieldThatShouldBePresentInListObject).ToList();
                 var listObjectType = dmType.ListObjectType;
+                if (listObjectType == null)
+                {
+                    continue;
+                }
                 var cachedPropCache = ListObjectPropertyInfoByName.GetValueForKey(listObjectType);
                 if (cachedPropCache.IsNullOrEmpty())
                 {
@@ -705,6 +720,10 @@ namespace Norrorel.Framework.DomainMetaModel
             {
                 var domainObjectType = dmType.DomainObjectType;
                 var listObjectType = dmType.ListObjectType;
+                if (listObjectType == null)
+                {
+                    continue;
+                }
 
                 // Each of these interfaces must be implemented by both the domain object and its
                 // list object, or by neither of them.
