@@ -331,7 +331,7 @@ namespace Norrorel.Framework.DomainObjects
             {
                 if (Equals(OverrideImage, value)) return;
                 // Only the name is stored; the image is looked up again by name on every read.
-                OverrideImageName = value.Name;
+                OverrideImageName = value?.Name;
                 NotifyOfPropertyChange(nameof(Image));
                 NotifyOfPropertyChange(nameof(OverrideImage));
             }
