@@ -305,6 +305,7 @@ namespace Bestmix.Domain.DomainObjects
 		private void NotifyDescriptionChanged()
 		{
 			NotifyOfPropertyChange("Description");
+			NotifyOfPropertyChange("DescriptionText");
 			NotifyOfPropertyChange("DisplayValue");
 			NotifyOfPropertyChange("DisplayToken");
 			NotifyOfPropertyChange("DescriptionOrNoDescription");

@@ -345,6 +345,7 @@ namespace Bestmix.Domain.DomainObjects
         private void LocalNotifyDescriptionChanged()
 		{
 			NotifyOfPropertyChange(nameof(Description));
+			NotifyOfPropertyChange(nameof(DescriptionText));
 			NotifyOfPropertyChange(nameof(DisplayValue));
 			NotifyOfPropertyChange(nameof(DisplayToken));
 			NotifyOfPropertyChange(nameof(DescriptionOrNoDescription));

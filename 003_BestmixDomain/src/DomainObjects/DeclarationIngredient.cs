@@ -401,6 +401,7 @@ namespace Bestmix.Domain.DomainObjects
         private void NotifyDescriptionChanged()
         {
             NotifyOfPropertyChange(nameof(Description));
+            NotifyOfPropertyChange(nameof(DescriptionText));
             NotifyOfPropertyChange(nameof(DisplayValue));
             NotifyOfPropertyChange(nameof(DisplayToken));
             NotifyOfPropertyChange(nameof(DescriptionOrNoDescription));

@@ -171,6 +171,7 @@ public sealed class DeclarationMethod : DomainObject, IHasCode, IHasDescription
     private void NotifyDescriptionChanged()
     {
         NotifyOfPropertyChange(nameof(Description));
+        NotifyOfPropertyChange(nameof(DescriptionText));
         NotifyOfPropertyChange(nameof(DisplayValue));
         NotifyOfPropertyChange(nameof(DisplayToken));
         NotifyOfPropertyChange(nameof(DescriptionOrNoDescription));

@@ -150,6 +150,7 @@ namespace Norrorel.Framework.DomainObjects
         protected virtual void NotifyDescriptionChanged()
         {
             NotifyOfPropertyChange("Description");
+            NotifyOfPropertyChange("DescriptionText");
             NotifyOfPropertyChange("DisplayValue");
             NotifyOfPropertyChange("DisplayToken");
             NotifyOfPropertyChange("DescriptionOrNoDescription");
