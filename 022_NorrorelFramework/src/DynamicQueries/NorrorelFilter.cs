@@ -365,14 +365,17 @@ namespace Norrorel.Framework.DynamicQueries
 
 
                 var isStringType = field.FieldType == typeof(string);
+                // Date and GUID values are quoted too; dynamic LINQ reads them from a string literal.
+                var valueType = Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType;
+                var isQuotedType = valueType == typeof(DateTime) || valueType == typeof(Guid);
                 var fieldName = field.FieldName;
                 // Backslashes and quotes are escaped for the dynamic LINQ string literal. For
                 // non-In operations only the first value is used; SingleOrDefault throws if a
                 // field holds more than one.
-                var value = field.Operation == NorrorelFilterOperator.In ? ListToDynamicLinqSyntax(field.Values, isStringType ? "\"" : "") : $"{field.Values?.SingleOrDefault()?.Replace("\\", @"\\").Replace("\"", "\\\"")}"; // for some reason dynamic linq doesnt understand single backslashes
+                var value = field.Operation == NorrorelFilterOperator.In ? ListToDynamicLinqSyntax(field.Values, isStringType || isQuotedType ? "\"" : "") : $"{field.Values?.SingleOrDefault()?.Replace("\\", @"\\").Replace("\"", "\\\"")}"; // for some reason dynamic linq doesnt understand single backslashes
                 // A non-string field with an empty value renders as the literal null, so "X ==
                 // null" is produced rather than "X == ".
-                string val = field.Operation == NorrorelFilterOperator.In ? value : isStringType ? $"\"{value}\"" : (string.IsNullOrEmpty(value) ? "null" : value);
+                string val = field.Operation == NorrorelFilterOperator.In ? value : isStringType ? $"\"{value}\"" : (string.IsNullOrEmpty(value) ? "null" : isQuotedType ? $"\"{value}\"" : value);
 
 
                 if (field.Operation == NorrorelFilterOperator.IsNull)
@@ -462,13 +465,13 @@ namespace Norrorel.Framework.DynamicQueries
                 var value = field.Operation == NorrorelFilterOperator.In ? ListToDynamicLinqSyntax(field.Values, isStringType ? "'" : "") : isStringType ? "'" + (field.Values?.SingleOrDefault()?.Replace("'", "''")) + "'" : $"{field.Values?.SingleOrDefault() ?? ""}";
 
                 // IsAssignableFrom(typeof(double)) also holds for object and double?-compatible
-                // targets. The value is parsed with the current culture and rewritten invariant;
-                // for example "1,5" under a comma-decimal culture becomes "1.5".
-                if (field.FieldType.IsAssignableFrom(typeof(double)) && double.TryParse(value, out var dval))
+                // targets. The value is parsed invariant first, then with the current culture, and
+                // rewritten invariant; for example "1,5" under a comma-decimal culture becomes "1.5".
+                if (field.FieldType.IsAssignableFrom(typeof(double)) && (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dval) || double.TryParse(value, out dval)))
                 {
                     value = dval.ToString(CultureInfo.InvariantCulture);
                 }
-                if (field.FieldType.IsAssignableFrom(typeof(decimal)) && decimal.TryParse(value, out var dececimal))
+                if (field.FieldType.IsAssignableFrom(typeof(decimal)) && (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var dececimal) || decimal.TryParse(value, out dececimal)))
                 {
                     value = dececimal.ToString(CultureInfo.InvariantCulture);
                 }

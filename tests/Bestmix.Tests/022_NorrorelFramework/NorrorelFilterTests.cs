@@ -1,3 +1,4 @@
+using System.Globalization;
 using Norrorel.Framework.DynamicQueries;
 using Xunit;
 
@@ -8,6 +9,7 @@ public class FilterTestRow
     public string Code { get; set; }
     public int? FolderId { get; set; }
     public double Price { get; set; }
+    public DateTime Date { get; set; }
 }
 
 public class NorrorelFilterTests
@@ -40,5 +42,31 @@ public class NorrorelFilterTests
 
         Assert.Equal("[FolderId] = -2147483647", none.ToString());
         Assert.Equal("[FolderId] <> -2147483647", all.ToString());
+    }
+
+    [Fact]
+    public void Apply_DateValue_KeepsTheRowsOfThatDate()
+    {
+        var rows = new List<FilterTestRow> { new() { Code = "a", Date = new DateTime(2026, 1, 1) }, new() { Code = "b", Date = new DateTime(2026, 2, 1) } };
+        var filter = new NorrorelFilter<FilterTestRow>(x => x.Date, NorrorelFilterOperator.Equals, new DateTime(2026, 1, 1));
+
+        Assert.Equal(new[] { "a" }, filter.Apply(rows).Select(x => x.Code));
+    }
+
+    [Fact]
+    public void ToString_DoubleValueUnderCommaDecimalCulture_KeepsTheDecimalPoint()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+            var filter = new NorrorelFilter<FilterTestRow>(x => x.Price, NorrorelFilterOperator.GreaterThan, 1.5);
+
+            Assert.Equal("[Price] > 1.5", filter.ToString());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
