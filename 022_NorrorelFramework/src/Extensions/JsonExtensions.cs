@@ -135,7 +135,7 @@ namespace Norrorel.Framework.Extensions
                 else
                 if (type.IsFieldList)
                 {
-                    return FromJson(json, type.ValueDataType);
+                    return FromJson(json, type.ValueDataType, objectType);
                 }
                 else
                 {
