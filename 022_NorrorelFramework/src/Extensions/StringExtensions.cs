@@ -717,7 +717,7 @@ namespace Norrorel.Framework.Extensions
             var fontSizeMatch = Regex.Match(styleString, @"font-size\s*:\s*([^;]+)", RegexOptions.IgnoreCase);
             var fontSize = fontSizeMatch.Success ? fontSizeMatch.Groups[1].Value.Trim() : null;
 
-            var colorMatch = Regex.Match(styleString, @"color\s*:\s*([^;]+)", RegexOptions.IgnoreCase);
+            var colorMatch = Regex.Match(styleString, @"(?<![\w-])color\s*:\s*([^;]+)", RegexOptions.IgnoreCase);
             var color = colorMatch.Success ? colorMatch.Groups[1].Value.Trim() : null;
 
             var fontWeightMatch = Regex.Match(styleString, @"font-weight\s*:\s*([^;]+)", RegexOptions.IgnoreCase);
@@ -733,7 +733,7 @@ namespace Norrorel.Framework.Extensions
             // Build a new inline style with inherited styles.
             var newStyleSb = new List<string>();
             if (!string.IsNullOrEmpty(fontFamily))
-                newStyleSb.Add("font-family:" + fontFamily);
+                newStyleSb.Add("font-family:" + fontFamily.Replace("\"", "'"));
             // We only copy inherited styles; font-weight and font-style are applied via tags below.
             if (!string.IsNullOrEmpty(fontSize))
                 newStyleSb.Add("font-size:" + fontSize);
