@@ -254,7 +254,7 @@ namespace Norrorel.Framework.Extensions
                 if (type == typeof(byte[]))
                     return JsonConvert.DeserializeObject(str, typeof(byte[]));
 
-                if (type == typeof(IOverwritable))
+                if (typeof(IOverwritable).IsAssignableFrom(type))
                     return Activator.CreateInstance(type);
 
                 throw new Exception("Unsupported datatype in stringconversion : " + type.Name);
@@ -306,7 +306,7 @@ namespace Norrorel.Framework.Extensions
             if (string.IsNullOrWhiteSpace(name)) throw new NorrorelException(NorrorelExceptionCode.ToRefactor, "Cannot use NestedPropHasSetter on empty propertyname");
             object leftObject = null, lastIndex = null;
 
-            return GetPropertyInfo(ref obj, name, ref cachedPropertyInfos, ref leftObject, ref lastIndex).SetMethod != null;
+            return GetPropertyInfo(ref obj, name, ref cachedPropertyInfos, ref leftObject, ref lastIndex)?.SetMethod != null;
         }
 
         public static void SetNestedPropValue(this object obj, string name, object value)
@@ -366,7 +366,7 @@ namespace Norrorel.Framework.Extensions
                 // dot.
                 foreach (var partialname in name.Split('.'))
                 {
-                    if (obj == null) return null;
+                    if (obj == null) { cachedPropertyInfos = null; return null; }
 
                     var type = obj.GetType();
 
@@ -405,7 +405,7 @@ namespace Norrorel.Framework.Extensions
 
                     if (tryindex != null)
                     {
-                        if (obj == null) return null;
+                        if (obj == null) { cachedPropertyInfos = null; return null; }
 
                         lastObject = obj;
                         // A PropertyInfo list cannot replay an index, so the cache is dropped and
