@@ -35,7 +35,7 @@ namespace Norrorel.Framework.Extensions
 
         /// <summary>
         /// Mutates the element in place: attributes, leaf text, then all descendants. Text of an
-        /// element that has child elements is left as is.
+        /// element that has child elements is cleaned text node by text node.
         /// </summary>
         public static void CleanXElement(this XElement element)
         {
@@ -55,6 +55,17 @@ namespace Norrorel.Framework.Extensions
                 if (cleanedValue != element.Value)
                 {
                     element.Value = cleanedValue;
+                }
+            }
+            else
+            {
+                foreach (var text in element.Nodes().OfType<XText>().ToList())
+                {
+                    string cleanedText = RemoveInvalidXmlChars(text.Value);
+                    if (cleanedText != text.Value)
+                    {
+                        text.Value = cleanedText;
+                    }
                 }
             }
 
