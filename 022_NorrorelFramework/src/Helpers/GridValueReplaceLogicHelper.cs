@@ -174,10 +174,9 @@ namespace Norrorel.Framework.Helpers
             }
             else if (selectedReplaceOptionName == NorrorelReplaceDialogOption.ReplaceValueWith.Name)
             {
-                // With boxed values this is a reference comparison, so two equal boxed numbers
-                // from different sources do not match. Only the same instance, or both null,
-                // counts.
-                if (oldValue == originalValue)
+                // With boxed values this is a value comparison, so two equal boxed numbers
+                // from different sources match. Two nulls also count as a match.
+                if (object.Equals(oldValue, originalValue))
                 {
                     retVal = newValue;
                 }
@@ -217,9 +216,8 @@ namespace Norrorel.Framework.Helpers
             }
             else if (selectedReplaceOptionName == NorrorelReplaceDialogOption.ReplaceValueWith.Name)
             {
-                // When both old and new are empty, every cell is set to the new empty value,
-                // whatever it currently holds.
-                if (oldValue == originalValue || (oldValue.IsNullOrEmpty() && newValue.IsNullOrEmpty()))
+                // When both old and new are empty, every empty cell is set to the new empty value.
+                if (oldValue == originalValue || (oldValue.IsNullOrEmpty() && newValue.IsNullOrEmpty() && originalValue.IsNullOrEmpty()))
                 {
                     retVal = newValue;
                 }
