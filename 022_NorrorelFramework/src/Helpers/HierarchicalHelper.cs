@@ -107,8 +107,8 @@ namespace Norrorel.Framework.Helpers
         {
             var result = new List<T>();
 
-            // Nodes come out in pre-order. Because the stack pops last-pushed first, siblings come
-            // out in reverse of their list order.
+            // Nodes come out in pre-order. Siblings are pushed in reverse so that they come out in
+            // their list order.
             DepthFirstTraversal(roots, valuesLookupByImmediateParent, result.Add);
             
             return result;
@@ -142,7 +142,7 @@ namespace Norrorel.Framework.Helpers
         {
             var stack = new Stack<T>();
             // There is no visited set, so a cycle in the lookup would loop forever.
-            roots.ForEach(stack.Push);
+            roots.Reverse().ForEach(stack.Push);
             
             while (stack.Count > 0)
             {
@@ -152,7 +152,7 @@ namespace Norrorel.Framework.Helpers
 
                 if (valuesLookupByImmediateParent.TryGetValue(university.HierarchicalId, out var children))
                 {
-                    children.ForEach(stack.Push);
+                    Enumerable.Reverse(children).ForEach(stack.Push);
                 }
             }
         }
@@ -160,7 +160,7 @@ namespace Norrorel.Framework.Helpers
         private static void DepthFirstTraversalWithConditional<T>(IEnumerable<T> roots, Dictionary<int, List<T>> valuesLookupByImmediateParent, Func<T, bool> predicate) where T : IHierarchical
         {
             var stack = new Stack<T>();
-            roots.ForEach(stack.Push);
+            roots.Reverse().ForEach(stack.Push);
 
             while (stack.Count > 0)
             {
@@ -170,7 +170,7 @@ namespace Norrorel.Framework.Helpers
                 // node's children are visited.
                 if (predicate(university) && valuesLookupByImmediateParent.TryGetValue(university.HierarchicalId, out var children))
                 {
-                    children.ForEach(stack.Push);
+                    Enumerable.Reverse(children).ForEach(stack.Push);
                 }
             }
         }
