@@ -25,9 +25,9 @@ public partial class NorrorelEnum
             return 0;
         }
 
-        // The arguments are reversed (other, then this), so names sort in descending ordinal
+        // Names sort in ascending ordinal
         // order.
-        return string.Compare(x.Name, this.Name, StringComparison.Ordinal);
+        return string.Compare(this.Name, x.Name, StringComparison.Ordinal);
     }
 
     #endregion

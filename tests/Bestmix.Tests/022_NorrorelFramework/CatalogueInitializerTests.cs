@@ -59,6 +59,17 @@ public class CatalogueInitializerTests
     }
 
     [Fact]
+    public void Sort_OrdersValuesOfOneTypeByAscendingName()
+    {
+        NorrorelEnumInitializer.InitEnum(typeof(TestSharedFunctionCatalogue), typeof(NorrorelSharedFunction), "Test");
+        var values = new List<NorrorelSharedFunction> { TestSharedFunctionCatalogue.RecalculateTestRows, TestSharedFunctionCatalogue.CopyTestRows };
+
+        values.Sort();
+
+        Assert.Equal(new[] { "CopyTestRows", "RecalculateTestRows" }, values.Select(x => x.Name));
+    }
+
+    [Fact]
     public void InitEnum_RejectsAFieldAssignedInCode()
     {
         var ex = Assert.Throws<ApplicationException>(() =>
