@@ -359,8 +359,8 @@ public class NorrorelTranslateToken : NorrorelEnum
         {
             // Token arguments use their current translated text. For example, EntityEditToken with
             // Field_Folder gives "Edit Folder". Any other argument uses ToString, and a null
-            // argument throws here, outside the try block.
-            var arguments = _args.Select(x => x is NorrorelTranslateToken ? ((NorrorelTranslateToken)x).TokenTranslatedValue : x.ToString()).ToArray();
+            // argument becomes an empty string.
+            var arguments = _args.Select(x => x is NorrorelTranslateToken ? ((NorrorelTranslateToken)x).TokenTranslatedValue : x?.ToString() ?? string.Empty).ToArray();
 
             if (forceToUpper == true)
             {
