@@ -290,7 +290,7 @@ namespace Norrorel.Framework.Reporting
                 // A property tied to a setting cannot be judged without the settings, so this
                 // fails loudly instead of guessing visibility.
                 if (ApplicationSettingsByKey == null) throw new ArgumentException("The ApplicationSettingsByKey must be filled in and passed to the NorrorelReportDataSource/LabelDataSource");
-                var setting = ApplicationSettingsByKey[prop.ReportPropertyApplicationSettingKey];
+                ApplicationSettingsByKey.TryGetValue(prop.ReportPropertyApplicationSettingKey, out var setting);
                 // A missing setting or value hides the property; any non-bool value is a
                 // configuration error.
                 if (setting == null || setting.Value == null)

@@ -214,9 +214,9 @@ public abstract class NorrorelReportPropertySmartTagBase<TVal, TList> : SmartTag
         if (applicationSettingsByKey == null) 
             throw new System.ArgumentException($"The ApplicationSttingsByKey must be filled in and passed to the {nameof(NorrorelReportDataSource)}");
 
-        // A key missing from the dictionary throws KeyNotFoundException; a setting whose value is
+        // A missing setting hides the property, as in the data source; a setting whose value is
         // not a bool throws ArgumentException.
-        var appsetting = applicationSettingsByKey[prop.ReportPropertyApplicationSettingKey];
+        if (!applicationSettingsByKey.TryGetValue(prop.ReportPropertyApplicationSettingKey, out var appsetting)) return false;
         return appsetting.Value is bool ? (bool)appsetting.Value : throw new System.ArgumentException($"The application setting '{prop.ReportPropertyApplicationSettingKey}', set on the ReportProperty '{prop.FullName}' MUST be of type bool");
     }
 
