@@ -30,9 +30,9 @@ namespace Norrorel.Framework.Scripting.Helpers
                 // Indexes missing from the map are rewritten to "INVALID_INDEX" rather than left
                 // unchanged.
                 var replacement = replacemap.GetValueForKey(index) ?? "INVALID_INDEX";
-                // Replaces the exact "prefix(index)" text, so a match written with spaces inside
-                // the parentheses is not rewritten.
-                result = result.Replace(string.Format(refexprefix + _regexStr,index),string.Format(refexprefix + _regexStr, replacement));
+                // Replaces the matched text as written, including any spaces inside
+                // the parentheses.
+                result = result.Replace(((Match)match).Value,string.Format(refexprefix + _regexStr, replacement));
             }
 
             return result;
