@@ -667,10 +667,10 @@ namespace Norrorel.Framework.Security
                                 {
                                     if ((this.NonDefaultPropertyModesByRoleId[roleId][$"{domainType.Name}.{secPropVersion.Key}.{securityPropertyName}"]?.Value ?? NorrorelMetaModel.GetClassInfo(domainType).GetFieldInfo(securityPropertyName).SecurityPropertyDefaultMode) == SecurityPropertyMode.PerInstanceForeignKeyId)
                                     {
-                                        // This returns at once, deciding the whole check for all
-                                        // roles. It is true only when the value is the current
-                                        // user's id.
-                                        return securityPropertyValue == this.CurrentUserid.ToString();
+                                        // The current user's own id is accepted at once. Other
+                                        // values go on to the remaining versions and roles.
+                                        if (securityPropertyValue == this.CurrentUserid.ToString())
+                                            return true;
                                     }
                                 }
 
@@ -1163,7 +1163,7 @@ namespace Norrorel.Framework.Security
             {
                 if (securityProperties.SingleOrDefault(x => x.FieldName == "CustomerId") != null)
                 {
-                    entityPermission = this.CheckEntityPermissionWhenCustomerIsSharedByAdmin(hasCustomerId, securityProperties, worksOnListObjects, permissionVersionName);
+                    entityPermission |= this.CheckEntityPermissionWhenCustomerIsSharedByAdmin(hasCustomerId, securityProperties, worksOnListObjects, permissionVersionName);
                     if (entityPermission == EntityPermission.Full)
                     {
                         return entityPermission;
@@ -1268,22 +1268,20 @@ namespace Norrorel.Framework.Security
                         // A record whose responsible user is the current user is not narrowed by
                         // this property, as long as the role treats it per foreign key id. The
                         // override key is type.version.field.
-                        if (domainOrListObject is IHasResponsible hasResponsible && metaProperty.ForeignObjectType.Is<IUser>() && hasResponsible.ResponsibleId == this.CurrentUserid)
+                        if (domainOrListObject is IHasResponsible hasResponsible && metaProperty.ForeignObjectType.Is<IUser>() && hasResponsible.ResponsibleId == this.CurrentUserid
+                            && (this.NonDefaultPropertyModesByRoleId[roleId][$"{domainType.Name}.{((domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion)}.{securityProperty.FieldName}"]?.Value ?? NorrorelMetaModel.GetClassInfo(domainType).GetFieldInfo(securityProperty.FieldName).SecurityPropertyDefaultMode) == SecurityPropertyMode.PerInstanceForeignKeyId)
                         {
-                            if ((this.NonDefaultPropertyModesByRoleId[roleId][$"{domainType.Name}.{permissionVersionName}.{securityProperty.FieldName}"]?.Value ?? NorrorelMetaModel.GetClassInfo(domainType).GetFieldInfo(securityProperty.FieldName).SecurityPropertyDefaultMode) == SecurityPropertyMode.PerInstanceForeignKeyId)
-                            {
-                                entityPermissionInRole &= EntityPermission.Full;
-                            }
+                            entityPermissionInRole &= EntityPermission.Full;
                         }
                         else if (domainOrListObject is IHasOptionalSiteId && metaProperty.FieldName == nameof(IHasOptionalSiteId.SiteId) && fieldValueStr == null)
                         {
                             // Optional site ID.
-                            var entityPermissionOptionalSiteId = this.GetDataPermissionsForOptionalSiteId(domainType.Name, (domainOrListObject as IHasPermissionVersion)?.PermissionVersionName ?? SecurityPropertyPermission.NoVersion, roleId, securityProperty.SecurityPropertyDefaultMode, getForeignDomainObject, fkType);
+                            var entityPermissionOptionalSiteId = this.GetDataPermissionsForOptionalSiteId(domainType.Name, (domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion, roleId, securityProperty.SecurityPropertyDefaultMode, getForeignDomainObject, fkType);
                             entityPermissionInRole &= entityPermissionOptionalSiteId;
                         }
                         else
                         {
-                            var entityPermissionForSecurityProperty = this.GetDataPermissionInRole(roleId, domainType.Name, (domainOrListObject as IHasPermissionVersion)?.PermissionVersionName ?? SecurityPropertyPermission.NoVersion, securityProperty.FieldName, fieldValueStr, getForeignDomainObject, fkType);
+                            var entityPermissionForSecurityProperty = this.GetDataPermissionInRole(roleId, domainType.Name, (domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion, securityProperty.FieldName, fieldValueStr, getForeignDomainObject, fkType);
                             entityPermissionInRole &= entityPermissionForSecurityProperty;
                         }
                     }
@@ -1851,7 +1849,7 @@ namespace Norrorel.Framework.Security
             // lose records of models outside their subscription.
             list = this.FilterNotPermittedBySubscription(list);
 
-            if (this.HasFullDataPermission)
+            if (this.HasFullDataPermission || list.Count == 0)
             {
                 return list;
             }
@@ -1970,7 +1968,7 @@ namespace Norrorel.Framework.Security
 
             list = this.FilterListObjectsNotPermittedBySubscription(list);
 
-            if (this.HasFullDataPermission)
+            if (this.HasFullDataPermission || list.Count == 0)
             {
                 return list;
             }
