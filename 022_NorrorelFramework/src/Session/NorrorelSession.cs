@@ -20,11 +20,12 @@ public class NorrorelSession : NorrorelSessionBase
     }
 
     /// <summary>
-    /// Copies only the shared base fields from the SSO session. PermissionInfo is left null here,
-    /// so reading PermissionSet outside impersonation would throw.
+    /// Copies only the shared base fields from the SSO session. PermissionInfo starts empty here,
+    /// so PermissionSet can be read without a null check.
     /// </summary>
     public NorrorelSession(NorrorelSsoSession ssoSession)
     {
+        this.PermissionInfo = new PermissionInfo();
         SessionToken = ssoSession.SessionToken;
         Username = ssoSession.Username;
         UserFullname = ssoSession.UserFullname;
