@@ -49,7 +49,8 @@ namespace Norrorel.Framework.UserSettings.Controls {
 
             // NoSetting windows are never registered, so every call returns a fresh unshared
             // setting.
-            if (userSettingKey.Name != NorrorelUserSettingKey.NoSetting.Name) {
+            if (userSettingKey.Name != NorrorelUserSettingKey.NoSetting.Name
+                && !UserSettingsToKeyMapping.ContainsValue(userSettingKey.Name)) {
                 AddUserSetting(controlUserSetting, userSettingKey.Name);
             }
 
