@@ -809,21 +809,20 @@ public class Validator<T> : IValidator<T>
     public void Unsubscribe()
     {
         Unsubscribe(string.Empty);
+        SubscriptionEntity = default;
     }
     #endregion
 
     #region private methods
     private void Unsubscribe(string propertyPath)
     {
-        // Every subscription whose path starts with the given prefix is detached. The empty prefix
-        // matches all of them.
-        foreach (var subscriptionItem in _subscriptions.Where(x => x.Key.StartsWith(propertyPath)).ToList())
+        // The subscription at the given path and all subscriptions nested below it are detached.
+        // The empty path matches all of them.
+        foreach (var subscriptionItem in _subscriptions.Where(x => string.IsNullOrEmpty(propertyPath) || x.Key == propertyPath || x.Key.StartsWith(propertyPath + ".")).ToList())
         {
             subscriptionItem.Value.Item1.PropertyChanged -= subscriptionItem.Value.Item2;
             _subscriptions.Remove(subscriptionItem.Key);
         }
-
-        SubscriptionEntity = default;
     }
 
     private void SubscribeRecursive(T rootEntity, INotifyPropertyChanged subscriptionEntity, string subscriptionPath, SubscriptionMode subscriptionMode)
@@ -840,13 +839,14 @@ public class Validator<T> : IValidator<T>
                 && !typeof(T).GetPropertiesWithAttribute<DomainKeyFieldAttribute>().Select(x => x.Key).Contains(args.PropertyName))
             {
                 rootEntity.FieldErrors.RemoveError(propertyPath);
-                return;
             }
-
-            // make sure the current property and only the current property
-            // as well as all properties dependent on that one are validated on
-            // every propery change of a sub-entity
-            await Validate(rootEntity, propertyPath);
+            else
+            {
+                // make sure the current property and only the current property
+                // as well as all properties dependent on that one are validated on
+                // every propery change of a sub-entity
+                await Validate(rootEntity, propertyPath);
+            }
             var propertyInfo = sender.GetType().GetProperty(args.PropertyName);
             // When an observable child object is replaced, the handlers on the old subtree are
             // removed and the new object is subscribed under the same path.
