@@ -48,6 +48,8 @@ public class ImportExportParameterValue
     public bool HasValue =>
         Value.IsNotNullOrEmpty() ||
         TargetValue.IsNotNullOrEmpty() ||
+        DateValue.HasValue ||
+        DateTargetValue.HasValue ||
         NumericValue.HasValue ||
         NumericTargetValue.HasValue ||
         NumericMinimumValue.HasValue ||
