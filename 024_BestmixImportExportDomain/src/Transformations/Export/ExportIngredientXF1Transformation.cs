@@ -89,10 +89,10 @@ public class ExportIngredientXF1Transformation : IExportTransformation
         
         var totalItemsInToTable = 0;
 
-        if (ingredient.SiteOverlays != null)
+        if (sites != null)
         {
-            // Counted across all sites of the ingredient, not just the site of this block.
-            totalItemsInToTable = ingredient.SiteOverlays
+            // Counted over the site of this block only.
+            totalItemsInToTable = sites
                 .GroupBy(overlay => overlay.NutrientCode).Count();
         }
         
@@ -124,8 +124,8 @@ public class ExportIngredientXF1Transformation : IExportTransformation
         
         if (format.Equals("OI"))
         {
-            // The count field is three characters wide; note it counts across all sites while the
-            // lines below list only this site's values.
+            // The count field is three characters wide; it counts only this site's values, as
+            // listed in the lines below.
             floatValue = totalItemsInToTable.ToString();
         }
         else
