@@ -77,6 +77,32 @@ public class ImportExportFileFormatTests : IClassFixture<ImportExportCatalogueFi
     }
 
     [Fact]
+    public async Task ProductDat_export_under_a_culture_with_another_date_separator_reads_back_its_dates()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        string exported;
+        try
+        {
+            exported = new ExportProductDatTransformation().Transform(new ExportTransformationData
+            {
+                Items = TwoProducts(),
+                DataLanguageCode = "EN",
+                ExportDateTime = new DateTime(2024, 3, 4, 13, 5, 0),
+                NumberFormatInfo = NumberFormatInfo.InvariantInfo,
+            });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        var read = (ImportExportProducts)await new ImportProductExpTransformation().Transform(Data(exported));
+
+        Assert.Equal((new DateTime(2024, 3, 1), new DateTime(2024, 3, 2)), (read.Products![0].CreatedOn!.Value, read.Products[0].ModifiedOn!.Value));
+    }
+
+    [Fact]
     public async Task RecipeExp_reads_two_recipes_with_their_nutrient_and_ingredient_limits()
     {
         string[] header = ["\"SGLMIX\",\",.\",", "\"S1\",", "\"LP\",", "\"EXP\",", "\"04/03/24\",", "\"13:05:00\",", "4,0,0,1,1,", "0,"];

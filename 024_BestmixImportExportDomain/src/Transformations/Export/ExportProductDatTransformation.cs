@@ -1,6 +1,7 @@
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.Transformations.Dtos;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -39,7 +40,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Export
 			transformResult.Append("\"SGLMIX\",\",.\",\r\n");
 			transformResult.Append($"{batchSiteCode}," + emptyField + ",\r\n"); //Batch Size Code
 			transformResult.Append("\"FM\",\r\n\"EXP\",\r\n");
-			transformResult.Append("\"" + exportDateTime.ToString("dd/MM/yy") + "\",\r\n\"" + exportDateTime.ToString("H:mm:ss") + "\",\r\n");
+			transformResult.Append("\"" + exportDateTime.ToString("dd/MM/yy", CultureInfo.InvariantCulture) + "\",\r\n\"" + exportDateTime.ToString("H:mm:ss", CultureInfo.InvariantCulture) + "\",\r\n");
 			// The last two flags are 1 when at least one product has a composition or an analysis,
 			// otherwise 0.
 			transformResult.Append("4,0,0," + Convert.ToInt32(anyCompositionsExist) + "," + Convert.ToInt32(anyAnanylysisExist) + ",\r\n"); //Number of materials, Number of Nutrients, P3 Code,
@@ -51,8 +52,8 @@ namespace Bestmix.ImportExport.Domain.Transformations.Export
 				transformResult.Append("\"" + item.ProductCode + "\",\r\n");
 				transformResult.Append("\"" + description + "\",\r\n");
 				transformResult.Append("10,\r\n");
-				transformResult.Append("\"" + item.CreatedOn.Value.ToString("dd/MM/yy") + "\",\r\n");
-				transformResult.Append("\"" + item.ModifiedOn.Value.ToString("dd/MM/yy") + "\",\r\n");
+				transformResult.Append("\"" + item.CreatedOn?.ToString("dd/MM/yy", CultureInfo.InvariantCulture) + "\",\r\n");
+				transformResult.Append("\"" + item.ModifiedOn?.ToString("dd/MM/yy", CultureInfo.InvariantCulture) + "\",\r\n");
 				transformResult.Append("\"" + item.ModifiedBy + "\",\r\n");
 				// A null batch weight leaves the field empty, giving a line of just ",".
 				transformResult.Append($"{item.BatchWeight?.ToString(formatString,nfi)}" + ",\r\n");
