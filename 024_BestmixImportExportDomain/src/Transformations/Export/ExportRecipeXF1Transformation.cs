@@ -36,10 +36,9 @@ public class ExportRecipeXF1Transformation : IExportTransformation
             sb.Append(ExportXF1TransformationHelper.FillDefinedSize(recipe.AnimalTypeCode, 2));
             sb.Append(ExportXF1TransformationHelper.AllignmentRight(ImportExportConstants.OsDefaultNumber, 2));
             sb.Append(ExportXF1TransformationHelper.AllignmentRight(ImportExportConstants.OsDefaultNumber, 4));
-            // Counts come from Composition and NutrientConstraints, but the lines written below
-            // come from MaterialConstraints, so the declared material count can differ from the
-            // number of lines.
-            sb.Append(ExportXF1TransformationHelper.AllignmentRight(recipe.Composition?.Count.ToString(), 3));
+            // Counts come from MaterialConstraints and NutrientConstraints, matching the lines
+            // written below.
+            sb.Append(ExportXF1TransformationHelper.AllignmentRight(recipe.MaterialConstraints?.Count.ToString(), 3));
             sb.Append(ExportXF1TransformationHelper.AllignmentRight(recipe.NutrientConstraints?.Count.ToString(), 3));
             sb.Append(ExportXF1TransformationHelper.FillDefinedSize(ImportExportConstants.OsNumberConstant, 1));
             sb.Append(ExportXF1TransformationHelper.AllignmentRight(ImportExportConstants.OsDefaultNumber, 3));
