@@ -398,9 +398,9 @@ public class ExportRecipeXmlTransformation : IExportTransformation
             foreach (var recipeDimension in recipeDimensions)
             {
                 var periodRecord = new XElement("Period");
-                // Unlike the Periods section, an empty dimension code is not replaced by "1" here,
-                // and AddNodeIfNotEmpty then leaves PeriodCode out.
-                periodRecord.AddNodeIfNotEmpty("PeriodCode", recipeDimension.DimensionCode);
+                // As in the Periods section, an empty dimension code falls back to "1".
+                var code = string.IsNullOrEmpty(recipeDimension.DimensionCode) ? "1" : recipeDimension.DimensionCode;
+                periodRecord.AddNodeIfNotEmpty("PeriodCode", code);
                 periodRecord.Add(CreatePeriodMaterialsRecord(recipeDimension.Composition));
                 periodRecord.Add(CreatePeriodNutrientsRecord(recipeDimension.Analysis));
                 periodsRecord.Add(periodRecord);
