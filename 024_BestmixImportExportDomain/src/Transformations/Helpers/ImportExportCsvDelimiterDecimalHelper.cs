@@ -87,10 +87,10 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
                                         // are.
                                         if (double.TryParse(field, NumberStyles.Number, isImport ? cultureInfo : CultureInfo.InvariantCulture, out double number))
                                         {
-                                            // On import the number is written with the current
-                                            // culture's ToString, not the invariant target
+                                            // On import the number is written with the invariant
+                                            // culture, matching the invariant target
                                             // culture.
-                                            field = isImport ? number.ToString() : number.ToString("N", numberFormatInfo);
+                                            field = isImport ? number.ToString(CultureInfo.InvariantCulture) : number.ToString("N", numberFormatInfo);
                                             field = TrimTrailingZeros(field, numberFormatInfo);
                                         }
                                     }
