@@ -69,9 +69,9 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
 
             if (value is not null && DateTime.TryParseExact(value, "dd/MM/yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateTime))
             {
-                // A parsed date has Unspecified kind, so ToLocalTime treats it as UTC and may
-                // shift it by the local offset.
-                return dateTime.ToLocalTime();
+                // A parsed date has Unspecified kind and is returned as parsed, without any
+                // time zone shift.
+                return dateTime;
             }
 
             return null;
