@@ -44,7 +44,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
                 double price = double.Parse(item.Substring(position, 12), System.Globalization.CultureInfo.InvariantCulture);
                 priceList.IngredientPricelistCode = pricelist;
 
-                var description = new ImportExportTranslation();
+                var description = new ImportExportTranslation() { LanguageCode = languageCode };
                 if (description.LanguageCode.IsNullOrEmpty())
                 {
                     description.LanguageCode = "EN";
