@@ -114,6 +114,18 @@ public class ImportExportTransformationTests : IClassFixture<ImportExportCatalog
     }
 
     [Fact]
+    public async Task LotXml_reads_the_shelf_life_date_apart_from_the_intake_date()
+    {
+        var xml = "<BestmixLots><Lots><Lot><Code>L1</Code><IngredientCode>ING1</IngredientCode>" +
+                  "<IntakeDate>2024-03-01</IntakeDate><ShelflifeDate>2024-09-01</ShelflifeDate></Lot></Lots></BestmixLots>";
+
+        var result = (ImportExportLots)await new ImportLotXmlTransformation().Transform(Data(xml));
+
+        var lot = Assert.Single(result.Lots);
+        Assert.Equal((new DateTime(2024, 3, 1), new DateTime(2024, 9, 1)), (lot.IntakeDate!.Value, lot.ShelflifeDate!.Value));
+    }
+
+    [Fact]
     public async Task RecipeXf1_export_of_two_recipes_reads_back()
     {
         var recipes = new ImportExportRecipes

@@ -54,7 +54,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
                 lot.LotCode = ImportExportXmlTransformationHelper.GetXMLElementValue<string>(lotElement, "Code");
                 lot.InternalReference = ImportExportXmlTransformationHelper.GetXMLElementValue<string>(lotElement, "InternalReference");
                 lot.MaterialCode = ImportExportXmlTransformationHelper.GetXMLElementValue<string>(lotElement, "IngredientCode");
-                lot.ShelflifeDate = ImportExportXmlTransformationHelper.GetXMLElementValue<DateTime?>(lotElement, "IntakeDate");
+                lot.ShelflifeDate = ImportExportXmlTransformationHelper.GetXMLElementValue<DateTime?>(lotElement, "ShelflifeDate");
                 lot.IntakeDate = ImportExportXmlTransformationHelper.GetXMLElementValue<DateTime?>(lotElement, "IntakeDate");
                 lot.PackagingCode = ImportExportXmlTransformationHelper.GetXMLElementValue<string>(lotElement, "PackingCode");
                 lot.StatusCode = ImportExportXmlTransformationHelper.GetXMLElementValue<string>(lotElement, "StatusCode");
