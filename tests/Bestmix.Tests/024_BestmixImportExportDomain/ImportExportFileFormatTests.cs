@@ -103,6 +103,16 @@ public class ImportExportFileFormatTests : IClassFixture<ImportExportCatalogueFi
     }
 
     [Fact]
+    public async Task ProductXf1_file_with_LF_line_endings_reads_each_product()
+    {
+        var exported = new ExportProductXF1Transformation().Transform(new ExportTransformationData { Items = TwoProducts(), DataLanguageCode = "EN" });
+
+        var read = (ImportExportProducts)await new ImportProductXF1Transformation().Transform(Data(exported.ReplaceLineEndings("\n")));
+
+        Assert.Equal(new[] { "P1", "P2" }, read.Products!.Select(x => x.ProductCode));
+    }
+
+    [Fact]
     public async Task RecipeExp_reads_two_recipes_with_their_nutrient_and_ingredient_limits()
     {
         string[] header = ["\"SGLMIX\",\",.\",", "\"S1\",", "\"LP\",", "\"EXP\",", "\"04/03/24\",", "\"13:05:00\",", "4,0,0,1,1,", "0,"];

@@ -31,14 +31,14 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
             string content = File.ReadAllText(transformationData.TempFile);
             string languageCode = transformationData.DataLanguageCode;
 
-            // The separator includes CRLF, so a file with LF-only line endings is read as a single
-            // section.
-            List<string> ingredientSections = content.Split("EI\r\n", StringSplitOptions.RemoveEmptyEntries).ToList();
+            // The separator is "EI" followed by CRLF or LF, so files with either line ending split
+            // into sections.
+            List<string> ingredientSections = content.Split(new[] { "EI\r\n", "EI\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             foreach (string section in ingredientSections)
             {
                 ImportExportIngredient ingredient = new ImportExportIngredient();
-                var lines = section.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+                var lines = section.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 // An "EI" at the very end of the file has no CRLF after it and stays in the last
                 // section. It is dropped so it is not parsed as an analysis line, which assumes it
                 // is the section's last line.

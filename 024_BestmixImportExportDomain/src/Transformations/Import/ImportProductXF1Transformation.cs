@@ -26,9 +26,9 @@ public class ImportProductXF1Transformation : IImportTransformation
 
         var content = System.IO.File.ReadAllText(transformationData.TempFile);
         var language = transformationData.DataLanguageCode ?? "EN";
-        // Splits on "EF" followed by CRLF, while the lines inside a section are split on
-        // Environment.NewLine. Files with LF-only line endings are therefore split differently.
-        var splittedContent = content.Split("EF\r\n", StringSplitOptions.RemoveEmptyEntries);
+        // Splits on "EF" followed by CRLF or LF, and the lines inside a section are split on
+        // either line ending as well.
+        var splittedContent = content.Split(new[] { "EF\r\n", "EF\n" }, StringSplitOptions.RemoveEmptyEntries);
         var loadedProducts =
             from section in splittedContent
             where !string.IsNullOrWhiteSpace(section.Trim())
@@ -40,7 +40,7 @@ public class ImportProductXF1Transformation : IImportTransformation
             var constraintValues = new List<ImportExportMaterialConstraint>();
             var compositionValues = new List<ImportExportCompositionValue>();
             var analysisValues = new List<ImportExportAnalysisValue>();
-            var lines = batchSection.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            var lines = batchSection.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             var fsLine = lines.FirstOrDefault(line => line.StartsWith("FS"));
             // Padding to 102 characters covers every field below (2 + 100), so short FS lines give

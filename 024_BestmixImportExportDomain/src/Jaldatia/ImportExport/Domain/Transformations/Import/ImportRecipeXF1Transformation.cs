@@ -35,7 +35,7 @@ public class ImportRecipeXF1Transformation : IImportTransformation
         var dataLanguageCode = transformationData.DataLanguageCode ?? "EN";
 
         // Split into individual recipe sections separated by being followed by an ES-line
-        foreach (var section in tempFileData.Split("ES\r\n", StringSplitOptions.RemoveEmptyEntries).Where(section => !string.IsNullOrWhiteSpace(section.Trim())).ToArray())
+        foreach (var section in tempFileData.Split(new[] { "ES\r\n", "ES\n" }, StringSplitOptions.RemoveEmptyEntries).Where(section => !string.IsNullOrWhiteSpace(section.Trim())).ToArray())
         {
             var recipeEntity = new ImportExportRecipe();
 
@@ -44,7 +44,7 @@ public class ImportRecipeXF1Transformation : IImportTransformation
 
             // Blank lines are dropped, and each kind of record is then found by its two-letter
             // prefix, so the order of lines within a section does not matter.
-            var lines = section.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            var lines = section.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             #region OSLine
 
