@@ -114,6 +114,16 @@ public class ImportExportTransformationTests : IClassFixture<ImportExportCatalog
     }
 
     [Fact]
+    public async Task RecipeXml_reads_a_recipe_without_an_optimisation_base_as_percentual()
+    {
+        var xml = RecipeXml.Replace("{0}", "1").Replace("<OptimisationBase>4</OptimisationBase>", "");
+
+        var result = (ImportExportRecipes)await new ImportRecipeXmlTransformation().Transform(Data(xml));
+
+        Assert.Equal(BestmixRecipeSubType.PercentualRecipe.Name, Assert.Single(result.Recipes!).DomainSubTypeName);
+    }
+
+    [Fact]
     public async Task LotXml_reads_the_shelf_life_date_apart_from_the_intake_date()
     {
         var xml = "<BestmixLots><Lots><Lot><Code>L1</Code><IngredientCode>ING1</IngredientCode>" +

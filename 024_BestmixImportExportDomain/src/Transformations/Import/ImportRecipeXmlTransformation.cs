@@ -259,7 +259,7 @@ public class ImportRecipeXmlTransformation : IImportTransformation
             Maximum = internalConstraintElement.GetXMLElementValue<double?>("Maximum"),
           };
 
-          internalConstraint.ConstraintTypeName = MapInternalConstraintType(internalConstraint.DomainSubTypeName);
+          internalConstraint.ConstraintTypeName = MapInternalConstraintType(internalConstraintElement.GetXMLElementValue<string>("Type"));
           // Denominator constraints are always left empty. Every listed InternalConstraintMaterial
           // becomes a numerator entry with its factor.
           internalConstraint.DenominatorConstraints = new List<ImportExportExtraConstraint>();
@@ -401,7 +401,7 @@ public class ImportRecipeXmlTransformation : IImportTransformation
   /// </summary>
   public static string MapOptimisationBase(string optimisationBase)
   {
-    if (optimisationBase.Equals("4"))
+    if (optimisationBase == "4")
     {
       return ((NorrorelEnum)BestmixRecipeSubType.AbsoluteRecipe).Name;
     }
