@@ -68,9 +68,8 @@ namespace Bestmix.DataMigration.BX3DataMigrators
             var ids = chunk.Select(p => p.Id).ToArray();
             var descriptionsTask = ExportDependencies<BX3Description, long>(BX3SQL.BX3ProductDescription, ids, x => x.IdOfParent);
             var materialConstraintsSql = BX3SQL.BX3ProductComposition;
-            // Switch 1 is read only after checking that the list is non-empty, but a list holding
-            // a single switch still throws on index 1.
-            if (options.Switches != null && options.Switches.Count > 0 && options.Switches[1])
+            // Switch 1 is read only after checking that the list holds at least two switches.
+            if (options.Switches != null && options.Switches.Count > 1 && options.Switches[1])
             {
                 // Removing this guard text from the query turns on the compound constraints; if
                 // the query text changes, the Replace silently does nothing and the constraints
