@@ -228,7 +228,10 @@ namespace Bestmix.DataMigration
                     {
                         // The original batch is queued, not the changed clone, so the redo pass
                         // fills in the missing data again.
-                        _chunks2Redo.Add(chunk);
+                        lock (_chunks2Redo)
+                        {
+                            _chunks2Redo.Add(chunk);
+                        }
                     }
 
                     timer.Stop();
