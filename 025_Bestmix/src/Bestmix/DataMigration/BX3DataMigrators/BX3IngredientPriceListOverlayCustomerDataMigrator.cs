@@ -22,7 +22,7 @@ public class BX3IngredientPriceListOverlayCustomerDataMigrator(IDataMigrationSet
 
     /// <summary>
     /// Set only for a migration from BX3; for any other migration type it stays null and is passed
-    /// as such to both queries.
+    /// to both queries as a database null.
     /// </summary>
     private string _overlayFilter;
     
@@ -39,7 +39,7 @@ public class BX3IngredientPriceListOverlayCustomerDataMigrator(IDataMigrationSet
             BX3SQL.BX3IngredientPriceListCompanyOverlays,
             x =>
             {
-                x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
                 // Folder codes are joined into one comma-separated string here, whereas the price
                 // list migrator passes them unjoined.
                 x.Parameters.AddWithValue("@FolderCodes", string.Join(",", folderCodes));
@@ -74,7 +74,7 @@ public class BX3IngredientPriceListOverlayCustomerDataMigrator(IDataMigrationSet
             {
                 // Reuses the filter set during the export, so this depends on that export having
                 // run first on the same instance.
-                x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
             });
         
         await Task.WhenAll(overlaysTask);

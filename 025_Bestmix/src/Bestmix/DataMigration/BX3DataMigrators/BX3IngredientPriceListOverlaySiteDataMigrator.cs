@@ -38,7 +38,7 @@ public class BX3IngredientPriceListOverlaySiteDataMigrator(IDataMigrationSetting
             BX3SQL.BX3IngredientPriceListPlantOverlays,
             x =>
             {
-                x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
                 // Folder codes travel as one comma-separated string, e.g. codes A and B become
                 // "A,B".
                 x.Parameters.AddWithValue("@FolderCodes", string.Join(",", folderCodes));
@@ -69,7 +69,7 @@ public class BX3IngredientPriceListOverlaySiteDataMigrator(IDataMigrationSetting
             x =>
             {
                 // Depends on the filter captured in the export step on this same instance.
-                x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
             });
 
         await Task.WhenAll(overlaysTask);

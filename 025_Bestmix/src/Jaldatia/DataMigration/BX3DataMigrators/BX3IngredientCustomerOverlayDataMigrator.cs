@@ -36,7 +36,7 @@ public class BX3IngredientCustomerOverlayDataMigrator : DataMigratorBase<Ingredi
         List<BX3IngredientCompanyOverlay> importOverlays = await ExportFromSQL<BX3IngredientCompanyOverlay>(BX3SQL.BX3IngredientCompanyOverlays,
             configureParams: x =>
             {
-                x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
                 x.Parameters.AddWithValue("@FolderCodes", String.Join(',', folderCodes));
             });
 
@@ -59,7 +59,7 @@ public class BX3IngredientCustomerOverlayDataMigrator : DataMigratorBase<Ingredi
         var overlaysTask = ExportDependencies<BX3IngredientCompanyOverlayValues, CompanyOverlayKey>(BX3SQL.BX3IngredientCompanyOverlayValues, overlayIds, x => new(x.Code, x.CompanyCode),
             x =>
         {
-            x.Parameters.AddWithValue("@Codes", _overlayFilter);
+            x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
             x.Parameters.AddWithValue("@Code", ImportSettings.SourceCode);
         });
 

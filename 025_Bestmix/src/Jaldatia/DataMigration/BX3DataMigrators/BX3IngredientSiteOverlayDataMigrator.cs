@@ -26,8 +26,8 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
     {
         var folderCodes = await SelectedCodes<ListFolder>(options.SelectedFolders);
 
-        // For any other migration type the filter stays unset and is passed to both queries as it
-        // is.
+        // For any other migration type the filter stays unset and is passed to both queries as a
+        // database null.
         if (ImportSettings.MigrationType.Name == BestmixMigrationType.MigrationFromBX3.Name)
         {
             _overlayFilter = await SelectedCodes<ListSite>(options.Ids);
@@ -39,7 +39,7 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
                                                                                // Folder codes go in as one comma-joined string,
                                                                                // e.g. codes A and B become "A,B".
                                                                                x.Parameters.AddWithValue("@Codes",
-                                                                                                         _overlayFilter);
+                                                                                                         (object)_overlayFilter ?? DBNull.Value);
                                                                                x.Parameters.AddWithValue("@FolderCodes",
                                                                                                          string.Join(",",
                                                                                                              folderCodes));
@@ -64,7 +64,7 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
                                                     x => new SiteOverlayKey(x.Code, x.PlantCode),
                                                     x =>
                                                     {
-                                                        x.Parameters.AddWithValue("@Codes", _overlayFilter);
+                                                        x.Parameters.AddWithValue("@Codes", (object)_overlayFilter ?? DBNull.Value);
                                                         x.Parameters.AddWithValue("@Code", ImportSettings.SourceCode);
                                                     });
 
