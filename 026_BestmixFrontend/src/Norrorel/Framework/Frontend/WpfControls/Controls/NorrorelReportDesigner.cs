@@ -299,6 +299,7 @@ public class NorrorelReportDesigner : DevExpress.Xpf.Reports.UserDesigner.Report
 
 
     private bool _isupdatingLayout = false;
+    private INorrorelReport _layoutTarget;
     /// <summary>
     /// Serializes the active report layout into NorrorelReport.ReportLayoutXml and refreshes any
     /// external preview. This is async void, so exceptions from serialization are not observed by
@@ -307,6 +308,7 @@ public class NorrorelReportDesigner : DevExpress.Xpf.Reports.UserDesigner.Report
     private async void PushLayoutToEntity(string comingFrom, bool applyDelay = true)
     {
         if(NorrorelReport is null) return;
+        var target = _layoutTarget;
 
         var report = ActiveDocument?.Report;
         if(report is null) return;
@@ -336,12 +338,12 @@ public class NorrorelReportDesigner : DevExpress.Xpf.Reports.UserDesigner.Report
                 layout = Encoding.UTF8.GetString(bytes); // Convert from UTF-8 array.
             }
 
-            // Rechecked because NorrorelReport may have been replaced or cleared during the
-            // awaited delay.
-            if (NorrorelReport is not null)
+            // The entity whose layout is open is captured before the awaited delay, because
+            // NorrorelReport may have been replaced or cleared meanwhile.
+            if (target is not null)
             {
-                NorrorelReport.ReportLayoutXml = layout.RemoveUTF8Header();
-                NorrorelReport.UpdateExternalPreview?.Invoke();
+                target.ReportLayoutXml = layout.RemoveUTF8Header();
+                target.UpdateExternalPreview?.Invoke();
             }
         }
         finally
@@ -402,6 +404,7 @@ public class NorrorelReportDesigner : DevExpress.Xpf.Reports.UserDesigner.Report
     {
         var designer = this;
         if (pushLayoutToEntity) designer.PushLayoutToEntity(nameof(NorrorelReportChanged));
+        _layoutTarget = NorrorelReport;
         
         if(designer.ActiveDocument?.Report is not null)
             designer.ActiveDocument.Close(true); //Close and remove the document, switch DataSource and reopen.
