@@ -63,7 +63,7 @@ public abstract class NorrorelReportPropertySmartTagBase<TVal, TList> : SmartTag
             SetPropertyValue("ReportBindingExpression", value);
             // Storing the value alone does not bind it; the control's expression binding must also
             // be rewritten.
-            BindingExpression = value;
+            BindingExpression = GetBindingExpression(value, ValueIndex);
         }
     }
 
