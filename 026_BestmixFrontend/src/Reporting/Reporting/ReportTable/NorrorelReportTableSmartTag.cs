@@ -61,6 +61,7 @@ namespace Bestmix.Frontend.Reporting.Reporting.ReportTable
             set
             {
                 SetPropertyValue(nameof(RowDataTable), value);
+                DataColumnsConverter.Refresh(RowDataTable);
                 InitializeRowDataColumns();
             }
         }
@@ -93,6 +94,7 @@ namespace Bestmix.Frontend.Reporting.Reporting.ReportTable
             set
             {
                 SetPropertyValue(nameof(ColumnDataTable), value);
+                DataColumnsConverter.Refresh(ColumnDataTable);
                 InitializeColumnDataColumns();
             }
         }
@@ -122,6 +124,7 @@ namespace Bestmix.Frontend.Reporting.Reporting.ReportTable
             set
             {
                 SetPropertyValue(nameof(ValueDataTable), value);
+                DataColumnsConverter.Refresh(ValueDataTable);
                 InitializeValueDataColumns();
             }
         }
