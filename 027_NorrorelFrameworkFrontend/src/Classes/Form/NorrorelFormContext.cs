@@ -1248,8 +1248,8 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
         }
         else if (datatype == NorrorelDataType.Bool)
         {
-            // A missing callback makes the wrapper return null instead of a task.
-            field = AddFieldCheckBox(token, valueBinding, o => onFieldUserEdited?.Invoke(o), forcePosition);
+            // A missing callback is replaced with a completed task, as in the other branches.
+            field = AddFieldCheckBox(token, valueBinding, o => onFieldUserEdited?.Invoke(o) ?? Task.FromResult(true), forcePosition);
         }
 
         // Data types not handled above add no field and return null.

@@ -751,9 +751,8 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         }
         else if (datatype == NorrorelDataType.Bool)
         {
-            // The Bool branch passes the wrapped callback through unchanged, so a null callback
-            // yields a null task.
-            field = AddFieldCheckBox(token, valueBinding, o => onFieldUserEdited?.Invoke(o), forcePosition);
+            // A null callback is replaced with a completed task, as in the other branches.
+            field = AddFieldCheckBox(token, valueBinding, o => onFieldUserEdited?.Invoke(o) ?? Task.FromResult(true), forcePosition);
         }
 
 
