@@ -86,9 +86,9 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             CaseInsensitiveDictionary<object> dictOriginalRowKeyColumns = [];
             foreach(var row in visibleRows)
             {
-                // Row key is the key values joined with '|', e.g. "A12|7"; a null key value throws
-                // here. When two rows share a key the first one wins.
-                var keyColumnRowValueToCompare = string.Join('|', actualKeyColumns.Select(kc => row.GetNestedPropValue(kc.FieldBindingPath).ToString()));
+                // Row key is the key values joined with '|', e.g. "A12|7"; a null key value counts
+                // as empty here. When two rows share a key the first one wins.
+                var keyColumnRowValueToCompare = string.Join('|', actualKeyColumns.Select(kc => row.GetNestedPropValue(kc.FieldBindingPath)?.ToString() ?? string.Empty));
                 dictOriginalRowKeyColumns.TryAdd(keyColumnRowValueToCompare, row);
             }
 
