@@ -340,6 +340,7 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             : this(dynamicToken, dynamicImage, command, hasAccess, name)
         {
             IsChecked = isChecked;
+            DynamicIsVisible = isVisible ?? DynamicIsVisible;
             this.Type = isTwoWay ? ButtonType.ToggleTwoWay : ButtonType.Toggle;
         }
 
@@ -359,6 +360,7 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             // with the same value.
             Priority = priority;
             IsChecked = isChecked;
+            DynamicIsVisible = isVisible ?? DynamicIsVisible;
             this.Type = isTwoWay ? ButtonType.ToggleTwoWay : ButtonType.Toggle;
         }
 
