@@ -436,10 +436,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
             for (var i = 0; i < nutrientsToShowUiCopy.Count; i++)
             {
                 var index = i;
-                // This reads nutrientsToShow by an index that runs over nutrientsToShowUiCopy. The
-                // target columns therefore take the first N entries of nutrientsToShow, where N is
-                // the count without the MinimumMaximum nutrients.
-                var nutrient = nutrientsToShow[index];
+                // Target columns are shown only for the visible nutrients that are not
+                // MinimumMaximum.
+                var nutrient = nutrientsToShowUiCopy[index];
                 var calculationFirst = CalculationResult.FirstOrDefault();
                 var nutrientRow = calculationFirst?.NutrientRows.FirstOrDefault(r => r.NutrientId == nutrient.NutrientId);
                 var unitText = nutrientRow?.NutrientUnit?.DescriptionOrNoDescription;
