@@ -320,21 +320,21 @@ public class WorkingCopyManager : IWorkingCopyManager
     {
 	    if (UsesMemoryCache)
 	    {
-		    // Removal takes the same lock that Create takes on the shared cache.
-		    lock (MemoryWorkingCopyCache)
-		    {
-    		    var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
+            // Removal takes the same lock that Create takes on the shared cache.
+            lock (MemoryWorkingCopyCache)
+            {
+                var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);
 
                 foreach (var workingCopyId in workingCopyIds)
                 {
-    	            // Ids before a missing one are already removed when the exception is thrown.
-    	            var success = referenceCacheForCurrentTenant.Remove(workingCopyId);
-    	            if (!success)
-    	            {
-    		            throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.WorkingCopy, $"Should have found working copy (to remove) with id:{workingCopyId}, for tenant {_tenant}");
-    	            }
+                    // Ids before a missing one are already removed when the exception is thrown.
+                    var success = referenceCacheForCurrentTenant.Remove(workingCopyId);
+                    if (!success)
+                    {
+                        throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.WorkingCopy, $"Should have found working copy (to remove) with id:{workingCopyId}, for tenant {_tenant}");
+                    }
                 }
-		    }
+            }
 	    }
 	    else
         {

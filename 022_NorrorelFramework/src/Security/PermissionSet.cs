@@ -1252,6 +1252,8 @@ namespace Norrorel.Framework.Security
                         var fieldValueStr = (worksOnListObjects ? metaProperty.FieldPropInfoListObject : metaProperty.FieldPropInfo).GetValue(domainOrListObject)?.ToString();
                         Func<IListObject> getForeignDomainObject = null;
                         var fkType = metaProperty.ForeignObjectDomainType;
+                        // The version asked for, else the object's own; no version for an object without one.
+                        var versionName = (domainOrListObject is IHasPermissionVersion objectWithVersion ? permissionVersionName ?? objectWithVersion.PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion;
 
                         if (securityProperty.SecurityPropertyDefaultMode == SecurityPropertyMode.DependsOnForeignObjectPermissions)
                         {
@@ -1269,19 +1271,19 @@ namespace Norrorel.Framework.Security
                         // this property, as long as the role treats it per foreign key id. The
                         // override key is type.version.field.
                         if (domainOrListObject is IHasResponsible hasResponsible && metaProperty.ForeignObjectType.Is<IUser>() && hasResponsible.ResponsibleId == this.CurrentUserid
-                            && (this.NonDefaultPropertyModesByRoleId[roleId][$"{domainType.Name}.{((domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion)}.{securityProperty.FieldName}"]?.Value ?? NorrorelMetaModel.GetClassInfo(domainType).GetFieldInfo(securityProperty.FieldName).SecurityPropertyDefaultMode) == SecurityPropertyMode.PerInstanceForeignKeyId)
+                            && (this.NonDefaultPropertyModesByRoleId[roleId][$"{domainType.Name}.{versionName}.{securityProperty.FieldName}"]?.Value ?? NorrorelMetaModel.GetClassInfo(domainType).GetFieldInfo(securityProperty.FieldName).SecurityPropertyDefaultMode) == SecurityPropertyMode.PerInstanceForeignKeyId)
                         {
                             entityPermissionInRole &= EntityPermission.Full;
                         }
                         else if (domainOrListObject is IHasOptionalSiteId && metaProperty.FieldName == nameof(IHasOptionalSiteId.SiteId) && fieldValueStr == null)
                         {
                             // Optional site ID.
-                            var entityPermissionOptionalSiteId = this.GetDataPermissionsForOptionalSiteId(domainType.Name, (domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion, roleId, securityProperty.SecurityPropertyDefaultMode, getForeignDomainObject, fkType);
+                            var entityPermissionOptionalSiteId = this.GetDataPermissionsForOptionalSiteId(domainType.Name, versionName, roleId, securityProperty.SecurityPropertyDefaultMode, getForeignDomainObject, fkType);
                             entityPermissionInRole &= entityPermissionOptionalSiteId;
                         }
                         else
                         {
-                            var entityPermissionForSecurityProperty = this.GetDataPermissionInRole(roleId, domainType.Name, (domainOrListObject is IHasPermissionVersion ? permissionVersionName ?? ((IHasPermissionVersion)domainOrListObject).PermissionVersionName : null) ?? SecurityPropertyPermission.NoVersion, securityProperty.FieldName, fieldValueStr, getForeignDomainObject, fkType);
+                            var entityPermissionForSecurityProperty = this.GetDataPermissionInRole(roleId, domainType.Name, versionName, securityProperty.FieldName, fieldValueStr, getForeignDomainObject, fkType);
                             entityPermissionInRole &= entityPermissionForSecurityProperty;
                         }
                     }
