@@ -49,7 +49,7 @@ public class NorrorelNavigationItemGridTree : NorrorelNavigationItemBase
     {
         // The grid context is stored as given; no null check is made here.
         this.GridContext = gridContext;
-        // A null color is stored as given, whereas the list type replaces null with Transparent.
-        this.BackgroundColor = backgroundColor;
+        // A null color is replaced with Transparent, as in the list type.
+        this.BackgroundColor = backgroundColor ?? NorrorelColor.Transparent;
     }
 }
