@@ -311,10 +311,11 @@ namespace Norrorel.Framework.Frontend.Classes.Wizard
             IWizardPage wizardPage = this.Pages[pageIndex];
             wizardPage.ProgressStep.IsNextStepAccessible = isNextStepAccessible;
 
-            if (wizardPage.ProgressStep.State != WizardStepState.Current)
+            if (wizardPage.ProgressStep.State != WizardStepState.Current
+                && (pageIndex == this.CurrentPage.PageIndex || wizardPage.ProgressStep.IsPreviousStepAccessible))
             {
-                // The current step keeps its state; other steps show fulfilled when valid and
-                // accessible otherwise.
+                // The current step keeps its state, and so does a step behind an invalid one;
+                // other steps show fulfilled when valid and accessible otherwise.
                 wizardPage.ProgressStep.State = wizardPage.IsValid ? WizardStepState.Fulfilled : WizardStepState.Accessible;
             }
 
@@ -390,10 +391,8 @@ namespace Norrorel.Framework.Frontend.Classes.Wizard
 
             vm.Wizard = this;
             WizardPage wizardPage = new WizardPage(vm);
-            // PageIndex is read before UpdatePages renumbers the pages, so at this point it is
-            // whatever the view model already held, not the requested pageIndex.
-            wizardPage.ProgressStep.IsRequired = wizardPage.PageIndex <= this.Finisher.PageIndex;
             this.UpdatePages(pageIndex, wizardPage);
+            wizardPage.ProgressStep.IsRequired = wizardPage.PageIndex <= this.Finisher.PageIndex;
 
             if (wizardPage.PageIndex > 0)
             {

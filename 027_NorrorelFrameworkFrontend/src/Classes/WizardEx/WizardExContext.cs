@@ -398,8 +398,8 @@ namespace Norrorel.Framework.Frontend.Classes.WizardEx
 
         /// <summary>
         /// Sets the step state for one page and the reachability of the page after it. A step that
-        /// is NotAvailable keeps its state, but the next page's state is always overwritten with
-        /// Accessible or Unaccessible.
+        /// is NotAvailable, or behind an invalid step, keeps its state, but the next page's state is
+        /// always overwritten with Accessible or Unaccessible.
         /// </summary>
         private void UpdateProgressStepStates(
             int pageIndex,
@@ -411,7 +411,9 @@ namespace Norrorel.Framework.Frontend.Classes.WizardEx
                 isNextStepAccessible;
 
             if (wizardPage.ProgressStep.State !=
-                WizardExStepState.NotAvailable)
+                WizardExStepState.NotAvailable
+                && (pageIndex == this.CurrentPage.PageIndex
+                    || wizardPage.ProgressStep.IsPreviousStepAccessible))
             {
                 wizardPage.ProgressStep.State = wizardPage.IsValid
                     ? WizardExStepState.Fulfilled
@@ -543,8 +545,8 @@ namespace Norrorel.Framework.Frontend.Classes.WizardEx
 
         /// <summary>
         /// pageIndex may equal Pages.Count, which appends the page. The wizard's page and step
-        /// state from the insert position onward is reset. IsRequired is computed before
-        /// reindexing, so it uses the new page's index as it was at that point.
+        /// state from the insert position onward is reset. IsRequired is computed after
+        /// reindexing, so it uses the new page's final index.
         /// </summary>
         public Task<T> RegisterPage<T>(T vm, int pageIndex)
             where T : class, IWizardExPageViewModel
@@ -557,10 +559,10 @@ namespace Norrorel.Framework.Frontend.Classes.WizardEx
             vm.Wizard = this;
             var newPage = new WizardExPage(vm);
 
+            this.UpdatePages(pageIndex, newPage);
+
             newPage.ProgressStep.IsRequired =
                 newPage.PageIndex <= this.Finisher.PageIndex;
-
-            this.UpdatePages(pageIndex, newPage);
 
             // The new page inherits reachability from the page before it, because the reset
             // cleared it.
