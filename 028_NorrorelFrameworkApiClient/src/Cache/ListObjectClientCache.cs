@@ -487,8 +487,8 @@ namespace Norrorel.Framework.ApiClient.Cache
 		public static Func<NorrorelDomainType, List<EntityNotification>, INorrorelObservableCollection, Task>? CustomUpdateForNotification { get; set; }
 		/// <summary>
 		/// Notifications are ordered by Sequence and grouped per domain type, and one lock
-		/// serializes batches. Several branches use return, which abandons the rest of the batch,
-		/// including later types and the custom hook.
+		/// serializes batches. A notification that changes nothing is skipped, and the rest of the
+		/// batch goes on.
 		/// </summary>
 		public async Task UpdateForNotification(List<EntityNotification> entityNotifications)
 		{
@@ -502,7 +502,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 				foreach (var notifications in notificationsPerLOT)
 				{
 					NorrorelDomainType? domainType = NorrorelDomainType.GetByName(notifications.Key);
-					if (domainType == null) return;
+					if (domainType == null) continue;
 					Type listObjectType = domainType.ListObjectType!;
 
 					INorrorelObservableCollection? existingList = _sharedState.ObservableCache.GetValueForKey(listObjectType) as INorrorelObservableCollection;
@@ -556,7 +556,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 										{
 											if (notification.IsBackup || notification.IsSelfOriginated)
 											{
-												return;
+												break;
 											}
 
 											if (NorrorelApplication.CurrentApplication.IsInternalScope)
@@ -564,7 +564,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 												throw new NorrorelException(NorrorelExceptionCode.Internal, $"Receive EntityNotification for Add ({notification.DisplayValue} by {notification.CreatedBy}), but was already present in cache ?");
 											}
 
-											return;
+											break;
 										}
 
 										// A NoAccess entity is added as a stripped object only
@@ -577,7 +577,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 											}
 											else
 											{
-												return;
+												break;
 											}
 										}
 
@@ -599,7 +599,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 									else
 									{
 										if (oldListObject == null)
-											return;
+											break;
 
 										existingList.Remove(oldListObject);
 										if (_sharedState.DictionaryCache[listObjectType].TryRemove(oldListObject.Id, out IListObject? removedListObject))
@@ -636,10 +636,8 @@ namespace Norrorel.Framework.ApiClient.Cache
 												if (oldListObject.DomainKey != entity?.DomainKey)
 												{
 													ConcurrentDictionary<string, int> dict = _sharedState.DictionaryCacheIdByDomainKey[listObjectType];
-													dict.TryRemove(oldListObject.DomainKey, out _);
-													// The first TryRemove already took the key out, so
-													// this second one never finds it and the restore
-													// branch does not run.
+													// If the old key pointed to a different id, it is
+													// put back, so another object's mapping is kept.
 													if (dict.TryRemove(oldListObject.DomainKey, out int id))
 													{
 														if (id != oldListObject.Id)
@@ -663,7 +661,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 									break;
 								case EntityAction.MovedToFolder:
 									if (oldListObject == null)
-										return;
+										break;
 
 									if (oldListObject is IHasFolderId folderId)
 									{

@@ -97,6 +97,21 @@ public class EntityApiClientTests
     }
 
     [Fact]
+    public async Task OwnAddOfACachedRecord_DoesNotStopTheRestOfTheBatch()
+    {
+        using var server = new LoopbackApiServer(_ => new(200, "[{\"Id\":1,\"Key\":\"a\"},{\"Id\":2,\"Key\":\"b\"}]"));
+        var client = CreateClient(server);
+        var list = await client.ListObjectCache.GetList<ListSession>();
+
+        // The client's own save comes back as an Add of a record it already holds.
+        var ownAdd = Notification(EntityAction.Create, 1, "a", 1);
+        ownAdd.IsSelfOriginated = true;
+        await client.NotificationHandler.UpdateForNotification([ownAdd, Notification(EntityAction.Delete, 2, "b", 2)]);
+
+        Assert.Equal(new[] { "a" }, list!.Select(x => x.Key));
+    }
+
+    [Fact]
     public async Task FunctionOnAnOpenedEntity_SendsOnlyTheLocalEdits_AndTakesTheServersChanges()
     {
         string Payload(string jsonEntity, string jsonPatch) => new JObject
