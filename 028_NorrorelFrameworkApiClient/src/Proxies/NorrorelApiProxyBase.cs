@@ -67,7 +67,7 @@ internal abstract class NorrorelApiProxyBase
             RemoteCertificateValidationCallback = RemoteCertificateValidationCallback
         };
 
-        var client = new RestClient(
+        using var client = new RestClient(
             options: options,
             configureSerialization: s => s.UseNewtonsoftJson(),
             useClientFactory: false);
