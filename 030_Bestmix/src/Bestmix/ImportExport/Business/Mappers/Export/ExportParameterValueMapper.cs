@@ -182,8 +182,12 @@ public static class ExportParameterValueMapper
             if (!valueValid)
                 return null;
 
+            // Table rows are exported once, as the value only.
+            if (parameter.DataType == NorrorelDataType.Table)
+                return await ExportUnit(parameter, configuration, exportHelper, isValidAndLog, exportParameterValue) ? exportParameterValue : null;
+
             // The same value is exported as value, target, minimum and maximum, so all four fields
-            // carry the same number. For table parameters the rows are added four times.
+            // carry the same number.
             var targetValueValid = await ExportValue(parameter, valueToExport, configuration,
                 exportHelper, isValidAndLog, dataLanguageId, parameterValueHelper, exportParameterValue, ParameterType.Target);
             if (!targetValueValid)
