@@ -48,7 +48,7 @@ public class TabNavigationHistory
     /// The screen following the currently active screen in the navigation
     /// history is always preferred.
     /// </remarks>
-    public IScreen? DetermineNextItemToActivate(IList<IScreen> list, int lastIndex, Func<IScreen, bool> additionalNavItemValidator)
+    public IScreen? DetermineNextItemToActivate(IList<IScreen> list, int lastIndex, Func<IScreen, bool> shouldRemoveNavItem)
     {
         // Only valid for this history's own conductor; any other list throws.
         if (_conductor.Items != list)
@@ -63,7 +63,7 @@ public class TabNavigationHistory
 
         // If I'm the one being closed, clean up the navigation history so that
         // next tab to activate is determined by the order in the history.
-        var items = _navigationHistory.Where(navItem => !list.Contains(navItem) || additionalNavItemValidator(navItem)).ToList();
+        var items = _navigationHistory.Where(navItem => !list.Contains(navItem) || shouldRemoveNavItem(navItem)).ToList();
 
         var fallbackItem = list[lastIndex];
         items.Add(fallbackItem);
