@@ -55,7 +55,7 @@ namespace Bestmix.Domain.NorrorelEnums
         public static BestmixLibraryType Compendium;
 
         // The kind of the research libraries the UpH prediction connector's library lookup offers
-        // (016 EditApplicationSettingsViewModel.28).
+        // (016 EditApplicationSettingsViewModel.UpHPredictionForm).
         [DefaultTranslation("Research")]
         public static BestmixLibraryType Research;
         #endregion

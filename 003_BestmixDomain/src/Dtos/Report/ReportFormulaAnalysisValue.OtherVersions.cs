@@ -1,11 +1,12 @@
 // Members of another generation of ReportFormulaAnalysisValue, moved here unchanged from the first commit's
-// ReportFormulaAnalysisValue.5.cs (a whole class of its own there). Each of them competes with the member of the same
-// name that pieces .cs, .2, .Value and .6-.9 declare: those read the nutrient constraint's Visual* values per basis and
+// ReportFormulaAnalysisValue.NutrientConstraints.cs (a whole class of its own there). Each of them competes with the member of the same
+// name that the pieces .cs, .DisplayValues, .Value, .TargetAndMinMaxColumns, .GuaranteedAndLimitColumns,
+// .DifferenceAndCostColumns and .ReferenceValueColumns declare: those read the nutrient constraint's Visual* values per basis and
 // the Absolute basis that ReportFormulaAnalysis sets (NutrientConstraintAbsolute), and the rest of the class (the
-// .2-.4 pieces) reads them; these read members of NutrientConstraint/ProductAnalysisValue that exist nowhere
+// .DisplayValues, .ReferenceDisplayValues and .PreviousSolutionDisplayValues pieces) reads them; these read members of NutrientConstraint/ProductAnalysisValue that exist nowhere
 // (NutrientTargetOnProductFormatted, NutrientConstraintOnEndProduct, UseOnProduct, CostPerUnitTonFormatted, ...).
-// What .5 adds besides (the per-basis constraint properties and their notifications, the nutrient look-ups) builds in
-// ReportFormulaAnalysisValue.5.cs; this file is left out of the build (Bestmix.Domain.csproj).
+// What the .NutrientConstraints piece adds besides (the per-basis constraint properties and their notifications, the nutrient look-ups) builds in
+// ReportFormulaAnalysisValue.NutrientConstraints.cs; this file is left out of the build (Bestmix.Domain.csproj).
 using System;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;

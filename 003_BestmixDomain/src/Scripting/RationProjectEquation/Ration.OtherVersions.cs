@@ -1,5 +1,5 @@
 // Type, Analysis and Composition of the attribute form of the ration-project Ration wrapper (the first commit's
-// Ration.cs), moved here unchanged: they compete with the members of the same names in Ration.2.cs, which log their
+// Ration.cs), moved here unchanged: they compete with the members of the same names in Ration.ScriptProperties.cs, which log their
 // property names themselves and are the ones the class builds with. What Ration.cs adds besides (the script class
 // attributes, RegisterScriptObjectClass, PartialRation) builds in Ration.cs. Left out of the build (Bestmix.Domain.csproj).
 using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;

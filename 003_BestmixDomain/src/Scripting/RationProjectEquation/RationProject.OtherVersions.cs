@@ -1,5 +1,5 @@
 // The members of the attribute form of the ration-project wrapper (the first commit's RationProject.cs), moved here
-// unchanged: each competes with the member of the same name in RationProject.2.cs, which logs its property names itself
+// unchanged: each competes with the member of the same name in RationProject.ScriptProperties.cs, which logs its property names itself
 // and is the one the class builds with. The script class attributes build in RationProject.cs. Left out of the build
 // (Bestmix.Domain.csproj).
 using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;
