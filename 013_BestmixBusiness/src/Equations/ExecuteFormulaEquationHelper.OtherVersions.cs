@@ -1,5 +1,5 @@
 // ExecuteFormulaEquation of another generation of ExecuteFormulaEquationHelper, kept here unchanged from
-// ExecuteFormulaEquationHelper.5.cs: it wires the script runtime with inline callbacks and shared row creators
+// ExecuteFormulaEquationHelper.ExecuteFormulaEquation.cs: it wires the script runtime with inline callbacks and shared row creators
 // (ExecuteEquationHelper.EquationParameterValueRowCreatorDefaultValue/EquationAllergensCollectionRowCreatorDefaultValue/
 // EquationAnalysisValueCollectionRowCreatorDefaultValue/EquationNutrientConstraintRowCreatorDefaultValue/AddRowToFeedingSheetValues/
 // AddRowToIndividualAnimalFeedingValues/ParametricsValueChangeAction, ParameterValueHelper.EquationParameterValueRowCreatorDefaultValueBasedOnUnits,
@@ -7,7 +7,7 @@
 // AnalysisValue.ConvertSupplyDisplayValueToBaseValue, FeedingSheetNutrients.NutrientResultsById), names that exist nowhere in the
 // tree. The first commit's ExecuteFormulaEquationHelper.4.cs holds the callbacks of the version that builds (ConstraintChangeAction,
 // RecalculateOptimizationAction, the parameter/analysis/constraint row adders, the feeding-sheet result setters, the parametrics
-// setters); ExecuteFormulaEquationHelper.5.cs builds with them joined in as local functions, with the parameter order its callers use.
+// setters); ExecuteFormulaEquationHelper.ExecuteFormulaEquation.cs builds with them joined in as local functions, with the parameter order its callers use.
 // This file is left out of the build.
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.BlobInterfaces;

@@ -1,10 +1,10 @@
 // ApplyEnzymes, ApplyEnzymesForMaterials and ApplyAvailabilityForMaterials of another generation of FormulaHelper, kept
-// here unchanged from FormulaHelper.6.cs: the enzyme dosing from the phytase content (RecipeUseFlag,
+// here unchanged from FormulaHelper.EnzymesAndAvailability.cs: the enzyme dosing from the phytase content (RecipeUseFlag,
 // CompositionMaterialConstraints, IsEnzyme, IngredientHelper.GetPhytaseAddFromIngredient, EnzymeFormFactor, the Changed*
 // limits, EnzymeRecipeChangeCounter, MaterialCostFormFilter, ListObjectCacheExtension.FindListObjectAndAddGroupedMaterialConstraints,
 // ListIngredient.GroupByExtraNutrient) and the site availability of products (FormulaOnSiteBase, NewSecurityManager.EntityTypeIds,
 // FeedbackHandler, VariableValueHandler, BestmixVariableValue, UserAvailable, EnzymeUserLocked, CloneWithMainType) are built on
-// some thirty names that exist nowhere in the tree. FormulaHelper.6.cs holds the versions that build (enzyme inclusion rates
+// some thirty names that exist nowhere in the tree. FormulaHelper.EnzymesAndAvailability.cs holds the versions that build (enzyme inclusion rates
 // from the enzyme models' activity nutrient; availability per site through FormulaCalculateProductionPropertiesHelper.IsAvailable).
 // This file is left out of the build.
 using Norrorel.Framework.NorrorelEnums;

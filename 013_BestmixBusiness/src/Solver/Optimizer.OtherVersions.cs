@@ -1,13 +1,13 @@
-// CreateMaterialConstraint as the first commit has it (from Optimizer.6.cs): built on members that exist nowhere in the tree
-// (GetRefDefinition, IsOutput, ObjectForeignId, ObjectForeignName, RawMaterialId); Optimizer.6.cs holds the version that builds.
-// CreateDeclarationPriorityConstraints as the first commit has it (from Optimizer.13.cs): built on labelling members that exist
-// nowhere in the tree (LabelingDetailRow.PriorityRows, IsThisAnEqualCompositionsConstraint, TermsForSolver, GetLabel); Optimizer.13.cs
+// CreateMaterialConstraint as the first commit has it (from Optimizer.CreateMaterialConstraint.cs): built on members that exist nowhere in the tree
+// (GetRefDefinition, IsOutput, ObjectForeignId, ObjectForeignName, RawMaterialId); Optimizer.CreateMaterialConstraint.cs holds the version that builds.
+// CreateDeclarationPriorityConstraints as the first commit has it (from Optimizer.DeclarationPriorityConstraints.cs): built on labelling members that exist
+// nowhere in the tree (LabelingDetailRow.PriorityRows, IsThisAnEqualCompositionsConstraint, TermsForSolver, GetLabel); Optimizer.DeclarationPriorityConstraints.cs
 // holds the version that builds.
-// GetMaterialAmountsForEntity as the first commit has it (from Optimizer.17.cs): built on members that exist nowhere in the tree
+// GetMaterialAmountsForEntity as the first commit has it (from Optimizer.GetMaterialAmountsForEntity.cs): built on members that exist nowhere in the tree
 // (IHasMainConstraint.MainConstraintType, MainConstraintType.FixCalcultatedContentOrKeepMainRatio, DomainModel.Recipe.DomainClassId,
-// GetMaterialConstraintId/GetMainMaterialConstraintId); Optimizer.17.cs holds the version that builds.
-// ApplyStepValue as the first commit has it (from Optimizer.8.cs): built on solver-variable members that exist nowhere in
-// the tree (BaseConstraintList, SetColumnBounds, NorrorelType, UpperBound.GetValueOrDefaultByNorrorelType); Optimizer.8.cs holds the
+// GetMaterialConstraintId/GetMainMaterialConstraintId); Optimizer.GetMaterialAmountsForEntity.cs holds the version that builds.
+// ApplyStepValue as the first commit has it (from Optimizer.CapacityAndStepValue.cs): built on solver-variable members that exist nowhere in
+// the tree (BaseConstraintList, SetColumnBounds, NorrorelType, UpperBound.GetValueOrDefaultByNorrorelType); Optimizer.CapacityAndStepValue.cs holds the
 // version that builds.
 // CreateExternalMaterialSumConstraints as the first commit has it (from Optimizer.ExternalMaterials.cs): built on members that
 // exist nowhere in the tree (IIsVariant, ApplyRootConstraint, IperBlob.RatioTerms, ExternalConstraint.HardSoft/RelaxValue/IsVariant,

@@ -1,12 +1,12 @@
 // AfterChangedComposition of another generation of the multiblend calculator, moved here unchanged from
-// FormulaDataHelper.7.cs: after a composition change it rebuilt the formula's parent collection
+// FormulaDataHelper.AnalysisCalculation.cs: after a composition change it rebuilt the formula's parent collection
 // (FormulaData.Children, GetMainFormulasFromChildren, SetCompositionAndWrapParentCollection), applied the external
 // constraints to a fresh per-dimension cache (RecipeMultiblendDimensionFormulaRelatedData.MultiblendFormulaCache/DimensionId,
 // FormulaDataExternalConstraintHelper), regenerated the product formulas' constraints with the UsePrice permission as
 // input (SystemSettingService.GetRecipeCalculationOptions, PermissionSet.IsPermittedForType, BestmixPermissionAction,
 // IBaseWorkingData, RecipeMultiblend.SharedState, ConstraintGeneratorOptions, UpdateFormulaConstraints) and fixed the
 // per-base unit (NutritionalCalculations.EnsurePerBaseForAnalysisUnit). None of these exist anywhere in the tree (a
-// constraint generator and a permission-action model would have to be invented), so the version in FormulaDataHelper.7.cs
+// constraint generator and a permission-action model would have to be invented), so the version in FormulaDataHelper.AnalysisCalculation.cs
 // builds: it registers the formula, fills the lacking external constraints and recalculates the analysis with the
 // declared members. This file is left out of the build.
 using Bestmix.Business.Calculation;

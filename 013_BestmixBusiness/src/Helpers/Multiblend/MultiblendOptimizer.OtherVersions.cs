@@ -1,13 +1,13 @@
 // UpdateGlobalComposition as the first commit has it (from MultiblendOptimizer_OptimiseFixed.cs): built on material-calculation
 // members that exist nowhere in the tree (MaterialCalculation(s), MaterialsById, NetPrice, PurchaseCost); that file holds the version
 // that builds.
-// SetPriorityRuleConstraints as the first commit has it (from MultiblendOptimizer.15.cs): built on solver-constraint members that
+// SetPriorityRuleConstraints as the first commit has it (from MultiblendOptimizer.PriorityRuleConstraints.cs): built on solver-constraint members that
 // exist nowhere in the tree (GetBySolverConstraintName, HasSolverConstraint, OutgoingTransferConst, RemoveSolverConstraintFromVariable);
-// MultiblendOptimizer.15.cs holds the version that builds.
+// MultiblendOptimizer.PriorityRuleConstraints.cs holds the version that builds.
 // CreateConsumptionDimensionConstraints of another generation of MultiblendOptimizer, kept here unchanged from
-// MultiblendOptimizer.13.cs: built on consumption-adjustment members that exist nowhere in the tree (AutoConsumptionAdjustment,
+// MultiblendOptimizer.ConsumptionDimensionConstraints.cs: built on consumption-adjustment members that exist nowhere in the tree (AutoConsumptionAdjustment,
 // ActiveAutoConsumptionAdjustment, ActiveMaxLowerLimit, ActiveMinUpperLimit, IngredientsWithSubFormulas ...). The version in
-// MultiblendOptimizer.13.cs builds. This file is left out of the build.
+// MultiblendOptimizer.ConsumptionDimensionConstraints.cs builds. This file is left out of the build.
 using Norrorel.Framework;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;

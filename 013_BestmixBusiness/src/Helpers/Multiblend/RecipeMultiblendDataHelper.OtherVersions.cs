@@ -1,9 +1,9 @@
-// SynchronizeFormulaData as the first commit has it (from RecipeMultiblendDataHelper.11.cs): built on members that exist nowhere in
+// SynchronizeFormulaData as the first commit has it (from RecipeMultiblendDataHelper.SynchronizeFormulaData.cs): built on members that exist nowhere in
 // the tree (ActiveRecipeMasterId, DisplayedSiteParentIds, ListProductsById, ListRecipesById, RecipeIdsByActiveRecipeMaster ...);
-// RecipeMultiblendDataHelper.11.cs holds the version that builds.
-// QueryContracts as the first commit has it (from RecipeMultiblendDataHelper.10.cs): built on contract-row members that exist
+// RecipeMultiblendDataHelper.SynchronizeFormulaData.cs holds the version that builds.
+// QueryContracts as the first commit has it (from RecipeMultiblendDataHelper.ContractQueries.cs): built on contract-row members that exist
 // nowhere in the tree (ConstraintOrValue, ConstraintQuantityId, ConstraintQuantityValue, ConstraintTypeId, ContractNo, Contractor,
-// Deliverer ...); RecipeMultiblendDataHelper.10.cs holds the version that builds.
+// Deliverer ...); RecipeMultiblendDataHelper.ContractQueries.cs holds the version that builds.
 // GetRecipeDataForOptimize, HydrateAddedContractIds and HydrateRelatedMaterialData of another generation of
 // RecipeMultiblendDataHelper, kept here unchanged from RecipeMultiblendDataHelper.cs: built on names that exist nowhere in the tree
 // (AllSiteWithParentIds, AllSiteWithoutParentIds, DefaultValues, ObjectIdComparer, OrgContractIds, HasRecipeIdsWithOnlyFamily,

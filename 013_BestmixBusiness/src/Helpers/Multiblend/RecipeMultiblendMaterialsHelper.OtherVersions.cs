@@ -1,11 +1,11 @@
 // CalculateVisualProductConsumptions and CalculateConsolidatedVisualProductConsumptions of another generation of
-// RecipeMultiblendMaterialsHelper, moved here unchanged from RecipeMultiblendMaterialsHelper.4.cs: they walk a
+// RecipeMultiblendMaterialsHelper, moved here unchanged from RecipeMultiblendMaterialsHelper.UpdateConsumption.cs: they walk a
 // node-data graph (NodeDatas.SelectEntities<NodeData>, BaseForMaterialsFormulaNodeData, GetProduct,
 // GetProductForMaterialConstraints, GetVisualAmountsMainFormulaAndProductNodeData, CreateAgeEnumerable, CreateHelper,
 // GetConsumptionForMaterial, GetConsolidatedConsumptionForMaterial, GetGlobalDimensionDataNode; namespaces
 // Bestmix.Business.Helpers.Multiblend.Nodes and Bestmix.Business.Logic.Multiblend) that exists nowhere in the tree.
 // The versions that build are the first commit's GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync
-// (.9, per material and site) and GetSyncedMaterialIdsByMainTypedIdAndMainRecipeId (.8, the consolidated one); the
+// (.MaterialConsumptionByFormula, per material and site) and GetSyncedMaterialIdsByMainTypedIdAndMainRecipeId (.SyncedMaterialIdsByMainRecipe, the consolidated one); the
 // callers call those. This file is left out of the build.
 using System.Collections.Generic;
 using System.Linq;

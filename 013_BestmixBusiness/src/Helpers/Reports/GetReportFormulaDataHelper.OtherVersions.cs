@@ -1,7 +1,7 @@
-// FillReportData of another generation of GetReportFormulaDataHelper, kept here unchanged from GetReportFormulaDataHelper.5.cs:
+// FillReportData of another generation of GetReportFormulaDataHelper, kept here unchanged from GetReportFormulaDataHelper.GetReportFormulaData.cs:
 // built on report arguments and helpers that exist nowhere in the tree (BusinessServicesReportArguments, IBestmixWorkingDataSet,
 // UnitStateRebuilder.BuildUnitValueState, FormulaHelper.GetProductLanguageNamesUsed, ConstraintValueType, NutrientPropertyLabelValueType,
-// AllergenHelper.CalculateIngredientAllergenStatus ...). The version that builds is GetReportFormulaData in GetReportFormulaDataHelper.5.cs,
+// AllergenHelper.CalculateIngredientAllergenStatus ...). The version that builds is GetReportFormulaData in GetReportFormulaDataHelper.GetReportFormulaData.cs,
 // which the callers call; it lacks this version's feeding-sheet terminology and unit-state rebuild. This file is left out of the build.
 using System;
 using System.Collections.Generic;

@@ -3,9 +3,11 @@
 // and is built on members that exist nowhere in the tree (ProductionOrderCalculationHelper, UnavailableMaterialsFormulaCalculationHelper,
 // ProductionOrderExternalServiceManager, possibleConstraints, getTotal, GetSupportedByAdditionalNutrientSuggestions,
 // ValidateBeforeDisplayOrWriteResult, the ProductionOrderCanOptimize tree members of ProductionOrderCompositionHelper).
-// The wrappers in ProductionOrdersOptimizer.cs call the Optimize of ProductionOrdersOptimizer.15.cs (their first-commit text is at the end), which builds one
-// model of all orders with the pieces .2-.9 and .12. Further down: the first commit's CreateProductionMinimumConstraints (.4) and
-// Create_FIFO_FEFO_Constraints (.7), whose built bodies differ. This file is left out of the build.
+// The wrappers in ProductionOrdersOptimizer.cs call the Optimize of ProductionOrdersOptimizer.Optimize.cs (their first-commit text is at the end), which builds one
+// model of all orders with the pieces .QuantityConstraints, .ProductionOrderRules, .MaterialConstraints,
+// .CapacityStepConstraints, .ConsecutiveExhaustiveLots, .FifoFefoConstraints, .StorageBinOutloading, .SolutionBinOutloading
+// and .ApplySteps. Further down: the first commit's CreateProductionMinimumConstraints (.MaterialConstraints) and
+// Create_FIFO_FEFO_Constraints (.FifoFefoConstraints), whose built bodies differ. This file is left out of the build.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -357,7 +359,7 @@ public partial class ProductionOrdersOptimizer
     }
 }
 
-// CreateProductionMinimumConstraints as the first commit's ProductionOrdersOptimizer.4.cs has it (the built piece holds a
+// CreateProductionMinimumConstraints as the first commit's ProductionOrdersOptimizer.MaterialConstraints.cs has it (the built piece holds a
 // shorter body through Optimizer.ApplyProductionMinimum): built on a solver API that exists nowhere in the tree
 // (SolverModel.ConstraintParameters/SetAndConstraints.TestFactor, Optimizer.SetVariable, LinearProgram.SetCategory,
 // LinearProgramItemType, ProductionOrderCanOptimize.GetMinMaxLowerUpperLimitFlag, MaterialConstraint.MaterialConstraintValuesIngredient,
@@ -506,7 +508,7 @@ public partial class ProductionOrdersOptimizer
     }
 }
 
-// Create_FIFO_FEFO_Constraints' group body as the first commit's ProductionOrdersOptimizer.7.cs has it (the built piece bounds
+// Create_FIFO_FEFO_Constraints' group body as the first commit's ProductionOrdersOptimizer.FifoFefoConstraints.cs has it (the built piece bounds
 // the group's quantity by one AddConstraint): built on a solver-matrix API that exists nowhere in the tree (SolverMatrix.SetGtEntry/
 // SetLtEntry/SetEqEntry, SolverColumn.LinkedBaseMaterialQuantity/Multiplier/Row, SolverVariable(index) constraints).
 // Kept here unchanged.
@@ -634,7 +636,7 @@ public partial class ProductionOrdersOptimizer
 
 // The first commit's two public Optimize wrappers of ProductionOrdersOptimizer.cs, unchanged: they call the per-order
 // Optimize at the top of this file. The built wrappers in ProductionOrdersOptimizer.cs hold the same steps and call the
-// Optimize of ProductionOrdersOptimizer.15.cs instead.
+// Optimize of ProductionOrdersOptimizer.Optimize.cs instead.
 public partial class ProductionOrdersOptimizer
 {
     public async Task<ProductionOrdersOptimizerOptimizeResult> Optimize(ISolver solver, ProductionOrder productionOrder, int? ingredientPricelistId, IProcisionSharedState sharedState, List<ProductionRule> productionRules, ProductionOrdersOptimizerSettings optimizerSettings, Action<SolverModel, SolverSubModel, Dictionary<int, List<SolverColumn>>> createExtraConstraints = null)

@@ -1,6 +1,6 @@
-// GetContract of another generation of RecipeMultiblendDataHelper (from RecipeMultiblendDataHelper.4.cs), kept here unchanged:
+// GetContract of another generation of RecipeMultiblendDataHelper (from RecipeMultiblendDataHelper.Contracts.cs), kept here unchanged:
 // built on a multiblend database service that exists nowhere in the tree (MultiblendDatabaseServices.GetRecipeMultiblendContractRowsAsync).
-// RecipeMultiblendDataHelper.4.cs holds the version that builds. This file is left out of the build.
+// RecipeMultiblendDataHelper.Contracts.cs holds the version that builds. This file is left out of the build.
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;

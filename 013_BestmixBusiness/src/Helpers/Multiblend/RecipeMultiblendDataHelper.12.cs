@@ -1,6 +1,0 @@
-namespace Bestmix.Business.Helpers.Multiblend
-{
-    public partial class RecipeMultiblendDataHelper
-    {
-    }
-}
