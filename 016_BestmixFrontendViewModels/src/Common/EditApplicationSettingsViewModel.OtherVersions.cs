@@ -1,6 +1,7 @@
 // Versions of members of another generation of this dialog (CreateGeneralFormContext, CreateBaseUnitsFormContext,
 // RelationTableChanged, CreateImportSamplesFormContext, CreateCalveTixFormContext, CreateSustellFormContext from
-// pieces 13 and 15, AddCrossReferenceTableLookups from 21, and .26's earlier CreateInputContext at the end), in the
+// the pieces .MaintenanceAndCodeSettings and .CalveTixFields, AddCrossReferenceTableLookups from .GeneralAndDefaultUnits,
+// and the earlier CreateInputContext of .CreateInputContext at the end), in the
 // first commit's text. Nothing calls them, so this file is left out of the build.
 #nullable enable
 using System;

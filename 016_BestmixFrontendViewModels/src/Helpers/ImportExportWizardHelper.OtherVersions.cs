@@ -1,5 +1,6 @@
-// An older version of ImportExportWizardHelper.ShowExportFormulaProjectWizard, moved here unchanged from piece 8.
-// Its callers (ImportExportWizardHelper.7) use the version in piece 11; this one is built on types that exist
+// An older version of ImportExportWizardHelper.ShowExportFormulaProjectWizard, moved here unchanged from
+// ImportExportWizardHelper.ExportTranslationsAndRoutes.cs.
+// Its callers (ImportExportWizardHelper.Export.cs) use the version in ImportExportWizardHelper.ExportFormulaWizards.cs; this one is built on types that exist
 // nowhere (SubObjectMerge, SelectRationTemplateExportJobViewModel, ListFormulaCoefficientSet, NorrorelFilterGroup,
 // FilterCondition*), so nothing calls it and this file is left out of the build.
 using Norrorel.Framework.NorrorelEnums;

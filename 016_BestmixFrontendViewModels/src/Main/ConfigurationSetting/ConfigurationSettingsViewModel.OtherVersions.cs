@@ -1,11 +1,11 @@
-// Other-generation declarations of ConfigurationSettingsViewModel members, moved here unchanged from the pieces .13, .14,
-// .16 and .28 (each block is marked with its piece); this file is left out of the build. Each piece declared its own
+// Other-generation declarations of ConfigurationSettingsViewModel members, moved here unchanged from the pieces .AddRecursiveUpdateSettings,
+// .DoChangeHandlers, .PostProcessingForms and .ExportFileLayout (each block is marked with its piece); this file is left out of the build. Each piece declared its own
 // IsOpenedFromWizard, wizard visibility/required flags, layout flags and fields; the compiled class keeps one declaration
-// of each (mostly in .2/.3/.4, with notifying setters and the RecursiveUpdate*Required flags), so these duplicates with
-// their own bodies could not build beside them. .28's IsNotBestmixConnectLayout is built on
+// of each (mostly in .LayoutAndRequiredFlags/.ShowValueFlags/.OnInitialized, with notifying setters and the RecursiveUpdate*Required flags), so these duplicates with
+// their own bodies could not build beside them. .ExportFileLayout's IsNotBestmixConnectLayout is built on
 // BestmixImportExportFileLayoutType.IsNotBestmixConnectFileLayout, which exists nowhere.
 // The main piece's (ConfigurationSettingsViewModel.cs) UseSharedFunctions, read from _sharedState.UseSharedSettings (which
-// exists nowhere), is kept here too; the compiled class takes it from the constructor's useSharedFunctions (.3).
+// exists nowhere), is kept here too; the compiled class takes it from the constructor's useSharedFunctions (.ShowValueFlags).
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {
     public sealed partial class ConfigurationSettingsViewModel
     {
-        // From ConfigurationSettingsViewModel.13.cs:
+        // From ConfigurationSettingsViewModel.AddRecursiveUpdateSettings.cs:
         /// <summary>
         /// Holds the UseTags switch and the default product tag folder id used when the user has no
         /// folder setting of their own.
@@ -130,7 +130,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
         #endregion
 
-        // From ConfigurationSettingsViewModel.14.cs:
+        // From ConfigurationSettingsViewModel.DoChangeHandlers.cs:
         public bool IsOpenedFromWizard { get; set; }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
         public NorrorelFilter<ListIngredientPricelist> UpdateIngredientPricelistsFilter { get; set; } = null!;
 
-        // From ConfigurationSettingsViewModel.16.cs:
+        // From ConfigurationSettingsViewModel.PostProcessingForms.cs:
         /// <summary>
         /// Flags read by the dynamic visibility of the site lookups; both start hidden until a mode
         /// handler sets them.
@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
         public bool PostProcessingAnalysisSiteVisible { get; set; } = false;
         public bool PostProcessingPriceSiteVisible { get; set; } = false;
 
-        // From ConfigurationSettingsViewModel.28.cs:
+        // From ConfigurationSettingsViewModel.ExportFileLayout.cs:
         private readonly WorkingDataSet _wds;
         private readonly INorrorelViewModel _parentViewModel;
         private readonly ISharedConfiguration _sharedState;

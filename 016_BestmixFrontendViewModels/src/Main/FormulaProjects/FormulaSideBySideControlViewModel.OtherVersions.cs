@@ -1,11 +1,11 @@
 // RemoveMaterials(selection) of another generation of FormulaSideBySideControlViewModel, moved here unchanged from
-// FormulaSideBySideControlViewModel.3.cs; this file is left out of the build. It showed a RemoveMaterialFromProjectNotification
+// FormulaSideBySideControlViewModel.CompositionGrid.cs; this file is left out of the build. It showed a RemoveMaterialFromProjectNotification
 // through an IDialogService resolved from Container, which exist nowhere; the remove button calls the version in
-// FormulaSideBySideControlViewModel.9.cs, which asks for confirmation and removes the materials through the project.
-// CreateAndSetCompositionGridContext() of FormulaSideBySideControlViewModel.3.cs, moved here unchanged as the first commit had it:
+// FormulaSideBySideControlViewModel.RemoveMaterials.cs, which asks for confirmation and removes the materials through the project.
+// CreateAndSetCompositionGridContext() of FormulaSideBySideControlViewModel.CompositionGrid.cs, moved here unchanged as the first commit had it:
 // its composition cells were decorated only when a value HasCalculatedConstraints, with a click command (WithClickCommand)
-// running CalculateLowerLimit; those members exist nowhere. The compiled .3 version decorates the cells through .7's
-// CompositionDecorator (the restrictions decorator) instead.
+// running CalculateLowerLimit; those members exist nowhere. The compiled .CompositionGrid version decorates the cells through the
+// CompositionDecorator of .ParameterGridAndDecorators (the restrictions decorator) instead.
 using System;
 using System.Collections.Generic;
 using System.Linq;

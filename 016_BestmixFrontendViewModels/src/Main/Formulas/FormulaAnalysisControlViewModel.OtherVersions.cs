@@ -1,12 +1,12 @@
 // Other-generation versions of FormulaAnalysisControlViewModel members, moved here unchanged from
-// FormulaAnalysisControlViewModel.10.cs; this file is left out of the build. LimitTypeChanged switched over BestmixAnalysisSet
+// FormulaAnalysisControlViewModel.AnalysisEditsAndActivation.cs; this file is left out of the build. LimitTypeChanged switched over BestmixAnalysisSet
 // members Analysis/BasisAnalysis/ConcentrateAnalysis and called AnalysisRowCollection.SetLimitValues, which exist nowhere (the
 // compiled version sets the limit type through the shared function FormulaSetNutrientLimitType). The two ApplyNutrientSelection
 // overloads built the sequencer with NorrorelSequencer.CreateAsync, AnalysisRow.HasConstraint and FilterText, which exist
-// nowhere; ApplyNutrientSelection() now uses UpdateAnalysisSequencer and UpdateIngoingAnalysisSequencer (.15).
+// nowhere; ApplyNutrientSelection() now uses UpdateAnalysisSequencer and UpdateIngoingAnalysisSequencer (.UpdateAnalysisSequencer).
 // OnActivated and TabChanged also called BuildIngredients, Formula.HasWarnings, AlignAllProductDisplayValuesToCurrentMode,
 // FormulaChartViewModel.IsRefreshRequired, Formula.Type/FormulaType, RecipeBase.Controller and RefreshEndProduct, which exist
-// nowhere; the compiled versions in .10 are these without those calls.
+// nowhere; the compiled versions in .AnalysisEditsAndActivation are these without those calls.
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;

@@ -1,8 +1,8 @@
 // Other-generation versions of three FormulaCompositionControlViewModel members, moved here unchanged from
-// FormulaCompositionControlViewModel.6.cs; this file is left out of the build. BuildCompositionGridContext built the grid
+// FormulaCompositionControlViewModel.CompositionGridContext.cs; this file is left out of the build. BuildCompositionGridContext built the grid
 // through a fluent column builder (ContextBuilder, AnnotatedIf, Column, TL, ColumnAllowEditing, CompositionRow.RowID ...) and
 // published it as FormulaCompositionViewModel.CompositionGridContext, all of which exist nowhere; the compiled
-// BuildCompositionGridContext builds the grid with InitializeAddGridFieldsAsync (.17), which publishes CompositionContext.
+// BuildCompositionGridContext builds the grid with InitializeAddGridFieldsAsync (.InitializeAddGridFields), which publishes CompositionContext.
 // LimitTypeChanged called BestmixRecipeSetLimitType with FunctionArgument.WithEnumerable, and ScrapValuesChanged called
 // IFormulaCompositionController.CompositionRowScrapValuesChanged, none of which exist; the compiled versions use the shared
 // functions FormulaSetMaterialLimitType (through ResetOrSetLimitType) and FormulaSetMaterialScrapValue.
@@ -182,9 +182,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             await Controller.CompositionRowScrapValuesChanged(args);
         }
 
-        // From FormulaCompositionControlViewModel.6.cs: OpenAssignDosingPlaceDialog of another generation, through
+        // From FormulaCompositionControlViewModel.CompositionGridContext.cs: OpenAssignDosingPlaceDialog of another generation, through
         // IOC/AppViewModelFactory, DosingPlaceAssignmentViewData/-ViewModel and GetParentRecipeAsRecipeBase, which exist nowhere;
-        // the compiled version (.22) shows AssignDosingPlaceDialogViewModel.
+        // the compiled version (.GridCellHandlers) shows AssignDosingPlaceDialogViewModel.
         private async Task OpenAssignDosingPlaceDialog(CompositionRow compositionRow)
         {
             if (CanHaveDosingPlacesAssigned(compositionRow))

@@ -1,14 +1,14 @@
-// IsProduct/IsRecipe/IsRation, OnInitialized and HasPendingChanges of FormulaEditViewModel.2.cs as the first commit has them (moved here unchanged,
+// IsProduct/IsRecipe/IsRation, OnInitialized and HasPendingChanges of FormulaEditViewModel.SubViewModelProperties.cs as the first commit has them (moved here unchanged,
 // below ActivateItemFromBaseAsync): OnInitialized starts with DetermineLinkedActiveMasterData, and HasPendingChanges asks
 // every sub-view for DataChanged and the product approval status view for ApprovalStatusChanged. None of these members
 // exists anywhere in the tree and no part sets such a flag (the linked product comes with RecipeEditViewModel's
-// initialization data; the sub-views record their edits on the entity's change tracker), so the compiled .2.cs builds
+// initialization data; the sub-views record their edits on the entity's change tracker), so the compiled .SubViewModelProperties.cs builds
 // OnInitialized on base.OnInitialized and HasPendingChanges on HasChangesGuard.
 // ApplyTemplateSettings(formContext) of another generation of FormulaEditViewModel: it keys the header form's code,
 // description, extended description and folder fields and applies the template settings to them, and calls
 // ApplyRevisionCodeSettingsAsync, which exists nowhere. Nothing calls ApplyTemplateSettings (the header form is built by
 // EditViewModelBase.CreateHeaderFormContext and FormulaGeneralViewModel applies the template settings to its own form),
-// so it was moved here unchanged from FormulaEditViewModel.19.cs and this file is left out of the build.
+// so it was moved here unchanged from FormulaEditViewModel.ChangesGuardAndSaveAs.cs and this file is left out of the build.
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
@@ -115,8 +115,8 @@ public abstract partial class FormulaEditViewModel<TFormula>
         formContext.ApplyTemplateSettings(formSettings!);
     }
 
-    // From FormulaEditViewModel.16.cs: OpenSaveAsIngredientModalScreen of another generation (SaveAsIngredientModalViewModel,
-    // MainQueryScope, MainCache ... exist nowhere); the save-as-ingredient button calls the version that was .19's
+    // From FormulaEditViewModel.RefreshAndDeactivation.cs: OpenSaveAsIngredientModalScreen of another generation (SaveAsIngredientModalViewModel,
+    // MainQueryScope, MainCache ... exist nowhere); the save-as-ingredient button calls the version in .ChangesGuardAndSaveAs,
     // SaveAsIngredientMenuButton_OnExecute.
     /// <summary>
     /// This loop keeps showing the add-ingredient dialog while it returns false or true. A true
@@ -288,8 +288,8 @@ public abstract partial class FormulaEditViewModel<TFormula>
         }
     }
 
-    // From FormulaEditViewModel.17.cs: the tab guard for an unsaved wizard copy through a base
-    // ActivateItemFromBaseAsync that exists nowhere; FormulaEditViewModel.3 holds the same guard as its
+    // From FormulaEditViewModel.Open.cs: the tab guard for an unsaved wizard copy through a base
+    // ActivateItemFromBaseAsync that exists nowhere; FormulaEditViewModel.OpenEntityAndBackup holds the same guard as its
     // ChangeActiveItemAsync override, which builds.
     /// <summary>
     /// Only a copy made by the wizard that has not been saved yet is intercepted, and only when
@@ -322,10 +322,10 @@ public abstract partial class FormulaEditViewModel<TFormula>
         await base.ActivateItemFromBaseAsync(newItem, closePrevious, cancellationToken);
     }
 
-    // From FormulaEditViewModel.2.cs: TryLoadCompositionViewModel, OnInitialized and HasPendingChanges of another
+    // From FormulaEditViewModel.SubViewModelProperties.cs: TryLoadCompositionViewModel, OnInitialized and HasPendingChanges of another
     // generation. They load the tabs through LoadDataAsync and register them in Handlers, determine the linked master data
     // (DetermineLinkedActiveMasterData) and ask every tab for DataChanged/ApprovalStatusChanged (and a BatchSetViewModel),
-    // all of which exist nowhere; the compiled .2 initializes the parts through OnInitialized, calls base.OnInitialized and
+    // all of which exist nowhere; the compiled .SubViewModelProperties initializes the parts through OnInitialized, calls base.OnInitialized and
     // reads the entity's change tracker through HasChangesGuard.
     /// <summary>
     /// load the composition and if the composition is null create the overview to get there
@@ -412,10 +412,10 @@ public abstract partial class FormulaEditViewModel<TFormula>
             || (await base.HasPendingChanges());
     }
 
-    // From FormulaEditViewModel.16.cs: its declarations of ShowReportWizard, ProductApprovalStatusViewModel,
+    // From FormulaEditViewModel.RefreshAndDeactivation.cs: its declarations of ShowReportWizard, ProductApprovalStatusViewModel,
     // _resultParametersWindow and FormulaInfeasibleConstraintsDialogViewModel (declared again in FormulaEditViewModel.cs,
-    // .2 and .12) and its OptimizeToken/OptimizeWithCostConstraintsToken/OptimizeImage of another generation (on the swing
-    // results' AreSwingUseConstraintsApplied); the compiled versions of the Optimize* members are .9's.
+    // .SubViewModelProperties and .OptimizeChecks) and its OptimizeToken/OptimizeWithCostConstraintsToken/OptimizeImage of another generation (on the swing
+    // results' AreSwingUseConstraintsApplied); the compiled versions of the Optimize* members are in .SaveAndGroupedButtons.
     protected abstract Task ShowReportWizard(bool isItemReport);
     public ProductApprovalStatusViewModel ProductApprovalStatusViewModel { get; set; }
 
@@ -441,8 +441,8 @@ public abstract partial class FormulaEditViewModel<TFormula>
 
     private FormulaInfeasibleConstraintsDialogViewModel FormulaInfeasibleConstraintsDialogViewModel { get; set; }
 
-    // From FormulaEditViewModel.3.cs: OpenEntity of another generation, fetching through FormulaEditCommandFetcher and
-    // ApiClient.FormulaEditCommandClientApi, which exist nowhere; the compiled .3 opens through Open(entityId).
+    // From FormulaEditViewModel.OpenEntityAndBackup.cs: OpenEntity of another generation, fetching through FormulaEditCommandFetcher and
+    // ApiClient.FormulaEditCommandClientApi, which exist nowhere; the compiled .OpenEntityAndBackup opens through Open(entityId).
     public override async Task OpenEntity(int entityId, string entityPassword) =>
         await OpenEntityUsingFetcher(entityId, async () =>
         {
@@ -464,8 +464,8 @@ public abstract partial class FormulaEditViewModel<TFormula>
         }
         );
 
-    // From FormulaEditViewModel.2.cs: IsProduct/IsRecipe/IsRation read from the entity's runtime type. FormulaEditViewModel.cs's
-    // constructor sets the same three flags from TFormula, so the compiled .2 declares them get-only for that constructor.
+    // From FormulaEditViewModel.SubViewModelProperties.cs: IsProduct/IsRecipe/IsRation read from the entity's runtime type. FormulaEditViewModel.cs's
+    // constructor sets the same three flags from TFormula, so the compiled .SubViewModelProperties declares them get-only for that constructor.
         private bool IsProduct => Entity is Product;
         private bool IsRecipe => Entity is Recipe;
         private bool IsRation => Entity is Ration;

@@ -1,7 +1,7 @@
 // SetIngredientPriceAndUnit of another generation of FormulaIntermediateViewModel: it runs a shared function
 // SetIngredientPriceAndUnit that exists nowhere (not in 003's SharedFunction catalogue, no executor in 013) and reads an
 // `ingredient` that is declared nowhere in the class. Nothing calls it, so it was moved here unchanged from
-// FormulaIntermediateViewModel.3.cs and this file is left out of the build.
+// FormulaIntermediateViewModel.EntitySetters.cs and this file is left out of the build.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,8 +1,9 @@
-// Members of another generation of RecipeEditViewModel, moved here unchanged from RecipeEditViewModel.4.cs
-// (CustomizeGroupedButtonBar, SaveAsExistingIngredient), RecipeEditViewModel.8.cs (SaveAsCallback and a
-// multiblend forecast branch) and RecipeEditViewModel.9.cs (CustomizeGroupedButtonBar, SaveAsIngredient, at the end): they are built on about twenty names that exist nowhere (SharedFormulaViewModel,
+// Members of another generation of RecipeEditViewModel, moved here unchanged from RecipeEditViewModel.ViewModelsAndPermissions.cs
+// (CustomizeGroupedButtonBar, SaveAsExistingIngredient), RecipeEditViewModel.CompareRecipeAndSaveAs.cs (SaveAsCallback and a
+// multiblend forecast branch) and RecipeEditViewModel.WorkflowSteps.cs (CustomizeGroupedButtonBar, SaveAsIngredient, at the end): they are built on about twenty names that exist nowhere (SharedFormulaViewModel,
 // DefaultFormulaGroupedButtonBar, ProposedIngredient, RecipeFrameworkViewModel.UpdateForecastList ...). The recipe
-// toolbar is built by ButtonGroups in .10, saving as an ingredient by SaveAsIngredient in .12 and SaveAs in .11;
+// toolbar is built by ButtonGroups in .CustomizeGroupedButtonBar, saving as an ingredient by SaveAsIngredient in
+// .SaveAsIngredient and SaveAs in .SaveCheckAndSaveAs;
 // this file is left out of the build.
 using System.Diagnostics.CodeAnalysis;
 using Norrorel.Framework.NorrorelEnums;
@@ -72,7 +73,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeEditViewModel
 {
-    // From RecipeEditViewModel.4.cs:
+    // From RecipeEditViewModel.ViewModelsAndPermissions.cs:
     /// <summary>
     /// Adds recipe-specific buttons after the base bar is built, so base groups exist before items
     /// are appended to them. Each group is first gated by a SharedFormulaViewModel capability check
@@ -250,7 +251,7 @@ public partial class RecipeEditViewModel
     }
 
 
-    // From RecipeEditViewModel.8.cs:
+    // From RecipeEditViewModel.CompareRecipeAndSaveAs.cs:
             if (FormulaOpenedFrom == FormulaOpenedFrom.Multiblend_MainRecipe ||
                 FormulaOpenedFrom == FormulaOpenedFrom.Multiblend_SubRecipe)
             {
@@ -261,7 +262,7 @@ public partial class RecipeEditViewModel
             }
 
 
-    // From RecipeEditViewModel.8.cs:
+    // From RecipeEditViewModel.CompareRecipeAndSaveAs.cs:
     private static async Task SaveAsCallback(RecipeEditViewModel viewModel, bool isCustomerSpecific)
     {
         var targetRecipe = new Recipe();
@@ -310,8 +311,8 @@ public partial class RecipeEditViewModel
 
 }
 
-// From RecipeEditViewModel.9.cs: the .9 generation's toolbar override (only the base call) and its SaveAsIngredient,
-// which compete with CustomizeGroupedButtonBar in .10 and SaveAsIngredient in .12; kept here unchanged.
+// From RecipeEditViewModel.WorkflowSteps.cs: its toolbar override (only the base call) and its SaveAsIngredient,
+// which compete with CustomizeGroupedButtonBar in .CustomizeGroupedButtonBar and SaveAsIngredient in .SaveAsIngredient; kept here unchanged.
 public partial class RecipeEditViewModel
 {
     public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)

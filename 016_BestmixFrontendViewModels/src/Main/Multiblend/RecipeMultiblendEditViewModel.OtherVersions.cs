@@ -3,8 +3,8 @@
 // and a BackendQueueHandler and build the price/product reports through ProductReportProcessor.ProcessReportForProductKeysAsync
 // with ReportProcessOptions/ReportProcessorConfiguration and Configuration.WorkingListProcessOnExport/SpecificationProcessOnExport,
 // none of which exist. Nothing calls ExecutePostProcessingInTask (post processing is staged by SavePostProcessingToStagingTable
-// and followed by HandlePostProgressNotifications in RecipeMultiblendEditViewModel.11), and only it called this
-// FinalizePostProcessing, so both were moved here unchanged from RecipeMultiblendEditViewModel.13.cs and this file is left
+// and followed by HandlePostProgressNotifications in RecipeMultiblendEditViewModel.StagingAndConsumptionReport), and only it called this
+// FinalizePostProcessing, so both were moved here unchanged from RecipeMultiblendEditViewModel.PostProcessQueuedState.cs and this file is left
 // out of the build.
 using AutoMapper;
 using Norrorel.Framework.NorrorelEnums;
@@ -260,8 +260,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             });
         }
 
-        // From RecipeMultiblendEditViewModel.11.cs (moved here unchanged): its OnPostProcessingFaulted writes a
-        // "post processing failed" audit entry, and its FinalizePostProcessing (same signature as the .13 one
+        // From RecipeMultiblendEditViewModel.StagingAndConsumptionReport.cs (moved here unchanged): its OnPostProcessingFaulted writes a
+        // "post processing failed" audit entry, and its FinalizePostProcessing (same signature as the .PostProcessQueuedState one
         // above, also called only by ExecutePostProcessingInTask) downloads documents and reports and writes the
         // "post processing executed" audit entry. The audit write goes through DialogProvider.TryExecuteIfUserSettingEnabled,
         // ApiClient.Execute, SharedFunction.AuditTrailLoggingMisc, AuditTrailLoggingMiscArg, AuditLogType, AuditTrailLogArgs,
@@ -399,11 +399,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         ResetPostProcessingState();
     }
 
-        // From RecipeMultiblendEditViewModel.5.cs: OnAfterEntityOpened of another generation. After the open function it set
+        // From RecipeMultiblendEditViewModel.EntityLifecycle.cs: OnAfterEntityOpened of another generation. After the open function it set
         // up the project itself (InitializeProject, InitializeLists, a RecipeMultiblendLockViewModelHelper built from the
         // view model helper, SetReverse, and the premix/project views' SetColorReverse, SyncColSpan and
-        // FixColumnWidthAfterDataChanged, which exist nowhere); the compiled .5 runs the open function and then
-        // HandleProjectTemplateUpdate (.15), which does the project set-up of this generation.
+        // FixColumnWidthAfterDataChanged, which exist nowhere); the compiled .EntityLifecycle runs the open function and then
+        // HandleProjectTemplateUpdate (.HandleProjectTemplateUpdate), which does the project set-up of this generation.
         public override async Task OnAfterEntityOpened()
         {
             // The open function runs first, so everything below works on the project as the server

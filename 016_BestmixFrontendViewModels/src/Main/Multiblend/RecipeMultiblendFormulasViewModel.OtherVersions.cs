@@ -2,9 +2,9 @@
 // main formula through RecipeMultiblendViewModelHelper.PrepareForEdit/RecipeCache, an editable-rows dialog
 // (IDialogProvider.GetView/ShowDialogEditableRows, EditableRowsAndDimensionFilters), RecipeMultiblendChangeManagement.PerformEdits
 // and FormulaChangesTracker.AreIncludedRecipesModified/IsModified/NeedToBeSaved/Save, none of which exist. The included-recipe
-// edit request (OnEditIncludedRecipeRequested) is handled by EditSubRecipe in RecipeMultiblendFormulasViewModel.8, the version
+// edit request (OnEditIncludedRecipeRequested) is handled by EditSubRecipe in RecipeMultiblendFormulasViewModel.EditSubRecipe, the version
 // built on declared members, and nothing else calls EditIncludedRecipe, so it was moved here unchanged from
-// RecipeMultiblendFormulasViewModel.7.cs and this file is left out of the build.
+// RecipeMultiblendFormulasViewModel.OptimizationParametricsWizard.cs and this file is left out of the build.
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;

@@ -1,6 +1,7 @@
-// Auto-property versions of LayoutComponentEditViewModel members, moved here unchanged from LayoutComponentEditViewModel.3.cs
-// (the PreviewSettings region), LayoutComponentEditViewModel.10.cs (LayoutSettingsCombination, PreviewSettingsCombination)
-// and LayoutComponentEditViewModel.12.cs (LayoutSettingsComposition). Other pieces (.cs, .8, .11, .16, .20 ...) declare the
+// Auto-property versions of LayoutComponentEditViewModel members, moved here unchanged from LayoutComponentEditViewModel.GeneratePreview.cs
+// (the PreviewSettings region), LayoutComponentEditViewModel.CombinationAndCompendium.cs (LayoutSettingsCombination, PreviewSettingsCombination)
+// and LayoutComponentEditViewModel.RoundingFactors.cs (LayoutSettingsComposition). Other pieces (.cs, .Combination,
+// .CompendiumAndComposition, .Ghs, .ServingSettingsAndText ...) declare the
 // same properties as full properties with change notices, which the screens use; the two versions compete, so this file
 // is left out of the build.
 #region using
@@ -161,14 +162,14 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
     #endregion
 
 
-    #region from LayoutComponentEditViewModel.10.cs
+    #region from LayoutComponentEditViewModel.CombinationAndCompendium.cs
 
     public LayoutSettingsCombination LayoutSettingsCombination { get; set; }
     public PreviewSettingsCombination PreviewSettingsCombination { get; set; }
 
     #endregion
 
-    #region from LayoutComponentEditViewModel.12.cs
+    #region from LayoutComponentEditViewModel.RoundingFactors.cs
 
     public LayoutSettingsComposition LayoutSettingsComposition { get; set; } = null!;
 

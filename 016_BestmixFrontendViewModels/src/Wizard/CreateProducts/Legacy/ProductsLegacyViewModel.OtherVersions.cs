@@ -1,6 +1,6 @@
 // A second declaration of ProductsLegacyViewModel's fields and of ProductCompendiumRules, moved here unchanged from
-// ProductsLegacyViewModel.4.cs: ProductsLegacyViewModel.cs declares _wds, _validatorForSelectedProduct, _pageDirection
-// and ProductCompendiumRules (a full property), ProductsLegacyViewModel.2.cs declares _productVersions with its
+// ProductsLegacyViewModel.CompendiumRules.cs: ProductsLegacyViewModel.cs declares _wds, _validatorForSelectedProduct, _pageDirection
+// and ProductCompendiumRules (a full property), ProductsLegacyViewModel.GenerateProducts.cs declares _productVersions with its
 // initializer, and ProductsLegacyViewModel.cs carries the UseViewFrom attribute. The two versions compete, so this file
 // is left out of the build.
 using System.Collections.Generic;

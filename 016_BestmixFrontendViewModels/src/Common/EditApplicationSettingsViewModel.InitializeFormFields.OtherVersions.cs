@@ -1,12 +1,12 @@
-// EditApplicationSettingsViewModel.24.cs as the first commit has it (moved here unchanged). Its import-samples form
+// EditApplicationSettingsViewModel.InitializeFormFields.cs as the first commit has it (moved here unchanged). Its import-samples form
 // offers configurations whose Type is the ListSampleImport name and copies the choice on focus-left through
 // RefreshableViewModel/LookupHelper.CopyObjectFromLookupToWorkingCopy; its connector form overrides InitializeFormFields
 // (which no base class declares) and offers, per entity, a ReferenceTable_*/BestmixTable_* pair of lookups over the
 // cross-reference tables flagged IsProposableTable. None of ListConfiguration.Type, ListCrossReferenceTable.IsProposableTable,
 // ApplicationSettings.ReferenceTable_*/BestmixTable_*, RefreshableViewModel or LookupHelper exists anywhere in the tree,
-// so the compiled .24.cs filters on the ImportSamples composed type, stores the choice through
+// so the compiled .InitializeFormFields.cs filters on the ImportSamples composed type, stores the choice through
 // OnImportSamplesDefaultConfigurationIdEdit and builds the cross-reference lookups with AddCrossReferenceTableLookup
-// (.15) and the nutrient/unit lookups of .20; this file is left out of the build.
+// (.CalveTixFields) and the nutrient/unit lookups of .ConnectorCrossReferenceLookups; this file is left out of the build.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,10 @@
-// CreateIngredientSaveAsIngredientContext and CreateBestmixConnectFormContext of EditApplicationSettingsViewModel.14.cs as
+// CreateIngredientSaveAsIngredientContext and CreateBestmixConnectFormContext of EditApplicationSettingsViewModel.IngredientAndConnectorForms.cs as
 // the first commit has them (moved here unchanged). Their edit handlers queue an EnumItemClickedPayload on the EventBus,
 // open the edited connect URL as an API-token link (ToApiTokenLink, DictionaryHelper) and, after the API key is edited,
 // send a SaveApplicationSettingsPayload and RefreshBestmixConnectTokenApiClient through DataContext. None of these
 // (EventBus, EnumItemClickedPayload, DataContext, SaveApplicationSettingsPayload, RefreshBestmixConnectTokenApiClient,
-// ToApiTokenLink, DictionaryHelper) exists anywhere in the tree, so the compiled .14.cs stores the edited values through
-// the handlers of .19 (OnIngredientParameterAnalysis*SaveAsName, OnBestmixConnectUrlEdit, OnBestmixConnectApiKeyEdit);
+// ToApiTokenLink, DictionaryHelper) exists anywhere in the tree, so the compiled .IngredientAndConnectorForms.cs stores the edited values through
+// the handlers of .ConnectorEditHandlers (OnIngredientParameterAnalysis*SaveAsName, OnBestmixConnectUrlEdit, OnBestmixConnectApiKeyEdit);
 // this file is left out of the build.
 using System.Diagnostics;
 using Norrorel.Framework.NorrorelEnums;
