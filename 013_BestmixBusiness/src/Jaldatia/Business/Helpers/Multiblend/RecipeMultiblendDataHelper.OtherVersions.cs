@@ -1,5 +1,5 @@
-// InitializeFixedFormulas of another generation of RecipeMultiblendDataHelper, kept here unchanged from
-// Jaldatia/Business/Helpers/Multiblend/RecipeMultiblendDataHelper.cs: built on some forty names that exist nowhere in the tree
+// InitializeFixedFormulas of another generation of RecipeMultiblendDataHelper, kept here unchanged from the piece
+// now at Helpers/Multiblend/RecipeMultiblendDataHelper.ActiveProductsAndFixedFormulas.cs: built on some forty names that exist nowhere in the tree
 // (ActiveProductMasterTypedIdByActiveProductId, BpmContext, ColourDescription, CustomerDefault, DimensionByDimension ...). The version
 // in that file builds. This file is left out of the build.
 using Norrorel.Framework.Core;
