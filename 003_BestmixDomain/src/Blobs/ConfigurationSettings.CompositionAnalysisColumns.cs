@@ -106,18 +106,18 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UILabel_UpdateRecipesWithExceedingDeviations")]
         public bool UpdateRecipesWithExceedingDeviations
         {
-            get => rwc;
+            get => _updateRecipesWithExceedingDeviations;
             set
             {
                 // Every flag setter returns early on an unchanged value. Rebinding the same value
                 // therefore raises no notification and cannot trigger change-driven work
                 // downstream.
-                if (rwc == value)
+                if (_updateRecipesWithExceedingDeviations == value)
                 {
                     return;
                 }
 
-                rwc = value;
+                _updateRecipesWithExceedingDeviations = value;
                 NotifyOfPropertyChange(() => UpdateRecipesWithExceedingDeviations);
             }
         }
@@ -131,15 +131,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_OnlyShowNutrientsExceedingDeviations")]
         public bool OnlyShowNutrientsExceedingDeviations
         {
-            get => rwd;
+            get => _onlyShowNutrientsExceedingDeviations;
             set
             {
-                if (rwd == value)
+                if (_onlyShowNutrientsExceedingDeviations == value)
                 {
                     return;
                 }
 
-                rwd = value;
+                _onlyShowNutrientsExceedingDeviations = value;
                 NotifyOfPropertyChange(() => OnlyShowNutrientsExceedingDeviations);
             }
         }
@@ -149,15 +149,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Composition")]
         public bool Composition
         {
-            get => rwe;
+            get => _composition;
             set
             {
-                if (rwe == value)
+                if (_composition == value)
                 {
                     return;
                 }
 
-                rwe = value;
+                _composition = value;
                 NotifyOfPropertyChange(() => Composition);
             }
         }
@@ -167,15 +167,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ConsolidatedComposition")]
         public bool ConsolidatedComposition
         {
-            get => rwf;
+            get => _consolidatedComposition;
             set
             {
-                if (rwf == value)
+                if (_consolidatedComposition == value)
                 {
                     return;
                 }
 
-                rwf = value;
+                _consolidatedComposition = value;
                 NotifyOfPropertyChange(() => ConsolidatedComposition);
             }
         }
@@ -185,15 +185,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Analysis")]
         public bool Analysis
         {
-            get => rwg;
+            get => _analysis;
             set
             {
-                if (rwg == value)
+                if (_analysis == value)
                 {
                     return;
                 }
 
-                rwg = value;
+                _analysis = value;
                 NotifyOfPropertyChange(() => Analysis);
             }
         }
@@ -206,15 +206,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool CompositionValueType
         {
-            get => rwh;
+            get => _compositionValueType;
             set
             {
-                if (rwh == value)
+                if (_compositionValueType == value)
                 {
                     return;
                 }
 
-                rwh = value;
+                _compositionValueType = value;
                 NotifyOfPropertyChange(() => CompositionValueType);
             }
         }
@@ -226,15 +226,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool CompositionType
         {
-            get => rwi;
+            get => _compositionType;
             set
             {
-                if (rwi == value)
+                if (_compositionType == value)
                 {
                     return;
                 }
 
-                rwi = value;
+                _compositionType = value;
                 NotifyOfPropertyChange(() => CompositionType);
             }
         }
@@ -248,15 +248,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_IngoingWeight_Unit")]
         public bool CompositionIngoingWeight
         {
-            get => rwj;
+            get => _compositionIngoingWeight;
             set
             {
-                if (rwj == value)
+                if (_compositionIngoingWeight == value)
                 {
                     return;
                 }
 
-                rwj = value;
+                _compositionIngoingWeight = value;
                 NotifyOfPropertyChange(() => CompositionIngoingWeight);
             }
         }
@@ -266,15 +266,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_RoundedBatch")]
         public bool CompositionRoundedBatch
         {
-            get => rwk;
+            get => _compositionRoundedBatch;
             set
             {
-                if (rwk == value)
+                if (_compositionRoundedBatch == value)
                 {
                     return;
                 }
 
-                rwk = value;
+                _compositionRoundedBatch = value;
                 NotifyOfPropertyChange(() => CompositionRoundedBatch);
             }
         }
@@ -288,15 +288,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_PercentageInSubRecipe")]
         public bool CompositionTypeInSubRecipe
         {
-            get => rwl;
+            get => _compositionTypeInSubRecipe;
             set
             {
-                if (rwl == value)
+                if (_compositionTypeInSubRecipe == value)
                 {
                     return;
                 }
 
-                rwl = value;
+                _compositionTypeInSubRecipe = value;
                 NotifyOfPropertyChange(() => CompositionTypeInSubRecipe);
             }
         }
@@ -310,15 +310,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ConsolidatedCompositionValueType
         {
-            get => rwm;
+            get => _consolidatedCompositionValueType;
             set
             {
-                if (rwm == value)
+                if (_consolidatedCompositionValueType == value)
                 {
                     return;
                 }
 
-                rwm = value;
+                _consolidatedCompositionValueType = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionValueType);
             }
         }
@@ -328,15 +328,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_IngoingWeight_Unit")]
         public bool ConsolidatedCompositionIngoingWeight
         {
-            get => rwn;
+            get => _consolidatedCompositionIngoingWeight;
             set
             {
-                if (rwn == value)
+                if (_consolidatedCompositionIngoingWeight == value)
                 {
                     return;
                 }
 
-                rwn = value;
+                _consolidatedCompositionIngoingWeight = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionIngoingWeight);
             }
         }
@@ -346,15 +346,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Type")]
         public bool ConsolidatedCompositionType
         {
-            get => rwo;
+            get => _consolidatedCompositionType;
             set
             {
-                if (rwo == value)
+                if (_consolidatedCompositionType == value)
                 {
                     return;
                 }
 
-                rwo = value;
+                _consolidatedCompositionType = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionType);
             }
         }
@@ -364,15 +364,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool CompositionMinMax
         {
-            get => rwp;
+            get => _compositionMinMax;
             set
             {
-                if (rwp == value)
+                if (_compositionMinMax == value)
                 {
                     return;
                 }
 
-                rwp = value;
+                _compositionMinMax = value;
                 NotifyOfPropertyChange(() => CompositionMinMax);
             }
         }
@@ -382,15 +382,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_LowerLimitUpperLimit")]
         public bool CompositionLowerLimitUpperLimit
         {
-            get => rwq;
+            get => _compositionLowerLimitUpperLimit;
             set
             {
-                if (rwq == value)
+                if (_compositionLowerLimitUpperLimit == value)
                 {
                     return;
                 }
 
-                rwq = value;
+                _compositionLowerLimitUpperLimit = value;
                 NotifyOfPropertyChange(() => CompositionLowerLimitUpperLimit);
             }
         }
@@ -400,15 +400,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_SwingMinSwingMax")]
         public bool CompositionSwingMinSwingMax
         {
-            get => rwr;
+            get => _compositionSwingMinSwingMax;
             set
             {
-                if (rwr == value)
+                if (_compositionSwingMinSwingMax == value)
                 {
                     return;
                 }
 
-                rwr = value;
+                _compositionSwingMinSwingMax = value;
                 NotifyOfPropertyChange(() => CompositionSwingMinSwingMax);
             }
         }
@@ -418,15 +418,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Navigation_Framework")]
         public bool CompositionFramework
         {
-            get => rws;
+            get => _compositionFramework;
             set
             {
-                if (rws == value)
+                if (_compositionFramework == value)
                 {
                     return;
                 }
 
-                rws = value;
+                _compositionFramework = value;
                 NotifyOfPropertyChange(() => CompositionFramework);
             }
         }
@@ -440,15 +440,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool ConsolidatedCompositionMinMax
         {
-            get => rwt;
+            get => _consolidatedCompositionMinMax;
             set
             {
-                if (rwt == value)
+                if (_consolidatedCompositionMinMax == value)
                 {
                     return;
                 }
 
-                rwt = value;
+                _consolidatedCompositionMinMax = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionMinMax);
             }
         }
@@ -458,15 +458,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool AnalysisMinMax
         {
-            get => rwu;
+            get => _analysisMinMax;
             set
             {
-                if (rwu == value)
+                if (_analysisMinMax == value)
                 {
                     return;
                 }
 
-                rwu = value;
+                _analysisMinMax = value;
                 NotifyOfPropertyChange(() => AnalysisMinMax);
             }
         }
@@ -480,15 +480,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool ConsolidatedCompositionLowerLimitUpperLimit
         {
-            get => rwv;
+            get => _consolidatedCompositionLowerLimitUpperLimit;
             set
             {
-                if (rwv == value)
+                if (_consolidatedCompositionLowerLimitUpperLimit == value)
                 {
                     return;
                 }
 
-                rwv = value;
+                _consolidatedCompositionLowerLimitUpperLimit = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionLowerLimitUpperLimit);
             }
         }
@@ -498,15 +498,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool AnalysisLowerLimitUpperLimit
         {
-            get => rww;
+            get => _analysisLowerLimitUpperLimit;
             set
             {
-                if (rww == value)
+                if (_analysisLowerLimitUpperLimit == value)
                 {
                     return;
                 }
 
-                rww = value;
+                _analysisLowerLimitUpperLimit = value;
                 NotifyOfPropertyChange(() => AnalysisLowerLimitUpperLimit);
             }
         }
@@ -519,15 +519,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_MinMax")]
         public bool AnalysisSwingMinSwingMax
         {
-            get => rwx;
+            get => _analysisSwingMinSwingMax;
             set
             {
-                if (rwx == value)
+                if (_analysisSwingMinSwingMax == value)
                 {
                     return;
                 }
 
-                rwx = value;
+                _analysisSwingMinSwingMax = value;
                 NotifyOfPropertyChange(() => AnalysisSwingMinSwingMax);
             }
         }
@@ -541,15 +541,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_MatchOnCode")]
         public bool MatchOnCode
         {
-            get => rwy;
+            get => _matchOnCode;
             set
             {
-                if (rwy == value)
+                if (_matchOnCode == value)
                 {
                     return;
                 }
 
-                rwy = value;
+                _matchOnCode = value;
                 NotifyOfPropertyChange(() => MatchOnCode);
             }
         }
@@ -559,15 +559,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_RecalculateProductAnalysis")]
         public bool RecalculateProductAnalysis
         {
-            get => rwz;
+            get => _recalculateProductAnalysis;
             set
             {
-                if (rwz == value)
+                if (_recalculateProductAnalysis == value)
                 {
                     return;
                 }
 
-                rwz = value;
+                _recalculateProductAnalysis = value;
                 NotifyOfPropertyChange(() => RecalculateProductAnalysis);
             }
         }
@@ -580,15 +580,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Minimum")]
         public bool CompositionMinimum
         {
-            get => rxa;
+            get => _compositionMinimum;
             set
             {
-                if (rxa == value)
+                if (_compositionMinimum == value)
                 {
                     return;
                 }
 
-                rxa = value;
+                _compositionMinimum = value;
                 NotifyOfPropertyChange(() => CompositionMinimum);
             }
         }
@@ -601,15 +601,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Maximum")]
         public bool CompositionMaximum
         {
-            get => rxb;
+            get => _compositionMaximum;
             set
             {
-                if (rxb == value)
+                if (_compositionMaximum == value)
                 {
                     return;
                 }
 
-                rxb = value;
+                _compositionMaximum = value;
                 NotifyOfPropertyChange(() => CompositionMaximum);
             }
         }
@@ -622,15 +622,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_LowerLimit")]
         public bool CompositionLower
         {
-            get => rxc;
+            get => _compositionLower;
             set
             {
-                if (rxc == value)
+                if (_compositionLower == value)
                 {
                     return;
                 }
 
-                rxc = value;
+                _compositionLower = value;
                 NotifyOfPropertyChange(() => CompositionLower);
             }
         }
@@ -643,15 +643,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_UpperLimit")]
         public bool CompositionUpper
         {
-            get => rxd;
+            get => _compositionUpper;
             set
             {
-                if (rxd == value)
+                if (_compositionUpper == value)
                 {
                     return;
                 }
 
-                rxd = value;
+                _compositionUpper = value;
                 NotifyOfPropertyChange(() => CompositionUpper);
             }
         }
@@ -665,15 +665,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_SwingMin")]
         public bool CompositionSwingMinimum
         {
-            get => rxe;
+            get => _compositionSwingMinimum;
             set
             {
-                if (rxe == value)
+                if (_compositionSwingMinimum == value)
                 {
                     return;
                 }
 
-                rxe = value;
+                _compositionSwingMinimum = value;
                 NotifyOfPropertyChange(() => CompositionSwingMinimum);
             }
         }
@@ -683,15 +683,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_SwingMax")]
         public bool CompositionSwingMaximum
         {
-            get => rxf;
+            get => _compositionSwingMaximum;
             set
             {
-                if (rxf == value)
+                if (_compositionSwingMaximum == value)
                 {
                     return;
                 }
 
-                rxf = value;
+                _compositionSwingMaximum = value;
                 NotifyOfPropertyChange(() => CompositionSwingMaximum);
             }
         }
@@ -705,15 +705,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Minimum")]
         public bool ConsolidatedCompositionMinimum
         {
-            get => rxg;
+            get => _consolidatedCompositionMinimum;
             set
             {
-                if (rxg == value)
+                if (_consolidatedCompositionMinimum == value)
                 {
                     return;
                 }
 
-                rxg = value;
+                _consolidatedCompositionMinimum = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionMinimum);
             }
         }
@@ -723,15 +723,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Maximum")]
         public bool ConsolidatedCompositionMaximum
         {
-            get => rxh;
+            get => _consolidatedCompositionMaximum;
             set
             {
-                if (rxh == value)
+                if (_consolidatedCompositionMaximum == value)
                 {
                     return;
                 }
 
-                rxh = value;
+                _consolidatedCompositionMaximum = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionMaximum);
             }
         }
@@ -741,15 +741,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_LowerLimit")]
         public bool ConsolidatedCompositionLower
         {
-            get => rxi;
+            get => _consolidatedCompositionLower;
             set
             {
-                if (rxi == value)
+                if (_consolidatedCompositionLower == value)
                 {
                     return;
                 }
 
-                rxi = value;
+                _consolidatedCompositionLower = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionLower);
             }
         }
@@ -759,15 +759,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_UpperLimit")]
         public bool ConsolidatedCompositionUpper
         {
-            get => rxj;
+            get => _consolidatedCompositionUpper;
             set
             {
-                if (rxj == value)
+                if (_consolidatedCompositionUpper == value)
                 {
                     return;
                 }
 
-                rxj = value;
+                _consolidatedCompositionUpper = value;
                 NotifyOfPropertyChange(() => ConsolidatedCompositionUpper);
             }
         }
@@ -781,15 +781,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Minimum")]
         public bool AnalysisMinimum
         {
-            get => rxk;
+            get => _analysisMinimum;
             set
             {
-                if (rxk == value)
+                if (_analysisMinimum == value)
                 {
                     return;
                 }
 
-                rxk = value;
+                _analysisMinimum = value;
                 NotifyOfPropertyChange(() => AnalysisMinimum);
             }
         }
@@ -799,15 +799,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Maximum")]
         public bool AnalysisMaximum
         {
-            get => rxl;
+            get => _analysisMaximum;
             set
             {
-                if (rxl == value)
+                if (_analysisMaximum == value)
                 {
                     return;
                 }
 
-                rxl = value;
+                _analysisMaximum = value;
                 NotifyOfPropertyChange(() => AnalysisMaximum);
             }
         }
@@ -817,15 +817,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_LowerLimit")]
         public bool AnalysisLower
         {
-            get => rxm;
+            get => _analysisLower;
             set
             {
-                if (rxm == value)
+                if (_analysisLower == value)
                 {
                     return;
                 }
 
-                rxm = value;
+                _analysisLower = value;
                 NotifyOfPropertyChange(() => AnalysisLower);
             }
         }
@@ -835,15 +835,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_UpperLimit")]
         public bool AnalysisUpper
         {
-            get => rxn;
+            get => _analysisUpper;
             set
             {
-                if (rxn == value)
+                if (_analysisUpper == value)
                 {
                     return;
                 }
 
-                rxn = value;
+                _analysisUpper = value;
                 NotifyOfPropertyChange(() => AnalysisUpper);
             }
         }
@@ -853,15 +853,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_SwingMin")]
         public bool AnalysisSwingMinimum
         {
-            get => rxo;
+            get => _analysisSwingMinimum;
             set
             {
-                if (rxo == value)
+                if (_analysisSwingMinimum == value)
                 {
                     return;
                 }
 
-                rxo = value;
+                _analysisSwingMinimum = value;
                 NotifyOfPropertyChange(() => AnalysisSwingMinimum);
             }
         }
@@ -871,15 +871,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_SwingMax")]
         public bool AnalysisSwingMaximum
         {
-            get => rxp;
+            get => _analysisSwingMaximum;
             set
             {
-                if (rxp == value)
+                if (_analysisSwingMaximum == value)
                 {
                     return;
                 }
 
-                rxp = value;
+                _analysisSwingMaximum = value;
                 NotifyOfPropertyChange(() => AnalysisSwingMaximum);
             }
         }
@@ -889,15 +889,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Navigation_Framework")]
         public bool AnalysisFramework
         {
-            get => rxq;
+            get => _analysisFramework;
             set
             {
-                if (rxq == value)
+                if (_analysisFramework == value)
                 {
                     return;
                 }
 
-                rxq = value;
+                _analysisFramework = value;
                 NotifyOfPropertyChange(() => AnalysisFramework);
             }
         }
@@ -907,15 +907,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Value")]
         public bool AnalysisValue
         {
-            get => rxr;
+            get => _analysisValue;
             set
             {
-                if (rxr == value)
+                if (_analysisValue == value)
                 {
                     return;
                 }
 
-                rxr = value;
+                _analysisValue = value;
                 NotifyOfPropertyChange(() => AnalysisValue);
             }
         }
@@ -947,15 +947,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_InputParameters")]
         public bool InputParameters
         {
-            get => rxt;
+            get => _inputParameters;
             set
             {
-                if (rxt == value)
+                if (_inputParameters == value)
                 {
                     return;
                 }
 
-                rxt = value;
+                _inputParameters = value;
                 NotifyOfPropertyChange(() => InputParameters);
             }
         }
@@ -965,15 +965,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Value")]
         public bool InputParameterValue
         {
-            get => rxu;
+            get => _inputParameterValue;
             set
             {
-                if (rxu == value)
+                if (_inputParameterValue == value)
                 {
                     return;
                 }
 
-                rxu = value;
+                _inputParameterValue = value;
                 NotifyOfPropertyChange(() => InputParameterValue);
             }
         }
@@ -983,15 +983,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Target")]
         public bool InputParameterTarget
         {
-            get => rxv;
+            get => _inputParameterTarget;
             set
             {
-                if (rxv == value)
+                if (_inputParameterTarget == value)
                 {
                     return;
                 }
 
-                rxv = value;
+                _inputParameterTarget = value;
                 NotifyOfPropertyChange(() => InputParameterTarget);
             }
         }
@@ -1001,15 +1001,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Minimum")]
         public bool InputParameterMinimum
         {
-            get => rxw;
+            get => _inputParameterMinimum;
             set
             {
-                if (rxw == value)
+                if (_inputParameterMinimum == value)
                 {
                     return;
                 }
 
-                rxw = value;
+                _inputParameterMinimum = value;
                 NotifyOfPropertyChange(() => InputParameterMinimum);
             }
         }
@@ -1019,15 +1019,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Maximum")]
         public bool InputParameterMaximum
         {
-            get => rxx;
+            get => _inputParameterMaximum;
             set
             {
-                if (rxx == value)
+                if (_inputParameterMaximum == value)
                 {
                     return;
                 }
 
-                rxx = value;
+                _inputParameterMaximum = value;
                 NotifyOfPropertyChange(() => InputParameterMaximum);
             }
         }

@@ -22,14 +22,14 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? IngredientCrossReferenceTableId
         {
-            get { return sao; }
+            get { return _ingredientCrossReferenceTableId; }
             set
             {
                 // The equality check returns before any notification, so assigning the same value
                 // raises nothing; this also stops change handlers that write back the same value
                 // from looping.
-                if (sao == value) return;
-                sao = value;
+                if (_ingredientCrossReferenceTableId == value) return;
+                _ingredientCrossReferenceTableId = value;
                 // IngredientCrossReferenceId depends on the table id, the type name and the
                 // expression id, so each of those three setters raises it; a new input to that id
                 // must notify it too.
@@ -64,11 +64,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? DosingPlaceCrossReferenceTableId
         {
-            get { return sap; }
+            get { return _dosingPlaceCrossReferenceTableId; }
             set
             {
-                if (sap == value) return;
-                sap = value;
+                if (_dosingPlaceCrossReferenceTableId == value) return;
+                _dosingPlaceCrossReferenceTableId = value;
                 // No DosingPlaceCrossReferenceId is notified, unlike the ingredient, site, recipe,
                 // ration, product, animal type and nutrient tables; dosing place has no type name
                 // or expression among these settings.
@@ -86,13 +86,13 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string IngredientCrossReferenceTypeName
         {
-            get { return saq; }
+            get { return _ingredientCrossReferenceTypeName; }
             set
             {
                 // string.Equals treats two nulls as equal and compares ordinally, so a value
                 // differing only in case still counts as a change.
-                if (string.Equals(saq, value)) return;
-                saq = value;
+                if (string.Equals(_ingredientCrossReferenceTypeName, value)) return;
+                _ingredientCrossReferenceTypeName = value;
                 NotifyOfPropertyChange(nameof(IngredientCrossReferenceId)); // if this reference ID is needed outside settings
                 // Both Apply flags read IngredientCrossReferenceTypeName, so they must be notified
                 // here or bound views keep showing the old flags.
@@ -106,11 +106,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? IngredientExpressionId
         {
-            get { return sar; }
+            get { return _ingredientExpressionId; }
             set
             {
-                if (sar == value) return;
-                sar = value;
+                if (_ingredientExpressionId == value) return;
+                _ingredientExpressionId = value;
                 NotifyOfPropertyChange(nameof(IngredientCrossReferenceId)); // if this reference ID is needed outside settings
                 NotifyOfPropertyChange(nameof(IngredientExpression));
                 NotifyOfPropertyChange(nameof(IngredientExpressionId));
@@ -132,11 +132,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string SiteCrossReferenceTypeName
         {
-            get { return sas; }
+            get { return _siteCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(sas, value)) return;
-                sas = value;
+                if (string.Equals(_siteCrossReferenceTypeName, value)) return;
+                _siteCrossReferenceTypeName = value;
                 // SiteCrossReferenceId depends on the site type name, expression id and table id;
                 // all three setters notify it.
                 NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // this id is used only internally
@@ -171,11 +171,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? SiteCrossReferenceTableId
         {
-            get { return sau; }
+            get { return _siteCrossReferenceTableId; }
             set
             {
-                if (sau == value) return;
-                sau = value;
+                if (_siteCrossReferenceTableId == value) return;
+                _siteCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // this id is used only internally
                 NotifyOfPropertyChange(nameof(SiteCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(SiteCrossReferenceTableId));
@@ -192,11 +192,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? CustomerCrossReferenceTableId
         {
-            get { return sav; }
+            get { return _customerCrossReferenceTableId; }
             set
             {
-                if (sav == value) return;
-                sav = value;
+                if (_customerCrossReferenceTableId == value) return;
+                _customerCrossReferenceTableId = value;
                 // Customer has only a table id here, no type name or expression, so there is no
                 // combined reference id to notify.
                 NotifyOfPropertyChange(nameof(CustomerCrossReferenceTable));
@@ -228,11 +228,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? RecipeExpressionId
         {
-            get { return sax; }
+            get { return _recipeExpressionId; }
             set
             {
-                if (sax == value) return;
-                sax = value;
+                if (_recipeExpressionId == value) return;
+                _recipeExpressionId = value;
                 NotifyOfPropertyChange(nameof(RecipeCrossReferenceId));
                 NotifyOfPropertyChange(nameof(RecipeExpression));
                 NotifyOfPropertyChange(nameof(RecipeExpressionId));
@@ -267,11 +267,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string RationCrossReferenceTypeName
         {
-            get { return saz; }
+            get { return _rationCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(saz, value)) return;
-                saz = value;
+                if (string.Equals(_rationCrossReferenceTypeName, value)) return;
+                _rationCrossReferenceTypeName = value;
                 // RationCrossReferenceId is built from the ration type name, expression id and
                 // table id; keep all three setters notifying it.
                 NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
@@ -283,11 +283,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? RationExpressionId
         {
-            get { return sba; }
+            get { return _rationExpressionId; }
             set
             {
-                if (sba == value) return;
-                sba = value;
+                if (_rationExpressionId == value) return;
+                _rationExpressionId = value;
                 NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(RationExpression));
                 NotifyOfPropertyChange(nameof(RationExpressionId));
@@ -303,11 +303,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? RationCrossReferenceTableId
         {
-            get { return sbb; }
+            get { return _rationCrossReferenceTableId; }
             set
             {
-                if (sbb == value) return;
-                sbb = value;
+                if (_rationCrossReferenceTableId == value) return;
+                _rationCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(RationCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(RationCrossReferenceTableId));
@@ -322,11 +322,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string ProductMasterCrossReferenceTypeName
         {
-            get { return sbc; }
+            get { return _productMasterCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(sbc, value)) return;
-                sbc = value;
+                if (string.Equals(_productMasterCrossReferenceTypeName, value)) return;
+                _productMasterCrossReferenceTypeName = value;
                 // ProductMasterCrossReferenceId is built from the product master type name,
                 // expression id and table id, and each setter raises it.
                 NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
@@ -338,11 +338,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ProductMasterExpressionId
         {
-            get { return sbd; }
+            get { return _productMasterExpressionId; }
             set
             {
-                if (sbd == value) return;
-                sbd = value;
+                if (_productMasterExpressionId == value) return;
+                _productMasterExpressionId = value;
                 NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(ProductMasterExpression));
                 NotifyOfPropertyChange(nameof(ProductMasterExpressionId));
@@ -358,11 +358,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? ProductMasterCrossReferenceTableId
         {
-            get { return sbe; }
+            get { return _productMasterCrossReferenceTableId; }
             set
             {
-                if (sbe == value) return;
-                sbe = value;
+                if (_productMasterCrossReferenceTableId == value) return;
+                _productMasterCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceTableId));
@@ -376,11 +376,11 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool ApplyArticleAsProductCrossReference
         {
-            get => sbf;
+            get => _applyArticleAsProductCrossReference;
             set
             {
-                if (sbf == value) return;
-                sbf = value;
+                if (_applyArticleAsProductCrossReference == value) return;
+                _applyArticleAsProductCrossReference = value;
                 NotifyOfPropertyChange(nameof(ApplyArticleAsProductCrossReference));
             }
         }
@@ -393,11 +393,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string AnimalTypeCrossReferenceTypeName
         {
-            get { return sbg; }
+            get { return _animalTypeCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(sbg, value)) return;
-                sbg = value;
+                if (string.Equals(_animalTypeCrossReferenceTypeName, value)) return;
+                _animalTypeCrossReferenceTypeName = value;
                 // AnimalTypeCrossReferenceId depends on the animal type name, expression id and
                 // table id; each setter notifies it.
                 NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId)); // if needed outside
@@ -409,11 +409,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? AnimalTypeExpressionId
         {
-            get { return sbh; }
+            get { return _animalTypeExpressionId; }
             set
             {
-                if (sbh == value) return;
-                sbh = value;
+                if (_animalTypeExpressionId == value) return;
+                _animalTypeExpressionId = value;
                 NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(AnimalTypeExpression));
                 NotifyOfPropertyChange(nameof(AnimalTypeExpressionId));
@@ -429,11 +429,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? AnimalTypeCrossReferenceTableId
         {
-            get { return sbi; }
+            get { return _animalTypeCrossReferenceTableId; }
             set
             {
-                if (sbi == value) return;
-                sbi = value;
+                if (_animalTypeCrossReferenceTableId == value) return;
+                _animalTypeCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId));
                 NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceTableId));
@@ -448,11 +448,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string NutrientCrossReferenceTypeName
         {
-            get { return sbj; }
+            get { return _nutrientCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(sbj, value)) return;
-                sbj = value;
+                if (string.Equals(_nutrientCrossReferenceTypeName, value)) return;
+                _nutrientCrossReferenceTypeName = value;
                 // NutrientCrossReferenceId reads the nutrient type name, expression id and table
                 // id, so all three setters raise it.
                 NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
@@ -464,11 +464,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? NutrientExpressionId
         {
-            get { return sbk; }
+            get { return _nutrientExpressionId; }
             set
             {
-                if (sbk == value) return;
-                sbk = value;
+                if (_nutrientExpressionId == value) return;
+                _nutrientExpressionId = value;
                 NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
                 NotifyOfPropertyChange(nameof(NutrientExpression));
                 NotifyOfPropertyChange(nameof(NutrientExpressionId));
@@ -484,11 +484,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? NutrientCrossReferenceTableId
         {
-            get { return sbl; }
+            get { return _nutrientCrossReferenceTableId; }
             set
             {
-                if (sbl == value) return;
-                sbl = value;
+                if (_nutrientCrossReferenceTableId == value) return;
+                _nutrientCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
                 NotifyOfPropertyChange(nameof(NutrientCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(NutrientCrossReferenceTableId));
@@ -508,13 +508,13 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? AllergenCrossReferenceTableId
         {
-            get { return sbm; }
+            get { return _allergenCrossReferenceTableId; }
             set
             {
                 // An unchanged value returns early here as in every other setter, so a repeated
                 // assignment sends no notification.
-                if (sbm == value) return;
-                sbm = value;
+                if (_allergenCrossReferenceTableId == value) return;
+                _allergenCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(AllergenCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(AllergenCrossReferenceTableId));
             }
@@ -529,11 +529,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? ClaimCrossReferenceTableId
         {
-            get { return sbn; }
+            get { return _claimCrossReferenceTableId; }
             set
             {
-                if (sbn == value) return;
-                sbn = value;
+                if (_claimCrossReferenceTableId == value) return;
+                _claimCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(ClaimCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(ClaimCrossReferenceTableId));
             }
@@ -548,11 +548,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? DeclarationSetCrossReferenceTableId
         {
-            get { return sbo; }
+            get { return _declarationSetCrossReferenceTableId; }
             set
             {
-                if (sbo == value) return;
-                sbo = value;
+                if (_declarationSetCrossReferenceTableId == value) return;
+                _declarationSetCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(DeclarationSetCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(DeclarationSetCrossReferenceTableId));
             }
@@ -567,11 +567,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? DeclarationMethodCrossReferenceTableId
         {
-            get { return sbp; }
+            get { return _declarationMethodCrossReferenceTableId; }
             set
             {
-                if (sbp == value) return;
-                sbp = value;
+                if (_declarationMethodCrossReferenceTableId == value) return;
+                _declarationMethodCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(DeclarationMethodCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(DeclarationMethodCrossReferenceTableId));
             }
@@ -586,11 +586,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? DeclarationCategoryCrossReferenceTableId
         {
-            get { return sbq; }
+            get { return _declarationCategoryCrossReferenceTableId; }
             set
             {
-                if (sbq == value) return;
-                sbq = value;
+                if (_declarationCategoryCrossReferenceTableId == value) return;
+                _declarationCategoryCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(DeclarationCategoryCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(DeclarationCategoryCrossReferenceTableId));
             }

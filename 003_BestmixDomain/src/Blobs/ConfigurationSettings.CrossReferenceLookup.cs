@@ -18,14 +18,14 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SV2N"), DatabaseField]
         public string SelectViaOption2Name
         {
-            get => rzv;
+            get => _selectViaOption2Name;
             set
             {
                 // string.Equals is ordinal and case sensitive, so a change of case counts as a new
                 // value and raises a change notification. Two nulls count as equal.
-                if (string.Equals(rzv, value))
+                if (string.Equals(_selectViaOption2Name, value))
                     return;
-                rzv = value;
+                _selectViaOption2Name = value;
                 NotifyOfPropertyChange(nameof(SelectViaOption2Name));
             }
         }
@@ -33,12 +33,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SV3N"), DatabaseField]
         public string SelectViaOption3Name
         {
-            get => rzw;
+            get => _selectViaOption3Name;
             set
             {
-                if (string.Equals(rzw, value))
+                if (string.Equals(_selectViaOption3Name, value))
                     return;
-                rzw = value;
+                _selectViaOption3Name = value;
                 NotifyOfPropertyChange(nameof(SelectViaOption3Name));
             }
         }
@@ -46,12 +46,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SV4N"), DatabaseField]
         public string SelectViaOption4Name
         {
-            get => rzx;
+            get => _selectViaOption4Name;
             set
             {
-                if (string.Equals(rzx, value))
+                if (string.Equals(_selectViaOption4Name, value))
                     return;
-                rzx = value;
+                _selectViaOption4Name = value;
                 NotifyOfPropertyChange(nameof(SelectViaOption4Name));
             }
         }
@@ -59,12 +59,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SV5N"), DatabaseField]
         public string SelectViaOption5Name
         {
-            get => rzy;
+            get => _selectViaOption5Name;
             set
             {
-                if (string.Equals(rzy, value))
+                if (string.Equals(_selectViaOption5Name, value))
                     return;
-                rzy = value;
+                _selectViaOption5Name = value;
                 NotifyOfPropertyChange(nameof(SelectViaOption5Name));
             }
         }
@@ -77,12 +77,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RECSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? RecipeSelectionId
         {
-            get => rzz;
+            get => _recipeSelectionId;
             set
             {
-                if (rzz == value)
+                if (_recipeSelectionId == value)
                     return;
-                rzz = value;
+                _recipeSelectionId = value;
                 NotifyOfPropertyChange(nameof(RecipeSelection));
                 NotifyOfPropertyChange(nameof(RecipeSelectionId));
             }
@@ -98,12 +98,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RECQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? RecipeQueryDefinitionId
         {
-            get => saa;
+            get => _recipeQueryDefinitionId;
             set
             {
-                if (saa == value)
+                if (_recipeQueryDefinitionId == value)
                     return;
-                saa = value;
+                _recipeQueryDefinitionId = value;
                 NotifyOfPropertyChange(nameof(RecipeQueryDefinition));
                 NotifyOfPropertyChange(nameof(RecipeQueryDefinitionId));
             }
@@ -115,12 +115,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RATSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? RationSelectionId
         {
-            get => sab;
+            get => _rationSelectionId;
             set
             {
-                if (sab == value)
+                if (_rationSelectionId == value)
                     return;
-                sab = value;
+                _rationSelectionId = value;
                 NotifyOfPropertyChange(nameof(RationSelection));
                 NotifyOfPropertyChange(nameof(RationSelectionId));
             }
@@ -132,12 +132,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RATQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? RationQueryDefinitionId
         {
-            get => sac;
+            get => _rationQueryDefinitionId;
             set
             {
-                if (sac == value)
+                if (_rationQueryDefinitionId == value)
                     return;
-                sac = value;
+                _rationQueryDefinitionId = value;
                 NotifyOfPropertyChange(nameof(RationQueryDefinition));
                 NotifyOfPropertyChange(nameof(RationQueryDefinitionId));
             }
@@ -149,12 +149,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("INGSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? IngredientSelectionId
         {
-            get => sad;
+            get => _ingredientSelectionId;
             set
             {
-                if (sad == value)
+                if (_ingredientSelectionId == value)
                     return;
-                sad = value;
+                _ingredientSelectionId = value;
                 NotifyOfPropertyChange(nameof(IngredientSelection));
                 NotifyOfPropertyChange(nameof(IngredientSelectionId));
             }
@@ -166,12 +166,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("INGQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? IngredientQueryDefinitionId
         {
-            get => sae;
+            get => _ingredientQueryDefinitionId;
             set
             {
-                if (sae == value)
+                if (_ingredientQueryDefinitionId == value)
                     return;
-                sae = value;
+                _ingredientQueryDefinitionId = value;
                 NotifyOfPropertyChange(nameof(IngredientQueryDefinition));
                 NotifyOfPropertyChange(nameof(IngredientQueryDefinitionId));
             }
@@ -187,12 +187,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("NMRV"), DatabaseField]
         public int? NumberOfMostRecentVersions
         {
-            get => saf;
+            get => _numberOfMostRecentVersions;
             set
             {
-                if (saf == value)
+                if (_numberOfMostRecentVersions == value)
                     return;
-                saf = value;
+                _numberOfMostRecentVersions = value;
                 NotifyOfPropertyChange(nameof(NumberOfMostRecentVersions));
             }
         }
@@ -205,12 +205,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IPVN"), DatabaseField, EnumNameField(nameof(ItemReportIngredientsPrintValue))]
         public string ItemReportIngredientsPrintValueName
         {
-            get => sag;
+            get => _itemReportIngredientsPrintValueName;
             set
             {
-                if (string.Equals(sag, value))
+                if (string.Equals(_itemReportIngredientsPrintValueName, value))
                     return;
-                sag = value;
+                _itemReportIngredientsPrintValueName = value;
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsPrintValue));
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsPrintValueName));
             }
@@ -226,12 +226,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IRIS"), DatabaseField, FieldToken("UiLabel_Site")]
         public int? ItemReportIngredientsSiteId
         {
-            get => sah;
+            get => _itemReportIngredientsSiteId;
             set
             {
-                if (sah == value)
+                if (_itemReportIngredientsSiteId == value)
                     return;
-                sah = value;
+                _itemReportIngredientsSiteId = value;
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsSiteList));
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsSiteId));
             }
@@ -263,12 +263,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("Sid"), DatabaseField, ProtectedField, FieldToken("Field_Site")]
         public int? SiteId
         {
-            get => saj;
+            get => _siteId;
             set
             {
-                if (saj == value)
+                if (_siteId == value)
                     return;
-                saj = value;
+                _siteId = value;
                 NotifyOfPropertyChange(nameof(Site));
                 NotifyOfPropertyChange(nameof(SiteId));
             }
@@ -284,12 +284,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IWithRef"), DatabaseField]
         public bool OnlyImportExportWithReferences
         {
-            get => sak;
+            get => _onlyImportExportWithReferences;
             set
             {
-                if (sak == value)
+                if (_onlyImportExportWithReferences == value)
                     return;
-                sak = value;
+                _onlyImportExportWithReferences = value;
                 NotifyOfPropertyChange(nameof(OnlyImportExportWithReferences));
             }
         }
@@ -302,11 +302,11 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? CurrentNameSystemId
         {
-            get => sal;
+            get => _currentNameSystemId;
             set
             {
-                if (sal == value) return;
-                sal = value;
+                if (_currentNameSystemId == value) return;
+                _currentNameSystemId = value;
                 NotifyOfPropertyChange(nameof(IngredientCrossReferenceId));
                 NotifyOfPropertyChange(nameof(CurrentNameSystemId));
             }
@@ -448,11 +448,11 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonIgnore] public HashSet<string> AllowExportWithoutPermissionAndLogTypes
         {
-            get => sam;
+            get => _allowExportWithoutPermissionAndLogTypes;
             set
             {
-                if (Equals(sam, value)) return;
-                sam = value;
+                if (Equals(_allowExportWithoutPermissionAndLogTypes, value)) return;
+                _allowExportWithoutPermissionAndLogTypes = value;
                 NotifyOfPropertyChange(nameof(AllowExportWithoutPermissionAndLogTypes));
             }
         }
@@ -472,12 +472,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RelIP"), DatabaseField, FieldToken("Field_Pricelist"), ProtectedField]
         public int? IngredientPricelistCrossReferenceTableId
         {
-            get => san;
+            get => _ingredientPricelistCrossReferenceTableId;
             set
             {
-                if (san == value)
+                if (_ingredientPricelistCrossReferenceTableId == value)
                     return;
-                san = value;
+                _ingredientPricelistCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(IngredientPricelistCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(IngredientPricelistCrossReferenceTableId));
             }

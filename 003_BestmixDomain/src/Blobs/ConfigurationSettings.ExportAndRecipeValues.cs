@@ -20,7 +20,7 @@ namespace Bestmix.Domain.Blobs
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_AnalysisBase")]
         [EnumNameField(nameof(BestmixImportExportAnalysisBaseType))]
-        public string IngredientAnalysisBaseName { get { return rsx; } set { if (string.Equals(rsx, value)) return; rsx = value; NotifyOfPropertyChange("IngredientAnalysisBase"); NotifyOfPropertyChange("IngredientAnalysisBaseName"); } }
+        public string IngredientAnalysisBaseName { get { return _ingredientAnalysisBaseName; } set { if (string.Equals(_ingredientAnalysisBaseName, value)) return; _ingredientAnalysisBaseName = value; NotifyOfPropertyChange("IngredientAnalysisBase"); NotifyOfPropertyChange("IngredientAnalysisBaseName"); } }
         /// <summary>
         /// Resolved from the stored name on each access; what an unknown or null name yields
         /// depends on GetByName.
@@ -36,7 +36,7 @@ namespace Bestmix.Domain.Blobs
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_AnalysisBase")]
         [EnumNameField(nameof(BestmixImportExportAnalysisBaseType))]
-        public string ContractAnalysisBaseName { get { return rsy; } set { if (string.Equals(rsy, value)) return; rsy = value; NotifyOfPropertyChange("ContractAnalysisBase"); NotifyOfPropertyChange("ContractAnalysisBaseName"); } }
+        public string ContractAnalysisBaseName { get { return _contractAnalysisBaseName; } set { if (string.Equals(_contractAnalysisBaseName, value)) return; _contractAnalysisBaseName = value; NotifyOfPropertyChange("ContractAnalysisBase"); NotifyOfPropertyChange("ContractAnalysisBaseName"); } }
         [JsonIgnore]
         public BestmixImportExportAnalysisBaseType ContractAnalysisBase { get { return BestmixImportExportAnalysisBaseType.GetByName(ContractAnalysisBaseName); } }
 
@@ -46,7 +46,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty("EC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool? ExportComposition { get { return rsz; } set { if (bool.Equals(rsz, value)) return; rsz = value; NotifyOfPropertyChange("ExportComposition"); } }
+        public bool? ExportComposition { get { return _exportComposition; } set { if (bool.Equals(_exportComposition, value)) return; _exportComposition = value; NotifyOfPropertyChange("ExportComposition"); } }
 
         /// <summary>
         /// JsonIgnore wins over the JsonProperty name here, so this flag is left out of the JSON
@@ -56,7 +56,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         [JsonProperty("ECC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool ExportConsolidatedComposition { get { return rta; } set { if (bool.Equals(rta, value)) return; rta = value; NotifyOfPropertyChange("ExportConsolidatedComposition"); } }
+        public bool ExportConsolidatedComposition { get { return _exportConsolidatedComposition; } set { if (bool.Equals(_exportConsolidatedComposition, value)) return; _exportConsolidatedComposition = value; NotifyOfPropertyChange("ExportConsolidatedComposition"); } }
 
         [JsonProperty("UCC")]
         [Norrorel.Framework.Attributes.DatabaseField]
@@ -64,15 +64,15 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("OCT")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public string OrderCompositionType { get { return rtc; } set { if (string.Equals(rtc, value)) return; rtc = value; NotifyOfPropertyChange("OrderCompositionType"); } }
+        public string OrderCompositionType { get { return _orderCompositionType; } set { if (string.Equals(_orderCompositionType, value)) return; _orderCompositionType = value; NotifyOfPropertyChange("OrderCompositionType"); } }
 
         [JsonProperty("EA")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool? ExportAnalysis { get { return rtd; } set { if (bool.Equals(rtd, value)) return; rtd = value; NotifyOfPropertyChange("ExportAnalysis"); } }
+        public bool? ExportAnalysis { get { return _exportAnalysis; } set { if (bool.Equals(_exportAnalysis, value)) return; _exportAnalysis = value; NotifyOfPropertyChange("ExportAnalysis"); } }
 
         [JsonProperty("NSTN")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public string NutrientSelectionTypeName { get { return rte; } set { if (string.Equals(rte, value)) return; rte = value; NotifyOfPropertyChange("NutrientSelectionTypeName"); } }
+        public string NutrientSelectionTypeName { get { return _nutrientSelectionTypeName; } set { if (string.Equals(_nutrientSelectionTypeName, value)) return; _nutrientSelectionTypeName = value; NotifyOfPropertyChange("NutrientSelectionTypeName"); } }
 
         [JsonProperty("EAl")]
         [Norrorel.Framework.Attributes.DatabaseField]
@@ -80,7 +80,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("ECL")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool? ExportClaims { get { return rtg; } set { if (bool.Equals(rtg, value)) return; rtg = value; NotifyOfPropertyChange("ExportClaims"); } }
+        public bool? ExportClaims { get { return _exportClaims; } set { if (bool.Equals(_exportClaims, value)) return; _exportClaims = value; NotifyOfPropertyChange("ExportClaims"); } }
 
         /// <summary>
         /// Null means no decimal count was set. int.Equals on nullable values compares the boxed
@@ -88,19 +88,19 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty("NrDec")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public int? NumberOfDecimals { get { return rth; } set { if (int.Equals(rth, value)) return; rth = value; NotifyOfPropertyChange("NumberOfDecimals"); } }
+        public int? NumberOfDecimals { get { return _numberOfDecimals; } set { if (int.Equals(_numberOfDecimals, value)) return; _numberOfDecimals = value; NotifyOfPropertyChange("NumberOfDecimals"); } }
 
         [JsonProperty("NrPDec")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public int? NumberOfPriceDecimals { get { return rti; } set { if (int.Equals(rti, value)) return; rti = value; NotifyOfPropertyChange("NumberOfPriceDecimals"); } }
+        public int? NumberOfPriceDecimals { get { return _numberOfPriceDecimals; } set { if (int.Equals(_numberOfPriceDecimals, value)) return; _numberOfPriceDecimals = value; NotifyOfPropertyChange("NumberOfPriceDecimals"); } }
 
         [JsonProperty("SIDP")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool SplitIntoDosingPlaces { get { return rtj; } set { if (bool.Equals(rtj, value)) return; rtj = value; NotifyOfPropertyChange("SplitIntoDosingPlaces"); } }
+        public bool SplitIntoDosingPlaces { get { return _splitIntoDosingPlaces; } set { if (bool.Equals(_splitIntoDosingPlaces, value)) return; _splitIntoDosingPlaces = value; NotifyOfPropertyChange("SplitIntoDosingPlaces"); } }
 
         [JsonProperty("RCC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool RoundConsolidatedComposition { get { return rtk; } set { if (bool.Equals(rtk, value)) return; rtk = value; NotifyOfPropertyChange("RoundConsolidatedComposition"); } }
+        public bool RoundConsolidatedComposition { get { return _roundConsolidatedComposition; } set { if (bool.Equals(_roundConsolidatedComposition, value)) return; _roundConsolidatedComposition = value; NotifyOfPropertyChange("RoundConsolidatedComposition"); } }
 
         /// <summary>
         /// Raises both names because CustomExportProductMode is derived from this string on every
@@ -108,17 +108,17 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty("CEPMN")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public string CustomExportProductModeName { get { return rtl; } set { if (string.Equals(rtl, value)) return; rtl = value; NotifyOfPropertyChange("CustomExportProductMode"); NotifyOfPropertyChange("CustomExportProductModeName"); } }
+        public string CustomExportProductModeName { get { return _customExportProductModeName; } set { if (string.Equals(_customExportProductModeName, value)) return; _customExportProductModeName = value; NotifyOfPropertyChange("CustomExportProductMode"); NotifyOfPropertyChange("CustomExportProductModeName"); } }
         [JsonIgnore]
         public BestmixCustomExportProductMode CustomExportProductMode { get { return BestmixCustomExportProductMode.GetByName(CustomExportProductModeName); } }
 
         [JsonProperty("ExportLOI")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool ExportListIngredients { get { return rtm; } set { if (bool.Equals(rtm, value)) return; rtm = value; NotifyOfPropertyChange("ExportListIngredients"); } }
+        public bool ExportListIngredients { get { return _exportListIngredients; } set { if (bool.Equals(_exportListIngredients, value)) return; _exportListIngredients = value; NotifyOfPropertyChange("ExportListIngredients"); } }
 
         [JsonProperty("EPA")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool? ExportPackaging { get { return rtn; } set { if (bool.Equals(rtn, value)) return; rtn = value; NotifyOfPropertyChange("ExportPackaging"); } }
+        public bool? ExportPackaging { get { return _exportPackaging; } set { if (bool.Equals(_exportPackaging, value)) return; _exportPackaging = value; NotifyOfPropertyChange("ExportPackaging"); } }
         #endregion
 
         #region Consumption Print
@@ -130,11 +130,11 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SOCMN")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [EnumNameField(nameof(SortingOptionsConsumption))]
-        public string SortingOptionsConsumptionMethodName { get { return rto; } set { if (string.Equals(rto, value)) return; rto = value; NotifyOfPropertyChange("SortingOptionsConsumption"); NotifyOfPropertyChange("SortingOptionsConsumptionMethodName"); } }
+        public string SortingOptionsConsumptionMethodName { get { return _sortingOptionsConsumptionMethodName; } set { if (string.Equals(_sortingOptionsConsumptionMethodName, value)) return; _sortingOptionsConsumptionMethodName = value; NotifyOfPropertyChange("SortingOptionsConsumption"); NotifyOfPropertyChange("SortingOptionsConsumptionMethodName"); } }
 
         [JsonProperty("AscC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool IsSortingOptionsConsumptionAscending { get { return rtp; } set { if (bool.Equals(rtp, value)) return; rtp = value; NotifyOfPropertyChange("IsSortingOptionsConsumptionAscending"); } }
+        public bool IsSortingOptionsConsumptionAscending { get { return _isSortingOptionsConsumptionAscending; } set { if (bool.Equals(_isSortingOptionsConsumptionAscending, value)) return; _isSortingOptionsConsumptionAscending = value; NotifyOfPropertyChange("IsSortingOptionsConsumptionAscending"); } }
         [JsonIgnore]
         public BestmixConsumptionListReportSortingMethod SortingOptionsConsumption { get { return BestmixConsumptionListReportSortingMethod.GetByName(SortingOptionsConsumptionMethodName); } }
         #endregion
@@ -147,11 +147,11 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SORMN")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [EnumNameField(nameof(SortingOptionsRecipes))]
-        public string SortingOptionsRecipesMethodName { get { return rtq; } set { if (string.Equals(rtq, value)) return; rtq = value; NotifyOfPropertyChange("SortingOptionsRecipes"); NotifyOfPropertyChange("SortingOptionsRecipesMethodName"); } }
+        public string SortingOptionsRecipesMethodName { get { return _sortingOptionsRecipesMethodName; } set { if (string.Equals(_sortingOptionsRecipesMethodName, value)) return; _sortingOptionsRecipesMethodName = value; NotifyOfPropertyChange("SortingOptionsRecipes"); NotifyOfPropertyChange("SortingOptionsRecipesMethodName"); } }
 
         [JsonProperty("AscR")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool IsSortingOptionsRecipesAscending { get { return rtr; } set { if (bool.Equals(rtr, value)) return; rtr = value; NotifyOfPropertyChange("IsSortingOptionsRecipesAscending"); } }
+        public bool IsSortingOptionsRecipesAscending { get { return _isSortingOptionsRecipesAscending; } set { if (bool.Equals(_isSortingOptionsRecipesAscending, value)) return; _isSortingOptionsRecipesAscending = value; NotifyOfPropertyChange("IsSortingOptionsRecipesAscending"); } }
         [JsonIgnore]
         public BestmixRecipesListReportSortingMethod SortingOptionsRecipes { get { return BestmixRecipesListReportSortingMethod.GetByName(SortingOptionsRecipesMethodName); } }
 
@@ -162,7 +162,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RCDisplayName")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [EnumNameField(nameof(RecipeCompositionDisplayType))]
-        public string RecipeCompositionDisplayTypeName { get { return rts; } set { if (string.Equals(rts, value)) return; rts = value; NotifyOfPropertyChange("RecipeCompositionDisplayType"); NotifyOfPropertyChange("RecipeCompositionDisplayTypeName"); } }
+        public string RecipeCompositionDisplayTypeName { get { return _recipeCompositionDisplayTypeName; } set { if (string.Equals(_recipeCompositionDisplayTypeName, value)) return; _recipeCompositionDisplayTypeName = value; NotifyOfPropertyChange("RecipeCompositionDisplayType"); NotifyOfPropertyChange("RecipeCompositionDisplayTypeName"); } }
         [JsonIgnore]
         public BestmixRecipeCompositionDisplayType RecipeCompositionDisplayType { get { return BestmixRecipeCompositionDisplayType.GetByName(RecipeCompositionDisplayTypeName); } }
         #endregion
@@ -176,7 +176,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("FLI")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_Forecast")]
-        public int ForecastListId { get { return rtt; } set { if (int.Equals(rtt, value)) return; rtt = value; NotifyOfPropertyChange("ForecastList"); NotifyOfPropertyChange("ForecastListId"); } }
+        public int ForecastListId { get { return _forecastListId; } set { if (int.Equals(_forecastListId, value)) return; _forecastListId = value; NotifyOfPropertyChange("ForecastList"); NotifyOfPropertyChange("ForecastListId"); } }
         /// <summary>
         /// Looked up by id on every read, not cached; the true argument is passed through to
         /// GetListObject unchanged.
@@ -186,7 +186,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("SDWD")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool ShowDataWithoutDimension { get { return rtu; } set { if (bool.Equals(rtu, value)) return; rtu = value; NotifyOfPropertyChange("ShowDataWithoutDimension"); } }
+        public bool ShowDataWithoutDimension { get { return _showDataWithoutDimension; } set { if (bool.Equals(_showDataWithoutDimension, value)) return; _showDataWithoutDimension = value; NotifyOfPropertyChange("ShowDataWithoutDimension"); } }
 
         /// <summary>
         /// Like ForecastListId, 0 stands for no dimension because the id is not nullable.
@@ -200,7 +200,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("ISIM")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool IsSelectIndividualMaterials { get { return rtw; } set { if (bool.Equals(rtw, value)) return; rtw = value; NotifyOfPropertyChange("IsSelectIndividualMaterials"); } }
+        public bool IsSelectIndividualMaterials { get { return _isSelectIndividualMaterials; } set { if (bool.Equals(_isSelectIndividualMaterials, value)) return; _isSelectIndividualMaterials = value; NotifyOfPropertyChange("IsSelectIndividualMaterials"); } }
 
         /// <summary>
         /// The property and JSON names are kept exactly as spelled; renaming either would break
@@ -208,30 +208,30 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty("ICC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool IsConsolidatedComsumption { get { return rtx; } set { if (bool.Equals(rtx, value)) return; rtx = value; NotifyOfPropertyChange("IsConsolidatedComsumption"); } }
+        public bool IsConsolidatedComsumption { get { return _isConsolidatedComsumption; } set { if (bool.Equals(_isConsolidatedComsumption, value)) return; _isConsolidatedComsumption = value; NotifyOfPropertyChange("IsConsolidatedComsumption"); } }
 
         [JsonProperty("IRM")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool IncludeRejectedMaterials { get { return rty; } set { if (bool.Equals(rty, value)) return; rty = value; NotifyOfPropertyChange("IncludeRejectedMaterials"); } }
+        public bool IncludeRejectedMaterials { get { return _includeRejectedMaterials; } set { if (bool.Equals(_includeRejectedMaterials, value)) return; _includeRejectedMaterials = value; NotifyOfPropertyChange("IncludeRejectedMaterials"); } }
 
         [JsonProperty("CCAP")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool CalculateConsumptionActiveProduct { get { return rtz; } set { if (bool.Equals(rtz, value)) return; rtz = value; NotifyOfPropertyChange("CalculateConsumptionActiveProduct"); } }
+        public bool CalculateConsumptionActiveProduct { get { return _calculateConsumptionActiveProduct; } set { if (bool.Equals(_calculateConsumptionActiveProduct, value)) return; _calculateConsumptionActiveProduct = value; NotifyOfPropertyChange("CalculateConsumptionActiveProduct"); } }
 
         [JsonProperty("SEV")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("UiLabel_ShowEmptyValues")]
-        public bool DoShowEmptyValues { get { return rua; } set { if (bool.Equals(rua, value)) return; rua = value; NotifyOfPropertyChange("DoShowEmptyValues"); } }
+        public bool DoShowEmptyValues { get { return _doShowEmptyValues; } set { if (bool.Equals(_doShowEmptyValues, value)) return; _doShowEmptyValues = value; NotifyOfPropertyChange("DoShowEmptyValues"); } }
 
         [JsonProperty("PSA")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("UiLabel_PrintSiteAnalysis")]
-        public bool DoPrintSiteAnalysis { get { return rub; } set { if (bool.Equals(rub, value)) return; rub = value; NotifyOfPropertyChange("DoPrintSiteAnalysis"); } }
+        public bool DoPrintSiteAnalysis { get { return _doPrintSiteAnalysis; } set { if (bool.Equals(_doPrintSiteAnalysis, value)) return; _doPrintSiteAnalysis = value; NotifyOfPropertyChange("DoPrintSiteAnalysis"); } }
 
         [JsonProperty("RAV")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("UiLabel_RecalculateAnalysisValues")]
-        public bool DoRecalculateAnalysisValues { get { return ruc; } set { if (bool.Equals(ruc, value)) return; ruc = value; NotifyOfPropertyChange("DoRecalculateAnalysisValues"); } }
+        public bool DoRecalculateAnalysisValues { get { return _doRecalculateAnalysisValues; } set { if (bool.Equals(_doRecalculateAnalysisValues, value)) return; _doRecalculateAnalysisValues = value; NotifyOfPropertyChange("DoRecalculateAnalysisValues"); } }
 
         /// <summary>
         /// Nullable, unlike the forecast and dimension ids, so no alternative site is stored as
@@ -241,20 +241,20 @@ namespace Bestmix.Domain.Blobs
         [Norrorel.Framework.Attributes.DatabaseField]
         [ProtectedField]
         [Norrorel.Framework.Attributes.FieldToken("Field_Site")]
-        public int? CalculateAnalysisValuesForAlternativeSiteId { get { return rud; } set { if (int.Equals(rud, value)) return; rud = value; NotifyOfPropertyChange("CalculateAnalysisValuesForAlternativeSiteList"); NotifyOfPropertyChange("CalculateAnalysisValuesForAlternativeSiteId"); } }
+        public int? CalculateAnalysisValuesForAlternativeSiteId { get { return _calculateAnalysisValuesForAlternativeSiteId; } set { if (int.Equals(_calculateAnalysisValuesForAlternativeSiteId, value)) return; _calculateAnalysisValuesForAlternativeSiteId = value; NotifyOfPropertyChange("CalculateAnalysisValuesForAlternativeSiteList"); NotifyOfPropertyChange("CalculateAnalysisValuesForAlternativeSiteId"); } }
         [JsonIgnore]
         public ListSite CalculateAnalysisValuesForAlternativeSiteList { get { return this.GetListObject<ListSite>(CalculateAnalysisValuesForAlternativeSiteId, true); } }
 
         [JsonProperty("APP")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool CalculateActiveProductPrice { get { return rue; } set { if (bool.Equals(rue, value)) return; rue = value; NotifyOfPropertyChange("CalculateActiveProductPrice"); } }
+        public bool CalculateActiveProductPrice { get { return _calculateActiveProductPrice; } set { if (bool.Equals(_calculateActiveProductPrice, value)) return; _calculateActiveProductPrice = value; NotifyOfPropertyChange("CalculateActiveProductPrice"); } }
 
         /// <summary>
         /// This has no JsonProperty or DatabaseField attribute, so it lives only in memory;
         /// BatchWeight is the stored value. Nothing in this class copies one into the other.
         /// </summary>
         [Norrorel.Framework.Attributes.FieldToken("Field_BatchWeight")]
-        public double? VisualBatchWeight { get { return ruf; } set { if (double.Equals(ruf, value)) return; ruf = value; NotifyOfPropertyChange("VisualBatchWeight"); } }
+        public double? VisualBatchWeight { get { return _visualBatchWeight; } set { if (double.Equals(_visualBatchWeight, value)) return; _visualBatchWeight = value; NotifyOfPropertyChange("VisualBatchWeight"); } }
 
         /// <summary>
         /// Persisted batch weight. double.Equals on nullable values compares actual values, so
@@ -263,7 +263,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("BW")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_BatchWeight")]
-        public double? BatchWeight { get { return rug; } set { if (double.Equals(rug, value)) return; rug = value; NotifyOfPropertyChange("BatchWeight"); } }
+        public double? BatchWeight { get { return _batchWeight; } set { if (double.Equals(_batchWeight, value)) return; _batchWeight = value; NotifyOfPropertyChange("BatchWeight"); } }
 
         /// <summary>
         /// Changing the id also raises ReferenceNutrientValueReadOnly, because that flag is
@@ -272,7 +272,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RefN")]
         [ProtectedField]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public int? ReferenceNutrientId { get { return ruh; } set { if (int.Equals(ruh, value)) return; ruh = value; NotifyOfPropertyChange("ReferenceNutrient"); NotifyOfPropertyChange("ReferenceNutrientValueReadOnly"); NotifyOfPropertyChange("ReferenceNutrientId"); } }
+        public int? ReferenceNutrientId { get { return _referenceNutrientId; } set { if (int.Equals(_referenceNutrientId, value)) return; _referenceNutrientId = value; NotifyOfPropertyChange("ReferenceNutrient"); NotifyOfPropertyChange("ReferenceNutrientValueReadOnly"); NotifyOfPropertyChange("ReferenceNutrientId"); } }
         [JsonIgnore]
         public ListNutrient ReferenceNutrient { get { return this.GetListObject<ListNutrient>(ReferenceNutrientId, true); } }
 
@@ -296,7 +296,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RefNV")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_ProductionCost")]
-        public double? ReferenceNutrientValue { get { return rui; } set { if (double.Equals(rui, value)) return; rui = value; NotifyOfPropertyChange("ReferenceNutrientValue"); } }
+        public double? ReferenceNutrientValue { get { return _referenceNutrientValue; } set { if (double.Equals(_referenceNutrientValue, value)) return; _referenceNutrientValue = value; NotifyOfPropertyChange("ReferenceNutrientValue"); } }
 
         /// <summary>
         /// ProductionCost and ReferenceNutrientValue share the Field_ProductionCost token, so both
@@ -305,22 +305,22 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("PC")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_ProductionCost")]
-        public double? ProductionCost { get { return ruj; } set { if (double.Equals(ruj, value)) return; ruj = value; NotifyOfPropertyChange("ProductionCost"); } }
+        public double? ProductionCost { get { return _productionCost; } set { if (double.Equals(_productionCost, value)) return; _productionCost = value; NotifyOfPropertyChange("ProductionCost"); } }
 
         [JsonProperty("Mg")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_Margin")]
-        public double? Margin { get { return ruk; } set { if (double.Equals(ruk, value)) return; ruk = value; NotifyOfPropertyChange("Margin"); } }
+        public double? Margin { get { return _margin; } set { if (double.Equals(_margin, value)) return; _margin = value; NotifyOfPropertyChange("Margin"); } }
 
         [JsonProperty("AC")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_AddedCost")]
-        public double? AddedCost { get { return rul; } set { if (double.Equals(rul, value)) return; rul = value; NotifyOfPropertyChange("AddedCost"); } }
+        public double? AddedCost { get { return _addedCost; } set { if (double.Equals(_addedCost, value)) return; _addedCost = value; NotifyOfPropertyChange("AddedCost"); } }
 
         [JsonProperty("CoS")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_CompositionState")]
-        public string CompositionState { get { return rum; } set { if (string.Equals(rum, value)) return; rum = value; NotifyOfPropertyChange("CompositionState"); } }
+        public string CompositionState { get { return _compositionState; } set { if (string.Equals(_compositionState, value)) return; _compositionState = value; NotifyOfPropertyChange("CompositionState"); } }
 
         [JsonProperty("CoSInc")]
         [Norrorel.Framework.Attributes.DatabaseField]
@@ -330,12 +330,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("dcAB")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("UiLabel_ChangeAnalysisBase")]
-        public bool DoChangeAnalysisBase { get { return ruo; } set { if (bool.Equals(ruo, value)) return; ruo = value; NotifyOfPropertyChange("DoChangeAnalysisBase"); } }
+        public bool DoChangeAnalysisBase { get { return _doChangeAnalysisBase; } set { if (bool.Equals(_doChangeAnalysisBase, value)) return; _doChangeAnalysisBase = value; NotifyOfPropertyChange("DoChangeAnalysisBase"); } }
 
         [JsonProperty("dcPB")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("UiLabel_ChangePriceBase")]
-        public bool DoChangePriceBase { get { return rup; } set { if (bool.Equals(rup, value)) return; rup = value; NotifyOfPropertyChange("DoChangePriceBase"); } }
+        public bool DoChangePriceBase { get { return _doChangePriceBase; } set { if (bool.Equals(_doChangePriceBase, value)) return; _doChangePriceBase = value; NotifyOfPropertyChange("DoChangePriceBase"); } }
         #endregion
     }
 }

@@ -26,18 +26,18 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixRecipeConstraintsInFileType")]
         public string ImportRecipeConstraintsInFileTypeName
         {
-            get => rrp;
+            get => _importRecipeConstraintsInFileTypeName;
             set
             {
                 // The comparison ignores case, so a value that differs only in casing is dropped.
                 // The old spelling stays stored and no change is raised. This holds for every
                 // string setter here.
-                if (string.Equals(rrp, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_importRecipeConstraintsInFileTypeName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rrp = value;
+                _importRecipeConstraintsInFileTypeName = value;
                 // No derived property reads this name, so only this property is notified.
                 NotifyOfPropertyChange(nameof(ImportRecipeConstraintsInFileTypeName));
             }
@@ -53,17 +53,17 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_FolderForNewContracts")]
         public int? ImportNewContractsFolderId
         {
-            get => rrq;
+            get => _importNewContractsFolderId;
             set
             {
                 // Comparing int? treats null == null as equal. Going from null to 0 or from 0 to
                 // null counts as a change and raises notifications.
-                if (rrq == value)
+                if (_importNewContractsFolderId == value)
                 {
                     return;
                 }
 
-                rrq = value;
+                _importNewContractsFolderId = value;
                 // The derived ImportNewContractsFolder has no setter and raises no event of its
                 // own. It is notified here so bound views re-read it when the Id changes.
                 NotifyOfPropertyChange(nameof(ImportNewContractsFolder));
@@ -84,15 +84,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ImportNewAgreementContractTemplateId
         {
-            get => rrr;
+            get => _importNewAgreementContractTemplateId;
             set
             {
-                if (rrr == value)
+                if (_importNewAgreementContractTemplateId == value)
                 {
                     return;
                 }
 
-                rrr = value;
+                _importNewAgreementContractTemplateId = value;
                 // The derived template is notified before its Id, the same order used by every Id
                 // setter in this class.
                 NotifyOfPropertyChange(nameof(ImportNewAgreementContractTemplate));
@@ -109,15 +109,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ImportNewOptionContractTemplateId
         {
-            get => rrs;
+            get => _importNewOptionContractTemplateId;
             set
             {
-                if (rrs == value)
+                if (_importNewOptionContractTemplateId == value)
                 {
                     return;
                 }
 
-                rrs = value;
+                _importNewOptionContractTemplateId = value;
                 NotifyOfPropertyChange(nameof(ImportNewOptionContractTemplate));
                 NotifyOfPropertyChange(nameof(ImportNewOptionContractTemplateId));
             }
@@ -136,15 +136,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ImportStatusId
         {
-            get => rrt;
+            get => _importStatusId;
             set
             {
-                if (rrt == value)
+                if (_importStatusId == value)
                 {
                     return;
                 }
 
-                rrt = value;
+                _importStatusId = value;
                 NotifyOfPropertyChange(nameof(ImportStatus));
                 NotifyOfPropertyChange(nameof(ImportStatusId));
             }
@@ -158,15 +158,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ExportFileLayout")]
         public string ExportFileLayoutName
         {
-            get => rru;
+            get => _exportFileLayoutName;
             set
             {
-                if (string.Equals(rru, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportFileLayoutName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rru = value;
+                _exportFileLayoutName = value;
                 // ExportFileLayout is computed from this name by GetByName. Without this call,
                 // views bound to the enum value would keep showing the old layout.
                 NotifyOfPropertyChange(nameof(ExportFileLayout));
@@ -187,15 +187,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("FileLayout")]
         public string FileLayoutName
         {
-            get => rrv;
+            get => _fileLayoutName;
             set
             {
-                if (string.Equals(rrv, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_fileLayoutName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rrv = value;
+                _fileLayoutName = value;
                 NotifyOfPropertyChange(nameof(FileLayout));
                 NotifyOfPropertyChange(nameof(FileLayoutName));
             }
@@ -209,17 +209,17 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public string ExportFile
         {
-            get => rrw;
+            get => _exportFile;
             set
             {
                 // Paths are compared without regard to case, so changing only the casing of the
                 // file name is not stored.
-                if (string.Equals(rrw, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportFile, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rrw = value;
+                _exportFile = value;
                 NotifyOfPropertyChange(nameof(ExportFile));
             }
         }
@@ -228,15 +228,15 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SRP")]
         public bool ShowReportPreview
         {
-            get => rrx;
+            get => _showReportPreview;
             set
             {
-                if (rrx == value) 
+                if (_showReportPreview == value) 
                 {
                     return;
                 }
 
-                rrx = value;
+                _showReportPreview = value;
                 NotifyOfPropertyChange(nameof(ShowReportPreview));
             }
         }
@@ -245,17 +245,17 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public string EndpointCode
         {
-            get => rry;
+            get => _endpointCode;
             set
             {
                 // EndpointCode follows the same rule: a value that differs only in case from the
                 // current one is ignored.
-                if (string.Equals(rry, value, StringComparison.OrdinalIgnoreCase)) 
+                if (string.Equals(_endpointCode, value, StringComparison.OrdinalIgnoreCase)) 
                 {
                     return;
                 }
 
-                rry = value;
+                _endpointCode = value;
                 NotifyOfPropertyChange(nameof(EndpointCode));
             }
         }
@@ -266,15 +266,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ExportMimimumOptimizationStatus")]
         public string ExportMimimumOptimizationStatusName
         {
-            get => rrz;
+            get => _exportMimimumOptimizationStatusName;
             set
             {
-                if (string.Equals(rrz, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportMimimumOptimizationStatusName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rrz = value;
+                _exportMimimumOptimizationStatusName = value;
                 // The misspelled "Mimimum" also appears in the JSON-facing names and the
                 // EnumNameField. Keep it as is unless stored data is migrated too.
                 NotifyOfPropertyChange(nameof(ExportMimimumOptimizationStatus));
@@ -295,15 +295,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ExportNutrientSelectionTableId
         {
-            get => rsa;
+            get => _exportNutrientSelectionTableId;
             set
             {
-                if (rsa == value)
+                if (_exportNutrientSelectionTableId == value)
                 {
                     return;
                 }
 
-                rsa = value;
+                _exportNutrientSelectionTableId = value;
                 // The selection table objects are resolved from their Ids. Only the Ids are
                 // persisted, under the keys ENst, ALst and ECst.
                 NotifyOfPropertyChange(nameof(ExportNutrientSelectionTable));
@@ -320,15 +320,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ExportAllergenSelectionTableId
         {
-            get => rsb;
+            get => _exportAllergenSelectionTableId;
             set
             {
-                if (rsb == value)
+                if (_exportAllergenSelectionTableId == value)
                 {
                     return;
                 }
 
-                rsb = value;
+                _exportAllergenSelectionTableId = value;
                 NotifyOfPropertyChange(nameof(ExportAllergenSelectionTable));
                 NotifyOfPropertyChange(nameof(ExportAllergenSelectionTableId));
             }
@@ -343,15 +343,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ExportClaimSelectionTableId
         {
-            get => rsc;
+            get => _exportClaimSelectionTableId;
             set
             {
-                if (rsc == value)
+                if (_exportClaimSelectionTableId == value)
                 {
                     return;
                 }
 
-                rsc = value;
+                _exportClaimSelectionTableId = value;
                 NotifyOfPropertyChange(nameof(ExportClaimSelectionTable));
                 NotifyOfPropertyChange(nameof(ExportClaimSelectionTableId));
             }
@@ -364,15 +364,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool SendSubProducts
         {
-            get => rsd;
+            get => _sendSubProducts;
             set
             {
-                if (rsd == value)
+                if (_sendSubProducts == value)
                 {
                     return;
                 }
 
-                rsd = value;
+                _sendSubProducts = value;
                 NotifyOfPropertyChange(nameof(SendSubProducts));
             }
         }
@@ -381,15 +381,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportRoundedBatch
         {
-            get => rse;
+            get => _exportRoundedBatch;
             set
             {
-                if (rse == value)
+                if (_exportRoundedBatch == value)
                 {
                     return;
                 }
 
-                rse = value;
+                _exportRoundedBatch = value;
                 NotifyOfPropertyChange(nameof(ExportRoundedBatch));
             }
         }
@@ -398,15 +398,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ConsolidateOnArticle
         {
-            get => rsf;
+            get => _consolidateOnArticle;
             set
             {
-                if (rsf == value)
+                if (_consolidateOnArticle == value)
                 {
                     return;
                 }
 
-                rsf = value;
+                _consolidateOnArticle = value;
                 NotifyOfPropertyChange(nameof(ConsolidateOnArticle));
             }
         }
@@ -416,15 +416,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportPrices
         {
-            get => rsg;
+            get => _exportPrices;
             set
             {
-                if (rsg == value)
+                if (_exportPrices == value)
                 {
                     return;
                 }
 
-                rsg = value;
+                _exportPrices = value;
                 NotifyOfPropertyChange(nameof(ExportPrices));
             }
         }
@@ -434,15 +434,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportProductMasters
         {
-            get => rsh;
+            get => _exportProductMasters;
             set
             {
-                if (rsh == value)
+                if (_exportProductMasters == value)
                 {
                     return;
                 }
 
-                rsh = value;
+                _exportProductMasters = value;
                 NotifyOfPropertyChange(nameof(ExportProductMasters));
             }
         }
@@ -452,15 +452,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ExportLevel1SortingMethod")]
         public string ExportLevel1SortingMethodName
         {
-            get => rsi;
+            get => _exportLevel1SortingMethodName;
             set
             {
-                if (string.Equals(rsi, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportLevel1SortingMethodName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rsi = value;
+                _exportLevel1SortingMethodName = value;
                 // The enum ExportLevel1SortingMethod is declared further down but depends only on
                 // this name. Both are notified so sort selectors refresh together.
                 NotifyOfPropertyChange(nameof(ExportLevel1SortingMethod));
@@ -473,15 +473,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ExportLevel2SortingMethod")]
         public string ExportLevel2SortingMethodName
         {
-            get => rsj;
+            get => _exportLevel2SortingMethodName;
             set
             {
-                if (string.Equals(rsj, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportLevel2SortingMethodName, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rsj = value;
+                _exportLevel2SortingMethodName = value;
                 NotifyOfPropertyChange(nameof(ExportLevel2SortingMethod));
                 NotifyOfPropertyChange(nameof(ExportLevel2SortingMethodName));
             }
@@ -495,15 +495,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportIsLevel1SortingAscending
         {
-            get => rsk;
+            get => _exportIsLevel1SortingAscending;
             set
             {
-                if (rsk == value)
+                if (_exportIsLevel1SortingAscending == value)
                 {
                     return;
                 }
 
-                rsk = value;
+                _exportIsLevel1SortingAscending = value;
                 NotifyOfPropertyChange(nameof(ExportIsLevel1SortingAscending));
             }
         }
@@ -512,15 +512,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportIsLevel2SortingAscending
         {
-            get => rsl;
+            get => _exportIsLevel2SortingAscending;
             set
             {
-                if (rsl == value)
+                if (_exportIsLevel2SortingAscending == value)
                 {
                     return;
                 }
 
-                rsl = value;
+                _exportIsLevel2SortingAscending = value;
                 NotifyOfPropertyChange(nameof(ExportIsLevel2SortingAscending));
             }
         }
@@ -540,15 +540,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public string ExportFolder
         {
-            get => rsm;
+            get => _exportFolder;
             set
             {
-                if (string.Equals(rsm, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportFolder, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rsm = value;
+                _exportFolder = value;
                 NotifyOfPropertyChange(nameof(ExportFolder));
             }
         }
@@ -584,18 +584,18 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public List<string> ExportFields
         {
-            get => rso;
+            get => _exportFields;
             set
             {
                 // For a List, Equals compares references. Adding or removing items in place raises
                 // no change. Assigning a new list raises a change even when its contents are the
                 // same.
-                if (Equals(rso, value))
+                if (Equals(_exportFields, value))
                 {
                     return;
                 }
 
-                rso = value;
+                _exportFields = value;
                 NotifyOfPropertyChange(nameof(ExportFields));
             }
         }
@@ -625,15 +625,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportSiteAnalysisValues
         {
-            get => rsq;
+            get => _exportSiteAnalysisValues;
             set
             {
-                if (rsq == value)
+                if (_exportSiteAnalysisValues == value)
                 {
                     return;
                 }
 
-                rsq = value;
+                _exportSiteAnalysisValues = value;
                 NotifyOfPropertyChange(nameof(ExportSiteAnalysisValues));
             }
         }
@@ -642,15 +642,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportSitePrices
         {
-            get => rsr;
+            get => _exportSitePrices;
             set
             {
-                if (rsr == value)
+                if (_exportSitePrices == value)
                 {
                     return;
                 }
 
-                rsr = value;
+                _exportSitePrices = value;
                 NotifyOfPropertyChange(nameof(ExportSitePrices));
             }
         }
@@ -659,15 +659,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportCustomerAnalysisValues
         {
-            get => rss;
+            get => _exportCustomerAnalysisValues;
             set
             {
-                if (rss == value)
+                if (_exportCustomerAnalysisValues == value)
                 {
                     return;
                 }
 
-                rss = value;
+                _exportCustomerAnalysisValues = value;
                 NotifyOfPropertyChange(nameof(ExportCustomerAnalysisValues));
             }
         }
@@ -740,15 +740,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_CurrencyInFile")]
         public int? ExportCurrencyId
         {
-            get => rst;
+            get => _exportCurrencyId;
             set
             {
-                if (rst == value)
+                if (_exportCurrencyId == value)
                 {
                     return;
                 }
 
-                rst = value;
+                _exportCurrencyId = value;
                 NotifyOfPropertyChange(nameof(ExportCurrency));
                 NotifyOfPropertyChange(nameof(ExportCurrencyId));
             }
@@ -766,15 +766,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_PriceWeightUnitInFile")]
         public int? ExportPriceWeightUnitId
         {
-            get => rsu;
+            get => _exportPriceWeightUnitId;
             set
             {
-                if (rsu == value)
+                if (_exportPriceWeightUnitId == value)
                 {
                     return;
                 }
 
-                rsu = value;
+                _exportPriceWeightUnitId = value;
                 NotifyOfPropertyChange(nameof(ExportPriceWeightUnit));
                 NotifyOfPropertyChange(nameof(ExportPriceWeightUnitId));
             }
@@ -796,15 +796,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ConsumptionWeightUnitInFile")]
         public int? ExportConsumptionWeightUnitId
         {
-            get => rsv;
+            get => _exportConsumptionWeightUnitId;
             set
             {
-                if (rsv == value)
+                if (_exportConsumptionWeightUnitId == value)
                 {
                     return;
                 }
 
-                rsv = value;
+                _exportConsumptionWeightUnitId = value;
                 // The derived unit is notified before the Id, as in the other Id setters.
                 NotifyOfPropertyChange(nameof(ExportConsumptionWeightUnit));
                 NotifyOfPropertyChange(nameof(ExportConsumptionWeightUnitId));
@@ -819,15 +819,15 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public bool ExportNutrients
         {
-            get => rsw;
+            get => _exportNutrients;
             set
             {
-                if (rsw == value)
+                if (_exportNutrients == value)
                 {
                     return;
                 }
 
-                rsw = value;
+                _exportNutrients = value;
                 NotifyOfPropertyChange(nameof(ExportNutrients));
             }
         }

@@ -23,19 +23,19 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rxy;
+        return _resultParameters;
       }
 
       set
       {
         // Early return keeps notifications to actual changes; assigning the same value twice
         // raises nothing.
-        if (rxy == value)
+        if (_resultParameters == value)
         {
           return;
         }
 
-        rxy = value;
+        _resultParameters = value;
         NotifyOfPropertyChange(nameof(ResultParameters));
       }
     }
@@ -48,17 +48,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rxz;
+        return _resultParameterValue;
       }
 
       set
       {
-        if (rxz == value)
+        if (_resultParameterValue == value)
         {
           return;
         }
 
-        rxz = value;
+        _resultParameterValue = value;
         NotifyOfPropertyChange(nameof(ResultParameterValue));
       }
     }
@@ -71,17 +71,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rya;
+        return _resultParameterTarget;
       }
 
       set
       {
-        if (rya == value)
+        if (_resultParameterTarget == value)
         {
           return;
         }
 
-        rya = value;
+        _resultParameterTarget = value;
         NotifyOfPropertyChange(nameof(ResultParameterTarget));
       }
     }
@@ -94,17 +94,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryb;
+        return _resultParameterMinimum;
       }
 
       set
       {
-        if (ryb == value)
+        if (_resultParameterMinimum == value)
         {
           return;
         }
 
-        ryb = value;
+        _resultParameterMinimum = value;
         NotifyOfPropertyChange(nameof(ResultParameterMinimum));
       }
     }
@@ -117,17 +117,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryc;
+        return _resultParameterMaximum;
       }
 
       set
       {
-        if (ryc == value)
+        if (_resultParameterMaximum == value)
         {
           return;
         }
 
-        ryc = value;
+        _resultParameterMaximum = value;
         NotifyOfPropertyChange(nameof(ResultParameterMaximum));
       }
     }
@@ -140,17 +140,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryd;
+        return _price;
       }
 
       set
       {
-        if (ryd == value)
+        if (_price == value)
         {
           return;
         }
 
-        ryd = value;
+        _price = value;
         NotifyOfPropertyChange(nameof(Price));
       }
     }
@@ -163,17 +163,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rye;
+        return _externalSum;
       }
 
       set
       {
-        if (rye == value)
+        if (_externalSum == value)
         {
           return;
         }
 
-        rye = value;
+        _externalSum = value;
         NotifyOfPropertyChange(nameof(ExternalSum));
       }
     }
@@ -186,17 +186,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryf;
+        return _externalSumIngoingWeight;
       }
 
       set
       {
-        if (ryf == value)
+        if (_externalSumIngoingWeight == value)
         {
           return;
         }
 
-        ryf = value;
+        _externalSumIngoingWeight = value;
         NotifyOfPropertyChange(nameof(ExternalSumIngoingWeight));
       }
     }
@@ -209,17 +209,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryg;
+        return _externalSumConstraintType;
       }
 
       set
       {
-        if (ryg == value)
+        if (_externalSumConstraintType == value)
         {
           return;
         }
 
-        ryg = value;
+        _externalSumConstraintType = value;
         NotifyOfPropertyChange(nameof(ExternalSumConstraintType));
       }
     }
@@ -234,17 +234,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryh;
+        return _externalSumValueType;
       }
 
       set
       {
-        if (ryh == value)
+        if (_externalSumValueType == value)
         {
           return;
         }
 
-        ryh = value;
+        _externalSumValueType = value;
         NotifyOfPropertyChange(nameof(ExternalSumValueType));
       }
     }
@@ -257,17 +257,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryi;
+        return _externalSumMinimum;
       }
 
       set
       {
-        if (ryi == value)
+        if (_externalSumMinimum == value)
         {
           return;
         }
 
-        ryi = value;
+        _externalSumMinimum = value;
         NotifyOfPropertyChange(nameof(ExternalSumMinimum));
       }
     }
@@ -280,17 +280,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryj;
+        return _externalSumMaximum;
       }
 
       set
       {
-        if (ryj == value)
+        if (_externalSumMaximum == value)
         {
           return;
         }
 
-        ryj = value;
+        _externalSumMaximum = value;
         NotifyOfPropertyChange(nameof(ExternalSumMaximum));
       }
     }
@@ -303,17 +303,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryk;
+        return _externalSumLower;
       }
 
       set
       {
-        if (ryk == value)
+        if (_externalSumLower == value)
         {
           return;
         }
 
-        ryk = value;
+        _externalSumLower = value;
         NotifyOfPropertyChange(nameof(ExternalSumLower));
       }
     }
@@ -326,17 +326,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryl;
+        return _externalSumUpper;
       }
 
       set
       {
-        if (ryl == value)
+        if (_externalSumUpper == value)
         {
           return;
         }
 
-        ryl = value;
+        _externalSumUpper = value;
         NotifyOfPropertyChange(nameof(ExternalSumUpper));
       }
     }
@@ -349,17 +349,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rym;
+        return _externalSumSwingMinimum;
       }
 
       set
       {
-        if (rym == value)
+        if (_externalSumSwingMinimum == value)
         {
           return;
         }
 
-        rym = value;
+        _externalSumSwingMinimum = value;
         NotifyOfPropertyChange(nameof(ExternalSumSwingMinimum));
       }
     }
@@ -372,17 +372,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryn;
+        return _externalSumSwingMaximum;
       }
 
       set
       {
-        if (ryn == value)
+        if (_externalSumSwingMaximum == value)
         {
           return;
         }
 
-        ryn = value;
+        _externalSumSwingMaximum = value;
         NotifyOfPropertyChange(nameof(ExternalSumSwingMaximum));
       }
     }
@@ -395,17 +395,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryo;
+        return _externalSumMinMax;
       }
 
       set
       {
-        if (ryo == value)
+        if (_externalSumMinMax == value)
         {
           return;
         }
 
-        ryo = value;
+        _externalSumMinMax = value;
         NotifyOfPropertyChange(nameof(ExternalSumMinMax));
       }
     }
@@ -418,17 +418,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryp;
+        return _externalSumLowerUpper;
       }
 
       set
       {
-        if (ryp == value)
+        if (_externalSumLowerUpper == value)
         {
           return;
         }
 
-        ryp = value;
+        _externalSumLowerUpper = value;
         NotifyOfPropertyChange(nameof(ExternalSumLowerUpper));
       }
     }
@@ -441,17 +441,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryq;
+        return _externalSumSwingMinMax;
       }
 
       set
       {
-        if (ryq == value)
+        if (_externalSumSwingMinMax == value)
         {
           return;
         }
 
-        ryq = value;
+        _externalSumSwingMinMax = value;
         NotifyOfPropertyChange(nameof(ExternalSumSwingMinMax));
       }
     }
@@ -464,17 +464,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryr;
+        return _externalRatio;
       }
 
       set
       {
-        if (ryr == value)
+        if (_externalRatio == value)
         {
           return;
         }
 
-        ryr = value;
+        _externalRatio = value;
         NotifyOfPropertyChange(nameof(ExternalRatio));
       }
     }
@@ -487,17 +487,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rys;
+        return _externalRatioIngoingWeight;
       }
 
       set
       {
-        if (rys == value)
+        if (_externalRatioIngoingWeight == value)
         {
           return;
         }
 
-        rys = value;
+        _externalRatioIngoingWeight = value;
         NotifyOfPropertyChange(nameof(ExternalRatioIngoingWeight));
       }
     }
@@ -510,17 +510,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryt;
+        return _externalRatioConstraintType;
       }
 
       set
       {
-        if (ryt == value)
+        if (_externalRatioConstraintType == value)
         {
           return;
         }
 
-        ryt = value;
+        _externalRatioConstraintType = value;
         NotifyOfPropertyChange(nameof(ExternalRatioConstraintType));
       }
     }
@@ -533,17 +533,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryu;
+        return _externalRatioMinimum;
       }
 
       set
       {
-        if (ryu == value)
+        if (_externalRatioMinimum == value)
         {
           return;
         }
 
-        ryu = value;
+        _externalRatioMinimum = value;
         NotifyOfPropertyChange(nameof(ExternalRatioMinimum));
       }
     }
@@ -556,17 +556,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryv;
+        return _externalRatioMaximum;
       }
 
       set
       {
-        if (ryv == value)
+        if (_externalRatioMaximum == value)
         {
           return;
         }
 
-        ryv = value;
+        _externalRatioMaximum = value;
         NotifyOfPropertyChange(nameof(ExternalRatioMaximum));
       }
     }
@@ -579,17 +579,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryw;
+        return _externalRatioLower;
       }
 
       set
       {
-        if (ryw == value)
+        if (_externalRatioLower == value)
         {
           return;
         }
 
-        ryw = value;
+        _externalRatioLower = value;
         NotifyOfPropertyChange(nameof(ExternalRatioLower));
       }
     }
@@ -602,17 +602,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryx;
+        return _externalRatioUpper;
       }
 
       set
       {
-        if (ryx == value)
+        if (_externalRatioUpper == value)
         {
           return;
         }
 
-        ryx = value;
+        _externalRatioUpper = value;
         NotifyOfPropertyChange(nameof(ExternalRatioUpper));
       }
     }
@@ -625,17 +625,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryy;
+        return _externalRatioMinMax;
       }
 
       set
       {
-        if (ryy == value)
+        if (_externalRatioMinMax == value)
         {
           return;
         }
 
-        ryy = value;
+        _externalRatioMinMax = value;
         NotifyOfPropertyChange(nameof(ExternalRatioMinMax));
       }
     }
@@ -648,17 +648,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return ryz;
+        return _externalRatioLowerUpper;
       }
 
       set
       {
-        if (ryz == value)
+        if (_externalRatioLowerUpper == value)
         {
           return;
         }
 
-        ryz = value;
+        _externalRatioLowerUpper = value;
         NotifyOfPropertyChange(nameof(ExternalRatioLowerUpper));
       }
     }
@@ -671,17 +671,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rza;
+        return _externalCombination;
       }
 
       set
       {
-        if (rza == value)
+        if (_externalCombination == value)
         {
           return;
         }
 
-        rza = value;
+        _externalCombination = value;
         NotifyOfPropertyChange(nameof(ExternalCombination));
       }
     }
@@ -694,17 +694,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzb;
+        return _externalCombinationIngredientsUsed;
       }
 
       set
       {
-        if (rzb == value)
+        if (_externalCombinationIngredientsUsed == value)
         {
           return;
         }
 
-        rzb = value;
+        _externalCombinationIngredientsUsed = value;
         NotifyOfPropertyChange(nameof(ExternalCombinationIngredientsUsed));
       }
     }
@@ -717,17 +717,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzc;
+        return _externalCombinationMinimum;
       }
 
       set
       {
-        if (rzc == value)
+        if (_externalCombinationMinimum == value)
         {
           return;
         }
 
-        rzc = value;
+        _externalCombinationMinimum = value;
         NotifyOfPropertyChange(nameof(ExternalCombinationMinimum));
       }
     }
@@ -740,17 +740,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzd;
+        return _externalCombinationMaximum;
       }
 
       set
       {
-        if (rzd == value)
+        if (_externalCombinationMaximum == value)
         {
           return;
         }
 
-        rzd = value;
+        _externalCombinationMaximum = value;
         NotifyOfPropertyChange(nameof(ExternalCombinationMaximum));
       }
     }
@@ -763,17 +763,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rze;
+        return _externalCombinationMinMax;
       }
 
       set
       {
-        if (rze == value)
+        if (_externalCombinationMinMax == value)
         {
           return;
         }
 
-        rze = value;
+        _externalCombinationMinMax = value;
         NotifyOfPropertyChange(nameof(ExternalCombinationMinMax));
       }
     }
@@ -786,17 +786,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzf;
+        return _declaration;
       }
 
       set
       {
-        if (rzf == value)
+        if (_declaration == value)
         {
           return;
         }
 
-        rzf = value;
+        _declaration = value;
         NotifyOfPropertyChange(nameof(Declaration));
       }
     }
@@ -808,17 +808,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzg;
+        return _declarationValue;
       }
 
       set
       {
-        if (rzg == value)
+        if (_declarationValue == value)
         {
           return;
         }
 
-        rzg = value;
+        _declarationValue = value;
         NotifyOfPropertyChange(nameof(DeclarationValue));
       }
     }
@@ -831,17 +831,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzh;
+        return _declarationTarget;
       }
 
       set
       {
-        if (rzh == value)
+        if (_declarationTarget == value)
         {
           return;
         }
 
-        rzh = value;
+        _declarationTarget = value;
         NotifyOfPropertyChange(nameof(DeclarationTarget));
       }
     }
@@ -854,17 +854,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzi;
+        return _declarationMinimum;
       }
 
       set
       {
-        if (rzi == value)
+        if (_declarationMinimum == value)
         {
           return;
         }
 
-        rzi = value;
+        _declarationMinimum = value;
         NotifyOfPropertyChange(nameof(DeclarationMinimum));
       }
     }
@@ -877,17 +877,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzj;
+        return _declarationMaximum;
       }
 
       set
       {
-        if (rzj == value)
+        if (_declarationMaximum == value)
         {
           return;
         }
 
-        rzj = value;
+        _declarationMaximum = value;
         NotifyOfPropertyChange(nameof(DeclarationMaximum));
       }
     }
@@ -900,17 +900,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzk;
+        return _declarationPriority;
       }
 
       set
       {
-        if (rzk == value)
+        if (_declarationPriority == value)
         {
           return;
         }
 
-        rzk = value;
+        _declarationPriority = value;
         NotifyOfPropertyChange(nameof(DeclarationPriority));
       }
     }
@@ -923,17 +923,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzl;
+        return _overview;
       }
 
       set
       {
-        if (rzl == value)
+        if (_overview == value)
         {
           return;
         }
 
-        rzl = value;
+        _overview = value;
         NotifyOfPropertyChange(nameof(Overview));
       }
     }
@@ -946,17 +946,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzm;
+        return _doCreateProductMasters;
       }
 
       set
       {
-        if (rzm == value)
+        if (_doCreateProductMasters == value)
         {
           return;
         }
 
-        rzm = value;
+        _doCreateProductMasters = value;
         NotifyOfPropertyChange(nameof(DoCreateProductMasters));
       }
     }
@@ -974,7 +974,7 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzn;
+        return _recipeLabelSettings;
       }
 
       set
@@ -982,12 +982,12 @@ namespace Bestmix.Domain.Blobs
         // Equals here is the static object.Equals, so two nulls count as equal and raise no
         // notification, and a collection type that overrides Equals may make a different instance
         // with equal content skip the change. Otherwise the reference is replaced as given.
-        if (Equals(rzn, value))
+        if (Equals(_recipeLabelSettings, value))
         {
           return;
         }
 
-        rzn = value;
+        _recipeLabelSettings = value;
         NotifyOfPropertyChange(nameof(RecipeLabelSettings));
       }
     }
@@ -1033,7 +1033,7 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzo;
+        return _importExportDelimiter;
       }
 
       set
@@ -1041,12 +1041,12 @@ namespace Bestmix.Domain.Blobs
         // Ordinal comparison means values differing only in case or culture are treated as a
         // change; setting null when already null raises nothing, while null and the empty string
         // count as different.
-        if (string.Equals(rzo, value, StringComparison.Ordinal))
+        if (string.Equals(_importExportDelimiter, value, StringComparison.Ordinal))
         {
           return;
         }
 
-        rzo = value;
+        _importExportDelimiter = value;
         NotifyOfPropertyChange(nameof(ImportExportDelimiter));
       }
     }
@@ -1060,19 +1060,19 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzp;
+        return _importExportDecimalSign;
       }
 
       set
       {
         // Same ordinal, null-tolerant check as the delimiter; only a real change in the text
         // raises a notification.
-        if (string.Equals(rzp, value, StringComparison.Ordinal))
+        if (string.Equals(_importExportDecimalSign, value, StringComparison.Ordinal))
         {
           return;
         }
 
-        rzp = value;
+        _importExportDecimalSign = value;
         NotifyOfPropertyChange(nameof(ImportExportDecimalSign));
       }
     }
@@ -1086,19 +1086,19 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzq;
+        return _importExportThousandSeparator;
       }
 
       set
       {
         // Same ordinal check as the decimal sign. Nothing here stops the thousand separator from
         // matching the decimal sign or the delimiter.
-        if (string.Equals(rzq, value, StringComparison.Ordinal))
+        if (string.Equals(_importExportThousandSeparator, value, StringComparison.Ordinal))
         {
           return;
         }
 
-        rzq = value;
+        _importExportThousandSeparator = value;
         NotifyOfPropertyChange(nameof(ImportExportThousandSeparator));
       }
     }
@@ -1113,17 +1113,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzr;
+        return _changeSubRecipes;
       }
 
       set
       {
-        if (rzr == value)
+        if (_changeSubRecipes == value)
         {
           return;
         }
 
-        rzr = value;
+        _changeSubRecipes = value;
         NotifyOfPropertyChange(nameof(ChangeSubRecipes));
       }
     }
@@ -1138,17 +1138,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzs;
+        return _copyRecipesToNewVersion;
       }
 
       set
       {
-        if (rzs == value)
+        if (_copyRecipesToNewVersion == value)
         {
           return;
         }
 
-        rzs = value;
+        _copyRecipesToNewVersion = value;
         NotifyOfPropertyChange(nameof(CopyRecipesToNewVersion));
       }
     }
@@ -1164,17 +1164,17 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzt;
+        return _copySubRecipesToNewVersion;
       }
 
       set
       {
-        if (rzt == value)
+        if (_copySubRecipesToNewVersion == value)
         {
           return;
         }
 
-        rzt = value;
+        _copySubRecipesToNewVersion = value;
         // Both notifications are raised because IsUpdateExistingSubRecipesEnabled is derived from
         // this flag and has no setter of its own to raise its change; without the first call,
         // bindings to it would keep the stale value. The dependent property is notified before
@@ -1206,19 +1206,19 @@ namespace Bestmix.Domain.Blobs
     {
       get
       {
-        return rzu;
+        return _selectViaOptionMainName;
       }
 
       set
       {
         // Ordinal and null-tolerant like the import/export strings; this is the name returned for
         // option number 0 by GetSelectViaOptionName.
-        if (string.Equals(rzu, value, StringComparison.Ordinal))
+        if (string.Equals(_selectViaOptionMainName, value, StringComparison.Ordinal))
         {
           return;
         }
 
-        rzu = value;
+        _selectViaOptionMainName = value;
         NotifyOfPropertyChange(nameof(SelectViaOptionMainName));
       }
     }

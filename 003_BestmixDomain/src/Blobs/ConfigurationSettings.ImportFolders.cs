@@ -24,16 +24,16 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return roz;
+                return _deleteClaimValuesBeforeUpdate;
             }
             set
             {
                 // An unchanged value returns before assignment, so no change notification is
                 // raised. Listeners only hear about real changes, and setting the same value twice
                 // is a no-op. Every setter in this class follows this rule.
-                if (roz == value) return;
+                if (_deleteClaimValuesBeforeUpdate == value) return;
 
-                roz = value;
+                _deleteClaimValuesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteClaimValuesBeforeUpdate");
             }
         }
@@ -45,13 +45,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpa;
+                return _deleteConstraintsBeforeUpdate;
             }
             set
             {
-                if (rpa == value) return;
+                if (_deleteConstraintsBeforeUpdate == value) return;
 
-                rpa = value;
+                _deleteConstraintsBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteConstraintsBeforeUpdate");
             }
         }
@@ -63,13 +63,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpb;
+                return _deletePricesBeforeUpdate;
             }
             set
             {
-                if (rpb == value) return;
+                if (_deletePricesBeforeUpdate == value) return;
 
-                rpb = value;
+                _deletePricesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeletePricesBeforeUpdate");
             }
         }
@@ -86,13 +86,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpc;
+                return _archiveLotsNotPresentImportFile;
             }
             set
             {
-                if (rpc == value) return;
+                if (_archiveLotsNotPresentImportFile == value) return;
 
-                rpc = value;
+                _archiveLotsNotPresentImportFile = value;
                 NotifyOfPropertyChange("ArchiveLotsNotPresentImportFile");
             }
         }
@@ -108,13 +108,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpd;
+                return _unarchiveLotsPresentImportFile;
             }
             set
             {
-                if (rpd == value) return;
+                if (_unarchiveLotsPresentImportFile == value) return;
 
-                rpd = value;
+                _unarchiveLotsPresentImportFile = value;
                 NotifyOfPropertyChange("UnarchiveLotsPresentImportFile");
             }
         }
@@ -131,16 +131,16 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpe;
+                return _nstLotAnalysisId;
             }
             set
             {
                 // Nullable comparison: null == null is true, so clearing an already empty id
                 // raises nothing. Going from 5 to null, or from null to 5, counts as a change and
                 // notifies.
-                if (rpe == value) return;
+                if (_nstLotAnalysisId == value) return;
 
-                rpe = value;
+                _nstLotAnalysisId = value;
                 // Both names are raised because NstLotAnalysis is computed from this id and has no
                 // setter of its own. Without the first call, bindings to the resolved object would
                 // keep showing the old selection after the id changes.
@@ -168,13 +168,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpf;
+                return _archiveExportedProductionOrders;
             }
             set
             {
-                if (rpf == value) return;
+                if (_archiveExportedProductionOrders == value) return;
 
-                rpf = value;
+                _archiveExportedProductionOrders = value;
                 NotifyOfPropertyChange("ArchiveExportedProductionOrders");
             }
         }
@@ -186,13 +186,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpg;
+                return _deleteParameterValuesBeforeUpdate;
             }
             set
             {
-                if (rpg == value) return;
+                if (_deleteParameterValuesBeforeUpdate == value) return;
 
-                rpg = value;
+                _deleteParameterValuesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteParameterValuesBeforeUpdate");
             }
         }
@@ -204,13 +204,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rph;
+                return _deleteSiteAnalysisValuesBeforeUpdate;
             }
             set
             {
-                if (rph == value) return;
+                if (_deleteSiteAnalysisValuesBeforeUpdate == value) return;
 
-                rph = value;
+                _deleteSiteAnalysisValuesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteSiteAnalysisValuesBeforeUpdate");
             }
         }
@@ -222,13 +222,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpi;
+                return _deleteCustomerAnalysisValuesBeforeUpdate;
             }
             set
             {
-                if (rpi == value) return;
+                if (_deleteCustomerAnalysisValuesBeforeUpdate == value) return;
 
-                rpi = value;
+                _deleteCustomerAnalysisValuesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteCustomerAnalysisValuesBeforeUpdate");
             }
         }
@@ -240,13 +240,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpj;
+                return _deleteDeclarationValuesBeforeUpdate;
             }
             set
             {
-                if (rpj == value) return;
+                if (_deleteDeclarationValuesBeforeUpdate == value) return;
 
-                rpj = value;
+                _deleteDeclarationValuesBeforeUpdate = value;
                 NotifyOfPropertyChange("DeleteDeclarationValuesBeforeUpdate");
             }
         }
@@ -263,13 +263,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpk;
+                return _importIngredientPriceListFolderId;
             }
             set
             {
-                if (rpk == value) return;
+                if (_importIngredientPriceListFolderId == value) return;
 
-                rpk = value;
+                _importIngredientPriceListFolderId = value;
                 // The derived folder property is notified before the id, following the same order
                 // as the other id setters. Both must be raised for bindings on either name to
                 // update.
@@ -296,13 +296,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpl;
+                return _importDeleteIngredientBasePricesBeforeUpdate;
             }
             set
             {
-                if (rpl == value) return;
+                if (_importDeleteIngredientBasePricesBeforeUpdate == value) return;
 
-                rpl = value;
+                _importDeleteIngredientBasePricesBeforeUpdate = value;
                 NotifyOfPropertyChange("ImportDeleteIngredientBasePricesBeforeUpdate");
             }
         }
@@ -332,13 +332,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpn;
+                return _importDeleteIngredientCustomerPricesBeforeUpdate;
             }
             set
             {
-                if (rpn == value) return;
+                if (_importDeleteIngredientCustomerPricesBeforeUpdate == value) return;
 
-                rpn = value;
+                _importDeleteIngredientCustomerPricesBeforeUpdate = value;
                 NotifyOfPropertyChange("ImportDeleteIngredientCustomerPricesBeforeUpdate");
             }
         }
@@ -354,13 +354,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpo;
+                return _importDeleteMinimumAndMaximumBeforeUpdate;
             }
             set
             {
-                if (rpo == value) return;
+                if (_importDeleteMinimumAndMaximumBeforeUpdate == value) return;
 
-                rpo = value;
+                _importDeleteMinimumAndMaximumBeforeUpdate = value;
                 NotifyOfPropertyChange("ImportDeleteMinimumAndMaximumBeforeUpdate");
             }
         }
@@ -375,13 +375,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpp;
+                return _showImportPreviewPage;
             }
             set
             {
-                if (rpp == value) return;
+                if (_showImportPreviewPage == value) return;
 
-                rpp = value;
+                _showImportPreviewPage = value;
                 NotifyOfPropertyChange("ShowImportPreviewPage");
             }
         }
@@ -394,13 +394,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpq;
+                return _importReportDefinitionFolderId;
             }
             set
             {
-                if (rpq == value) return;
+                if (_importReportDefinitionFolderId == value) return;
 
-                rpq = value;
+                _importReportDefinitionFolderId = value;
                 NotifyOfPropertyChange("ImportReportDefinitionFolder");
                 NotifyOfPropertyChange("ImportReportDefinitionFolderId");
             }
@@ -417,13 +417,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpr;
+                return _importTextLibraryFolderId;
             }
             set
             {
-                if (rpr == value) return;
+                if (_importTextLibraryFolderId == value) return;
 
-                rpr = value;
+                _importTextLibraryFolderId = value;
                 NotifyOfPropertyChange("ImportTextLibraryFolder");
                 NotifyOfPropertyChange("ImportTextLibraryFolderId");
             }
@@ -440,13 +440,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rps;
+                return _importEquationFolderId;
             }
             set
             {
-                if (rps == value) return;
+                if (_importEquationFolderId == value) return;
 
-                rps = value;
+                _importEquationFolderId = value;
                 NotifyOfPropertyChange("ImportEquationFolder");
                 NotifyOfPropertyChange("ImportEquationFolderId");
             }
@@ -486,13 +486,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpu;
+                return _importNutrientFolderId;
             }
             set
             {
-                if (rpu == value) return;
+                if (_importNutrientFolderId == value) return;
 
-                rpu = value;
+                _importNutrientFolderId = value;
                 NotifyOfPropertyChange("ImportNutrientFolder");
                 NotifyOfPropertyChange("ImportNutrientFolderId");
             }
@@ -509,13 +509,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpv;
+                return _importCoefficientFolderId;
             }
             set
             {
-                if (rpv == value) return;
+                if (_importCoefficientFolderId == value) return;
 
-                rpv = value;
+                _importCoefficientFolderId = value;
                 NotifyOfPropertyChange("ImportCoefficientFolder");
                 NotifyOfPropertyChange("ImportCoefficientFolderId");
             }
@@ -532,13 +532,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpw;
+                return _importLookupTableFolderId;
             }
             set
             {
-                if (rpw == value) return;
+                if (_importLookupTableFolderId == value) return;
 
-                rpw = value;
+                _importLookupTableFolderId = value;
                 NotifyOfPropertyChange("ImportLookupTableFolder");
                 NotifyOfPropertyChange("ImportLookupTableFolderId");
             }
@@ -555,13 +555,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpx;
+                return _importUnitSystemFolderId;
             }
             set
             {
-                if (rpx == value) return;
+                if (_importUnitSystemFolderId == value) return;
 
-                rpx = value;
+                _importUnitSystemFolderId = value;
                 NotifyOfPropertyChange("ImportUnitSystemFolder");
                 NotifyOfPropertyChange("ImportUnitSystemFolderId");
             }
@@ -582,13 +582,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpy;
+                return _importUpdateParameter;
             }
             set
             {
-                if (rpy == value) return;
+                if (_importUpdateParameter == value) return;
 
-                rpy = value;
+                _importUpdateParameter = value;
                 NotifyOfPropertyChange("ImportUpdateParameter");
             }
         }
@@ -600,13 +600,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpz;
+                return _importUpdateNutrient;
             }
             set
             {
-                if (rpz == value) return;
+                if (_importUpdateNutrient == value) return;
 
-                rpz = value;
+                _importUpdateNutrient = value;
                 NotifyOfPropertyChange("ImportUpdateNutrient");
             }
         }
@@ -618,13 +618,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqa;
+                return _importUpdateCoefficient;
             }
             set
             {
-                if (rqa == value) return;
+                if (_importUpdateCoefficient == value) return;
 
-                rqa = value;
+                _importUpdateCoefficient = value;
                 NotifyOfPropertyChange("ImportUpdateCoefficient");
             }
         }
@@ -636,13 +636,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqb;
+                return _importUpdateLookupTable;
             }
             set
             {
-                if (rqb == value) return;
+                if (_importUpdateLookupTable == value) return;
 
-                rqb = value;
+                _importUpdateLookupTable = value;
                 NotifyOfPropertyChange("ImportUpdateLookupTable");
             }
         }
@@ -654,13 +654,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqc;
+                return _importUpdateUnitSystem;
             }
             set
             {
-                if (rqc == value) return;
+                if (_importUpdateUnitSystem == value) return;
 
-                rqc = value;
+                _importUpdateUnitSystem = value;
                 NotifyOfPropertyChange("ImportUpdateUnitSystem");
             }
         }
@@ -677,13 +677,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqd;
+                return _importNewSampleFolderId;
             }
             set
             {
-                if (rqd == value) return;
+                if (_importNewSampleFolderId == value) return;
 
-                rqd = value;
+                _importNewSampleFolderId = value;
                 NotifyOfPropertyChange("ImportNewSampleFolder");
                 NotifyOfPropertyChange("ImportNewSampleFolderId");
             }
@@ -700,13 +700,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqe;
+                return _importNewIngredientsFolderId;
             }
             set
             {
-                if (rqe == value) return;
+                if (_importNewIngredientsFolderId == value) return;
 
-                rqe = value;
+                _importNewIngredientsFolderId = value;
                 NotifyOfPropertyChange("ImportNewIngredientsFolder");
                 NotifyOfPropertyChange("ImportNewIngredientsFolderId");
             }
@@ -727,13 +727,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqf;
+                return _importIncompleteSampleFolderId;
             }
             set
             {
-                if (rqf == value) return;
+                if (_importIncompleteSampleFolderId == value) return;
 
-                rqf = value;
+                _importIncompleteSampleFolderId = value;
                 NotifyOfPropertyChange("ImportIncompleteSampleFolder");
                 NotifyOfPropertyChange("ImportIncompleteSampleFolderId");
             }
@@ -754,13 +754,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqg;
+                return _importIngredientId;
             }
             set
             {
-                if (rqg == value) return;
+                if (_importIngredientId == value) return;
 
-                rqg = value;
+                _importIngredientId = value;
                 // ImportIngredient is derived from this id, so it is notified alongside the id.
                 NotifyOfPropertyChange("ImportIngredient");
                 NotifyOfPropertyChange("ImportIngredientId");
@@ -785,13 +785,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rqh;
+                return _importNewLotFolderId;
             }
             set
             {
-                if (rqh == value) return;
+                if (_importNewLotFolderId == value) return;
 
-                rqh = value;
+                _importNewLotFolderId = value;
                 NotifyOfPropertyChange("ImportNewLotFolder");
                 NotifyOfPropertyChange("ImportNewLotFolderId");
             }

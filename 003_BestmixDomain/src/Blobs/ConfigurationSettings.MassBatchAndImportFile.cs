@@ -22,12 +22,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBSubSaveAsIngredientPrice 
 		{
-			get => rnq;
+			get => _pPMBSubSaveAsIngredientPrice;
 			set
 			{
-				if (rnq == value)
+				if (_pPMBSubSaveAsIngredientPrice == value)
 					return;
-				rnq = value;
+				_pPMBSubSaveAsIngredientPrice = value;
 				NotifyOfPropertyChange(() => PPMBSubSaveAsIngredientPrice);
 			}
 		}
@@ -42,11 +42,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PPMBSubSaveAsIngredientPriceListId 
 		{
-			get => rnr;
+			get => _pPMBSubSaveAsIngredientPriceListId;
 			set 
 			{
-				if (rnr == value) return;
-				rnr = value; 
+				if (_pPMBSubSaveAsIngredientPriceListId == value) return;
+				_pPMBSubSaveAsIngredientPriceListId = value; 
 				// The companion getter has no backing field, so this explicit notification is the
 				// only way bindings learn that the resolved price list changed.
 				NotifyOfPropertyChange(() => PPMBSubSaveAsIngredientPriceList);
@@ -65,12 +65,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBRecipeGenerateReports 
 		{
-			get => rns;
+			get => _pPMBRecipeGenerateReports;
 			set
 			{
-				if (rns == value)
+				if (_pPMBRecipeGenerateReports == value)
 					return;
-				rns = value;
+				_pPMBRecipeGenerateReports = value;
 				NotifyOfPropertyChange(() => PPMBRecipeGenerateReports);
 			}
 		}
@@ -79,12 +79,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBSubRecipeGenerateReports 
 		{
-			get => rnt;
+			get => _pPMBSubRecipeGenerateReports;
 			set
 			{
-				if (rnt == value)
+				if (_pPMBSubRecipeGenerateReports == value)
 					return;
-				rnt = value;
+				_pPMBSubRecipeGenerateReports = value;
 				NotifyOfPropertyChange(() => PPMBSubRecipeGenerateReports);
 			}
 		}
@@ -93,12 +93,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBRecipeGeneratePricesReport 
 		{
-			get => rnu;
+			get => _pPMBRecipeGeneratePricesReport;
 			set
 			{
-				if (rnu == value)
+				if (_pPMBRecipeGeneratePricesReport == value)
 					return;
-				rnu = value;
+				_pPMBRecipeGeneratePricesReport = value;
 				NotifyOfPropertyChange(() => PPMBRecipeGeneratePricesReport);
 			}
 		}
@@ -113,11 +113,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? RecipePricesReportConfigurationId 
 		{
-			get => rnv;
+			get => _recipePricesReportConfigurationId;
 			set 
 			{
-				if (rnv == value) return;
-				rnv = value; 
+				if (_recipePricesReportConfigurationId == value) return;
+				_recipePricesReportConfigurationId = value; 
 				NotifyOfPropertyChange(() => RecipePricesReportConfiguration);
 				NotifyOfPropertyChange(() => RecipePricesReportConfigurationId);
 			}
@@ -130,12 +130,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBRecipeGenerateConsumptionReport 
 		{
-			get => rnw;
+			get => _pPMBRecipeGenerateConsumptionReport;
 			set
 			{
-				if (rnw == value)
+				if (_pPMBRecipeGenerateConsumptionReport == value)
 					return;
-				rnw = value;
+				_pPMBRecipeGenerateConsumptionReport = value;
 				NotifyOfPropertyChange(() => PPMBRecipeGenerateConsumptionReport);
 			}
 		}
@@ -146,11 +146,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? RecipeConsumptionReportConfigurationId 
 		{
-			get => rnx;
+			get => _recipeConsumptionReportConfigurationId;
 			set 
 			{
-				if (rnx == value) return;
-				rnx = value; 
+				if (_recipeConsumptionReportConfigurationId == value) return;
+				_recipeConsumptionReportConfigurationId = value; 
 				NotifyOfPropertyChange(() => RecipeConsumptionReportConfiguration);
 				NotifyOfPropertyChange(() => RecipeConsumptionReportConfigurationId);
 			}
@@ -163,12 +163,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBExportMultiblendProject 
 		{
-			get => rny;
+			get => _pPMBExportMultiblendProject;
 			set
 			{
-				if (rny == value)
+				if (_pPMBExportMultiblendProject == value)
 					return;
-				rny = value;
+				_pPMBExportMultiblendProject = value;
 				NotifyOfPropertyChange(() => PPMBExportMultiblendProject);
 			}
 		}
@@ -179,11 +179,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PPMBExportMultiblendProjectConfigurationId 
 		{
-			get => rnz;
+			get => _pPMBExportMultiblendProjectConfigurationId;
 			set 
 			{
-				if (rnz == value) return;
-				rnz = value; 
+				if (_pPMBExportMultiblendProjectConfigurationId == value) return;
+				_pPMBExportMultiblendProjectConfigurationId = value; 
 				NotifyOfPropertyChange(() => PPMBExportMultiblendProjectConfiguration);
 				NotifyOfPropertyChange(() => PPMBExportMultiblendProjectConfigurationId);
 			}
@@ -196,12 +196,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBSaveRecipePrice 
 		{
-			get => roa;
+			get => _pPMBSaveRecipePrice;
 			set
 			{
-				if (roa == value)
+				if (_pPMBSaveRecipePrice == value)
 					return;
-				roa = value;
+				_pPMBSaveRecipePrice = value;
 				NotifyOfPropertyChange(() => PPMBSaveRecipePrice);
 			}
 		}
@@ -210,12 +210,12 @@ namespace Bestmix.Domain.Blobs
 		[DatabaseField]
 		public bool PPMBSaveSubRecipePrice 
 		{
-			get => rob;
+			get => _pPMBSaveSubRecipePrice;
 			set
 			{
-				if (rob == value)
+				if (_pPMBSaveSubRecipePrice == value)
 					return;
-				rob = value;
+				_pPMBSaveSubRecipePrice = value;
 				NotifyOfPropertyChange(() => PPMBSaveSubRecipePrice);
 			}
 		}
@@ -230,11 +230,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? RecipeReportDefinitionId 
 		{
-			get => roc;
+			get => _recipeReportDefinitionId;
 			set 
 			{
-				if (roc == value) return;
-				roc = value; 
+				if (_recipeReportDefinitionId == value) return;
+				_recipeReportDefinitionId = value; 
 				NotifyOfPropertyChange(() => RecipeReportDefinition);
 				NotifyOfPropertyChange(() => RecipeReportDefinitionId);
 			}
@@ -249,11 +249,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? SubRecipeReportDefinitionId 
 		{
-			get => rod;
+			get => _subRecipeReportDefinitionId;
 			set 
 			{
-				if (rod == value) return;
-				rod = value; 
+				if (_subRecipeReportDefinitionId == value) return;
+				_subRecipeReportDefinitionId = value; 
 				NotifyOfPropertyChange(() => SubRecipeReportDefinition);
 				NotifyOfPropertyChange(() => SubRecipeReportDefinitionId);
 			}
@@ -272,11 +272,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PPMBRecipePriceListId 
 		{
-			get => roe;
+			get => _pPMBRecipePriceListId;
 			set 
 			{
-				if (roe == value) return;
-				roe = value; 
+				if (_pPMBRecipePriceListId == value) return;
+				_pPMBRecipePriceListId = value; 
 				NotifyOfPropertyChange(() => PPMBRecipePriceList);
 				NotifyOfPropertyChange(() => PPMBRecipePriceListId);
 			}
@@ -291,11 +291,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PPMBSubRecipePriceListId 
 		{
-			get => rof;
+			get => _pPMBSubRecipePriceListId;
 			set 
 			{
-				if (rof == value) return;
-				rof = value; 
+				if (_pPMBSubRecipePriceListId == value) return;
+				_pPMBSubRecipePriceListId = value; 
 				NotifyOfPropertyChange(() => PPMBSubRecipePriceList);
 				NotifyOfPropertyChange(() => PPMBSubRecipePriceListId);
 			}
@@ -314,11 +314,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PostProcessingRecipePricelistId 
 		{
-			get => rog;
+			get => _postProcessingRecipePricelistId;
 			set 
 			{
-				if (rog == value) return;
-				rog = value; 
+				if (_postProcessingRecipePricelistId == value) return;
+				_postProcessingRecipePricelistId = value; 
 				NotifyOfPropertyChange(() => PostProcessingRecipePricelist);
 				NotifyOfPropertyChange(() => PostProcessingRecipePricelistId);
 			}
@@ -337,12 +337,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public string PPMBAnalysisModeName 
 		{
-			get => roh;
+			get => _pPMBAnalysisModeName;
 			set
 			{
-				if (string.Equals(roh, value, StringComparison.Ordinal))
+				if (string.Equals(_pPMBAnalysisModeName, value, StringComparison.Ordinal))
 					return;
-				roh = value;
+				_pPMBAnalysisModeName = value;
 				NotifyOfPropertyChange(() => PPMBAnalysisMode);
 				NotifyOfPropertyChange(() => PPMBAnalysisModeName);
 			}
@@ -356,12 +356,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public string PPMBPriceModeName 
 		{
-			get => roi;
+			get => _pPMBPriceModeName;
 			set
 			{
-				if (string.Equals(roi, value, StringComparison.Ordinal))
+				if (string.Equals(_pPMBPriceModeName, value, StringComparison.Ordinal))
 					return;
-				roi = value;
+				_pPMBPriceModeName = value;
 				NotifyOfPropertyChange(() => PPMBPriceMode);
 				NotifyOfPropertyChange(() => PPMBPriceModeName);
 			}
@@ -375,12 +375,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public string PPMBSubAnalysisModeName 
 		{
-			get => roj;
+			get => _pPMBSubAnalysisModeName;
 			set
 			{
-				if (string.Equals(roj, value, StringComparison.Ordinal))
+				if (string.Equals(_pPMBSubAnalysisModeName, value, StringComparison.Ordinal))
 					return;
-				roj = value;
+				_pPMBSubAnalysisModeName = value;
 				NotifyOfPropertyChange(() => PPMBSubAnalysisMode);
 				NotifyOfPropertyChange(() => PPMBSubAnalysisModeName);
 			}
@@ -394,12 +394,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public string PPMBSubPriceModeName 
 		{
-			get => rok;
+			get => _pPMBSubPriceModeName;
 			set
 			{
-				if (string.Equals(rok, value, StringComparison.Ordinal))
+				if (string.Equals(_pPMBSubPriceModeName, value, StringComparison.Ordinal))
 					return;
-				rok = value;
+				_pPMBSubPriceModeName = value;
 				NotifyOfPropertyChange(() => PPMBSubPriceMode);
 				NotifyOfPropertyChange(() => PPMBSubPriceModeName);
 			}
@@ -439,11 +439,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? PPMBTaskDefinitionId 
 		{
-			get => rom;
+			get => _pPMBTaskDefinitionId;
 			set 
 			{
-				if (rom == value) return;
-				rom = value; 
+				if (_pPMBTaskDefinitionId == value) return;
+				_pPMBTaskDefinitionId = value; 
 				NotifyOfPropertyChange(() => PPMBTaskDefinition);
 				NotifyOfPropertyChange(() => PPMBTaskDefinitionId);
 			}
@@ -459,12 +459,12 @@ namespace Bestmix.Domain.Blobs
 		[JsonProperty("WI")]
 		public bool TaskDefinitionImport 
 		{
-			get => ron;
+			get => _taskDefinitionImport;
 			set
 			{
-				if (ron == value)
+				if (_taskDefinitionImport == value)
 					return;
-				ron = value;
+				_taskDefinitionImport = value;
 				NotifyOfPropertyChange(() => TaskDefinitionImport);
 			}
 		}
@@ -478,11 +478,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public int? TemplateForNewIngredientsId 
 		{
-			get => roo;
+			get => _templateForNewIngredientsId;
 			set 
 			{
-				if (roo == value) return;
-				roo = value; 
+				if (_templateForNewIngredientsId == value) return;
+				_templateForNewIngredientsId = value; 
 				NotifyOfPropertyChange(() => TemplateForNewIngredients);
 				NotifyOfPropertyChange(() => TemplateForNewIngredientsId);
 			}
@@ -501,12 +501,12 @@ namespace Bestmix.Domain.Blobs
 		[EnumNameField(nameof(ImportFileLayout))]
 		public string ImportFileLayoutName 
 		{
-			get => rop;
+			get => _importFileLayoutName;
 			set
 			{
-				if (string.Equals(rop, value, StringComparison.Ordinal))
+				if (string.Equals(_importFileLayoutName, value, StringComparison.Ordinal))
 					return;
-				rop = value;
+				_importFileLayoutName = value;
 				NotifyOfPropertyChange(() => ImportFileLayout);
 				// Without this notification, bindings to the language-mapping flag would keep
 				// showing the value for the previous layout.
@@ -523,12 +523,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public string ImportFile 
 		{
-			get => roq;
+			get => _importFile;
 			set
 			{
-				if (string.Equals(roq, value, StringComparison.Ordinal))
+				if (string.Equals(_importFile, value, StringComparison.Ordinal))
 					return;
-				roq = value;
+				_importFile = value;
 				NotifyOfPropertyChange(() => ImportFile);
 			}
 		}
@@ -543,11 +543,11 @@ namespace Bestmix.Domain.Blobs
 		[FieldToken("UiLabel_CurrencyInFile")]
 		public int? ImportCurrencyId 
 		{
-			get => ror;
+			get => _importCurrencyId;
 			set 
 			{
-				if (ror == value) return;
-				ror = value; 
+				if (_importCurrencyId == value) return;
+				_importCurrencyId = value; 
 				NotifyOfPropertyChange(() => ImportCurrency);
 				NotifyOfPropertyChange(() => ImportCurrencyId);
 			}
@@ -562,11 +562,11 @@ namespace Bestmix.Domain.Blobs
 		[FieldToken("UiLabel_WeightUnitInFile")]
 		public int? ImportWeightUnitId 
 		{
-			get => ros;
+			get => _importWeightUnitId;
 			set 
 			{
-				if (ros == value) return;
-				ros = value; 
+				if (_importWeightUnitId == value) return;
+				_importWeightUnitId = value; 
 				NotifyOfPropertyChange(() => ImportWeightUnit);
 				NotifyOfPropertyChange(() => ImportWeightUnitId);
 			}
@@ -581,11 +581,11 @@ namespace Bestmix.Domain.Blobs
 		[FieldToken("UiLabel_PriceWeightUnitInFile")]
 		public int? ImportPriceWeightUnitId 
 		{
-			get => rot;
+			get => _importPriceWeightUnitId;
 			set 
 			{
-				if (rot == value) return;
-				rot = value; 
+				if (_importPriceWeightUnitId == value) return;
+				_importPriceWeightUnitId = value; 
 				NotifyOfPropertyChange(() => ImportPriceWeightUnit);
 				NotifyOfPropertyChange(() => ImportPriceWeightUnitId);
 			}
@@ -600,11 +600,11 @@ namespace Bestmix.Domain.Blobs
 		[FieldToken("UiLabel_ConsumptionWeightUnitInFile")]
 		public int? ImportConsumptionWeightUnitId 
 		{
-			get => rou;
+			get => _importConsumptionWeightUnitId;
 			set 
 			{
-				if (rou == value) return;
-				rou = value; 
+				if (_importConsumptionWeightUnitId == value) return;
+				_importConsumptionWeightUnitId = value; 
 				NotifyOfPropertyChange(() => ImportConsumptionWeightUnit);
 				NotifyOfPropertyChange(() => ImportConsumptionWeightUnitId);
 			}
@@ -622,12 +622,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public bool ImportCreateNew 
 		{
-			get => rov;
+			get => _importCreateNew;
 			set
 			{
-				if (rov == value)
+				if (_importCreateNew == value)
 					return;
-				rov = value;
+				_importCreateNew = value;
 				NotifyOfPropertyChange(() => ImportCreateNew);
 			}
 		}
@@ -641,12 +641,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public bool DeleteAnalysisValuesBeforeUpdate 
 		{
-			get => rox;
+			get => _deleteAnalysisValuesBeforeUpdate;
 			set
 			{
-				if (rox == value)
+				if (_deleteAnalysisValuesBeforeUpdate == value)
 					return;
-				rox = value;
+				_deleteAnalysisValuesBeforeUpdate = value;
 				NotifyOfPropertyChange(() => DeleteAnalysisValuesBeforeUpdate);
 			}
 		}
@@ -656,12 +656,12 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
 		public bool DeleteAllergenValuesBeforeUpdate 
 		{
-			get => roy;
+			get => _deleteAllergenValuesBeforeUpdate;
 			set
 			{
-				if (roy == value)
+				if (_deleteAllergenValuesBeforeUpdate == value)
 					return;
-				roy = value;
+				_deleteAllergenValuesBeforeUpdate = value;
 				NotifyOfPropertyChange(() => DeleteAllergenValuesBeforeUpdate);
 			}
 		}

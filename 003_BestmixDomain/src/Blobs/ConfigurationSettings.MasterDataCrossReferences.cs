@@ -25,17 +25,17 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbr;
+				return _declarationIngredientCrossReferenceTableId;
 			}
 			set
 			{
 				// Setting an equal value returns early, so no change notifications fire and
 				// listeners see no spurious dirty state.
-				if (sbr == value)
+				if (_declarationIngredientCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbr = value;
+				_declarationIngredientCrossReferenceTableId = value;
 				// The resolved-object property is notified as well as the id, because its value is
 				// derived from the id and would otherwise stay stale in bound views.
 				this.NotifyOfPropertyChange("DeclarationIngredientCrossReferenceTable");
@@ -66,15 +66,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbs;
+				return _originCrossReferenceTableId;
 			}
 			set
 			{
-				if (sbs == value)
+				if (_originCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbs = value;
+				_originCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("OriginCrossReferenceTable");
 				this.NotifyOfPropertyChange("OriginCrossReferenceTableId");
 			}
@@ -97,15 +97,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbt;
+				return _reportDefinitionCrossReferenceTableId;
 			}
 			set
 			{
-				if (sbt == value)
+				if (_reportDefinitionCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbt = value;
+				_reportDefinitionCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("ReportDefinitionCrossReferenceTable");
 				this.NotifyOfPropertyChange("ReportDefinitionCrossReferenceTableId");
 			}
@@ -127,17 +127,17 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbu;
+				return _parameterCrossReferenceTypeName;
 			}
 			set
 			{
 				// The type name is compared ordinally, so names differing only in case count as a
 				// change and raise notifications.
-				if (string.Equals(sbu, value, StringComparison.Ordinal))
+				if (string.Equals(_parameterCrossReferenceTypeName, value, StringComparison.Ordinal))
 				{
 					return;
 				}
-				sbu = value;
+				_parameterCrossReferenceTypeName = value;
 				// ParameterCrossReferenceId is notified even though it is not declared here; it
 				// depends on this type name, the expression id and the parameter table id, so all
 				// three setters must keep raising it.
@@ -156,15 +156,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbv;
+				return _parameterExpressionId;
 			}
 			set
 			{
-				if (sbv == value)
+				if (_parameterExpressionId == value)
 				{
 					return;
 				}
-				sbv = value;
+				_parameterExpressionId = value;
 				// Changing the expression affects the derived parameter cross-reference, so that
 				// dependent name is raised before the expression's own names.
 				this.NotifyOfPropertyChange("ParameterCrossReferenceId");
@@ -192,15 +192,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbw;
+				return _parameterCrossReferenceTableId;
 			}
 			set
 			{
-				if (sbw == value)
+				if (_parameterCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbw = value;
+				_parameterCrossReferenceTableId = value;
 				// The parameter table takes part in the derived parameter cross-reference as well,
 				// so three names are raised here instead of the usual two.
 				this.NotifyOfPropertyChange("ParameterCrossReferenceId");
@@ -230,15 +230,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbx;
+				return _dataLanguageCrossReferenceTableId;
 			}
 			set
 			{
-				if (sbx == value)
+				if (_dataLanguageCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbx = value;
+				_dataLanguageCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("DataLanguageCrossReferenceTable");
 				this.NotifyOfPropertyChange("DataLanguageCrossReferenceTableId");
 			}
@@ -265,15 +265,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sby;
+				return _ingredientTemplateCrossReferenceTableId;
 			}
 			set
 			{
-				if (sby == value)
+				if (_ingredientTemplateCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sby = value;
+				_ingredientTemplateCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("IngredientTemplateCrossReferenceTable");
 				this.NotifyOfPropertyChange("IngredientTemplateCrossReferenceTableId");
 			}
@@ -296,15 +296,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sbz;
+				return _libraryCrossReferenceTableId;
 			}
 			set
 			{
-				if (sbz == value)
+				if (_libraryCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sbz = value;
+				_libraryCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("LibraryCrossReferenceTable");
 				this.NotifyOfPropertyChange("LibraryCrossReferenceTableId");
 			}
@@ -327,15 +327,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sca;
+				return _equationCrossReferenceTableId;
 			}
 			set
 			{
-				if (sca == value)
+				if (_equationCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sca = value;
+				_equationCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("EquationCrossReferenceTable");
 				this.NotifyOfPropertyChange("EquationCrossReferenceTableId");
 			}
@@ -358,15 +358,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scb;
+				return _unitCrossReferenceTableId;
 			}
 			set
 			{
-				if (scb == value)
+				if (_unitCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scb = value;
+				_unitCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("UnitCrossReferenceTable");
 				this.NotifyOfPropertyChange("UnitCrossReferenceTableId");
 			}
@@ -389,15 +389,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scc;
+				return _coefficientCrossReferenceTableId;
 			}
 			set
 			{
-				if (scc == value)
+				if (_coefficientCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scc = value;
+				_coefficientCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("CoefficientCrossReferenceTable");
 				this.NotifyOfPropertyChange("CoefficientCrossReferenceTableId");
 			}
@@ -420,15 +420,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scd;
+				return _coefficientSetCrossReferenceTableId;
 			}
 			set
 			{
-				if (scd == value)
+				if (_coefficientSetCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scd = value;
+				_coefficientSetCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("CoefficientSetCrossReferenceTable");
 				this.NotifyOfPropertyChange("CoefficientSetCrossReferenceTableId");
 			}
@@ -451,15 +451,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sce;
+				return _lookupTableCrossReferenceTableId;
 			}
 			set
 			{
-				if (sce == value)
+				if (_lookupTableCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sce = value;
+				_lookupTableCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("LookupTableCrossReferenceTable");
 				this.NotifyOfPropertyChange("LookupTableCrossReferenceTableId");
 			}
@@ -482,15 +482,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scf;
+				return _unitSystemCrossReferenceTableId;
 			}
 			set
 			{
-				if (scf == value)
+				if (_unitSystemCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scf = value;
+				_unitSystemCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("UnitSystemCrossReferenceTable");
 				this.NotifyOfPropertyChange("UnitSystemCrossReferenceTableId");
 			}
@@ -513,15 +513,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scg;
+				return _sampleCrossReferenceTableId;
 			}
 			set
 			{
-				if (scg == value)
+				if (_sampleCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scg = value;
+				_sampleCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("SampleCrossReferenceTable");
 				this.NotifyOfPropertyChange("SampleCrossReferenceTableId");
 			}
@@ -544,15 +544,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sch;
+				return _labCrossReferenceTableId;
 			}
 			set
 			{
-				if (sch == value)
+				if (_labCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sch = value;
+				_labCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("LabCrossReferenceTable");
 				this.NotifyOfPropertyChange("LabCrossReferenceTableId");
 			}
@@ -575,15 +575,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sci;
+				return _statusCrossReferenceTableId;
 			}
 			set
 			{
-				if (sci == value)
+				if (_statusCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sci = value;
+				_statusCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("StatusCrossReferenceTable");
 				this.NotifyOfPropertyChange("StatusCrossReferenceTableId");
 			}
@@ -610,15 +610,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scj;
+				return _lotPackagingCrossReferenceTableId;
 			}
 			set
 			{
-				if (scj == value)
+				if (_lotPackagingCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scj = value;
+				_lotPackagingCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("LotPackagingCrossReferenceTable");
 				this.NotifyOfPropertyChange("LotPackagingCrossReferenceTableId");
 			}
@@ -641,15 +641,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sck;
+				return _productionLineCrossReferenceTableId;
 			}
 			set
 			{
-				if (sck == value)
+				if (_productionLineCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sck = value;
+				_productionLineCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("ProductionLineCrossReferenceTable");
 				this.NotifyOfPropertyChange("ProductionLineCrossReferenceTableId");
 			}
@@ -672,15 +672,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scl;
+				return _forecastListCrossReferenceTableId;
 			}
 			set
 			{
-				if (scl == value)
+				if (_forecastListCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scl = value;
+				_forecastListCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("ForecastListCrossReferenceTable");
 				this.NotifyOfPropertyChange("ForecastListCrossReferenceTableId");
 			}
@@ -703,15 +703,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scm;
+				return _stockListCrossReferenceTableId;
 			}
 			set
 			{
-				if (scm == value)
+				if (_stockListCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scm = value;
+				_stockListCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("StockListCrossReferenceTable");
 				this.NotifyOfPropertyChange("StockListCrossReferenceTableId");
 			}
@@ -738,15 +738,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scn;
+				return _dimensionCrossReferenceTableId;
 			}
 			set
 			{
-				if (scn == value)
+				if (_dimensionCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scn = value;
+				_dimensionCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("DimensionCrossReferenceTable");
 				this.NotifyOfPropertyChange("DimensionCrossReferenceTableId");
 			}
@@ -769,15 +769,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return sco;
+				return _recipeTemplateCrossReferenceTableId;
 			}
 			set
 			{
-				if (sco == value)
+				if (_recipeTemplateCrossReferenceTableId == value)
 				{
 					return;
 				}
-				sco = value;
+				_recipeTemplateCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("RecipeTemplateCrossReferenceTable");
 				this.NotifyOfPropertyChange("RecipeTemplateCrossReferenceTableId");
 			}
@@ -800,15 +800,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scp;
+				return _rationTemplateCrossReferenceTableId;
 			}
 			set
 			{
-				if (scp == value)
+				if (_rationTemplateCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scp = value;
+				_rationTemplateCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("RationTemplateCrossReferenceTable");
 				this.NotifyOfPropertyChange("RationTemplateCrossReferenceTableId");
 			}
@@ -836,15 +836,15 @@ namespace Bestmix.Domain.Blobs {
 		{
 			get
 			{
-				return scq;
+				return _recipeProjectTemplateCrossReferenceTableId;
 			}
 			set
 			{
-				if (scq == value)
+				if (_recipeProjectTemplateCrossReferenceTableId == value)
 				{
 					return;
 				}
-				scq = value;
+				_recipeProjectTemplateCrossReferenceTableId = value;
 				this.NotifyOfPropertyChange("RecipeProjectTemplateCrossReferenceTable");
 				this.NotifyOfPropertyChange("RecipeProjectTemplateCrossReferenceTableId");
 			}

@@ -30,7 +30,7 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmd;
+                return this._doChangePPConfigurationMainRecipe;
             }
 
             set
@@ -38,12 +38,12 @@ namespace Bestmix.Domain.Blobs
                 // The guard keeps a repeated value from raising a change notification, so views
                 // and dirty tracking only react to real changes. Every setter in this class
                 // follows the same pattern.
-                if (this.rmd == value)
+                if (this._doChangePPConfigurationMainRecipe == value)
                 {
                     return;
                 }
 
-                this.rmd = value;
+                this._doChangePPConfigurationMainRecipe = value;
                 this.NotifyOfPropertyChange("DoChangePPConfigurationMainRecipe");
             }
         }
@@ -61,19 +61,19 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rme;
+                return this._postProcessingConfigurationMainRecipeId;
             }
 
             set
             {
                 // Nullable.Equals treats two nulls as equal, so clearing an already cleared
                 // identifier raises no notification.
-                if (Nullable.Equals(this.rme, value))
+                if (Nullable.Equals(this._postProcessingConfigurationMainRecipeId, value))
                 {
                     return;
                 }
 
-                this.rme = value;
+                this._postProcessingConfigurationMainRecipeId = value;
                 // Both the resolved configuration and its identifier are notified, because views
                 // bound to the object have no other way to learn that the identifier changed.
                 this.NotifyOfPropertyChange("PostProcessingConfigurationMainRecipe");
@@ -104,17 +104,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmf;
+                return this._doChangePPConfigurationSubRecipe;
             }
 
             set
             {
-                if (this.rmf == value)
+                if (this._doChangePPConfigurationSubRecipe == value)
                 {
                     return;
                 }
 
-                this.rmf = value;
+                this._doChangePPConfigurationSubRecipe = value;
                 this.NotifyOfPropertyChange("DoChangePPConfigurationSubRecipe");
             }
         }
@@ -132,17 +132,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmg;
+                return this._postProcessingConfigurationSubRecipeId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmg, value))
+                if (Nullable.Equals(this._postProcessingConfigurationSubRecipeId, value))
                 {
                     return;
                 }
 
-                this.rmg = value;
+                this._postProcessingConfigurationSubRecipeId = value;
                 this.NotifyOfPropertyChange("PostProcessingConfigurationSubRecipe");
                 this.NotifyOfPropertyChange("PostProcessingConfigurationSubRecipeId");
             }
@@ -169,17 +169,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmh;
+                return this._doChangeDefaultVersion;
             }
 
             set
             {
-                if (this.rmh == value)
+                if (this._doChangeDefaultVersion == value)
                 {
                     return;
                 }
 
-                this.rmh = value;
+                this._doChangeDefaultVersion = value;
                 this.NotifyOfPropertyChange("DoChangeDefaultVersion");
             }
         }
@@ -200,17 +200,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmi;
+                return this._updateRecalculatePrices;
             }
 
             set
             {
-                if (this.rmi == value)
+                if (this._updateRecalculatePrices == value)
                 {
                     return;
                 }
 
-                this.rmi = value;
+                this._updateRecalculatePrices = value;
                 this.NotifyOfPropertyChange("UpdateRecalculatePrices");
             }
         }
@@ -230,17 +230,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmj;
+                return this._updateIngredientPricelistId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmj, value))
+                if (Nullable.Equals(this._updateIngredientPricelistId, value))
                 {
                     return;
                 }
 
-                this.rmj = value;
+                this._updateIngredientPricelistId = value;
                 this.NotifyOfPropertyChange("UpdateIngredientPricelist");
                 this.NotifyOfPropertyChange("UpdateIngredientPricelistId");
             }
@@ -271,17 +271,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmk;
+                return this._recursiveUpdateRecalculateRecipePrices;
             }
 
             set
             {
-                if (this.rmk == value)
+                if (this._recursiveUpdateRecalculateRecipePrices == value)
                 {
                     return;
                 }
 
-                this.rmk = value;
+                this._recursiveUpdateRecalculateRecipePrices = value;
                 this.NotifyOfPropertyChange("RecursiveUpdateRecalculateRecipePrices");
             }
         }
@@ -301,17 +301,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rml;
+                return this._recursiveUpdateRecipePricelistId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rml, value))
+                if (Nullable.Equals(this._recursiveUpdateRecipePricelistId, value))
                 {
                     return;
                 }
 
-                this.rml = value;
+                this._recursiveUpdateRecipePricelistId = value;
                 this.NotifyOfPropertyChange("RecursiveUpdateRecipePricelist");
                 this.NotifyOfPropertyChange("RecursiveUpdateRecipePricelistId");
             }
@@ -338,17 +338,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmm;
+                return this._recursiveUpdateRecalculatePremixIngredientPrices;
             }
 
             set
             {
-                if (this.rmm == value)
+                if (this._recursiveUpdateRecalculatePremixIngredientPrices == value)
                 {
                     return;
                 }
 
-                this.rmm = value;
+                this._recursiveUpdateRecalculatePremixIngredientPrices = value;
                 this.NotifyOfPropertyChange("RecursiveUpdateRecalculatePremixIngredientPrices");
             }
         }
@@ -368,19 +368,19 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmn;
+                return this._saveIngredientPriceTypeName;
             }
 
             set
             {
                 // Ordinal comparison means a value that differs only in letter case counts as a
                 // change and is stored as given. The enum is then resolved from that exact text.
-                if (string.Equals(this.rmn, value, StringComparison.Ordinal))
+                if (string.Equals(this._saveIngredientPriceTypeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                this.rmn = value;
+                this._saveIngredientPriceTypeName = value;
                 // The derived enum property has no backing field of its own, so it must be
                 // notified here or bound views keep showing the old type.
                 this.NotifyOfPropertyChange("SaveIngredientPriceType");
@@ -411,17 +411,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmo;
+                return this._updateRecalculateAnalysis;
             }
 
             set
             {
-                if (this.rmo == value)
+                if (this._updateRecalculateAnalysis == value)
                 {
                     return;
                 }
 
-                this.rmo = value;
+                this._updateRecalculateAnalysis = value;
                 this.NotifyOfPropertyChange("UpdateRecalculateAnalysis");
             }
         }
@@ -441,17 +441,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmp;
+                return this._saveIngredientAnalysisTypeName;
             }
 
             set
             {
-                if (string.Equals(this.rmp, value, StringComparison.Ordinal))
+                if (string.Equals(this._saveIngredientAnalysisTypeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                this.rmp = value;
+                this._saveIngredientAnalysisTypeName = value;
                 this.NotifyOfPropertyChange("SaveIngredientAnalysisType");
                 this.NotifyOfPropertyChange("SaveIngredientAnalysisTypeName");
             }
@@ -482,17 +482,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmq;
+                return this._recursiveUpdateRefreshProducts;
             }
 
             set
             {
-                if (this.rmq == value)
+                if (this._recursiveUpdateRefreshProducts == value)
                 {
                     return;
                 }
 
-                this.rmq = value;
+                this._recursiveUpdateRefreshProducts = value;
                 this.NotifyOfPropertyChange("RecursiveUpdateRefreshProducts");
             }
         }
@@ -512,17 +512,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmr;
+                return this._recursiveUpdatePostProcessingConfigurationId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmr, value))
+                if (Nullable.Equals(this._recursiveUpdatePostProcessingConfigurationId, value))
                 {
                     return;
                 }
 
-                this.rmr = value;
+                this._recursiveUpdatePostProcessingConfigurationId = value;
                 this.NotifyOfPropertyChange("RecursiveUpdatePostProcessingConfiguration");
                 this.NotifyOfPropertyChange("RecursiveUpdatePostProcessingConfigurationId");
             }
@@ -544,7 +544,7 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rms;
+                return this._sharedLinkedTags;
             }
 
             set
@@ -552,12 +552,12 @@ namespace Bestmix.Domain.Blobs
                 // For a List this is reference equality. Adding or removing tags in the same list
                 // instance never reaches this setter and raises no notification, so assign a new
                 // list to refresh bound views.
-                if (Equals(this.rms, value))
+                if (Equals(this._sharedLinkedTags, value))
                 {
                     return;
                 }
 
-                this.rms = value;
+                this._sharedLinkedTags = value;
                 this.NotifyOfPropertyChange("SharedLinkedTags");
             }
         }
@@ -577,17 +577,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmt;
+                return this._postProcessingProductActivationTypeName;
             }
 
             set
             {
-                if (string.Equals(this.rmt, value, StringComparison.Ordinal))
+                if (string.Equals(this._postProcessingProductActivationTypeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                this.rmt = value;
+                this._postProcessingProductActivationTypeName = value;
                 this.NotifyOfPropertyChange("PostProcessingProductActivationType");
                 this.NotifyOfPropertyChange("PostProcessingProductActivationTypeName");
             }
@@ -614,19 +614,19 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmu;
+                return this._postProcessingActions;
             }
 
             set
             {
                 // Only assigning a different collection instance notifies. Editing the existing
                 // collection in place does not pass through this setter.
-                if (Equals(this.rmu, value))
+                if (Equals(this._postProcessingActions, value))
                 {
                     return;
                 }
 
-                this.rmu = value;
+                this._postProcessingActions = value;
                 this.NotifyOfPropertyChange("PostProcessingActions");
             }
         }
@@ -647,17 +647,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmv;
+                return this._reportConfigurationId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmv, value))
+                if (Nullable.Equals(this._reportConfigurationId, value))
                 {
                     return;
                 }
 
-                this.rmv = value;
+                this._reportConfigurationId = value;
                 this.NotifyOfPropertyChange("ReportConfiguration");
                 this.NotifyOfPropertyChange("ReportConfigurationId");
             }
@@ -682,17 +682,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmw;
+                return this._saveAsIngredientTemplateId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmw, value))
+                if (Nullable.Equals(this._saveAsIngredientTemplateId, value))
                 {
                     return;
                 }
 
-                this.rmw = value;
+                this._saveAsIngredientTemplateId = value;
                 this.NotifyOfPropertyChange("SaveAsIngredientTemplate");
                 this.NotifyOfPropertyChange("SaveAsIngredientTemplateId");
             }
@@ -716,17 +716,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmx;
+                return this._postProcessingAnalysisModeName;
             }
 
             set
             {
-                if (string.Equals(this.rmx, value, StringComparison.Ordinal))
+                if (string.Equals(this._postProcessingAnalysisModeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                this.rmx = value;
+                this._postProcessingAnalysisModeName = value;
                 this.NotifyOfPropertyChange("PostProcessingAnalysisMode");
                 this.NotifyOfPropertyChange("PostProcessingAnalysisModeName");
             }
@@ -755,17 +755,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmy;
+                return this._postProcessingAnalysisSiteId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rmy, value))
+                if (Nullable.Equals(this._postProcessingAnalysisSiteId, value))
                 {
                     return;
                 }
 
-                this.rmy = value;
+                this._postProcessingAnalysisSiteId = value;
                 this.NotifyOfPropertyChange("PostProcessingAnalysisSite");
                 this.NotifyOfPropertyChange("PostProcessingAnalysisSiteId");
             }
@@ -788,17 +788,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rmz;
+                return this._postProcessingSavePrice;
             }
 
             set
             {
-                if (this.rmz == value)
+                if (this._postProcessingSavePrice == value)
                 {
                     return;
                 }
 
-                this.rmz = value;
+                this._postProcessingSavePrice = value;
                 this.NotifyOfPropertyChange("PostProcessingSavePrice");
             }
         }
@@ -818,17 +818,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rna;
+                return this._postProcessingPriceModeName;
             }
 
             set
             {
-                if (string.Equals(this.rna, value, StringComparison.Ordinal))
+                if (string.Equals(this._postProcessingPriceModeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                this.rna = value;
+                this._postProcessingPriceModeName = value;
                 this.NotifyOfPropertyChange("PostProcessingPriceMode");
                 this.NotifyOfPropertyChange("PostProcessingPriceModeName");
             }
@@ -857,17 +857,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnb;
+                return this._postProcessingPriceSiteId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rnb, value))
+                if (Nullable.Equals(this._postProcessingPriceSiteId, value))
                 {
                     return;
                 }
 
-                this.rnb = value;
+                this._postProcessingPriceSiteId = value;
                 this.NotifyOfPropertyChange("PostProcessingPriceSite");
                 this.NotifyOfPropertyChange("PostProcessingPriceSiteId");
             }
@@ -891,17 +891,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnc;
+                return this._postProcessingApplySettingsForAllProducts;
             }
 
             set
             {
-                if (this.rnc == value)
+                if (this._postProcessingApplySettingsForAllProducts == value)
                 {
                     return;
                 }
 
-                this.rnc = value;
+                this._postProcessingApplySettingsForAllProducts = value;
                 this.NotifyOfPropertyChange("PostProcessingApplySettingsForAllProducts");
             }
         }
@@ -921,17 +921,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnd;
+                return this._postProcessingAddRecipeLinks;
             }
 
             set
             {
-                if (this.rnd == value)
+                if (this._postProcessingAddRecipeLinks == value)
                 {
                     return;
                 }
 
-                this.rnd = value;
+                this._postProcessingAddRecipeLinks = value;
                 this.NotifyOfPropertyChange("PostProcessingAddRecipeLinks");
             }
         }
@@ -951,17 +951,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rne;
+                return this._setValidTillDateForPreviousProductVersion;
             }
 
             set
             {
-                if (this.rne == value)
+                if (this._setValidTillDateForPreviousProductVersion == value)
                 {
                     return;
                 }
 
-                this.rne = value;
+                this._setValidTillDateForPreviousProductVersion = value;
                 this.NotifyOfPropertyChange("SetValidTillDateForPreviousProductVersion");
             }
         }
@@ -980,19 +980,19 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnf;
+                return this._postProcessingTabSettings;
             }
 
             set
             {
                 // As with the actions, changes made inside the existing tab collection raise no
                 // notification from here.
-                if (Equals(this.rnf, value))
+                if (Equals(this._postProcessingTabSettings, value))
                 {
                     return;
                 }
 
-                this.rnf = value;
+                this._postProcessingTabSettings = value;
                 this.NotifyOfPropertyChange("PostProcessingTabSettings");
             }
         }
@@ -1012,19 +1012,19 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rng;
+                return this._pPMBRecipeSaveProducts;
             }
 
             set
             {
                 // The recipe and sub-recipe mass-batch flags for saving, sending and labels are
                 // independent booleans. No setter here changes another flag.
-                if (this.rng == value)
+                if (this._pPMBRecipeSaveProducts == value)
                 {
                     return;
                 }
 
-                this.rng = value;
+                this._pPMBRecipeSaveProducts = value;
                 this.NotifyOfPropertyChange("PPMBRecipeSaveProducts");
             }
         }
@@ -1040,17 +1040,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnh;
+                return this._pPMBSubRecipeSaveProducts;
             }
 
             set
             {
-                if (this.rnh == value)
+                if (this._pPMBSubRecipeSaveProducts == value)
                 {
                     return;
                 }
 
-                this.rnh = value;
+                this._pPMBSubRecipeSaveProducts = value;
                 this.NotifyOfPropertyChange("PPMBSubRecipeSaveProducts");
             }
         }
@@ -1066,17 +1066,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rni;
+                return this._pPMBRecipeGenerateLabels;
             }
 
             set
             {
-                if (this.rni == value)
+                if (this._pPMBRecipeGenerateLabels == value)
                 {
                     return;
                 }
 
-                this.rni = value;
+                this._pPMBRecipeGenerateLabels = value;
                 this.NotifyOfPropertyChange("PPMBRecipeGenerateLabels");
             }
         }
@@ -1092,17 +1092,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnj;
+                return this._pPMBSubRecipeGenerateLabels;
             }
 
             set
             {
-                if (this.rnj == value)
+                if (this._pPMBSubRecipeGenerateLabels == value)
                 {
                     return;
                 }
 
-                this.rnj = value;
+                this._pPMBSubRecipeGenerateLabels = value;
                 this.NotifyOfPropertyChange("PPMBSubRecipeGenerateLabels");
             }
         }
@@ -1118,17 +1118,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnk;
+                return this._pPMBRecipeSendProducts;
             }
 
             set
             {
-                if (this.rnk == value)
+                if (this._pPMBRecipeSendProducts == value)
                 {
                     return;
                 }
 
-                this.rnk = value;
+                this._pPMBRecipeSendProducts = value;
                 this.NotifyOfPropertyChange("PPMBRecipeSendProducts");
             }
         }
@@ -1144,17 +1144,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnl;
+                return this._pPMBSubRecipeSendProducts;
             }
 
             set
             {
-                if (this.rnl == value)
+                if (this._pPMBSubRecipeSendProducts == value)
                 {
                     return;
                 }
 
-                this.rnl = value;
+                this._pPMBSubRecipeSendProducts = value;
                 this.NotifyOfPropertyChange("PPMBSubRecipeSendProducts");
             }
         }
@@ -1169,17 +1169,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnm;
+                return this._pPMBSaveAsIngredient;
             }
 
             set
             {
-                if (this.rnm == value)
+                if (this._pPMBSaveAsIngredient == value)
                 {
                     return;
                 }
 
-                this.rnm = value;
+                this._pPMBSaveAsIngredient = value;
                 // The flag for the main product is kept separately from the sub-recipe flag,
                 // PPMBSubSaveAsIngredient, and each is notified on its own.
                 this.NotifyOfPropertyChange("PPMBSaveAsIngredient");
@@ -1196,17 +1196,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnn;
+                return this._pPMBSaveAsIngredientPrice;
             }
 
             set
             {
-                if (this.rnn == value)
+                if (this._pPMBSaveAsIngredientPrice == value)
                 {
                     return;
                 }
 
-                this.rnn = value;
+                this._pPMBSaveAsIngredientPrice = value;
                 this.NotifyOfPropertyChange("PPMBSaveAsIngredientPrice");
             }
         }
@@ -1223,17 +1223,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rno;
+                return this._pPMBSaveAsIngredientPriceListId;
             }
 
             set
             {
-                if (Nullable.Equals(this.rno, value))
+                if (Nullable.Equals(this._pPMBSaveAsIngredientPriceListId, value))
                 {
                     return;
                 }
 
-                this.rno = value;
+                this._pPMBSaveAsIngredientPriceListId = value;
                 this.NotifyOfPropertyChange("PPMBSaveAsIngredientPriceList");
                 this.NotifyOfPropertyChange("PPMBSaveAsIngredientPriceListId");
             }
@@ -1256,17 +1256,17 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return this.rnp;
+                return this._pPMBSubSaveAsIngredient;
             }
 
             set
             {
-                if (this.rnp == value)
+                if (this._pPMBSubSaveAsIngredient == value)
                 {
                     return;
                 }
 
-                this.rnp = value;
+                this._pPMBSubSaveAsIngredient = value;
                 this.NotifyOfPropertyChange("PPMBSubSaveAsIngredient");
             }
         }

@@ -23,12 +23,12 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ChangeProductionDate")]
         public bool DoChangeProductionDate
         {
-            get { return ruq; }
+            get { return _doChangeProductionDate; }
             set
             {
                 // Setting the same value returns early, so listeners only hear of real changes.
-                if (ruq == value) return;
-                ruq = value;
+                if (_doChangeProductionDate == value) return;
+                _doChangeProductionDate = value;
                 NotifyOfPropertyChange("DoChangeProductionDate");
             }
         }
@@ -41,11 +41,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ChangeEquation")]
         public bool DoChangeEquation
         {
-            get { return rur; }
+            get { return _doChangeEquation; }
             set
             {
-                if (rur == value) return;
-                rur = value;
+                if (_doChangeEquation == value) return;
+                _doChangeEquation = value;
                 NotifyOfPropertyChange("DoChangeEquation");
             }
         }
@@ -58,13 +58,13 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public DateTime? ChangeProductionDate
         {
-            get { return rus; }
+            get { return _changeProductionDate; }
             set
             {
                 // DateTime? Equals holds both null and the value checks, so setting null twice
                 // gives no notification and a null value never causes a NullReferenceException.
-                if (rus.Equals(value)) return;
-                rus = value;
+                if (_changeProductionDate.Equals(value)) return;
+                _changeProductionDate = value;
                 NotifyOfPropertyChange("ChangeProductionDate");
             }
         }
@@ -76,13 +76,13 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_ProductionDate")]
         public DateTime? ChangeProductionDateLocal
         {
-            get { return rut; }
+            get { return _changeProductionDateLocal; }
             set
             {
                 // Same null-safe check as ChangeProductionDate; this local value has no
                 // DatabaseField, so it is only kept in the JSON blob.
-                if (rut.Equals(value)) return;
-                rut = value;
+                if (_changeProductionDateLocal.Equals(value)) return;
+                _changeProductionDateLocal = value;
                 NotifyOfPropertyChange("ChangeProductionDateLocal");
             }
         }
@@ -95,11 +95,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ChangeProductionLine")]
         public bool DoChangeProductionLine
         {
-            get { return ruu; }
+            get { return _doChangeProductionLine; }
             set
             {
-                if (ruu == value) return;
-                ruu = value;
+                if (_doChangeProductionLine == value) return;
+                _doChangeProductionLine = value;
                 NotifyOfPropertyChange("DoChangeProductionLine");
             }
         }
@@ -141,11 +141,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_ChangeIngredientPriceList")]
         public bool DoChangeIngredientPriceList
         {
-            get { return ruw; }
+            get { return _doChangeIngredientPriceList; }
             set
             {
-                if (ruw == value) return;
-                ruw = value;
+                if (_doChangeIngredientPriceList == value) return;
+                _doChangeIngredientPriceList = value;
                 NotifyOfPropertyChange("DoChangeIngredientPriceList");
             }
         }
@@ -159,11 +159,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ChangeIngredientPriceListId
         {
-            get { return rux; }
+            get { return _changeIngredientPriceListId; }
             set
             {
-                if (rux == value) return;
-                rux = value;
+                if (_changeIngredientPriceListId == value) return;
+                _changeIngredientPriceListId = value;
                 // The lookup property is told before the id, the same order every id setter here
                 // uses.
                 NotifyOfPropertyChange("ChangeIngredientPriceList");
@@ -183,11 +183,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? ChangeIngredientPriceListConcentrateId
         {
-            get { return ruy; }
+            get { return _changeIngredientPriceListConcentrateId; }
             set
             {
-                if (ruy == value) return;
-                ruy = value;
+                if (_changeIngredientPriceListConcentrateId == value) return;
+                _changeIngredientPriceListConcentrateId = value;
                 // This id drives the lookup of the concentrate price list, which is kept apart
                 // from the normal price list.
                 NotifyOfPropertyChange("ChangeIngredientPriceListConcentrate");
@@ -207,13 +207,13 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixPriceBase")]
         public string IngredientDetailPriceBaseName
         {
-            get { return ruz; }
+            get { return _ingredientDetailPriceBaseName; }
             set
             {
                 // Ordinal comparison; the name is kept as text so the JSON holds the enum name,
                 // and IngredientDetailPriceBase is resolved from it on each read.
-                if (String.Equals(ruz, value, StringComparison.Ordinal)) return;
-                ruz = value;
+                if (String.Equals(_ingredientDetailPriceBaseName, value, StringComparison.Ordinal)) return;
+                _ingredientDetailPriceBaseName = value;
                 // The typed IngredientDetailPriceBase is read from this name, so it is told of the
                 // change first.
                 NotifyOfPropertyChange("IngredientDetailPriceBase");
@@ -233,11 +233,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixAnalysisBase")]
         public string IngredientDetailAnalysisBaseName
         {
-            get { return rva; }
+            get { return _ingredientDetailAnalysisBaseName; }
             set
             {
-                if (String.Equals(rva, value, StringComparison.Ordinal)) return;
-                rva = value;
+                if (String.Equals(_ingredientDetailAnalysisBaseName, value, StringComparison.Ordinal)) return;
+                _ingredientDetailAnalysisBaseName = value;
                 // The typed IngredientDetailAnalysisBase depends on this name.
                 NotifyOfPropertyChange("IngredientDetailAnalysisBase");
                 NotifyOfPropertyChange("IngredientDetailAnalysisBaseName");
@@ -256,14 +256,14 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("RDP")]
         public ConfigurationReportDefinitionFilePathCollection ReportDefinitionFilePathCollection
         {
-            get { return rvb; }
+            get { return _reportDefinitionFilePathCollection; }
             set
             {
                 // Equals here compares the collection references, or whatever Equals the
                 // collection defines, not item by item; changing items inside the same collection
                 // raises no notification from this setter.
-                if (Equals(rvb, value)) return;
-                rvb = value;
+                if (Equals(_reportDefinitionFilePathCollection, value)) return;
+                _reportDefinitionFilePathCollection = value;
                 // AutoProcessReport is not a field of its own here but depends on this collection,
                 // so it is told of the change first.
                 NotifyOfPropertyChange("AutoProcessReport");
@@ -279,11 +279,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_PrintSitePrices")]
         public bool DoPrintSitePrices
         {
-            get { return rvc; }
+            get { return _doPrintSitePrices; }
             set
             {
-                if (rvc == value) return;
-                rvc = value;
+                if (_doPrintSitePrices == value) return;
+                _doPrintSitePrices = value;
                 NotifyOfPropertyChange("DoPrintSitePrices");
             }
         }
@@ -296,13 +296,13 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ForecastForTypeName")]
         public string ForecastForTypeName
         {
-            get { return rvd; }
+            get { return _forecastForTypeName; }
             set
             {
                 // Ordinal comparison; ForecastForTypeName has no lookup property of its own, so
                 // only its own name is reported.
-                if (String.Equals(rvd, value, StringComparison.Ordinal)) return;
-                rvd = value;
+                if (String.Equals(_forecastForTypeName, value, StringComparison.Ordinal)) return;
+                _forecastForTypeName = value;
                 NotifyOfPropertyChange("ForecastForTypeName");
             }
         }
@@ -316,11 +316,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("ShowUnassignedIngredients")]
         public bool ShowUnassignedIngredients
         {
-            get { return rve; }
+            get { return _showUnassignedIngredients; }
             set
             {
-                if (rve == value) return;
-                rve = value;
+                if (_showUnassignedIngredients == value) return;
+                _showUnassignedIngredients = value;
                 NotifyOfPropertyChange("ShowUnassignedIngredients");
             }
         }
@@ -334,11 +334,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? FeedingLivestockCustomerId
         {
-            get { return rvf; }
+            get { return _feedingLivestockCustomerId; }
             set
             {
-                if (rvf == value) return;
-                rvf = value;
+                if (_feedingLivestockCustomerId == value) return;
+                _feedingLivestockCustomerId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("FeedingLivestockCustomer");
                 NotifyOfPropertyChange("FeedingLivestockCustomerId");
@@ -356,11 +356,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("FeedingLivestockCalculationType")]
         public string FeedingLivestockCalculationTypeName
         {
-            get { return rvg; }
+            get { return _feedingLivestockCalculationTypeName; }
             set
             {
-                if (String.Equals(rvg, value, StringComparison.Ordinal)) return;
-                rvg = value;
+                if (String.Equals(_feedingLivestockCalculationTypeName, value, StringComparison.Ordinal)) return;
+                _feedingLivestockCalculationTypeName = value;
                 // The typed FeedingLivestockCalculationType is resolved from this name, so both
                 // are told of the change.
                 NotifyOfPropertyChange("FeedingLivestockCalculationType");
@@ -380,11 +380,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? FeedingLivestockEquationId
         {
-            get { return rvh; }
+            get { return _feedingLivestockEquationId; }
             set
             {
-                if (rvh == value) return;
-                rvh = value;
+                if (_feedingLivestockEquationId == value) return;
+                _feedingLivestockEquationId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("FeedingLivestockEquation");
                 NotifyOfPropertyChange("FeedingLivestockEquationId");
@@ -403,11 +403,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? FeedingLivestockReportDefinitionId
         {
-            get { return rvi; }
+            get { return _feedingLivestockReportDefinitionId; }
             set
             {
-                if (rvi == value) return;
-                rvi = value;
+                if (_feedingLivestockReportDefinitionId == value) return;
+                _feedingLivestockReportDefinitionId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("FeedingLivestockReportDefinition");
                 NotifyOfPropertyChange("FeedingLivestockReportDefinitionId");
@@ -426,11 +426,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? FeedingLivestockReportLanguageId
         {
-            get { return rvj; }
+            get { return _feedingLivestockReportLanguageId; }
             set
             {
-                if (rvj == value) return;
-                rvj = value;
+                if (_feedingLivestockReportLanguageId == value) return;
+                _feedingLivestockReportLanguageId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("FeedingLivestockReportLanguage");
                 NotifyOfPropertyChange("FeedingLivestockReportLanguageId");
@@ -450,11 +450,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_GenerateReport")]
         public bool ApprovePoGenerateReport
         {
-            get { return rvk; }
+            get { return _approvePoGenerateReport; }
             set
             {
-                if (rvk == value) return;
-                rvk = value;
+                if (_approvePoGenerateReport == value) return;
+                _approvePoGenerateReport = value;
                 NotifyOfPropertyChange("ApprovePoGenerateReport");
             }
         }
@@ -468,11 +468,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? ApprovePoItemReportConfigurationId
         {
-            get { return rvl; }
+            get { return _approvePoItemReportConfigurationId; }
             set
             {
-                if (rvl == value) return;
-                rvl = value;
+                if (_approvePoItemReportConfigurationId == value) return;
+                _approvePoItemReportConfigurationId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("ApprovePoItemReportConfiguration");
                 NotifyOfPropertyChange("ApprovePoItemReportConfigurationId");
@@ -490,11 +490,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Exported")]
         public bool ApprovePoExport
         {
-            get { return rvm; }
+            get { return _approvePoExport; }
             set
             {
-                if (rvm == value) return;
-                rvm = value;
+                if (_approvePoExport == value) return;
+                _approvePoExport = value;
                 NotifyOfPropertyChange("ApprovePoExport");
             }
         }
@@ -508,11 +508,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? ExportProductionOrdersConfigurationId
         {
-            get { return rvn; }
+            get { return _exportProductionOrdersConfigurationId; }
             set
             {
-                if (rvn == value) return;
-                rvn = value;
+                if (_exportProductionOrdersConfigurationId == value) return;
+                _exportProductionOrdersConfigurationId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("ExportProductionOrdersConfiguration");
                 NotifyOfPropertyChange("ExportProductionOrdersConfigurationId");
@@ -551,11 +551,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Till")]
         public double? VisualTill
         {
-            get { return rvp; }
+            get { return _visualTill; }
             set
             {
-                if (Equals(rvp, value)) return;
-                rvp = value;
+                if (Equals(_visualTill, value)) return;
+                _visualTill = value;
                 NotifyOfPropertyChange("VisualTill");
             }
         }
@@ -567,11 +567,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Step")]
         public double? VisualStep
         {
-            get { return rvq; }
+            get { return _visualStep; }
             set
             {
-                if (Equals(rvq, value)) return;
-                rvq = value;
+                if (Equals(_visualStep, value)) return;
+                _visualStep = value;
                 NotifyOfPropertyChange("VisualStep");
             }
         }
@@ -584,13 +584,13 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_From")]
         public double? From
         {
-            get { return rvr; }
+            get { return _from; }
             set
             {
                 // Boxed Equals: null to null and the same value give no notification; From, Till
                 // and Step are also written as database fields.
-                if (Equals(rvr, value)) return;
-                rvr = value;
+                if (Equals(_from, value)) return;
+                _from = value;
                 NotifyOfPropertyChange("From");
             }
         }
@@ -603,11 +603,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Till")]
         public double? Till
         {
-            get { return rvs; }
+            get { return _till; }
             set
             {
-                if (Equals(rvs, value)) return;
-                rvs = value;
+                if (Equals(_till, value)) return;
+                _till = value;
                 NotifyOfPropertyChange("Till");
             }
         }
@@ -620,11 +620,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Step")]
         public double? Step
         {
-            get { return rvt; }
+            get { return _step; }
             set
             {
-                if (Equals(rvt, value)) return;
-                rvt = value;
+                if (Equals(_step, value)) return;
+                _step = value;
                 NotifyOfPropertyChange("Step");
             }
         }
@@ -639,11 +639,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? StorageLossId
         {
-            get { return rvu; }
+            get { return _storageLossId; }
             set
             {
-                if (rvu == value) return;
-                rvu = value;
+                if (_storageLossId == value) return;
+                _storageLossId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("StorageLoss");
                 NotifyOfPropertyChange("StorageLossId");
@@ -662,11 +662,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? MaterialEvaluationReportDefinitionId
         {
-            get { return rvv; }
+            get { return _materialEvaluationReportDefinitionId; }
             set
             {
-                if (rvv == value) return;
-                rvv = value;
+                if (_materialEvaluationReportDefinitionId == value) return;
+                _materialEvaluationReportDefinitionId = value;
                 // The lookup property that depends on this id is told of the change as well.
                 NotifyOfPropertyChange("MaterialEvaluationReportDefinition");
                 NotifyOfPropertyChange("MaterialEvaluationReportDefinitionId");
@@ -683,13 +683,13 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("MEIC")]
         public ConfigurationMaterialEvaluationIngredientCollection MaterialEvaluationIngredientCollection
         {
-            get { return rvw; }
+            get { return _materialEvaluationIngredientCollection; }
             set
             {
                 // Only replacing the whole collection raises the notification; items added to or
                 // removed from the same instance are not reported by this setter.
-                if (Equals(rvw, value)) return;
-                rvw = value;
+                if (Equals(_materialEvaluationIngredientCollection, value)) return;
+                _materialEvaluationIngredientCollection = value;
                 NotifyOfPropertyChange("MaterialEvaluationIngredientCollection");
             }
         }
@@ -702,11 +702,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? DimensionToCopyFromId
         {
-            get { return rvx; }
+            get { return _dimensionToCopyFromId; }
             set
             {
-                if (rvx == value) return;
-                rvx = value;
+                if (_dimensionToCopyFromId == value) return;
+                _dimensionToCopyFromId = value;
                 // The lookup property that depends on this id is told of the change as well, even
                 // though this id has no ProtectedField attribute, unlike the other ids.
                 NotifyOfPropertyChange("DimensionToCopyFrom");
@@ -726,11 +726,11 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_CopyValuesOfSubRecipes")]
         public bool CopyValuesOfSubRecipes
         {
-            get { return rvy; }
+            get { return _copyValuesOfSubRecipes; }
             set
             {
-                if (rvy == value) return;
-                rvy = value;
+                if (_copyValuesOfSubRecipes == value) return;
+                _copyValuesOfSubRecipes = value;
                 NotifyOfPropertyChange("CopyValuesOfSubRecipes");
             }
         }
@@ -743,13 +743,13 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_Deviation")]
         public string DeviationType
         {
-            get { return rvz; }
+            get { return _deviationType; }
             set
             {
                 // Ordinal comparison, so a change in case alone is a real change; null and an
                 // empty string count as different values.
-                if (String.Equals(rvz, value, StringComparison.Ordinal)) return;
-                rvz = value;
+                if (String.Equals(_deviationType, value, StringComparison.Ordinal)) return;
+                _deviationType = value;
                 NotifyOfPropertyChange(nameof(DeviationType));
             }
         }
@@ -762,13 +762,13 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("UiLabel_Validate")]
         public string ValidateType
         {
-            get { return rwa; }
+            get { return _validateType; }
             set
             {
                 // Ordinal comparison: a value that differs only in case counts as a change and
                 // raises both notifications.
-                if (String.Equals(rwa, value, StringComparison.Ordinal)) return;
-                rwa = value;
+                if (String.Equals(_validateType, value, StringComparison.Ordinal)) return;
+                _validateType = value;
                 // RecipeNutrientDeviationReportValidateTypeDisplayValue has no backing field of
                 // its own here and is worked out from ValidateType, so it is told of the change as
                 // well.

@@ -23,14 +23,14 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return scr;
+                return _rationProjectTemplateCrossReferenceTableId;
             }
             set
             {
                 // Equal values return before notifying, so setting the same id (including null to
                 // null) raises no change events.
-                if (Nullable.Equals(scr, value)) return;
-                scr = value;
+                if (Nullable.Equals(_rationProjectTemplateCrossReferenceTableId, value)) return;
+                _rationProjectTemplateCrossReferenceTableId = value;
                 // The derived table property is notified along with the id, because its value is
                 // looked up from the id on every read.
                 NotifyOfPropertyChange("RationProjectTemplateCrossReferenceTable");
@@ -57,12 +57,12 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return scs;
+                return _recipeProjectCrossReferenceTableId;
             }
             set
             {
-                if (Nullable.Equals(scs, value)) return;
-                scs = value;
+                if (Nullable.Equals(_recipeProjectCrossReferenceTableId, value)) return;
+                _recipeProjectCrossReferenceTableId = value;
                 // Listeners bound to the resolved table must refresh when the id changes, so both
                 // names are raised.
                 NotifyOfPropertyChange("RecipeProjectCrossReferenceTable");
@@ -85,12 +85,12 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return sct;
+                return _rationProjectCrossReferenceTableId;
             }
             set
             {
-                if (Nullable.Equals(sct, value)) return;
-                sct = value;
+                if (Nullable.Equals(_rationProjectCrossReferenceTableId, value)) return;
+                _rationProjectCrossReferenceTableId = value;
                 NotifyOfPropertyChange("RationProjectCrossReferenceTable");
                 NotifyOfPropertyChange("RationProjectCrossReferenceTableId");
             }
@@ -111,12 +111,12 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return scu;
+                return _recipePricelistCrossReferenceTableId;
             }
             set
             {
-                if (Nullable.Equals(scu, value)) return;
-                scu = value;
+                if (Nullable.Equals(_recipePricelistCrossReferenceTableId, value)) return;
+                _recipePricelistCrossReferenceTableId = value;
                 NotifyOfPropertyChange("RecipePricelistCrossReferenceTable");
                 NotifyOfPropertyChange("RecipePricelistCrossReferenceTableId");
             }
@@ -137,12 +137,12 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return scv;
+                return _multiblendProjectCrossReferenceTableId;
             }
             set
             {
-                if (Nullable.Equals(scv, value)) return;
-                scv = value;
+                if (Nullable.Equals(_multiblendProjectCrossReferenceTableId, value)) return;
+                _multiblendProjectCrossReferenceTableId = value;
                 NotifyOfPropertyChange("MultiblendProjectCrossReferenceTable");
                 NotifyOfPropertyChange("MultiblendProjectCrossReferenceTableId");
             }

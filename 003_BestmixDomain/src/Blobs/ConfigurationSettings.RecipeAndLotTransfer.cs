@@ -71,12 +71,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? PriceList3Id
         {
-            get { return this.rji; }
+            get { return this._priceList3Id; }
             set
             {
-                if (this.rji == value)
+                if (this._priceList3Id == value)
                     return;
-                this.rji = value;
+                this._priceList3Id = value;
                 NotifyOfPropertyChange("PriceList3");
                 NotifyOfPropertyChange("PriceList3Id");
             }
@@ -102,12 +102,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? IngredientPriceListConcentrateId
         {
-            get { return this.rjj; }
+            get { return this._ingredientPriceListConcentrateId; }
             set
             {
-                if (this.rjj == value)
+                if (this._ingredientPriceListConcentrateId == value)
                     return;
-                this.rjj = value;
+                this._ingredientPriceListConcentrateId = value;
                 NotifyOfPropertyChange("IngredientPriceListConcentrate");
                 NotifyOfPropertyChange("IngredientPriceListConcentrateId");
             }
@@ -141,15 +141,15 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public string BatchWeightOptionName
         {
-            get { return this.rjk; }
+            get { return this._batchWeightOptionName; }
             set
             {
                 // The ordinal comparison is case-sensitive, so changing only the letter case
                 // counts as a change and raises notifications. Null and an empty string are also
                 // treated as different values.
-                if (string.Equals(this.rjk, value, System.StringComparison.Ordinal))
+                if (string.Equals(this._batchWeightOptionName, value, System.StringComparison.Ordinal))
                     return;
-                this.rjk = value;
+                this._batchWeightOptionName = value;
                 NotifyOfPropertyChange("BatchWeightOption");
                 NotifyOfPropertyChange("BatchWeightOptionName");
             }
@@ -177,12 +177,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? AllergenSelectionTableId
         {
-            get { return this.rjl; }
+            get { return this._allergenSelectionTableId; }
             set
             {
-                if (this.rjl == value)
+                if (this._allergenSelectionTableId == value)
                     return;
-                this.rjl = value;
+                this._allergenSelectionTableId = value;
                 NotifyOfPropertyChange("AllergenSelectionTable");
                 NotifyOfPropertyChange("AllergenSelectionTableId");
             }
@@ -212,12 +212,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? AllergenSelectionTableForRecipeId
         {
-            get { return this.rjm; }
+            get { return this._allergenSelectionTableForRecipeId; }
             set
             {
-                if (this.rjm == value)
+                if (this._allergenSelectionTableForRecipeId == value)
                     return;
-                this.rjm = value;
+                this._allergenSelectionTableForRecipeId = value;
                 // The name notified here must match the lookup property
                 // AllergenSelectionTableRecipe, not the id's name. Otherwise bindings to the
                 // recipe table are not refreshed.
@@ -246,12 +246,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ClaimSelectionTableId
         {
-            get { return this.rjn; }
+            get { return this._claimSelectionTableId; }
             set
             {
-                if (this.rjn == value)
+                if (this._claimSelectionTableId == value)
                     return;
-                this.rjn = value;
+                this._claimSelectionTableId = value;
                 NotifyOfPropertyChange("ClaimSelectionTable");
                 NotifyOfPropertyChange("ClaimSelectionTableId");
             }
@@ -277,12 +277,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? MaterialClaimSelectionTableId
         {
-            get { return this.rjo; }
+            get { return this._materialClaimSelectionTableId; }
             set
             {
-                if (this.rjo == value)
+                if (this._materialClaimSelectionTableId == value)
                     return;
-                this.rjo = value;
+                this._materialClaimSelectionTableId = value;
                 NotifyOfPropertyChange("MaterialClaimSelectionTable");
                 NotifyOfPropertyChange("MaterialClaimSelectionTableId");
             }
@@ -311,12 +311,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool ExecuteIngredientEquation
         {
-            get { return this.rjp; }
+            get { return this._executeIngredientEquation; }
             set
             {
-                if (this.rjp == value)
+                if (this._executeIngredientEquation == value)
                     return;
-                this.rjp = value;
+                this._executeIngredientEquation = value;
                 NotifyOfPropertyChange("ExecuteIngredientEquation");
             }
         }
@@ -329,12 +329,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool ShowEquationPreview
         {
-            get { return this.rjq; }
+            get { return this._showEquationPreview; }
             set
             {
-                if (this.rjq == value)
+                if (this._showEquationPreview == value)
                     return;
-                this.rjq = value;
+                this._showEquationPreview = value;
                 NotifyOfPropertyChange("ShowEquationPreview");
             }
         }
@@ -348,12 +348,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? IngredientEquationId
         {
-            get { return this.rjr; }
+            get { return this._ingredientEquationId; }
             set
             {
-                if (this.rjr == value)
+                if (this._ingredientEquationId == value)
                     return;
-                this.rjr = value;
+                this._ingredientEquationId = value;
                 NotifyOfPropertyChange("IngredientEquation");
                 NotifyOfPropertyChange("IngredientEquationId");
             }
@@ -380,12 +380,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? AlternativeIngredientEquationId
         {
-            get { return this.rjs; }
+            get { return this._alternativeIngredientEquationId; }
             set
             {
-                if (this.rjs == value)
+                if (this._alternativeIngredientEquationId == value)
                     return;
-                this.rjs = value;
+                this._alternativeIngredientEquationId = value;
                 NotifyOfPropertyChange("AlternativeIngredientEquationId");
             }
         }
@@ -403,12 +403,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? EvaluationEquationId
         {
-            get { return this.rjt; }
+            get { return this._evaluationEquationId; }
             set
             {
-                if (this.rjt == value)
+                if (this._evaluationEquationId == value)
                     return;
-                this.rjt = value;
+                this._evaluationEquationId = value;
                 NotifyOfPropertyChange("EvaluationEquation");
                 NotifyOfPropertyChange("EvaluationEquationId");
             }
@@ -433,12 +433,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? RecipePriceCalculationEquationId
         {
-            get { return this.rju; }
+            get { return this._recipePriceCalculationEquationId; }
             set
             {
-                if (this.rju == value)
+                if (this._recipePriceCalculationEquationId == value)
                     return;
-                this.rju = value;
+                this._recipePriceCalculationEquationId = value;
                 NotifyOfPropertyChange("RecipePriceCalculationEquation");
                 NotifyOfPropertyChange("RecipePriceCalculationEquationId");
             }
@@ -472,12 +472,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeAnimalType
         {
-            get { return this.rjv; }
+            get { return this._doChangeAnimalType; }
             set
             {
-                if (this.rjv == value)
+                if (this._doChangeAnimalType == value)
                     return;
-                this.rjv = value;
+                this._doChangeAnimalType = value;
                 NotifyOfPropertyChange("DoChangeAnimalType");
             }
         }
@@ -490,12 +490,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeResponsible
         {
-            get { return this.rjw; }
+            get { return this._doChangeResponsible; }
             set
             {
-                if (this.rjw == value)
+                if (this._doChangeResponsible == value)
                     return;
-                this.rjw = value;
+                this._doChangeResponsible = value;
                 NotifyOfPropertyChange("DoChangeResponsible");
             }
         }
@@ -508,12 +508,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeStatus
         {
-            get { return this.rjx; }
+            get { return this._doChangeStatus; }
             set
             {
-                if (this.rjx == value)
+                if (this._doChangeStatus == value)
                     return;
-                this.rjx = value;
+                this._doChangeStatus = value;
                 NotifyOfPropertyChange("DoChangeStatus");
             }
         }
@@ -526,12 +526,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeCustomer
         {
-            get { return this.rjy; }
+            get { return this._doChangeCustomer; }
             set
             {
-                if (this.rjy == value)
+                if (this._doChangeCustomer == value)
                     return;
-                this.rjy = value;
+                this._doChangeCustomer = value;
                 NotifyOfPropertyChange("DoChangeCustomer");
             }
         }
@@ -544,12 +544,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeIntakeDate
         {
-            get { return this.rjz; }
+            get { return this._doChangeIntakeDate; }
             set
             {
-                if (this.rjz == value)
+                if (this._doChangeIntakeDate == value)
                     return;
-                this.rjz = value;
+                this._doChangeIntakeDate = value;
                 NotifyOfPropertyChange("DoChangeIntakeDate");
             }
         }
@@ -562,15 +562,15 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeIntakeDate
         {
-            get { return this.rka; }
+            get { return this._changeIntakeDate; }
             set
             {
                 // Equality on nullable DateTime compares ticks only and ignores DateTimeKind. A
                 // value with the same ticks but a different kind is seen as unchanged, so it is
                 // neither stored nor notified.
-                if (this.rka == value)
+                if (this._changeIntakeDate == value)
                     return;
-                this.rka = value;
+                this._changeIntakeDate = value;
                 NotifyOfPropertyChange("ChangeIntakeDate");
             }
         }
@@ -586,12 +586,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeIntakeDateLocal
         {
-            get { return this.rkb; }
+            get { return this._changeIntakeDateLocal; }
             set
             {
-                if (this.rkb == value)
+                if (this._changeIntakeDateLocal == value)
                     return;
-                this.rkb = value;
+                this._changeIntakeDateLocal = value;
                 NotifyOfPropertyChange("ChangeIntakeDateLocal");
             }
         }
@@ -604,12 +604,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeAvailableDate
         {
-            get { return this.rkc; }
+            get { return this._doChangeAvailableDate; }
             set
             {
-                if (this.rkc == value)
+                if (this._doChangeAvailableDate == value)
                     return;
-                this.rkc = value;
+                this._doChangeAvailableDate = value;
                 NotifyOfPropertyChange("DoChangeAvailableDate");
             }
         }
@@ -622,12 +622,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeAvailableDate
         {
-            get { return this.rkd; }
+            get { return this._changeAvailableDate; }
             set
             {
-                if (this.rkd == value)
+                if (this._changeAvailableDate == value)
                     return;
-                this.rkd = value;
+                this._changeAvailableDate = value;
                 NotifyOfPropertyChange("ChangeAvailableDate");
             }
         }
@@ -642,12 +642,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeAvailableDateLocal
         {
-            get { return this.rke; }
+            get { return this._changeAvailableDateLocal; }
             set
             {
-                if (this.rke == value)
+                if (this._changeAvailableDateLocal == value)
                     return;
-                this.rke = value;
+                this._changeAvailableDateLocal = value;
                 NotifyOfPropertyChange("ChangeAvailableDateLocal");
             }
         }
@@ -660,12 +660,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeShelfLifeDate
         {
-            get { return this.rkf; }
+            get { return this._doChangeShelfLifeDate; }
             set
             {
-                if (this.rkf == value)
+                if (this._doChangeShelfLifeDate == value)
                     return;
-                this.rkf = value;
+                this._doChangeShelfLifeDate = value;
                 NotifyOfPropertyChange("DoChangeShelfLifeDate");
             }
         }
@@ -678,12 +678,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeShelfLifeDate
         {
-            get { return this.rkg; }
+            get { return this._changeShelfLifeDate; }
             set
             {
-                if (this.rkg == value)
+                if (this._changeShelfLifeDate == value)
                     return;
-                this.rkg = value;
+                this._changeShelfLifeDate = value;
                 NotifyOfPropertyChange("ChangeShelfLifeDate");
             }
         }
@@ -698,12 +698,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public DateTime? ChangeShelfLifeDateLocal
         {
-            get { return this.rkh; }
+            get { return this._changeShelfLifeDateLocal; }
             set
             {
-                if (this.rkh == value)
+                if (this._changeShelfLifeDateLocal == value)
                     return;
-                this.rkh = value;
+                this._changeShelfLifeDateLocal = value;
                 NotifyOfPropertyChange("ChangeShelfLifeDateLocal");
             }
         }
@@ -717,12 +717,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ChangeAnimalTypeId
         {
-            get { return this.rki; }
+            get { return this._changeAnimalTypeId; }
             set
             {
-                if (this.rki == value)
+                if (this._changeAnimalTypeId == value)
                     return;
-                this.rki = value;
+                this._changeAnimalTypeId = value;
                 // The name "ChangeAnimalType" must match the lookup property declared further
                 // down. Otherwise a view bound to the animal type object goes stale when the id
                 // changes.
@@ -740,12 +740,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ChangeResponsibleId
         {
-            get { return this.rkj; }
+            get { return this._changeResponsibleId; }
             set
             {
-                if (this.rkj == value)
+                if (this._changeResponsibleId == value)
                     return;
-                this.rkj = value;
+                this._changeResponsibleId = value;
                 // This must match the ChangeResponsible lookup property, which resolves the id to
                 // a ListUser.
                 NotifyOfPropertyChange("ChangeResponsible");
@@ -789,12 +789,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ChangeStatusId
         {
-            get { return this.rkk; }
+            get { return this._changeStatusId; }
             set
             {
-                if (this.rkk == value)
+                if (this._changeStatusId == value)
                     return;
-                this.rkk = value;
+                this._changeStatusId = value;
                 NotifyOfPropertyChange("ChangeStatus");
                 NotifyOfPropertyChange("ChangeStatusId");
             }
@@ -822,12 +822,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool ChangeAnimalTypeUpdateProducts
         {
-            get { return this.rkl; }
+            get { return this._changeAnimalTypeUpdateProducts; }
             set
             {
-                if (this.rkl == value)
+                if (this._changeAnimalTypeUpdateProducts == value)
                     return;
-                this.rkl = value;
+                this._changeAnimalTypeUpdateProducts = value;
                 NotifyOfPropertyChange("ChangeAnimalTypeUpdateProducts");
             }
         }
@@ -840,12 +840,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeSite
         {
-            get { return this.rkm; }
+            get { return this._doChangeSite; }
             set
             {
-                if (this.rkm == value)
+                if (this._doChangeSite == value)
                     return;
-                this.rkm = value;
+                this._doChangeSite = value;
                 NotifyOfPropertyChange("DoChangeSite");
             }
         }
@@ -859,12 +859,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ChangeSiteId
         {
-            get { return this.rkn; }
+            get { return this._changeSiteId; }
             set
             {
-                if (this.rkn == value)
+                if (this._changeSiteId == value)
                     return;
-                this.rkn = value;
+                this._changeSiteId = value;
                 NotifyOfPropertyChange("ChangeSite");
                 NotifyOfPropertyChange("ChangeSiteId");
             }
@@ -893,12 +893,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public int? ChangeCustomerId
         {
-            get { return this.rko; }
+            get { return this._changeCustomerId; }
             set
             {
-                if (this.rko == value)
+                if (this._changeCustomerId == value)
                     return;
-                this.rko = value;
+                this._changeCustomerId = value;
                 NotifyOfPropertyChange("ChangeCustomer");
                 NotifyOfPropertyChange("ChangeCustomerId");
             }
@@ -925,12 +925,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool ChangeSiteUpdateProducts
         {
-            get { return this.rkp; }
+            get { return this._changeSiteUpdateProducts; }
             set
             {
-                if (this.rkp == value)
+                if (this._changeSiteUpdateProducts == value)
                     return;
-                this.rkp = value;
+                this._changeSiteUpdateProducts = value;
                 NotifyOfPropertyChange("ChangeSiteUpdateProducts");
             }
         }
@@ -947,12 +947,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeTemplate
         {
-            get { return this.rkq; }
+            get { return this._doChangeTemplate; }
             set
             {
-                if (this.rkq == value)
+                if (this._doChangeTemplate == value)
                     return;
-                this.rkq = value;
+                this._doChangeTemplate = value;
                 NotifyOfPropertyChange("DoChangeTemplate");
             }
         }
@@ -968,12 +968,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public bool DoChangeEvaporationMethod
         {
-            get { return this.rkr; }
+            get { return this._doChangeEvaporationMethod; }
             set
             {
-                if (this.rkr == value)
+                if (this._doChangeEvaporationMethod == value)
                     return;
-                this.rkr = value;
+                this._doChangeEvaporationMethod = value;
                 NotifyOfPropertyChange("DoChangeEvaporationMethod");
             }
         }

@@ -53,15 +53,15 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_ReportLanguage")]
 		[DatabaseField]
 		public int? ReportLanguageId {
-			get { return rib; }
+			get { return _reportLanguageId; }
 			set {
 				// int.Equals here resolves to the static object.Equals, so the two nullable values
 				// are boxed and compared by value. Null equals null, so clearing an already empty
 				// id raises nothing, while null and 0 count as different and do raise
 				// notifications.
-				if (int.Equals(rib, value))
+				if (int.Equals(_reportLanguageId, value))
 					return;
-				rib = value;
+				_reportLanguageId = value;
 				// The derived list object is notified before the id, as in every other id setter.
 				// Both names must be raised because the list object has no setter of its own and
 				// would otherwise never refresh in bound views.
@@ -78,11 +78,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_ReportCustomer")]
 		[DatabaseField]
 		public int? ReportCustomerId {
-			get { return ric; }
+			get { return _reportCustomerId; }
 			set {
-				if (int.Equals(ric, value))
+				if (int.Equals(_reportCustomerId, value))
 					return;
-				ric = value;
+				_reportCustomerId = value;
 				NotifyOfPropertyChange("ReportCustomer");
 				NotifyOfPropertyChange("ReportCustomerId");
 			}
@@ -110,12 +110,12 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_AutoPrintReport")]
 		[DatabaseField]
 		public bool AutoPrintReport {
-			get { return rie; }
+			get { return _autoPrintReport; }
 			set {
 				// Plain bool comparison, so setting the same value twice raises no notifications.
-				if (rie == value)
+				if (_autoPrintReport == value)
 					return;
-				rie = value;
+				_autoPrintReport = value;
 				NotifyOfPropertyChange("AutoProcessReport");
 				NotifyOfPropertyChange("AutoPrintReport");
 			}
@@ -132,13 +132,13 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("Level1SortingMethod")]
 		public string Level1SortingMethodName {
-			get { return rif; }
+			get { return _level1SortingMethodName; }
 			set {
 				// Ordinal comparison, so names that differ only in case are treated as different
 				// and both notifications are raised.
-				if (string.Equals(rif, value, StringComparison.Ordinal))
+				if (string.Equals(_level1SortingMethodName, value, StringComparison.Ordinal))
 					return;
-				rif = value;
+				_level1SortingMethodName = value;
 				// Raised for the typed property first because it is computed from this name and
 				// has no setter that could notify.
 				NotifyOfPropertyChange("Level1SortingMethod");
@@ -150,11 +150,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("Level2SortingMethod")]
 		public string Level2SortingMethodName {
-			get { return rig; }
+			get { return _level2SortingMethodName; }
 			set {
-				if (string.Equals(rig, value, StringComparison.Ordinal))
+				if (string.Equals(_level2SortingMethodName, value, StringComparison.Ordinal))
 					return;
-				rig = value;
+				_level2SortingMethodName = value;
 				NotifyOfPropertyChange("Level2SortingMethod");
 				NotifyOfPropertyChange("Level2SortingMethodName");
 			}
@@ -166,11 +166,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("L1SortAsc")]
 		[DatabaseField]
 		public bool IsLevel1SortingAscending {
-			get { return rih; }
+			get { return _isLevel1SortingAscending; }
 			set {
-				if (rih == value)
+				if (_isLevel1SortingAscending == value)
 					return;
-				rih = value;
+				_isLevel1SortingAscending = value;
 				NotifyOfPropertyChange("IsLevel1SortingAscending");
 			}
 		}
@@ -178,11 +178,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("MCSortAsc")]
 		[DatabaseField]
 		public bool IsMaterialCompositionSortingAscending {
-			get { return rii; }
+			get { return _isMaterialCompositionSortingAscending; }
 			set {
-				if (rii == value)
+				if (_isMaterialCompositionSortingAscending == value)
 					return;
-				rii = value;
+				_isMaterialCompositionSortingAscending = value;
 				NotifyOfPropertyChange("IsMaterialCompositionSortingAscending");
 			}
 		}
@@ -202,11 +202,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("L2SortAsc")]
 		[DatabaseField]
 		public bool IsLevel2SortingAscending {
-			get { return rik; }
+			get { return _isLevel2SortingAscending; }
 			set {
-				if (rik == value)
+				if (_isLevel2SortingAscending == value)
 					return;
-				rik = value;
+				_isLevel2SortingAscending = value;
 				NotifyOfPropertyChange("IsLevel2SortingAscending");
 			}
 		}
@@ -214,11 +214,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("IPA")]
 		[DatabaseField]
 		public bool IsPrintAmounts {
-			get { return ril; }
+			get { return _isPrintAmounts; }
 			set {
-				if (ril == value)
+				if (_isPrintAmounts == value)
 					return;
-				ril = value;
+				_isPrintAmounts = value;
 				NotifyOfPropertyChange("IsPrintAmounts");
 			}
 		}
@@ -226,11 +226,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("IPAA")]
 		[DatabaseField]
 		public bool IsPrintAccumulatedAmounts {
-			get { return rim; }
+			get { return _isPrintAccumulatedAmounts; }
 			set {
-				if (rim == value)
+				if (_isPrintAccumulatedAmounts == value)
 					return;
-				rim = value;
+				_isPrintAccumulatedAmounts = value;
 				NotifyOfPropertyChange("IsPrintAccumulatedAmounts");
 			}
 		}
@@ -257,11 +257,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("MaterialCompositionSortingMethod")]
 		public string MaterialCompositionSortingMethodName {
-			get { return rio; }
+			get { return _materialCompositionSortingMethodName; }
 			set {
-				if (string.Equals(rio, value, StringComparison.Ordinal))
+				if (string.Equals(_materialCompositionSortingMethodName, value, StringComparison.Ordinal))
 					return;
-				rio = value;
+				_materialCompositionSortingMethodName = value;
 				NotifyOfPropertyChange("MaterialCompositionSortingMethod");
 				NotifyOfPropertyChange("MaterialCompositionSortingMethodName");
 			}
@@ -274,11 +274,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("LotCompositionSortingMethod")]
 		public string LotCompositionSortingMethodName {
-			get { return rip; }
+			get { return _lotCompositionSortingMethodName; }
 			set {
-				if (string.Equals(rip, value, StringComparison.Ordinal))
+				if (string.Equals(_lotCompositionSortingMethodName, value, StringComparison.Ordinal))
 					return;
-				rip = value;
+				_lotCompositionSortingMethodName = value;
 				NotifyOfPropertyChange("LotCompositionSortingMethod");
 				NotifyOfPropertyChange("LotCompositionSortingMethodName");
 			}
@@ -291,11 +291,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("CompositionDisplayType")]
 		public string CompositionDisplayTypeName {
-			get { return riq; }
+			get { return _compositionDisplayTypeName; }
 			set {
-				if (string.Equals(riq, value, StringComparison.Ordinal))
+				if (string.Equals(_compositionDisplayTypeName, value, StringComparison.Ordinal))
 					return;
-				riq = value;
+				_compositionDisplayTypeName = value;
 				NotifyOfPropertyChange("CompositionDisplayType");
 				NotifyOfPropertyChange("CompositionDisplayTypeName");
 			}
@@ -312,11 +312,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[EnumNameField("CompositionLoadingSheetOption")]
 		public string CompositionLoadingSheetOptionName {
-			get { return rir; }
+			get { return _compositionLoadingSheetOptionName; }
 			set {
-				if (string.Equals(rir, value, StringComparison.Ordinal))
+				if (string.Equals(_compositionLoadingSheetOptionName, value, StringComparison.Ordinal))
 					return;
-				rir = value;
+				_compositionLoadingSheetOptionName = value;
 				NotifyOfPropertyChange("CompositionLoadingSheetOption");
 				NotifyOfPropertyChange("CompositionLoadingSheetOptionName");
 			}
@@ -335,11 +335,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_NutrientSelectionTableForEntity")]
 		[DatabaseField]
 		public int? NutrientSelectionTableForFormulaId {
-			get { return ris; }
+			get { return _nutrientSelectionTableForFormulaId; }
 			set {
-				if (int.Equals(ris, value))
+				if (int.Equals(_nutrientSelectionTableForFormulaId, value))
 					return;
-				ris = value;
+				_nutrientSelectionTableForFormulaId = value;
 				NotifyOfPropertyChange("NutrientSelectionTableForFormula");
 				NotifyOfPropertyChange("NutrientSelectionTableForFormulaId");
 			}
@@ -352,11 +352,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_NutrientSelectionTableForEntity")]
 		[DatabaseField]
 		public int? NutrientSelectionTableForProductionOrderId {
-			get { return rit; }
+			get { return _nutrientSelectionTableForProductionOrderId; }
 			set {
-				if (int.Equals(rit, value))
+				if (int.Equals(_nutrientSelectionTableForProductionOrderId, value))
 					return;
-				rit = value;
+				_nutrientSelectionTableForProductionOrderId = value;
 				NotifyOfPropertyChange("NutrientSelectionTableForProductionOrder");
 				NotifyOfPropertyChange("NutrientSelectionTableForProductionOrderId");
 			}
@@ -369,11 +369,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_NutrientSelectionTableForEntity")]
 		[DatabaseField]
 		public int? NutrientSelectionTableForProductionOrderProjectId {
-			get { return riu; }
+			get { return _nutrientSelectionTableForProductionOrderProjectId; }
 			set {
-				if (int.Equals(riu, value))
+				if (int.Equals(_nutrientSelectionTableForProductionOrderProjectId, value))
 					return;
-				riu = value;
+				_nutrientSelectionTableForProductionOrderProjectId = value;
 				NotifyOfPropertyChange("NutrientSelectionTableForProductionOrderProject");
 				NotifyOfPropertyChange("NutrientSelectionTableForProductionOrderProjectId");
 			}
@@ -386,11 +386,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_NutrientSelectionTableForEntity")]
 		[DatabaseField]
 		public int? NutrientSelectionTableForIngredientId {
-			get { return riv; }
+			get { return _nutrientSelectionTableForIngredientId; }
 			set {
-				if (int.Equals(riv, value))
+				if (int.Equals(_nutrientSelectionTableForIngredientId, value))
 					return;
-				riv = value;
+				_nutrientSelectionTableForIngredientId = value;
 				NotifyOfPropertyChange("NutrientSelectionTableForIngredient");
 				NotifyOfPropertyChange("NutrientSelectionTableForIngredientId");
 			}
@@ -403,11 +403,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_NutrientSelectionTableForEntity")]
 		[DatabaseField]
 		public int? NutrientSelectionTableForLotId {
-			get { return riw; }
+			get { return _nutrientSelectionTableForLotId; }
 			set {
-				if (int.Equals(riw, value))
+				if (int.Equals(_nutrientSelectionTableForLotId, value))
 					return;
-				riw = value;
+				_nutrientSelectionTableForLotId = value;
 				NotifyOfPropertyChange("NutrientSelectionTableForLot");
 				NotifyOfPropertyChange("NutrientSelectionTableForLotId");
 			}
@@ -421,11 +421,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_AnimalType")]
 		[DatabaseField]
 		public int? AnimalTypeId {
-			get { return rix; }
+			get { return _animalTypeId; }
 			set {
-				if (int.Equals(rix, value))
+				if (int.Equals(_animalTypeId, value))
 					return;
-				rix = value;
+				_animalTypeId = value;
 				NotifyOfPropertyChange("AnimalType");
 				NotifyOfPropertyChange("AnimalTypeId");
 			}
@@ -443,11 +443,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_AnalysisBase")]
 		[EnumNameField("BestmixFormulaNutrientValueType")]
 		public string AnalysisBaseName {
-			get { return riy; }
+			get { return _analysisBaseName; }
 			set {
-				if (string.Equals(riy, value, StringComparison.Ordinal))
+				if (string.Equals(_analysisBaseName, value, StringComparison.Ordinal))
 					return;
-				riy = value;
+				_analysisBaseName = value;
 				// The derived AnalysisBase is notified before the stored name, matching the other
 				// name-backed setters.
 				NotifyOfPropertyChange("AnalysisBase");
@@ -462,11 +462,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[FieldToken("Field_ShowNutrientsWithConstraints")]
 		public bool ShowNutrientWithConstraints {
-			get { return riz; }
+			get { return _showNutrientWithConstraints; }
 			set {
-				if (riz == value)
+				if (_showNutrientWithConstraints == value)
 					return;
-				riz = value;
+				_showNutrientWithConstraints = value;
 				NotifyOfPropertyChange("ShowNutrientWithConstraints");
 			}
 		}
@@ -475,11 +475,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[FieldToken("Field_ShowNutrientsWithValues")]
 		public bool ShowNutrientWithValues {
-			get { return rja; }
+			get { return _showNutrientWithValues; }
 			set {
-				if (rja == value)
+				if (_showNutrientWithValues == value)
 					return;
-				rja = value;
+				_showNutrientWithValues = value;
 				NotifyOfPropertyChange("ShowNutrientWithValues");
 			}
 		}
@@ -488,11 +488,11 @@ namespace Bestmix.Domain.Blobs {
 		[DatabaseField]
 		[FieldToken("Field_ShowNutrientsWithReferenceValues")]
 		public bool ShowNutrientWithReferenceValues {
-			get { return rjb; }
+			get { return _showNutrientWithReferenceValues; }
 			set {
-				if (rjb == value)
+				if (_showNutrientWithReferenceValues == value)
 					return;
-				rjb = value;
+				_showNutrientWithReferenceValues = value;
 				NotifyOfPropertyChange("ShowNutrientWithReferenceValues");
 			}
 		}
@@ -503,13 +503,13 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("RepParams")]
 		[DatabaseField]
 		public ParameterValueCollection ReportParameters {
-			get { return rjc; }
+			get { return _reportParameters; }
 			set {
 				// Equals decides by the collection's own equality. A change made inside the same
 				// collection instance does not pass through here and raises nothing.
-				if (Equals(rjc, value))
+				if (Equals(_reportParameters, value))
 					return;
-				rjc = value;
+				_reportParameters = value;
 				NotifyOfPropertyChange("ReportParameters");
 			}
 		}
@@ -523,11 +523,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_SpreadsheetDefinition")]
 		[DatabaseField]
 		public int? SpreadsheetDefinitionId {
-			get { return rjd; }
+			get { return _spreadsheetDefinitionId; }
 			set {
-				if (int.Equals(rjd, value))
+				if (int.Equals(_spreadsheetDefinitionId, value))
 					return;
-				rjd = value;
+				_spreadsheetDefinitionId = value;
 				NotifyOfPropertyChange("SpreadsheetDefinition");
 				NotifyOfPropertyChange("SpreadsheetDefinitionId");
 			}
@@ -541,11 +541,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_SpreadsheetDefinition")]
 		[DatabaseField]
 		public int? RecipePriceCalculationSpreadsheetDefinitionId {
-			get { return rje; }
+			get { return _recipePriceCalculationSpreadsheetDefinitionId; }
 			set {
-				if (int.Equals(rje, value))
+				if (int.Equals(_recipePriceCalculationSpreadsheetDefinitionId, value))
 					return;
-				rje = value;
+				_recipePriceCalculationSpreadsheetDefinitionId = value;
 				NotifyOfPropertyChange("RecipePriceCalculationSpreadsheetDefinition");
 				NotifyOfPropertyChange("RecipePriceCalculationSpreadsheetDefinitionId");
 			}
@@ -563,11 +563,11 @@ namespace Bestmix.Domain.Blobs {
 		[EnumNameField("ProductUsePricesOption")]
 		[DatabaseField]
 		public string ProductUsePricesOptionName {
-			get { return rjf; }
+			get { return _productUsePricesOptionName; }
 			set {
-				if (string.Equals(rjf, value, StringComparison.Ordinal))
+				if (string.Equals(_productUsePricesOptionName, value, StringComparison.Ordinal))
 					return;
-				rjf = value;
+				_productUsePricesOptionName = value;
 				NotifyOfPropertyChange("ProductUsePricesOption");
 				NotifyOfPropertyChange("ProductUsePricesOptionName");
 			}
@@ -583,11 +583,11 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_Pricelist")]
 		[DatabaseField]
 		public int? PriceListId {
-			get { return rjg; }
+			get { return _priceListId; }
 			set {
-				if (int.Equals(rjg, value))
+				if (int.Equals(_priceListId, value))
 					return;
-				rjg = value;
+				_priceListId = value;
 				NotifyOfPropertyChange("PriceList");
 				NotifyOfPropertyChange("PriceListId");
 			}

@@ -26,13 +26,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rks;
+			return _doChangeTypeWhenUsedInMultiblend;
 		}
 		set
 		{
-			if (rks != value)
+			if (_doChangeTypeWhenUsedInMultiblend != value)
 			{
-				rks = value;
+				_doChangeTypeWhenUsedInMultiblend = value;
 				NotifyOfPropertyChange("DoChangeTypeWhenUsedInMultiblend");
 			}
 		}
@@ -45,13 +45,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rkt;
+			return _doChangeBatchWeight;
 		}
 		set
 		{
-			if (rkt != value)
+			if (_doChangeBatchWeight != value)
 			{
-				rkt = value;
+				_doChangeBatchWeight = value;
 				NotifyOfPropertyChange("DoChangeBatchWeight");
 			}
 		}
@@ -64,13 +64,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rku;
+			return _doChangeReferenceNutrient;
 		}
 		set
 		{
-			if (rku != value)
+			if (_doChangeReferenceNutrient != value)
 			{
-				rku = value;
+				_doChangeReferenceNutrient = value;
 				NotifyOfPropertyChange("DoChangeReferenceNutrient");
 			}
 		}
@@ -83,13 +83,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rkv;
+			return _doChangeProductionCost;
 		}
 		set
 		{
-			if (rkv != value)
+			if (_doChangeProductionCost != value)
 			{
-				rkv = value;
+				_doChangeProductionCost = value;
 				NotifyOfPropertyChange("DoChangeProductionCost");
 			}
 		}
@@ -102,13 +102,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rkw;
+			return _doChangeMargin;
 		}
 		set
 		{
-			if (rkw != value)
+			if (_doChangeMargin != value)
 			{
-				rkw = value;
+				_doChangeMargin = value;
 				NotifyOfPropertyChange("DoChangeMargin");
 			}
 		}
@@ -121,13 +121,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rkx;
+			return _doChangeAddedCost;
 		}
 		set
 		{
-			if (rkx != value)
+			if (_doChangeAddedCost != value)
 			{
-				rkx = value;
+				_doChangeAddedCost = value;
 				NotifyOfPropertyChange("DoChangeAddedCost");
 			}
 		}
@@ -140,13 +140,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rky;
+			return _doChangeBlockedRecipe;
 		}
 		set
 		{
-			if (rky != value)
+			if (_doChangeBlockedRecipe != value)
 			{
-				rky = value;
+				_doChangeBlockedRecipe = value;
 				NotifyOfPropertyChange("DoChangeBlockedRecipe");
 			}
 		}
@@ -159,13 +159,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rkz;
+			return _doChangeRecipeComposition;
 		}
 		set
 		{
-			if (rkz != value)
+			if (_doChangeRecipeComposition != value)
 			{
-				rkz = value;
+				_doChangeRecipeComposition = value;
 				NotifyOfPropertyChange("DoChangeRecipeComposition");
 			}
 		}
@@ -178,13 +178,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rla;
+			return _doChangeWhenUsedAsSubRecipe;
 		}
 		set
 		{
-			if (rla != value)
+			if (_doChangeWhenUsedAsSubRecipe != value)
 			{
-				rla = value;
+				_doChangeWhenUsedAsSubRecipe = value;
 				NotifyOfPropertyChange("DoChangeWhenUsedAsSubRecipe");
 			}
 		}
@@ -198,15 +198,15 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlb;
+			return _changeRecipeTemplateId;
 		}
 		set
 		{
 			// The static object Equals is used on the nullable id. Null to null is no change, but
 			// null to 0 is a change and notifies.
-			if (!int.Equals(rlb, value))
+			if (!int.Equals(_changeRecipeTemplateId, value))
 			{
-				rlb = value;
+				_changeRecipeTemplateId = value;
 				// Both the id and the list object resolved from it are raised, because the
 				// resolved property has no setter of its own and would otherwise go stale.
 				NotifyOfPropertyChange("ChangeRecipeTemplate");
@@ -226,13 +226,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlc;
+			return _changeRationTemplateId;
 		}
 		set
 		{
-			if (!int.Equals(rlc, value))
+			if (!int.Equals(_changeRationTemplateId, value))
 			{
-				rlc = value;
+				_changeRationTemplateId = value;
 				NotifyOfPropertyChange("ChangeRationTemplate");
 				NotifyOfPropertyChange("ChangeRationTemplateId");
 			}
@@ -250,13 +250,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rld;
+			return _changeIngredientTemplateId;
 		}
 		set
 		{
-			if (!int.Equals(rld, value))
+			if (!int.Equals(_changeIngredientTemplateId, value))
 			{
-				rld = value;
+				_changeIngredientTemplateId = value;
 				NotifyOfPropertyChange("ChangeIngredientTemplate");
 				NotifyOfPropertyChange("ChangeIngredientTemplateId");
 			}
@@ -274,13 +274,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rle;
+			return _changeProductMasterTemplateId;
 		}
 		set
 		{
-			if (!int.Equals(rle, value))
+			if (!int.Equals(_changeProductMasterTemplateId, value))
 			{
-				rle = value;
+				_changeProductMasterTemplateId = value;
 				NotifyOfPropertyChange("ChangeProductMasterTemplate");
 				NotifyOfPropertyChange("ChangeProductMasterTemplateId");
 			}
@@ -298,13 +298,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlf;
+			return _changeEquationId;
 		}
 		set
 		{
-			if (!int.Equals(rlf, value))
+			if (!int.Equals(_changeEquationId, value))
 			{
-				rlf = value;
+				_changeEquationId = value;
 				NotifyOfPropertyChange("ChangeEquation");
 				NotifyOfPropertyChange("ChangeEquationId");
 			}
@@ -322,13 +322,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlg;
+			return _changeCustomerTemplateId;
 		}
 		set
 		{
-			if (!int.Equals(rlg, value))
+			if (!int.Equals(_changeCustomerTemplateId, value))
 			{
-				rlg = value;
+				_changeCustomerTemplateId = value;
 				NotifyOfPropertyChange("ChangeCustomerTemplate");
 				NotifyOfPropertyChange("ChangeCustomerTemplateId");
 			}
@@ -348,13 +348,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlh;
+			return _postProcessingRecipesConfigurationId;
 		}
 		set
 		{
-			if (!int.Equals(rlh, value))
+			if (!int.Equals(_postProcessingRecipesConfigurationId, value))
 			{
-				rlh = value;
+				_postProcessingRecipesConfigurationId = value;
 				NotifyOfPropertyChange("PostProcessingRecipesConfiguration");
 				NotifyOfPropertyChange("PostProcessingRecipesConfigurationId");
 			}
@@ -371,13 +371,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rli;
+			return _useTargetValuesFromRecipe;
 		}
 		set
 		{
-			if (rli != value)
+			if (_useTargetValuesFromRecipe != value)
 			{
-				rli = value;
+				_useTargetValuesFromRecipe = value;
 				NotifyOfPropertyChange("UseTargetValuesFromRecipe");
 			}
 		}
@@ -390,13 +390,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlj;
+			return _updateRecipes;
 		}
 		set
 		{
-			if (rlj != value)
+			if (_updateRecipes != value)
 			{
-				rlj = value;
+				_updateRecipes = value;
 				NotifyOfPropertyChange("UpdateRecipes");
 			}
 		}
@@ -413,13 +413,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlk;
+			return _recursiveUpdate;
 		}
 		set
 		{
-			if (rlk != value)
+			if (_recursiveUpdate != value)
 			{
-				rlk = value;
+				_recursiveUpdate = value;
 				NotifyOfPropertyChange("RecursiveUpdate");
 			}
 		}
@@ -432,13 +432,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rll;
+			return _doChangeVersionInformation;
 		}
 		set
 		{
-			if (rll != value)
+			if (_doChangeVersionInformation != value)
 			{
-				rll = value;
+				_doChangeVersionInformation = value;
 				NotifyOfPropertyChange("DoChangeVersionInformation");
 			}
 		}
@@ -451,15 +451,15 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlm;
+			return _versionInformationJson;
 		}
 		set
 		{
 			// The comparison is ordinal, so a change only in letter case still counts as a change
 			// and is raised.
-			if (!string.Equals(rlm, value, StringComparison.Ordinal))
+			if (!string.Equals(_versionInformationJson, value, StringComparison.Ordinal))
 			{
-				rlm = value;
+				_versionInformationJson = value;
 				NotifyOfPropertyChange("VersionInformation");
 				NotifyOfPropertyChange("VersionInformationJson");
 			}
@@ -494,13 +494,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rln;
+			return _doAddTags;
 		}
 		set
 		{
-			if (rln != value)
+			if (_doAddTags != value)
 			{
-				rln = value;
+				_doAddTags = value;
 				NotifyOfPropertyChange("DoAddTags");
 			}
 		}
@@ -511,13 +511,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlo;
+			return _linkedTags;
 		}
 		set
 		{
-			if (!object.Equals(rlo, value))
+			if (!object.Equals(_linkedTags, value))
 			{
-				rlo = value;
+				_linkedTags = value;
 				// LinkedTagCodes is derived from this collection, so it is raised together with
 				// LinkedTags to keep bindings to the codes current.
 				NotifyOfPropertyChange("LinkedTagCodes");
@@ -540,13 +540,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlp;
+			return _doChangeValidFrom;
 		}
 		set
 		{
-			if (rlp != value)
+			if (_doChangeValidFrom != value)
 			{
-				rlp = value;
+				_doChangeValidFrom = value;
 				NotifyOfPropertyChange("DoChangeValidFrom");
 			}
 		}
@@ -559,13 +559,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlq;
+			return _validFromDate;
 		}
 		set
 		{
-			if (!DateTime.Equals(rlq, value))
+			if (!DateTime.Equals(_validFromDate, value))
 			{
-				rlq = value;
+				_validFromDate = value;
 				NotifyOfPropertyChange("ValidFromDateLocal");
 				NotifyOfPropertyChange("ValidFromDate");
 			}
@@ -611,13 +611,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlr;
+			return _doChangeValidTill;
 		}
 		set
 		{
-			if (rlr != value)
+			if (_doChangeValidTill != value)
 			{
-				rlr = value;
+				_doChangeValidTill = value;
 				NotifyOfPropertyChange("DoChangeValidTill");
 			}
 		}
@@ -630,13 +630,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rls;
+			return _validTillDate;
 		}
 		set
 		{
-			if (!DateTime.Equals(rls, value))
+			if (!DateTime.Equals(_validTillDate, value))
 			{
-				rls = value;
+				_validTillDate = value;
 				NotifyOfPropertyChange("ValidTillDateLocal");
 				NotifyOfPropertyChange("ValidTillDate");
 			}
@@ -677,13 +677,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlt;
+			return _evaporationMethod;
 		}
 		set
 		{
-			if (!string.Equals(rlt, value, StringComparison.Ordinal))
+			if (!string.Equals(_evaporationMethod, value, StringComparison.Ordinal))
 			{
-				rlt = value;
+				_evaporationMethod = value;
 				NotifyOfPropertyChange("EvaporationMethod");
 			}
 		}
@@ -696,15 +696,15 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlu;
+			return _evaporationPercent;
 		}
 		set
 		{
 			// Boxed double equality treats NaN as equal to NaN, so assigning NaN over NaN raises
 			// nothing. The values 0.0 and -0.0 also count as equal.
-			if (!double.Equals(rlu, value))
+			if (!double.Equals(_evaporationPercent, value))
 			{
-				rlu = value;
+				_evaporationPercent = value;
 				NotifyOfPropertyChange("EvaporationPercent");
 			}
 		}
@@ -717,13 +717,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlv;
+			return _evaporationTill;
 		}
 		set
 		{
-			if (!double.Equals(rlv, value))
+			if (!double.Equals(_evaporationTill, value))
 			{
-				rlv = value;
+				_evaporationTill = value;
 				NotifyOfPropertyChange("EvaporationTill");
 			}
 		}
@@ -740,13 +740,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlw;
+			return _typeWhenUsedInMultiblendName;
 		}
 		set
 		{
-			if (!string.Equals(rlw, value, StringComparison.Ordinal))
+			if (!string.Equals(_typeWhenUsedInMultiblendName, value, StringComparison.Ordinal))
 			{
-				rlw = value;
+				_typeWhenUsedInMultiblendName = value;
 				NotifyOfPropertyChange("TypeWhenUsedInMultiblendName");
 			}
 		}
@@ -759,13 +759,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlx;
+			return _doChangeActivateNewProduct;
 		}
 		set
 		{
-			if (rlx != value)
+			if (_doChangeActivateNewProduct != value)
 			{
-				rlx = value;
+				_doChangeActivateNewProduct = value;
 				NotifyOfPropertyChange("DoChangeActivateNewProduct");
 			}
 		}
@@ -778,13 +778,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rly;
+			return _doChangeUseHistoricalRecalculatedPrice;
 		}
 		set
 		{
-			if (rly != value)
+			if (_doChangeUseHistoricalRecalculatedPrice != value)
 			{
-				rly = value;
+				_doChangeUseHistoricalRecalculatedPrice = value;
 				NotifyOfPropertyChange("DoChangeUseHistoricalRecalculatedPrice");
 			}
 		}
@@ -802,13 +802,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rlz;
+			return _useHistoricalRecalculatedPrice;
 		}
 		set
 		{
-			if (!string.Equals(rlz, value, StringComparison.Ordinal))
+			if (!string.Equals(_useHistoricalRecalculatedPrice, value, StringComparison.Ordinal))
 			{
-				rlz = value;
+				_useHistoricalRecalculatedPrice = value;
 				NotifyOfPropertyChange("UseHistoricalRecalculatedPrice");
 			}
 		}
@@ -821,13 +821,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rma;
+			return _doChangeUseHistoricalRecalculatedAnalysis;
 		}
 		set
 		{
-			if (rma != value)
+			if (_doChangeUseHistoricalRecalculatedAnalysis != value)
 			{
-				rma = value;
+				_doChangeUseHistoricalRecalculatedAnalysis = value;
 				NotifyOfPropertyChange("DoChangeUseHistoricalRecalculatedAnalysis");
 			}
 		}
@@ -845,13 +845,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rmb;
+			return _useHistoricalRecalculatedAnalysis;
 		}
 		set
 		{
-			if (!string.Equals(rmb, value, StringComparison.Ordinal))
+			if (!string.Equals(_useHistoricalRecalculatedAnalysis, value, StringComparison.Ordinal))
 			{
-				rmb = value;
+				_useHistoricalRecalculatedAnalysis = value;
 				NotifyOfPropertyChange("UseHistoricalRecalculatedAnalysis");
 			}
 		}
@@ -864,13 +864,13 @@ public sealed partial class ConfigurationSettings : BlobObject, IImportExportOpt
 	{
 		get
 		{
-			return rmc;
+			return _doChangePerformGHSClassification;
 		}
 		set
 		{
-			if (rmc != value)
+			if (_doChangePerformGHSClassification != value)
 			{
-				rmc = value;
+				_doChangePerformGHSClassification = value;
 				NotifyOfPropertyChange("DoChangePerformGHSClassification");
 			}
 		}

@@ -33,137 +33,137 @@ namespace Bestmix.Domain.DomainObjects
         /// <summary>
         /// Folder key
         /// </summary>
-        private int opv;
+        private int _folderId;
 
         /// <summary>
         /// Code or login of the user
         /// </summary>
-        private string opw;
+        private string _code;
 
         /// <summary>
         /// Original code or login of the user
         /// </summary>
-        private string opx;
+        private string _originalCode;
 
         /// <summary>
         /// Name or description  of the user
         /// </summary>
-        private string opy;
+        private string _name;
 
         /// <summary>
         /// Organization of the user
         /// </summary>
-        private string opz;
+        private string _organisation;
 
         /// <summary>
         /// Whether active is true
         /// </summary>
-        private bool oqa;
+        private bool _active;
 
         /// <summary>
         /// When inactive
         /// </summary>
-        private DateTime? oqb;
+        private DateTime? _inactiveSince;
 
         /// <summary>
         /// Subscription plan of user
         /// </summary>
-        private string oqc;
+        private string _subscriptionPlanCode;
 
         /// <summary>
         /// List of Approval roles this user belongs to
         /// </summary>
-        private BelongsToApprovalRoleValueCollection oqd;
+        private BelongsToApprovalRoleValueCollection _belongsToApprovalRoles;
 
         /// <summary>
         /// List of Security roles this user belongs to
         /// </summary>
-        private BelongsToSecurityRoleValueCollection oqe;
+        private BelongsToSecurityRoleValueCollection _belongsToSecurityRoles;
 
         /// <summary>
         /// Address line 1
         /// </summary>
-        private string oqf;
+        private string _address1;
 
         /// <summary>
         /// Address line 2
         /// </summary>
-        private string oqg;
+        private string _address2;
 
         /// <summary>
         /// Address line 3
         /// </summary>
-        private string oqh;
+        private string _address3;
 
         /// <summary>
         /// Address line 4
         /// </summary>
-        private string oqi;
+        private string _address4;
 
         /// <summary>
         /// City
         /// </summary>
-        private string oqj;
+        private string _city;
 
         /// <summary>
         /// State
         /// </summary>
-        private string oqk;
+        private string _state;
 
         /// <summary>
         /// Country
         /// </summary>
-        private string oql;
+        private string _country;
 
         /// <summary>
         /// Zip code
         /// </summary>
-        private string oqm;
+        private string _zipCode;
 
         /// <summary>
         /// Phone number
         /// </summary>
-        private string oqn;
+        private string _phoneNumber;
 
         /// <summary>
         /// Mobile phone number
         /// </summary>
-        private string oqo;
+        private string _mobilePhoneNumber;
 
         /// <summary>
         /// Email
         /// </summary>
-        private string oqp;
+        private string _email;
 
         /// <summary>
         /// Website
         /// </summary>
-        private string oqq;
+        private string _website;
 
         /// <summary>
         /// Representative name
         /// </summary>
-        private string oqr;
+        private string _representativeName;
 
         /// <summary>
         /// Representative email
         /// </summary>
-        private string oqs;
+        private string _representativeEmail;
 
         /// <summary>
         /// Representative phone number
         /// </summary>
-        private string oqt;
+        private string _representativePhoneNumber;
 
 
         /// <summary>
         /// Name of status
         /// </summary>
-        private string oqu;
+        private string _statusName;
 
-        private Guid? oqv;
+        private Guid? _opteinicsTestUserId;
 
-        private Guid? oqw;
+        private Guid? _opteinicsProdUserId;
 
         public User()
         {
@@ -191,15 +191,15 @@ namespace Bestmix.Domain.DomainObjects
         [FieldToken(nameof(BestmixToken.Field_Folder))]
         public int FolderId
         {
-            get { return opv; }
+            get { return _folderId; }
             set
             {
                 // FolderId also drives SecurityKey and Folder, so those are notified along with
                 // it.
-                if (opv == value)
+                if (_folderId == value)
                     return;
 
-                opv = value;
+                _folderId = value;
                 // SecurityKey is built from FolderId, so a folder change alters the security key.
                 NotifyOfPropertyChange(nameof(SecurityKey));
                 NotifyOfPropertyChange(nameof(Folder));
@@ -220,16 +220,16 @@ namespace Bestmix.Domain.DomainObjects
         [FieldToken(nameof(BestmixToken.Field_Login))]
         public string Code
         {
-            get { return opw; }
+            get { return _code; }
             set
             {
                 // Case-insensitive comparison means changing only the casing of a login is
                 // ignored: the old casing stays and nothing is notified. All string setters below
                 // follow the same rule.
-                if (string.Equals(opw, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_code, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                opw = value;
+                _code = value;
                 // The domain key and display value are both built from Code, so their bindings
                 // must be refreshed too.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -243,13 +243,13 @@ namespace Bestmix.Domain.DomainObjects
         /// </summary>
         public string OriginalCode
         {
-            get { return opx; }
+            get { return _originalCode; }
             set
             {
-                if (string.Equals(opx, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_originalCode, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                opx = value;
+                _originalCode = value;
                 NotifyOfPropertyChange(nameof(OriginalCode));
             }
         }
@@ -263,13 +263,13 @@ namespace Bestmix.Domain.DomainObjects
         [LookupEditField(2)]
         public string Name
         {
-            get { return opy; }
+            get { return _name; }
             set
             {
-                if (string.Equals(opy, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_name, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                opy = value;
+                _name = value;
                 // DisplayValue prefers Name, so a name change must refresh it.
                 NotifyOfPropertyChange(nameof(DisplayValue));
                 NotifyOfPropertyChange(nameof(Name));
@@ -284,13 +284,13 @@ namespace Bestmix.Domain.DomainObjects
         [OverviewField(10)]
         public string Organisation
         {
-            get { return opz; }
+            get { return _organisation; }
             set
             {
-                if (string.Equals(opz, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_organisation, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                opz = value;
+                _organisation = value;
                 NotifyOfPropertyChange(nameof(Organisation));
             }
         }
@@ -301,13 +301,13 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField, AlwaysAvailableField]
         public bool Active
         {
-            get { return oqa; }
+            get { return _active; }
             set
             {
-                if (oqa == value)
+                if (_active == value)
                     return;
 
-                oqa = value;
+                _active = value;
                 NotifyOfPropertyChange(nameof(Active));
             }
         }
@@ -318,15 +318,15 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         public DateTime? InactiveSince
         {
-            get { return oqb; }
+            get { return _inactiveSince; }
             set
             {
                 // Nullable.Equals treats two nulls as equal, so clearing an already empty date
                 // raises nothing.
-                if (Nullable.Equals(oqb, value))
+                if (Nullable.Equals(_inactiveSince, value))
                     return;
 
-                oqb = value;
+                _inactiveSince = value;
                 NotifyOfPropertyChange(nameof(InactiveSince));
             }
         }
@@ -357,13 +357,13 @@ namespace Bestmix.Domain.DomainObjects
         [RequiredField]
         public string SubscriptionPlanCode
         {
-            get { return oqc; }
+            get { return _subscriptionPlanCode; }
             set
             {
-                if (string.Equals(oqc, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_subscriptionPlanCode, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqc = value;
+                _subscriptionPlanCode = value;
                 NotifyOfPropertyChange(nameof(SubscriptionPlanCode));
             }
         }
@@ -371,15 +371,15 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToApprovalRole)]
         public BelongsToApprovalRoleValueCollection BelongsToApprovalRoles
         {
-            get { return oqd; }
+            get { return _belongsToApprovalRoles; }
             set
             {
                 // Equals on the collections decides whether a new one is taken; when it reports
                 // equality the assignment is ignored and no notification is raised.
-                if (Equals(oqd, value))
+                if (Equals(_belongsToApprovalRoles, value))
                     return;
 
-                oqd = value;
+                _belongsToApprovalRoles = value;
                 // The id list is computed from the collection, so it is notified whenever the
                 // collection is replaced; changes made through Add or Remove on the collection do
                 // not pass through here.
@@ -413,13 +413,13 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToSecurityRole)]
         public BelongsToSecurityRoleValueCollection BelongsToSecurityRoles
         {
-            get { return oqe; }
+            get { return _belongsToSecurityRoles; }
             set
             {
-                if (Equals(oqe, value))
+                if (Equals(_belongsToSecurityRoles, value))
                     return;
 
-                oqe = value;
+                _belongsToSecurityRoles = value;
                 // The id list is computed from the collection, so it is notified when the
                 // collection is replaced.
                 NotifyOfPropertyChange(nameof(BelongsToSecurityRoleIds));
@@ -470,13 +470,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Address1
         {
-            get { return oqf; }
+            get { return _address1; }
             set
             {
-                if (string.Equals(oqf, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_address1, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqf = value;
+                _address1 = value;
                 NotifyOfPropertyChange(nameof(Address1));
             }
         }
@@ -489,13 +489,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Address2
         {
-            get { return oqg; }
+            get { return _address2; }
             set
             {
-                if (string.Equals(oqg, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_address2, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqg = value;
+                _address2 = value;
                 NotifyOfPropertyChange(nameof(Address2));
             }
         }
@@ -508,13 +508,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Address3
         {
-            get { return oqh; }
+            get { return _address3; }
             set
             {
-                if (string.Equals(oqh, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_address3, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqh = value;
+                _address3 = value;
                 NotifyOfPropertyChange(nameof(Address3));
             }
         }
@@ -527,13 +527,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Address4
         {
-            get { return oqi; }
+            get { return _address4; }
             set
             {
-                if (string.Equals(oqi, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_address4, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqi = value;
+                _address4 = value;
                 NotifyOfPropertyChange(nameof(Address4));
             }
         }
@@ -554,13 +554,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string City
         {
-            get { return oqj; }
+            get { return _city; }
             set
             {
-                if (string.Equals(oqj, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_city, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqj = value;
+                _city = value;
                 NotifyOfPropertyChange(nameof(City));
             }
         }
@@ -573,13 +573,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string State
         {
-            get { return oqk; }
+            get { return _state; }
             set
             {
-                if (string.Equals(oqk, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_state, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqk = value;
+                _state = value;
                 NotifyOfPropertyChange(nameof(State));
             }
         }
@@ -592,13 +592,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Country
         {
-            get { return oql; }
+            get { return _country; }
             set
             {
-                if (string.Equals(oql, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_country, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oql = value;
+                _country = value;
                 NotifyOfPropertyChange(nameof(Country));
             }
         }
@@ -611,13 +611,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string ZipCode
         {
-            get { return oqm; }
+            get { return _zipCode; }
             set
             {
-                if (string.Equals(oqm, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_zipCode, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqm = value;
+                _zipCode = value;
                 NotifyOfPropertyChange(nameof(ZipCode));
             }
         }
@@ -630,13 +630,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string PhoneNumber
         {
-            get { return oqn; }
+            get { return _phoneNumber; }
             set
             {
-                if (string.Equals(oqn, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_phoneNumber, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqn = value;
+                _phoneNumber = value;
                 NotifyOfPropertyChange(nameof(PhoneNumber));
             }
         }
@@ -649,13 +649,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string MobilePhoneNumber
         {
-            get { return oqo; }
+            get { return _mobilePhoneNumber; }
             set
             {
-                if (string.Equals(oqo, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_mobilePhoneNumber, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqo = value;
+                _mobilePhoneNumber = value;
                 NotifyOfPropertyChange(nameof(MobilePhoneNumber));
             }
         }
@@ -668,13 +668,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Email
         {
-            get { return oqp; }
+            get { return _email; }
             set
             {
-                if (string.Equals(oqp, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_email, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqp = value;
+                _email = value;
                 NotifyOfPropertyChange(nameof(Email));
             }
         }
@@ -687,13 +687,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string Website
         {
-            get { return oqq; }
+            get { return _website; }
             set
             {
-                if (string.Equals(oqq, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_website, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqq = value;
+                _website = value;
                 NotifyOfPropertyChange(nameof(Website));
             }
         }
@@ -706,13 +706,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string RepresentativeName
         {
-            get { return oqr; }
+            get { return _representativeName; }
             set
             {
-                if (string.Equals(oqr, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_representativeName, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqr = value;
+                _representativeName = value;
                 NotifyOfPropertyChange(nameof(RepresentativeName));
             }
         }
@@ -725,13 +725,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string RepresentativeEmail
         {
-            get { return oqs; }
+            get { return _representativeEmail; }
             set
             {
-                if (string.Equals(oqs, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_representativeEmail, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqs = value;
+                _representativeEmail = value;
                 NotifyOfPropertyChange(nameof(RepresentativeEmail));
             }
         }
@@ -744,13 +744,13 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         public string RepresentativePhoneNumber
         {
-            get { return oqt; }
+            get { return _representativePhoneNumber; }
             set
             {
-                if (string.Equals(oqt, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_representativePhoneNumber, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqt = value;
+                _representativePhoneNumber = value;
                 NotifyOfPropertyChange(nameof(RepresentativePhoneNumber));
             }
         }
@@ -762,13 +762,13 @@ namespace Bestmix.Domain.DomainObjects
         [FieldToken(nameof(BestmixToken.Field_Status))]
         public string StatusName
         {
-            get { return oqu; }
+            get { return _statusName; }
             set
             {
-                if (string.Equals(oqu, value, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(_statusName, value, StringComparison.CurrentCultureIgnoreCase))
                     return;
 
-                oqu = value;
+                _statusName = value;
                 // Status is derived from StatusName, so bindings to Status must be told when the
                 // name changes.
                 NotifyOfPropertyChange(nameof(Status));
@@ -803,13 +803,13 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         public Guid? OpteinicsTestUserId
         {
-            get { return oqv; }
+            get { return _opteinicsTestUserId; }
             set
             {
-                if (Nullable.Equals(oqv, value))
+                if (Nullable.Equals(_opteinicsTestUserId, value))
                     return;
 
-                oqv = value;
+                _opteinicsTestUserId = value;
                 NotifyOfPropertyChange(nameof(OpteinicsTestUserId));
             }
         }
@@ -817,13 +817,13 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         public Guid? OpteinicsProdUserId
         {
-            get { return oqw; }
+            get { return _opteinicsProdUserId; }
             set
             {
-                if (Nullable.Equals(oqw, value))
+                if (Nullable.Equals(_opteinicsProdUserId, value))
                     return;
 
-                oqw = value;
+                _opteinicsProdUserId = value;
                 NotifyOfPropertyChange(nameof(OpteinicsProdUserId));
             }
         }

@@ -9,24 +9,24 @@ namespace Bestmix.Domain.Dtos {
     /// the blob, while the blocked flag and description only live on the instance.
     /// </summary>
     public class FormulaComplianceRecord : BlobObject {
-        private int cus;
+        private int _complianceFrameworkId;
         private string cut;
-        private bool cuu;
-        private string cuv;
-        private System.Collections.Generic.List<ComplianceMessageData> cuw;
-        private System.Collections.Generic.List<ComplianceSettingMessageData> cux;
+        private bool _complianceFrameworkIsBlocked;
+        private string _complianceFrameworkDescription;
+        private System.Collections.Generic.List<ComplianceMessageData> _nonCompliantClauses;
+        private System.Collections.Generic.List<ComplianceSettingMessageData> _nonCompliantSettings;
 
         [DatabaseField]
         [JsonProperty("CFID")]
         public int ComplianceFrameworkId {
-            get => cus;
+            get => _complianceFrameworkId;
             set {
-                if (cus == value)
+                if (_complianceFrameworkId == value)
                     return;
 
                 // The framework list object is derived from this id, so its change is raised too
                 // and bindings re-read it.
-                cus = value;
+                _complianceFrameworkId = value;
                 NotifyOfPropertyChange("ComplianceFramework");
                 NotifyOfPropertyChange("ComplianceFrameworkId");
             }
@@ -56,23 +56,23 @@ namespace Bestmix.Domain.Dtos {
         /// Has no database or JSON attribute, so a stored record comes back with false here.
         /// </summary>
         public bool ComplianceFrameworkIsBlocked {
-            get => cuu;
+            get => _complianceFrameworkIsBlocked;
             set {
-                if (cuu == value)
+                if (_complianceFrameworkIsBlocked == value)
                     return;
 
-                cuu = value;
+                _complianceFrameworkIsBlocked = value;
                 NotifyOfPropertyChange("ComplianceFrameworkIsBlocked");
             }
         }
 
         public string ComplianceFrameworkDescription {
-            get => cuv;
+            get => _complianceFrameworkDescription;
             set {
-                if (string.Equals(cuv, value))
+                if (string.Equals(_complianceFrameworkDescription, value))
                     return;
 
-                cuv = value;
+                _complianceFrameworkDescription = value;
                 NotifyOfPropertyChange("ComplianceFrameworkDescription");
             }
         }
@@ -80,14 +80,14 @@ namespace Bestmix.Domain.Dtos {
         [DatabaseField]
         [JsonProperty("NCC")]
         public System.Collections.Generic.List<ComplianceMessageData> NonCompliantClauses {
-            get => cuw;
+            get => _nonCompliantClauses;
             set {
                 // Compares list references, not contents: changing items in place raises no
                 // notification, only assigning another list does.
-                if (object.Equals(this.cuw, value))
+                if (object.Equals(this._nonCompliantClauses, value))
                     return;
 
-                cuw = value;
+                _nonCompliantClauses = value;
                 NotifyOfPropertyChange("NonCompliantClauses");
             }
         }
@@ -95,12 +95,12 @@ namespace Bestmix.Domain.Dtos {
         [DatabaseField]
         [JsonProperty("NCS")]
         public System.Collections.Generic.List<ComplianceSettingMessageData> NonCompliantSettings {
-            get => cux;
+            get => _nonCompliantSettings;
             set {
-                if (object.Equals(cux, value))
+                if (object.Equals(_nonCompliantSettings, value))
                     return;
 
-                cux = value;
+                _nonCompliantSettings = value;
                 NotifyOfPropertyChange("NonCompliantSettings");
             }
         }

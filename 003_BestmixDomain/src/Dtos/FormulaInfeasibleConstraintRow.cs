@@ -17,14 +17,14 @@ namespace Bestmix.Domain.Dtos {
     /// One constraint that made an optimisation infeasible, tied to a formula by type name plus id.
     /// </summary>
     public class FormulaInfeasibleConstraintRow : OverwritableObjectWithListObjects {
-        private int cuy;
-        private string cuz;
-        private int? cva;
+        private int _id;
+        private string _formulaTypeName;
+        private int? _productIdOverrule;
         private string cvb;
-        private string cvc;
-        private RelaxType cvd;
-        private string cve;
-        private bool cvf;
+        private string _constraintDetailInfo;
+        private RelaxType _relaxType;
+        private string _domainKeyConstraint;
+        private bool _subOptimal;
         public FormulaInfeasibleConstraintRow() {
         }
 
@@ -45,13 +45,13 @@ namespace Bestmix.Domain.Dtos {
         }
 
         public int Id {
-            get => cuy;
+            get => _id;
             set {
-                if (cuy == value)
+                if (_id == value)
                     return;
 
                 // Typed id, formula and version all come from Id, so each is raised along with it.
-                cuy = value;
+                _id = value;
                 NotifyOfPropertyChange("FormulaTypedId");
                 NotifyOfPropertyChange("Formula");
                 NotifyOfPropertyChange("Version");
@@ -61,12 +61,12 @@ namespace Bestmix.Domain.Dtos {
 
         [EnumNameField("FormulaType")]
         public string FormulaTypeName {
-            get => cuz;
+            get => _formulaTypeName;
             set {
-                if (string.Equals(cuz, value))
+                if (string.Equals(_formulaTypeName, value))
                     return;
 
-                cuz = value;
+                _formulaTypeName = value;
                 NotifyOfPropertyChange("FormulaType");
                 NotifyOfPropertyChange("Formula");
                 NotifyOfPropertyChange("Version");
@@ -85,12 +85,12 @@ namespace Bestmix.Domain.Dtos {
         /// When set, this product id replaces the formula's own id in the list lookup.
         /// </summary>
         public int? ProductIdOverrule {
-            get => cva;
+            get => _productIdOverrule;
             set {
-                if (cva == value)
+                if (_productIdOverrule == value)
                     return;
 
-                cva = value;
+                _productIdOverrule = value;
                 NotifyOfPropertyChange("Formula");
                 NotifyOfPropertyChange("Version");
                 NotifyOfPropertyChange("ProductIdOverrule");
@@ -149,45 +149,45 @@ namespace Bestmix.Domain.Dtos {
         public NorrorelTranslateToken Constraint => NorrorelTranslateToken.FromCode(ConstraintName);
 
         public string ConstraintDetailInfo {
-            get => cvc;
+            get => _constraintDetailInfo;
             set {
-                if (string.Equals(cvc, value))
+                if (string.Equals(_constraintDetailInfo, value))
                     return;
 
-                cvc = value;
+                _constraintDetailInfo = value;
                 NotifyOfPropertyChange("ConstraintDetailInfo");
             }
         }
 
         public RelaxType RelaxType {
-            get => cvd;
+            get => _relaxType;
             set {
-                if (cvd == value)
+                if (_relaxType == value)
                     return;
 
-                cvd = value;
+                _relaxType = value;
                 NotifyOfPropertyChange("RelaxType");
             }
         }
 
         public string DomainKeyConstraint {
-            get => cve;
+            get => _domainKeyConstraint;
             set {
-                if (string.Equals(this.cve, value))
+                if (string.Equals(this._domainKeyConstraint, value))
                     return;
 
-                cve = value;
+                _domainKeyConstraint = value;
                 NotifyOfPropertyChange("DomainKeyConstraint");
             }
         }
 
         public bool SubOptimal {
-            get => cvf;
+            get => _subOptimal;
             set {
-                if (cvf == value)
+                if (_subOptimal == value)
                     return;
 
-                cvf = value;
+                _subOptimal = value;
                 NotifyOfPropertyChange("SubOptimal");
             }
         }

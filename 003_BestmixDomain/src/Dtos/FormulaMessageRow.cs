@@ -12,11 +12,11 @@ namespace Bestmix.Domain.Dtos {
     /// token.
     /// </summary>
     public class FormulaMessageRow : OverwritableObjectWithListObjects {
-        private int cvg;
+        private int _id;
         
-        private string cvh;
+        private string _formulaTypeName;
 
-        private TokenWithParameters cvi;
+        private TokenWithParameters _tokenWithParameters;
 
         public FormulaMessageRow() { }
 
@@ -27,13 +27,13 @@ namespace Bestmix.Domain.Dtos {
         }
 
         public int Id {
-            get => cvg;
+            get => _id;
             set {
-                if (cvg == value)
+                if (_id == value)
                     return;
 
                 // Typed id and formula depend on Id, so they are raised with it.
-                cvg = value;
+                _id = value;
                 NotifyOfPropertyChange("FormulaTypedId");
                 NotifyOfPropertyChange("Formula");
                 NotifyOfPropertyChange("Id");
@@ -42,12 +42,12 @@ namespace Bestmix.Domain.Dtos {
         
         [EnumNameField("FormulaType")]
         public string FormulaTypeName {
-            get => cvh;
+            get => _formulaTypeName;
             set {
-                if (string.Equals(cvh, value))
+                if (string.Equals(_formulaTypeName, value))
                     return;
 
-                cvh = value;
+                _formulaTypeName = value;
                 NotifyOfPropertyChange("FormulaType");
                 NotifyOfPropertyChange("Formula");
                 NotifyOfPropertyChange("FormulaTypedId");
@@ -68,13 +68,13 @@ namespace Bestmix.Domain.Dtos {
         public IListFormula? Formula => GetListObject(FormulaType.ListObjectType, this.Id) as IListFormula;
 
         public TokenWithParameters TokenWithParameters {
-            get => cvi;
+            get => _tokenWithParameters;
             set {
                 // object.Equals means an instance that reports equal raises no notification.
-                if (object.Equals(cvi, value))
+                if (object.Equals(_tokenWithParameters, value))
                     return;
 
-                cvi = value;
+                _tokenWithParameters = value;
                 NotifyOfPropertyChange("Token");
                 NotifyOfPropertyChange("TokenWithParameters");
             }

@@ -13,13 +13,13 @@ namespace Bestmix.Domain.Dtos {
     /// A constraint of a formula that must not be relaxed, found by relax type and domain key.
     /// </summary>
     public class FormulaNoRelaxConstraint : OverwritableObjectWithListObjects, IHasRelaxType, IHasDomainKeyConstraint {
-        private int cvj;
+        private int _id;
 
-        private string cvk;
+        private string _formulaTypeName;
 
-        private RelaxType cvl;
+        private RelaxType _relaxType;
 
-        private string cvm;
+        private string _domainKeyConstraint;
 
         public FormulaNoRelaxConstraint() { }
 
@@ -34,13 +34,13 @@ namespace Bestmix.Domain.Dtos {
         }
 
         public int Id {
-            get => cvj;
+            get => _id;
             set {
-                if (cvj == value)
+                if (_id == value)
                     return;
 
                 // Only the typed id depends on Id; this class has no formula lookup to refresh.
-                cvj = value;
+                _id = value;
                 NotifyOfPropertyChange("FormulaTypedId");
                 NotifyOfPropertyChange("Id");
             }
@@ -48,13 +48,13 @@ namespace Bestmix.Domain.Dtos {
 
         [EnumNameField("FormulaType")]
         public string FormulaTypeName {
-            get => cvk;
+            get => _formulaTypeName;
             set {
-                if (string.Equals(cvk, value))
+                if (string.Equals(_formulaTypeName, value))
                     return;
 
                 // Both the domain type and the typed id are built from this name.
-                cvk = value;
+                _formulaTypeName = value;
                 NotifyOfPropertyChange("FormulaType");
                 NotifyOfPropertyChange("FormulaTypedId");
                 NotifyOfPropertyChange("FormulaTypeName");
@@ -68,23 +68,23 @@ namespace Bestmix.Domain.Dtos {
         public NorrorelTypedId FormulaTypedId => NorrorelTypedId.Create(FormulaTypeName, Id);
 
         public RelaxType RelaxType {
-            get => cvl;
+            get => _relaxType;
             set {
-                if (cvl == value)
+                if (_relaxType == value)
                     return;
 
-                cvl = value;
+                _relaxType = value;
                 NotifyOfPropertyChange("RelaxType");
             }
         }
 
         public string DomainKeyConstraint {
-            get => cvm;
+            get => _domainKeyConstraint;
             set {
-                if (string.Equals(cvm, value))
+                if (string.Equals(_domainKeyConstraint, value))
                     return;
 
-                cvm = value;
+                _domainKeyConstraint = value;
                 NotifyOfPropertyChange("DomainKeyConstraint");
             }
         }

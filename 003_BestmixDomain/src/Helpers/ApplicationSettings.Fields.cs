@@ -40,9 +40,9 @@ public partial class ApplicationSettings
     private ConnectorCrossReferenceTableSelections bns;
     private ConnectorCrossReferenceTableSelections bnt;
     private ConnectorCrossReferenceTableSelections bnu;
-    private string bnv;
-    private string bnw;
-    private string bnx;
+    private string _displayDairySimAPIKey;
+    private string _displayDairySimCompanyKey;
+    private string _displayDairySimClientSecret;
     private ConnectorCrossReferenceTableSelections bny;
     private EvaluationOptimizationSettings evaluationOptimizationSettings;
     private GeneralSyncSettings generalSyncSettings;

@@ -500,12 +500,12 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     [JsonIgnore]
     public string DisplayDairySimAPIKey
     {
-        get => bnv;
+        get => _displayDairySimAPIKey;
         set
         {
-            if (string.Equals(bnv, value)) return;
+            if (string.Equals(_displayDairySimAPIKey, value)) return;
 
-            bnv = value;
+            _displayDairySimAPIKey = value;
             NotifyOfPropertyChange(() => DisplayDairySimAPIKey);
         }
     }
@@ -529,12 +529,12 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     [JsonIgnore]
     public string DisplayDairySimCompanyKey
     {
-        get => bnw;
+        get => _displayDairySimCompanyKey;
         set
         {
-            if (string.Equals(bnw, value)) return;
+            if (string.Equals(_displayDairySimCompanyKey, value)) return;
 
-            bnw = value;
+            _displayDairySimCompanyKey = value;
             NotifyOfPropertyChange(() => DisplayDairySimCompanyKey);
         }
     }
@@ -570,12 +570,12 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     [JsonIgnore]
     public string DisplayDairySimClientSecret
     {
-        get => bnx;
+        get => _displayDairySimClientSecret;
         set
         {
-            if (string.Equals(bnx, value)) return;
+            if (string.Equals(_displayDairySimClientSecret, value)) return;
 
-            bnx = value;
+            _displayDairySimClientSecret = value;
             NotifyOfPropertyChange(() => DisplayDairySimClientSecret);
         }
     }

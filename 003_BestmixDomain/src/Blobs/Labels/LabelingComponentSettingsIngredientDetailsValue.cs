@@ -25,19 +25,19 @@ namespace Bestmix.Domain.Blobs.Labels
         [DomainKeyField(1), DatabaseField, JsonProperty()]
         public Int32 LayoutComponentId
         {
-            get { return vur; }
+            get { return _layoutComponentId; }
             set
             {
-                if (vur == value)
+                if (_layoutComponentId == value)
                     return;
-                vur = value;
+                _layoutComponentId = value;
                 // DomainKey is derived from the id, so it is notified together with the id.
                 NotifyOfPropertyChange("DomainKey");                
                 NotifyOfPropertyChange("LayoutComponent");
                 NotifyOfPropertyChange("LayoutComponentId");
             }
         }
-        private Int32 vur;
+        private Int32 _layoutComponentId;
 
         [JsonIgnore]
         public ListLayoutComponent LayoutComponent
@@ -48,30 +48,30 @@ namespace Bestmix.Domain.Blobs.Labels
         [DatabaseField, JsonProperty()]
         public LabelingComponentSettings Settings
         {
-            get { return vus; }
+            get { return _settings; }
             set
             {
-                if (Equals(vus, value))
+                if (Equals(_settings, value))
                     return;
-                vus = value;
+                _settings = value;
                 NotifyOfPropertyChange("Settings");
             }
         }
-        private LabelingComponentSettings vus;
+        private LabelingComponentSettings _settings;
 
         [DatabaseField, JsonProperty()]
         public LabelingListOfIngredientsDetails Details
         {
-            get { return vut; }
+            get { return _details; }
             set
             {
-                if (Equals(vut, value))
+                if (Equals(_details, value))
                     return;
-                vut = value;
+                _details = value;
                 NotifyOfPropertyChange("Details");
             }
         }
-        private LabelingListOfIngredientsDetails vut;
+        private LabelingListOfIngredientsDetails _details;
 
         /// <summary>
         /// Text naming this component when a constraint on it is reported; it reads

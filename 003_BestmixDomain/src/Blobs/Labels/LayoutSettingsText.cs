@@ -16,20 +16,20 @@ namespace Bestmix.Domain.Blobs.Labels
     /// </summary>
     public class LayoutSettingsText : BlobObject, ILayoutComponentSettings, IHasCustomBlobReferences
     {
-        private int vuh;
-        private MultiLanguageText vui;
-        private String vuj;
+        private int _languageId;
+        private MultiLanguageText _content;
+        private String _useFontFromName;
         [JsonIgnore]
         public Int32 LanguageId
         {
-            get { return vuh; }
+            get { return _languageId; }
             set
             {
                 // Equal values return early so no change notification fires for a no-op
                 // assignment.
-                if (vuh == value)
+                if (_languageId == value)
                     return;
-                vuh = value;
+                _languageId = value;
                 // Language is derived from LanguageId, so bindings to both names are told of the
                 // change.
                 NotifyOfPropertyChange("Language");
@@ -49,12 +49,12 @@ namespace Bestmix.Domain.Blobs.Labels
         [DatabaseField, JsonProperty("Content")]
         public MultiLanguageText Content
         {
-            get { return vui; }
+            get { return _content; }
             set
             {
-                if (vui == value)
+                if (_content == value)
                     return;
-                vui = value;
+                _content = value;
                 NotifyOfPropertyChange("Content");
             }
         }
@@ -66,14 +66,14 @@ namespace Bestmix.Domain.Blobs.Labels
         [DatabaseField, JsonProperty("UFFN")]
         public String UseFontFromName
         {
-            get { return vuj; }
+            get { return _useFontFromName; }
             set
             {
                 // Ordinal comparison, so a value differing only in case still counts as a change.
-                if (string.Equals(vuj, value, StringComparison.Ordinal))
+                if (string.Equals(_useFontFromName, value, StringComparison.Ordinal))
                     return;
 
-                vuj = value;
+                _useFontFromName = value;
                 NotifyOfPropertyChange("UseFontFrom");
                 NotifyOfPropertyChange("UseFontFromName");
             }

@@ -58,18 +58,18 @@ namespace Bestmix.Domain.Blobs.Labels
         [DomainKeyField(2), DatabaseField, JsonProperty()]
         public int DeclarationSetId
         {
-            get { return vum; }
+            get { return _declarationSetId; }
             set
             {
-                if (vum == value)
+                if (_declarationSetId == value)
                     return;
-                vum = value;
+                _declarationSetId = value;
                 NotifyOfPropertyChange("DomainKey");
                 NotifyOfPropertyChange("DeclarationSet");
                 NotifyOfPropertyChange("DeclarationSetId");
             }
         }
-        private int vum;
+        private int _declarationSetId;
 
         [JsonIgnore]
         public ListDeclarationSet DeclarationSet
@@ -85,18 +85,18 @@ namespace Bestmix.Domain.Blobs.Labels
         [DomainKeyField(3), DatabaseField, JsonProperty()]
         public int? AlternativeSetId
         {
-            get { return vun; }
+            get { return _alternativeSetId; }
             set
             {
-                if (vun == value)
+                if (_alternativeSetId == value)
                     return;
-                vun = value;
+                _alternativeSetId = value;
                 NotifyOfPropertyChange("DomainKey");
                 NotifyOfPropertyChange("AlternativeSet");
                 NotifyOfPropertyChange("AlternativeSetId");
             }
         }
-        private int? vun;
+        private int? _alternativeSetId;
 
         [JsonIgnore]
         public ListAlternativeSet AlternativeSet
@@ -109,48 +109,48 @@ namespace Bestmix.Domain.Blobs.Labels
         [DatabaseField, JsonProperty()]
         public List<LabelingComponentSettingsIngredientDetailsValue> Collection
         {
-            get { return vuo; }
+            get { return _collection; }
             set
             {
                 // Compared by reference, so replacing the list with an equal copy still notifies.
-                if (Equals(vuo, value))
+                if (Equals(_collection, value))
                     return;
-                vuo = value;
+                _collection = value;
                 NotifyOfPropertyChange("Collection");
             }
         }
-        private List<LabelingComponentSettingsIngredientDetailsValue> vuo;
+        private List<LabelingComponentSettingsIngredientDetailsValue> _collection;
 
         /// <summary>
         /// Not marked as a database or JSON field, so it is not stored with the setting.
         /// </summary>
         public Dictionary<int, DeclarationIngredient> DeclarationIngredientsById
         {
-            get { return vup; }
+            get { return _declarationIngredientsById; }
             set
             {
-                if (Equals(vup, value))
+                if (Equals(_declarationIngredientsById, value))
                     return;
-                vup = value;
+                _declarationIngredientsById = value;
                 NotifyOfPropertyChange("DeclarationIngredientsById");
             }
         }
-        private Dictionary<int, DeclarationIngredient> vup;
+        private Dictionary<int, DeclarationIngredient> _declarationIngredientsById;
 
         /// <summary>
         /// Not marked as a database or JSON field, so it is not stored with the setting.
         /// </summary>
         public Dictionary<int, DeclarationCategory> DeclarationCategoriesById
         {
-            get { return vuq; }
+            get { return _declarationCategoriesById; }
             set
             {
-                if (Equals(vuq, value))
+                if (Equals(_declarationCategoriesById, value))
                     return;
-                vuq = value;
+                _declarationCategoriesById = value;
                 NotifyOfPropertyChange("DeclarationCategoriesById");
             }
         }
-        private Dictionary<int, DeclarationCategory> vuq;
+        private Dictionary<int, DeclarationCategory> _declarationCategoriesById;
     }
 }

@@ -22,7 +22,7 @@ namespace Bestmix.Domain.Blobs.SyncSettings
     /// </summary>
     public class FolderDefaultTemplates : BlobObject
     {
-        private FolderDefaultTemplateValueCollection vbl;
+        private FolderDefaultTemplateValueCollection _defaultTemplateValueCollection;
 
         public FolderDefaultTemplates()
         {
@@ -34,11 +34,11 @@ namespace Bestmix.Domain.Blobs.SyncSettings
         [JsonProperty("DTVC")]
         public FolderDefaultTemplateValueCollection DefaultTemplateValueCollection
         {
-            get { return vbl; }
+            get { return _defaultTemplateValueCollection; }
             set
             {
-                if (Equals(vbl, value)) return;
-                vbl = value;
+                if (Equals(_defaultTemplateValueCollection, value)) return;
+                _defaultTemplateValueCollection = value;
                 NotifyOfPropertyChange(nameof(DefaultTemplateValueCollection));
             }
         }
@@ -50,18 +50,18 @@ namespace Bestmix.Domain.Blobs.SyncSettings
     /// </summary>
     public class FolderDefaultTemplateValue : BlobValue, IHasFolder, IHasFolderId
     {
-        private int vbm;
+        private int _folderId;
         [DatabaseField]
         [DomainKeyField(1)]
         [ProtectedField]
         [JsonProperty("FID")]
         public int FolderId
         {
-            get { return vbm; }
+            get { return _folderId; }
             set
             {
-                if (vbm == value) return;
-                vbm = value;
+                if (_folderId == value) return;
+                _folderId = value;
                 // Folder and DomainKey derive from FolderId, so they are notified together with
                 // it.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -73,17 +73,17 @@ namespace Bestmix.Domain.Blobs.SyncSettings
 
         public ListFolder Folder => GetListObject<ListFolder>(FolderId, true);
 
-        private int? vbn;
+        private int? _templateId;
         [DatabaseField]
         [ProtectedField]
         [JsonProperty("TID")]
         public int? TemplateId
         {
-            get { return vbn; }
+            get { return _templateId; }
             set
             {
-                if (Nullable.Equals(vbn, value)) return;
-                vbn = value;
+                if (Nullable.Equals(_templateId, value)) return;
+                _templateId = value;
 
                 // Template depends on both TemplateId and TemplateTypeName, so either setter
                 // notifies it.
@@ -92,18 +92,18 @@ namespace Bestmix.Domain.Blobs.SyncSettings
                 NotifyOfPropertyChange(nameof(TemplateId));
             }
         }
-        private string vbo;
+        private string _templateTypeName;
         [DatabaseField]
         [ProtectedField]
         [EnumNameField(nameof(TemplateType))]
         [JsonProperty("TTN")]
         public string TemplateTypeName
         {
-            get { return vbo; }
+            get { return _templateTypeName; }
             set
             {
-                if (string.Equals(vbo, value, StringComparison.OrdinalIgnoreCase)) return;
-                vbo = value;
+                if (string.Equals(_templateTypeName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _templateTypeName = value;
 
                 NotifyOfPropertyChange(nameof(TemplateType));
                 NotifyOfPropertyChange(nameof(Template));

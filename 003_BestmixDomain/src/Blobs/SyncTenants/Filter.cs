@@ -15,20 +15,20 @@ namespace Bestmix.Domain.Blobs.SyncTenants
     /// </summary>
     public class Filter : BlobValue
     {
-        private string vba;
+        private string _table;
 
         [DatabaseField]
         [DomainKeyField(1)]
         [JsonProperty]
             public string Table
         {
-            get { return vba; }
+            get { return _table; }
             set
             {
                 // The comparison ignores case, so changing only the casing of the table name
                 // raises no notifications and keeps the old spelling.
-                if(string.Equals(vba, value, StringComparison.OrdinalIgnoreCase)) return;
-                vba = value;
+                if(string.Equals(_table, value, StringComparison.OrdinalIgnoreCase)) return;
+                _table = value;
                 // DomainKey and HasValue both derive from Table, so listeners are told about them
                 // as well.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -37,19 +37,19 @@ namespace Bestmix.Domain.Blobs.SyncTenants
             }
         }
 
-        private List<Condition> vbb = new List<Condition>();
+        private List<Condition> _conditions = new List<Condition>();
 
         [DatabaseField]
         [JsonProperty]
         public List<Condition> Conditions
         {
-            get { return vbb; }
+            get { return _conditions; }
             set
             {
                 // Equals on lists compares references, so assigning the same list instance after
                 // changing its items raises no notification.
-                if(Equals(vbb, value)) return;
-                vbb = value;
+                if(Equals(_conditions, value)) return;
+                _conditions = value;
                 NotifyOfPropertyChange(nameof(HasValue));
                 NotifyOfPropertyChange(nameof(Conditions));
             }
@@ -66,34 +66,34 @@ namespace Bestmix.Domain.Blobs.SyncTenants
     /// </summary>
     public class Condition : BlobValue
     {
-        private string vbc;
+        private string _table;
 
         [DatabaseField]
         [DomainKeyField(1)]
         [JsonProperty]
         public string Table
         {
-            get { return vbc; }
+            get { return _table; }
             set
             {
-                if (string.Equals(vbc, value, StringComparison.OrdinalIgnoreCase)) return;
-                vbc = value;
+                if (string.Equals(_table, value, StringComparison.OrdinalIgnoreCase)) return;
+                _table = value;
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(Table));
             }
         }
 
 
-        private List<Value> vbd = new List<Value>();
+        private List<Value> _values = new List<Value>();
         [DatabaseField]
         [JsonProperty]
         public List<Value> Values
         {
-            get { return vbd; }
+            get { return _values; }
             set
             {
-                if(Equals(vbd, value)) return;
-                vbd = value;
+                if(Equals(_values, value)) return;
+                _values = value;
                 NotifyOfPropertyChange(nameof(Values));
             }
         }
@@ -107,61 +107,61 @@ namespace Bestmix.Domain.Blobs.SyncTenants
     /// </summary>
     public class Value : BlobValue
     {
-        private string vbe;
+        private string _column;
         [DatabaseField]
         [DomainKeyField(1)]
         [JsonProperty]
         public string Column
         {
-            get { return vbe; }
+            get { return _column; }
             set
             {
                 // As with Table, a rename that only changes case is ignored.
-                if (string.Equals(vbe, value, StringComparison.OrdinalIgnoreCase)) return;
-                vbe = value;
+                if (string.Equals(_column, value, StringComparison.OrdinalIgnoreCase)) return;
+                _column = value;
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(Column));
             }
         }
 
-        private string vbf;
+        private string _operator;
         [DatabaseField]
         [JsonProperty]
         public string Operator
         {
-            get { return vbf; }
+            get { return _operator; }
             set
             {
-                if (string.Equals(vbf, value, StringComparison.OrdinalIgnoreCase)) return;
-                vbf = value;
+                if (string.Equals(_operator, value, StringComparison.OrdinalIgnoreCase)) return;
+                _operator = value;
                 NotifyOfPropertyChange(nameof(Operator));
             }
         }
 
-        private List<string> vbg = new List<string>();
+        private List<string> _textValues = new List<string>();
         [DatabaseField]
         [JsonProperty]
         public List<string> TextValues
         {
-            get { return vbg; }
+            get { return _textValues; }
             set
             {
-                if(Equals(vbg, value)) return;
-                vbg = value;
+                if(Equals(_textValues, value)) return;
+                _textValues = value;
                 NotifyOfPropertyChange(nameof(TextValues));
             }
         }
 
-        private string vbh;
+        private string _fieldType;
         [DatabaseField]
         [JsonProperty]
         public string FieldType
         {
-            get { return vbh; }
+            get { return _fieldType; }
             set
             {
-                if(string.Equals(vbh, value, StringComparison.OrdinalIgnoreCase)) return;
-                vbh = value;
+                if(string.Equals(_fieldType, value, StringComparison.OrdinalIgnoreCase)) return;
+                _fieldType = value;
                 NotifyOfPropertyChange(nameof(FieldType));
             }
         }

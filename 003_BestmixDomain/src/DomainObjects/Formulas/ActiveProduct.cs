@@ -22,22 +22,22 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         public override string SecurityKey => Constants.SECURITYKEYNONE;
 
         #region Key
-        private int pbe;
+        private int _key;
 
         [DomainKeyField(1)]
         public int Key
         {
-            get => pbe;
+            get => _key;
 
             set
             {
                 // Skip notifications when the value is unchanged.
-                if (pbe == value)
+                if (_key == value)
                 {
                     return;
                 }
 
-                pbe = value;
+                _key = value;
                 // DomainKey depends on Key and must be re-raised before the Key notification.
                 NotifyOfPropertyChange("DomainKey");
                 NotifyOfPropertyChange("Key");

@@ -33,17 +33,17 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, FieldToken("Field_Memo")]
         public string Memo
         {
-            get { return pbt; }
+            get { return _memo; }
             set
             {
                 // Equal values return early, so repeated assignments raise no change
                 // notifications. The setters below follow the same pattern.
-                if (string.Equals(pbt, value))
+                if (string.Equals(_memo, value))
                 {
                     return;
                 }
 
-                pbt = value;
+                _memo = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -55,15 +55,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, FieldToken("Field_Pricelist"), AlwaysAvailableField]
         public virtual int? FormulaIngredientPricelistId
         {
-            get { return pbu; }
+            get { return _formulaIngredientPricelistId; }
             set
             {
-                if (Nullable.Equals(pbu, value))
+                if (Nullable.Equals(_formulaIngredientPricelistId, value))
                 {
                     return;
                 }
 
-                pbu = value;
+                _formulaIngredientPricelistId = value;
                 NotifyOfPropertyChange(nameof(IngredientPricelistId));
                 NotifyOfPropertyChange(nameof(IngredientPricelist));
                 NotifyOfPropertyChange(nameof(ReportIngredientPricelistId));
@@ -92,15 +92,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public int? IngredientPricelistIdOverride
         {
-            get { return pbv; }
+            get { return _ingredientPricelistIdOverride; }
             set
             {
-                if (Nullable.Equals(pbv, value))
+                if (Nullable.Equals(_ingredientPricelistIdOverride, value))
                 {
                     return;
                 }
 
-                pbv = value;
+                _ingredientPricelistIdOverride = value;
                 NotifyOfPropertyChange(nameof(IngredientPricelistId));
                 NotifyOfPropertyChange(nameof(IngredientPricelist));
                 NotifyOfPropertyChange(nameof(ReportIngredientPricelistId));
@@ -160,15 +160,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, FieldToken("Field_InputResultParameters"), RefMapId(RefMappingIdentifier.formula_parameter_values)]
         public ParameterValueCollection FormulaParameterValues
         {
-            get { return pbx; }
+            get { return _formulaParameterValues; }
             set
             {
-                if (Equals(pbx, value))
+                if (Equals(_formulaParameterValues, value))
                 {
                     return;
                 }
 
-                pbx = value;
+                _formulaParameterValues = value;
                 NotifyOfPropertyChange(nameof(ParameterValues));
                 NotifyOfPropertyChange(nameof(TableParameters));
                 // Raised under the explicit interface member's full name as well, so views bound
@@ -207,15 +207,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_analysis)]
         public AnalysisValueCollection FormulaAnalysis
         {
-            get { return pby; }
+            get { return _formulaAnalysis; }
             set
             {
-                if (Equals(pby, value))
+                if (Equals(_formulaAnalysis, value))
                 {
                     return;
                 }
 
-                pby = value;
+                _formulaAnalysis = value;
                 // Every reference-nutrient value, including its report variants, is notified here,
                 // since the setter signals that they change with the analysis collection.
                 NotifyOfPropertyChange(nameof(Analysis));
@@ -234,15 +234,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_composition)]
         public CompositionValueCollection FormulaComposition
         {
-            get { return pbz; }
+            get { return _formulaComposition; }
             set
             {
-                if (Equals(pbz, value))
+                if (Equals(_formulaComposition, value))
                 {
                     return;
                 }
 
-                pbz = value;
+                _formulaComposition = value;
                 // AnalysisBaseValue is notified alongside the composition, since the setter
                 // signals that it changes with it.
                 NotifyOfPropertyChange(nameof(Composition));
@@ -254,15 +254,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_material_constraints)]
         public MaterialConstraintCollection FormulaMaterialConstraints
         {
-            get { return pca; }
+            get { return _formulaMaterialConstraints; }
             set
             {
-                if (Equals(pca, value))
+                if (Equals(_formulaMaterialConstraints, value))
                 {
                     return;
                 }
 
-                pca = value;
+                _formulaMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialConstraints));
                 NotifyOfPropertyChange();
             }
@@ -271,15 +271,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_main_material_constraints)]
         public MainMaterialConstraintCollection FormulaMainMaterialConstraints
         {
-            get { return pcb; }
+            get { return _formulaMainMaterialConstraints; }
             set
             {
-                if (Equals(pcb, value))
+                if (Equals(_formulaMainMaterialConstraints, value))
                 {
                     return;
                 }
 
-                pcb = value;
+                _formulaMainMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(MainMaterialConstraints));
                 NotifyOfPropertyChange();
             }
@@ -288,15 +288,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_nutrient_constraints)]
         public NutrientConstraintCollection FormulaNutrientConstraints
         {
-            get { return pcc; }
+            get { return _formulaNutrientConstraints; }
             set
             {
-                if (Equals(pcc, value))
+                if (Equals(_formulaNutrientConstraints, value))
                 {
                     return;
                 }
 
-                pcc = value;
+                _formulaNutrientConstraints = value;
                 NotifyOfPropertyChange(nameof(NutrientConstraints));
                 NotifyOfPropertyChange();
             }
@@ -305,15 +305,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_external_material_constraints)]
         public ExternalMaterialConstraintCollection FormulaExternalMaterialConstraints
         {
-            get { return pcd; }
+            get { return _formulaExternalMaterialConstraints; }
             set
             {
-                if (Equals(pcd, value))
+                if (Equals(_formulaExternalMaterialConstraints, value))
                 {
                     return;
                 }
 
-                pcd = value;
+                _formulaExternalMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(ExternalMaterialConstraints));
                 NotifyOfPropertyChange();
             }
@@ -322,15 +322,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_external_material_values)]
         public ExternalMaterialValueCollection FormulaExternalMaterialValues
         {
-            get { return pce; }
+            get { return _formulaExternalMaterialValues; }
             set
             {
-                if (Equals(pce, value))
+                if (Equals(_formulaExternalMaterialValues, value))
                 {
                     return;
                 }
 
-                pce = value;
+                _formulaExternalMaterialValues = value;
                 NotifyOfPropertyChange(nameof(ExternalMaterialValues));
                 NotifyOfPropertyChange();
             }
@@ -339,15 +339,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_internal_material_constraints)]
         public InternalMaterialConstraintCollection FormulaInternalMaterialConstraints
         {
-            get { return pcf; }
+            get { return _formulaInternalMaterialConstraints; }
             set
             {
-                if (Equals(pcf, value))
+                if (Equals(_formulaInternalMaterialConstraints, value))
                 {
                     return;
                 }
 
-                pcf = value;
+                _formulaInternalMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(InternalMaterialConstraints));
                 NotifyOfPropertyChange();
             }
@@ -356,15 +356,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_material_infos)]
         public MaterialInfoCollection FormulaMaterialInfos
         {
-            get { return pcg; }
+            get { return _formulaMaterialInfos; }
             set
             {
-                if (Equals(pcg, value))
+                if (Equals(_formulaMaterialInfos, value))
                 {
                     return;
                 }
 
-                pcg = value;
+                _formulaMaterialInfos = value;
                 NotifyOfPropertyChange(nameof(MaterialInfos));
                 NotifyOfPropertyChange();
             }
@@ -415,15 +415,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public NutrientConstraintForSameTypeCollection AnalysisConstraintsAbsolute
         {
-            get { return pci; }
+            get { return _analysisConstraintsAbsolute; }
             set
             {
-                if (Equals(pci, value))
+                if (Equals(_analysisConstraintsAbsolute, value))
                 {
                     return;
                 }
 
-                pci = value;
+                _analysisConstraintsAbsolute = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -431,15 +431,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnProduct
         {
-            get { return pcj; }
+            get { return _analysisConstraintsOnProduct; }
             set
             {
-                if (Equals(pcj, value))
+                if (Equals(_analysisConstraintsOnProduct, value))
                 {
                     return;
                 }
 
-                pcj = value;
+                _analysisConstraintsOnProduct = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -447,15 +447,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnDryMatter
         {
-            get { return pck; }
+            get { return _analysisConstraintsOnDryMatter; }
             set
             {
-                if (Equals(pck, value))
+                if (Equals(_analysisConstraintsOnDryMatter, value))
                 {
                     return;
                 }
 
-                pck = value;
+                _analysisConstraintsOnDryMatter = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -463,15 +463,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnRef
         {
-            get { return pcl; }
+            get { return _analysisConstraintsOnRef; }
             set
             {
-                if (Equals(pcl, value))
+                if (Equals(_analysisConstraintsOnRef, value))
                 {
                     return;
                 }
 
-                pcl = value;
+                _analysisConstraintsOnRef = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -479,15 +479,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public NutrientConstraintForSameTypeCollection AnalysisConstraintsInConcentrate
         {
-            get { return pcm; }
+            get { return _analysisConstraintsInConcentrate; }
             set
             {
-                if (Equals(pcm, value))
+                if (Equals(_analysisConstraintsInConcentrate, value))
                 {
                     return;
                 }
 
-                pcm = value;
+                _analysisConstraintsInConcentrate = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -499,15 +499,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public Func<ScriptFormulaComposition> GetScriptComposition
         {
-            get { return pcn; }
+            get { return _getScriptComposition; }
             set
             {
-                if (Equals(pcn, value))
+                if (Equals(_getScriptComposition, value))
                 {
                     return;
                 }
 
-                pcn = value;
+                _getScriptComposition = value;
                 NotifyOfPropertyChange(nameof(ScriptComposition));
                 NotifyOfPropertyChange();
             }
@@ -523,15 +523,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, RefMapId(RefMappingIdentifier.formula_consolidated_material_constraints)]
         public ConsolidatedMaterialConstraintCollection FormulaConsolidatedMaterialConstraints
         {
-            get { return pco; }
+            get { return _formulaConsolidatedMaterialConstraints; }
             set
             {
-                if (Equals(pco, value))
+                if (Equals(_formulaConsolidatedMaterialConstraints, value))
                 {
                     return;
                 }
 
-                pco = value;
+                _formulaConsolidatedMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(ConsolidatedMaterialConstraints));
                 NotifyOfPropertyChange();
             }
@@ -539,15 +539,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual EntityIngredientOverlaysCollection FormulaIngredientOverlays
         {
-            get { return pcp; }
+            get { return _formulaIngredientOverlays; }
             set
             {
-                if (Equals(pcp, value))
+                if (Equals(_formulaIngredientOverlays, value))
                 {
                     return;
                 }
 
-                pcp = value;
+                _formulaIngredientOverlays = value;
                 NotifyOfPropertyChange(nameof(IngredientOverlays));
                 NotifyOfPropertyChange();
             }
@@ -555,15 +555,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual FormulaReferenceValuesOnTop FormulaReferenceValuesOnTop
         {
-            get { return pcq; }
+            get { return _formulaReferenceValuesOnTop; }
             set
             {
-                if (Equals(pcq, value))
+                if (Equals(_formulaReferenceValuesOnTop, value))
                 {
                     return;
                 }
 
-                pcq = value;
+                _formulaReferenceValuesOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceValuesOnTop));
                 NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalAmount));
                 NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalBatch));
@@ -596,15 +596,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [FieldToken("Field_ValueOnDryMatter")]
         public double? DryMatterValue
         {
-            get { return pcs; }
+            get { return _dryMatterValue; }
             set
             {
-                if (Nullable.Equals(pcs, value))
+                if (Nullable.Equals(_dryMatterValue, value))
                 {
                     return;
                 }
 
-                pcs = value;
+                _dryMatterValue = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -633,15 +633,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [FieldToken("Field_BatchWeight")]
         public double? VisualBatchWeight
         {
-            get { return pcu; }
+            get { return _visualBatchWeight; }
             set
             {
-                if (Nullable.Equals(pcu, value))
+                if (Nullable.Equals(_visualBatchWeight, value))
                 {
                     return;
                 }
 
-                pcu = value;
+                _visualBatchWeight = value;
                 NotifyOfPropertyChange();
             }
         }

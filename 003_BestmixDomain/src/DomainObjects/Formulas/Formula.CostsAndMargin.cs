@@ -28,18 +28,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phi;
+                return _overrideLoadingSheetBatchWeightStep;
             }
             set
             {
                 // Setting the same value raises no notices. Equals on boxed nullables treats null
                 // and null as equal.
-                if(Equals(phi, value))
+                if(Equals(_overrideLoadingSheetBatchWeightStep, value))
                 {
                     return;
                 }
 
-                phi = value;
+                _overrideLoadingSheetBatchWeightStep = value;
                 NotifyOfPropertyChange("OverrideLoadingSheetCompositionByName");
                 NotifyOfPropertyChange("LoadingSheetReportFrom");
                 NotifyOfPropertyChange("LoadingSheetReportTill");
@@ -98,16 +98,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phj;
+                return _loadingSheetPrintAmounts;
             }
             set
             {
-                if (Equals(phj, value))
+                if (Equals(_loadingSheetPrintAmounts, value))
                 {
                     return;
                 }
 
-                phj = value;
+                _loadingSheetPrintAmounts = value;
                 // ReportLoadingSheetPrintAmounts is computed from this value, so its change notice
                 // goes out together with this one.
                 NotifyOfPropertyChange("ReportLoadingSheetPrintAmounts");
@@ -119,16 +119,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phk;
+                return _overrideLoadingSheetPrintAmounts;
             }
             set
             {
-                if (Equals(phk, value))
+                if (Equals(_overrideLoadingSheetPrintAmounts, value))
                 {
                     return;
                 }
 
-                phk = value;
+                _overrideLoadingSheetPrintAmounts = value;
                 // The computed report flag depends on the override too, so it is notified from
                 // both setters.
                 NotifyOfPropertyChange("ReportLoadingSheetPrintAmounts");
@@ -153,16 +153,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phl;
+                return _loadingSheetPrintAccumulatedAmounts;
             }
             set
             {
-                if (Equals(phl, value))
+                if (Equals(_loadingSheetPrintAccumulatedAmounts, value))
                 {
                     return;
                 }
 
-                phl = value;
+                _loadingSheetPrintAccumulatedAmounts = value;
                 NotifyOfPropertyChange("ReportLoadingSheetPrintAccumulatedAmounts");
                 NotifyOfPropertyChange("LoadingSheetPrintAccumulatedAmounts");
             }
@@ -172,16 +172,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phm;
+                return _overrideLoadingSheetPrintAccumulatedAmounts;
             }
             set
             {
-                if (Equals(phm, value))
+                if (Equals(_overrideLoadingSheetPrintAccumulatedAmounts, value))
                 {
                     return;
                 }
 
-                phm = value;
+                _overrideLoadingSheetPrintAccumulatedAmounts = value;
                 NotifyOfPropertyChange("ReportLoadingSheetPrintAccumulatedAmounts");
                 NotifyOfPropertyChange("OverrideLoadingSheetPrintAccumulatedAmounts");
             }
@@ -203,16 +203,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phn;
+                return _loadingSheetPrintTotals;
             }
             set
             {
-                if (Equals(phn, value))
+                if (Equals(_loadingSheetPrintTotals, value))
                 {
                     return;
                 }
 
-                phn = value;
+                _loadingSheetPrintTotals = value;
                 NotifyOfPropertyChange("ReportLoadingSheetPrintTotals");
                 NotifyOfPropertyChange("LoadingSheetPrintTotals");
             }
@@ -222,16 +222,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pho;
+                return _overrideLoadingSheetPrintTotals;
             }
             set
             {
-                if (Equals(pho, value))
+                if (Equals(_overrideLoadingSheetPrintTotals, value))
                 {
                     return;
                 }
 
-                pho = value;
+                _overrideLoadingSheetPrintTotals = value;
                 NotifyOfPropertyChange("ReportLoadingSheetPrintTotals");
                 NotifyOfPropertyChange("OverrideLoadingSheetPrintTotals");
             }
@@ -254,11 +254,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return php;
+                return _formulaFloaterId;
             }
             set
             {
-                if (Equals(php, value))
+                if (Equals(_formulaFloaterId, value))
                 {
                     return;
                 }
@@ -266,7 +266,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // The floater id feeds several computed names, including the
                 // recalculate-to-100-percent setting. They are notified here because they hold no
                 // state of their own.
-                php = value;
+                _formulaFloaterId = value;
                 NotifyOfPropertyChange("FloaterId");
                 NotifyOfPropertyChange("RecalculateTotalTo100Percent");
                 NotifyOfPropertyChange("LoadingSheetFloaterTypedId");
@@ -279,20 +279,20 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phq;
+                return _formulaFloaterTypeName;
             }
             set
             {
                 // An ordinal comparison, so a change in letter case counts as a new type name and
                 // raises notices.
-                if (string.Equals(phq, value, StringComparison.Ordinal))
+                if (string.Equals(_formulaFloaterTypeName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
                 // The type name drives both the resolved type and the resolved floater material,
                 // so both are notified along with the floater names.
-                phq = value;
+                _formulaFloaterTypeName = value;
                 NotifyOfPropertyChange("FloaterTypeName");
                 NotifyOfPropertyChange("LoadingSheetFloaterTypedId");
                 NotifyOfPropertyChange("FormulaLoadingSheetFloaterType");
@@ -306,16 +306,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phr;
+                return _formulaFloaterIsConcentrate;
             }
             set
             {
-                if (phr == value)
+                if (_formulaFloaterIsConcentrate == value)
                 {
                     return;
                 }
 
-                phr = value;
+                _formulaFloaterIsConcentrate = value;
                 NotifyOfPropertyChange("FloaterIsConcentrate");
                 NotifyOfPropertyChange("FormulaFloaterIsConcentrate");
             }
@@ -446,18 +446,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phv;
+                return _previousSolutionDateTime;
             }
             set
             {
                 // DateTime.Equals compares ticks only, so two values differing only in Kind count
                 // as equal and raise no notice.
-                if (DateTime.Equals(phv, value))
+                if (DateTime.Equals(_previousSolutionDateTime, value))
                 {
                     return;
                 }
 
-                phv = value;
+                _previousSolutionDateTime = value;
                 NotifyOfPropertyChange("PreviousSolutionDateTime");
             }
         }
@@ -466,16 +466,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phw;
+                return _calculateBasisAnalysis;
             }
             set
             {
-                if (phw == value)
+                if (_calculateBasisAnalysis == value)
                 {
                     return;
                 }
 
-                phw = value;
+                _calculateBasisAnalysis = value;
                 NotifyOfPropertyChange("CalculateBasisAnalysis");
             }
         }
@@ -484,16 +484,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phx;
+                return _basisAnalysisNeededOnTop;
             }
             set
             {
-                if (Equals(phx, value))
+                if (Equals(_basisAnalysisNeededOnTop, value))
                 {
                     return;
                 }
 
-                phx = value;
+                _basisAnalysisNeededOnTop = value;
                 NotifyOfPropertyChange("BasisAnalysisNeededOnTop");
             }
         }
@@ -524,15 +524,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phy;
+                return _overlayPrice;
             }
             set
             {
-                if (object.Equals(phy, value))
+                if (object.Equals(_overlayPrice, value))
                 {
                     return;
                 }
-                phy = value;
+                _overlayPrice = value;
                 NotifyOfPropertyChange("OverlayPrice");
             }
         }
@@ -541,15 +541,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phz;
+                return _overlayPriceOnProduct;
             }
             set
             {
-                if (object.Equals(phz, value))
+                if (object.Equals(_overlayPriceOnProduct, value))
                 {
                     return;
                 }
-                phz = value;
+                _overlayPriceOnProduct = value;
                 NotifyOfPropertyChange("OverlayPriceOnProduct");
             }
         }
@@ -570,16 +570,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pia;
+                return _visualOverlayPrice;
             }
             set
             {
-                if (object.Equals(pia, value))
+                if (object.Equals(_visualOverlayPrice, value))
                 {
                     return;
                 }
 
-                pia = value;
+                _visualOverlayPrice = value;
                 // VisualOverlayPriceEq is derived from this value, so it is notified first.
                 NotifyOfPropertyChange("VisualOverlayPriceEq");
                 NotifyOfPropertyChange("VisualOverlayPrice");
@@ -590,15 +590,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pib;
+                return _visualOverlayPriceOverride;
             }
             set
             {
-                if (object.Equals(pib, value))
+                if (object.Equals(_visualOverlayPriceOverride, value))
                 {
                     return;
                 }
-                pib = value;
+                _visualOverlayPriceOverride = value;
                 NotifyOfPropertyChange("VisualOverlayPriceOverride");
             }
         }
@@ -640,16 +640,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pid;
+                return _visualProductionCost;
             }
             set
             {
-                if (Equals(pid, value))
+                if (Equals(_visualProductionCost, value))
                 {
                     return;
                 }
 
-                pid = value;
+                _visualProductionCost = value;
                 // Keeps the Eq variant in step with the visual value.
                 NotifyOfPropertyChange("VisualProductionCostEq");
                 NotifyOfPropertyChange("VisualProductionCost");
@@ -693,16 +693,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pif;
+                return _visualMargin;
             }
             set
             {
-                if (Equals(pif, value))
+                if (Equals(_visualMargin, value))
                 {
                     return;
                 }
 
-                pif = value;
+                _visualMargin = value;
                 // Both VisualMarginEq and ReportMargin read this value, so both are notified on
                 // every change.
                 NotifyOfPropertyChange("VisualMarginEq");
@@ -758,16 +758,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pih;
+                return _visualAddedCost;
             }
             set
             {
-                if (Equals(pih, value))
+                if (Equals(_visualAddedCost, value))
                 {
                     return;
                 }
 
-                pih = value;
+                _visualAddedCost = value;
                 // Keeps the Eq variant in step with the visual added cost.
                 NotifyOfPropertyChange("VisualAddedCostEq");
                 NotifyOfPropertyChange("VisualAddedCost");
@@ -779,16 +779,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pii;
+                return _addedCostConcentrate;
             }
             set
             {
-                if (Equals(pii, value))
+                if (Equals(_addedCostConcentrate, value))
                 {
                     return;
                 }
 
-                pii = value;
+                _addedCostConcentrate = value;
                 NotifyOfPropertyChange("AddedCostConcentrate");
             }
         }
@@ -808,16 +808,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pij;
+                return _visualAddedCostConcentrate;
             }
             set
             {
-                if (Equals(pij, value))
+                if (Equals(_visualAddedCostConcentrate, value))
                 {
                     return;
                 }
 
-                pij = value;
+                _visualAddedCostConcentrate = value;
                 // Keeps the Eq variant in step with the visual concentrate added cost.
                 NotifyOfPropertyChange("VisualAddedCostConcentrateEq");
                 NotifyOfPropertyChange("VisualAddedCostConcentrate");
@@ -828,16 +828,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pik;
+                return _showRoundedWeight;
             }
             set
             {
-                if (pik == value)
+                if (_showRoundedWeight == value)
                 {
                     return;
                 }
 
-                pik = value;
+                _showRoundedWeight = value;
                 NotifyOfPropertyChange("ShowRoundedWeight");
             }
         }
@@ -848,18 +848,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pil;
+                return _compositionStateName;
             }
             set
             {
                 // An ordinal comparison, so a change in letter case alone raises notices for both
                 // the name and the resolved state.
-                if (string.Equals(pil, value, StringComparison.Ordinal))
+                if (string.Equals(_compositionStateName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                pil = value;
+                _compositionStateName = value;
                 NotifyOfPropertyChange("CompositionState");
                 NotifyOfPropertyChange("CompositionStateName");
             }
@@ -883,17 +883,17 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pim;
+                return _compositionStateIncName;
             }
             set
             {
                 // An ordinal comparison, the same as CompositionStateName.
-                if (string.Equals(pim, value, StringComparison.Ordinal))
+                if (string.Equals(_compositionStateIncName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                pim = value;
+                _compositionStateIncName = value;
                 NotifyOfPropertyChange("CompositionStateInc");
                 NotifyOfPropertyChange("CompositionStateIncName");
             }
@@ -933,16 +933,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pio;
+                return _visualInclusionRate;
             }
             set
             {
-                if (Equals(pio, value))
+                if (Equals(_visualInclusionRate, value))
                 {
                     return;
                 }
 
-                pio = value;
+                _visualInclusionRate = value;
                 NotifyOfPropertyChange("VisualInclusionRate");
             }
         }
@@ -951,16 +951,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pip;
+                return _inclusionRateDM;
             }
             set
             {
-                if (Equals(pip, value))
+                if (Equals(_inclusionRateDM, value))
                 {
                     return;
                 }
 
-                pip = value;
+                _inclusionRateDM = value;
                 NotifyOfPropertyChange("InclusionRateDM");
             }
         }

@@ -36,12 +36,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     {
         public virtual double? VisualInclusionRateDM
         {
-            get => piq;
+            get => _visualInclusionRateDM;
             set
             {
-                if (Equals(piq, value))
+                if (Equals(_visualInclusionRateDM, value))
                     return;
-                piq = value;
+                _visualInclusionRateDM = value;
                 NotifyOfPropertyChange(() => VisualInclusionRateDM);
             }
         }
@@ -50,12 +50,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [FieldToken("Field_SaveAsIngredient")]
         public int? SaveAsIngredientId
         {
-            get => pir;
+            get => _saveAsIngredientId;
             set
             {
-                if (Equals(pir, value))
+                if (Equals(_saveAsIngredientId, value))
                     return;
-                pir = value;
+                _saveAsIngredientId = value;
                 // SaveAsIngredient is looked up from this id, so it is re-notified along with the
                 // id.
                 NotifyOfPropertyChange(() => SaveAsIngredient);
@@ -81,24 +81,24 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual ListFolder ProductMasterFolder
         {
-            get => pit;
+            get => _productMasterFolder;
             set
             {
-                if (Equals(pit, value))
+                if (Equals(_productMasterFolder, value))
                     return;
-                pit = value;
+                _productMasterFolder = value;
                 NotifyOfPropertyChange(() => ProductMasterFolder);
             }
         }
 
         public virtual ListConfiguration ProductMasterConfiguration
         {
-            get => piu;
+            get => _productMasterConfiguration;
             set
             {
-                if (Equals(piu, value))
+                if (Equals(_productMasterConfiguration, value))
                     return;
-                piu = value;
+                _productMasterConfiguration = value;
                 NotifyOfPropertyChange(() => ProductMasterConfiguration);
             }
         }
@@ -126,12 +126,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public double? VisualEvaporation
         {
-            get => piw;
+            get => _visualEvaporation;
             set
             {
-                if (Equals(piw, value))
+                if (Equals(_visualEvaporation, value))
                     return;
-                piw = value;
+                _visualEvaporation = value;
                 NotifyOfPropertyChange(() => VisualEvaporation);
             }
         }
@@ -154,12 +154,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public double? VisualEvaporationTill
         {
-            get => piy;
+            get => _visualEvaporationTill;
             set
             {
-                if (Equals(piy, value))
+                if (Equals(_visualEvaporationTill, value))
                     return;
-                piy = value;
+                _visualEvaporationTill = value;
                 NotifyOfPropertyChange(() => VisualEvaporationTill);
             }
         }
@@ -171,14 +171,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual double EvaporationFactor
         {
-            get => piz;
+            get => _evaporationFactor;
             set
             {
                 // Exact double comparison; a value differing only by rounding still counts as a
                 // change and raises notifications.
-                if (piz == value)
+                if (_evaporationFactor == value)
                     return;
-                piz = value;
+                _evaporationFactor = value;
                 // AnalysisBaseValue and OptimizationEvaporationFactor are derived from this
                 // factor, so their listeners are notified before the factor itself.
                 NotifyOfPropertyChange(() => AnalysisBaseValue);
@@ -235,24 +235,24 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual bool BlockedRecipe
         {
-            get => pja;
+            get => _blockedRecipe;
             set
             {
-                if (pja == value)
+                if (_blockedRecipe == value)
                     return;
-                pja = value;
+                _blockedRecipe = value;
                 NotifyOfPropertyChange(() => BlockedRecipe);
             }
         }
 
         public virtual bool ApplyIngredientPriceWhenIncluded
         {
-            get => pjb;
+            get => _applyIngredientPriceWhenIncluded;
             set
             {
-                if (pjb == value)
+                if (_applyIngredientPriceWhenIncluded == value)
                     return;
-                pjb = value;
+                _applyIngredientPriceWhenIncluded = value;
                 NotifyOfPropertyChange(() => ApplyIngredientPriceWhenIncluded);
             }
         }
@@ -260,12 +260,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public OwnMaterialsDictionary OwnMaterialValuesDictionary
         {
-            get => pjc;
+            get => _ownMaterialValuesDictionary;
             set
             {
-                if (Equals(pjc, value))
+                if (Equals(_ownMaterialValuesDictionary, value))
                     return;
-                pjc = value;
+                _ownMaterialValuesDictionary = value;
                 NotifyOfPropertyChange(() => OwnMaterialValuesDictionary);
             }
         }
@@ -384,12 +384,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual bool FormulaSwingUseConstraints
         {
-            get => pjh;
+            get => _formulaSwingUseConstraints;
             set
             {
-                if (pjh == value)
+                if (_formulaSwingUseConstraints == value)
                     return;
-                pjh = value;
+                _formulaSwingUseConstraints = value;
                 // SwingUseConstraints is notified as well because it depends on this flag.
                 NotifyOfPropertyChange(() => SwingUseConstraints);
                 NotifyOfPropertyChange(() => FormulaSwingUseConstraints);
@@ -410,12 +410,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual int? SwingPeriod
         {
-            get => pjj;
+            get => _swingPeriod;
             set
             {
-                if (Equals(pjj, value))
+                if (Equals(_swingPeriod, value))
                     return;
-                pjj = value;
+                _swingPeriod = value;
                 NotifyOfPropertyChange(() => SwingPeriod);
             }
         }
@@ -479,12 +479,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public List<int> UncommittedPullCommandIds
         {
-            get => pjn;
+            get => _uncommittedPullCommandIds;
             set
             {
-                if (Equals(pjn, value))
+                if (Equals(_uncommittedPullCommandIds, value))
                     return;
-                pjn = value;
+                _uncommittedPullCommandIds = value;
                 NotifyOfPropertyChange(() => UncommittedPullCommandIds);
             }
         }
@@ -503,24 +503,24 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual ListRecipe ReferenceRecipe
         {
-            get => pjp;
+            get => _referenceRecipe;
             set
             {
-                if (Equals(pjp, value))
+                if (Equals(_referenceRecipe, value))
                     return;
-                pjp = value;
+                _referenceRecipe = value;
                 NotifyOfPropertyChange(() => ReferenceRecipe);
             }
         }
 
         public bool SkipAnalysisSubEntityLogic
         {
-            get => pjq;
+            get => _skipAnalysisSubEntityLogic;
             set
             {
-                if (pjq == value)
+                if (_skipAnalysisSubEntityLogic == value)
                     return;
-                pjq = value;
+                _skipAnalysisSubEntityLogic = value;
                 NotifyOfPropertyChange(() => SkipAnalysisSubEntityLogic);
             }
         }
@@ -535,12 +535,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public Dictionary<int, IngredientDeclarationInfo> IngredientDeclarationInfo
         {
-            get => pjr;
+            get => _ingredientDeclarationInfo;
             set
             {
-                if (Equals(pjr, value))
+                if (Equals(_ingredientDeclarationInfo, value))
                     return;
-                pjr = value;
+                _ingredientDeclarationInfo = value;
                 NotifyOfPropertyChange(() => IngredientDeclarationInfo);
             }
         }
@@ -551,12 +551,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RowModelIgnore]
         public SensitivityData FormulaSensitivityData
         {
-            get => pjs;
+            get => _formulaSensitivityData;
             set
             {
-                if (Equals(pjs, value))
+                if (Equals(_formulaSensitivityData, value))
                     return;
-                pjs = value;
+                _formulaSensitivityData = value;
                 // SensitivityData is derived from this field when no FormulaDimension overrides
                 // it, so its listeners are told too.
                 NotifyOfPropertyChange(() => SensitivityData);
@@ -600,12 +600,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public bool HasMaterialsWithoutPermission
         {
-            get => pjt;
+            get => _hasMaterialsWithoutPermission;
             set
             {
-                if (pjt == value)
+                if (_hasMaterialsWithoutPermission == value)
                     return;
-                pjt = value;
+                _hasMaterialsWithoutPermission = value;
                 NotifyOfPropertyChange(() => HasMaterialsWithoutPermission);
             }
         }
@@ -616,24 +616,24 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public Dictionary<string, int> ProductIdByIngredientSiteKey
         {
-            get => pju;
+            get => _productIdByIngredientSiteKey;
             set
             {
-                if (Equals(pju, value))
+                if (Equals(_productIdByIngredientSiteKey, value))
                     return;
-                pju = value;
+                _productIdByIngredientSiteKey = value;
                 NotifyOfPropertyChange(() => ProductIdByIngredientSiteKey);
             }
         }
 
         public virtual bool? IgnoreIngredientRehydrationFactor
         {
-            get => pjv;
+            get => _ignoreIngredientRehydrationFactor;
             set
             {
-                if (Equals(pjv, value))
+                if (Equals(_ignoreIngredientRehydrationFactor, value))
                     return;
-                pjv = value;
+                _ignoreIngredientRehydrationFactor = value;
                 NotifyOfPropertyChange(() => IgnoreIngredientRehydrationFactor);
             }
         }
@@ -643,12 +643,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [FieldToken("Field_Status")]
         public virtual int? StatusId
         {
-            get => pjw;
+            get => _statusId;
             set
             {
-                if (Equals(pjw, value))
+                if (Equals(_statusId, value))
                     return;
-                pjw = value;
+                _statusId = value;
                 // Status is looked up from this id, so it is re-notified along with the id.
                 NotifyOfPropertyChange(() => Status);
                 NotifyOfPropertyChange(() => StatusId);

@@ -117,12 +117,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualConcentratePricePerReferenceNutrientOnTop
         {
-            get => pes;
+            get => _visualConcentratePricePerReferenceNutrientOnTop;
             set
             {
-                if (Equals(pes, value)) return;
+                if (Equals(_visualConcentratePricePerReferenceNutrientOnTop, value)) return;
 
-                pes = value;
+                _visualConcentratePricePerReferenceNutrientOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualConcentratePricePerReferenceNutrientOnTop));
             }
         }
@@ -147,12 +147,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualProductPriceOnTop
         {
-            get => peu;
+            get => _visualProductPriceOnTop;
             set
             {
-                if (Equals(peu, value)) return;
+                if (Equals(_visualProductPriceOnTop, value)) return;
 
-                peu = value;
+                _visualProductPriceOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualProductPriceOnTop));
             }
         }
@@ -162,12 +162,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualConcentrateProductPriceOnTop
         {
-            get => pev;
+            get => _visualConcentrateProductPriceOnTop;
             set
             {
-                if (Equals(pev, value)) return;
+                if (Equals(_visualConcentrateProductPriceOnTop, value)) return;
 
-                pev = value;
+                _visualConcentrateProductPriceOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualConcentrateProductPriceOnTop));
             }
         }
@@ -177,12 +177,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualMBPriceOnTop
         {
-            get => pew;
+            get => _visualMBPriceOnTop;
             set
             {
-                if (Equals(pew, value)) return;
+                if (Equals(_visualMBPriceOnTop, value)) return;
 
-                pew = value;
+                _visualMBPriceOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualMBPriceOnTop));
             }
         }
@@ -192,12 +192,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualOverlayPriceOnTop
         {
-            get => pex;
+            get => _visualOverlayPriceOnTop;
             set
             {
-                if (Equals(pex, value)) return;
+                if (Equals(_visualOverlayPriceOnTop, value)) return;
 
-                pex = value;
+                _visualOverlayPriceOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualOverlayPriceOnTop));
             }
         }
@@ -207,12 +207,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualBasisPriceOnProductOnTop
         {
-            get => pey;
+            get => _visualBasisPriceOnProductOnTop;
             set
             {
-                if (Equals(pey, value)) return;
+                if (Equals(_visualBasisPriceOnProductOnTop, value)) return;
 
-                pey = value;
+                _visualBasisPriceOnProductOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualBasisPriceOnProductOnTop));
             }
         }
@@ -222,12 +222,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualConcentratePriceOnProductOnTop
         {
-            get => pez;
+            get => _visualConcentratePriceOnProductOnTop;
             set
             {
-                if (Equals(pez, value)) return;
+                if (Equals(_visualConcentratePriceOnProductOnTop, value)) return;
 
-                pez = value;
+                _visualConcentratePriceOnProductOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualConcentratePriceOnProductOnTop));
             }
         }
@@ -237,12 +237,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualConcentrateEvaporationOnTop
         {
-            get => pfa;
+            get => _visualConcentrateEvaporationOnTop;
             set
             {
-                if (Equals(pfa, value)) return;
+                if (Equals(_visualConcentrateEvaporationOnTop, value)) return;
 
-                pfa = value;
+                _visualConcentrateEvaporationOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualConcentrateEvaporationOnTop));
             }
         }
@@ -252,13 +252,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue OptimizationStatusOnTop
         {
-            get => pfb;
+            get => _optimizationStatusOnTop;
             set
             {
                 // Set only after optimizing; an unchanged status raises no notice.
-                if (Equals(pfb, value)) return;
+                if (Equals(_optimizationStatusOnTop, value)) return;
 
-                pfb = value;
+                _optimizationStatusOnTop = value;
                 NotifyOfPropertyChange(nameof(OptimizationStatusOnTop));
             }
         }
@@ -269,12 +269,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue ReferenceNutrientOnTop
         {
-            get => pfc;
+            get => _referenceNutrientOnTop;
             set
             {
-                if (Equals(pfc, value)) return;
+                if (Equals(_referenceNutrientOnTop, value)) return;
 
-                pfc = value;
+                _referenceNutrientOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientOnTop));
             }
         }
@@ -285,12 +285,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue ReferenceNutrientAbsoluteOnTop
         {
-            get => pfd;
+            get => _referenceNutrientAbsoluteOnTop;
             set
             {
-                if (Equals(pfd, value)) return;
+                if (Equals(_referenceNutrientAbsoluteOnTop, value)) return;
 
-                pfd = value;
+                _referenceNutrientAbsoluteOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientAbsoluteOnTop));
             }
         }
@@ -301,12 +301,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue ReferenceNutrientOnProductOnTop
         {
-            get => pfe;
+            get => _referenceNutrientOnProductOnTop;
             set
             {
-                if (Equals(pfe, value)) return;
+                if (Equals(_referenceNutrientOnProductOnTop, value)) return;
 
-                pfe = value;
+                _referenceNutrientOnProductOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientOnProductOnTop));
             }
         }
@@ -317,12 +317,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue ReferenceNutrientOnDryMatterOnTop
         {
-            get => pff;
+            get => _referenceNutrientOnDryMatterOnTop;
             set
             {
-                if (Equals(pff, value)) return;
+                if (Equals(_referenceNutrientOnDryMatterOnTop, value)) return;
 
-                pff = value;
+                _referenceNutrientOnDryMatterOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientOnDryMatterOnTop));
             }
         }
@@ -333,12 +333,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue ReferenceNutrientOnVolumeOnTop
         {
-            get => pfg;
+            get => _referenceNutrientOnVolumeOnTop;
             set
             {
-                if (Equals(pfg, value)) return;
+                if (Equals(_referenceNutrientOnVolumeOnTop, value)) return;
 
-                pfg = value;
+                _referenceNutrientOnVolumeOnTop = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientOnVolumeOnTop));
             }
         }
@@ -348,12 +348,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualBatchWeightOnTop
         {
-            get => pfh;
+            get => _visualBatchWeightOnTop;
             set
             {
-                if (Equals(pfh, value)) return;
+                if (Equals(_visualBatchWeightOnTop, value)) return;
 
-                pfh = value;
+                _visualBatchWeightOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualBatchWeightOnTop));
             }
         }
@@ -363,12 +363,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualDensityOnTop
         {
-            get => pfi;
+            get => _visualDensityOnTop;
             set
             {
-                if (Equals(pfi, value)) return;
+                if (Equals(_visualDensityOnTop, value)) return;
 
-                pfi = value;
+                _visualDensityOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualDensityOnTop));
             }
         }
@@ -378,12 +378,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualTotalVolumeOnTop
         {
-            get => pfj;
+            get => _visualTotalVolumeOnTop;
             set
             {
-                if (Equals(pfj, value)) return;
+                if (Equals(_visualTotalVolumeOnTop, value)) return;
 
-                pfj = value;
+                _visualTotalVolumeOnTop = value;
                 // VisualTotalVolume is announced as well as this property, so screens bound to
                 // VisualTotalVolume refresh when this value changes.
                 NotifyOfPropertyChange(nameof(VisualTotalVolume));
@@ -396,12 +396,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualInclusionRateOnTop
         {
-            get => pfk;
+            get => _visualInclusionRateOnTop;
             set
             {
-                if (Equals(pfk, value)) return;
+                if (Equals(_visualInclusionRateOnTop, value)) return;
 
-                pfk = value;
+                _visualInclusionRateOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualInclusionRateOnTop));
             }
         }
@@ -411,12 +411,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualInclusionRateDMOnTop
         {
-            get => pfl;
+            get => _visualInclusionRateDMOnTop;
             set
             {
-                if (Equals(pfl, value)) return;
+                if (Equals(_visualInclusionRateDMOnTop, value)) return;
 
-                pfl = value;
+                _visualInclusionRateDMOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualInclusionRateDMOnTop));
             }
         }
@@ -426,12 +426,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualEvaporationOnTop
         {
-            get => pfm;
+            get => _visualEvaporationOnTop;
             set
             {
-                if (Equals(pfm, value)) return;
+                if (Equals(_visualEvaporationOnTop, value)) return;
 
-                pfm = value;
+                _visualEvaporationOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualEvaporationOnTop));
             }
         }
@@ -441,12 +441,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualEvaporationTillOnTop
         {
-            get => pfn;
+            get => _visualEvaporationTillOnTop;
             set
             {
-                if (Equals(pfn, value)) return;
+                if (Equals(_visualEvaporationTillOnTop, value)) return;
 
-                pfn = value;
+                _visualEvaporationTillOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualEvaporationTillOnTop));
             }
         }
@@ -456,12 +456,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualPercentageConcentrateOnProduct
         {
-            get => pfo;
+            get => _visualPercentageConcentrateOnProduct;
             set
             {
-                if (Equals(pfo, value)) return;
+                if (Equals(_visualPercentageConcentrateOnProduct, value)) return;
 
-                pfo = value;
+                _visualPercentageConcentrateOnProduct = value;
                 NotifyOfPropertyChange(nameof(VisualPercentageConcentrateOnProduct));
             }
         }
@@ -471,12 +471,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualPercentageConcentrateInDm
         {
-            get => pfp;
+            get => _visualPercentageConcentrateInDm;
             set
             {
-                if (Equals(pfp, value)) return;
+                if (Equals(_visualPercentageConcentrateInDm, value)) return;
 
-                pfp = value;
+                _visualPercentageConcentrateInDm = value;
                 NotifyOfPropertyChange(nameof(VisualPercentageConcentrateInDm));
             }
         }
@@ -486,12 +486,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue UseSwingConstraintsOnTop
         {
-            get => pfq;
+            get => _useSwingConstraintsOnTop;
             set
             {
-                if (Equals(pfq, value)) return;
+                if (Equals(_useSwingConstraintsOnTop, value)) return;
 
-                pfq = value;
+                _useSwingConstraintsOnTop = value;
                 NotifyOfPropertyChange(nameof(UseSwingConstraintsOnTop));
             }
         }
@@ -502,12 +502,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ExtraInformationTypedValue AnimalTypeOnTop
         {
-            get => pfr;
+            get => _animalTypeOnTop;
             set
             {
-                if (Equals(pfr, value)) return;
+                if (Equals(_animalTypeOnTop, value)) return;
 
-                pfr = value;
+                _animalTypeOnTop = value;
                 NotifyOfPropertyChange(nameof(AnimalTypeOnTop));
             }
         }
@@ -517,12 +517,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualHistoricalProductPriceOnTop
         {
-            get => pfs;
+            get => _visualHistoricalProductPriceOnTop;
             set
             {
-                if (Equals(pfs, value)) return;
+                if (Equals(_visualHistoricalProductPriceOnTop, value)) return;
 
-                pfs = value;
+                _visualHistoricalProductPriceOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualHistoricalProductPriceOnTop));
             }
         }
@@ -532,12 +532,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualProductionCostOnTop
         {
-            get => pft;
+            get => _visualProductionCostOnTop;
             set
             {
-                if (Equals(pft, value)) return;
+                if (Equals(_visualProductionCostOnTop, value)) return;
 
-                pft = value;
+                _visualProductionCostOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualProductionCostOnTop));
             }
         }
@@ -547,12 +547,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualMarginOnTop
         {
-            get => pfu;
+            get => _visualMarginOnTop;
             set
             {
-                if (Equals(pfu, value)) return;
+                if (Equals(_visualMarginOnTop, value)) return;
 
-                pfu = value;
+                _visualMarginOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualMarginOnTop));
             }
         }
@@ -562,12 +562,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualAddedCostOnTop
         {
-            get => pfv;
+            get => _visualAddedCostOnTop;
             set
             {
-                if (Equals(pfv, value)) return;
+                if (Equals(_visualAddedCostOnTop, value)) return;
 
-                pfv = value;
+                _visualAddedCostOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualAddedCostOnTop));
             }
         }
@@ -577,12 +577,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualAddedCostConcentrateOnTop
         {
-            get => pfw;
+            get => _visualAddedCostConcentrateOnTop;
             set
             {
-                if (Equals(pfw, value)) return;
+                if (Equals(_visualAddedCostConcentrateOnTop, value)) return;
 
-                pfw = value;
+                _visualAddedCostConcentrateOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualAddedCostConcentrateOnTop));
             }
         }
@@ -592,12 +592,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue ForecastValueOnTop
         {
-            get => pfx;
+            get => _forecastValueOnTop;
             set
             {
-                if (Equals(pfx, value)) return;
+                if (Equals(_forecastValueOnTop, value)) return;
 
-                pfx = value;
+                _forecastValueOnTop = value;
                 NotifyOfPropertyChange(nameof(ForecastValueOnTop));
             }
         }
@@ -615,14 +615,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [FieldToken("Field_ModelAnimalGroup")]
         public string ModelAnimalGroupName
         {
-            get => pfy;
+            get => _modelAnimalGroupName;
             set
             {
                 // The ordinal comparison is case-sensitive, so a name differing only in letter
                 // case counts as a change and is stored and announced.
-                if (String.Equals(pfy, value, StringComparison.Ordinal)) return;
+                if (String.Equals(_modelAnimalGroupName, value, StringComparison.Ordinal)) return;
 
-                pfy = value;
+                _modelAnimalGroupName = value;
                 // ModelAnimalGroup, ReportModelAnimalGroup and AnimalGroup are announced because
                 // they are read from this name. The stored name itself is announced last.
                 NotifyOfPropertyChange(nameof(ModelAnimalGroup));
@@ -664,14 +664,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public int? RequirementsEquationId
         {
-            get => pfz;
+            get => _requirementsEquationId;
             set
             {
                 // Nullable.Equals treats two nulls as equal, so clearing an id that is already
                 // empty raises nothing.
-                if (Nullable.Equals(pfz, value)) return;
+                if (Nullable.Equals(_requirementsEquationId, value)) return;
 
-                pfz = value;
+                _requirementsEquationId = value;
                 // RequirementsEquation is looked up from this id on every read, so it is announced
                 // along with the id so that bound screens fetch the new equation.
                 NotifyOfPropertyChange(nameof(RequirementsEquation));
@@ -702,12 +702,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public int? FinancialEquationId
         {
-            get => pgb;
+            get => _financialEquationId;
             set
             {
-                if (Nullable.Equals(pgb, value)) return;
+                if (Nullable.Equals(_financialEquationId, value)) return;
 
-                pgb = value;
+                _financialEquationId = value;
                 // FinancialEquation is looked up from this id, so it is announced together with
                 // the id.
                 NotifyOfPropertyChange(nameof(FinancialEquation));
@@ -720,12 +720,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public int? OptimizationEquationId
         {
-            get => pgc;
+            get => _optimizationEquationId;
             set
             {
-                if (Nullable.Equals(pgc, value)) return;
+                if (Nullable.Equals(_optimizationEquationId, value)) return;
 
-                pgc = value;
+                _optimizationEquationId = value;
                 // OptimizationEquation is looked up from this id, so it is announced together with
                 // the id.
                 NotifyOfPropertyChange(nameof(OptimizationEquation));
@@ -762,14 +762,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public bool ExecuteEvaluationBeforeOptimize
         {
-            get => pgd;
+            get => _executeEvaluationBeforeOptimize;
             set
             {
                 // A plain value comparison is enough for bool; an unchanged value raises no
                 // notice.
-                if (pgd == value) return;
+                if (_executeEvaluationBeforeOptimize == value) return;
 
-                pgd = value;
+                _executeEvaluationBeforeOptimize = value;
                 NotifyOfPropertyChange(nameof(ExecuteEvaluationBeforeOptimize));
             }
         }
@@ -799,12 +799,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [AlwaysAvailableField]
         public int? Sequence
         {
-            get => pgf;
+            get => _sequence;
             set
             {
-                if (Nullable.Equals(pgf, value)) return;
+                if (Nullable.Equals(_sequence, value)) return;
 
-                pgf = value;
+                _sequence = value;
                 // Both report members derived from Sequence are announced before the sort order
                 // itself, so reports track the new order.
                 NotifyOfPropertyChange(nameof(ReportSequence));
@@ -821,12 +821,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RequiredField]
         public bool AutocorrectHighestAmount
         {
-            get => pgg;
+            get => _autocorrectHighestAmount;
             set
             {
-                if (pgg == value) return;
+                if (_autocorrectHighestAmount == value) return;
 
-                pgg = value;
+                _autocorrectHighestAmount = value;
                 // RecalculateTotalTo100Percent depends on this flag, so it is announced together
                 // with it.
                 NotifyOfPropertyChange(nameof(RecalculateTotalTo100Percent));
@@ -846,12 +846,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         // on this flag and is re-announced when it changes.
         public bool UseDimensionMaterialConstraints
         {
-            get => pgh;
+            get => _useDimensionMaterialConstraints;
             set
             {
-                if (pgh == value) return;
+                if (_useDimensionMaterialConstraints == value) return;
 
-                pgh = value;
+                _useDimensionMaterialConstraints = value;
                 // The flag changes which material constraints, overlays and floater settings
                 // apply, so every dependent member is announced before the flag itself. A new
                 // member that reads this flag must be added to this list, or bound screens will

@@ -65,7 +65,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pcw;
+                return _visualTotalWeight;
             }
 
             // ReportTotalWeight depends on this value, so it is notified together with it.
@@ -74,9 +74,9 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // Returns without notifying when the value is unchanged, so listeners are not
                 // triggered for a value that did not change. The other setters in this class
                 // follow the same pattern.
-                if (Nullable.Equals(pcw, value))
+                if (Nullable.Equals(_visualTotalWeight, value))
                     return;
-                pcw = value;
+                _visualTotalWeight = value;
                 NotifyOfPropertyChange(nameof(ReportTotalWeight));
                 NotifyOfPropertyChange(nameof(VisualTotalWeight));
             }
@@ -88,14 +88,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pcx;
+                return _visualTotalWeightDM;
             }
 
             set
             {
-                if (Nullable.Equals(pcx, value))
+                if (Nullable.Equals(_visualTotalWeightDM, value))
                     return;
-                pcx = value;
+                _visualTotalWeightDM = value;
                 NotifyOfPropertyChange(nameof(VisualTotalWeightDM));
             }
 
@@ -154,14 +154,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pcz;
+                return _referenceNutrientValue;
             }
 
             set
             {
-                if (Nullable.Equals(pcz, value))
+                if (Nullable.Equals(_referenceNutrientValue, value))
                     return;
-                pcz = value;
+                _referenceNutrientValue = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientBase));
                 NotifyOfPropertyChange(nameof(HasInvalidReferenceNutrientAndValue));
                 NotifyOfPropertyChange(nameof(HasValidReferenceNutrientAndValue));
@@ -176,14 +176,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pda;
+                return _visualReferenceNutrientValue;
             }
 
             set
             {
-                if (Nullable.Equals(pda, value))
+                if (Nullable.Equals(_visualReferenceNutrientValue, value))
                     return;
-                pda = value;
+                _visualReferenceNutrientValue = value;
                 NotifyOfPropertyChange(nameof(ReportReferenceNutrientValue));
                 NotifyOfPropertyChange(nameof(VisualReferenceNutrientValue));
             }
@@ -204,16 +204,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdb;
+                return _unitSystemId;
             }
 
             // Changing the unit system swaps the formatter, so every report string that is
             // formatted with it has to be raised as changed.
             set
             {
-                if (Nullable.Equals(pdb, value))
+                if (Nullable.Equals(_unitSystemId, value))
                     return;
-                pdb = value;
+                _unitSystemId = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrientDisplayFormatter));
                 NotifyOfPropertyChange(nameof(ReportReferenceNutrientValue));
                 NotifyOfPropertyChange(nameof(ReportReferenceNutrientAbsoluteValue));
@@ -347,14 +347,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdd;
+                return _isOpenedAsIncludedSubFormula;
             }
 
             set
             {
-                if (pdd == value)
+                if (_isOpenedAsIncludedSubFormula == value)
                     return;
-                pdd = value;
+                _isOpenedAsIncludedSubFormula = value;
                 NotifyOfPropertyChange(nameof(IsOpenedAsIncludedSubFormula));
             }
         }
@@ -481,14 +481,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdh;
+                return _visualBasisPrice;
             }
 
             set
             {
-                if (Nullable.Equals(pdh, value))
+                if (Nullable.Equals(_visualBasisPrice, value))
                     return;
-                pdh = value;
+                _visualBasisPrice = value;
                 NotifyOfPropertyChange(nameof(VisualBasisPrice));
             }
 
@@ -498,14 +498,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdi;
+                return _visualConcentratePrice;
             }
 
             set
             {
-                if (Nullable.Equals(pdi, value))
+                if (Nullable.Equals(_visualConcentratePrice, value))
                     return;
-                pdi = value;
+                _visualConcentratePrice = value;
                 NotifyOfPropertyChange(nameof(VisualConcentratePrice));
             }
 
@@ -522,14 +522,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdj;
+                return _visualPricePerReferenceNutrient;
             }
 
             set
             {
-                if (Nullable.Equals(pdj, value))
+                if (Nullable.Equals(_visualPricePerReferenceNutrient, value))
                     return;
-                pdj = value;
+                _visualPricePerReferenceNutrient = value;
                 NotifyOfPropertyChange(nameof(VisualTotalPricePerReferenceNutrientEq));
                 NotifyOfPropertyChange(nameof(VisualPricePerReferenceNutrient));
             }
@@ -540,14 +540,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdk;
+                return _visualTotalPricePerRefNutrRelativeToTotalWeight;
             }
 
             set
             {
-                if (Nullable.Equals(pdk, value))
+                if (Nullable.Equals(_visualTotalPricePerRefNutrRelativeToTotalWeight, value))
                     return;
-                pdk = value;
+                _visualTotalPricePerRefNutrRelativeToTotalWeight = value;
                 NotifyOfPropertyChange(nameof(VisualTotalPricePerRefNutrRelativeToTotalWeight));
             }
 
@@ -557,14 +557,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdl;
+                return _visualBasisPricePerReferenceNutrient;
             }
 
             set
             {
-                if (Nullable.Equals(pdl, value))
+                if (Nullable.Equals(_visualBasisPricePerReferenceNutrient, value))
                     return;
-                pdl = value;
+                _visualBasisPricePerReferenceNutrient = value;
                 NotifyOfPropertyChange(nameof(VisualBasisPricePerReferenceNutrient));
             }
 
@@ -574,14 +574,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdm;
+                return _visualConcentratePricePerReferenceNutrient;
             }
 
             set
             {
-                if (Nullable.Equals(pdm, value))
+                if (Nullable.Equals(_visualConcentratePricePerReferenceNutrient, value))
                     return;
-                pdm = value;
+                _visualConcentratePricePerReferenceNutrient = value;
                 NotifyOfPropertyChange(nameof(VisualConcentratePricePerReferenceNutrient));
             }
 
@@ -617,14 +617,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdo;
+                return _visualBasisPriceOnProduct;
             }
 
             set
             {
-                if (Nullable.Equals(pdo, value))
+                if (Nullable.Equals(_visualBasisPriceOnProduct, value))
                     return;
-                pdo = value;
+                _visualBasisPriceOnProduct = value;
                 NotifyOfPropertyChange(nameof(VisualBasisPriceOnProduct));
             }
 
@@ -634,14 +634,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdp;
+                return _visualConcentratePriceOnProduct;
             }
 
             set
             {
-                if (Nullable.Equals(pdp, value))
+                if (Nullable.Equals(_visualConcentratePriceOnProduct, value))
                     return;
-                pdp = value;
+                _visualConcentratePriceOnProduct = value;
                 NotifyOfPropertyChange(nameof(VisualConcentratePriceOnProduct));
             }
 
@@ -656,14 +656,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdq;
+                return _includedSubRecipes;
             }
 
             set
             {
-                if (Equals(pdq, value))
+                if (Equals(_includedSubRecipes, value))
                     return;
-                pdq = value;
+                _includedSubRecipes = value;
                 NotifyOfPropertyChange(nameof(IncludedSubFormulas));
                 NotifyOfPropertyChange(nameof(AnalysisBaseValue));
                 NotifyOfPropertyChange(nameof(Includes));
@@ -681,14 +681,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdr;
+                return _includedSubProducts;
             }
 
             set
             {
-                if (Equals(pdr, value))
+                if (Equals(_includedSubProducts, value))
                     return;
-                pdr = value;
+                _includedSubProducts = value;
                 NotifyOfPropertyChange(nameof(IncludedSubFormulas));
                 NotifyOfPropertyChange(nameof(AnalysisBaseValue));
                 NotifyOfPropertyChange(nameof(Includes));

@@ -38,11 +38,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public double? VisualDensity
         {
-            get { return pjz; }
+            get { return _visualDensity; }
             set
             {
-                if (Nullable.Equals(pjz, value)) return; 
-                pjz = value;
+                if (Nullable.Equals(_visualDensity, value)) return; 
+                _visualDensity = value;
                 NotifyOfPropertyChange(nameof(VisualDensity));
             }
         }
@@ -54,11 +54,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RefMapId(195)]
         public AnalysisRemarkValueCollection FormulaAnalysisRemark
         {
-            get { return pka; }
+            get { return _formulaAnalysisRemark; }
             set
             {
-                if (Equals(pka, value)) return;
-                pka = value;
+                if (Equals(_formulaAnalysisRemark, value)) return;
+                _formulaAnalysisRemark = value;
                 // Both names are raised because AnalysisRemark is derived from this field and has
                 // no setter of its own.
                 NotifyOfPropertyChange(nameof(AnalysisRemark));
@@ -77,11 +77,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RefMapId(197)]
         public CompositionRemarkValueCollection FormulaCompositionRemark
         {
-            get { return pkb; }
+            get { return _formulaCompositionRemark; }
             set
             {
-                if (Equals(pkb, value)) return;
-                pkb = value;
+                if (Equals(_formulaCompositionRemark, value)) return;
+                _formulaCompositionRemark = value;
                 // CompositionRemark is derived from this field, so its change is raised as well.
                 NotifyOfPropertyChange(nameof(CompositionRemark));
                 NotifyOfPropertyChange(nameof(FormulaCompositionRemark));

@@ -30,13 +30,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pds;
+                return this._entityLockGroupId;
             }
             set
             {
-                if ((object.Equals(this.pds, value) != true))
+                if ((object.Equals(this._entityLockGroupId, value) != true))
                 {
-                    this.pds = value;
+                    this._entityLockGroupId = value;
                     NotifyOfPropertyChange("EntityLockGroupId");
                 }
             }
@@ -253,16 +253,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdu;
+                return this._reportParameterIds;
             }
 
             set
             {
                 // Compared by reference, so assigning the same list instance raises nothing, even
                 // if its contents changed.
-                if (Equals(this.pdu, value)) return;
+                if (Equals(this._reportParameterIds, value)) return;
 
-                this.pdu = value;
+                this._reportParameterIds = value;
                 // The derived values property is raised together with the ids, so bound views
                 // reload both.
                 NotifyOfPropertyChange("ReportParameterValues");
@@ -300,15 +300,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdw;
+                return this._reportResultParameterIds;
             }
 
             set
             {
                 // Compared by reference, like the other report lists.
-                if (Equals(this.pdw, value)) return;
+                if (Equals(this._reportResultParameterIds, value)) return;
 
-                this.pdw = value;
+                this._reportResultParameterIds = value;
                 NotifyOfPropertyChange("ReportResultParameterValues");
                 NotifyOfPropertyChange("ReportResultParameterIds");
             }
@@ -321,15 +321,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdx;
+                return this._reportParameterOnTopIds;
             }
 
             set
             {
                 // Compared by reference, like the other report lists.
-                if (Equals(this.pdx, value)) return;
+                if (Equals(this._reportParameterOnTopIds, value)) return;
 
-                this.pdx = value;
+                this._reportParameterOnTopIds = value;
                 NotifyOfPropertyChange("ReportParameterOnTopValues");
                 NotifyOfPropertyChange("ReportParameterOnTopIds");
             }
@@ -355,13 +355,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdy;
+                return this._prices;
             }
             set
             {
-                if ((object.Equals(this.pdy, value) != true))
+                if ((object.Equals(this._prices, value) != true))
                 {
-                    this.pdy = value;
+                    this._prices = value;
                     NotifyOfPropertyChange("Prices");
                 }
             }
@@ -377,13 +377,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdz;
+                return this._removedPrices;
             }
             set
             {
-                if ((object.Equals(this.pdz, value) != true))
+                if ((object.Equals(this._removedPrices, value) != true))
                 {
-                    this.pdz = value;
+                    this._removedPrices = value;
                     NotifyOfPropertyChange("RemovedPrices");
                 }
             }
@@ -399,13 +399,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pea;
+                return this._pricesToRevert;
             }
             set
             {
-                if ((object.Equals(this.pea, value) != true))
+                if ((object.Equals(this._pricesToRevert, value) != true))
                 {
-                    this.pea = value;
+                    this._pricesToRevert = value;
                     NotifyOfPropertyChange("PricesToRevert");
                 }
             }
@@ -421,13 +421,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.peb;
+                return this._removedPricesToRevert;
             }
             set
             {
-                if ((object.Equals(this.peb, value) != true))
+                if ((object.Equals(this._removedPricesToRevert, value) != true))
                 {
-                    this.peb = value;
+                    this._removedPricesToRevert = value;
                     NotifyOfPropertyChange("RemovedPricesToRevert");
                 }
             }
@@ -442,15 +442,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pec;
+                return this._needsClone;
             }
 
             set
             {
                 // No notification when the value is unchanged.
-                if (pec == value) return;
+                if (_needsClone == value) return;
 
-                pec = value;
+                _needsClone = value;
                 NotifyOfPropertyChange("NeedsClone");
             }
         }
@@ -528,13 +528,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return ped;
+                return _visualTotalWeightOnTop;
             }
             set
             {
-                if (Equals(ped, value)) return;
+                if (Equals(_visualTotalWeightOnTop, value)) return;
 
-                ped = value;
+                _visualTotalWeightOnTop = value;
                 // The derived report total weight depends on this value, so it is notified too.
                 NotifyOfPropertyChange("ReportTotalWeight");
                 NotifyOfPropertyChange("VisualTotalWeightOnTop");
@@ -551,13 +551,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pee;
+                return _visualNetWeightOnTop;
             }
             set
             {
-                if (Equals(pee, value)) return;
+                if (Equals(_visualNetWeightOnTop, value)) return;
 
-                pee = value;
+                _visualNetWeightOnTop = value;
                 NotifyOfPropertyChange("VisualNetWeightOnTop");
             }
         }
@@ -572,13 +572,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pef;
+                return _visualBasisWeightOnTop;
             }
             set
             {
-                if (Equals(pef, value)) return;
+                if (Equals(_visualBasisWeightOnTop, value)) return;
 
-                pef = value;
+                _visualBasisWeightOnTop = value;
                 NotifyOfPropertyChange("VisualBasisWeightOnTop");
             }
         }
@@ -593,13 +593,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return peg;
+                return _visualConcentrateWeightOnTop;
             }
             set
             {
-                if (Equals(peg, value)) return;
+                if (Equals(_visualConcentrateWeightOnTop, value)) return;
 
-                peg = value;
+                _visualConcentrateWeightOnTop = value;
                 NotifyOfPropertyChange("VisualConcentrateWeightOnTop");
             }
         }
@@ -614,13 +614,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return peh;
+                return _visualTotalAmountOnTop;
             }
             set
             {
-                if (Equals(peh, value)) return;
+                if (Equals(_visualTotalAmountOnTop, value)) return;
 
-                peh = value;
+                _visualTotalAmountOnTop = value;
                 // Both report total amount and report total batch derive from this value.
                 NotifyOfPropertyChange("ReportTotalAmount");
                 NotifyOfPropertyChange("ReportTotalBatch");
@@ -638,13 +638,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pei;
+                return _visualBasisAmountOnTop;
             }
             set
             {
-                if (Equals(pei, value)) return;
+                if (Equals(_visualBasisAmountOnTop, value)) return;
 
-                pei = value;
+                _visualBasisAmountOnTop = value;
                 NotifyOfPropertyChange("VisualBasisAmountOnTop");
             }
         }
@@ -659,13 +659,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pej;
+                return _visualConcentrateAmountOnTop;
             }
             set
             {
-                if (Equals(pej, value)) return;
+                if (Equals(_visualConcentrateAmountOnTop, value)) return;
 
-                pej = value;
+                _visualConcentrateAmountOnTop = value;
                 NotifyOfPropertyChange("VisualConcentrateAmountOnTop");
             }
         }
@@ -678,13 +678,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pek;
+                return _pricelistOnTop;
             }
             set
             {
-                if (Equals(pek, value)) return;
+                if (Equals(_pricelistOnTop, value)) return;
 
-                pek = value;
+                _pricelistOnTop = value;
                 NotifyOfPropertyChange("PricelistOnTop");
             }
         }
@@ -718,13 +718,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pem;
+                return _visualTotalPriceOnTop;
             }
             set
             {
-                if (Equals(pem, value)) return;
+                if (Equals(_visualTotalPriceOnTop, value)) return;
 
-                pem = value;
+                _visualTotalPriceOnTop = value;
                 NotifyOfPropertyChange("VisualTotalPriceOnTop");
             }
         }
@@ -760,13 +760,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return peo;
+                return _visualConcentratePriceOnTop;
             }
             set
             {
-                if (Equals(peo, value)) return;
+                if (Equals(_visualConcentratePriceOnTop, value)) return;
 
-                peo = value;
+                _visualConcentratePriceOnTop = value;
                 NotifyOfPropertyChange("VisualConcentratePriceOnTop");
             }
         }
@@ -781,13 +781,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pep;
+                return _visualPricePerReferenceNutrientOnTop;
             }
             set
             {
-                if (Equals(pep, value)) return;
+                if (Equals(_visualPricePerReferenceNutrientOnTop, value)) return;
 
-                pep = value;
+                _visualPricePerReferenceNutrientOnTop = value;
                 // The derived report value is notified so that it refreshes along with this one.
                 NotifyOfPropertyChange("ReportPricePerReferenceNutrient");
                 NotifyOfPropertyChange("VisualPricePerReferenceNutrientOnTop");
@@ -804,13 +804,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return peq;
+                return _visualTotalPricePerReferenceNutrientOnTop;
             }
             set
             {
-                if (Equals(peq, value)) return;
+                if (Equals(_visualTotalPricePerReferenceNutrientOnTop, value)) return;
 
-                peq = value;
+                _visualTotalPricePerReferenceNutrientOnTop = value;
                 // The derived report value is notified so that it refreshes along with this one.
                 NotifyOfPropertyChange("ReportTotalPricePerReferenceNutrient");
                 NotifyOfPropertyChange("VisualTotalPricePerReferenceNutrientOnTop");

@@ -27,7 +27,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 	{
 	    #region Domain Key with field FormulaId
 
-	    private int qjh;
+	    private int _formulaId;
 
 		/// <summary>
 		/// Id of the formulaproject
@@ -35,10 +35,10 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DomainKeyField(1)]
 		public int FormulaId
 		{
-			get { return qjh; }
+			get { return _formulaId; }
 			set
 			{
-				qjh = value;
+				_formulaId = value;
 				NotifyOfPropertyChange(() => DomainKey);
 				NotifyOfPropertyChange(() => FormulaId);
 			}
@@ -87,7 +87,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property IsPresent
 
-        private bool qji;
+        private bool _isPresent;
 
         /// <summary>
         /// The ingredient- or remarkmaterial present in the composition or not.
@@ -95,12 +95,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("P")]
         public bool IsPresent
         {
-            get { return qji; }
+            get { return _isPresent; }
             // IsReadOnly is computed from this flag, so the screen is told to re-read it before
             // the flag itself.
             set
             {
-                qji = value;
+                _isPresent = value;
                 NotifyOfPropertyChange(() => IsReadOnly);
                 NotifyOfPropertyChange(() => IsPresent);
             }
@@ -110,7 +110,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property IsEnzyme
 
-        private bool qjj;
+        private bool _isEnzyme;
 
         /// <summary>
         /// Whether the material is an enzyme.
@@ -118,11 +118,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("E")]
         public bool IsEnzyme
         {
-            get { return qjj; }
+            get { return _isEnzyme; }
             // Enzyme status changes which limit columns are locked, so IsReadOnly is raised too.
             set
             {
-                qjj = value;
+                _isEnzyme = value;
                 NotifyOfPropertyChange(() => IsReadOnly);
                 NotifyOfPropertyChange(() => IsEnzyme);
             }
@@ -132,7 +132,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property IsAbsolute
 
-        private bool qjk;
+        private bool _isAbsolute;
 
         /// <summary>
         /// Whether the amount is absolute.
@@ -140,11 +140,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("AbsR")]
         public bool IsAbsolute
         {
-            get { return qjk; }
+            get { return _isAbsolute; }
             // Absolute mode swaps which amount columns are editable; IsReadOnly must be re-read.
             set
             {
-                qjk = value;
+                _isAbsolute = value;
                 NotifyOfPropertyChange(() => IsReadOnly);
                 NotifyOfPropertyChange(() => IsAbsolute);
             }
@@ -154,7 +154,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property IsPercentual
 
-        private bool qjl;
+        private bool _isPercentual;
 
         /// <summary>
         /// Whether the amount is in percentage.
@@ -162,11 +162,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("IsP")]
         public bool IsPercentual
         {
-            get { return qjl; }
+            get { return _isPercentual; }
             // Works together with IsAbsolute in IsReadOnly, so both setters raise it.
             set
             {
-                qjl = value;
+                _isPercentual = value;
                 NotifyOfPropertyChange(() => IsReadOnly);
                 NotifyOfPropertyChange(() => IsPercentual);
             }
@@ -176,7 +176,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property PossibleConstraintTypesFilterValue
 
-        private string qjm;
+        private string _possibleConstraintTypesFilterValue;
 
         /// <summary>
         /// The PossibleConstraintTypesFilterValue.
@@ -184,10 +184,10 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("Cfv")]
         public string PossibleConstraintTypesFilterValue
         {
-            get { return qjm; }
+            get { return _possibleConstraintTypesFilterValue; }
             set
             {
-                qjm = value;
+                _possibleConstraintTypesFilterValue = value;
                 NotifyOfPropertyChange(() => PossibleConstraintTypesFilterValue);
             }
         }
@@ -196,7 +196,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property DataTypeName
 
-        private string qjn;
+        private string _dataTypeName;
 
         /// <summary>
         /// The Datatype (Type)
@@ -204,12 +204,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [EnumNameField("DataType"), JsonProperty("T")]
         public string DataTypeName
         {
-            get { return qjn; }
+            get { return _dataTypeName; }
             set
             {
                 // DataType is looked up by name on every read, so it is raised whenever the name
                 // changes.
-                qjn = value;
+                _dataTypeName = value;
                 NotifyOfPropertyChange(() => DataType);
                 NotifyOfPropertyChange(() => DataTypeName);
             }
@@ -228,7 +228,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property NrOfDecimals
 
-        private int? qjo;
+        private int? _nrOfDecimals;
 
         /// <summary>
         /// Nr of decimals.
@@ -236,10 +236,10 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("Dec")]
         public int? NrOfDecimals
         {
-            get { return qjo; }
+            get { return _nrOfDecimals; }
             set
             {
-                qjo = value;
+                _nrOfDecimals = value;
                 NotifyOfPropertyChange(() => NrOfDecimals);
             }
         }
@@ -333,7 +333,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         #endregion
 
         #region Property IsEnum
-        private bool qjq;
+        private bool _isEnum;
         /// <summary>
         /// Determines whether this instance is enum.
         /// </summary>
@@ -341,11 +341,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("ISE")]
         public bool IsEnum
         {
-            get { return qjq; }
+            get { return _isEnum; }
             set
             {
                 // Switching enum mode changes where both value properties read from.
-                qjq = value;
+                _isEnum = value;
                 NotifyOfPropertyChange(() => VisualValue);
                 NotifyOfPropertyChange(() => SerializedVisualValue);
                 NotifyOfPropertyChange(() => IsEnum);
@@ -354,18 +354,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         #endregion
 
         #region Property DomainObject: EnumTypeName
-        private string qjr;
+        private string _enumTypeName;
 		/// <summary>
 		/// The enum value.
 		/// </summary>
         [JsonProperty("ET")]
 		public string EnumTypeName
 		{
-			get { return qjr; }
+			get { return _enumTypeName; }
 			set
 			{
 				// In enum mode both value properties are derived from this name.
-				qjr = value;
+				_enumTypeName = value;
                 NotifyOfPropertyChange(() => VisualValue);
                 NotifyOfPropertyChange(() => SerializedVisualValue);
                 NotifyOfPropertyChange(() => EnumTypeName);
@@ -377,16 +377,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 		/// <summary>
 		/// Returns or sets the SideBySide
 		/// </summary>
-		private SideBySide qjs;
+		private SideBySide _sideBySide;
 		[JsonIgnore]
 		public SideBySide SideBySide
 		{
-			get { return qjs; }
+			get { return _sideBySide; }
 			set
 			{
 				// The column name, translation key and list values all come from SideBySide, so
 				// every dependent property, IsReadOnly among them, is raised here.
-				qjs = value;
+				_sideBySide = value;
 				NotifyOfPropertyChange(() => TranslatedEnumKey);
 				NotifyOfPropertyChange(() => ListValues);
 				NotifyOfPropertyChange(() => VisualValue);
@@ -412,34 +412,34 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         public string CompositionValueTypeName => SideBySide?.CompositionValueTypeName;
 
         #region Property DomainObject: FieldName
-        private string qjt;
+        private string _fieldName;
 		/// <summary>
 		/// Fieldname of the compositionvalue in the element
 		/// </summary>
         [JsonProperty("Fn")]
 		public string FieldName
 		{
-			get { return qjt; }
+			get { return _fieldName; }
 			set
 			{
-				qjt = value;
+				_fieldName = value;
 				NotifyOfPropertyChange(() => FieldName);
 			}
 		}
 		#endregion
 
 		#region Property DomainObject: AmountBaseName
-		private string qju;
+		private string _amountBaseName;
 		/// <summary>
 		/// The name of the amount base.
 		/// </summary>
         [JsonProperty("Ab")]
 		public string AmountBaseName
 		{
-			get { return qju; }
+			get { return _amountBaseName; }
 			set
 			{
-				qju = value;
+				_amountBaseName = value;
 				NotifyOfPropertyChange(() => AmountBaseName);
 			}
 		}
@@ -450,86 +450,86 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 		/// Stored under a JSON name containing "%", which must stay unchanged to read existing
 		/// data.
 		/// </summary>
-		private bool qjv;
+		private bool _not100Percent;
 		/// <summary>
 		/// Allow items not to be 100%.
 		/// </summary>
         [JsonProperty("Not100%")]
 		public bool Not100Percent
 		{
-			get { return qjv; }
+			get { return _not100Percent; }
 			set
 			{
-				qjv = value;
+				_not100Percent = value;
 				NotifyOfPropertyChange(() => Not100Percent);
 			}
 		}
 		#endregion
 
 		#region Property HasConstraintDefined: HasConstraintDefined
-		private bool qjw;
+		private bool _hasConstraintDefined;
 		/// <summary>
 		/// HasConstraintDefined.
 		/// </summary>
 		[JsonProperty("ConstrDef")]
 		public bool HasConstraintDefined
 		{
-			get { return qjw; }
+			get { return _hasConstraintDefined; }
 			set
 			{
-				qjw = value;
+				_hasConstraintDefined = value;
 				NotifyOfPropertyChange(() => HasConstraintDefined);
 			}
 		}
 		#endregion
 
         #region Property IsPriceOverlay
-        private bool qjx;
+        private bool _isPriceOverlay;
         /// <summary>
         /// IsPriceOverlay.
         /// </summary>
         [JsonProperty("PO")]
         public bool IsPriceOverlay
         {
-            get { return qjx; }
+            get { return _isPriceOverlay; }
             set
             {
-                qjx = value;
+                _isPriceOverlay = value;
                 NotifyOfPropertyChange(() => IsPriceOverlay);
             }
         }
         #endregion
 
         #region Property IsPriceDefault
-        private bool qjy;
+        private bool _isPriceDefault;
         /// <summary>
         /// IsPriceDefault.
         /// </summary>
         [JsonProperty("PD")]
         public bool IsPriceDefault
         {
-            get { return qjy; }
+            get { return _isPriceDefault; }
             set
             {
-                qjy = value;
+                _isPriceDefault = value;
                 NotifyOfPropertyChange(() => IsPriceDefault);
             }
         }
         #endregion
 
 		#region Property IngredientPriceSiteId
-		private int? qjz;
+		private int? _ingredientPriceSiteId;
 		/// <summary>
 		/// Ingredient specific Site.
 		/// </summary>        
         [JsonProperty("IPSId")]
 		public int? IngredientPriceSiteId
 		{
-			get { return qjz; }
+			get { return _ingredientPriceSiteId; }
 			set
 			{
 				// The site list object is resolved from this id, so it is raised too.
-				qjz = value;
+				_ingredientPriceSiteId = value;
 				NotifyOfPropertyChange(() => IngredientPriceSite);
 				NotifyOfPropertyChange(() => IngredientPriceSiteId);
 			}
@@ -537,18 +537,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 		#endregion
 
 		#region Property IngredientPriceCustomerId
-		private int? qka;
+		private int? _ingredientPriceCustomerId;
 		/// <summary>
 		/// Ingredient specific customer.
 		/// </summary>        
         [JsonProperty("IPCId")]
 		public int? IngredientPriceCustomerId
 		{
-			get { return qka; }
+			get { return _ingredientPriceCustomerId; }
 			set
 			{
 				// The customer list object is resolved from this id, so it is raised too.
-				qka = value;
+				_ingredientPriceCustomerId = value;
 				NotifyOfPropertyChange(() => IngredientPriceCustomer);
 				NotifyOfPropertyChange(() => IngredientPriceCustomerId);
 			}
@@ -573,137 +573,137 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 		#endregion
 
 		#region Property VisualAmountOnType
-		private double? qkb;
+		private double? _visualAmountOnType;
 		/// <summary>
 		/// The amount of this material in the OnType dimension, if visible to the user.
 		/// </summary>        
         [JsonProperty("Vaot")]
 		public double? VisualAmountOnType
 		{
-			get { return qkb; }
+			get { return _visualAmountOnType; }
 			set
 			{
-				qkb = value;
+				_visualAmountOnType = value;
 				NotifyOfPropertyChange(() => VisualAmountOnType);
 			}
 		}
 		#endregion
 
 		#region Property VisualMinimum
-		private double? qkc;
+		private double? _visualMinimum;
 		/// <summary>
 		/// VisualMinimum.
 		/// </summary>        
         [JsonProperty("VMin")]
 		public double? VisualMinimum
 		{
-			get { return qkc; }
+			get { return _visualMinimum; }
 			set
 			{
-				qkc = value;
+				_visualMinimum = value;
 				NotifyOfPropertyChange(() => VisualMinimum);
 			}
 		}
 		#endregion
 
 		#region Property VisualMaximum
-		private double? qkd;
+		private double? _visualMaximum;
 		/// <summary>
 		/// VisualMaximum.
 		/// </summary>        
         [JsonProperty("VMax")]
 		public double? VisualMaximum
 		{
-			get { return qkd; }
+			get { return _visualMaximum; }
 			set
 			{
-				qkd = value;
+				_visualMaximum = value;
 				NotifyOfPropertyChange(() => VisualMaximum);
 			}
 		}
 		#endregion
 
 		#region Property VisualLowerLimit
-		private double? qke;
+		private double? _visualLowerLimit;
 		/// <summary>
 		/// VisualLowerLimit.
 		/// </summary>        
         [JsonProperty("VLow")]
 		public double? VisualLowerLimit
 		{
-			get { return qke; }
+			get { return _visualLowerLimit; }
 			set
 			{
-				qke = value;
+				_visualLowerLimit = value;
 				NotifyOfPropertyChange(() => VisualLowerLimit);
 			}
 		}
 		#endregion
 
 		#region Property VisualUpperLimit
-		private double? qkf;
+		private double? _visualUpperLimit;
 		/// <summary>
 		/// VisualUpperLimit.
 		/// </summary>        
         [JsonProperty("VUp")]
 		public double? VisualUpperLimit
 		{
-			get { return qkf; }
+			get { return _visualUpperLimit; }
 			set
 			{
-				qkf = value;
+				_visualUpperLimit = value;
 				NotifyOfPropertyChange(() => VisualUpperLimit);
 			}
 		}
 		#endregion
 
 		#region Property VisualRootMinimum
-		private double? qkg;
+		private double? _visualRootMinimum;
 		/// <summary>
 		/// The visual (site-) root minimum of an enzym.
 		/// </summary>        
         [JsonProperty("VRMin")]
 		public double? VisualRootMinimum
 		{
-			get { return qkg; }
+			get { return _visualRootMinimum; }
 			set
 			{
-				qkg = value;
+				_visualRootMinimum = value;
 				NotifyOfPropertyChange(() => VisualRootMinimum);
 			}
 		}
 		#endregion
 
 		#region Property VisualRootMaximum
-		private double? qkh;
+		private double? _visualRootMaximum;
 		/// <summary>
 		/// The visual (site-) root maximum of an enzym.
 		/// </summary>        
         [JsonProperty("VRMax")]
 		public double? VisualRootMaximum
 		{
-			get { return qkh; }
+			get { return _visualRootMaximum; }
 			set
 			{
-				qkh = value;
+				_visualRootMaximum = value;
 				NotifyOfPropertyChange(() => VisualRootMaximum);
 			}
 		}
 		#endregion
 
 		#region Property IsAvailable
-		private bool qki;
+		private bool _isAvailable;
 		/// <summary>
 		/// Is that element available on the prices.
 		/// </summary>        
         [JsonProperty("Av")]
 		public bool IsAvailable
 		{
-			get { return qki; }
+			get { return _isAvailable; }
 			set
 			{
 				// The translated token text depends on this flag.
-				qki = value;
+				_isAvailable = value;
 				NotifyOfPropertyChange(() => AvailableTokenTranslatedValue);
 				NotifyOfPropertyChange(() => IsAvailable);
 			}
@@ -711,17 +711,17 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         #endregion
         
         #region Property ConstraintTypeName
-        private string qkj;
+        private string _constraintTypeName;
         /// <summary>
         /// The Constraint Type which the value should adhere to (enzymes)
         /// </summary>
         [JsonProperty("CTN")]
         public string ConstraintTypeName
         {
-            get { return qkj; }
+            get { return _constraintTypeName; }
             set
             {
-                qkj = value;
+                _constraintTypeName = value;
                 NotifyOfPropertyChange(() => ConstraintTypeName);
             }
         }

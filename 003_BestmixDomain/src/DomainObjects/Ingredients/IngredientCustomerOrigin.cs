@@ -32,7 +32,7 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region CustomerId
 
-        private int pav; //field for CustomerId
+        private int _customerId; //field for CustomerId
 
         [ProtectedField] //editable?
         [DomainKeyField(3)] //is domainkey ?
@@ -42,18 +42,18 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
         [FieldToken("Field_Customer")] //resourcetoken for localization
         public override int CustomerId
         {
-            get { return pav; }
+            get { return _customerId; }
 
             set
             {
                 // Equal values return early, so no change notifications fire for a no-op
                 // assignment.
-                if (pav == value)
+                if (_customerId == value)
                 {
                     return;
                 }
 
-                pav = value;
+                _customerId = value;
                 // SecurityKey is derived from CustomerId, so listeners must refresh it whenever
                 // the id changes.
                 NotifyOfPropertyChange("SecurityKey"); //fields SecurityKey are defined to change when the field CustomerId has changed

@@ -64,7 +64,7 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region IngredientId
 
-        private int paw; //field for IngredientId
+        private int _ingredientId; //field for IngredientId
 
         [ProtectedField] //editable?
         [DomainKeyField(1)] //is domainkey ?
@@ -74,16 +74,16 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
         [FieldToken("Field_Ingredient")] //resourcetoken for localization
         public int IngredientId
         {
-            get { return paw; }
+            get { return _ingredientId; }
 
             set
             {
-                if (paw == value)
+                if (_ingredientId == value)
                 {
                     return;
                 }
 
-                paw = value;
+                _ingredientId = value;
                 // DomainKey and Ingredient both derive from IngredientId, so bound views must
                 // re-read them.
                 NotifyOfPropertyChange("DomainKey"); //fields DomainKey are defined to change when the field IngredientId has changed
@@ -101,7 +101,7 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region SiteId
 
-        private int pax; //field for SiteId
+        private int _siteId; //field for SiteId
 
         [ProtectedField] //editable?
         [DomainKeyField(2)] //is domainkey ?
@@ -111,16 +111,16 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
         [FieldToken("Field_Site")] //resourcetoken for localization
         public virtual int SiteId
         {
-            get { return pax; }
+            get { return _siteId; }
 
             set
             {
-                if (pax == value)
+                if (_siteId == value)
                 {
                     return;
                 }
 
-                pax = value;
+                _siteId = value;
                 // Changing SiteId changes both the domain key and the resolved Site lookup.
                 NotifyOfPropertyChange("DomainKey"); //fields DomainKey are defined to change when the field SiteId has changed
                 NotifyOfPropertyChange("Site"); //fields Site are defined to change when the field SiteId has changed
@@ -173,24 +173,24 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region OriginValues
 
-        private OriginValueCollection paz; //field for OriginValues
+        private OriginValueCollection _originValues; //field for OriginValues
 
         [DatabaseField] //load from / save to DB
         [RefMapId(21)]
         public OriginValueCollection? OriginValues
         {
-            get { return paz; }
+            get { return _originValues; }
 
             set
             {
                 // Equals compares the references here, or uses the collection's own equality if it
                 // overrides it, so assigning the same instance raises nothing.
-                if (Equals(paz, value))
+                if (Equals(_originValues, value))
                 {
                     return;
                 }
 
-                paz = value;
+                _originValues = value;
                 // DisplayValue is built from OriginValues, so replacing the collection must
                 // refresh it.
                 NotifyOfPropertyChange("DisplayValue"); //fields DisplayValue are defined to change when the field OriginValues has changed

@@ -30,7 +30,7 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region SiteId
 
-        private int pbd; //field for SiteId
+        private int _siteId; //field for SiteId
 
         [ProtectedField] //editable?
         [DomainKeyField(2)] //is domainkey ?
@@ -40,18 +40,18 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
         [FieldToken("Field_Site")] //resourcetoken for localization
         public override int SiteId
         {
-            get { return pbd; }
+            get { return _siteId; }
 
             set
             {
-                if (pbd == value)
+                if (_siteId == value)
                 {
                     return;
                 }
 
                 // Stored in this class's own field, so the base setter does not run and DomainKey
                 // and Site are raised here.
-                pbd = value;
+                _siteId = value;
                 // SecurityKey is derived from SiteId, so listeners must refresh it whenever the id
                 // changes.
                 NotifyOfPropertyChange("SecurityKey"); //fields SecurityKey are defined to change when the field SiteId has changed

@@ -116,14 +116,14 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region Has Concentrates
 
-        private bool oya;
+        private bool _hasConcentrates;
         public bool HasConcentrates
         {
-            get { return oya; }
+            get { return _hasConcentrates; }
             set
             {
-                if (oya == value) return;
-                oya = value;
+                if (_hasConcentrates == value) return;
+                _hasConcentrates = value;
                 NotifyOfPropertyChange(nameof(HasConcentrates));
             }
         }
@@ -134,7 +134,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ForecastListId
 
-        private int? oyb;
+        private int? _forecastListId;
 
         [DatabaseField]
         [ProtectedField]
@@ -142,11 +142,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [FieldToken(nameof(BestmixToken.Field_ForecastList))]
         public int? ForecastListId
         {
-            get { return oyb; }
+            get { return _forecastListId; }
             set
             {
-                if (oyb == value) return;
-                oyb = value;
+                if (_forecastListId == value) return;
+                _forecastListId = value;
                 // The list-object name is passed as a string literal here, while the sibling
                 // properties use nameof. Renaming ForecastList without updating this string
                 // silently stops its refresh.
@@ -169,17 +169,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateWithStock
 
-        private bool oyc;
+        private bool _calculateWithStock;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateWithStock))]
         public bool CalculateWithStock
         {
-            get { return oyc; }
+            get { return _calculateWithStock; }
             set
             {
-                if (oyc == value) return;
-                oyc = value;
+                if (_calculateWithStock == value) return;
+                _calculateWithStock = value;
                 NotifyOfPropertyChange(nameof(CalculateWithStock));
             }
         }
@@ -189,15 +189,15 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region StocklistId
 
-        private int? oyd;
+        private int? _stocklistId;
         [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_StockList))]
         public int? StocklistId
         {
-            get { return oyd; }
+            get { return _stocklistId; }
             set
             {
-                if (oyd == value) return;
-                oyd = value;
+                if (_stocklistId == value) return;
+                _stocklistId = value;
                 NotifyOfPropertyChange(nameof(Stocklist));
                 NotifyOfPropertyChange(nameof(StocklistId));
             }
@@ -218,15 +218,15 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region StockPricelist
         #region StockPricelistId
 
-        private int? oye;
+        private int? _stockPricelistId;
         [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_StockPricelist))]
         public int? StockPricelistId
         {
-            get { return oye; }
+            get { return _stockPricelistId; }
             set
             {
-                if (oye == value) return;
-                oye = value;
+                if (_stockPricelistId == value) return;
+                _stockPricelistId = value;
                 NotifyOfPropertyChange(nameof(StockPricelist));
                 NotifyOfPropertyChange(nameof(StockPricelistId));
             }
@@ -246,16 +246,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateWithContractStock
 
-        private bool oyf;
+        private bool _calculateWithContractStock;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateWithContractStock))]
         public bool CalculateWithContractStock
         {
-            get { return oyf; }
+            get { return _calculateWithContractStock; }
             set
             {
-                if (oyf == value) return;
-                oyf = value;
+                if (_calculateWithContractStock == value) return;
+                _calculateWithContractStock = value;
                 NotifyOfPropertyChange(nameof(CalculateWithContractStock));
             }
         }
@@ -265,15 +265,15 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ContractStocklistId
 
-        private int? oyg;
+        private int? _contractStocklistId;
         [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_ContractStockList))]
         public int? ContractStocklistId
         {
-            get { return oyg; }
+            get { return _contractStocklistId; }
             set
             {
-                if (oyg == value) return;
-                oyg = value;
+                if (_contractStocklistId == value) return;
+                _contractStocklistId = value;
                 NotifyOfPropertyChange(nameof(ContractStocklist));
                 NotifyOfPropertyChange(nameof(ContractStocklistId));
             }
@@ -295,15 +295,15 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ContractStockPricelistId
 
-        private int? oyh;
+        private int? _contractStockPricelistId;
         [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_ContractStockPricelist))]
         public int? ContractStockPricelistId
         {
-            get { return oyh; }
+            get { return _contractStockPricelistId; }
             set
             {
-                if (oyh == value) return;
-                oyh = value;
+                if (_contractStockPricelistId == value) return;
+                _contractStockPricelistId = value;
                 NotifyOfPropertyChange(nameof(ContractStockPricelist));
                 NotifyOfPropertyChange(nameof(ContractStockPricelistId));
             }
@@ -323,16 +323,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateWithContract
 
-        private bool oyi;
+        private bool _calculateWithContract;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateWithContract))]
         public bool CalculateWithContract
         {
-            get { return oyi; }
+            get { return _calculateWithContract; }
             set
             {
-                if (oyi == value) return;
-                oyi = value;
+                if (_calculateWithContract == value) return;
+                _calculateWithContract = value;
                 NotifyOfPropertyChange(nameof(CalculateWithContract));
             }
         }
@@ -341,16 +341,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CompareWithProduction
 
-        private bool oyj;
+        private bool _compareWithProduction;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CompareWithProduction))]
         public bool CompareWithProduction
         {
-            get { return oyj; }
+            get { return _compareWithProduction; }
             set
             {
-                if (oyj == value) return;
-                oyj = value;
+                if (_compareWithProduction == value) return;
+                _compareWithProduction = value;
                 NotifyOfPropertyChange(nameof(CompareWithProduction));
             }
         }
@@ -359,16 +359,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CompareAnalysis
 
-        private bool oyk;
+        private bool _compareAnalysis;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CompareAnalysis))]
         public bool CompareAnalysis
         {
-            get { return oyk; }
+            get { return _compareAnalysis; }
             set
             {
-                if (oyk == value) return;
-                oyk = value;
+                if (_compareAnalysis == value) return;
+                _compareAnalysis = value;
                 NotifyOfPropertyChange(nameof(CompareAnalysis));
             }
         }
@@ -377,16 +377,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region UseLocalIntegerRestrictions
 
-        private bool oyl;
+        private bool _useLocalIntegerRestrictions;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_UseLocalIntegerRestrictions))]
         public bool UseLocalIntegerRestrictions
         {
-            get { return oyl; }
+            get { return _useLocalIntegerRestrictions; }
             set
             {
-                if (oyl == value) return;
-                oyl = value;
+                if (_useLocalIntegerRestrictions == value) return;
+                _useLocalIntegerRestrictions = value;
                 NotifyOfPropertyChange(nameof(UseLocalIntegerRestrictions));
             }
         }
@@ -395,16 +395,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region UseLocalLowerUpperLimits
 
-        private bool oym;
+        private bool _useLocalLowerUpperLimits;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_UseLocalLowerUpperLimits))]
         public bool UseLocalLowerUpperLimits
         {
-            get { return oym; }
+            get { return _useLocalLowerUpperLimits; }
             set
             {
-                if (oym == value) return;
-                oym = value;
+                if (_useLocalLowerUpperLimits == value) return;
+                _useLocalLowerUpperLimits = value;
                 NotifyOfPropertyChange(nameof(UseLocalLowerUpperLimits));
             }
         }
@@ -412,16 +412,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
 
         #region ExecuteSingleBlendOptimization
-        private bool oyn;
+        private bool _executeSingleBlendOptimization;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_ExecuteSingleblendOptimization))]
         public bool ExecuteSingleBlendOptimization
         {
-            get { return oyn; }
+            get { return _executeSingleBlendOptimization; }
             set
             {
-                if (oyn == value) return;
-                oyn = value;
+                if (_executeSingleBlendOptimization == value) return;
+                _executeSingleBlendOptimization = value;
                 NotifyOfPropertyChange(nameof(ExecuteSingleBlendOptimization));
             }
         }
@@ -430,16 +430,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region UsePriorityRule
 
-        private bool oyo;
+        private bool _usePriorityRule;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_UsePriorityRule))]
         public bool UsePriorityRule
         {
-            get { return oyo; }
+            get { return _usePriorityRule; }
             set
             {
-                if (oyo == value) return;
-                oyo = value;
+                if (_usePriorityRule == value) return;
+                _usePriorityRule = value;
                 NotifyOfPropertyChange(nameof(UsePriorityRule));
             }
         }
@@ -448,16 +448,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateSensitivity
 
-        private bool oyp;
+        private bool _calculateSensitivity;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateSensitivity))]
         public bool CalculateSensitivity
         {
-            get { return oyp; }
+            get { return _calculateSensitivity; }
             set
             {
-                if (oyp == value) return;
-                oyp = value;
+                if (_calculateSensitivity == value) return;
+                _calculateSensitivity = value;
                 NotifyOfPropertyChange(nameof(CalculateSensitivity));
             }
         }
@@ -466,16 +466,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region MinimumForecast
 
-        private double? oyq;
+        private double? _minimumForecast;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_MinimumForecast))]
         public double? MinimumForecast
         {
-            get { return oyq; }
+            get { return _minimumForecast; }
             set
             {
-                if (oyq == value) return;
-                oyq = value;
+                if (_minimumForecast == value) return;
+                _minimumForecast = value;
                 // HasMinimumForecast is derived from this value, so it is notified first. Going
                 // between null and a number flips it.
                 NotifyOfPropertyChange(nameof(HasMinimumForecast));
@@ -493,17 +493,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// synchronised with MinimumForecast here, so whatever code fills it must copy it across
         /// explicitly.
         /// </summary>
-        private double? oyr;
+        private double? _visualMinimumForecast;
 
 
         [FieldToken(nameof(BestmixToken.Field_MinimumForecast))]
         public double? VisualMinimumForecast
         {
-            get { return oyr; }
+            get { return _visualMinimumForecast; }
             set
             {
-                if (oyr == value) return;
-                oyr = value;
+                if (_visualMinimumForecast == value) return;
+                _visualMinimumForecast = value;
                 NotifyOfPropertyChange(nameof(VisualMinimumForecast));
             }
         }
@@ -515,19 +515,19 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region MinimumForecastAction
 
-        private string oys;
+        private string _minimumForecastActionName;
         [DatabaseField]
         [EnumNameField(nameof(MinimumForecastAction))]
         [FieldToken(nameof(BestmixToken.Field_MinimumForecastAction))]
         public string MinimumForecastActionName
         {
-            get { return oys; }
+            get { return _minimumForecastActionName; }
             set
             {
                 // The comparison ignores case. Changing only the letter case of the name leaves
                 // the stored value as it was, and no notification is raised.
-                if (string.Equals(oys, value, StringComparison.OrdinalIgnoreCase)) return;
-                oys = value;
+                if (string.Equals(_minimumForecastActionName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _minimumForecastActionName = value;
                 NotifyOfPropertyChange(nameof(MinimumForecastAction));
                 NotifyOfPropertyChange(nameof(MinimumForecastActionName));
             }
@@ -541,14 +541,14 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region UseDimensionParameters
 
-        private bool oyt;
+        private bool _useDimensionParameters;
         public bool UseDimensionParameters
         {
-            get { return oyt; }
+            get { return _useDimensionParameters; }
             set
             {
-                if (oyt == value) return;
-                oyt = value;
+                if (_useDimensionParameters == value) return;
+                _useDimensionParameters = value;
                 // Switching dimension parameters changes which collection ParameterValues returns.
                 // Every view of it must be told: the public property, the explicit interface
                 // member, and TableParameters.
@@ -572,7 +572,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// CustomerId uses -1 for the general, customer-independent case and 0 for "not set".
         /// Several derived properties below rely on these two special values.
         /// </summary>
-        private int oyu;
+        private int _customerId;
         [ProtectedField]
         [ReadOnlyForExistingEntity]
         [DomainKeyField(2)]
@@ -584,11 +584,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [FieldToken(nameof(BestmixToken.Field_Customer))]
         public int CustomerId
         {
-            get { return oyu; }
+            get { return _customerId; }
             set
             {
-                if (oyu == value) return;
-                oyu = value;
+                if (_customerId == value) return;
+                _customerId = value;
 
                 // Security key, domain key, display text, report customer and permission version
                 // all derive from CustomerId. Leaving any of these notifications out leaves that
@@ -622,18 +622,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
 
         #region LocationCode
-        private string oyv;
+        private string _locationCode;
         [DatabaseField]
         [ProtectedField, AlwaysAvailableField]
         public string LocationCode
         {
-            get { return oyv; }
+            get { return _locationCode; }
             set
             {
                 // The comparison ignores case, as with the other string properties here. A
                 // case-only edit is not stored.
-                if (string.Equals(oyv, value, StringComparison.OrdinalIgnoreCase)) return;
-                oyv = value;
+                if (string.Equals(_locationCode, value, StringComparison.OrdinalIgnoreCase)) return;
+                _locationCode = value;
                 NotifyOfPropertyChange(nameof(LocationCode));
 
             }
@@ -643,16 +643,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region AnimalGroupCode
 
-        private string oyw;
+        private string _animalGroupCode;
         [DatabaseField]
         [ProtectedField, AlwaysAvailableField]
         public string AnimalGroupCode
         {
-            get { return oyw; }
+            get { return _animalGroupCode; }
             set
             {
-                if (string.Equals(oyw, value, StringComparison.OrdinalIgnoreCase)) return;
-                oyw = value;
+                if (string.Equals(_animalGroupCode, value, StringComparison.OrdinalIgnoreCase)) return;
+                _animalGroupCode = value;
                 NotifyOfPropertyChange(nameof(AnimalGroupCode));
             }
         }
@@ -660,17 +660,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
         #region ModelAnimalGroupName
 
-        private string oyx;
+        private string _modelAnimalGroupName;
         public string ModelAnimalGroupName
         {
             get
             {
-                return oyx;
+                return _modelAnimalGroupName;
             }
             set
             {
-                if (string.Equals(oyx, value, StringComparison.OrdinalIgnoreCase)) return;
-                oyx = value;
+                if (string.Equals(_modelAnimalGroupName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _modelAnimalGroupName = value;
                 NotifyOfPropertyChange(nameof(ModelAnimalGroupName));
             }
         }
@@ -681,18 +681,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region AnimalTypeId
 
-        private int? oyy;
+        private int? _animalTypeId;
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
         [FieldToken(nameof(BestmixToken.Field_AnimalType))]
         public int? AnimalTypeId
         {
-            get { return oyy; }
+            get { return _animalTypeId; }
             set
             {
-                if (oyy == value) return;
-                oyy = value;
+                if (_animalTypeId == value) return;
+                _animalTypeId = value;
                 NotifyOfPropertyChange(nameof(AnimalType));
                 NotifyOfPropertyChange(nameof(AnimalTypeId));
             }
@@ -706,17 +706,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
 
         #region AnalysisSiteId
-        private int? oyz;
+        private int? _analysisSiteId;
         [DatabaseField]
         [ProtectedField]
         [FieldToken(nameof(BestmixToken.Field_AnalysisSite))]
         public int? AnalysisSiteId
         {
-            get { return oyz; }
+            get { return _analysisSiteId; }
             set
             {
-                if (oyz == value) return;
-                oyz = value;
+                if (_analysisSiteId == value) return;
+                _analysisSiteId = value;
                 NotifyOfPropertyChange(nameof(AnalysisSite));
                 NotifyOfPropertyChange(nameof(AnalysisSiteId));
             }
@@ -734,33 +734,33 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateWithTransfer
 
-        private bool oza;
+        private bool _calculateWithTransfer;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_TransferPricelist))]
         public bool CalculateWithTransfer
         {
-            get { return oza; }
+            get { return _calculateWithTransfer; }
             set
             {
-                if (oza == value) return;
-                oza = value;
+                if (_calculateWithTransfer == value) return;
+                _calculateWithTransfer = value;
                 NotifyOfPropertyChange(nameof(CalculateWithTransfer));
             }
         }
         #region TransferPricelistId
 
-        private int? ozb;
+        private int? _transferPricelistId;
         [DatabaseField]
         [ProtectedField]
         [FieldToken(nameof(BestmixToken.Field_TransferPricelist))]
         public int? TransferPricelistId
         {
-            get { return ozb; }
+            get { return _transferPricelistId; }
             set
             {
-                if (ozb == value) return;
-                ozb = value;
+                if (_transferPricelistId == value) return;
+                _transferPricelistId = value;
                 NotifyOfPropertyChange(nameof(TransferPricelist));
                 NotifyOfPropertyChange(nameof(TransferPricelistId));
             }
@@ -780,18 +780,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region IngredientPricelistId
 
-        private int? ozc;
+        private int? _ingredientPricelistId;
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
         [FieldToken(nameof(BestmixToken.Field_Pricelist))]
         public int? IngredientPricelistId
         {
-            get { return ozc; }
+            get { return _ingredientPricelistId; }
             set
             {
-                if (ozc == value) return;
-                ozc = value;
+                if (_ingredientPricelistId == value) return;
+                _ingredientPricelistId = value;
                 NotifyOfPropertyChange(nameof(IngredientPricelist));
                 NotifyOfPropertyChange(nameof(IngredientPricelistId));
             }
@@ -809,18 +809,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ProjectTemplateId
 
-        private int ozd;
+        private int _projectTemplateId;
         [DatabaseField]
         [RequiredField]
         [ProtectedField, AlwaysAvailableField]
         [FieldToken(nameof(BestmixToken.Field_Template))]
         public int ProjectTemplateId
         {
-            get { return ozd; }
+            get { return _projectTemplateId; }
             set
             {
-                if (ozd == value) return;
-                ozd = value;
+                if (_projectTemplateId == value) return;
+                _projectTemplateId = value;
                 NotifyOfPropertyChange(nameof(SecurityKey));
                 NotifyOfPropertyChange(nameof(RecipeProjectTemplate));
                 NotifyOfPropertyChange(nameof(TemplateId));
@@ -832,17 +832,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region BatchWeight
 
-        private double? oze;
+        private double? _batchWeight;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_BatchWeight))]
         [AlwaysAvailableField]
         public double? BatchWeight
         {
-            get { return oze; }
+            get { return _batchWeight; }
             set
             {
-                if (oze == value) return;
-                oze = value;
+                if (_batchWeight == value) return;
+                _batchWeight = value;
                 NotifyOfPropertyChange(nameof(BatchWeight));
             }
         }
@@ -853,17 +853,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// New projects take their batch weight from the recipe unless a different source name is
         /// stored.
         /// </summary>
-        private string ozf = "Recipe";
+        private string _batchWeightSourceName = "Recipe";
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_UseBatchWeightFrom))]
         [EnumNameField(nameof(BatchWeightSource))]
         public string BatchWeightSourceName
         {
-            get { return ozf; }
+            get { return _batchWeightSourceName; }
             set
             {
-                if (string.Equals(ozf, value, StringComparison.OrdinalIgnoreCase)) return;
-                ozf = value;
+                if (string.Equals(_batchWeightSourceName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _batchWeightSourceName = value;
                 NotifyOfPropertyChange(nameof(BatchWeightSource));
                 NotifyOfPropertyChange(nameof(BatchWeightSourceName));
             }
@@ -882,34 +882,34 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// This is the display copy of BatchWeight. It is not persisted and is not kept in step
         /// with BatchWeight by this class.
         /// </summary>
-        private double? ozg;
+        private double? _visualBatchWeight;
         [FieldToken(nameof(BestmixToken.Field_BatchWeight))]
         public double? VisualBatchWeight
         {
-            get { return ozg; }
+            get { return _visualBatchWeight; }
             set
             {
-                if (ozg == value) return;
-                ozg = value;
+                if (_visualBatchWeight == value) return;
+                _visualBatchWeight = value;
                 NotifyOfPropertyChange(nameof(VisualBatchWeight));
             }
         }
         #endregion
         #region FormulaParameterValues
-        private ParameterValueCollection ozh;
+        private ParameterValueCollection _formulaParameterValues;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_InputResultParameters))]
         [RefMapId(31)]
         public ParameterValueCollection FormulaParameterValues
         {
-            get { return ozh; }
+            get { return _formulaParameterValues; }
             set
             {
                 // Collections are compared with Equals, so assigning the same instance is a no-op.
                 // Adding or removing items inside the collection raises nothing from this setter.
-                if (Equals(ozh, value)) return;
-                ozh = value;
+                if (Equals(_formulaParameterValues, value)) return;
+                _formulaParameterValues = value;
                 // FormulaParameterValues is the fallback source for ParameterValues, so replacing
                 // it must refresh all three parameter views.
                 NotifyOfPropertyChange(nameof(ParameterValues));
@@ -940,237 +940,237 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
 
         #region Formulas
-        private FormulaProjectFormulaCollection ozi;
+        private FormulaProjectFormulaCollection _formulas;
 
         [DatabaseField]
         [RefMapId(67)]
         public FormulaProjectFormulaCollection Formulas
         {
-            get { return ozi; }
+            get { return _formulas; }
             set
             {
-                if (Equals(ozi, value)) return;
-                ozi = value;
+                if (Equals(_formulas, value)) return;
+                _formulas = value;
                 NotifyOfPropertyChange(nameof(Formulas));
             }
         }
         #endregion
         #region UserSetOptimizationTypes
 
-        private FormulaProjectUserSetOptimizationTypeCollection ozj;
+        private FormulaProjectUserSetOptimizationTypeCollection _userSetOptimizationTypes;
 
         [DatabaseField]
         [RefMapId(187)]
         public FormulaProjectUserSetOptimizationTypeCollection UserSetOptimizationTypes
         {
-            get { return ozj; }
+            get { return _userSetOptimizationTypes; }
             set
             {
-                if (Equals(ozj, value)) return;
-                ozj = value;
+                if (Equals(_userSetOptimizationTypes, value)) return;
+                _userSetOptimizationTypes = value;
                 NotifyOfPropertyChange(nameof(UserSetOptimizationTypes));
             }
         }
         #endregion
         #region MaterialAvailabilityOverlays
 
-        private FormulaProjectMaterialAvailabilityOverlayCollection ozk;
+        private FormulaProjectMaterialAvailabilityOverlayCollection _materialAvailabilityOverlays;
 
         [DatabaseField]
         [RefMapId(206)]
         public FormulaProjectMaterialAvailabilityOverlayCollection MaterialAvailabilityOverlays
         {
-            get { return ozk; }
+            get { return _materialAvailabilityOverlays; }
             set
             {
-                if (Equals(ozk, value)) return;
-                ozk = value;
+                if (Equals(_materialAvailabilityOverlays, value)) return;
+                _materialAvailabilityOverlays = value;
                 NotifyOfPropertyChange(nameof(MaterialAvailabilityOverlays));
             }
         }
         #endregion
         #region Materials
 
-        private FormulaProjectMaterialCollection ozl;
+        private FormulaProjectMaterialCollection _materials;
 
         [DatabaseField]
         [RefMapId(68)]
         public FormulaProjectMaterialCollection Materials
         {
-            get { return ozl; }
+            get { return _materials; }
             set
             {
-                if (Equals(ozl, value)) return;
-                ozl = value;
+                if (Equals(_materials, value)) return;
+                _materials = value;
                 NotifyOfPropertyChange(nameof(Materials));
             }
         }
         #endregion
         #region MaterialConstraints
 
-        private FormulaProjectMaterialConstraintCollection ozm;
+        private FormulaProjectMaterialConstraintCollection _materialConstraints;
 
         [DatabaseField]
         [RefMapId(9)]
         public FormulaProjectMaterialConstraintCollection MaterialConstraints
         {
-            get { return ozm; }
+            get { return _materialConstraints; }
             set
             {
-                if (Equals(ozm, value)) return;
-                ozm = value;
+                if (Equals(_materialConstraints, value)) return;
+                _materialConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialConstraints));
             }
         }
         #endregion
         #region MaterialMarketConstraints
 
-        private FormulaProjectMaterialMarketConstraintCollection ozn;
+        private FormulaProjectMaterialMarketConstraintCollection _materialMarketConstraints;
 
         [DatabaseField]
         [RefMapId(65)]
         public FormulaProjectMaterialMarketConstraintCollection MaterialMarketConstraints
         {
-            get { return ozn; }
+            get { return _materialMarketConstraints; }
             set
             {
-                if (Equals(ozn, value)) return;
-                ozn = value;
+                if (Equals(_materialMarketConstraints, value)) return;
+                _materialMarketConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialMarketConstraints));
             }
         }
         #endregion
         #region MaterialMarketTransferConstraints
 
-        private FormulaProjectMaterialMarketTransferConstraintCollection ozo;
+        private FormulaProjectMaterialMarketTransferConstraintCollection _materialMarketTransferConstraints;
 
         [DatabaseField]
         [RefMapId(218)]
         public FormulaProjectMaterialMarketTransferConstraintCollection MaterialMarketTransferConstraints
         {
-            get { return ozo; }
+            get { return _materialMarketTransferConstraints; }
             set
             {
-                if (Equals(ozo, value)) return;
-                ozo = value;
+                if (Equals(_materialMarketTransferConstraints, value)) return;
+                _materialMarketTransferConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialMarketTransferConstraints));
             }
         }
         #endregion
         #region MaterialStockConstraints
 
-        private FormulaProjectMaterialStockConstraintCollection ozp;
+        private FormulaProjectMaterialStockConstraintCollection _materialStockConstraints;
 
         [DatabaseField]
         [RefMapId(66)]
         public FormulaProjectMaterialStockConstraintCollection MaterialStockConstraints
         {
-            get { return ozp; }
+            get { return _materialStockConstraints; }
             set
             {
-                if (Equals(ozp, value)) return;
-                ozp = value;
+                if (Equals(_materialStockConstraints, value)) return;
+                _materialStockConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialStockConstraints));
             }
         }
         #endregion
         #region MaterialStockTransferConstraints
 
-        private FormulaProjectMaterialStockTransferConstraintCollection ozq;
+        private FormulaProjectMaterialStockTransferConstraintCollection _materialStockTransferConstraints;
 
         [DatabaseField]
         [RefMapId(219)]
         public FormulaProjectMaterialStockTransferConstraintCollection MaterialStockTransferConstraints
         {
-            get { return ozq; }
+            get { return _materialStockTransferConstraints; }
             set
             {
-                if (Equals(ozq, value)) return;
-                ozq = value;
+                if (Equals(_materialStockTransferConstraints, value)) return;
+                _materialStockTransferConstraints = value;
                 NotifyOfPropertyChange(nameof(MaterialStockTransferConstraints));
             }
         }
         #endregion
         #region ContractMaterialConstraints
 
-        private FormulaProjectContractMaterialConstraintCollection ozr;
+        private FormulaProjectContractMaterialConstraintCollection _contractMaterialConstraints;
 
         [DatabaseField]
         [RefMapId(231)]
         public FormulaProjectContractMaterialConstraintCollection ContractMaterialConstraints
         {
-            get { return ozr; }
+            get { return _contractMaterialConstraints; }
             set
             {
-                if (Equals(ozr, value)) return;
-                ozr = value;
+                if (Equals(_contractMaterialConstraints, value)) return;
+                _contractMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(ContractMaterialConstraints));
             }
         }
         #endregion
         #region ConsolidatedMaterialConstraints
 
-        private FormulaProjectConsolidatedMaterialConstraintCollection ozs;
+        private FormulaProjectConsolidatedMaterialConstraintCollection _consolidatedMaterialConstraints;
 
         [DatabaseField]
         [RefMapId(12)]
         public FormulaProjectConsolidatedMaterialConstraintCollection ConsolidatedMaterialConstraints
         {
-            get { return ozs; }
+            get { return _consolidatedMaterialConstraints; }
             set
             {
-                if (Equals(ozs, value)) return;
-                ozs = value;
+                if (Equals(_consolidatedMaterialConstraints, value)) return;
+                _consolidatedMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(ConsolidatedMaterialConstraints));
             }
         }
         #endregion
         #region InternalMaterialConstraints
 
-        private FormulaProjectInternalMaterialConstraintCollection ozt;
+        private FormulaProjectInternalMaterialConstraintCollection _internalMaterialConstraints;
 
         [DatabaseField]
         [RefMapId(14)]
         public FormulaProjectInternalMaterialConstraintCollection InternalMaterialConstraints
         {
-            get { return ozt; }
+            get { return _internalMaterialConstraints; }
             set
             {
-                if (Equals(ozt, value)) return;
-                ozt = value;
+                if (Equals(_internalMaterialConstraints, value)) return;
+                _internalMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(InternalMaterialConstraints));
             }
         }
         #endregion
         #region ExternalMaterialConstraints
 
-        private FormulaProjectExternalMaterialConstraintCollection ozu;
+        private FormulaProjectExternalMaterialConstraintCollection _externalMaterialConstraints;
 
         [DatabaseField]
         [RefMapId(13)]
         public FormulaProjectExternalMaterialConstraintCollection ExternalMaterialConstraints
         {
-            get { return ozu; }
+            get { return _externalMaterialConstraints; }
             set
             {
-                if (Equals(ozu, value)) return;
-                ozu = value;
+                if (Equals(_externalMaterialConstraints, value)) return;
+                _externalMaterialConstraints = value;
                 NotifyOfPropertyChange(nameof(ExternalMaterialConstraints));
             }
         }
         #endregion
         #region Nutrients
-        private FormulaProjectNutrientCollection ozv;
+        private FormulaProjectNutrientCollection _nutrients;
         public FormulaProjectNutrientCollection Nutrients
         {
-            get { return ozv; }
+            get { return _nutrients; }
             set
             {
                 // Replacing the list notifies FilledMissingNutrients because that flag depends on
                 // the count. Assigning null here makes FilledMissingNutrients throw when it is
                 // read.
-                if (Equals(ozv, value)) return;
-                ozv = value;
+                if (Equals(_nutrients, value)) return;
+                _nutrients = value;
                 NotifyOfPropertyChange(nameof(FilledMissingNutrients));
                 NotifyOfPropertyChange(nameof(Nutrients));
             }
@@ -1180,23 +1180,23 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         public bool FilledMissingNutrients => Nutrients.Count > 0;
         #endregion
         #region NutrientSequenceFromConstraints
-        private List<int> ozw;
+        private List<int> _nutrientSequenceFromConstraints;
         public List<int> NutrientSequenceFromConstraints
         {
-            get { return ozw; }
+            get { return _nutrientSequenceFromConstraints; }
             set
             {
                 // Lists are compared by reference, so assigning a new list with equal contents
                 // still raises a notification.
-                if (Equals(ozw, value)) return;
-                ozw = value;
+                if (Equals(_nutrientSequenceFromConstraints, value)) return;
+                _nutrientSequenceFromConstraints = value;
                 NotifyOfPropertyChange(nameof(NutrientSequenceFromConstraints));
             }
         }
         #endregion
 
         #region OverviewParametersName
-        private string ozx;
+        private string _overviewParametersName;
         /// <summary>
         /// The value is marked [JsonIgnore] and carries no [DatabaseField], so the overview choice
         /// lives only for the lifetime of this instance.
@@ -1205,11 +1205,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [EnumNameField(nameof(OverviewParameters))]
         public string OverviewParametersName
         {
-            get { return ozx; }
+            get { return _overviewParametersName; }
             set
             {
-                if (string.Equals(ozx, value, StringComparison.OrdinalIgnoreCase)) return;
-                ozx = value;
+                if (string.Equals(_overviewParametersName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _overviewParametersName = value;
                 NotifyOfPropertyChange(nameof(OverviewParameters));
                 NotifyOfPropertyChange(nameof(OverviewParametersName));
             }
@@ -1227,7 +1227,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
             (CustomerId == -1 ? "" : " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription);
         #endregion
         #region DomainSubTypeName
-        private string ozy;
+        private string _domainSubTypeName;
 
         [DatabaseField]
         [RequiredField]
@@ -1237,11 +1237,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [FieldToken(nameof(BestmixToken.Field_Type))]
         public string DomainSubTypeName
         {
-            get { return ozy; }
+            get { return _domainSubTypeName; }
             set
             {
-                if (string.Equals(ozy, value, StringComparison.OrdinalIgnoreCase)) return;
-                ozy = value;
+                if (string.Equals(_domainSubTypeName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _domainSubTypeName = value;
                 NotifyOfPropertyChange(nameof(DomainSubType));
                 NotifyOfPropertyChange(nameof(DomainSubTypeName));
             }
@@ -1251,16 +1251,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #endregion
         #region OptimizationSolverOptions
-        private string ozz;
+        private string _optimizationSolverOptions;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_OptimizationSolverOptions))]
         public string OptimizationSolverOptions
         {
-            get { return ozz; }
+            get { return _optimizationSolverOptions; }
             set
             {
-                if (string.Equals(ozz, value, StringComparison.OrdinalIgnoreCase)) return;
-                ozz = value;
+                if (string.Equals(_optimizationSolverOptions, value, StringComparison.OrdinalIgnoreCase)) return;
+                _optimizationSolverOptions = value;
                 NotifyOfPropertyChange(nameof(OptimizationSolverOptions));
             }
         }
@@ -1279,14 +1279,14 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region MaterialsAreRefreshed
 
-        private bool paa;
+        private bool _materialsAreRefreshed;
         public bool MaterialsAreRefreshed
         {
-            get { return paa; }
+            get { return _materialsAreRefreshed; }
             set
             {
-                if (paa == value) return;
-                paa = value;
+                if (_materialsAreRefreshed == value) return;
+                _materialsAreRefreshed = value;
                 NotifyOfPropertyChange(nameof(MaterialsAreRefreshed));
             }
         }
@@ -1357,15 +1357,15 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region RecipeProjectDimension
 
-        private RecipeProjectDimension pab;
+        private RecipeProjectDimension _recipeProjectDimension;
 
         public RecipeProjectDimension RecipeProjectDimension
         {
-            get { return pab; }
+            get { return _recipeProjectDimension; }
             set
             {
-                if (Equals(pab, value)) return;
-                pab = value;
+                if (Equals(_recipeProjectDimension, value)) return;
+                _recipeProjectDimension = value;
                 // The dimension is the preferred source for ParameterValues when
                 // UseDimensionParameters is on. Replacing it must refresh every parameter view
                 // even when the option is off, so that turning the option on later shows current
@@ -1380,16 +1380,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
         #region Memo
 
-        private string pac;
+        private string _memo;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_Memo))]
         public string Memo
         {
-            get { return pac; }
+            get { return _memo; }
             set
             {
-                if (string.Equals(pac, value, StringComparison.Ordinal)) return;
-                pac = value;
+                if (string.Equals(_memo, value, StringComparison.Ordinal)) return;
+                _memo = value;
                 NotifyOfPropertyChange(nameof(Memo));
             }
         }
@@ -1472,7 +1472,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ProjectTypeName
 
-        private string pae;
+        private string _projectTypeName;
 
         [DatabaseField]
         [RequiredField]
@@ -1482,13 +1482,13 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [EnumNameField(nameof(ProjectType))]
         public string ProjectTypeName
         {
-            get { return pae; }
+            get { return _projectTypeName; }
             set
             {
                 // ProjectTypeName is read-only for existing entities. This setter does not enforce
                 // that itself.
-                if (string.Equals(pae, value, StringComparison.OrdinalIgnoreCase)) return;
-                pae = value;
+                if (string.Equals(_projectTypeName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _projectTypeName = value;
                 // The three type flags are computed from the name on each read, so all of them are
                 // notified whenever the name changes.
                 NotifyOfPropertyChange(nameof(ProjectType));
@@ -1515,7 +1515,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region SiteId
 
-        private int? paf;
+        private int? _siteId;
 
         [DatabaseField]
         [ProtectedField]
@@ -1523,11 +1523,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [FieldToken(nameof(BestmixToken.Field_Site))]
         public int? SiteId
         {
-            get { return paf; }
+            get { return _siteId; }
             set
             {
-                if (paf == value) return;
-                paf = value;
+                if (_siteId == value) return;
+                _siteId = value;
                 NotifyOfPropertyChange(nameof(Site));
                 NotifyOfPropertyChange(nameof(SiteId));
             }
@@ -1545,18 +1545,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ListsSourceName
 
-        private string pag;
+        private string _listsSourceName;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_UseListsFrom))]
         [EnumNameField(nameof(ListsSource))]
         public string ListsSourceName
         {
-            get { return pag; }
+            get { return _listsSourceName; }
             set
             {
-                if (string.Equals(pag, value, StringComparison.OrdinalIgnoreCase)) return;
-                pag = value;
+                if (string.Equals(_listsSourceName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _listsSourceName = value;
                 NotifyOfPropertyChange(nameof(ListsSource));
                 // The display text for multi-dimension lists comes from ListsSource, so it has to
                 // be refreshed along with it.
@@ -1573,17 +1573,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region DimensionId
 
-        private int? pah;
+        private int? _dimensionId;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_Dimension))]
         public int? DimensionId
         {
-            get { return pah; }
+            get { return _dimensionId; }
             set
             {
-                if (pah == value) return;
-                pah = value;
+                if (_dimensionId == value) return;
+                _dimensionId = value;
                 NotifyOfPropertyChange(nameof(Dimension));
                 NotifyOfPropertyChange(nameof(DimensionId));
             }
@@ -1605,17 +1605,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// The collection is compared by reference, as with the other collections. Reordering or
         /// editing selections inside it raises nothing here.
         /// </summary>
-        private BlockingEntityIdWithSequenceCollection pai;
+        private BlockingEntityIdWithSequenceCollection _dimensionSelections;
 
         [DatabaseField]
         [RefMapId(149)]
         public BlockingEntityIdWithSequenceCollection DimensionSelections
         {
-            get { return pai; }
+            get { return _dimensionSelections; }
             set
             {
-                if (Equals(pai, value)) return;
-                pai = value;
+                if (Equals(_dimensionSelections, value)) return;
+                _dimensionSelections = value;
                 NotifyOfPropertyChange(nameof(DimensionSelections));
             }
         }
@@ -1630,16 +1630,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region OnlySaveDimensionChanges
 
-        private bool paj;
+        private bool _onlySaveDimensionChanges;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_OnlySaveDimensionChanges))]
         public bool OnlySaveDimensionChanges
         {
-            get { return paj; }
+            get { return _onlySaveDimensionChanges; }
             set
             {
-                if (paj == value) return;
-                paj = value;
+                if (_onlySaveDimensionChanges == value) return;
+                _onlySaveDimensionChanges = value;
                 NotifyOfPropertyChange(nameof(OnlySaveDimensionChanges));
             }
         }
@@ -1649,17 +1649,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CalculateWithBinAllocation
 
-        private bool pak;
+        private bool _calculateWithBinAllocation;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateWithBinAllocation))]
         public bool CalculateWithBinAllocation
         {
-            get { return pak; }
+            get { return _calculateWithBinAllocation; }
             set
             {
-                if (pak == value) return;
-                pak = value;
+                if (_calculateWithBinAllocation == value) return;
+                _calculateWithBinAllocation = value;
                 NotifyOfPropertyChange(nameof(CalculateWithBinAllocation));
             }
         }
@@ -1669,16 +1669,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region CompareWithPreviousSolution
 
-        private bool pal;
+        private bool _compareWithPreviousSolution;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CompareWithPreviousSolution))]
         public bool CompareWithPreviousSolution
         {
-            get { return pal; }
+            get { return _compareWithPreviousSolution; }
             set
             {
-                if (pal == value) return;
-                pal = value;
+                if (_compareWithPreviousSolution == value) return;
+                _compareWithPreviousSolution = value;
                 NotifyOfPropertyChange(nameof(CompareWithPreviousSolution));
             }
         }
@@ -1688,24 +1688,24 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region MinimumAmountForBinAllocation
 
-        private double? pam;
+        private double? _minimumAmountForBinAllocation;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_MinimumAmountForBinAllocation))]
         public double? MinimumAmountForBinAllocation
         {
-            get { return pam; }
+            get { return _minimumAmountForBinAllocation; }
             set
             {
-                if (pam == value) return;
-                pam = value;
+                if (_minimumAmountForBinAllocation == value) return;
+                _minimumAmountForBinAllocation = value;
                 NotifyOfPropertyChange(nameof(MinimumAmountForBinAllocation));
             }
         }
 
         #region Visual
 
-        private double? pan;
+        private double? _visualMinimumAmountForBinAllocation;
 
 
         /// <summary>
@@ -1714,11 +1714,11 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// </summary>
         public double? VisualMinimumAmountForBinAllocation
         {
-            get { return pan; }
+            get { return _visualMinimumAmountForBinAllocation; }
             set
             {
-                if (pan == value) return;
-                pan = value;
+                if (_visualMinimumAmountForBinAllocation == value) return;
+                _visualMinimumAmountForBinAllocation = value;
                 NotifyOfPropertyChange(nameof(VisualMinimumAmountForBinAllocation));
             }
         }
@@ -1730,17 +1730,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ShowAlternativeSolutions
 
-        private bool pao;
+        private bool _showAlternativeSolutions;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_ShowAlternativeSolutions))]
         public bool ShowAlternativeSolutions
         {
-            get { return pao; }
+            get { return _showAlternativeSolutions; }
             set
             {
-                if (pao == value) return;
-                pao = value;
+                if (_showAlternativeSolutions == value) return;
+                _showAlternativeSolutions = value;
                 NotifyOfPropertyChange(nameof(ShowAlternativeSolutions));
             }
         }
@@ -1751,18 +1751,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ApplySwingConstraintsSettingName
 
-        private string pap;
+        private string _applySwingConstraintsSettingName;
 
         [DatabaseField]
         [EnumNameField(nameof(ApplySwingConstraintsSetting))]
         [FieldToken(nameof(BestmixToken.Field_ApplySwingConstraints))]
         public string ApplySwingConstraintsSettingName
         {
-            get { return pap; }
+            get { return _applySwingConstraintsSettingName; }
             set
             {
-                if (string.Equals(pap, value, StringComparison.OrdinalIgnoreCase)) return;
-                pap = value;
+                if (string.Equals(_applySwingConstraintsSettingName, value, StringComparison.OrdinalIgnoreCase)) return;
+                _applySwingConstraintsSettingName = value;
                 NotifyOfPropertyChange(nameof(ApplySwingConstraintsSetting));
                 NotifyOfPropertyChange(nameof(ApplySwingConstraintsSettingName));
             }
@@ -1772,16 +1772,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region AutoLoadConstraintsBeforeOptimization
 
-        private bool paq;
+        private bool _autoLoadConstraintsBeforeOptimization;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_AutoLoadConstraintsBeforeOptimization))]
         public bool AutoLoadConstraintsBeforeOptimization
         {
-            get { return paq; }
+            get { return _autoLoadConstraintsBeforeOptimization; }
             set
             {
-                if (paq == value) return;
-                paq = value;
+                if (_autoLoadConstraintsBeforeOptimization == value) return;
+                _autoLoadConstraintsBeforeOptimization = value;
                 NotifyOfPropertyChange(nameof(AutoLoadConstraintsBeforeOptimization));
             }
         }
@@ -1833,17 +1833,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// This is a non-nullable double, so a project without an explicit value has a factor of 0
         /// rather than "not set".
         /// </summary>
-        private double pat;
+        private double _productionFactor;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_ProductionFactor))]
         public double ProductionFactor
         {
-            get { return pat; }
+            get { return _productionFactor; }
             set
             {
-                if (pat == value) return;
-                pat = value;
+                if (_productionFactor == value) return;
+                _productionFactor = value;
                 NotifyOfPropertyChange(nameof(ProductionFactor));
             }
         }
@@ -1854,16 +1854,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// The display copy is nullable, unlike ProductionFactor, so an empty field can be shown.
         /// Converting it back is left to other code.
         /// </summary>
-        private double? pau;
+        private double? _visualProductionFactor;
 
         [FieldToken(nameof(BestmixToken.Field_ProductionFactor))]
         public double? VisualProductionFactor
         {
-            get { return pau; }
+            get { return _visualProductionFactor; }
             set
             {
-                if (pau == value) return;
-                pau = value;
+                if (_visualProductionFactor == value) return;
+                _visualProductionFactor = value;
                 NotifyOfPropertyChange(nameof(VisualProductionFactor));
             }
         }

@@ -40,11 +40,11 @@ public partial class ReportFormulaAnalysisValue
     private AnalysisDisplayValue displayValueIngoingOnProduct;
     private AnalysisDisplayValue displayValueOnDryMatter;
     private AnalysisDisplayValue displayValueOnProduct;
-    private string? dkf;
-    private string? dkg;
-    private string? dkh;
-    private string? dki;
-    private string? dkj;
+    private string? _remarkAbsolute;
+    private string? _remarkOnDM;
+    private string? _remarkOnProduct;
+    private string? _remarkOnRefNutrient;
+    private string? _remarkOnVolume;
     private double? inclusionRate;
     private NutrientConstraint nutrientConstraintAbsolute;
     private AnalysisDisplayValue previousSolutionDisplayAbsoluteValue;

@@ -104,16 +104,16 @@ namespace Bestmix.Domain.Dtos.Report
         [ReportProperty("Remark absolute", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkAbsolute
         {
-            get => dkf;
+            get => _remarkAbsolute;
             set
             {
                 // Ordinal comparison skips both the store and the notifications when the text is
                 // unchanged. Null equals null here, so clearing an already-empty remark raises
                 // nothing.
-                if (string.Equals(dkf, value, StringComparison.Ordinal))
+                if (string.Equals(_remarkAbsolute, value, StringComparison.Ordinal))
                     return;
 
-                dkf = value;
+                _remarkAbsolute = value;
                 // RemarkOption is raised as well because it is derived from this remark. Dropping
                 // this call would leave the picked remark stale.
                 NotifyOfPropertyChange(nameof(RemarkOption));
@@ -124,14 +124,14 @@ namespace Bestmix.Domain.Dtos.Report
         [ReportProperty("Remark on dry matter", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnDM
         {
-            get => dkg;
+            get => _remarkOnDM;
             set
             {
                 // Unchanged text, compared ordinally, raises no notification.
-                if (string.Equals(dkg, value, StringComparison.Ordinal))
+                if (string.Equals(_remarkOnDM, value, StringComparison.Ordinal))
                     return;
 
-                dkg = value;
+                _remarkOnDM = value;
                 // Keeps the derived RemarkOption in step with the dry matter remark.
                 NotifyOfPropertyChange(nameof(RemarkOption));
                 NotifyOfPropertyChange(nameof(RemarkOnDM));
@@ -141,14 +141,14 @@ namespace Bestmix.Domain.Dtos.Report
         [ReportProperty("Remark on product", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnProduct
         {
-            get => dkh;
+            get => _remarkOnProduct;
             set
             {
                 // Unchanged text, compared ordinally, raises no notification.
-                if (string.Equals(dkh, value, StringComparison.Ordinal))
+                if (string.Equals(_remarkOnProduct, value, StringComparison.Ordinal))
                     return;
 
-                dkh = value;
+                _remarkOnProduct = value;
                 // Keeps the derived RemarkOption in step with the product remark.
                 NotifyOfPropertyChange(nameof(RemarkOption));
                 NotifyOfPropertyChange(nameof(RemarkOnProduct));
@@ -158,14 +158,14 @@ namespace Bestmix.Domain.Dtos.Report
         [ReportProperty("Remark on reference nutrient", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnRefNutrient
         {
-            get => dki;
+            get => _remarkOnRefNutrient;
             set
             {
                 // Unchanged text, compared ordinally, raises no notification.
-                if (string.Equals(dki, value, StringComparison.Ordinal))
+                if (string.Equals(_remarkOnRefNutrient, value, StringComparison.Ordinal))
                     return;
 
-                dki = value;
+                _remarkOnRefNutrient = value;
                 // Keeps the derived RemarkOption in step with the reference nutrient remark.
                 NotifyOfPropertyChange(nameof(RemarkOption));
                 NotifyOfPropertyChange(nameof(RemarkOnRefNutrient));
@@ -175,14 +175,14 @@ namespace Bestmix.Domain.Dtos.Report
         [ReportProperty("Remark on volume", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnVolume
         {
-            get => dkj;
+            get => _remarkOnVolume;
             set
             {
                 // Unchanged text, compared ordinally, raises no notification.
-                if (string.Equals(dkj, value, StringComparison.Ordinal))
+                if (string.Equals(_remarkOnVolume, value, StringComparison.Ordinal))
                     return;
 
-                dkj = value;
+                _remarkOnVolume = value;
                 // Keeps the derived RemarkOption in step with the volume remark.
                 NotifyOfPropertyChange(nameof(RemarkOption));
                 NotifyOfPropertyChange(nameof(RemarkOnVolume));

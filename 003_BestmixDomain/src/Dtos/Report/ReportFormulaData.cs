@@ -278,21 +278,21 @@ namespace Bestmix.Domain.Dtos.Report
 		{
 		}
 
-		private AnalysisValueCollection dmt;
+		private AnalysisValueCollection _analysis;
 
 		public AnalysisValueCollection Analysis
 		{
-			get => dmt;
+			get => _analysis;
 			set
 			{
 				// Skips reassignment and change notification when the same collection is set
 				// again.
-				if (Equals(dmt, value))
+				if (Equals(_analysis, value))
 				{
 					return;
 				}
 
-				dmt = value;
+				_analysis = value;
 				NotifyOfPropertyChange("Analysis");
 			}
 		}
@@ -329,13 +329,13 @@ namespace Bestmix.Domain.Dtos.Report
 		{
 		}
 
-		private MaterialEvaluationIngredient dmv;
+		private MaterialEvaluationIngredient _materialEvaluationIngredient;
 		public MaterialEvaluationIngredient MaterialEvaluationIngredient
 		{
-			get => dmv;
+			get => _materialEvaluationIngredient;
 			set
 			{
-				if (Equals(dmv, value))
+				if (Equals(_materialEvaluationIngredient, value))
 				{
 					return;
 				}
@@ -343,7 +343,7 @@ namespace Bestmix.Domain.Dtos.Report
 				// Every derived property reads through MaterialEvaluationIngredient, so all of
 				// them are announced as changed together. A derived property added later needs its
 				// own notification here.
-				dmv = value;
+				_materialEvaluationIngredient = value;
 				NotifyOfPropertyChange("Material");
 				NotifyOfPropertyChange("MaterialId");
 				NotifyOfPropertyChange("DomainKey");
@@ -429,7 +429,7 @@ namespace Bestmix.Domain.Dtos.Report
 		[JsonIgnore]
 		public string StorageLossVisualValue => MaterialEvaluationIngredient.StorageLossVisualValue.FormatWithNumberOfDecimals(NumberOfDecimalsOnReport);
 
-		private int? dmw;
+		private int? _numberOfDecimalsOnReport;
 
 		/// <summary>
 		/// Used to set up the correct values when generating a report. The database shold always return full precision values.
@@ -437,15 +437,15 @@ namespace Bestmix.Domain.Dtos.Report
 		[JsonIgnore]
 		public int? NumberOfDecimalsOnReport
 		{
-			get => dmw;
+			get => _numberOfDecimalsOnReport;
 			set
 			{
-				if (Equals(dmw, value))
+				if (Equals(_numberOfDecimalsOnReport, value))
 				{
 					return;
 				}
 
-				dmw = value;
+				_numberOfDecimalsOnReport = value;
 				NotifyOfPropertyChange("StorageLossVisualValue");
 				NotifyOfPropertyChange("NumberOfDecimalsOnReport");
 			}
@@ -454,22 +454,22 @@ namespace Bestmix.Domain.Dtos.Report
 		/// <summary>
 		/// The default of 0 is used as the language id until ReportLanguageId is set.
 		/// </summary>
-		private int dmx;
+		private int _reportLanguageId;
 
 		[JsonIgnore]
 		public int ReportLanguageId
 		{
-			get => dmx;
+			get => _reportLanguageId;
 			set
 			{
 				// Value comparison on an int avoids a change notification when the value is
 				// unchanged.
-				if (dmx == value)
+				if (_reportLanguageId == value)
 				{
 					return;
 				}
 
-				dmx = value;
+				_reportLanguageId = value;
 				NotifyOfPropertyChange("ReportMaterialDescription");
 				NotifyOfPropertyChange("ReportLanguageId");
 			}

@@ -17,7 +17,7 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
     /// </summary>
     public class SwingDeviations : BlobObject
     {
-        private SwingMaterialDeviationCollection vbv;
+        private SwingMaterialDeviationCollection _materialDeviations;
         /// <summary>
         /// Gets or sets a collection of MaterialDeviations
         /// They conain the information on how to handle the contraints (Active, Lower and Upper values) of a Material.
@@ -28,16 +28,16 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
         [JsonProperty("MD")]
         public SwingMaterialDeviationCollection MaterialDeviations
         {
-            get { return vbv; }
+            get { return _materialDeviations; }
             set
             {
-                if (Equals(vbv, value)) return;
-                vbv = value;
+                if (Equals(_materialDeviations, value)) return;
+                _materialDeviations = value;
                 NotifyOfPropertyChange(nameof(MaterialDeviations));
             }
         }
 
-        private SwingNutrientDeviationCollection vbw;
+        private SwingNutrientDeviationCollection _nutrientDeviations;
         /// <summary>
         /// Gets or sets a collection of NutrientDeviations
         /// They contain the information on how to handle the contraints (Active, Lower and Upper values) of a Nutrient.
@@ -47,16 +47,16 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
         [JsonProperty("ND")]
         public SwingNutrientDeviationCollection NutrientDeviations
         {
-            get { return vbw; }
+            get { return _nutrientDeviations; }
             set
             {
-                if (Equals(vbw, value)) return;
-                vbw = value;
+                if (Equals(_nutrientDeviations, value)) return;
+                _nutrientDeviations = value;
                 NotifyOfPropertyChange(nameof(NutrientDeviations));
             }
         }
 
-        private SwingExternalMaterialDeviationCollection vbx;
+        private SwingExternalMaterialDeviationCollection _externalMaterialDeviations;
         /// <summary>
         /// Gets or sets a collection of ExternalMaterialDeviations
         /// They contain the information on how to handle the contraints (Active, Lower and Upper values) of an ExternalMaterial.
@@ -66,11 +66,11 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
         [JsonProperty("EMD")]
         public SwingExternalMaterialDeviationCollection ExternalMaterialDeviations
         {
-            get { return vbx; }
+            get { return _externalMaterialDeviations; }
             set
             {
-                if (Equals(vbx, value)) return;
-                vbx = value;
+                if (Equals(_externalMaterialDeviations, value)) return;
+                _externalMaterialDeviations = value;
                 NotifyOfPropertyChange(nameof(ExternalMaterialDeviations));
             }
         }

@@ -16,34 +16,34 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
     /// </summary>
     public class SwingExternalMaterialDeviation : BlobValue, IHasSwingDeviation
     {
-        private int vcc;
+        private int _externalConstraintId;
         [JsonProperty("ECId")]
         [DatabaseField]
         [DomainKeyField(1)]
         public int ExternalConstraintId
         {
-            get { return vcc; }
+            get { return _externalConstraintId; }
             set
             {
-                if (vcc == value) return;
-                vcc = value;
+                if (_externalConstraintId == value) return;
+                _externalConstraintId = value;
                 // DomainKey derives from ExternalConstraintId, so it is notified too.
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(ExternalConstraintId));
             }
         }
 
-        private SwingDeviation vcd;
+        private SwingDeviation _swingDeviation;
 
         [JsonProperty("SD")]
         [DatabaseField]
         public SwingDeviation SwingDeviation
         {
-            get { return vcd; }
+            get { return _swingDeviation; }
             set
             {
-                if (Equals(vcd, value)) return;
-                vcd = value;
+                if (Equals(_swingDeviation, value)) return;
+                _swingDeviation = value;
                 NotifyOfPropertyChange(nameof(SwingDeviation));
             }
         }

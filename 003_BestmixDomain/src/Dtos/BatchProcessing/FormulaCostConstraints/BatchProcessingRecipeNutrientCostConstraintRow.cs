@@ -19,19 +19,19 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaCostConstraints;
 /// </summary>
 public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObjectWithListObjects
 {
-    private int mqn;
-    private string mqo;
-    private int mqp;
-    private string mqq;
-    private string mqr;
-    private int mqs;
-    private int? mqt;
-    private bool mqu;
-    private NutrientConstraint mqv;
-    private double? mqw;
-    private double? mqx;
-    private double? mqy;
-    private NutrientCostConstraint mqz;
+    private int _nutrientId;
+    private string _unitDescription;
+    private int _numberOfDecimals;
+    private string _constraintTypeName;
+    private string _changeCostConstraintResultName;
+    private int _recipeId;
+    private int? _currencyId;
+    private bool _useVersions;
+    private NutrientConstraint _nutrientConstraint;
+    private double? _deviationFactor;
+    private double? _maxCostFactor;
+    private double? _priceWeightUnitFactor;
+    private NutrientCostConstraint _costConstraint;
 
     public BatchProcessingRecipeNutrientCostConstraintRow()
     {
@@ -67,13 +67,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
     [JsonProperty("Id")]
     public int NutrientId
     {
-        get => mqn;
+        get => _nutrientId;
         set
         {
-            if (mqn == value)
+            if (_nutrientId == value)
                 return;
 
-            mqn = value;
+            _nutrientId = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange(nameof(DomainKeyForSelection));
             NotifyOfPropertyChange(nameof(Nutrient));
@@ -90,15 +90,15 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
     [JsonIgnore]
     public string UnitDescription
     {
-        get => mqo;
+        get => _unitDescription;
         set
         {
             // Names and descriptions compare case-insensitively, so a change in case alone leaves
             // the value unchanged and raises nothing.
-            if (string.Equals(mqo, value, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_unitDescription, value, StringComparison.OrdinalIgnoreCase))
                 return;
 
-            mqo = value;
+            _unitDescription = value;
             NotifyOfPropertyChange(nameof(UnitDescription));
         }
     }
@@ -106,13 +106,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
     [JsonIgnore]
     public int NumberOfDecimals
     {
-        get => mqp;
+        get => _numberOfDecimals;
         set
         {
-            if (mqp == value)
+            if (_numberOfDecimals == value)
                 return;
 
-            mqp = value;
+            _numberOfDecimals = value;
             NotifyOfPropertyChange(nameof(NumberOfDecimals));
         }
     }
@@ -121,13 +121,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
     [DomainKeyField(1)]
     public string ConstraintTypeName
     {
-        get => mqq;
+        get => _constraintTypeName;
         set
         {
-            if (string.Equals(mqq, value, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_constraintTypeName, value, StringComparison.OrdinalIgnoreCase))
                 return;
 
-            mqq = value;
+            _constraintTypeName = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange(nameof(DomainKeyForSelection));
             NotifyOfPropertyChange(nameof(ConstraintType));
@@ -157,13 +157,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public string ChangeCostConstraintResultName
     {
-        get => mqr;
+        get => _changeCostConstraintResultName;
         set
         {
-            if (string.Equals(mqr, value, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_changeCostConstraintResultName, value, StringComparison.OrdinalIgnoreCase))
                 return;
 
-            mqr = value;
+            _changeCostConstraintResultName = value;
             NotifyOfPropertyChange(nameof(ChangeCostConstraintResult));
             NotifyOfPropertyChange(nameof(HasChanges));
             NotifyOfPropertyChange(nameof(ChangeCostConstraintResultName));
@@ -187,13 +187,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public int RecipeId
     {
-        get => mqs;
+        get => _recipeId;
         set
         {
-            if (mqs == value)
+            if (_recipeId == value)
                 return;
 
-            mqs = value;
+            _recipeId = value;
 
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange(nameof(Recipe));
@@ -204,13 +204,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public int? CurrencyId
     {
-        get => mqt;
+        get => _currencyId;
         set
         {
-            if (Nullable.Equals(mqt, value))
+            if (Nullable.Equals(_currencyId, value))
                 return;
 
-            mqt = value;
+            _currencyId = value;
             NotifyOfPropertyChange(nameof(CurrencyId));
         }
     }
@@ -221,13 +221,13 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public bool UseVersions
     {
-        get => mqu;
+        get => _useVersions;
         set
         {
-            if (mqu == value)
+            if (_useVersions == value)
                 return;
 
-            mqu = value;
+            _useVersions = value;
 
             NotifyOfPropertyChange(nameof(RecipeInformation));
             NotifyOfPropertyChange(nameof(UseVersions));
@@ -242,52 +242,52 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public NutrientConstraint NutrientConstraint
     {
-        get => mqv;
+        get => _nutrientConstraint;
         set
         {
-            if (Equals(mqv, value))
+            if (Equals(_nutrientConstraint, value))
                 return;
 
-            mqv = value;
+            _nutrientConstraint = value;
             NotifyOfPropertyChange(nameof(NutrientConstraint));
         }
     }
 
     public double? DeviationFactor
     {
-        get => mqw;
+        get => _deviationFactor;
         set
         {
-            if (Nullable.Equals(mqw, value))
+            if (Nullable.Equals(_deviationFactor, value))
                 return;
 
-            mqw = value;
+            _deviationFactor = value;
             NotifyOfPropertyChange(nameof(DeviationFactor));
         }
     }
 
     public double? MaxCostFactor
     {
-        get => mqx;
+        get => _maxCostFactor;
         set
         {
-            if (Nullable.Equals(mqx, value))
+            if (Nullable.Equals(_maxCostFactor, value))
                 return;
 
-            mqx = value;
+            _maxCostFactor = value;
             NotifyOfPropertyChange(nameof(MaxCostFactor));
         }
     }
 
     public double? PriceWeightUnitFactor
     {
-        get => mqy;
+        get => _priceWeightUnitFactor;
         set
         {
-            if (Nullable.Equals(mqy, value))
+            if (Nullable.Equals(_priceWeightUnitFactor, value))
                 return;
 
-            mqy = value;
+            _priceWeightUnitFactor = value;
             NotifyOfPropertyChange(nameof(PriceWeightUnitFactor));
         }
     }
@@ -404,15 +404,15 @@ public class BatchProcessingRecipeNutrientCostConstraintRow : OverwritableObject
 
     public NutrientCostConstraint CostConstraint
     {
-        get => mqz;
+        get => _costConstraint;
         set
         {
-            if (Equals(mqz, value))
+            if (Equals(_costConstraint, value))
                 return;
 
             // The shown values are read live from the new constraint, so every dependent property
             // is re-raised.
-            mqz = value;
+            _costConstraint = value;
 
             NotifyOfPropertyChange(nameof(VisualDeviationMinimum));
             NotifyOfPropertyChange(nameof(VisualDeviationMaximum));

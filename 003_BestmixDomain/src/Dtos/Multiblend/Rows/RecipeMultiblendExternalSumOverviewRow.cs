@@ -20,27 +20,27 @@ using BestmixFormulaExtraMaterialConstraintType = Bestmix.Domain.NorrorelEnums.B
 /// </summary>
 public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithListObjects, IHasDomainKey, INorrorelErrorInfo, IDataErrorInfo, IHasCustomRowColor, IHasAutomationId
 {
-    private int gll;
-    private string glm;
-    private int gln;
-    private string glo;
-    private bool glp;
-    private int? glq;
-    private string glr;
-    private string gls;
-    private string glt;
-    private string glu;
-    private string glv;
-    private double? glw;
-    private bool glx;
-    private double? gly;
-    private double? glz;
-    private double? gma;
-    private double? gmb;
-    private double? gmc;
-    private string gmd;
-    private string gme;
-    private string gmf;
+    private int _id;
+    private string _constraintTypeName;
+    private int _siteId;
+    private string _site;
+    private bool _hasFormulasForSiteFilter;
+    private int? _dimensionId;
+    private string _code;
+    private string _description;
+    private string _descriptionOrNoDescription;
+    private string _extendedDescription;
+    private string _constraintDomainKey;
+    private double? _visualConsumption;
+    private bool _use;
+    private double? _visualMinimum;
+    private double? _visualMaximum;
+    private double? _visualCostPerUnit;
+    private double? _visualFrom;
+    private double? _visualTill;
+    private string _error;
+    private string _rowColorName;
+    private string _alternateRowColorName;
 
     [JsonConstructor]
     public RecipeMultiblendExternalSumOverviewRow()
@@ -67,15 +67,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
     [DomainKeyField(1)]
     public int Id
     {
-        get => gll;
+        get => _id;
         set
         {
-            if (gll == value)
+            if (_id == value)
             {
                 return;
             }
 
-            gll = value;
+            _id = value;
             // Id feeds both DomainKey and ConstraintTypedId, so both are re-announced before the
             // property itself.
             NotifyOfPropertyChange(nameof(DomainKey));
@@ -89,15 +89,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
     [DomainKeyField(2)]
     public string ConstraintTypeName
     {
-        get => glm;
+        get => _constraintTypeName;
         set
         {
-            if (string.Equals(glm, value))
+            if (string.Equals(_constraintTypeName, value))
             {
                 return;
             }
 
-            glm = value;
+            _constraintTypeName = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             // ConstraintType, ConstraintTypedId and AutomationId are all computed from this name,
             // so listeners are told they changed too.
@@ -139,15 +139,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
     [DomainKeyField(3)]
     public int SiteId
     {
-        get => gln;
+        get => _siteId;
         set
         {
-            if (gln == value)
+            if (_siteId == value)
             {
                 return;
             }
 
-            gln = value;
+            _siteId = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange();
         }
@@ -155,30 +155,30 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string Site
     {
-        get => glo;
+        get => _site;
         set
         {
-            if (string.Equals(glo, value))
+            if (string.Equals(_site, value))
             {
                 return;
             }
 
-            glo = value;
+            _site = value;
             NotifyOfPropertyChange();
         }
     }
 
     public bool HasFormulasForSiteFilter
     {
-        get => glp;
+        get => _hasFormulasForSiteFilter;
         set
         {
-            if (glp == value)
+            if (_hasFormulasForSiteFilter == value)
             {
                 return;
             }
 
-            glp = value;
+            _hasFormulasForSiteFilter = value;
             NotifyOfPropertyChange();
         }
     }
@@ -192,15 +192,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
     [DomainKeyField(4)]
     public int? DimensionId
     {
-        get => glq;
+        get => _dimensionId;
         set
         {
-            if (glq == value)
+            if (_dimensionId == value)
             {
                 return;
             }
 
-            glq = value;
+            _dimensionId = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange();
         }
@@ -245,15 +245,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string Code
     {
-        get => glr;
+        get => _code;
         set
         {
-            if (string.Equals(glr, value))
+            if (string.Equals(_code, value))
             {
                 return;
             }
 
-            glr = value;
+            _code = value;
             // The detail header is built from Code and DescriptionOrNoDescription, so either
             // change re-announces it.
             NotifyOfPropertyChange(nameof(ConstraintDetailHeader));
@@ -263,30 +263,30 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string Description
     {
-        get => gls;
+        get => _description;
         set
         {
-            if (string.Equals(gls, value))
+            if (string.Equals(_description, value))
             {
                 return;
             }
 
-            gls = value;
+            _description = value;
             NotifyOfPropertyChange();
         }
     }
 
     public string DescriptionOrNoDescription
     {
-        get => glt;
+        get => _descriptionOrNoDescription;
         set
         {
-            if (string.Equals(glt, value))
+            if (string.Equals(_descriptionOrNoDescription, value))
             {
                 return;
             }
 
-            glt = value;
+            _descriptionOrNoDescription = value;
             NotifyOfPropertyChange(nameof(ConstraintDetailHeader));
             NotifyOfPropertyChange();
         }
@@ -294,30 +294,30 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string ExtendedDescription
     {
-        get => glu;
+        get => _extendedDescription;
         set
         {
-            if (string.Equals(glu, value))
+            if (string.Equals(_extendedDescription, value))
             {
                 return;
             }
 
-            glu = value;
+            _extendedDescription = value;
             NotifyOfPropertyChange();
         }
     }
 
     public string ConstraintDomainKey
     {
-        get => glv;
+        get => _constraintDomainKey;
         set
         {
-            if (string.Equals(glv, value))
+            if (string.Equals(_constraintDomainKey, value))
             {
                 return;
             }
 
-            glv = value;
+            _constraintDomainKey = value;
             NotifyOfPropertyChange(nameof(AutomationId));
             NotifyOfPropertyChange();
         }
@@ -325,45 +325,45 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public double? VisualConsumption
     {
-        get => glw;
+        get => _visualConsumption;
         set
         {
-            if (Nullable.Equals(glw, value))
+            if (Nullable.Equals(_visualConsumption, value))
             {
                 return;
             }
 
-            glw = value;
+            _visualConsumption = value;
             NotifyOfPropertyChange();
         }
     }
 
     public bool Use
     {
-        get => glx;
+        get => _use;
         set
         {
-            if (glx == value)
+            if (_use == value)
             {
                 return;
             }
 
-            glx = value;
+            _use = value;
             NotifyOfPropertyChange();
         }
     }
 
     public double? VisualMinimum
     {
-        get => gly;
+        get => _visualMinimum;
         set
         {
-            if (Nullable.Equals(gly, value))
+            if (Nullable.Equals(_visualMinimum, value))
             {
                 return;
             }
 
-            gly = value;
+            _visualMinimum = value;
             // HasConstraint depends on both bounds, so the minimum and the maximum each raise it.
             NotifyOfPropertyChange(nameof(HasConstraint));
             NotifyOfPropertyChange();
@@ -372,15 +372,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public double? VisualMaximum
     {
-        get => glz;
+        get => _visualMaximum;
         set
         {
-            if (Nullable.Equals(glz, value))
+            if (Nullable.Equals(_visualMaximum, value))
             {
                 return;
             }
 
-            glz = value;
+            _visualMaximum = value;
             NotifyOfPropertyChange(nameof(HasConstraint));
             NotifyOfPropertyChange();
         }
@@ -388,45 +388,45 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public double? VisualCostPerUnit
     {
-        get => gma;
+        get => _visualCostPerUnit;
         set
         {
-            if (Nullable.Equals(gma, value))
+            if (Nullable.Equals(_visualCostPerUnit, value))
             {
                 return;
             }
 
-            gma = value;
+            _visualCostPerUnit = value;
             NotifyOfPropertyChange();
         }
     }
 
     public double? VisualFrom
     {
-        get => gmb;
+        get => _visualFrom;
         set
         {
-            if (Nullable.Equals(gmb, value))
+            if (Nullable.Equals(_visualFrom, value))
             {
                 return;
             }
 
-            gmb = value;
+            _visualFrom = value;
             NotifyOfPropertyChange();
         }
     }
 
     public double? VisualTill
     {
-        get => gmc;
+        get => _visualTill;
         set
         {
-            if (Nullable.Equals(gmc, value))
+            if (Nullable.Equals(_visualTill, value))
             {
                 return;
             }
 
-            gmc = value;
+            _visualTill = value;
             NotifyOfPropertyChange();
         }
     }
@@ -440,15 +440,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
     [JsonIgnore]
     public string Error
     {
-        get => gmd;
+        get => _error;
         set
         {
-            if (string.Equals(gmd, value))
+            if (string.Equals(_error, value))
             {
                 return;
             }
 
-            gmd = value;
+            _error = value;
             NotifyOfPropertyChange();
         }
     }
@@ -470,15 +470,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string RowColorName
     {
-        get => gme;
+        get => _rowColorName;
         set
         {
-            if (string.Equals(gme, value))
+            if (string.Equals(_rowColorName, value))
             {
                 return;
             }
 
-            gme = value;
+            _rowColorName = value;
             NotifyOfPropertyChange(nameof(RowColor));
             NotifyOfPropertyChange();
         }
@@ -505,15 +505,15 @@ public class RecipeMultiblendExternalSumOverviewRow : OverwritableObjectWithList
 
     public string AlternateRowColorName
     {
-        get => gmf;
+        get => _alternateRowColorName;
         set
         {
-            if (string.Equals(gmf, value))
+            if (string.Equals(_alternateRowColorName, value))
             {
                 return;
             }
 
-            gmf = value;
+            _alternateRowColorName = value;
             NotifyOfPropertyChange(nameof(AlternateRowColor));
             NotifyOfPropertyChange();
         }

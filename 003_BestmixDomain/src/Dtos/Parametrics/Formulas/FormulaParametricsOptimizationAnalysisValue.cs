@@ -14,21 +14,21 @@ namespace Bestmix.Domain.Dtos.Parametrics.Formulas;
 /// </summary>
 public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
 {
-    private double fmp;
+    private double _stepValue;
 
-    private int? fmq;
+    private int? _nrOfDecimals;
 
-    private double? fmr;
+    private double? _value;
 
     private string? fms;
 
-    private bool fmt;
+    private bool _supplyFromEquation;
 
-    private double? fmu;
+    private double? _difference;
 
-    private double? fmv;
+    private double? _differencePercentage;
 
-    private bool fmw;
+    private bool _isDifferent;
 
     [JsonConstructor]
     public FormulaParametricsOptimizationAnalysisValue()
@@ -63,17 +63,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmp;
+            return _stepValue;
         }
 
         set
         {
-            if (fmp == value)
+            if (_stepValue == value)
             {
                 return;
             }
 
-            fmp = value;
+            _stepValue = value;
             NotifyOfPropertyChange(nameof(StepValue));
         }
     }
@@ -82,19 +82,19 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmq;
+            return _nrOfDecimals;
         }
 
         set
         {
             // Each setter returns early on an equal value so no change notification fires when
             // nothing changed.
-            if (Nullable.Equals(fmq, value))
+            if (Nullable.Equals(_nrOfDecimals, value))
             {
                 return;
             }
 
-            fmq = value;
+            _nrOfDecimals = value;
             NotifyOfPropertyChange(nameof(NrOfDecimals));
         }
     }
@@ -103,17 +103,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmr;
+            return _value;
         }
 
         set
         {
-            if (Nullable.Equals(fmr, value))
+            if (Nullable.Equals(_value, value))
             {
                 return;
             }
 
-            fmr = value;
+            _value = value;
             NotifyOfPropertyChange(nameof(Value));
         }
     }
@@ -143,17 +143,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmt;
+            return _supplyFromEquation;
         }
 
         set
         {
-            if (fmt == value)
+            if (_supplyFromEquation == value)
             {
                 return;
             }
 
-            fmt = value;
+            _supplyFromEquation = value;
             NotifyOfPropertyChange(nameof(SupplyFromEquation));
         }
     }
@@ -162,17 +162,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmu;
+            return _difference;
         }
 
         set
         {
-            if (Nullable.Equals(fmu, value))
+            if (Nullable.Equals(_difference, value))
             {
                 return;
             }
 
-            fmu = value;
+            _difference = value;
             NotifyOfPropertyChange(nameof(Difference));
         }
     }
@@ -181,17 +181,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmv;
+            return _differencePercentage;
         }
 
         set
         {
-            if (Nullable.Equals(fmv, value))
+            if (Nullable.Equals(_differencePercentage, value))
             {
                 return;
             }
 
-            fmv = value;
+            _differencePercentage = value;
             NotifyOfPropertyChange(nameof(DifferencePercentage));
         }
     }
@@ -200,17 +200,17 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fmw;
+            return _isDifferent;
         }
 
         set
         {
-            if (fmw == value)
+            if (_isDifferent == value)
             {
                 return;
             }
 
-            fmw = value;
+            _isDifferent = value;
             NotifyOfPropertyChange(nameof(IsDifferent));
         }
     }

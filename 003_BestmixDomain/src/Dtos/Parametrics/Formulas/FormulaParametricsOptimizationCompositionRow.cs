@@ -16,25 +16,25 @@ namespace Bestmix.Domain.Dtos.Parametrics.Formulas;
 /// </summary>
 public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWithListObjects
 {
-    private int fmx;
+    private int _materialId;
 
-    private string? fmy;
+    private string? _materialTypeName;
 
-    private bool fmz;
+    private bool _isEnzyme;
 
-    private bool fna;
+    private bool _isActiveProduct;
 
-    private bool fnb;
+    private bool _isConcentrate;
 
-    private int? fnc;
+    private int? _nrOfDecimals;
 
-    private bool fnd;
+    private bool _toggleDecoration;
 
-    private bool fne;
+    private bool _isTopRow;
 
-    private List<FormulaParametricsOptimizationCompositionValue>? fnf;
+    private List<FormulaParametricsOptimizationCompositionValue>? _compositionValues;
 
-    private string? fng;
+    private string? _ingredientOverlayDescription;
 
     [JsonConstructor]
     public FormulaParametricsOptimizationCompositionRow()
@@ -68,17 +68,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fmx;
+            return _materialId;
         }
 
         set
         {
-            if (fmx == value)
+            if (_materialId == value)
             {
                 return;
             }
 
-            fmx = value;
+            _materialId = value;
             // MaterialType and IsRecipe depend only on the type name, so they are notified only
             // from MaterialTypeName.
             NotifyOfPropertyChange(nameof(Material));
@@ -103,19 +103,19 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fmy;
+            return _materialTypeName;
         }
 
         set
         {
             // The type name comparison ignores case, so a change only in letter case keeps the old
             // value.
-            if (string.Equals(fmy, value, StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(_materialTypeName, value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }
 
-            fmy = value;
+            _materialTypeName = value;
             NotifyOfPropertyChange(nameof(MaterialType));
             NotifyOfPropertyChange(nameof(Material));
             NotifyOfPropertyChange(nameof(Image));
@@ -147,17 +147,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fmz;
+            return _isEnzyme;
         }
 
         set
         {
-            if (fmz == value)
+            if (_isEnzyme == value)
             {
                 return;
             }
 
-            fmz = value;
+            _isEnzyme = value;
             NotifyOfPropertyChange(nameof(Image));
             NotifyOfPropertyChange(nameof(IsEnzyme));
         }
@@ -167,17 +167,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fna;
+            return _isActiveProduct;
         }
 
         set
         {
-            if (fna == value)
+            if (_isActiveProduct == value)
             {
                 return;
             }
 
-            fna = value;
+            _isActiveProduct = value;
             NotifyOfPropertyChange(nameof(Image));
             NotifyOfPropertyChange(nameof(IsActiveProduct));
         }
@@ -187,17 +187,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fnb;
+            return _isConcentrate;
         }
 
         set
         {
-            if (fnb == value)
+            if (_isConcentrate == value)
             {
                 return;
             }
 
-            fnb = value;
+            _isConcentrate = value;
             NotifyOfPropertyChange(nameof(IsConcentrate));
         }
     }
@@ -346,17 +346,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fnc;
+            return _nrOfDecimals;
         }
 
         set
         {
-            if (Nullable.Equals(fnc, value))
+            if (Nullable.Equals(_nrOfDecimals, value))
             {
                 return;
             }
 
-            fnc = value;
+            _nrOfDecimals = value;
             NotifyOfPropertyChange(nameof(NrOfDecimals));
         }
     }
@@ -365,17 +365,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fnd;
+            return _toggleDecoration;
         }
 
         set
         {
-            if (fnd == value)
+            if (_toggleDecoration == value)
             {
                 return;
             }
 
-            fnd = value;
+            _toggleDecoration = value;
             NotifyOfPropertyChange(nameof(ToggleDecoration));
         }
     }
@@ -384,17 +384,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fne;
+            return _isTopRow;
         }
 
         set
         {
-            if (fne == value)
+            if (_isTopRow == value)
             {
                 return;
             }
 
-            fne = value;
+            _isTopRow = value;
             // Description depends on IsTopRow, so it is notified too.
             NotifyOfPropertyChange(nameof(Description));
             NotifyOfPropertyChange(nameof(IsTopRow));
@@ -405,17 +405,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fnf;
+            return _compositionValues;
         }
 
         set
         {
-            if (Equals(fnf, value))
+            if (Equals(_compositionValues, value))
             {
                 return;
             }
 
-            fnf = value;
+            _compositionValues = value;
             NotifyOfPropertyChange(nameof(CompositionValues));
         }
     }
@@ -424,17 +424,17 @@ public class FormulaParametricsOptimizationCompositionRow : OverwritableObjectWi
     {
         get
         {
-            return fng;
+            return _ingredientOverlayDescription;
         }
 
         set
         {
-            if (string.Equals(fng, value, StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(_ingredientOverlayDescription, value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }
 
-            fng = value;
+            _ingredientOverlayDescription = value;
             NotifyOfPropertyChange(nameof(MaterialDescription));
             NotifyOfPropertyChange(nameof(Description));
             NotifyOfPropertyChange(nameof(IngredientOverlayDescription));

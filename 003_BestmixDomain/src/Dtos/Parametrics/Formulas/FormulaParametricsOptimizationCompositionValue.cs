@@ -13,23 +13,23 @@ namespace Bestmix.Domain.Dtos.Parametrics.Formulas;
 /// </summary>
 public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
 {
-    private double fnh;
+    private double _stepValue;
 
-    private CompositionValue? fni;
+    private CompositionValue? _compositionValue;
 
-    private int? fnj;
+    private int? _nrOfDecimals;
 
-    private double? fnk;
+    private double? _value;
 
-    private string? fnl;
+    private string? _visualValue;
 
-    private double? fnm;
+    private double? _difference;
 
-    private double? fnn;
+    private double? _differencePercentage;
 
-    private bool fno;
+    private bool _isDifferent;
 
-    private double? fnp;
+    private double? _price;
 
     [JsonConstructor]
     public FormulaParametricsOptimizationCompositionValue()
@@ -59,17 +59,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnh;
+            return _stepValue;
         }
 
         set
         {
-            if (fnh == value)
+            if (_stepValue == value)
             {
                 return;
             }
 
-            fnh = value;
+            _stepValue = value;
             NotifyOfPropertyChange(nameof(StepValue));
         }
     }
@@ -78,17 +78,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fni;
+            return _compositionValue;
         }
 
         set
         {
-            if (Equals(fni, value))
+            if (Equals(_compositionValue, value))
             {
                 return;
             }
 
-            fni = value;
+            _compositionValue = value;
             NotifyOfPropertyChange(nameof(CompositionValue));
         }
     }
@@ -97,17 +97,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnj;
+            return _nrOfDecimals;
         }
 
         set
         {
-            if (Nullable.Equals(fnj, value))
+            if (Nullable.Equals(_nrOfDecimals, value))
             {
                 return;
             }
 
-            fnj = value;
+            _nrOfDecimals = value;
             NotifyOfPropertyChange(nameof(NrOfDecimals));
         }
     }
@@ -116,17 +116,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnk;
+            return _value;
         }
 
         set
         {
-            if (Nullable.Equals(fnk, value))
+            if (Nullable.Equals(_value, value))
             {
                 return;
             }
 
-            fnk = value;
+            _value = value;
             NotifyOfPropertyChange(nameof(Value));
         }
     }
@@ -135,17 +135,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnl;
+            return _visualValue;
         }
 
         set
         {
-            if (string.Equals(fnl, value, StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(_visualValue, value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }
 
-            fnl = value;
+            _visualValue = value;
             NotifyOfPropertyChange(nameof(VisualValue));
         }
     }
@@ -154,17 +154,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnm;
+            return _difference;
         }
 
         set
         {
-            if (Nullable.Equals(fnm, value))
+            if (Nullable.Equals(_difference, value))
             {
                 return;
             }
 
-            fnm = value;
+            _difference = value;
             NotifyOfPropertyChange(nameof(Difference));
         }
     }
@@ -173,17 +173,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnn;
+            return _differencePercentage;
         }
 
         set
         {
-            if (Nullable.Equals(fnn, value))
+            if (Nullable.Equals(_differencePercentage, value))
             {
                 return;
             }
 
-            fnn = value;
+            _differencePercentage = value;
             NotifyOfPropertyChange(nameof(DifferencePercentage));
         }
     }
@@ -192,17 +192,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fno;
+            return _isDifferent;
         }
 
         set
         {
-            if (fno == value)
+            if (_isDifferent == value)
             {
                 return;
             }
 
-            fno = value;
+            _isDifferent = value;
             NotifyOfPropertyChange(nameof(IsDifferent));
         }
     }
@@ -211,17 +211,17 @@ public class FormulaParametricsOptimizationCompositionValue : OverwritableObject
     {
         get
         {
-            return fnp;
+            return _price;
         }
 
         set
         {
-            if (Nullable.Equals(fnp, value))
+            if (Nullable.Equals(_price, value))
             {
                 return;
             }
 
-            fnp = value;
+            _price = value;
             NotifyOfPropertyChange(nameof(Price));
         }
     }

@@ -21,33 +21,33 @@ namespace Bestmix.Domain.Dtos.Procision.Rows;
 public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     : OverwritableObjectWithListObjects, IHasDomainKey, INorrorelErrorInfo, IHasCustomRowColor
 {
-    private int fdi;
+    private int _id;
     
-    private string fdj;
+    private string _materialTypeName;
     
-    private string fdk;
+    private string _code;
     
-    private string fdl;
+    private string _description;
     
-    private string fdm;
+    private string _extendedDescription;
     
-    private string fdn;
+    private string _materialCustomer;
     
-    private bool fdo;
+    private bool _isIngredient;
     
-    private double? fdp;
+    private double? _availableQuantity;
     
-    private double? fdq;
+    private double? _allocatedQuantity;
     
-    private double? fdr;
+    private double? _visualMinimum;
     
-    private double? fds;
+    private double? _visualMaximum;
     
-    private string fdt;
+    private string _error;
     
-    private NorrorelColor fdu;
+    private NorrorelColor _rowColor;
     
-    private NorrorelColor fdv;
+    private NorrorelColor _alternateRowColor;
 
     /// <summary>
     /// Parameterless constructor kept for JSON deserialization and for building lookup probes in
@@ -117,16 +117,16 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     [ProtectedField]
     public int Id
     {
-        get => fdi;
+        get => _id;
         set
         {
             // Equal values return early so no change notifications fire for a no-op assignment.
-            if (fdi == value)
+            if (_id == value)
             {
                 return;
             }
             
-            fdi = value;
+            _id = value;
             // MaterialTypedId and the Material lookup both depend on Id, so bindings to them must
             // be refreshed as well.
             NotifyOfPropertyChange(nameof(DomainKey));
@@ -143,17 +143,17 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     [ProtectedField]
     public string MaterialTypeName
     {
-        get => fdj;
+        get => _materialTypeName;
         set
         {
             // Ordinal comparison: a change in case alone counts as a new type name and refreshes
             // the key.
-            if (string.Equals(fdj, value, StringComparison.Ordinal))
+            if (string.Equals(_materialTypeName, value, StringComparison.Ordinal))
             {
                 return;
             }
             
-            fdj = value;
+            _materialTypeName = value;
             // DomainKey, MaterialType and MaterialTypedId are all built from the type name and
             // must refresh with it.
             NotifyOfPropertyChange(nameof(DomainKey));
@@ -188,15 +188,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     
     public string Code
     {
-        get => fdk;
+        get => _code;
         set
         {
-            if (string.Equals(fdk, value, StringComparison.Ordinal))
+            if (string.Equals(_code, value, StringComparison.Ordinal))
             {
                 return;
             }
             
-            fdk = value;
+            _code = value;
             // Code, Description and MaterialCustomer feed DisplayToken, so each of their setters
             // also raises a change for it.
             NotifyOfPropertyChange(nameof(DisplayToken));
@@ -206,15 +206,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     
     public string Description
     {
-        get => fdl;
+        get => _description;
         set
         {
-            if (string.Equals(fdl, value, StringComparison.Ordinal))
+            if (string.Equals(_description, value, StringComparison.Ordinal))
             {
                 return;
             }
             
-            fdl = value;
+            _description = value;
             NotifyOfPropertyChange(nameof(DisplayToken));
             NotifyOfPropertyChange();
         }
@@ -222,30 +222,30 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     
     public string ExtendedDescription
     {
-        get => fdm;
+        get => _extendedDescription;
         set
         {
-            if (string.Equals(fdm, value, StringComparison.Ordinal))
+            if (string.Equals(_extendedDescription, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            fdm = value;
+            _extendedDescription = value;
             NotifyOfPropertyChange();
         }
     }
     
     public string MaterialCustomer
     {
-        get => fdn;
+        get => _materialCustomer;
         set
         {
-            if (string.Equals(fdn, value, StringComparison.Ordinal))
+            if (string.Equals(_materialCustomer, value, StringComparison.Ordinal))
             {
                 return;
             }
             
-            fdn = value;
+            _materialCustomer = value;
             NotifyOfPropertyChange(nameof(DisplayToken));
             NotifyOfPropertyChange();
         }
@@ -253,15 +253,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     
     public bool IsIngredient
     {
-        get => fdo;
+        get => _isIngredient;
         set
         {
-            if (fdo == value) 
+            if (_isIngredient == value) 
             {
                 return; 
             }
 
-            fdo = value; 
+            _isIngredient = value; 
             NotifyOfPropertyChange();
         }
     }
@@ -274,32 +274,32 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
 
     public double? AvailableQuantity
     {
-        get => fdp;
+        get => _availableQuantity;
         set
         {
             // Nullable Equals treats two nulls as equal, so clearing an already empty quantity
             // raises nothing.
-            if (fdp.Equals(value))
+            if (_availableQuantity.Equals(value))
             {
                 return;
             }
             
-            fdp = value;
+            _availableQuantity = value;
             NotifyOfPropertyChange();
         }
     }
 
     public double? AllocatedQuantity
     {
-        get => fdq;
+        get => _allocatedQuantity;
         set
         {
-            if (fdq.Equals(value))
+            if (_allocatedQuantity.Equals(value))
             {
                 return;
             }
             
-            fdq = value;
+            _allocatedQuantity = value;
             NotifyOfPropertyChange();
         }
     }
@@ -322,30 +322,30 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
 
     public double? VisualMinimum
     {
-        get => fdr;
+        get => _visualMinimum;
         set
         {
-            if (fdr.Equals(value))
+            if (_visualMinimum.Equals(value))
             {
                 return;
             }
             
-            fdr = value;
+            _visualMinimum = value;
             NotifyOfPropertyChange();
         }
     }
 
     public double? VisualMaximum
     {
-        get => fds;
+        get => _visualMaximum;
         set
         {
-            if (fds.Equals(value))
+            if (_visualMaximum.Equals(value))
             {
                 return;
             }
             
-            fds = value;
+            _visualMaximum = value;
             NotifyOfPropertyChange();
         }
     }
@@ -353,15 +353,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     [JsonIgnore]
     public string Error
     {
-        get => fdt;
+        get => _error;
         set
         {
-            if (string.Equals(fdt, value, StringComparison.Ordinal))
+            if (string.Equals(_error, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            fdt = value;
+            _error = value;
             NotifyOfPropertyChange();
         }
     }
@@ -380,15 +380,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     [JsonIgnore]
     public NorrorelColor RowColor
     {
-        get => fdu;
+        get => _rowColor;
         set
         {
-            if (Equals(fdu, value))
+            if (Equals(_rowColor, value))
             {
                 return;
             }
 
-            fdu = value;
+            _rowColor = value;
             NotifyOfPropertyChange();
         }
     }
@@ -396,15 +396,15 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     [JsonIgnore]
     public NorrorelColor AlternateRowColor
     {
-        get => fdv;
+        get => _alternateRowColor;
         set
         {
-            if (Equals(fdv, value))
+            if (Equals(_alternateRowColor, value))
             {
                 return;
             }
 
-            fdv = value;
+            _alternateRowColor = value;
             NotifyOfPropertyChange();
         }
     }

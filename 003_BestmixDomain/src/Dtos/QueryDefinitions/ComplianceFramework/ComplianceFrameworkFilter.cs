@@ -10,7 +10,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ComplianceFramework;
 /// </summary>
 public class ComplianceFrameworkFilter : BlobObject, IFilter
 {
-    private ComplianceFrameworkFilterGroup eqv;
+    private ComplianceFrameworkFilterGroup _filterGroup;
 
     [DatabaseField]
 	[JsonProperty]
@@ -18,13 +18,13 @@ public class ComplianceFrameworkFilter : BlobObject, IFilter
     {
         get
         {
-            return eqv;
+            return _filterGroup;
         }
         set
         {
-            if (!object.Equals(eqv, value))
+            if (!object.Equals(_filterGroup, value))
             {
-                eqv = value;
+                _filterGroup = value;
                 NotifyOfPropertyChange("Bestmix.Domain.Dtos.QueryDefinitions.IFilter.FilterGroup");
                 NotifyOfPropertyChange("FilterGroup");
             }

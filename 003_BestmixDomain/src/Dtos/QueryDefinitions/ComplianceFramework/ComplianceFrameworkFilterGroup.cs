@@ -13,9 +13,9 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.ComplianceFramework;
 /// </summary>
 public class ComplianceFrameworkFilterGroup : BlobObject, IFilterGroup
 {
-    private string eqw;
+    private string _filterLogicalOperatorName;
 
-    private List<ComplianceFrameworkFilterSwitch> eqx = new List<ComplianceFrameworkFilterSwitch>();
+    private List<ComplianceFrameworkFilterSwitch> _filters = new List<ComplianceFrameworkFilterSwitch>();
 
     [DatabaseField]
 	[JsonProperty]
@@ -23,13 +23,13 @@ public class ComplianceFrameworkFilterGroup : BlobObject, IFilterGroup
     {
         get
         {
-            return eqw;
+            return _filterLogicalOperatorName;
         }
         set
         {
-            if (!string.Equals(eqw, value, StringComparison.Ordinal))
+            if (!string.Equals(_filterLogicalOperatorName, value, StringComparison.Ordinal))
             {
-                eqw = value;
+                _filterLogicalOperatorName = value;
                 NotifyOfPropertyChange("FilterLogicalOperatorName");
             }
         }
@@ -41,15 +41,15 @@ public class ComplianceFrameworkFilterGroup : BlobObject, IFilterGroup
     {
         get
         {
-            return eqx;
+            return _filters;
         }
         set
         {
             // Reference comparison: replacing the list with an equal copy still raises notices,
             // and changing items inside the list raises none.
-            if (!object.Equals(eqx, value))
+            if (!object.Equals(_filters, value))
             {
-                eqx = value;
+                _filters = value;
                 NotifyOfPropertyChange("FiltersToUse");
                 NotifyOfPropertyChange("Filters");
             }

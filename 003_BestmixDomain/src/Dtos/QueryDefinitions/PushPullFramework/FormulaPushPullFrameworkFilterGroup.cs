@@ -13,9 +13,9 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.PushPullFramework;
 /// </summary>
 public class FormulaPushPullFrameworkFilterGroup : BlobObject, IFilterGroup
 {
-    private string eqq;
+    private string _filterLogicalOperatorName;
 
-    private List<FormulaPushPullFrameworkFilterSwitch> eqr = new List<FormulaPushPullFrameworkFilterSwitch>();
+    private List<FormulaPushPullFrameworkFilterSwitch> _filters = new List<FormulaPushPullFrameworkFilterSwitch>();
 
     [DatabaseField]
 	[JsonProperty]
@@ -23,13 +23,13 @@ public class FormulaPushPullFrameworkFilterGroup : BlobObject, IFilterGroup
     {
         get
         {
-            return eqq;
+            return _filterLogicalOperatorName;
         }
         set
         {
-            if (!string.Equals(eqq, value, StringComparison.Ordinal))
+            if (!string.Equals(_filterLogicalOperatorName, value, StringComparison.Ordinal))
             {
-                eqq = value;
+                _filterLogicalOperatorName = value;
                 NotifyOfPropertyChange("FilterLogicalOperatorName");
             }
         }
@@ -41,15 +41,15 @@ public class FormulaPushPullFrameworkFilterGroup : BlobObject, IFilterGroup
     {
         get
         {
-            return eqr;
+            return _filters;
         }
         set
         {
             // Compares by reference, so assigning a different list with the same items still
             // raises change notices.
-            if (!object.Equals(eqr, value))
+            if (!object.Equals(_filters, value))
             {
-                eqr = value;
+                _filters = value;
                 // FiltersToUse is derived from Filters, so its change notice is raised alongside.
                 NotifyOfPropertyChange("FiltersToUse");
                 NotifyOfPropertyChange("Filters");

@@ -22,24 +22,24 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
 {
     #region DomainKeyFieldAttribute
 
-    private int mtk;
+    private int _materialId;
 
     [DomainKeyField(1)]
     public int MaterialId
     {
         get
         {
-            return mtk;
+            return _materialId;
         }
 
         set
         {
-            if (mtk == value)
+            if (_materialId == value)
             {
                 return;
             }
 
-            mtk = value;
+            _materialId = value;
             // DomainKey, MaterialTypedId, Material and Image are all computed from this id, so
             // bindings on them are refreshed here as well.
             NotifyOfPropertyChange("DomainKey");
@@ -49,25 +49,25 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
             NotifyOfPropertyChange("MaterialId");
         }
     }
-    private string mtl;
+    private string _materialTypeName;
 
     public string MaterialTypeName
     {
         get
         {
-            return mtl;
+            return _materialTypeName;
         }
 
         set
         {
             // Ordinal comparison: a change in letter case alone still counts as a new type name
             // and raises notifications.
-            if (string.Equals(mtl, value, StringComparison.Ordinal))
+            if (string.Equals(_materialTypeName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtl = value;
+            _materialTypeName = value;
             // MaterialType is looked up by this name, so the type, the material, its image and the
             // key all change with it.
             NotifyOfPropertyChange("DomainKey");
@@ -78,23 +78,23 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
             NotifyOfPropertyChange("MaterialTypeName");
         }
     }
-    private int mtm;
+    private int _formulaId;
 
     public int FormulaId
     {
         get
         {
-            return mtm;
+            return _formulaId;
         }
 
         set
         {
-            if (mtm == value)
+            if (_formulaId == value)
             {
                 return;
             }
 
-            mtm = value;
+            _formulaId = value;
             NotifyOfPropertyChange("DomainKey");
             NotifyOfPropertyChange("Ration");
             NotifyOfPropertyChange("FormulaId");
@@ -149,46 +149,46 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private string mtn;
+    private string _alternateChangeCompositionResultName;
 
     [JsonIgnore]
     public string AlternateChangeCompositionResultName
     {
         get
         {
-            return mtn;
+            return _alternateChangeCompositionResultName;
         }
 
         set
         {
-            if (string.Equals(mtn, value, StringComparison.Ordinal))
+            if (string.Equals(_alternateChangeCompositionResultName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtn = value;
+            _alternateChangeCompositionResultName = value;
             NotifyOfPropertyChange("AlternateChangeCompositionResultName");
         }
     }
 
-    private string mto;
+    private string _changeCompositionResultName;
 
     [JsonIgnore]
     public string ChangeCompositionResultName
     {
         get
         {
-            return mto;
+            return _changeCompositionResultName;
         }
 
         set
         {
-            if (string.Equals(mto, value, StringComparison.Ordinal))
+            if (string.Equals(_changeCompositionResultName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mto = value;
+            _changeCompositionResultName = value;
             NotifyOfPropertyChange("ChangeCompositionResult");
             NotifyOfPropertyChange("ChangeCompositionResultName");
         }
@@ -202,42 +202,42 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private string mtp;
+    private string _possibleConstraintTypesFilterValue;
     public string PossibleConstraintTypesFilterValue
     {
         get
         {
-            return mtp;
+            return _possibleConstraintTypesFilterValue;
         }
 
         set
         {
-            if (string.Equals(mtp, value, StringComparison.Ordinal))
+            if (string.Equals(_possibleConstraintTypesFilterValue, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtp = value;
+            _possibleConstraintTypesFilterValue = value;
             NotifyOfPropertyChange("PossibleConstraintTypesFilterValue");
         }
     }
 
-    private string mtq;
+    private string _translatedEnumKey;
     public string TranslatedEnumKey
     {
         get
         {
-            return mtq;
+            return _translatedEnumKey;
         }
 
         set
         {
-            if (string.Equals(mtq, value, StringComparison.Ordinal))
+            if (string.Equals(_translatedEnumKey, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtq = value;
+            _translatedEnumKey = value;
             // Both translated properties are resolved through this key, so both must be refreshed
             // when it changes.
             NotifyOfPropertyChange("TranslatedConstraintType");
@@ -287,89 +287,89 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private List<BestmixFormulaMaterialConstraintType> mtr;
+    private List<BestmixFormulaMaterialConstraintType> _constraintTypes;
 
     [JsonIgnore]
     public List<BestmixFormulaMaterialConstraintType> ConstraintTypes
     {
         get
         {
-            return mtr;
+            return _constraintTypes;
         }
 
         set
         {
             // Reference equality: putting the same list instance back after changing its contents
             // raises no notification.
-            if (Equals(mtr, value))
+            if (Equals(_constraintTypes, value))
             {
                 return;
             }
 
-            mtr = value;
+            _constraintTypes = value;
             NotifyOfPropertyChange("ConstraintTypes");
         }
     }
 
-    private List<BestmixFormulaConsolidatedMaterialConstraintType> mts;
+    private List<BestmixFormulaConsolidatedMaterialConstraintType> _consolidatedConstraintTypes;
 
     [JsonIgnore]
     public List<BestmixFormulaConsolidatedMaterialConstraintType> ConsolidatedConstraintTypes
     {
         get
         {
-            return mts;
+            return _consolidatedConstraintTypes;
         }
 
         set
         {
-            if (Equals(mts, value))
+            if (Equals(_consolidatedConstraintTypes, value))
             {
                 return;
             }
 
-            mts = value;
+            _consolidatedConstraintTypes = value;
             NotifyOfPropertyChange("ConsolidatedConstraintTypes");
         }
     }
 
-    private bool mtt;
+    private bool _takeOverAmount;
     public bool TakeOverAmount
     {
         get
         {
-            return mtt;
+            return _takeOverAmount;
         }
 
         set
         {
-            if (mtt == value)
+            if (_takeOverAmount == value)
             {
                 return;
             }
 
-            mtt = value;
+            _takeOverAmount = value;
             NotifyOfPropertyChange("TakeOverAmount");
         }
     }
 
-    private string mtu;
+    private string _constraintTypeName;
 
     public string ConstraintTypeName
     {
         get
         {
-            return mtu;
+            return _constraintTypeName;
         }
 
         set
         {
-            if (string.Equals(mtu, value, StringComparison.Ordinal))
+            if (string.Equals(_constraintTypeName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtu = value;
+            _constraintTypeName = value;
             NotifyOfPropertyChange("TranslatedConstraintType");
             // The type name is part of the snapshot compared in HasChanges, so that flag may flip.
             NotifyOfPropertyChange("HasChanges");
@@ -377,181 +377,181 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private string mtv;
+    private string _consolidatedConstraintTypeName;
 
     public string ConsolidatedConstraintTypeName
     {
         get
         {
-            return mtv;
+            return _consolidatedConstraintTypeName;
         }
 
         set
         {
-            if (string.Equals(mtv, value, StringComparison.Ordinal))
+            if (string.Equals(_consolidatedConstraintTypeName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mtv = value;
+            _consolidatedConstraintTypeName = value;
             NotifyOfPropertyChange("TranslatedConsolidatedConstraintType");
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("ConsolidatedConstraintTypeName");
         }
     }
 
-    private bool mtw;
+    private bool _use;
 
     public bool Use
     {
         get
         {
-            return mtw;
+            return _use;
         }
 
         set
         {
-            if (mtw == value)
+            if (_use == value)
             {
                 return;
             }
 
-            mtw = value;
+            _use = value;
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("Use");
         }
     }
 
-    private double? mtx;
+    private double? _visualMinimum;
 
     public double? VisualMinimum
     {
         get
         {
-            return mtx;
+            return _visualMinimum;
         }
 
         set
         {
             // Nullable Equals treats two nulls as equal, so null to null raises nothing, while
             // null to 0 counts as a change.
-            if (mtx.Equals(value))
+            if (_visualMinimum.Equals(value))
             {
                 return;
             }
 
-            mtx = value;
+            _visualMinimum = value;
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("VisualMinimum");
         }
     }
 
-    private double? mty;
+    private double? _visualMaximum;
 
     public double? VisualMaximum
     {
         get
         {
-            return mty;
+            return _visualMaximum;
         }
 
         set
         {
-            if (mty.Equals(value))
+            if (_visualMaximum.Equals(value))
             {
                 return;
             }
 
-            mty = value;
+            _visualMaximum = value;
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("VisualMaximum");
         }
     }
 
-    private double? mtz;
+    private double? _visualLowerLimit;
 
     public double? VisualLowerLimit
     {
         get
         {
-            return mtz;
+            return _visualLowerLimit;
         }
 
         set
         {
-            if (mtz.Equals(value))
+            if (_visualLowerLimit.Equals(value))
             {
                 return;
             }
 
-            mtz = value;
+            _visualLowerLimit = value;
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("VisualLowerLimit");
         }
     }
 
-    private double? mua;
+    private double? _visualUpperLimit;
 
     public double? VisualUpperLimit
     {
         get
         {
-            return mua;
+            return _visualUpperLimit;
         }
 
         set
         {
-            if (mua.Equals(value))
+            if (_visualUpperLimit.Equals(value))
             {
                 return;
             }
 
-            mua = value;
+            _visualUpperLimit = value;
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("VisualUpperLimit");
         }
     }
 
-    private double? mub;
+    private double? _visualRootMinimum;
 
     public double? VisualRootMinimum
     {
         get
         {
-            return mub;
+            return _visualRootMinimum;
         }
 
         set
         {
-            if (mub.Equals(value))
+            if (_visualRootMinimum.Equals(value))
             {
                 return;
             }
 
-            mub = value;
+            _visualRootMinimum = value;
             // Unlike the visual limits, the root values are not in the compared snapshot and never
             // affect HasChanges.
             NotifyOfPropertyChange("VisualRootMinimum");
         }
     }
 
-    private double? muc;
+    private double? _visualRootMaximum;
 
     public double? VisualRootMaximum
     {
         get
         {
-            return muc;
+            return _visualRootMaximum;
         }
 
         set
         {
-            if (muc.Equals(value))
+            if (_visualRootMaximum.Equals(value))
             {
                 return;
             }
 
-            muc = value;
+            _visualRootMaximum = value;
             NotifyOfPropertyChange("VisualRootMaximum");
         }
     }
@@ -565,24 +565,24 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private string mud;
+    private string _originalConstraintSnapshot;
 
     [JsonIgnore]
     public string OriginalConstraintSnapshot
     {
         get
         {
-            return mud;
+            return _originalConstraintSnapshot;
         }
 
         set
         {
-            if (string.Equals(mud, value, StringComparison.Ordinal))
+            if (string.Equals(_originalConstraintSnapshot, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            mud = value;
+            _originalConstraintSnapshot = value;
             // A new baseline can flip HasChanges without any field being edited.
             NotifyOfPropertyChange("HasChanges");
             NotifyOfPropertyChange("OriginalConstraintSnapshot");
@@ -615,44 +615,44 @@ public class BatchProcessingRationChangeCompositionPerMaterialRow : Overwritable
         }
     }
 
-    private bool mue;
+    private bool _isTargetNotValid;
 
     public bool IsTargetNotValid
     {
         get
         {
-            return mue;
+            return _isTargetNotValid;
         }
 
         set
         {
-            if (mue == value)
+            if (_isTargetNotValid == value)
             {
                 return;
             }
 
-            mue = value;
+            _isTargetNotValid = value;
             NotifyOfPropertyChange("IsTargetNotValid");
         }
     }
 
-    private bool muf;
+    private bool _isReadOnly;
 
     public bool IsReadOnly
     {
         get
         {
-            return muf;
+            return _isReadOnly;
         }
 
         set
         {
-            if (muf == value)
+            if (_isReadOnly == value)
             {
                 return;
             }
 
-            muf = value;
+            _isReadOnly = value;
             NotifyOfPropertyChange("IsReadOnly");
         }
     }

@@ -30,8 +30,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         IHasPushPullFrameworkVisualMinMaxLowerUpperLimit,
         IHasPushPullFrameworkValue
     {
-        private bool msq;
-        private bool msr;
+        private bool _isReadOnlyComposition;
+        private bool _isQuantityCheckedInTemplate;
 
         /// <summary>
         /// Copies the values out of the constraint and composition arguments; neither argument is
@@ -85,14 +85,14 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         private int msh, msj;
         private string msi, msk, msl, msm, msn, mss, mst;
-        private List<BestmixFormulaMaterialConstraintType> mso;
-        private List<BestmixFormulaConsolidatedMaterialConstraintType> msp;
+        private List<BestmixFormulaMaterialConstraintType> _constraintTypes;
+        private List<BestmixFormulaConsolidatedMaterialConstraintType> _consolidatedConstraintTypes;
 
-        private bool msu;
+        private bool _use;
 
-        private double? msv, msw, msx, msy, mtd, mte, mtf, mtg, mti;
+        private double? msv, msw, msx, msy, mtd, mte, mtf, mtg, _visualQuantity;
 
-        private int? msz, mta, mth;
+        private int? msz, mta, _quantityUnitId;
 
         private bool mtb, mtc, mtj;
 
@@ -294,14 +294,14 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         [JsonIgnore]
         public List<BestmixFormulaMaterialConstraintType> ConstraintTypes
         {
-            get => mso;
+            get => _constraintTypes;
             set
             {
                 // Compares list references only, so changing items inside the same list raises no
                 // notification.
-                if (Equals(mso, value))
+                if (Equals(_constraintTypes, value))
                     return;
-                mso = value;
+                _constraintTypes = value;
                 NotifyOfPropertyChange(nameof(ConstraintTypes));
             }
         }
@@ -309,12 +309,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         [JsonIgnore]
         public List<BestmixFormulaConsolidatedMaterialConstraintType> ConsolidatedConstraintTypes
         {
-            get => msp;
+            get => _consolidatedConstraintTypes;
             set
             {
-                if (Equals(msp, value))
+                if (Equals(_consolidatedConstraintTypes, value))
                     return;
-                msp = value;
+                _consolidatedConstraintTypes = value;
                 NotifyOfPropertyChange(nameof(ConsolidatedConstraintTypes));
             }
         }
@@ -324,12 +324,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public bool IsReadOnlyComposition
         {
-            get => msq;
+            get => _isReadOnlyComposition;
             set
             {
-                if (msq == value)
+                if (_isReadOnlyComposition == value)
                     return;
-                msq = value;
+                _isReadOnlyComposition = value;
                 // IsReadOnlyQuantity depends on this flag and on IsQuantityCheckedInTemplate, so
                 // both setters announce it.
                 NotifyOfPropertyChange(nameof(IsReadOnlyQuantity));
@@ -339,12 +339,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public bool IsQuantityCheckedInTemplate
         {
-            get => msr;
+            get => _isQuantityCheckedInTemplate;
             set
             {
-                if (msr == value)
+                if (_isQuantityCheckedInTemplate == value)
                     return;
-                msr = value;
+                _isQuantityCheckedInTemplate = value;
                 NotifyOfPropertyChange(nameof(IsReadOnlyQuantity));
                 NotifyOfPropertyChange(nameof(IsQuantityCheckedInTemplate));
             }
@@ -379,12 +379,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public bool Use
         {
-            get => msu;
+            get => _use;
             set
             {
-                if (msu == value)
+                if (_use == value)
                     return;
-                msu = value;
+                _use = value;
                 NotifyOfPropertyChange(nameof(Use));
             }
         }
@@ -531,12 +531,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         }
         public int? QuantityUnitId
         {
-            get => mth;
+            get => _quantityUnitId;
             set
             {
-                if (Equals(mth, value))
+                if (Equals(_quantityUnitId, value))
                     return;
-                mth = value;
+                _quantityUnitId = value;
                 // QuantityUnit is resolved from this id, so it is announced along with it.
                 NotifyOfPropertyChange(nameof(QuantityUnit));
                 NotifyOfPropertyChange(nameof(QuantityUnitId));
@@ -558,12 +558,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         }
         public double? VisualQuantity
         {
-            get => mti;
+            get => _visualQuantity;
             set
             {
-                if (Equals(mti, value))
+                if (Equals(_visualQuantity, value))
                     return;
-                mti = value;
+                _visualQuantity = value;
                 NotifyOfPropertyChange(nameof(VisualQuantity));
             }
         }
