@@ -98,17 +98,17 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         return formContext;
     }
 
-    private bool dltm;
+    private bool _isVisibleRecipeNoIngredientPricePrice;
     public bool IsVisibleRecipeNoIngredientPricePrice
     {
-        get { return dltm; }
+        get { return _isVisibleRecipeNoIngredientPricePrice; }
         set 
         {
             // Returning early on an unchanged value prevents a change notification, and the
             // resulting form refresh, when nothing has changed.
-            if (dltm == value) 
+            if (_isVisibleRecipeNoIngredientPricePrice == value) 
                 return;
-            dltm = value;
+            _isVisibleRecipeNoIngredientPricePrice = value;
             OnPropertyChanged();
         }
     }
@@ -169,20 +169,20 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         return formContext;
     }
 
-    private bool dltn;
+    private bool _isVisibleRationNoIngredientPricePrice;
     /// <summary>
     /// This value is bound to the default price field of the ration form. It is set through
     /// SetIsVisibleRationNoIngredientPricePrice and is not meant to be set directly from that form.
     /// </summary>
     public bool IsVisibleRationNoIngredientPricePrice
     {
-        get { return dltn; }
+        get { return _isVisibleRationNoIngredientPricePrice; }
         set 
         {
             // As with the recipe flag, only a real change raises a notification.
-            if (dltn == value) 
+            if (_isVisibleRationNoIngredientPricePrice == value) 
                 return;
-            dltn = value;
+            _isVisibleRationNoIngredientPricePrice = value;
             OnPropertyChanged();
         }
     }

@@ -125,26 +125,26 @@ namespace Bestmix.Frontend.ViewModels.Common
             ConfigSettings = ctx;
         }
 
-        private NorrorelFormContext<EditApplicationSettingsViewModel> dlto;
+        private NorrorelFormContext<EditApplicationSettingsViewModel> _configSettings;
         public NorrorelFormContext<EditApplicationSettingsViewModel> ConfigSettings
         {
-            get => dlto;
+            get => _configSettings;
             set
             {
                 // Assigning the same context again raises no change notification.
-                if (Equals(dlto, value)) return;
-                dlto = value;
+                if (Equals(_configSettings, value)) return;
+                _configSettings = value;
                 OnPropertyChanged();
             }
         }
-        private NorrorelFormContext<ApplicationSettings> dltp;
+        private NorrorelFormContext<ApplicationSettings> _monitorContext;
         public NorrorelFormContext<ApplicationSettings> MonitorContext
         {
-            get => dltp;
+            get => _monitorContext;
             set
             {
-                if (Equals(dltp, value)) return;
-                dltp = value;
+                if (Equals(_monitorContext, value)) return;
+                _monitorContext = value;
                 OnPropertyChanged();
             }
         }
@@ -163,14 +163,14 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx.Entity = WorkingCopy;
             return ctx;
         }
-        private NorrorelFormContext<ApplicationSettings> dltq;
+        private NorrorelFormContext<ApplicationSettings> _parallelizationContext;
         public NorrorelFormContext<ApplicationSettings> ParallelizationContext
         {
-            get => dltq;
+            get => _parallelizationContext;
             set
             {
-                if (Equals(dltq, value)) return;
-                dltq = value;
+                if (Equals(_parallelizationContext, value)) return;
+                _parallelizationContext = value;
                 OnPropertyChanged();
             }
         }

@@ -15,50 +15,50 @@ namespace Bestmix.Frontend.ViewModels.Common
 {
     public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
     {
-        private NorrorelFormContext<ApplicationSettings> dlru;
-        private NorrorelFormContext<ApplicationSettings> dlrv;
-        private NorrorelFormContext<ApplicationSettings> dlrw;
-        private NorrorelFormContext<ApplicationSettings> dlrx;
-        private NorrorelFormContext<ApplicationSettings> dlry;
-        private NorrorelFormContext<ApplicationSettings> dlrz;
-        private NorrorelGridContext<ProductMasterDetailsSettingValue> dlsa;
+        private NorrorelFormContext<ApplicationSettings> _globalReportingFormContext;
+        private NorrorelFormContext<ApplicationSettings> _onPremiseFormContext;
+        private NorrorelFormContext<ApplicationSettings> _recipeDeclarationSettingsFormContext;
+        private NorrorelFormContext<ApplicationSettings> _productMasterFormContext;
+        private NorrorelFormContext<ApplicationSettings> _productVersionFormContext;
+        private NorrorelFormContext<ApplicationSettings> _productTagFormContext;
+        private NorrorelGridContext<ProductMasterDetailsSettingValue> _productMasterDetailSettingsGridContext;
         private ProductMasterDetailsSettingValueCollection dlsb;
         private NorrorelGridContext<CodeSettingsValue> dlsc;
-        private NorrorelFormContext<ApplicationSettings> dlsd;
-        private INorrorelFormContext dlse;
-        private NorrorelGridContext<EvaluationOptimizationSettingValue> dlsf;
+        private NorrorelFormContext<ApplicationSettings> _skipDotNetFrameworkComplianceContext;
+        private INorrorelFormContext _selectProductMasterDetailsFormContext;
+        private NorrorelGridContext<EvaluationOptimizationSettingValue> _evaluationOptimizationSettingsGridContext;
         private EvaluationOptimizationSettingValueCollection dlsg;
-        private NorrorelTranslateToken dlsh;
-        private ApplicationSettings dlsi;
-        private ApplicationSettings dlsj;
-        private WorkingDataSet dlsk;
-        private bool dlsl;
-        private ICommand dlsm;
-        private ICommand dlsn;
-        private ICommand dlso;
-        private ICommand dlsp;
-        private ICommand dlsq;
-        private ICommand dlsr;
-        private ICommand dlss;
-        private ICommand dlst;
-        private int dlsu;
-        private ICommand dlsv;
-        private ICommand dlsw;
-        private int dlsx;
-        private ICommand dlsy;
-        private ICommand dlsz;
-        private ICommand dlta;
-        private ICommand dltb;
-        private ICommand dltc;
-        private ICommand dltd;
-        private ICommand dlte;
-        private string dltf;
+        private NorrorelTranslateToken _priceWeightUnitToken;
+        private ApplicationSettings _workingCopy;
+        private ApplicationSettings _originalCopy;
+        private WorkingDataSet _wds;
+        private bool _enableHelpdeskReporting;
+        private ICommand _userInfoCommand;
+        private ICommand _bulkBlendingCommand;
+        private ICommand _publicAPICommand;
+        private ICommand _tableParameterCleanupCommand;
+        private ICommand _parameterValuesCleanupCommand;
+        private ICommand _updateRefMapsCommand;
+        private ICommand _verifyBackendNotificationsCommand;
+        private ICommand _cancelVerifyBackendNotificationsCommand;
+        private int _verifyBackendNotificationsProgressPercentage;
+        private ICommand _verifyQueuedBackendNotificationsCommand;
+        private ICommand _cancelVerifyQueuedBackendNotificationsCommand;
+        private int _verifyQueuedBackendNotificationsProgressPercentage;
+        private ICommand _updateReadDataCommand;
+        private ICommand _readTableVerificationCommand;
+        private ICommand _recalculateAnalysisBatch;
+        private ICommand _recalculateConsolidatedCompositionBatch;
+        private ICommand _auditTrailCleanUpCommand;
+        private ICommand _compareIngredientAnalysisOverlayReadData;
+        private ICommand _activateGurobiCommand;
+        private string _lastRefMapGenerateDate;
         private List<ConnectorSettingsDto> dltg;
-        private NorrorelTranslateToken dlth;
-        private bool dlti;
-        private bool dltj;
-        private bool dltk;
-        private bool dltl;
+        private NorrorelTranslateToken _onPremiseLabel;
+        private bool _isOnPremiseAvailable;
+        private bool _isGurobiOnpremiseEnabled;
+        private bool _isEnableGurobiVisible;
+        private bool _calvariaUseValidityDates;
 
         #region Forms
 
@@ -71,18 +71,18 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <returns>The form context for the global reporting settings.</returns>
         public NorrorelFormContext<ApplicationSettings> GlobalReportingFormContext
         {
-            get { return this.dlru; }
+            get { return this._globalReportingFormContext; }
             set
             {
                 // Form contexts are compared with Equals, so assigning the same instance again
                 // raises no notifications. Editing fields inside the current context also raises
                 // nothing here.
-                if (Equals(this.dlru, value))
+                if (Equals(this._globalReportingFormContext, value))
                 {
                     return;
                 }
 
-                this.dlru = value;
+                this._globalReportingFormContext = value;
                 // HasValidationErrors and ValidationErrors are raised before the property itself.
                 // Bindings that depend on this form's validation state re-read it when a new
                 // context is assigned.
@@ -103,17 +103,17 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <returns>The on-premise form context.</returns>
         public NorrorelFormContext<ApplicationSettings> OnPremiseFormContext
         {
-            get { return this.dlrv; }
+            get { return this._onPremiseFormContext; }
             set
             {
                 // The equality guard stops a same-value assignment from re-raising the three
                 // notifications below.
-                if (Equals(this.dlrv, value))
+                if (Equals(this._onPremiseFormContext, value))
                 {
                     return;
                 }
 
-                this.dlrv = value;
+                this._onPremiseFormContext = value;
                 // A new on-premise context can change the overall validation state, so both
                 // validation properties are refreshed.
                 OnPropertyChanged(() => HasValidationErrors);
@@ -133,15 +133,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The recipe declaration settings form context.</value>
         public NorrorelFormContext<ApplicationSettings> RecipeDeclarationSettingsFormContext
         {
-            get { return this.dlrw; }
+            get { return this._recipeDeclarationSettingsFormContext; }
             set
             {
-                if (Equals(this.dlrw, value))
+                if (Equals(this._recipeDeclarationSettingsFormContext, value))
                 {
                     return;
                 }
 
-                this.dlrw = value;
+                this._recipeDeclarationSettingsFormContext = value;
                 // Only HasValidationErrors is refreshed here, not ValidationErrors. Bindings on
                 // ValidationErrors do not update when this context is replaced.
                 OnPropertyChanged(() => HasValidationErrors);
@@ -159,15 +159,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The product master form context.</value>
         public NorrorelFormContext<ApplicationSettings> ProductMasterFormContext
         {
-            get { return this.dlrx; }
+            get { return this._productMasterFormContext; }
             set
             {
-                if (Equals(this.dlrx, value))
+                if (Equals(this._productMasterFormContext, value))
                 {
                     return;
                 }
 
-                this.dlrx = value;
+                this._productMasterFormContext = value;
                 // This context raises no validation notification, so replacing it does not refresh
                 // HasValidationErrors.
                 OnPropertyChanged(() => ProductMasterFormContext);
@@ -184,15 +184,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The product version form context.</value>
         public NorrorelFormContext<ApplicationSettings> ProductVersionFormContext
         {
-            get { return this.dlry; }
+            get { return this._productVersionFormContext; }
             set
             {
-                if (Equals(this.dlry, value))
+                if (Equals(this._productVersionFormContext, value))
                 {
                     return;
                 }
 
-                this.dlry = value;
+                this._productVersionFormContext = value;
                 // Like ProductMasterFormContext, replacing this context leaves the validation
                 // properties unrefreshed.
                 OnPropertyChanged(() => ProductVersionFormContext);
@@ -209,15 +209,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The product tag form context.</value>
         public NorrorelFormContext<ApplicationSettings> ProductTagFormContext
         {
-            get { return this.dlrz; }
+            get { return this._productTagFormContext; }
             set
             {
-                if (Equals(this.dlrz, value))
+                if (Equals(this._productTagFormContext, value))
                 {
                     return;
                 }
 
-                this.dlrz = value;
+                this._productTagFormContext = value;
                 // Replacing the tag form re-evaluates HasValidationErrors but not
                 // ValidationErrors.
                 OnPropertyChanged(() => HasValidationErrors);
@@ -235,15 +235,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The product master detail settings grid context.</value>
         public NorrorelGridContext<ProductMasterDetailsSettingValue> ProductMasterDetailSettingsGridContext
         {
-            get { return this.dlsa; }
+            get { return this._productMasterDetailSettingsGridContext; }
             set
             {
-                if (Equals(this.dlsa, value))
+                if (Equals(this._productMasterDetailSettingsGridContext, value))
                 {
                     return;
                 }
 
-                this.dlsa = value;
+                this._productMasterDetailSettingsGridContext = value;
                 // CanSelectAllProductMasterDetailSettings depends on the grid context, so it is
                 // re-announced whenever the grid is swapped.
                 OnPropertyChanged(() => CanSelectAllProductMasterDetailSettings);
@@ -314,14 +314,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The skip .NET framework compliance form context.</value>
         public NorrorelFormContext<ApplicationSettings> SkipDotNetFrameworkComplianceContext
         {
-            get { return this.dlsd; }
+            get { return this._skipDotNetFrameworkComplianceContext; }
             set
             {
-                if (Equals(this.dlsd, value))
+                if (Equals(this._skipDotNetFrameworkComplianceContext, value))
                 {
                     return;
                 }
-                this.dlsd = value;
+                this._skipDotNetFrameworkComplianceContext = value;
                 OnPropertyChanged(() => SkipDotNetFrameworkComplianceContext);
             }
         }
@@ -336,14 +336,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The select product master details.</value>
         public INorrorelFormContext SelectProductMasterDetailsFormContext
         {
-            get { return this.dlse; }
+            get { return this._selectProductMasterDetailsFormContext; }
             set
             {
-                if (Equals(this.dlse, value))
+                if (Equals(this._selectProductMasterDetailsFormContext, value))
                 {
                     return;
                 }
-                this.dlse = value;
+                this._selectProductMasterDetailsFormContext = value;
                 OnPropertyChanged(() => SelectProductMasterDetailsFormContext);
             }
         }
@@ -358,15 +358,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The evaluation optimization settings grid context.</value>
         public NorrorelGridContext<EvaluationOptimizationSettingValue> EvaluationOptimizationSettingsGridContext
         {
-            get { return this.dlsf; }
+            get { return this._evaluationOptimizationSettingsGridContext; }
             set
             {
-                if (Equals(this.dlsf, value))
+                if (Equals(this._evaluationOptimizationSettingsGridContext, value))
                 {
                     return;
                 }
 
-                this.dlsf = value;
+                this._evaluationOptimizationSettingsGridContext = value;
                 OnPropertyChanged(() => EvaluationOptimizationSettingsGridContext);
             }
         }
@@ -414,17 +414,17 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The weight unit.</value>
         public NorrorelTranslateToken PriceWeightUnitToken
         {
-            get { return this.dlsh; }
+            get { return this._priceWeightUnitToken; }
             set
             {
                 // A null token and the same token instance both pass through this equality guard
                 // without notifying.
-                if (Equals(this.dlsh, value))
+                if (Equals(this._priceWeightUnitToken, value))
                 {
                     return;
                 }
 
-                this.dlsh = value;
+                this._priceWeightUnitToken = value;
                 OnPropertyChanged(() => PriceWeightUnitToken);
             }
         }
@@ -435,16 +435,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The working copy.</value>
         public ApplicationSettings WorkingCopy
         {
-            get { return this.dlsi; }
+            get { return this._workingCopy; }
             set
             {
                 // WorkingCopy is the edited settings instance. Replacing it invalidates every
                 // value derived from it.
-                if (Equals(this.dlsi, value))
+                if (Equals(this._workingCopy, value))
                 {
                     return;
                 }
-                this.dlsi = value;
+                this._workingCopy = value;
                 // HasValidationErrors and IsValidCodeSettingsGridContext both depend on the
                 // working copy, so they are raised before WorkingCopy itself.
                 OnPropertyChanged(() => HasValidationErrors);
@@ -459,15 +459,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The original copy.</value>
         public ApplicationSettings OriginalCopy
         {
-            get { return this.dlsj; }
+            get { return this._originalCopy; }
             set
             {
                 // OriginalCopy holds the unedited settings, kept separately from WorkingCopy.
-                if (Equals(this.dlsj, value))
+                if (Equals(this._originalCopy, value))
                 {
                     return;
                 }
-                this.dlsj = value;
+                this._originalCopy = value;
                 // IsUseRecipeVersionsAllowed depends on the original copy, not the working copy,
                 // so it is refreshed only here.
                 OnPropertyChanged(() => IsUseRecipeVersionsAllowed);
@@ -481,14 +481,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The wds.</value>
         public WorkingDataSet Wds
         {
-            get { return this.dlsk; }
+            get { return this._wds; }
             set
             {
-                if (Equals(this.dlsk, value))
+                if (Equals(this._wds, value))
                 {
                     return;
                 }
-                this.dlsk = value;
+                this._wds = value;
                 OnPropertyChanged(() => Wds);
             }
         }
@@ -499,15 +499,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value><c>true</c> if [enable helpdesk reporting]; otherwise, <c>false</c>.</value>
         public bool EnableHelpdeskReporting
         {
-            get { return this.dlsl; }
+            get { return this._enableHelpdeskReporting; }
             set
             {
                 // Booleans use == directly. Setting the same value raises nothing.
-                if (this.dlsl == value)
+                if (this._enableHelpdeskReporting == value)
                 {
                     return;
                 }
-                this.dlsl = value;
+                this._enableHelpdeskReporting = value;
                 // Toggling helpdesk reporting can change the validation state, so
                 // HasValidationErrors is raised with it.
                 OnPropertyChanged(() => HasValidationErrors);
@@ -522,16 +522,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The user information command.</value>
         public ICommand UserInfoCommand
         {
-            get { return this.dlsm; }
+            get { return this._userInfoCommand; }
             set
             {
                 // Command setters follow the same guard. Reassigning the same command instance
                 // leaves bound buttons untouched.
-                if (Equals(this.dlsm, value))
+                if (Equals(this._userInfoCommand, value))
                 {
                     return;
                 }
-                this.dlsm = value;
+                this._userInfoCommand = value;
                 OnPropertyChanged(() => UserInfoCommand);
             }
         }
@@ -545,14 +545,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The bulk blending command.</value>
         public ICommand BulkBlendingCommand
         {
-            get { return this.dlsn; }
+            get { return this._bulkBlendingCommand; }
             set
             {
-                if (Equals(this.dlsn, value))
+                if (Equals(this._bulkBlendingCommand, value))
                 {
                     return;
                 }
-                this.dlsn = value;
+                this._bulkBlendingCommand = value;
                 OnPropertyChanged(() => BulkBlendingCommand);
             }
         }
@@ -563,14 +563,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The public API command.</value>
         public ICommand PublicAPICommand
         {
-            get { return this.dlso; }
+            get { return this._publicAPICommand; }
             set
             {
-                if (Equals(this.dlso, value))
+                if (Equals(this._publicAPICommand, value))
                 {
                     return;
                 }
-                this.dlso = value;
+                this._publicAPICommand = value;
                 OnPropertyChanged(() => PublicAPICommand);
             }
         }
@@ -581,14 +581,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The table parameter cleanup command.</value>
         public ICommand TableParameterCleanupCommand
         {
-            get { return this.dlsp; }
+            get { return this._tableParameterCleanupCommand; }
             set
             {
-                if (Equals(this.dlsp, value))
+                if (Equals(this._tableParameterCleanupCommand, value))
                 {
                     return;
                 }
-                this.dlsp = value;
+                this._tableParameterCleanupCommand = value;
                 OnPropertyChanged(() => TableParameterCleanupCommand);
             }
         }
@@ -600,14 +600,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The parameter values cleanup command.</value>
         public ICommand ParameterValuesCleanupCommand
         {
-            get { return this.dlsq; }
+            get { return this._parameterValuesCleanupCommand; }
             set
             {
-                if (Equals(this.dlsq, value))
+                if (Equals(this._parameterValuesCleanupCommand, value))
                 {
                     return;
                 }
-                this.dlsq = value;
+                this._parameterValuesCleanupCommand = value;
                 OnPropertyChanged(() => ParameterValuesCleanupCommand);
             }
         }
@@ -618,14 +618,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The regenerate ref map tables command.</value>
         public ICommand UpdateRefMapsCommand
         {
-            get { return this.dlsr; }
+            get { return this._updateRefMapsCommand; }
             set
             {
-                if (Equals(this.dlsr, value))
+                if (Equals(this._updateRefMapsCommand, value))
                 {
                     return;
                 }
-                this.dlsr = value;
+                this._updateRefMapsCommand = value;
                 OnPropertyChanged(() => UpdateRefMapsCommand);
             }
         }
@@ -636,14 +636,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The verify backend notifications command.</value>
         public ICommand VerifyBackendNotificationsCommand
         {
-            get { return this.dlss; }
+            get { return this._verifyBackendNotificationsCommand; }
             set
             {
-                if (Equals(this.dlss, value))
+                if (Equals(this._verifyBackendNotificationsCommand, value))
                 {
                     return;
                 }
-                this.dlss = value;
+                this._verifyBackendNotificationsCommand = value;
                 OnPropertyChanged(() => VerifyBackendNotificationsCommand);
             }
         }
@@ -654,14 +654,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The cancel verify backend notifications command.</value>
         public ICommand CancelVerifyBackendNotificationsCommand
         {
-            get { return this.dlst; }
+            get { return this._cancelVerifyBackendNotificationsCommand; }
             set
             {
-                if (Equals(this.dlst, value))
+                if (Equals(this._cancelVerifyBackendNotificationsCommand, value))
                 {
                     return;
                 }
-                this.dlst = value;
+                this._cancelVerifyBackendNotificationsCommand = value;
                 OnPropertyChanged(() => CancelVerifyBackendNotificationsCommand);
             }
         }
@@ -672,16 +672,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The verify backend notifications progress percentage.</value>
         public int VerifyBackendNotificationsProgressPercentage
         {
-            get { return this.dlsu; }
+            get { return this._verifyBackendNotificationsProgressPercentage; }
             set
             {
                 // The progress value is stored exactly as given. A change of any size, including a
                 // step back, raises a notification; an equal value raises none.
-                if (this.dlsu == value)
+                if (this._verifyBackendNotificationsProgressPercentage == value)
                 {
                     return;
                 }
-                this.dlsu = value;
+                this._verifyBackendNotificationsProgressPercentage = value;
                 OnPropertyChanged(() => VerifyBackendNotificationsProgressPercentage);
             }
         }
@@ -692,14 +692,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The verify queued backend notifications command.</value>
         public ICommand VerifyQueuedBackendNotificationsCommand
         {
-            get { return this.dlsv; }
+            get { return this._verifyQueuedBackendNotificationsCommand; }
             set
             {
-                if (Equals(this.dlsv, value))
+                if (Equals(this._verifyQueuedBackendNotificationsCommand, value))
                 {
                     return;
                 }
-                this.dlsv = value;
+                this._verifyQueuedBackendNotificationsCommand = value;
                 OnPropertyChanged(() => VerifyQueuedBackendNotificationsCommand);
             }
         }
@@ -710,14 +710,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The cancel verify queued backend notifications command.</value>
         public ICommand CancelVerifyQueuedBackendNotificationsCommand
         {
-            get { return this.dlsw; }
+            get { return this._cancelVerifyQueuedBackendNotificationsCommand; }
             set
             {
-                if (Equals(this.dlsw, value))
+                if (Equals(this._cancelVerifyQueuedBackendNotificationsCommand, value))
                 {
                     return;
                 }
-                this.dlsw = value;
+                this._cancelVerifyQueuedBackendNotificationsCommand = value;
                 OnPropertyChanged(() => CancelVerifyQueuedBackendNotificationsCommand);
             }
         }
@@ -728,16 +728,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The verify queued backend notifications progress percentage.</value>
         public int VerifyQueuedBackendNotificationsProgressPercentage
         {
-            get { return this.dlsx; }
+            get { return this._verifyQueuedBackendNotificationsProgressPercentage; }
             set
             {
                 // This progress value is independent of the unqueued verification progress; each
                 // notifies only its own property.
-                if (this.dlsx == value)
+                if (this._verifyQueuedBackendNotificationsProgressPercentage == value)
                 {
                     return;
                 }
-                this.dlsx = value;
+                this._verifyQueuedBackendNotificationsProgressPercentage = value;
                 OnPropertyChanged(() => VerifyQueuedBackendNotificationsProgressPercentage);
             }
         }
@@ -748,14 +748,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The update read data command.</value>
         public ICommand UpdateReadDataCommand
         {
-            get { return this.dlsy; }
+            get { return this._updateReadDataCommand; }
             set
             {
-                if (Equals(this.dlsy, value))
+                if (Equals(this._updateReadDataCommand, value))
                 {
                     return;
                 }
-                this.dlsy = value;
+                this._updateReadDataCommand = value;
                 OnPropertyChanged(() => UpdateReadDataCommand);
             }
         }
@@ -766,14 +766,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The read table verification command.</value>
         public ICommand ReadTableVerificationCommand
         {
-            get { return this.dlsz; }
+            get { return this._readTableVerificationCommand; }
             set
             {
-                if (Equals(this.dlsz, value))
+                if (Equals(this._readTableVerificationCommand, value))
                 {
                     return;
                 }
-                this.dlsz = value;
+                this._readTableVerificationCommand = value;
                 OnPropertyChanged(() => ReadTableVerificationCommand);
             }
         }
@@ -784,14 +784,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The recalculate analysis batch command.</value>
         public ICommand RecalculateAnalysisBatch
         {
-            get { return this.dlta; }
+            get { return this._recalculateAnalysisBatch; }
             set
             {
-                if (Equals(this.dlta, value))
+                if (Equals(this._recalculateAnalysisBatch, value))
                 {
                     return;
                 }
-                this.dlta = value;
+                this._recalculateAnalysisBatch = value;
                 OnPropertyChanged(() => RecalculateAnalysisBatch);
             }
         }
@@ -802,14 +802,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The recalculate consolidated composition batch command.</value>
         public ICommand RecalculateConsolidatedCompositionBatch
         {
-            get { return this.dltb; }
+            get { return this._recalculateConsolidatedCompositionBatch; }
             set
             {
-                if (Equals(this.dltb, value))
+                if (Equals(this._recalculateConsolidatedCompositionBatch, value))
                 {
                     return;
                 }
-                this.dltb = value;
+                this._recalculateConsolidatedCompositionBatch = value;
                 OnPropertyChanged(() => RecalculateConsolidatedCompositionBatch);
             }
         }
@@ -820,14 +820,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The audit trail clean up command.</value>
         public ICommand AuditTrailCleanUpCommand
         {
-            get { return this.dltc; }
+            get { return this._auditTrailCleanUpCommand; }
             set
             {
-                if (Equals(this.dltc, value))
+                if (Equals(this._auditTrailCleanUpCommand, value))
                 {
                     return;
                 }
-                this.dltc = value;
+                this._auditTrailCleanUpCommand = value;
                 OnPropertyChanged(() => AuditTrailCleanUpCommand);
             }
         }
@@ -840,14 +840,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The compare ingredient analysis overlay read data.</value>
         public ICommand CompareIngredientAnalysisOverlayReadData
         {
-            get { return this.dltd; }
+            get { return this._compareIngredientAnalysisOverlayReadData; }
             set
             {
-                if (Equals(this.dltd, value))
+                if (Equals(this._compareIngredientAnalysisOverlayReadData, value))
                 {
                     return;
                 }
-                this.dltd = value;
+                this._compareIngredientAnalysisOverlayReadData = value;
                 OnPropertyChanged(() => CompareIngredientAnalysisOverlayReadData);
             }
         }
@@ -858,14 +858,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The activate gurobi command.</value>
         public ICommand ActivateGurobiCommand
         {
-            get { return this.dlte; }
+            get { return this._activateGurobiCommand; }
             set
             {
-                if (Equals(this.dlte, value))
+                if (Equals(this._activateGurobiCommand, value))
                 {
                     return;
                 }
-                this.dlte = value;
+                this._activateGurobiCommand = value;
                 OnPropertyChanged(() => ActivateGurobiCommand);
             }
         }
@@ -876,16 +876,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The last date the reference maps where refreshed.</value>
         public string LastRefMapGenerateDate
         {
-            get { return this.dltf; }
+            get { return this._lastRefMapGenerateDate; }
             set
             {
                 // The comparison is ordinal, so a text that differs only in case counts as a
                 // change and notifies.
-                if (string.Equals(this.dltf, value, StringComparison.Ordinal))
+                if (string.Equals(this._lastRefMapGenerateDate, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                this.dltf = value;
+                this._lastRefMapGenerateDate = value;
                 OnPropertyChanged(() => LastRefMapGenerateDate);
             }
         }
@@ -930,14 +930,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The on-premise label.</value>
         public NorrorelTranslateToken OnPremiseLabel
         {
-            get { return this.dlth; }
+            get { return this._onPremiseLabel; }
             set
             {
-                if (Equals(this.dlth, value))
+                if (Equals(this._onPremiseLabel, value))
                 {
                     return;
                 }
-                this.dlth = value;
+                this._onPremiseLabel = value;
                 OnPropertyChanged(() => OnPremiseLabel);
             }
         }
@@ -948,16 +948,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value><c>true</c> if on-premise; otherwise, <c>false</c>.</value>
         public bool IsOnPremiseAvailable
         {
-            get { return this.dlti; }
+            get { return this._isOnPremiseAvailable; }
             set
             {
                 // Availability flags are plain booleans with no dependent properties; each
                 // notifies only itself.
-                if (this.dlti == value)
+                if (this._isOnPremiseAvailable == value)
                 {
                     return;
                 }
-                this.dlti = value;
+                this._isOnPremiseAvailable = value;
                 OnPropertyChanged(() => IsOnPremiseAvailable);
             }
         }
@@ -968,16 +968,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value><c>true</c> if gurobi is available; otherwise, <c>false</c>.</value>
         public bool IsGurobiOnpremiseEnabled
         {
-            get { return this.dltj; }
+            get { return this._isGurobiOnpremiseEnabled; }
             set
             {
                 // Gurobi enablement and the visibility of its enable button are separate flags.
                 // Setting one never updates the other.
-                if (this.dltj == value)
+                if (this._isGurobiOnpremiseEnabled == value)
                 {
                     return;
                 }
-                this.dltj = value;
+                this._isGurobiOnpremiseEnabled = value;
                 OnPropertyChanged(() => IsGurobiOnpremiseEnabled);
             }
         }
@@ -988,14 +988,14 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value><c>true</c> if the gurobi enable button is visible; otherwise, <c>false</c>.</value>
         public bool IsEnableGurobiVisible
         {
-            get { return this.dltk; }
+            get { return this._isEnableGurobiVisible; }
             set
             {
-                if (this.dltk == value)
+                if (this._isEnableGurobiVisible == value)
                 {
                     return;
                 }
-                this.dltk = value;
+                this._isEnableGurobiVisible = value;
                 OnPropertyChanged(() => IsEnableGurobiVisible);
             }
         }
@@ -1006,16 +1006,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value><c>true</c> if validity dates are used; otherwise, <c>false</c>.</value>
         public bool CalvariaUseValidityDates
         {
-            get { return this.dltl; }
+            get { return this._calvariaUseValidityDates; }
             set
             {
                 // This flag is kept on the view model, not the working copy, and notifies only
                 // itself.
-                if (this.dltl == value)
+                if (this._calvariaUseValidityDates == value)
                 {
                     return;
                 }
-                this.dltl = value;
+                this._calvariaUseValidityDates = value;
                 OnPropertyChanged(() => CalvariaUseValidityDates);
             }
         }

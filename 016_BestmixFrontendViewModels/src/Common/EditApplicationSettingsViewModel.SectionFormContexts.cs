@@ -9,7 +9,7 @@ namespace Bestmix.Frontend.ViewModels.Common
     {
         #region Properties
 
-        private bool dlpw;
+        private bool _globalReportingVisible;
         /// <summary>
         /// Visibility and mode flags are read-only to bindings: each has a private setter, so only
         /// this class decides when a section appears. Every setter returns early when the value is
@@ -18,130 +18,130 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool GlobalReportingVisible
         {
-            get => dlpw;
+            get => _globalReportingVisible;
             // Kept private so that a two-way binding cannot toggle the section on from the view.
             private set
             {
-                if (dlpw == value)
+                if (_globalReportingVisible == value)
                     return;
-                dlpw = value;
+                _globalReportingVisible = value;
                 OnPropertyChanged(nameof(GlobalReportingVisible));
             }
         }
 
-        private bool dlpx;
+        private bool _onPremiseVisible;
         public bool OnPremiseVisible
         {
-            get => dlpx;
+            get => _onPremiseVisible;
             private set
             {
-                if (dlpx == value)
+                if (_onPremiseVisible == value)
                     return;
-                dlpx = value;
+                _onPremiseVisible = value;
                 OnPropertyChanged(nameof(OnPremiseVisible));
             }
         }
 
-        private bool dlpy;
+        private bool _connectorsVisible;
         public bool ConnectorsVisible
         {
-            get => dlpy;
+            get => _connectorsVisible;
             private set
             {
-                if (dlpy == value)
+                if (_connectorsVisible == value)
                     return;
-                dlpy = value;
+                _connectorsVisible = value;
                 OnPropertyChanged(nameof(ConnectorsVisible));
             }
         }
 
-        private bool dlpz;
+        private bool _helpdeskVisible;
         public bool HelpdeskVisible
         {
-            get => dlpz;
+            get => _helpdeskVisible;
             private set
             {
-                if (dlpz == value)
+                if (_helpdeskVisible == value)
                     return;
-                dlpz = value;
+                _helpdeskVisible = value;
                 OnPropertyChanged(nameof(HelpdeskVisible));
             }
         }
 
-        private bool dlqa;
+        private bool _systemInfoVisible;
         public bool SystemInfoVisible
         {
-            get => dlqa;
+            get => _systemInfoVisible;
             private set
             {
-                if (dlqa == value)
+                if (_systemInfoVisible == value)
                     return;
-                dlqa = value;
+                _systemInfoVisible = value;
                 OnPropertyChanged(nameof(SystemInfoVisible));
             }
         }
 
-        private bool dlqb;
+        private bool _isDevEnvironment;
         /// <summary>
         /// The environment and scope flags follow the same pattern: they change only from inside
         /// this class and notify on a real change only.
         /// </summary>
         public bool IsDevEnvironment
         {
-            get => dlqb;
+            get => _isDevEnvironment;
             private set
             {
-                if (dlqb == value)
+                if (_isDevEnvironment == value)
                     return;
-                dlqb = value;
+                _isDevEnvironment = value;
                 OnPropertyChanged(nameof(IsDevEnvironment));
             }
         }
 
-        private bool dlqc;
+        private bool _isInternalScope;
         public bool IsInternalScope
         {
-            get => dlqc;
+            get => _isInternalScope;
             private set
             {
-                if (dlqc == value)
+                if (_isInternalScope == value)
                     return;
-                dlqc = value;
+                _isInternalScope = value;
                 OnPropertyChanged(nameof(IsInternalScope));
             }
         }
 
-        private bool dlqd;
+        private bool _recipeSwingPeriodVisible;
         /// <summary>
         /// The two recipe swing flags are separate properties, so each can be shown or hidden on
         /// its own.
         /// </summary>
         public bool RecipeSwingPeriodVisible
         {
-            get => dlqd;
+            get => _recipeSwingPeriodVisible;
             private set
             {
-                if (dlqd == value)
+                if (_recipeSwingPeriodVisible == value)
                     return;
-                dlqd = value;
+                _recipeSwingPeriodVisible = value;
                 OnPropertyChanged(nameof(RecipeSwingPeriodVisible));
             }
         }
 
-        private bool dlqe;
+        private bool _recipeSwingBasedOnVisible;
         public bool RecipeSwingBasedOnVisible
         {
-            get => dlqe;
+            get => _recipeSwingBasedOnVisible;
             private set
             {
-                if (dlqe == value)
+                if (_recipeSwingBasedOnVisible == value)
                     return;
-                dlqe = value;
+                _recipeSwingBasedOnVisible = value;
                 OnPropertyChanged(nameof(RecipeSwingBasedOnVisible));
             }
         }
 
-        private bool dlqf;
+        private bool _ingredientAuditTrailKeepInformationForIsMandatory;
         /// <summary>
         /// Mandatory flags for the audit trail retention fields, one each for ingredients, recipes
         /// and production orders. They have no effect on the combined validation notifications.
@@ -149,43 +149,43 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool IngredientAuditTrailKeepInformationForIsMandatory
         {
-            get => dlqf;
+            get => _ingredientAuditTrailKeepInformationForIsMandatory;
             private set
             {
-                if (dlqf == value)
+                if (_ingredientAuditTrailKeepInformationForIsMandatory == value)
                     return;
-                dlqf = value;
+                _ingredientAuditTrailKeepInformationForIsMandatory = value;
                 OnPropertyChanged(nameof(IngredientAuditTrailKeepInformationForIsMandatory));
             }
         }
 
-        private bool dlqg;
+        private bool _recipeAuditTrailKeepInformationForIsMandatory;
         public bool RecipeAuditTrailKeepInformationForIsMandatory
         {
-            get => dlqg;
+            get => _recipeAuditTrailKeepInformationForIsMandatory;
             private set
             {
-                if (dlqg == value)
+                if (_recipeAuditTrailKeepInformationForIsMandatory == value)
                     return;
-                dlqg = value;
+                _recipeAuditTrailKeepInformationForIsMandatory = value;
                 OnPropertyChanged(nameof(RecipeAuditTrailKeepInformationForIsMandatory));
             }
         }
 
-        private bool dlqh;
+        private bool _productionOrderAuditTrailKeepInformationForIsMandatory;
         public bool ProductionOrderAuditTrailKeepInformationForIsMandatory
         {
-            get => dlqh;
+            get => _productionOrderAuditTrailKeepInformationForIsMandatory;
             private set
             {
-                if (dlqh == value)
+                if (_productionOrderAuditTrailKeepInformationForIsMandatory == value)
                     return;
-                dlqh = value;
+                _productionOrderAuditTrailKeepInformationForIsMandatory = value;
                 OnPropertyChanged(nameof(ProductionOrderAuditTrailKeepInformationForIsMandatory));
             }
         }
 
-        private bool dlqi;
+        private bool _isRecipeAuditTrailAnalysisValuesChecked;
         /// <summary>
         /// Checked state for the recipe audit trail analysis values option. It is private to set
         /// like the visibility flags, so the view can read it but not write it through this
@@ -193,34 +193,34 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool IsRecipeAuditTrailAnalysisValuesChecked
         {
-            get => dlqi;
+            get => _isRecipeAuditTrailAnalysisValuesChecked;
             private set
             {
-                if (dlqi == value)
+                if (_isRecipeAuditTrailAnalysisValuesChecked == value)
                     return;
-                dlqi = value;
+                _isRecipeAuditTrailAnalysisValuesChecked = value;
                 OnPropertyChanged(nameof(IsRecipeAuditTrailAnalysisValuesChecked));
             }
         }
 
-        private bool dlqj;
+        private bool _defaultTagFolderIsVisibleAndRequired;
         /// <summary>
         /// A single flag governs both whether the default tag folder is shown and whether it is
         /// required. The two cannot be set apart through this property.
         /// </summary>
         public bool DefaultTagFolderIsVisibleAndRequired
         {
-            get => dlqj;
+            get => _defaultTagFolderIsVisibleAndRequired;
             private set
             {
-                if (dlqj == value)
+                if (_defaultTagFolderIsVisibleAndRequired == value)
                     return;
-                dlqj = value;
+                _defaultTagFolderIsVisibleAndRequired = value;
                 OnPropertyChanged(nameof(DefaultTagFolderIsVisibleAndRequired));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqk;
+        private NorrorelFormContext<ApplicationSettings> _generalFormContext;
         /// <summary>
         /// Form context for the general section, bound to ApplicationSettings. It is one of the
         /// sections whose replacement also changes the combined validation state. Assigning a new
@@ -229,16 +229,16 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> GeneralFormContext
         {
-            get => dlqk;
+            get => _generalFormContext;
             set
             {
                 // The static object.Equals accepts null on either side, so clearing the context to
                 // null, or setting null again, needs no extra guard. The same instance assigned
                 // twice raises nothing. The combined validation notifications then also stay
                 // silent, even if that context's own state has changed since.
-                if (Equals(dlqk, value))
+                if (Equals(_generalFormContext, value))
                     return;
-                dlqk = value;
+                _generalFormContext = value;
                 // These two notifications are what ties this section into the dialog-wide
                 // validation summary. A new section whose errors must count toward the summary
                 // needs the same pair in its setter; otherwise the summary keeps showing the state
@@ -249,67 +249,67 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlql;
+        private NorrorelFormContext<ApplicationSettings> _generalAdditionalFormContext;
         public NorrorelFormContext<ApplicationSettings> GeneralAdditionalFormContext
         {
-            get => dlql;
+            get => _generalAdditionalFormContext;
             set
             {
-                if (Equals(dlql, value))
+                if (Equals(_generalAdditionalFormContext, value))
                     return;
-                dlql = value;
+                _generalAdditionalFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(GeneralAdditionalFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqm;
+        private NorrorelFormContext<ApplicationSettings> _maintenanceFormContext;
         public NorrorelFormContext<ApplicationSettings> MaintenanceFormContext
         {
-            get => dlqm;
+            get => _maintenanceFormContext;
             set
             {
-                if (Equals(dlqm, value))
+                if (Equals(_maintenanceFormContext, value))
                     return;
-                dlqm = value;
+                _maintenanceFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MaintenanceFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqn;
+        private NorrorelFormContext<ApplicationSettings> _generalSingleblendSolverFormContext;
         public NorrorelFormContext<ApplicationSettings> GeneralSingleblendSolverFormContext
         {
-            get => dlqn;
+            get => _generalSingleblendSolverFormContext;
             set
             {
-                if (Equals(dlqn, value))
+                if (Equals(_generalSingleblendSolverFormContext, value))
                     return;
-                dlqn = value;
+                _generalSingleblendSolverFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(GeneralSingleblendSolverFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqo;
+        private NorrorelFormContext<ApplicationSettings> _baseUnitsFormContext;
         public NorrorelFormContext<ApplicationSettings> BaseUnitsFormContext
         {
-            get => dlqo;
+            get => _baseUnitsFormContext;
             set
             {
-                if (Equals(dlqo, value))
+                if (Equals(_baseUnitsFormContext, value))
                     return;
-                dlqo = value;
+                _baseUnitsFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(BaseUnitsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqp;
+        private NorrorelFormContext<ApplicationSettings> _generalRecipeFormContext;
         /// <summary>
         /// This section's setter raises only its own name. Swapping this context does not tell
         /// bindings on HasValidationErrors or ValidationErrors to re-evaluate. The same holds for
@@ -317,169 +317,169 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> GeneralRecipeFormContext
         {
-            get => dlqp;
+            get => _generalRecipeFormContext;
             set
             {
-                if (Equals(dlqp, value))
+                if (Equals(_generalRecipeFormContext, value))
                     return;
-                dlqp = value;
+                _generalRecipeFormContext = value;
                 OnPropertyChanged(nameof(GeneralRecipeFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqq;
+        private NorrorelFormContext<ApplicationSettings> _recipeSavingOptionsForIngredientPricesFormContext;
         /// <summary>
         /// Recipe option sections raise only their own name when replaced. They are not part of the
         /// combined validation notifications.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> RecipeSavingOptionsForIngredientPricesFormContext
         {
-            get => dlqq;
+            get => _recipeSavingOptionsForIngredientPricesFormContext;
             set
             {
-                if (Equals(dlqq, value))
+                if (Equals(_recipeSavingOptionsForIngredientPricesFormContext, value))
                     return;
-                dlqq = value;
+                _recipeSavingOptionsForIngredientPricesFormContext = value;
                 OnPropertyChanged(nameof(RecipeSavingOptionsForIngredientPricesFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqr;
+        private NorrorelFormContext<ApplicationSettings> _recipeActionWhenNoIngredientPriceFormContext;
         public NorrorelFormContext<ApplicationSettings> RecipeActionWhenNoIngredientPriceFormContext
         {
-            get => dlqr;
+            get => _recipeActionWhenNoIngredientPriceFormContext;
             set
             {
-                if (Equals(dlqr, value))
+                if (Equals(_recipeActionWhenNoIngredientPriceFormContext, value))
                     return;
-                dlqr = value;
+                _recipeActionWhenNoIngredientPriceFormContext = value;
                 OnPropertyChanged(nameof(RecipeActionWhenNoIngredientPriceFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqs;
+        private NorrorelFormContext<ApplicationSettings> _recipeUseProductionParametersAsConstraintsFormContext;
         public NorrorelFormContext<ApplicationSettings> RecipeUseProductionParametersAsConstraintsFormContext
         {
-            get => dlqs;
+            get => _recipeUseProductionParametersAsConstraintsFormContext;
             set
             {
-                if (Equals(dlqs, value))
+                if (Equals(_recipeUseProductionParametersAsConstraintsFormContext, value))
                     return;
-                dlqs = value;
+                _recipeUseProductionParametersAsConstraintsFormContext = value;
                 OnPropertyChanged(nameof(RecipeUseProductionParametersAsConstraintsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqt;
+        private NorrorelFormContext<ApplicationSettings> _recipeCostConstraintOptimizationFormContext;
         public NorrorelFormContext<ApplicationSettings> RecipeCostConstraintOptimizationFormContext
         {
-            get => dlqt;
+            get => _recipeCostConstraintOptimizationFormContext;
             set
             {
-                if (Equals(dlqt, value))
+                if (Equals(_recipeCostConstraintOptimizationFormContext, value))
                     return;
-                dlqt = value;
+                _recipeCostConstraintOptimizationFormContext = value;
                 OnPropertyChanged(nameof(RecipeCostConstraintOptimizationFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqu;
+        private NorrorelFormContext<ApplicationSettings> _generalIngredientFormContext;
         /// <summary>
         /// Ingredient sections, like the recipe ones, notify only their own property on
         /// replacement.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> GeneralIngredientFormContext
         {
-            get => dlqu;
+            get => _generalIngredientFormContext;
             set
             {
-                if (Equals(dlqu, value))
+                if (Equals(_generalIngredientFormContext, value))
                     return;
-                dlqu = value;
+                _generalIngredientFormContext = value;
                 OnPropertyChanged(nameof(GeneralIngredientFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqv;
+        private NorrorelFormContext<ApplicationSettings> _saveAsIngredientFormContext;
         public NorrorelFormContext<ApplicationSettings> SaveAsIngredientFormContext
         {
-            get => dlqv;
+            get => _saveAsIngredientFormContext;
             set
             {
-                if (Equals(dlqv, value))
+                if (Equals(_saveAsIngredientFormContext, value))
                     return;
-                dlqv = value;
+                _saveAsIngredientFormContext = value;
                 OnPropertyChanged(nameof(SaveAsIngredientFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqw;
+        private NorrorelFormContext<ApplicationSettings> _ingredientsPriceListsSettingsFormContext;
         public NorrorelFormContext<ApplicationSettings> IngredientsPriceListsSettingsFormContext
         {
-            get => dlqw;
+            get => _ingredientsPriceListsSettingsFormContext;
             set
             {
-                if (Equals(dlqw, value))
+                if (Equals(_ingredientsPriceListsSettingsFormContext, value))
                     return;
-                dlqw = value;
+                _ingredientsPriceListsSettingsFormContext = value;
                 OnPropertyChanged(nameof(IngredientsPriceListsSettingsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqx;
+        private NorrorelFormContext<ApplicationSettings> _calculateIngredientSettingsFormContext;
         public NorrorelFormContext<ApplicationSettings> CalculateIngredientSettingsFormContext
         {
-            get => dlqx;
+            get => _calculateIngredientSettingsFormContext;
             set
             {
-                if (Equals(dlqx, value))
+                if (Equals(_calculateIngredientSettingsFormContext, value))
                     return;
-                dlqx = value;
+                _calculateIngredientSettingsFormContext = value;
                 OnPropertyChanged(nameof(CalculateIngredientSettingsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqy;
+        private NorrorelFormContext<ApplicationSettings> _multiblendSettingsFormContext;
         public NorrorelFormContext<ApplicationSettings> MultiblendSettingsFormContext
         {
-            get => dlqy;
+            get => _multiblendSettingsFormContext;
             set
             {
-                if (Equals(dlqy, value))
+                if (Equals(_multiblendSettingsFormContext, value))
                     return;
-                dlqy = value;
+                _multiblendSettingsFormContext = value;
                 OnPropertyChanged(nameof(MultiblendSettingsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlqz;
+        private NorrorelFormContext<ApplicationSettings> _evaluationOptimizationSettingsFormContext;
         /// <summary>
         /// Validating section: replacing it raises the combined validation notifications as well as
         /// its own name.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> EvaluationOptimizationSettingsFormContext
         {
-            get => dlqz;
+            get => _evaluationOptimizationSettingsFormContext;
             set
             {
-                if (Equals(dlqz, value))
+                if (Equals(_evaluationOptimizationSettingsFormContext, value))
                     return;
-                dlqz = value;
+                _evaluationOptimizationSettingsFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(EvaluationOptimizationSettingsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlra;
+        private NorrorelFormContext<ApplicationSettings> _procisionSettingsFormContext;
         public NorrorelFormContext<ApplicationSettings> ProcisionSettingsFormContext
         {
-            get => dlra;
+            get => _procisionSettingsFormContext;
             set
             {
-                if (Equals(dlra, value))
+                if (Equals(_procisionSettingsFormContext, value))
                     return;
-                dlra = value;
+                _procisionSettingsFormContext = value;
                 OnPropertyChanged(nameof(ProcisionSettingsFormContext));
             }
         }
@@ -497,254 +497,254 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrb;
+        private NorrorelFormContext<ApplicationSettings> _generalRationFormContext;
         /// <summary>
         /// Ration sections notify only their own property and leave the validation summary
         /// untouched.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> GeneralRationFormContext
         {
-            get => dlrb;
+            get => _generalRationFormContext;
             set
             {
-                if (Equals(dlrb, value))
+                if (Equals(_generalRationFormContext, value))
                     return;
-                dlrb = value;
+                _generalRationFormContext = value;
                 OnPropertyChanged(nameof(GeneralRationFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrc;
+        private NorrorelFormContext<ApplicationSettings> _rationSavingOptionsForIngredientPricesFormContext;
         public NorrorelFormContext<ApplicationSettings> RationSavingOptionsForIngredientPricesFormContext
         {
-            get => dlrc;
+            get => _rationSavingOptionsForIngredientPricesFormContext;
             set
             {
-                if (Equals(dlrc, value))
+                if (Equals(_rationSavingOptionsForIngredientPricesFormContext, value))
                     return;
-                dlrc = value;
+                _rationSavingOptionsForIngredientPricesFormContext = value;
                 OnPropertyChanged(nameof(RationSavingOptionsForIngredientPricesFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrd;
+        private NorrorelFormContext<ApplicationSettings> _rationActionWhenNoIngredientPriceFormContext;
         public NorrorelFormContext<ApplicationSettings> RationActionWhenNoIngredientPriceFormContext
         {
-            get => dlrd;
+            get => _rationActionWhenNoIngredientPriceFormContext;
             set
             {
-                if (Equals(dlrd, value))
+                if (Equals(_rationActionWhenNoIngredientPriceFormContext, value))
                     return;
-                dlrd = value;
+                _rationActionWhenNoIngredientPriceFormContext = value;
                 OnPropertyChanged(nameof(RationActionWhenNoIngredientPriceFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlre;
+        private NorrorelFormContext<ApplicationSettings> _rationUseProductionParametersAsConstraintsFormContext;
         public NorrorelFormContext<ApplicationSettings> RationUseProductionParametersAsConstraintsFormContext
         {
-            get => dlre;
+            get => _rationUseProductionParametersAsConstraintsFormContext;
             set
             {
-                if (Equals(dlre, value))
+                if (Equals(_rationUseProductionParametersAsConstraintsFormContext, value))
                     return;
-                dlre = value;
+                _rationUseProductionParametersAsConstraintsFormContext = value;
                 OnPropertyChanged(nameof(RationUseProductionParametersAsConstraintsFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrf;
+        private NorrorelFormContext<ApplicationSettings> _mySfrConnectorFormContext;
         /// <summary>
         /// Connector section that counts toward the combined validation state, so its setter raises
         /// HasValidationErrors and ValidationErrors before its own name.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> MySfrConnectorFormContext
         {
-            get => dlrf;
+            get => _mySfrConnectorFormContext;
             set
             {
-                if (Equals(dlrf, value))
+                if (Equals(_mySfrConnectorFormContext, value))
                     return;
-                dlrf = value;
+                _mySfrConnectorFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MySfrConnectorFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrg;
+        private NorrorelFormContext<ApplicationSettings> _importSamplesFormContext;
         public NorrorelFormContext<ApplicationSettings> ImportSamplesFormContext
         {
-            get => dlrg;
+            get => _importSamplesFormContext;
             set
             {
-                if (Equals(dlrg, value))
+                if (Equals(_importSamplesFormContext, value))
                     return;
-                dlrg = value;
+                _importSamplesFormContext = value;
                 OnPropertyChanged(nameof(ImportSamplesFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrh;
+        private NorrorelFormContext<ApplicationSettings> _calveTixFormContext;
         /// <summary>
         /// Raises the combined validation notifications along with its own change, like the
         /// connector sections.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> CalveTixFormContext
         {
-            get => dlrh;
+            get => _calveTixFormContext;
             set
             {
-                if (Equals(dlrh, value))
+                if (Equals(_calveTixFormContext, value))
                     return;
-                dlrh = value;
+                _calveTixFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(CalveTixFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlri;
+        private NorrorelFormContext<ApplicationSettings> _sustellFormContext;
         public NorrorelFormContext<ApplicationSettings> SustellFormContext
         {
-            get => dlri;
+            get => _sustellFormContext;
             set
             {
-                if (Equals(dlri, value))
+                if (Equals(_sustellFormContext, value))
                     return;
-                dlri = value;
+                _sustellFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(SustellFormContext));
             }
         }
 
-        private NorrorelFormContext<object> dlrj;
+        private NorrorelFormContext<object> _diagnosticsContext;
         /// <summary>
         /// The only context typed on object rather than ApplicationSettings. It does not take part
         /// in the validation notifications.
         /// </summary>
         public NorrorelFormContext<object> DiagnosticsContext
         {
-            get => dlrj;
+            get => _diagnosticsContext;
             set
             {
-                if (Equals(dlrj, value))
+                if (Equals(_diagnosticsContext, value))
                     return;
-                dlrj = value;
+                _diagnosticsContext = value;
                 OnPropertyChanged(nameof(DiagnosticsContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrk;
+        private NorrorelFormContext<ApplicationSettings> _helpdeskFormContext;
         public NorrorelFormContext<ApplicationSettings> HelpdeskFormContext
         {
-            get => dlrk;
+            get => _helpdeskFormContext;
             set
             {
-                if (Equals(dlrk, value))
+                if (Equals(_helpdeskFormContext, value))
                     return;
                 // Like the other validating sections, this setter raises a change for both
                 // HasValidationErrors and ValidationErrors. A binding on ValidationErrors
                 // is told to re-read when this context is replaced.
-                dlrk = value;
+                _helpdeskFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(HelpdeskFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrl;
+        private NorrorelFormContext<ApplicationSettings> _myAfzConnectorFormContext;
         public NorrorelFormContext<ApplicationSettings> MyAfzConnectorFormContext
         {
-            get => dlrl;
+            get => _myAfzConnectorFormContext;
             set
             {
-                if (Equals(dlrl, value))
+                if (Equals(_myAfzConnectorFormContext, value))
                     return;
-                dlrl = value;
+                _myAfzConnectorFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MyAfzConnectorFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrm;
+        private NorrorelFormContext<ApplicationSettings> _myCvbConnectorFormContext;
         public NorrorelFormContext<ApplicationSettings> MyCvbConnectorFormContext
         {
-            get => dlrm;
+            get => _myCvbConnectorFormContext;
             set
             {
-                if (Equals(dlrm, value))
+                if (Equals(_myCvbConnectorFormContext, value))
                     return;
-                dlrm = value;
+                _myCvbConnectorFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MyCvbConnectorFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrn;
+        private NorrorelFormContext<ApplicationSettings> _myLivestockConnectorFormContext;
         public NorrorelFormContext<ApplicationSettings> MyLivestockConnectorFormContext
         {
-            get => dlrn;
+            get => _myLivestockConnectorFormContext;
             set
             {
-                if (Equals(dlrn, value))
+                if (Equals(_myLivestockConnectorFormContext, value))
                     return;
-                dlrn = value;
+                _myLivestockConnectorFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MyLivestockConnectorFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlro;
+        private NorrorelFormContext<ApplicationSettings> _myFeedPrintFormContext;
         public NorrorelFormContext<ApplicationSettings> MyFeedPrintFormContext
         {
-            get => dlro;
+            get => _myFeedPrintFormContext;
             set
             {
-                if (Equals(dlro, value))
+                if (Equals(_myFeedPrintFormContext, value))
                     return;
-                dlro = value;
+                _myFeedPrintFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(MyFeedPrintFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrp;
+        private NorrorelFormContext<ApplicationSettings> _exessConnectorFormContext;
         /// <summary>
         /// These connector contexts raise only their own name. Unlike the other connector sections,
         /// they do not update the combined validation state.
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> ExessConnectorFormContext
         {
-            get => dlrp;
+            get => _exessConnectorFormContext;
             set
             {
-                if (Equals(dlrp, value))
+                if (Equals(_exessConnectorFormContext, value))
                     return;
-                dlrp = value;
+                _exessConnectorFormContext = value;
                 OnPropertyChanged(nameof(ExessConnectorFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrq;
+        private NorrorelFormContext<ApplicationSettings> _bestmixConnectFormContext;
         public NorrorelFormContext<ApplicationSettings> BestmixConnectFormContext
         {
-            get => dlrq;
+            get => _bestmixConnectFormContext;
             set
             {
-                if (Equals(dlrq, value))
+                if (Equals(_bestmixConnectFormContext, value))
                     return;
-                dlrq = value;
+                _bestmixConnectFormContext = value;
                 OnPropertyChanged(nameof(BestmixConnectFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrr;
+        private NorrorelFormContext<ApplicationSettings> _auditTrailIngredientFormContext;
         /// <summary>
         /// The three audit trail contexts all raise the combined validation notifications. Their
         /// mandatory flags above are separate properties and do not raise these notifications
@@ -752,42 +752,42 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelFormContext<ApplicationSettings> AuditTrailIngredientFormContext
         {
-            get => dlrr;
+            get => _auditTrailIngredientFormContext;
             set
             {
-                if (Equals(dlrr, value))
+                if (Equals(_auditTrailIngredientFormContext, value))
                     return;
-                dlrr = value;
+                _auditTrailIngredientFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(AuditTrailIngredientFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrs;
+        private NorrorelFormContext<ApplicationSettings> _auditTrailRecipeFormContext;
         public NorrorelFormContext<ApplicationSettings> AuditTrailRecipeFormContext
         {
-            get => dlrs;
+            get => _auditTrailRecipeFormContext;
             set
             {
-                if (Equals(dlrs, value))
+                if (Equals(_auditTrailRecipeFormContext, value))
                     return;
-                dlrs = value;
+                _auditTrailRecipeFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(AuditTrailRecipeFormContext));
             }
         }
 
-        private NorrorelFormContext<ApplicationSettings> dlrt;
+        private NorrorelFormContext<ApplicationSettings> _auditTrailProductionOrderFormContext;
         public NorrorelFormContext<ApplicationSettings> AuditTrailProductionOrderFormContext
         {
-            get => dlrt;
+            get => _auditTrailProductionOrderFormContext;
             set
             {
-                if (Equals(dlrt, value))
+                if (Equals(_auditTrailProductionOrderFormContext, value))
                     return;
-                dlrt = value;
+                _auditTrailProductionOrderFormContext = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
                 OnPropertyChanged(nameof(AuditTrailProductionOrderFormContext));

@@ -29,11 +29,11 @@ namespace Bestmix.Frontend.ViewModels.Common
     {
         public string CNCPSLicense
         {
-            get => dnlv;
+            get => _cNCPSLicense;
             set
             {
-                if (string.Equals(dnlv, value, StringComparison.Ordinal)) return;
-                dnlv = value;
+                if (string.Equals(_cNCPSLicense, value, StringComparison.Ordinal)) return;
+                _cNCPSLicense = value;
                 OnPropertyChanged(nameof(CNCPSLicense));
             }
         }
@@ -84,11 +84,11 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public string IngredientShowAnalysisValuesName
         {
-            get => dnlw;
+            get => _ingredientShowAnalysisValuesName;
             set
             {
-                if (string.Equals(dnlw, value, StringComparison.Ordinal)) return;
-                dnlw = value;
+                if (string.Equals(_ingredientShowAnalysisValuesName, value, StringComparison.Ordinal)) return;
+                _ingredientShowAnalysisValuesName = value;
                 OnPropertyChanged(nameof(IngredientShowAnalysisValuesName));
             }
         }
@@ -116,24 +116,24 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool SaveAnalysisSiteSpecific
         {
-            get => dnlx;
+            get => _saveAnalysisSiteSpecific;
             set
             {
-                if (dnlx == value)
+                if (_saveAnalysisSiteSpecific == value)
                     return;
-                dnlx = value;
+                _saveAnalysisSiteSpecific = value;
                 OnPropertyChanged(nameof(SaveAnalysisSiteSpecific));
             }
         }
 
         public bool SavePricesSiteSpecific
         {
-            get => dnly;
+            get => _savePricesSiteSpecific;
             set
             {
-                if (dnly == value)
+                if (_savePricesSiteSpecific == value)
                     return;
-                dnly = value;
+                _savePricesSiteSpecific = value;
                 OnPropertyChanged(nameof(SavePricesSiteSpecific));
             }
         }
@@ -155,12 +155,12 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool EquationsAlwaysExcecute
         {
-            get => dnlz;
+            get => _equationsAlwaysExcecute;
             set
             {
-                if (dnlz == value)
+                if (_equationsAlwaysExcecute == value)
                     return;
-                dnlz = value;
+                _equationsAlwaysExcecute = value;
                 OnPropertyChanged(nameof(EquationsAlwaysExcecute));
             }
 
@@ -168,34 +168,34 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool ShowIntermediateScreen
         {
-            get => dnma;
+            get => _showIntermediateScreen;
             set
             {
-                if (dnma == value)
+                if (_showIntermediateScreen == value)
                     return;
-                dnma = value;
+                _showIntermediateScreen = value;
                 OnPropertyChanged(nameof(ShowIntermediateScreen));
             }
         }
 
         public int? AlternativeEquationId
         {
-            get => dnmb;
+            get => _alternativeEquationId;
             set
             {
-                if (Equals(dnmb, value)) return;
-                dnmb = value;
+                if (Equals(_alternativeEquationId, value)) return;
+                _alternativeEquationId = value;
                 OnPropertyChanged(nameof(AlternativeEquationId));
             }
         }
 
         public ListEquation ListEquation
         {
-            get => dnmc;
+            get => _listEquation;
             set
             {
-                if (Equals(dnmc, value)) return;
-                dnmc = value;
+                if (Equals(_listEquation, value)) return;
+                _listEquation = value;
                 OnPropertyChanged(nameof(ListEquation));
             }
         }
@@ -249,24 +249,24 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool ApplySiteAvailabilityFilter
         {
-            get => dnmd;
+            get => _applySiteAvailabilityFilter;
             set
             {
-                if (dnmd == value)
+                if (_applySiteAvailabilityFilter == value)
                     return;
-                dnmd = value;
+                _applySiteAvailabilityFilter = value;
                 OnPropertyChanged(nameof(ApplySiteAvailabilityFilter));
             }
         }
 
         public bool UseNameSystems
         {
-            get => dnme;
+            get => _useNameSystems;
             set
             {
-                if (dnme == value)
+                if (_useNameSystems == value)
                     return;
-                dnme = value;
+                _useNameSystems = value;
                 OnPropertyChanged(nameof(UseNameSystems));
             }
         }
@@ -295,22 +295,22 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public int? ProductTagFolderId
         {
-            get => dnmf;
+            get => _productTagFolderId;
             set
             {
-                if (Equals(dnmf, value)) return;
-                dnmf = value;
+                if (Equals(_productTagFolderId, value)) return;
+                _productTagFolderId = value;
                 OnPropertyChanged(nameof(ProductTagFolderId));
             }
         }
 
         public ListFolder ProductTagFolder
         {
-            get => dnmg;
+            get => _productTagFolder;
             set
             {
-                if (Equals(dnmg, value)) return;
-                dnmg = value;
+                if (Equals(_productTagFolder, value)) return;
+                _productTagFolder = value;
                 OnPropertyChanged(nameof(ProductTagFolder));
             }
         }

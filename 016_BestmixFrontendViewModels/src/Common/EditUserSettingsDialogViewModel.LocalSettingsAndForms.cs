@@ -25,11 +25,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public LocalSettings LocalSettings
         {
-            get => dnir;
+            get => _localSettings;
             set
             {
-                if (object.Equals(dnir, value)) return;
-                dnir = value;
+                if (object.Equals(_localSettings, value)) return;
+                _localSettings = value;
                 OnPropertyChanged(nameof(LocalSettings));
             }
         }
@@ -40,11 +40,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public LocalSettings LocalSettingsEdit
         {
-            get => dnis;
+            get => _localSettingsEdit;
             set
             {
-                if (object.Equals(dnis, value)) return;
-                dnis = value;
+                if (object.Equals(_localSettingsEdit, value)) return;
+                _localSettingsEdit = value;
                 // CanConfirm depends on this instance. Without this notification the confirm
                 // button would keep the state it had for the previous copy.
                 OnPropertyChanged(nameof(CanConfirm));
@@ -60,22 +60,22 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public UiLanguage CurrentUiLanguage
         {
-            get => dnit;
+            get => _currentUiLanguage;
             set
             {
-                if (object.Equals(dnit, value)) return;
-                dnit = value;
+                if (object.Equals(_currentUiLanguage, value)) return;
+                _currentUiLanguage = value;
                 OnPropertyChanged(nameof(CurrentUiLanguage));
             }
         }
 
         public ListDataLanguage CurrentDataLanguage
         {
-            get => dniu;
+            get => _currentDataLanguage;
             set
             {
-                if (object.Equals(dniu, value)) return;
-                dniu = value;
+                if (object.Equals(_currentDataLanguage, value)) return;
+                _currentDataLanguage = value;
                 OnPropertyChanged(nameof(CurrentDataLanguage));
             }
         }
@@ -87,11 +87,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool AreDetailsScreenOpen
         {
-            get => dniv;
+            get => _areDetailsScreenOpen;
             set
             {
-                if (dniv == value) return;
-                dniv = value;
+                if (_areDetailsScreenOpen == value) return;
+                _areDetailsScreenOpen = value;
                 // These three names have no backing field of their own and are computed from this
                 // flag, so nothing else raises their change events.
                 OnPropertyChanged(nameof(AreDetailScreensClosed));
@@ -115,11 +115,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool AreIngredientOverviewActive
         {
-            get => dniw;
+            get => _areIngredientOverviewActive;
             set
             {
-                if (dniw == value) return;
-                dniw = value;
+                if (_areIngredientOverviewActive == value) return;
+                _areIngredientOverviewActive = value;
                 OnPropertyChanged(nameof(AreDetailScreensOrIngredientOverviewOpen));
                 OnPropertyChanged(nameof(AreIngredientOverviewActive));
             }
@@ -133,55 +133,55 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool CloseEntityAfterPP
         {
-            get => dnix;
+            get => _closeEntityAfterPP;
             set
             {
-                if (dnix == value) return;
-                dnix = value;
+                if (_closeEntityAfterPP == value) return;
+                _closeEntityAfterPP = value;
                 OnPropertyChanged(nameof(CloseEntityAfterPP));
             }
         }
 
         public INorrorelFormContext UiLanguageFormContext
         {
-            get => dniy;
+            get => _uiLanguageFormContext;
             set
             {
-                if (object.Equals(dniy, value)) return;
-                dniy = value;
+                if (object.Equals(_uiLanguageFormContext, value)) return;
+                _uiLanguageFormContext = value;
                 OnPropertyChanged(nameof(UiLanguageFormContext));
             }
         }
 
         public INorrorelFormContext LanguageFormContext
         {
-            get => dniz;
+            get => _languageFormContext;
             set
             {
-                if (object.Equals(dniz, value)) return;
-                dniz = value;
+                if (object.Equals(_languageFormContext, value)) return;
+                _languageFormContext = value;
                 OnPropertyChanged(nameof(LanguageFormContext));
             }
         }
 
         public INorrorelFormContext WorkingDatasetForm
         {
-            get => dnja;
+            get => _workingDatasetForm;
             set
             {
-                if (object.Equals(dnja, value)) return;
-                dnja = value;
+                if (object.Equals(_workingDatasetForm, value)) return;
+                _workingDatasetForm = value;
                 OnPropertyChanged(nameof(WorkingDatasetForm));
             }
         }
 
         public INorrorelFormContext DecimalSettingsFormContext
         {
-            get => dnjb;
+            get => _decimalSettingsFormContext;
             set
             {
-                if (object.Equals(dnjb, value)) return;
-                dnjb = value;
+                if (object.Equals(_decimalSettingsFormContext, value)) return;
+                _decimalSettingsFormContext = value;
                 OnPropertyChanged(nameof(DecimalSettingsFormContext));
             }
         }
@@ -193,99 +193,99 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public int RecipeCompositionDecimals
         {
-            get => dnjc;
+            get => _recipeCompositionDecimals;
             set
             {
-                if (dnjc == value) return;
-                dnjc = value;
+                if (_recipeCompositionDecimals == value) return;
+                _recipeCompositionDecimals = value;
                 OnPropertyChanged(nameof(RecipeCompositionDecimals));
             }
         }
 
         public int RationCompositionDecimals
         {
-            get => dnjd;
+            get => _rationCompositionDecimals;
             set
             {
-                if (dnjd == value) return;
-                dnjd = value;
+                if (_rationCompositionDecimals == value) return;
+                _rationCompositionDecimals = value;
                 OnPropertyChanged(nameof(RationCompositionDecimals));
             }
         }
 
         public int MultiblendConsumptionDecimals
         {
-            get => dnje;
+            get => _multiblendConsumptionDecimals;
             set
             {
-                if (dnje == value) return;
-                dnje = value;
+                if (_multiblendConsumptionDecimals == value) return;
+                _multiblendConsumptionDecimals = value;
                 OnPropertyChanged(nameof(MultiblendConsumptionDecimals));
             }
         }
 
         public int ProductionOrderCompositionDecimals
         {
-            get => dnjf;
+            get => _productionOrderCompositionDecimals;
             set
             {
-                if (dnjf == value) return;
-                dnjf = value;
+                if (_productionOrderCompositionDecimals == value) return;
+                _productionOrderCompositionDecimals = value;
                 OnPropertyChanged(nameof(ProductionOrderCompositionDecimals));
             }
         }
 
         public int PricesDecimals
         {
-            get => dnjg;
+            get => _pricesDecimals;
             set
             {
-                if (dnjg == value) return;
-                dnjg = value;
+                if (_pricesDecimals == value) return;
+                _pricesDecimals = value;
                 OnPropertyChanged(nameof(PricesDecimals));
             }
         }
 
         public int CoefficientValuesDecimals
         {
-            get => dnjh;
+            get => _coefficientValuesDecimals;
             set
             {
-                if (dnjh == value) return;
-                dnjh = value;
+                if (_coefficientValuesDecimals == value) return;
+                _coefficientValuesDecimals = value;
                 OnPropertyChanged(nameof(CoefficientValuesDecimals));
             }
         }
 
         public INorrorelFormContext OptionsForIngredientPriceListsContext
         {
-            get => dnji;
+            get => _optionsForIngredientPriceListsContext;
             set
             {
-                if (object.Equals(dnji, value)) return;
-                dnji = value;
+                if (object.Equals(_optionsForIngredientPriceListsContext, value)) return;
+                _optionsForIngredientPriceListsContext = value;
                 OnPropertyChanged(nameof(OptionsForIngredientPriceListsContext));
             }
         }
 
         public INorrorelFormContext OptionsForConstraintsContext
         {
-            get => dnjj;
+            get => _optionsForConstraintsContext;
             set
             {
-                if (object.Equals(dnjj, value)) return;
-                dnjj = value;
+                if (object.Equals(_optionsForConstraintsContext, value)) return;
+                _optionsForConstraintsContext = value;
                 OnPropertyChanged(nameof(OptionsForConstraintsContext));
             }
         }
 
         public INorrorelFormContext DefaultCompositionToggleContext
         {
-            get => dnjk;
+            get => _defaultCompositionToggleContext;
             set
             {
-                if (object.Equals(dnjk, value)) return;
-                dnjk = value;
+                if (object.Equals(_defaultCompositionToggleContext, value)) return;
+                _defaultCompositionToggleContext = value;
                 OnPropertyChanged(nameof(DefaultCompositionToggleContext));
             }
         }
@@ -305,11 +305,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public BestmixPriceSaving PriceSaving
         {
-            get => dnjl;
+            get => _priceSaving;
             set
             {
-                if (object.Equals(dnjl, value)) return;
-                dnjl = value;
+                if (object.Equals(_priceSaving, value)) return;
+                _priceSaving = value;
                 OnPropertyChanged(nameof(PriceSaving));
             }
         }
@@ -321,11 +321,11 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public BestmixConstraintSaving ConstraintSaving
         {
-            get => dnjm;
+            get => _constraintSaving;
             set
             {
-                if (object.Equals(dnjm, value)) return;
-                dnjm = value;
+                if (object.Equals(_constraintSaving, value)) return;
+                _constraintSaving = value;
                 OnPropertyChanged(nameof(ConstraintSaving));
             }
         }
@@ -341,22 +341,22 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public BestmixSwingSaving SwingSaving
         {
-            get => dnjn;
+            get => _swingSaving;
             set
             {
-                if (object.Equals(dnjn, value)) return;
-                dnjn = value;
+                if (object.Equals(_swingSaving, value)) return;
+                _swingSaving = value;
                 OnPropertyChanged(nameof(SwingSaving));
             }
         }
 
         public bool AlwaysSetPreviousSolution
         {
-            get => dnjo;
+            get => _alwaysSetPreviousSolution;
             set
             {
-                if (dnjo == value) return;
-                dnjo = value;
+                if (_alwaysSetPreviousSolution == value) return;
+                _alwaysSetPreviousSolution = value;
                 OnPropertyChanged(nameof(AlwaysSetPreviousSolution));
             }
         }
@@ -367,11 +367,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public bool AlwaysSavePreviousSolution
         {
-            get => dnjp;
+            get => _alwaysSavePreviousSolution;
             set
             {
-                if (dnjp == value) return;
-                dnjp = value;
+                if (_alwaysSavePreviousSolution == value) return;
+                _alwaysSavePreviousSolution = value;
                 OnPropertyChanged(nameof(AlwaysSetPreviousSolutionReadonly));
                 OnPropertyChanged(nameof(AlwaysSavePreviousSolution));
             }
@@ -385,22 +385,22 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool ItemsPerLevel
         {
-            get => dnjq;
+            get => _itemsPerLevel;
             set
             {
-                if (dnjq == value) return;
-                dnjq = value;
+                if (_itemsPerLevel == value) return;
+                _itemsPerLevel = value;
                 OnPropertyChanged(nameof(ItemsPerLevel));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> ColorSettingsFormContext
         {
-            get => dnjr;
+            get => _colorSettingsFormContext;
             set
             {
-                if (object.Equals(dnjr, value)) return;
-                dnjr = value;
+                if (object.Equals(_colorSettingsFormContext, value)) return;
+                _colorSettingsFormContext = value;
                 OnPropertyChanged(nameof(ColorSettingsFormContext));
             }
         }
@@ -411,33 +411,33 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelColor GridColorConstraintsValueEqual
         {
-            get => dnjs;
+            get => _gridColorConstraintsValueEqual;
             set
             {
-                if (object.Equals(dnjs, value)) return;
-                dnjs = value;
+                if (object.Equals(_gridColorConstraintsValueEqual, value)) return;
+                _gridColorConstraintsValueEqual = value;
                 OnPropertyChanged(nameof(GridColorConstraintsValueEqual));
             }
         }
 
         public NorrorelColor GridColorMinConstraintsValueEqual
         {
-            get => dnjt;
+            get => _gridColorMinConstraintsValueEqual;
             set
             {
-                if (object.Equals(dnjt, value)) return;
-                dnjt = value;
+                if (object.Equals(_gridColorMinConstraintsValueEqual, value)) return;
+                _gridColorMinConstraintsValueEqual = value;
                 OnPropertyChanged(nameof(GridColorMinConstraintsValueEqual));
             }
         }
 
         public NorrorelColor GridColorMaxConstraintsValueEqual
         {
-            get => dnju;
+            get => _gridColorMaxConstraintsValueEqual;
             set
             {
-                if (object.Equals(dnju, value)) return;
-                dnju = value;
+                if (object.Equals(_gridColorMaxConstraintsValueEqual, value)) return;
+                _gridColorMaxConstraintsValueEqual = value;
                 OnPropertyChanged(nameof(GridColorMaxConstraintsValueEqual));
             }
         }
@@ -448,33 +448,33 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelColor TreeGridColorLevelHighlightEvenRow
         {
-            get => dnjv;
+            get => _treeGridColorLevelHighlightEvenRow;
             set
             {
-                if (object.Equals(dnjv, value)) return;
-                dnjv = value;
+                if (object.Equals(_treeGridColorLevelHighlightEvenRow, value)) return;
+                _treeGridColorLevelHighlightEvenRow = value;
                 OnPropertyChanged(nameof(TreeGridColorLevelHighlightEvenRow));
             }
         }
 
         public NorrorelColor TreeGridColorLevelHighlightAlternateRow
         {
-            get => dnjw;
+            get => _treeGridColorLevelHighlightAlternateRow;
             set
             {
-                if (object.Equals(dnjw, value)) return;
-                dnjw = value;
+                if (object.Equals(_treeGridColorLevelHighlightAlternateRow, value)) return;
+                _treeGridColorLevelHighlightAlternateRow = value;
                 OnPropertyChanged(nameof(TreeGridColorLevelHighlightAlternateRow));
             }
         }
 
         public NorrorelColor GridColorHighLightedValue
         {
-            get => dnjx;
+            get => _gridColorHighLightedValue;
             set
             {
-                if (object.Equals(dnjx, value)) return;
-                dnjx = value;
+                if (object.Equals(_gridColorHighLightedValue, value)) return;
+                _gridColorHighLightedValue = value;
                 OnPropertyChanged(nameof(GridColorHighLightedValue));
             }
         }
@@ -485,11 +485,11 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelGridContext<HiddenMessageRow> HiddenMessagesSettingsGridContext
         {
-            get => dnjy;
+            get => _hiddenMessagesSettingsGridContext;
             set
             {
-                if (object.Equals(dnjy, value)) return;
-                dnjy = value;
+                if (object.Equals(_hiddenMessagesSettingsGridContext, value)) return;
+                _hiddenMessagesSettingsGridContext = value;
                 OnPropertyChanged(nameof(HiddenMessagesSettingsGridContext));
             }
         }
@@ -500,22 +500,22 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelObservableCollection<HiddenMessageRow> HiddenMessages
         {
-            get => dnjz;
+            get => _hiddenMessages;
             set
             {
-                if (object.Equals(dnjz, value)) return;
-                dnjz = value;
+                if (object.Equals(_hiddenMessages, value)) return;
+                _hiddenMessages = value;
                 OnPropertyChanged(nameof(HiddenMessages));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> GeneralFormContext
         {
-            get => dnka;
+            get => _generalFormContext;
             set
             {
-                if (object.Equals(dnka, value)) return;
-                dnka = value;
+                if (object.Equals(_generalFormContext, value)) return;
+                _generalFormContext = value;
                 OnPropertyChanged(nameof(GeneralFormContext));
             }
         }
@@ -538,46 +538,46 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public HasCompositionToggleView RecipeCompositionToggleView
         {
-            get => dnkb;
+            get => _recipeCompositionToggleView;
             set
             {
                 // The comparison uses ==, unlike the object.Equals used for reference-typed
                 // properties, so assigning an equal value raises nothing.
-                if (dnkb == value) return;
-                dnkb = value;
+                if (_recipeCompositionToggleView == value) return;
+                _recipeCompositionToggleView = value;
                 OnPropertyChanged(nameof(RecipeCompositionToggleView));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RecipeDefaultConstraintTypeForm
         {
-            get => dnkc;
+            get => _recipeDefaultConstraintTypeForm;
             set
             {
-                if (object.Equals(dnkc, value)) return;
-                dnkc = value;
+                if (object.Equals(_recipeDefaultConstraintTypeForm, value)) return;
+                _recipeDefaultConstraintTypeForm = value;
                 OnPropertyChanged(nameof(RecipeDefaultConstraintTypeForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RecipeEquationsForm
         {
-            get => dnkd;
+            get => _recipeEquationsForm;
             set
             {
-                if (object.Equals(dnkd, value)) return;
-                dnkd = value;
+                if (object.Equals(_recipeEquationsForm, value)) return;
+                _recipeEquationsForm = value;
                 OnPropertyChanged(nameof(RecipeEquationsForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RecipePushPullFrameworkForm
         {
-            get => dnke;
+            get => _recipePushPullFrameworkForm;
             set
             {
-                if (object.Equals(dnke, value)) return;
-                dnke = value;
+                if (object.Equals(_recipePushPullFrameworkForm, value)) return;
+                _recipePushPullFrameworkForm = value;
                 OnPropertyChanged(nameof(RecipePushPullFrameworkForm));
             }
         }
@@ -588,88 +588,88 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// </summary>
         public NorrorelFormContext<WorkingDataSet> RecipeSwingSettingsForm
         {
-            get => dnkf;
+            get => _recipeSwingSettingsForm;
             set
             {
-                if (object.Equals(dnkf, value)) return;
-                dnkf = value;
+                if (object.Equals(_recipeSwingSettingsForm, value)) return;
+                _recipeSwingSettingsForm = value;
                 OnPropertyChanged(nameof(RecipeSwingSettingsForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RecipeTakeSnapshotAutomaticallyForm
         {
-            get => dnkg;
+            get => _recipeTakeSnapshotAutomaticallyForm;
             set
             {
-                if (object.Equals(dnkg, value)) return;
-                dnkg = value;
+                if (object.Equals(_recipeTakeSnapshotAutomaticallyForm, value)) return;
+                _recipeTakeSnapshotAutomaticallyForm = value;
                 OnPropertyChanged(nameof(RecipeTakeSnapshotAutomaticallyForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RationTakeSnapshotAutomaticallyForm
         {
-            get => dnkh;
+            get => _rationTakeSnapshotAutomaticallyForm;
             set
             {
-                if (object.Equals(dnkh, value)) return;
-                dnkh = value;
+                if (object.Equals(_rationTakeSnapshotAutomaticallyForm, value)) return;
+                _rationTakeSnapshotAutomaticallyForm = value;
                 OnPropertyChanged(nameof(RationTakeSnapshotAutomaticallyForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RationCNCPSForm
         {
-            get => dnki;
+            get => _rationCNCPSForm;
             set
             {
-                if (object.Equals(dnki, value)) return;
-                dnki = value;
+                if (object.Equals(_rationCNCPSForm, value)) return;
+                _rationCNCPSForm = value;
                 OnPropertyChanged(nameof(RationCNCPSForm));
             }
         }
 
         public HasCompositionToggleView RationCompositionToggleView
         {
-            get => dnkj;
+            get => _rationCompositionToggleView;
             set
             {
-                if (dnkj == value) return;
-                dnkj = value;
+                if (_rationCompositionToggleView == value) return;
+                _rationCompositionToggleView = value;
                 OnPropertyChanged(nameof(RationCompositionToggleView));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RationDefaultConstraintTypeForm
         {
-            get => dnkk;
+            get => _rationDefaultConstraintTypeForm;
             set
             {
-                if (object.Equals(dnkk, value)) return;
-                dnkk = value;
+                if (object.Equals(_rationDefaultConstraintTypeForm, value)) return;
+                _rationDefaultConstraintTypeForm = value;
                 OnPropertyChanged(nameof(RationDefaultConstraintTypeForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> RationEquationsForm
         {
-            get => dnkl;
+            get => _rationEquationsForm;
             set
             {
-                if (object.Equals(dnkl, value)) return;
-                dnkl = value;
+                if (object.Equals(_rationEquationsForm, value)) return;
+                _rationEquationsForm = value;
                 OnPropertyChanged(nameof(RationEquationsForm));
             }
         }
 
         public HasCompositionToggleView ProductCompositionToggleView
         {
-            get => dnkm;
+            get => _productCompositionToggleView;
             set
             {
-                if (dnkm == value) return;
-                dnkm = value;
+                if (_productCompositionToggleView == value) return;
+                _productCompositionToggleView = value;
                 OnPropertyChanged(nameof(ProductCompositionToggleView));
             }
         }
@@ -685,33 +685,33 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> ProductTagFormContext
         {
-            get => dnkn;
+            get => _productTagFormContext;
             set
             {
-                if (object.Equals(dnkn, value)) return;
-                dnkn = value;
+                if (object.Equals(_productTagFormContext, value)) return;
+                _productTagFormContext = value;
                 OnPropertyChanged(nameof(ProductTagFormContext));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> IngredientShowAnalysisValueForm
         {
-            get => dnko;
+            get => _ingredientShowAnalysisValueForm;
             set
             {
-                if (object.Equals(dnko, value)) return;
-                dnko = value;
+                if (object.Equals(_ingredientShowAnalysisValueForm, value)) return;
+                _ingredientShowAnalysisValueForm = value;
                 OnPropertyChanged(nameof(IngredientShowAnalysisValueForm));
             }
         }
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> IngredientSaveAsIngredientForm
         {
-            get => dnkp;
+            get => _ingredientSaveAsIngredientForm;
             set
             {
-                if (object.Equals(dnkp, value)) return;
-                dnkp = value;
+                if (object.Equals(_ingredientSaveAsIngredientForm, value)) return;
+                _ingredientSaveAsIngredientForm = value;
                 OnPropertyChanged(nameof(IngredientSaveAsIngredientForm));
             }
         }

@@ -39,17 +39,17 @@ namespace Bestmix.Frontend.ViewModels.Common
 
 		public bool RationProjectAutomaticRunEquation
 		{
-			get => dnmh;
+			get => _rationProjectAutomaticRunEquation;
 			set
 			{
 				// Skipping equal values avoids raising PropertyChanged, which would otherwise
 				// refresh the bound checkbox for no change.
-				if (dnmh == value)
+				if (_rationProjectAutomaticRunEquation == value)
 				{
 					return;
 				}
 
-				dnmh = value;
+				_rationProjectAutomaticRunEquation = value;
 				OnPropertyChanged(nameof(RationProjectAutomaticRunEquation));
 			}
 		}
@@ -102,15 +102,15 @@ namespace Bestmix.Frontend.ViewModels.Common
 
 		public string ProcisionDefaultConstraintTypeName
 		{
-			get => dnmi;
+			get => _procisionDefaultConstraintTypeName;
 			set
 			{
-				if (string.Equals(dnmi, value, StringComparison.Ordinal))
+				if (string.Equals(_procisionDefaultConstraintTypeName, value, StringComparison.Ordinal))
 				{
 					return;
 				}
 
-				dnmi = value;
+				_procisionDefaultConstraintTypeName = value;
 				OnPropertyChanged(nameof(ProcisionDefaultConstraintTypeName));
 			}
 		}
@@ -228,15 +228,15 @@ namespace Bestmix.Frontend.ViewModels.Common
 		}
 		public bool ProcisionTakeSnapshotAutomatically
 		{
-			get => dnmj;
+			get => _procisionTakeSnapshotAutomatically;
 			set
 			{
-				if (dnmj == value)
+				if (_procisionTakeSnapshotAutomatically == value)
 				{
 					return;
 				}
 
-				dnmj = value;
+				_procisionTakeSnapshotAutomatically = value;
 				OnPropertyChanged(nameof(ProcisionTakeSnapshotAutomatically));
 			}
 		}
@@ -270,15 +270,15 @@ namespace Bestmix.Frontend.ViewModels.Common
 		}
 		public string SampleShowAnalysisValuesName
 		{
-			get => dnmk;
+			get => _sampleShowAnalysisValuesName;
 			set
 			{
-				if (string.Equals(dnmk, value, StringComparison.Ordinal))
+				if (string.Equals(_sampleShowAnalysisValuesName, value, StringComparison.Ordinal))
 				{
 					return;
 				}
 
-				dnmk = value;
+				_sampleShowAnalysisValuesName = value;
 				OnPropertyChanged(nameof(SampleShowAnalysisValuesName));
 			}
 		}

@@ -132,30 +132,30 @@ namespace Bestmix.Frontend.ViewModels.Common
         //Recipes
         public string RecipeAbsoluteDefaultConstraintTypeName
         {
-            get => dnlf;
+            get => _recipeAbsoluteDefaultConstraintTypeName;
             set
             {
                 // string.Equals compares ordinally, so a change in case only still counts as a
                 // change and raises notification.
-                if (string.Equals(dnlf, value))
+                if (string.Equals(_recipeAbsoluteDefaultConstraintTypeName, value))
                 {
                     return;
                 }
-                dnlf = value;
+                _recipeAbsoluteDefaultConstraintTypeName = value;
                 OnPropertyChanged(nameof(RecipeAbsoluteDefaultConstraintTypeName));
             }
         }
 
         public string RecipePercentualDefaultConstraintTypeName
         {
-            get => dnlg;
+            get => _recipePercentualDefaultConstraintTypeName;
             set
             {
-                if (string.Equals(dnlg, value))
+                if (string.Equals(_recipePercentualDefaultConstraintTypeName, value))
                 {
                     return;
                 }
-                dnlg = value;
+                _recipePercentualDefaultConstraintTypeName = value;
                 OnPropertyChanged(nameof(RecipePercentualDefaultConstraintTypeName));
             }
         }
@@ -227,30 +227,30 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool RecipeAutomaticRunEvaluationEquation
         {
-            get => dnlh;
+            get => _recipeAutomaticRunEvaluationEquation;
             set
             {
                 // Notification is raised only on a real change; the same guard is used by every
                 // setter in this class.
-                if (dnlh == value)
+                if (_recipeAutomaticRunEvaluationEquation == value)
                 {
                     return;
                 }
-                dnlh = value;
+                _recipeAutomaticRunEvaluationEquation = value;
                 OnPropertyChanged(nameof(RecipeAutomaticRunEvaluationEquation));
             }
         }
 
         public bool RecipeAutomaticRunFinancialEquation
         {
-            get => dnli;
+            get => _recipeAutomaticRunFinancialEquation;
             set
             {
-                if (dnli == value)
+                if (_recipeAutomaticRunFinancialEquation == value)
                 {
                     return;
                 }
-                dnli = value;
+                _recipeAutomaticRunFinancialEquation = value;
                 OnPropertyChanged(nameof(RecipeAutomaticRunFinancialEquation));
             }
         }
@@ -287,42 +287,42 @@ namespace Bestmix.Frontend.ViewModels.Common
         #region EditUserSettingsDialog_SubRecipesSettings
         public bool RecipeShowChangedSubRecipes
         {
-            get => dnlc;
+            get => _recipeShowChangedSubRecipes;
             set
             {
-                if (dnlc == value)
+                if (_recipeShowChangedSubRecipes == value)
                 {
                     return;
                 }
-                dnlc = value;
+                _recipeShowChangedSubRecipes = value;
                 OnPropertyChanged(nameof(RecipeShowChangedSubRecipes));
             }
         }
 
         public bool AllowSaveSubRecipesManual
         {
-            get => dnld;
+            get => _allowSaveSubRecipesManual;
             set
             {
-                if (dnld == value)
+                if (_allowSaveSubRecipesManual == value)
                 {
                     return;
                 }
-                dnld = value;
+                _allowSaveSubRecipesManual = value;
                 OnPropertyChanged(nameof(AllowSaveSubRecipesManual));
             }
         }
 
         public bool AllowSaveSubRecipesFixed
         {
-            get => dnle;
+            get => _allowSaveSubRecipesFixed;
             set
             {
-                if (dnle == value)
+                if (_allowSaveSubRecipesFixed == value)
                 {
                     return;
                 }
-                dnle = value;
+                _allowSaveSubRecipesFixed = value;
                 OnPropertyChanged(nameof(AllowSaveSubRecipesFixed));
             }
         }
@@ -367,42 +367,42 @@ namespace Bestmix.Frontend.ViewModels.Common
 
         public bool RecipeShowLocalValueIcons
         {
-            get => dnlj;
+            get => _recipeShowLocalValueIcons;
             set
             {
-                if (dnlj == value)
+                if (_recipeShowLocalValueIcons == value)
                 {
                     return;
                 }
-                dnlj = value;
+                _recipeShowLocalValueIcons = value;
                 OnPropertyChanged(nameof(RecipeShowLocalValueIcons));
             }
         }
 
         public bool RecipeShowFrameworkValueIcons
         {
-            get => dnlk;
+            get => _recipeShowFrameworkValueIcons;
             set
             {
-                if (dnlk == value)
+                if (_recipeShowFrameworkValueIcons == value)
                 {
                     return;
                 }
-                dnlk = value;
+                _recipeShowFrameworkValueIcons = value;
                 OnPropertyChanged(nameof(RecipeShowFrameworkValueIcons));
             }
         }
 
         public bool RecipeShowFrameworkOverwrittenIcons
         {
-            get => dnll;
+            get => _recipeShowFrameworkOverwrittenIcons;
             set
             {
-                if (dnll == value)
+                if (_recipeShowFrameworkOverwrittenIcons == value)
                 {
                     return;
                 }
-                dnll = value;
+                _recipeShowFrameworkOverwrittenIcons = value;
                 OnPropertyChanged(nameof(RecipeShowFrameworkOverwrittenIcons));
             }
         }

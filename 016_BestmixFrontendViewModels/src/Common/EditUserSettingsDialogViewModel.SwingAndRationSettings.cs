@@ -101,33 +101,33 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
     /// </summary>
     public bool RecipeSwingPeriodVisible
     {
-        get => this.dnlm;
+        get => this._recipeSwingPeriodVisible;
         // Private setter: only the swing visibility helpers drive this flag.
         private set
         {
             // Skips notification when the value is unchanged, so bound visibility rules do not
             // re-evaluate needlessly.
-            if (this.dnlm == value)
+            if (this._recipeSwingPeriodVisible == value)
             {
                 return;
             }
 
-            this.dnlm = value;
+            this._recipeSwingPeriodVisible = value;
             this.OnPropertyChanged(nameof(this.RecipeSwingPeriodVisible));
         }
     }
 
     public bool RecipeSwingBasedOnVisible
     {
-        get => this.dnln;
+        get => this._recipeSwingBasedOnVisible;
         private set
         {
-            if (this.dnln == value)
+            if (this._recipeSwingBasedOnVisible == value)
             {
                 return;
             }
 
-            this.dnln = value;
+            this._recipeSwingBasedOnVisible = value;
             this.OnPropertyChanged(nameof(this.RecipeSwingBasedOnVisible));
         }
     }
@@ -214,15 +214,15 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
     /// </summary>
     public bool RecipeTakeSnapshoptAutomatically
     {
-        get => this.dnlo;
+        get => this._recipeTakeSnapshoptAutomatically;
         set
         {
-            if (this.dnlo == value)
+            if (this._recipeTakeSnapshoptAutomatically == value)
             {
                 return;
             }
 
-            this.dnlo = value;
+            this._recipeTakeSnapshoptAutomatically = value;
             this.OnPropertyChanged(nameof(this.RecipeTakeSnapshoptAutomatically));
         }
     }
@@ -263,47 +263,47 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
 
     public string RationAbsoluteDefaultConstraintTypeBasisName
     {
-        get => this.dnlp;
+        get => this._rationAbsoluteDefaultConstraintTypeBasisName;
         set
         {
             // Ordinal comparison, so names differing only in case still count as a change and
             // raise PropertyChanged.
-            if (string.Equals(this.dnlp, value, StringComparison.Ordinal))
+            if (string.Equals(this._rationAbsoluteDefaultConstraintTypeBasisName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            this.dnlp = value;
+            this._rationAbsoluteDefaultConstraintTypeBasisName = value;
             this.OnPropertyChanged(nameof(this.RationAbsoluteDefaultConstraintTypeBasisName));
         }
     }
 
     public string RationAbsoluteDefaultConstraintTypeConcentrateName
     {
-        get => this.dnlq;
+        get => this._rationAbsoluteDefaultConstraintTypeConcentrateName;
         set
         {
-            if (string.Equals(this.dnlq, value, StringComparison.Ordinal))
+            if (string.Equals(this._rationAbsoluteDefaultConstraintTypeConcentrateName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            this.dnlq = value;
+            this._rationAbsoluteDefaultConstraintTypeConcentrateName = value;
             this.OnPropertyChanged(nameof(this.RationAbsoluteDefaultConstraintTypeConcentrateName));
         }
     }
 
     public string RationPercentualDefaultConstraintTypeName
     {
-        get => this.dnlr;
+        get => this._rationPercentualDefaultConstraintTypeName;
         set
         {
-            if (string.Equals(this.dnlr, value, StringComparison.Ordinal))
+            if (string.Equals(this._rationPercentualDefaultConstraintTypeName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            this.dnlr = value;
+            this._rationPercentualDefaultConstraintTypeName = value;
             this.OnPropertyChanged(nameof(this.RationPercentualDefaultConstraintTypeName));
         }
     }
@@ -362,30 +362,30 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
 
     public bool RationAutomaticRunEvaluationEquation
     {
-        get => this.dnls;
+        get => this._rationAutomaticRunEvaluationEquation;
         set
         {
-            if (this.dnls == value)
+            if (this._rationAutomaticRunEvaluationEquation == value)
             {
                 return;
             }
 
-            this.dnls = value;
+            this._rationAutomaticRunEvaluationEquation = value;
             this.OnPropertyChanged(nameof(this.RationAutomaticRunEvaluationEquation));
         }
     }
 
     public bool RationAutomaticRunFinancialEquation
     {
-        get => this.dnlt;
+        get => this._rationAutomaticRunFinancialEquation;
         set
         {
-            if (this.dnlt == value)
+            if (this._rationAutomaticRunFinancialEquation == value)
             {
                 return;
             }
 
-            this.dnlt = value;
+            this._rationAutomaticRunFinancialEquation = value;
             this.OnPropertyChanged(nameof(this.RationAutomaticRunFinancialEquation));
         }
     }
@@ -448,15 +448,15 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
 
     public bool RationTakeSnapshoptAutomatically
     {
-        get => this.dnlu;
+        get => this._rationTakeSnapshoptAutomatically;
         set
         {
-            if (this.dnlu == value)
+            if (this._rationTakeSnapshoptAutomatically == value)
             {
                 return;
             }
 
-            this.dnlu = value;
+            this._rationTakeSnapshoptAutomatically = value;
             this.OnPropertyChanged(nameof(this.RationTakeSnapshoptAutomatically));
         }
     }

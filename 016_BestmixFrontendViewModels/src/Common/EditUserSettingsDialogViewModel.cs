@@ -689,72 +689,72 @@ namespace Bestmix.Frontend.ViewModels.Common
 		}
 		#endregion Compare working-datasets
 
-		private LocalSettings dnir;
-		private LocalSettings dnis;
+		private LocalSettings _localSettings;
+		private LocalSettings _localSettingsEdit;
 
-		private UiLanguage dnit;
+		private UiLanguage _currentUiLanguage;
 
-		private ListDataLanguage dniu;
+		private ListDataLanguage _currentDataLanguage;
 
-		private bool dniv;
-		private bool dniw;
-		private bool dnix;
-		private INorrorelFormContext dniy;
-		private INorrorelFormContext dniz;
-		private INorrorelFormContext dnja;
-		private INorrorelFormContext dnjb;
-		private int dnjc;
-		private int dnjd;
-		private int dnje;
-		private int dnjf;
-		private int dnjg;
-		private int dnjh;
-		private INorrorelFormContext dnji;
+		private bool _areDetailsScreenOpen;
+		private bool _areIngredientOverviewActive;
+		private bool _closeEntityAfterPP;
+		private INorrorelFormContext _uiLanguageFormContext;
+		private INorrorelFormContext _languageFormContext;
+		private INorrorelFormContext _workingDatasetForm;
+		private INorrorelFormContext _decimalSettingsFormContext;
+		private int _recipeCompositionDecimals;
+		private int _rationCompositionDecimals;
+		private int _multiblendConsumptionDecimals;
+		private int _productionOrderCompositionDecimals;
+		private int _pricesDecimals;
+		private int _coefficientValuesDecimals;
+		private INorrorelFormContext _optionsForIngredientPriceListsContext;
 
-		private INorrorelFormContext dnjj;
-		private INorrorelFormContext dnjk;
+		private INorrorelFormContext _optionsForConstraintsContext;
+		private INorrorelFormContext _defaultCompositionToggleContext;
 
-		private BestmixPriceSaving dnjl;
+		private BestmixPriceSaving _priceSaving;
 
-		private BestmixConstraintSaving dnjm;
+		private BestmixConstraintSaving _constraintSaving;
 
-		private BestmixSwingSaving dnjn;
+		private BestmixSwingSaving _swingSaving;
 
-		private bool dnjo;
+		private bool _alwaysSetPreviousSolution;
 
-		private bool dnjp;
+		private bool _alwaysSavePreviousSolution;
 
-		private bool dnjq;
+		private bool _itemsPerLevel;
 
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnjr;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _colorSettingsFormContext;
 
-		private NorrorelColor dnjs;
+		private NorrorelColor _gridColorConstraintsValueEqual;
 
-		private NorrorelColor dnjt;
-		private NorrorelColor dnju;
-		private NorrorelColor dnjv;
-		private NorrorelColor dnjw;
+		private NorrorelColor _gridColorMinConstraintsValueEqual;
+		private NorrorelColor _gridColorMaxConstraintsValueEqual;
+		private NorrorelColor _treeGridColorLevelHighlightEvenRow;
+		private NorrorelColor _treeGridColorLevelHighlightAlternateRow;
 
-		private NorrorelColor dnjx;
+		private NorrorelColor _gridColorHighLightedValue;
 
-		private NorrorelGridContext<HiddenMessageRow> dnjy;
-		private NorrorelObservableCollection<HiddenMessageRow> dnjz;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnka;
-		private HasCompositionToggleView dnkb;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkc;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkd;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnke;
-		private NorrorelFormContext<WorkingDataSet> dnkf;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkg;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkh;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnki;
-		private HasCompositionToggleView dnkj;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkk;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkl;
-		private HasCompositionToggleView dnkm;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkn;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnko;
-		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkp;
+		private NorrorelGridContext<HiddenMessageRow> _hiddenMessagesSettingsGridContext;
+		private NorrorelObservableCollection<HiddenMessageRow> _hiddenMessages;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _generalFormContext;
+		private HasCompositionToggleView _recipeCompositionToggleView;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _recipeDefaultConstraintTypeForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _recipeEquationsForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _recipePushPullFrameworkForm;
+		private NorrorelFormContext<WorkingDataSet> _recipeSwingSettingsForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _recipeTakeSnapshotAutomaticallyForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _rationTakeSnapshotAutomaticallyForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _rationCNCPSForm;
+		private HasCompositionToggleView _rationCompositionToggleView;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _rationDefaultConstraintTypeForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _rationEquationsForm;
+		private HasCompositionToggleView _productCompositionToggleView;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _productTagFormContext;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _ingredientShowAnalysisValueForm;
+		private NorrorelFormContext<EditUserSettingsDialogViewModel> _ingredientSaveAsIngredientForm;
 		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkq;
 		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkr;
 		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnks;
@@ -767,40 +767,40 @@ namespace Bestmix.Frontend.ViewModels.Common
 		private NorrorelFormContext<EditUserSettingsDialogViewModel> dnkz;
 		private UserSettingsProfileRestoreViewModel dnla;
 		private NorrorelTranslateToken dnlb;
-		private bool dnlc;
-		private bool dnld;
-		private bool dnle;
-		private string dnlf;
-		private string dnlg;
-		private bool dnlh;
-		private bool dnli;
-		private bool dnlj;
-		private bool dnlk;
-		private bool dnll;
-		private bool dnlm;
-		private bool dnln;
-		private bool dnlo;
-		private string dnlp;
-		private string dnlq;
-		private string dnlr;
-		private bool dnls;
-		private bool dnlt;
-		private bool dnlu;
-		private string dnlv;
-		private string dnlw;
-		private bool dnlx;
-		private bool dnly;
-		private bool dnlz;
-		private bool dnma;
-		private int? dnmb;
-		private ListEquation dnmc;
-		private bool dnmd;
-		private bool dnme;
-		private int? dnmf;
-		private ListFolder dnmg;
-		private bool dnmh;
-		private string dnmi;
-		private bool dnmj;
-		private string dnmk;
+		private bool _recipeShowChangedSubRecipes;
+		private bool _allowSaveSubRecipesManual;
+		private bool _allowSaveSubRecipesFixed;
+		private string _recipeAbsoluteDefaultConstraintTypeName;
+		private string _recipePercentualDefaultConstraintTypeName;
+		private bool _recipeAutomaticRunEvaluationEquation;
+		private bool _recipeAutomaticRunFinancialEquation;
+		private bool _recipeShowLocalValueIcons;
+		private bool _recipeShowFrameworkValueIcons;
+		private bool _recipeShowFrameworkOverwrittenIcons;
+		private bool _recipeSwingPeriodVisible;
+		private bool _recipeSwingBasedOnVisible;
+		private bool _recipeTakeSnapshoptAutomatically;
+		private string _rationAbsoluteDefaultConstraintTypeBasisName;
+		private string _rationAbsoluteDefaultConstraintTypeConcentrateName;
+		private string _rationPercentualDefaultConstraintTypeName;
+		private bool _rationAutomaticRunEvaluationEquation;
+		private bool _rationAutomaticRunFinancialEquation;
+		private bool _rationTakeSnapshoptAutomatically;
+		private string _cNCPSLicense;
+		private string _ingredientShowAnalysisValuesName;
+		private bool _saveAnalysisSiteSpecific;
+		private bool _savePricesSiteSpecific;
+		private bool _equationsAlwaysExcecute;
+		private bool _showIntermediateScreen;
+		private int? _alternativeEquationId;
+		private ListEquation _listEquation;
+		private bool _applySiteAvailabilityFilter;
+		private bool _useNameSystems;
+		private int? _productTagFolderId;
+		private ListFolder _productTagFolder;
+		private bool _rationProjectAutomaticRunEquation;
+		private string _procisionDefaultConstraintTypeName;
+		private bool _procisionTakeSnapshotAutomatically;
+		private string _sampleShowAnalysisValuesName;
 	}
 }

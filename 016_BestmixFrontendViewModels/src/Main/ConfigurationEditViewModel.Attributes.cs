@@ -301,14 +301,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region FeedingLivestockSelectionButtons1
 
-        private NorrorelMenuItemCollection anex;
+        private NorrorelMenuItemCollection _feedingLivestockSelectionButtons1;
         public NorrorelMenuItemCollection FeedingLivestockSelectionButtons1
         {
-            get => anex;
+            get => _feedingLivestockSelectionButtons1;
             set
             {
-                if (Equals(anex, value)) return;
-                anex = value;
+                if (Equals(_feedingLivestockSelectionButtons1, value)) return;
+                _feedingLivestockSelectionButtons1 = value;
                 OnPropertyChanged(nameof(FeedingLivestockSelectionButtons1));
             }
         }
@@ -316,14 +316,14 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region FeedingLivestockGridContext1
 
-        private INorrorelGridContext aney;
+        private INorrorelGridContext _feedingLivestockGridContext1;
         public INorrorelGridContext FeedingLivestockGridContext1
         {
-            get => aney;
+            get => _feedingLivestockGridContext1;
             private set
             {
-                if (Equals(aney, value)) return;
-                aney = value;
+                if (Equals(_feedingLivestockGridContext1, value)) return;
+                _feedingLivestockGridContext1 = value;
                 OnPropertyChanged(nameof(FeedingLivestockGridContext1));
             }
         }
@@ -347,28 +347,28 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region FeedingLivestockSelectionButtons2
 
-        private NorrorelMenuItemCollection anez;
+        private NorrorelMenuItemCollection _feedingLivestockSelectionButtons2;
         public NorrorelMenuItemCollection FeedingLivestockSelectionButtons2
         {
-            get => anez;
+            get => _feedingLivestockSelectionButtons2;
             set
             {
-                if (Equals(anez, value)) return;
-                anez = value;
+                if (Equals(_feedingLivestockSelectionButtons2, value)) return;
+                _feedingLivestockSelectionButtons2 = value;
                 OnPropertyChanged(nameof(FeedingLivestockSelectionButtons2));
             }
         }
         #endregion
         #region FeedingLivestockGridContext2
 
-        private INorrorelGridContext anfa;
+        private INorrorelGridContext _feedingLivestockGridContext2;
         public INorrorelGridContext FeedingLivestockGridContext2
         {
-            get => anfa;
+            get => _feedingLivestockGridContext2;
             private set
             {
-                if (Equals(anfa, value)) return;
-                anfa = value;
+                if (Equals(_feedingLivestockGridContext2, value)) return;
+                _feedingLivestockGridContext2 = value;
                 OnPropertyChanged(nameof(FeedingLivestockGridContext2));
             }
         }
@@ -376,14 +376,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region CopyToSitesTypeFormContext
 
-        private INorrorelFormContext anfb;
+        private INorrorelFormContext _copyToSitesTypeFormContext;
         public INorrorelFormContext CopyToSitesTypeFormContext
         {
-            get => anfb;
+            get => _copyToSitesTypeFormContext;
             private set
             {
-                if (Equals(anfb, value)) return;
-                anfb = value;
+                if (Equals(_copyToSitesTypeFormContext, value)) return;
+                _copyToSitesTypeFormContext = value;
                 OnPropertyChanged(nameof(CopyToSitesTypeFormContext));
             }
         }
@@ -391,14 +391,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region ItemSelectionGrid
 
-        private INorrorelGridContext anfc;
+        private INorrorelGridContext _itemSelectionGrid;
         public INorrorelGridContext ItemSelectionGrid
         {
-            get => anfc;
+            get => _itemSelectionGrid;
             private set
             {
-                if (Equals(anfc, value)) return;
-                anfc = value;
+                if (Equals(_itemSelectionGrid, value)) return;
+                _itemSelectionGrid = value;
                 OnPropertyChanged(nameof(ItemSelectionGrid));
             }
         }
@@ -411,14 +411,14 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region FunctionalPermissions
 
-        private IList<FunctionPermission> anfd;
+        private IList<FunctionPermission> _functionalPermissions;
         public IList<FunctionPermission> FunctionalPermissions
         {
-            get => anfd;
+            get => _functionalPermissions;
             private set
             {
-                if (Equals(anfd, value)) return;
-                anfd = value;
+                if (Equals(_functionalPermissions, value)) return;
+                _functionalPermissions = value;
                 OnPropertyChanged(nameof(FunctionalPermissions));
             }
         }
@@ -427,14 +427,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region ConfigurationSettingsViewModel
 
-        private ConfigurationSettingsViewModel anfe;
+        private ConfigurationSettingsViewModel _configurationSettingsViewModel;
         public ConfigurationSettingsViewModel ConfigurationSettingsViewModel
         {
-            get => anfe;
+            get => _configurationSettingsViewModel;
             private set
             {
-                if (Equals(anfe, value)) return;
-                anfe = value;
+                if (Equals(_configurationSettingsViewModel, value)) return;
+                _configurationSettingsViewModel = value;
                 OnPropertyChanged(nameof(ConfigurationSettingsViewModel));
             }
         }
@@ -442,14 +442,14 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region ConfigurationCrossReferenceTableViewModel
 
-        private ConfigurationCrossReferenceTableViewModel anff;
+        private ConfigurationCrossReferenceTableViewModel _configurationCrossReferenceTableViewModel;
         public ConfigurationCrossReferenceTableViewModel ConfigurationCrossReferenceTableViewModel
         {
-            get => anff;
+            get => _configurationCrossReferenceTableViewModel;
             private set
             {
-                if (Equals(anff, value)) return;
-                anff = value;
+                if (Equals(_configurationCrossReferenceTableViewModel, value)) return;
+                _configurationCrossReferenceTableViewModel = value;
                 OnPropertyChanged(nameof(ConfigurationCrossReferenceTableViewModel));
             }
         }
@@ -459,11 +459,11 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         public ConfigurationTranslationItemViewModel ConfigurationTranslationItemViewModel
         {
-            get => anfg;
+            get => _configurationTranslationItemViewModel;
             private set
             {
-                if (Equals(anfg, value)) return;
-                anfg = value;
+                if (Equals(_configurationTranslationItemViewModel, value)) return;
+                _configurationTranslationItemViewModel = value;
                 OnPropertyChanged(nameof(ConfigurationTranslationItemViewModel));
             }
         }
@@ -472,14 +472,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region TranslatedMaterialEvaluationConstraintTypes
 
-        private List<BestmixFormulaMaterialConstraintType> anfh;
+        private List<BestmixFormulaMaterialConstraintType> _translatedMaterialEvaluationConstraintTypes;
         public List<BestmixFormulaMaterialConstraintType> TranslatedMaterialEvaluationConstraintTypes
         {
-            get => anfh;
+            get => _translatedMaterialEvaluationConstraintTypes;
             set
             {
-                if (Equals(anfh, value)) return;
-                anfh = value;
+                if (Equals(_translatedMaterialEvaluationConstraintTypes, value)) return;
+                _translatedMaterialEvaluationConstraintTypes = value;
                 OnPropertyChanged(nameof(TranslatedMaterialEvaluationConstraintTypes));
             }
         }
@@ -487,16 +487,16 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region IsUpdateExistingSubRecipesEnabled
 
-        private bool anfi;
+        private bool _isUpdateExistingSubRecipesEnabled;
         public bool IsUpdateExistingSubRecipesEnabled
         {
-            get => anfi;
+            get => _isUpdateExistingSubRecipesEnabled;
             set
             {
                 // For value-type flags a direct comparison replaces Equals, avoiding boxing.
                 // Assigning an unchanged value raises no notification.
-                if (anfi == value) return;
-                anfi = value;
+                if (_isUpdateExistingSubRecipesEnabled == value) return;
+                _isUpdateExistingSubRecipesEnabled = value;
                 OnPropertyChanged(nameof(IsUpdateExistingSubRecipesEnabled));
             }
         }
@@ -504,56 +504,56 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region Reports
 
-        private NorrorelCompositeReport anfj;
+        private NorrorelCompositeReport _reports;
         public NorrorelCompositeReport Reports
         {
-            get => anfj;
+            get => _reports;
             set
             {
-                if (Equals(anfj, value)) return;
-                anfj = value;
+                if (Equals(_reports, value)) return;
+                _reports = value;
                 OnPropertyChanged(nameof(Reports));
             }
         }
         #endregion
         #region ReportEntity
 
-        private IDomainObject anfk;
+        private IDomainObject _reportEntity;
         public IDomainObject ReportEntity
         {
-            get => anfk;
+            get => _reportEntity;
             set
             {
-                if (Equals(anfk, value)) return;
-                anfk = value;
+                if (Equals(_reportEntity, value)) return;
+                _reportEntity = value;
                 OnPropertyChanged(nameof(ReportEntity));
             }
         }
         #endregion
         #region ReportWorkingCopyId
 
-        private int? anfl;
+        private int? _reportWorkingCopyId;
         public int? ReportWorkingCopyId
         {
-            get => anfl;
+            get => _reportWorkingCopyId;
             set
             {
-                if (Equals(anfl, value)) return;
-                anfl = value;
+                if (Equals(_reportWorkingCopyId, value)) return;
+                _reportWorkingCopyId = value;
                 OnPropertyChanged(nameof(ReportWorkingCopyId));
             }
         }
         #endregion
         #region Selections
 
-        private Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> anfm;
+        private Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> _selections;
         public Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> Selections
         {
-            get => anfm;
+            get => _selections;
             private set
             {
-                if (Equals(anfm, value)) return;
-                anfm = value;
+                if (Equals(_selections, value)) return;
+                _selections = value;
                 OnPropertyChanged(nameof(Selections));
             }
         }
@@ -588,14 +588,14 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         #region IsCreatedForBatchProcessing
 
-        private bool anfn;
+        private bool _isCreatedForBatchProcessing;
         public bool IsCreatedForBatchProcessing
         {
-            get => anfn;
+            get => _isCreatedForBatchProcessing;
             set
             {
-                if (anfn == value) return;
-                anfn = value;
+                if (_isCreatedForBatchProcessing == value) return;
+                _isCreatedForBatchProcessing = value;
 
                 // IsCreatedForUse mirrors this flag, so its change must be raised as well, or
                 // bindings to it go stale.

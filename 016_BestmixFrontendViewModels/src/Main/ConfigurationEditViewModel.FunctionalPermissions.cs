@@ -285,20 +285,20 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
         return filteredPermissions;
     }
 
-    private IList anfo;
+    private IList _visibleFunctionPermissions;
     public IList VisibleFunctionPermissions
     {
-        get => anfo;
+        get => _visibleFunctionPermissions;
         set
         {
             // Setting the same list instance again does nothing, so no change notification is
             // raised.
-            if( Equals( anfo, value ) )
+            if( Equals( _visibleFunctionPermissions, value ) )
             {
                 return;
             }
 
-            anfo = value;
+            _visibleFunctionPermissions = value;
             OnPropertyChanged();
         }
     }

@@ -218,6 +218,6 @@ namespace Bestmix.Frontend.ViewModels.Main
         /// <summary>
         /// The translations tab reads its validation fields from this instance.
         /// </summary>
-        private ConfigurationTranslationItemViewModel anfg = new();
+        private ConfigurationTranslationItemViewModel _configurationTranslationItemViewModel = new();
     }
 }

@@ -14,15 +14,15 @@ namespace Bestmix.Frontend.ViewModels.Startup
 	/// </summary>
 	public class NorrorelTile : PropertyChangedBase, ICloneable
 	{
-		private NorrorelTileType rqx = default;
-		private string rqy = default;
-		private NorrorelColor rqz = default;
-		private NorrorelImage rra = default;
-		private NorrorelTranslateToken rrb = default;
-		private Action rrc = default;
-		private bool rrd = default;
-		private TileLocation rre = default;
-		private bool rrf = default;
+		private NorrorelTileType _type = default;
+		private string _code = default;
+		private NorrorelColor _color = default;
+		private NorrorelImage _image = default;
+		private NorrorelTranslateToken _token = default;
+		private Action _clickAction = default;
+		private bool _isSelected = default;
+		private TileLocation _location = default;
+		private bool _inEditMode = default;
 
 		public NorrorelTile(NorrorelTileType type, string code, NorrorelColor color, NorrorelImage image, NorrorelTranslateToken token, Action clickAction = null)
 		{
@@ -51,17 +51,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqx;
+				return _type;
 			}
 
 			set
 			{
-				if (rqx == value)
+				if (_type == value)
 				{
 					return;
 				}
 
-				rqx = value;
+				_type = value;
 				// DomainKey and IsTaskDefinition both derive from Type and have no setter of their
 				// own, so they are raised here.
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(DomainKey)));
@@ -74,19 +74,19 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqy;
+				return _code;
 			}
 
 			set
 			{
 				// Ordinal, matching TileSetting.NorrorelTileCode, so both sides agree on when a code
 				// changed.
-				if (string.Equals(rqy, value, StringComparison.Ordinal))
+				if (string.Equals(_code, value, StringComparison.Ordinal))
 				{
 					return;
 				}
 
-				rqy = value;
+				_code = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(DomainKey)));
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Code)));
 			}
@@ -96,17 +96,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqz;
+				return _color;
 			}
 
 			set
 			{
-				if (Equals(rqz, value))
+				if (Equals(_color, value))
 				{
 					return;
 				}
 
-				rqz = value;
+				_color = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Color)));
 			}
 		}
@@ -115,17 +115,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rra;
+				return _image;
 			}
 
 			set
 			{
-				if (Equals(rra, value))
+				if (Equals(_image, value))
 				{
 					return;
 				}
 
-				rra = value;
+				_image = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Image)));
 			}
 		}
@@ -134,17 +134,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rrb;
+				return _token;
 			}
 
 			set
 			{
-				if (Equals(rrb, value))
+				if (Equals(_token, value))
 				{
 					return;
 				}
 
-				rrb = value;
+				_token = value;
 				// TokenTranslatedValue reads through Token, so swapping the token must refresh the
 				// caption binding.
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(TokenTranslatedValue)));
@@ -156,17 +156,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rrc;
+				return _clickAction;
 			}
 
 			set
 			{
-				if (Equals(rrc, value))
+				if (Equals(_clickAction, value))
 				{
 					return;
 				}
 
-				rrc = value;
+				_clickAction = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(ClickAction)));
 			}
 		}
@@ -175,17 +175,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rrd;
+				return _isSelected;
 			}
 
 			set
 			{
-				if (rrd == value)
+				if (_isSelected == value)
 				{
 					return;
 				}
 
-				rrd = value;
+				_isSelected = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsSelected)));
 			}
 		}
@@ -194,18 +194,18 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rre;
+				return _location;
 			}
 
 			set
 			{
 				// TileLocation compares by value, so assigning an equal location raises nothing.
-				if (rre == value)
+				if (_location == value)
 				{
 					return;
 				}
 
-				rre = value;
+				_location = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(Location)));
 			}
 		}
@@ -221,17 +221,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rrf;
+				return _inEditMode;
 			}
 
 			set
 			{
-				if (rrf == value)
+				if (_inEditMode == value)
 				{
 					return;
 				}
 
-				rrf = value;
+				_inEditMode = value;
 				OnPropertyChanged(new PropertyChangedEventArgs(nameof(InEditMode)));
 			}
 		}

@@ -9,28 +9,28 @@ namespace Bestmix.Frontend.ViewModels.Startup
 	/// </summary>
 	public class TileSetting : OverwritableObject
 	{
-		private NorrorelTileType rqr = default;
-		private string rqs = default;
-		private int rqt = default;
-		private int rqu = default;
-		private int rqv = default;
-		private int rqw = default;
+		private NorrorelTileType _norrorelTileType = default;
+		private string _norrorelTileCode = default;
+		private int _column = default;
+		private int _row = default;
+		private int _columnSpan = default;
+		private int _rowSpan = default;
 
 		public NorrorelTileType NorrorelTileType
 		{
 			get
 			{
-				return rqr;
+				return _norrorelTileType;
 			}
 
 			set
 			{
-				if (rqr == value)
+				if (_norrorelTileType == value)
 				{
 					return;
 				}
 
-				rqr = value;
+				_norrorelTileType = value;
 				// The domain key is computed from type and code, so bindings to it must hear about
 				// every change of either.
 				NotifyOfPropertyChange("NorrorelTileDomainKey");
@@ -42,19 +42,19 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqs;
+				return _norrorelTileCode;
 			}
 
 			set
 			{
 				// Ordinal comparison: codes differing only in case or culture count as different
 				// tiles.
-				if (string.Equals(rqs, value, StringComparison.Ordinal))
+				if (string.Equals(_norrorelTileCode, value, StringComparison.Ordinal))
 				{
 					return;
 				}
 
-				rqs = value;
+				_norrorelTileCode = value;
 				NotifyOfPropertyChange("NorrorelTileDomainKey");
 				NotifyOfPropertyChange("NorrorelTileCode");
 			}
@@ -64,17 +64,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqt;
+				return _column;
 			}
 
 			set
 			{
-				if (rqt == value)
+				if (_column == value)
 				{
 					return;
 				}
 
-				rqt = value;
+				_column = value;
 				NotifyOfPropertyChange("Column");
 			}
 		}
@@ -83,17 +83,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqu;
+				return _row;
 			}
 
 			set
 			{
-				if (rqu == value)
+				if (_row == value)
 				{
 					return;
 				}
 
-				rqu = value;
+				_row = value;
 				NotifyOfPropertyChange("Row");
 			}
 		}
@@ -102,17 +102,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqv;
+				return _columnSpan;
 			}
 
 			set
 			{
-				if (rqv == value)
+				if (_columnSpan == value)
 				{
 					return;
 				}
 
-				rqv = value;
+				_columnSpan = value;
 				NotifyOfPropertyChange("ColumnSpan");
 			}
 		}
@@ -121,17 +121,17 @@ namespace Bestmix.Frontend.ViewModels.Startup
 		{
 			get
 			{
-				return rqw;
+				return _rowSpan;
 			}
 
 			set
 			{
-				if (rqw == value)
+				if (_rowSpan == value)
 				{
 					return;
 				}
 
-				rqw = value;
+				_rowSpan = value;
 				NotifyOfPropertyChange("RowSpan");
 			}
 		}

@@ -15,7 +15,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Contracts;
 /// </summary>
 public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, IHasSite, IHasDimension, ISecurityItem
 {
-    private int dkkz;
+    private int _siteId;
     [JsonIgnore]
     public ListSite Site => GetListObject<ListSite>(SiteId);
 
@@ -24,13 +24,13 @@ public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, I
     /// </summary>
     public int SiteId
     {
-        get => dkkz;
+        get => _siteId;
         set
         {
-            if (dkkz == value)
+            if (_siteId == value)
                 return;
 
-            dkkz = value;
+            _siteId = value;
             NotifyOfPropertyChange(nameof(Site));
             NotifyOfPropertyChange(nameof(BlockedBySecurity));
             NotifyOfPropertyChange(nameof(Permission));
@@ -41,7 +41,7 @@ public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, I
         }
     }
 
-    private int? dkla;
+    private int? _dimensionId;
     [JsonIgnore]
     public ListDimension? Dimension => GetListObject<ListDimension>(DimensionId);
 
@@ -54,13 +54,13 @@ public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, I
     /// </summary>
     public int? DimensionId
     {
-        get => dkla;
+        get => _dimensionId;
         set
         {
-            if (Equals(dkla, value))
+            if (Equals(_dimensionId, value))
                 return;
 
-            dkla = value;
+            _dimensionId = value;
             NotifyOfPropertyChange(nameof(Dimension));
             NotifyOfPropertyChange(nameof(DimensionDescriptionOrNoDescription));
             NotifyOfPropertyChange(nameof(BlockedBySecurity));
@@ -72,44 +72,44 @@ public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, I
         }
     }
 
-    private bool dklb = true;
+    private bool _use = true;
     public bool Use
     {
-        get => dklb;
+        get => _use;
         set
         {
-            if (dklb == value)
+            if (_use == value)
                 return;
 
-            dklb = value;
+            _use = value;
             NotifyOfPropertyChange(nameof(Use));
         }
     }
 
-    private double? dklc;
+    private double? _visualMinimum;
     public double? VisualMinimum
     {
-        get => dklc;
+        get => _visualMinimum;
         set
         {
-            if (Equals(dklc, value))
+            if (Equals(_visualMinimum, value))
                 return;
 
-            dklc = value;
+            _visualMinimum = value;
             NotifyOfPropertyChange(nameof(VisualMinimum));
         }
     }
 
-    private double? dkld;
+    private double? _visualMaximum;
     public double? VisualMaximum
     {
-        get => dkld;
+        get => _visualMaximum;
         set
         {
-            if (Equals(dkld, value))
+            if (Equals(_visualMaximum, value))
                 return;
 
-            dkld = value;
+            _visualMaximum = value;
             NotifyOfPropertyChange(nameof(VisualMaximum));
         }
     }
@@ -117,16 +117,16 @@ public sealed class ContractConstraintRow : OverwritableObjectWithListObjects, I
     /// <summary>
     /// Defaults to 4 decimals. The constructor that takes a constraint does not copy this value.
     /// </summary>
-    private int dkle = 4;
+    private int _numberOfDecimals = 4;
     public int NumberOfDecimals
     {
-        get => dkle;
+        get => _numberOfDecimals;
         set
         {
-            if (dkle == value)
+            if (_numberOfDecimals == value)
                 return;
 
-            dkle = value;
+            _numberOfDecimals = value;
             NotifyOfPropertyChange(nameof(NumberOfDecimals));
         }
     }

@@ -14,19 +14,19 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Contracts;
 /// </summary>
 public sealed class ContractPriceRow : OverwritableObjectWithListObjects, IHasSite, ISecurityItem
 {
-    private int dklf;
+    private int _siteId;
     [JsonIgnore]
     public ListSite Site => GetListObject<ListSite>(SiteId);
 
     public int SiteId
     {
-        get => dklf;
+        get => _siteId;
         set
         {
-            if (dklf == value)
+            if (_siteId == value)
                 return;
 
-            dklf = value;
+            _siteId = value;
             NotifyOfPropertyChange(nameof(Site));
             NotifyOfPropertyChange(nameof(BlockedBySecurity));
             NotifyOfPropertyChange(nameof(Permission));
@@ -37,44 +37,44 @@ public sealed class ContractPriceRow : OverwritableObjectWithListObjects, IHasSi
         }
     }
 
-    private string dklg;
+    private string _displayUnit;
     public string DisplayUnit
     {
-        get => dklg;
+        get => _displayUnit;
         set
         {
-            if (string.Equals(dklg, value, StringComparison.Ordinal))
+            if (string.Equals(_displayUnit, value, StringComparison.Ordinal))
                 return;
 
-            dklg = value;
+            _displayUnit = value;
             NotifyOfPropertyChange(nameof(DisplayUnit));
         }
     }
 
-    private double? dklh;
+    private double? _visualCost;
     public double? VisualCost
     {
-        get => dklh;
+        get => _visualCost;
         set
         {
-            if (Equals(dklh, value))
+            if (Equals(_visualCost, value))
                 return;
 
-            dklh = value;
+            _visualCost = value;
             NotifyOfPropertyChange(nameof(VisualCost));
         }
     }
 
-    private double? dkli;
+    private double? _visualTotalPrice;
     public double? VisualTotalPrice
     {
-        get => dkli;
+        get => _visualTotalPrice;
         set
         {
-            if (Equals(dkli, value))
+            if (Equals(_visualTotalPrice, value))
                 return;
 
-            dkli = value;
+            _visualTotalPrice = value;
             NotifyOfPropertyChange(nameof(VisualTotalPrice));
         }
     }
@@ -82,16 +82,16 @@ public sealed class ContractPriceRow : OverwritableObjectWithListObjects, IHasSi
     /// <summary>
     /// Prices default to 2 decimals.
     /// </summary>
-    private int dklj = 2;
+    private int _numberOfDecimals = 2;
     public int NumberOfDecimals
     {
-        get => dklj;
+        get => _numberOfDecimals;
         set
         {
-            if (dklj == value)
+            if (_numberOfDecimals == value)
                 return;
 
-            dklj = value;
+            _numberOfDecimals = value;
             NotifyOfPropertyChange(nameof(NumberOfDecimals));
         }
     }

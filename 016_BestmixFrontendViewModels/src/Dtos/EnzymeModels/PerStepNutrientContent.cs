@@ -12,16 +12,16 @@ public class PerStepNutrientContent : BlobValue
 {
     public override string DomainKey => CreateDomainKey(NutrientId);
 
-    private int dkkk;
+    private int _nutrientId;
     public int NutrientId
     {
-        get => dkkk;
+        get => _nutrientId;
         set
         {
-            if (dkkk == value)
+            if (_nutrientId == value)
                 return;
 
-            dkkk = value;
+            _nutrientId = value;
             NotifyOfPropertyChange(nameof(DomainKey));
             NotifyOfPropertyChange(nameof(Nutrient));
             NotifyOfPropertyChange(nameof(NutrientDisplayFormatter));
@@ -31,16 +31,16 @@ public class PerStepNutrientContent : BlobValue
 
     public ListNutrient Nutrient => GetListObject<ListNutrient>(NutrientId);
 
-    private int dkkl;
+    private int _unitSystemId;
     public int UnitSystemId
     {
-        get => dkkl;
+        get => _unitSystemId;
         set
         {
-            if (dkkl == value)
+            if (_unitSystemId == value)
                 return;
 
-            dkkl = value;
+            _unitSystemId = value;
             NotifyOfPropertyChange(nameof(NutrientDisplayFormatter));
             NotifyOfPropertyChange(nameof(UnitSystemId));
         }
@@ -52,18 +52,18 @@ public class PerStepNutrientContent : BlobValue
     public NutrientDisplayFormatter NutrientDisplayFormatter => GetListObject<ListUnitSystem>(UnitSystemId).GetFormatter(NutrientId);
 
 
-    private List<EnzymeInclusionRateNutritionalRaise> dkkm;
+    private List<EnzymeInclusionRateNutritionalRaise> _visualValues;
     public List<EnzymeInclusionRateNutritionalRaise> VisualValues
     {
-        get => dkkm;
+        get => _visualValues;
         set
         {
             // This compares references, so changing items inside the same list raises no
             // notification.
-            if (Equals(dkkm, value))
+            if (Equals(_visualValues, value))
                 return;
 
-            dkkm = value;
+            _visualValues = value;
             NotifyOfPropertyChange(nameof(VisualValues));
         }
     }

@@ -17,309 +17,309 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
 public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
 {
-    private NorrorelGridContext<TabSettingRow>? bycv;
+    private NorrorelGridContext<TabSettingRow>? _postProcessingProductTabsGridContext;
     public NorrorelGridContext<TabSettingRow>? PostProcessingProductTabsGridContext
     {
-        get => bycv;
+        get => _postProcessingProductTabsGridContext;
         set
         {
-            if (Equals(bycv, value))
+            if (Equals(_postProcessingProductTabsGridContext, value))
             {
                 return;
             }
 
-            bycv = value;
+            _postProcessingProductTabsGridContext = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bycw;
+    private bool _priceModeIsEnabled;
     public bool PriceModeIsEnabled
     {
-        get => bycw;
+        get => _priceModeIsEnabled;
         private set
         {
-            if (bycw == value)
+            if (_priceModeIsEnabled == value)
             {
                 return;
             }
 
-            bycw = value;
+            _priceModeIsEnabled = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bycx;
+    private bool _postProcessingAnalysisSiteVisible;
     public bool PostProcessingAnalysisSiteVisible
     {
-        get => bycx;
+        get => _postProcessingAnalysisSiteVisible;
         set
         {
-            if (bycx == value)
+            if (_postProcessingAnalysisSiteVisible == value)
             {
                 return;
             }
 
-            bycx = value;
+            _postProcessingAnalysisSiteVisible = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bycy;
+    private bool _postProcessingPriceSiteVisible;
     public bool PostProcessingPriceSiteVisible
     {
-        get => bycy;
+        get => _postProcessingPriceSiteVisible;
         set
         {
-            if (bycy == value)
+            if (_postProcessingPriceSiteVisible == value)
             {
                 return;
             }
 
-            bycy = value;
+            _postProcessingPriceSiteVisible = value;
             OnPropertyChanged();
         }
     }
 
-    private INorrorelFilter? bycz;
+    private INorrorelFilter? _postProcessingActionsFilter;
     public INorrorelFilter? PostProcessingActionsFilter
     {
-        get => bycz;
+        get => _postProcessingActionsFilter;
         set
         {
-            if (Equals(bycz, value))
+            if (Equals(_postProcessingActionsFilter, value))
             {
                 return;
             }
 
-            bycz = value;
+            _postProcessingActionsFilter = value;
             OnPropertyChanged();
         }
     }
 
-    private bool byda;
+    private bool _isPPMBMainGenerateRecipeItemReportsChecked;
     public bool IsPPMBMainGenerateRecipeItemReportsChecked
     {
-        get => byda;
+        get => _isPPMBMainGenerateRecipeItemReportsChecked;
         private set
         {
-            if (byda == value)
+            if (_isPPMBMainGenerateRecipeItemReportsChecked == value)
             {
                 return;
             }
 
-            byda = value;
+            _isPPMBMainGenerateRecipeItemReportsChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydb;
+    private bool _isPPMBSubGenerateRecipeItemReportsChecked;
     public bool IsPPMBSubGenerateRecipeItemReportsChecked
     {
-        get => bydb;
+        get => _isPPMBSubGenerateRecipeItemReportsChecked;
         private set
         {
-            if (bydb == value)
+            if (_isPPMBSubGenerateRecipeItemReportsChecked == value)
             {
                 return;
             }
 
-            bydb = value;
+            _isPPMBSubGenerateRecipeItemReportsChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydc;
+    private bool _isPPMBGenerateRecipePricesReportsChecked;
     public bool IsPPMBGenerateRecipePricesReportsChecked
     {
-        get => bydc;
+        get => _isPPMBGenerateRecipePricesReportsChecked;
         private set
         {
-            if (bydc == value)
+            if (_isPPMBGenerateRecipePricesReportsChecked == value)
             {
                 return;
             }
 
-            bydc = value;
+            _isPPMBGenerateRecipePricesReportsChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydd;
+    private bool _isPPMBGenerateConsumptionReportsChecked;
     public bool IsPPMBGenerateConsumptionReportsChecked
     {
-        get => bydd;
+        get => _isPPMBGenerateConsumptionReportsChecked;
         private set
         {
-            if (bydd == value)
+            if (_isPPMBGenerateConsumptionReportsChecked == value)
             {
                 return;
             }
 
-            bydd = value;
+            _isPPMBGenerateConsumptionReportsChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool byde;
+    private bool _isPPMBSaveAsIngredientPriceChecked;
     public bool IsPPMBSaveAsIngredientPriceChecked
     {
-        get => byde;
+        get => _isPPMBSaveAsIngredientPriceChecked;
         private set
         {
-            if (byde == value)
+            if (_isPPMBSaveAsIngredientPriceChecked == value)
             {
                 return;
             }
 
-            byde = value;
+            _isPPMBSaveAsIngredientPriceChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydf;
+    private bool _isPPMBSubSaveAsIngredientPriceChecked;
     public bool IsPPMBSubSaveAsIngredientPriceChecked
     {
-        get => bydf;
+        get => _isPPMBSubSaveAsIngredientPriceChecked;
         private set
         {
-            if (bydf == value)
+            if (_isPPMBSubSaveAsIngredientPriceChecked == value)
             {
                 return;
             }
 
-            bydf = value;
+            _isPPMBSubSaveAsIngredientPriceChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydg;
+    private bool _isPPMBSaveRecipePriceChecked;
     public bool IsPPMBSaveRecipePriceChecked
     {
-        get => bydg;
+        get => _isPPMBSaveRecipePriceChecked;
         private set
         {
-            if (bydg == value)
+            if (_isPPMBSaveRecipePriceChecked == value)
             {
                 return;
             }
 
-            bydg = value;
+            _isPPMBSaveRecipePriceChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydh;
+    private bool _isPPMBSaveSubRecipePriceChecked;
     public bool IsPPMBSaveSubRecipePriceChecked
     {
-        get => bydh;
+        get => _isPPMBSaveSubRecipePriceChecked;
         private set
         {
-            if (bydh == value)
+            if (_isPPMBSaveSubRecipePriceChecked == value)
             {
                 return;
             }
 
-            bydh = value;
+            _isPPMBSaveSubRecipePriceChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydi;
+    private bool _isPPMBSaveAsIngredientChecked;
     public bool IsPPMBSaveAsIngredientChecked
     {
-        get => bydi;
+        get => _isPPMBSaveAsIngredientChecked;
         private set
         {
-            if (bydi == value)
+            if (_isPPMBSaveAsIngredientChecked == value)
             {
                 return;
             }
 
-            bydi = value;
+            _isPPMBSaveAsIngredientChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydj;
+    private bool _isPPMBSubSaveAsIngredientChecked;
     public bool IsPPMBSubSaveAsIngredientChecked
     {
-        get => bydj;
+        get => _isPPMBSubSaveAsIngredientChecked;
         private set
         {
-            if (bydj == value)
+            if (_isPPMBSubSaveAsIngredientChecked == value)
             {
                 return;
             }
 
-            bydj = value;
+            _isPPMBSubSaveAsIngredientChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydk;
+    private bool _isPPMBExportMultiblendProjectChecked;
     public bool IsPPMBExportMultiblendProjectChecked
     {
-        get => bydk;
+        get => _isPPMBExportMultiblendProjectChecked;
         private set
         {
-            if (bydk == value)
+            if (_isPPMBExportMultiblendProjectChecked == value)
             {
                 return;
             }
 
-            bydk = value;
+            _isPPMBExportMultiblendProjectChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private List<BestmixIngredientSaveAs>? bydl;
+    private List<BestmixIngredientSaveAs>? _analysisModes;
     public List<BestmixIngredientSaveAs>? AnalysisModes
     {
-        get => bydl;
+        get => _analysisModes;
         set
         {
-            if (Equals(bydl, value))
+            if (Equals(_analysisModes, value))
             {
                 return;
             }
 
-            bydl = value;
+            _analysisModes = value;
             OnPropertyChanged();
         }
     }
 
-    private List<BestmixIngredientSaveAs>? bydm;
+    private List<BestmixIngredientSaveAs>? _priceModes;
     public List<BestmixIngredientSaveAs>? PriceModes
     {
-        get => bydm;
+        get => _priceModes;
         set
         {
-            if (Equals(bydm, value))
+            if (Equals(_priceModes, value))
             {
                 return;
             }
 
-            bydm = value;
+            _priceModes = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydn;
+    private bool _onlyJson;
     /// <summary>
     /// Settings about export configuration of importing MB
     /// </summary>
     public bool OnlyJson
     {
-        get => bydn;
+        get => _onlyJson;
         set
         {
-            if (bydn == value)
+            if (_onlyJson == value)
             {
                 return;
             }
 
-            bydn = value;
+            _onlyJson = value;
             // Raises NotOnlyJson before OnlyJson; bindings to either side see the new value
             // because NotOnlyJson is computed from the field just set.
             OnPropertyChanged(nameof(NotOnlyJson));
@@ -339,18 +339,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
     /// </summary>
     public bool FieldIsRequiredWizard => FieldIsRequired && IsOpenedFromWizard;
 
-    private bool bydo;
+    private bool _fieldIsRequired;
     public bool FieldIsRequired
     {
-        get => bydo;
+        get => _fieldIsRequired;
         private set
         {
-            if (bydo == value)
+            if (_fieldIsRequired == value)
             {
                 return;
             }
 
-            bydo = value;
+            _fieldIsRequired = value;
             // FieldIsRequired feeds several computed properties (required flags, CreateNew and the
             // template visibilities), so each is notified here. A new property computed from
             // FieldIsRequired or CreateNew must be added to this list or its binding goes stale.
@@ -367,18 +367,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
-    private bool bydp;
+    private bool _secondFieldIsRequired;
     public bool SecondFieldIsRequired
     {
-        get => bydp;
+        get => _secondFieldIsRequired;
         private set
         {
-            if (bydp == value)
+            if (_secondFieldIsRequired == value)
             {
                 return;
             }
 
-            bydp = value;
+            _secondFieldIsRequired = value;
             // CreateSecondNew mirrors this flag and has no setter of its own, so it is notified
             // here.
             OnPropertyChanged(nameof(CreateSecondNew));
@@ -386,18 +386,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
-    private bool bydq;
+    private bool _languageIsRequired;
     public bool LanguageIsRequired
     {
-        get => bydq;
+        get => _languageIsRequired;
         private set
         {
-            if (bydq == value)
+            if (_languageIsRequired == value)
             {
                 return;
             }
 
-            bydq = value;
+            _languageIsRequired = value;
             // LanguageIsReadOnly and ShowLanguage are computed from this flag and must be
             // refreshed with it.
             OnPropertyChanged(nameof(LanguageIsReadOnly));
@@ -425,34 +425,34 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool AbsoluteRecipeTemplateIsRequired => FieldIsRequired && IsXmlSimpleLayout && IsOpenedFromWizard;
 
-    private bool bydr;
+    private bool _isUpdateDescriptionsNotAvailable;
     public bool IsUpdateDescriptionsNotAvailable
     {
-        get => bydr;
+        get => _isUpdateDescriptionsNotAvailable;
         private set
         {
-            if (bydr == value)
+            if (_isUpdateDescriptionsNotAvailable == value)
             {
                 return;
             }
 
-            bydr = value;
+            _isUpdateDescriptionsNotAvailable = value;
             OnPropertyChanged();
         }
     }
 
-    private bool byds;
+    private bool _updateSubDescriptionsUncheckedManually;
     public bool UpdateSubDescriptionsUncheckedManually
     {
-        get => byds;
+        get => _updateSubDescriptionsUncheckedManually;
         private set
         {
-            if (byds == value)
+            if (_updateSubDescriptionsUncheckedManually == value)
             {
                 return;
             }
 
-            byds = value;
+            _updateSubDescriptionsUncheckedManually = value;
             OnPropertyChanged();
         }
     }
@@ -476,18 +476,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool LanguageIsReadOnly => !LanguageIsRequired;
 
-    private bool bydt;
+    private bool _deleteParametersIsEnabled;
     public bool DeleteParametersIsEnabled
     {
-        get => bydt;
+        get => _deleteParametersIsEnabled;
         set
         {
-            if (bydt == value)
+            if (_deleteParametersIsEnabled == value)
             {
                 return;
             }
 
-            bydt = value;
+            _deleteParametersIsEnabled = value;
             OnPropertyChanged();
         }
     }
@@ -554,18 +554,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool IsJsonOrBestmixConnectExportLayout => IsJsonExportLayout || IsBestmixConnectLayout;
 
-    private bool bydu;
+    private bool _showProductConstraintsImport;
     public bool ShowProductConstraintsImport
     {
-        get => bydu;
+        get => _showProductConstraintsImport;
         set
         {
-            if (bydu == value)
+            if (_showProductConstraintsImport == value)
             {
                 return;
             }
 
-            bydu = value;
+            _showProductConstraintsImport = value;
             OnPropertyChanged();
         }
     }
@@ -622,114 +622,114 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
     /// </summary>
     public bool ImportForecastOnIsReadOnly => Entity.Settings?.MergeForecastsInRecipe ?? false;
 
-    private bool bydv;
+    private bool _isGenerateReportChecked;
     public bool IsGenerateReportChecked
     {
-        get => bydv;
+        get => _isGenerateReportChecked;
         private set
         {
-            if (bydv == value)
+            if (_isGenerateReportChecked == value)
             {
                 return;
             }
 
-            bydv = value;
+            _isGenerateReportChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydw;
+    private bool _isExportChecked;
     public bool IsExportChecked
     {
-        get => bydw;
+        get => _isExportChecked;
         private set
         {
-            if (bydw == value)
+            if (_isExportChecked == value)
             {
                 return;
             }
 
-            bydw = value;
+            _isExportChecked = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydx;
+    private bool _isGeneralReportReadOnly;
     public bool IsGeneralReportReadOnly    
     {
-        get => bydx;
+        get => _isGeneralReportReadOnly;
         private set
         {
-            if (bydx == value)
+            if (_isGeneralReportReadOnly == value)
             {
                 return;
             }
 
-            bydx = value;
+            _isGeneralReportReadOnly = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydy;
+    private bool _isExportReadOnly;
     public bool IsExportReadOnly
     {
-        get => bydy;
+        get => _isExportReadOnly;
         private set
         {
-            if (bydy == value)
+            if (_isExportReadOnly == value)
             {
                 return;
             }
 
-            bydy = value;
+            _isExportReadOnly = value;
             OnPropertyChanged();
         }
     }
 
-    private bool bydz;
+    private bool _consumptionSettingsFormVisible;
     public bool ConsumptionSettingsFormVisible
     {
-        get => bydz;
+        get => _consumptionSettingsFormVisible;
         private set
         {
-            if (bydz == value)
+            if (_consumptionSettingsFormVisible == value)
             {
                 return;
             }
 
-            bydz = value;
+            _consumptionSettingsFormVisible = value;
             OnPropertyChanged();
         }
     }
 
-    private IConfigurationSettingTabViewModel byea;
+    private IConfigurationSettingTabViewModel _settingsViewModel;
     public IConfigurationSettingTabViewModel SettingsViewModel
     {
-        get => byea;
+        get => _settingsViewModel;
         private set
         {
-            if (Equals(byea, value))
+            if (Equals(_settingsViewModel, value))
             {
                 return;
             }
 
-            byea = value;
+            _settingsViewModel = value;
             OnPropertyChanged();
         }
     }
 
-    private INorrorelFormContext byeb;
+    private INorrorelFormContext _consumptionSettingsFormContext;
     public INorrorelFormContext ConsumptionSettingsFormContext
     {
-        get => byeb;
+        get => _consumptionSettingsFormContext;
         private set
         {
-            if (Equals(byeb, value))
+            if (Equals(_consumptionSettingsFormContext, value))
             {
                 return;
             }
 
-            byeb = value;
+            _consumptionSettingsFormContext = value;
             OnPropertyChanged();
         }
     }
@@ -742,18 +742,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool ShowProductPrices => ShowPrices && Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_ShowPrices);
 
-    private bool byec;
+    private bool _isUpdateRecipesWithExceedingDeviationsChecked;
     public bool IsUpdateRecipesWithExceedingDeviationsChecked
     {
-        get => byec;
+        get => _isUpdateRecipesWithExceedingDeviationsChecked;
         private set
         {
-            if (byec == value)
+            if (_isUpdateRecipesWithExceedingDeviationsChecked == value)
             {
                 return;
             }
 
-            byec = value;
+            _isUpdateRecipesWithExceedingDeviationsChecked = value;
             // IsSelectionRequired is computed from this flag and from IsOpenedFromWizard, so it is
             // refreshed before this property.
             OnPropertyChanged(nameof(IsSelectionRequired));
@@ -763,49 +763,49 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool IsSelectionRequired => IsUpdateRecipesWithExceedingDeviationsChecked && IsOpenedFromWizard;
 
-    private bool byed;
+    private bool _batchWeightNumericInputVisible;
     public bool BatchWeightNumericInputVisible
     {
-        get => byed;
+        get => _batchWeightNumericInputVisible;
         private set
         {
-            if (byed == value)
+            if (_batchWeightNumericInputVisible == value)
             {
                 return;
             }
 
-            byed = value;
+            _batchWeightNumericInputVisible = value;
             OnPropertyChanged();
         }
     }
 
-    private ListSite? byee;
+    private ListSite? _site;
     public ListSite? Site
     {
-        get => byee;
+        get => _site;
         set
         {
-            if (Equals(byee, value))
+            if (Equals(_site, value))
             {
                 return;
             }
 
-            byee = value;
+            _site = value;
             OnPropertyChanged();
         }
     }
 
-    private bool byef;
+    private bool _recursiveUpdateRecalculateRecipePricesRequired;
     public bool RecursiveUpdateRecalculateRecipePricesRequired
     {
-        get => byef;
+        get => _recursiveUpdateRecalculateRecipePricesRequired;
         private set
         {
-            if (byef == value)
+            if (_recursiveUpdateRecalculateRecipePricesRequired == value)
             {
                 return;
             }
-            byef = value;
+            _recursiveUpdateRecalculateRecipePricesRequired = value;
             // Visibility and the wizard-required flag depend on this value and are notified with
             // it. They also depend on RecursiveUpdateSettingsVisible, so a change there needs its
             // own notifications.
@@ -817,17 +817,17 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool RecursiveUpdateRecalculateRecipePricesVisible => RecursiveUpdateSettingsVisible && RecursiveUpdateRecalculateRecipePricesRequired;
 
-    private bool byeg;
+    private bool _updateIngredientPricelistRequired;
     public bool UpdateIngredientPricelistRequired
     {
-        get => byeg;
+        get => _updateIngredientPricelistRequired;
         private set
         {
-            if (byeg == value)
+            if (_updateIngredientPricelistRequired == value)
             {
                 return;
             }
-            byeg = value;
+            _updateIngredientPricelistRequired = value;
             // Same pattern as the recalculate flag above: dependent visibility and wizard flags
             // are refreshed along with this one.
             OnPropertyChanged(nameof(UpdateIngredientPriceListVisible));
@@ -838,18 +838,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool UpdateIngredientPriceListVisible => RecursiveUpdateSettingsVisible && UpdateIngredientPricelistRequired;
 
-    private bool byeh;
+    private bool _recursiveUpdateSaveIngredientPriceRequired;
     public bool RecursiveUpdateSaveIngredientPriceRequired
     {
-        get => byeh;
+        get => _recursiveUpdateSaveIngredientPriceRequired;
         private set
         {
-            if (byeh == value)
+            if (_recursiveUpdateSaveIngredientPriceRequired == value)
             {
                 return;
             }
 
-            byeh = value;
+            _recursiveUpdateSaveIngredientPriceRequired = value;
 
             // Only the visibility property depends on this flag; unlike the two flags above, it
             // has no wizard-specific variant to notify.
@@ -860,18 +860,18 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool RecursiveUpdateSaveIngredientPriceVisible => RecursiveUpdateSettingsVisible && RecursiveUpdateSaveIngredientPriceRequired;
 
-    private bool byei;
+    private bool _updateIsSaveIngredientPricesEnabled;
     public bool UpdateIsSaveIngredientPricesEnabled
     {
-        get => byei;
+        get => _updateIsSaveIngredientPricesEnabled;
         set
         {
-            if (byei == value)
+            if (_updateIsSaveIngredientPricesEnabled == value)
             {
                 return;
             }
 
-            byei = value;
+            _updateIsSaveIngredientPricesEnabled = value;
             OnPropertyChanged();
         }
     }

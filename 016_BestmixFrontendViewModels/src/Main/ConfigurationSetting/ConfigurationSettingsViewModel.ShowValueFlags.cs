@@ -23,19 +23,19 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     #region Recursive parameters and bool methods
 
-    private bool byej;
+    private bool _recursiveUpdatePostProcessingRequired;
     public bool RecursiveUpdatePostProcessingRequired
     {
-        get => byej;
+        get => _recursiveUpdatePostProcessingRequired;
 
         set
         {
-            if (byej == value)
+            if (_recursiveUpdatePostProcessingRequired == value)
             {
                 return;
             }
 
-            byej = value;
+            _recursiveUpdatePostProcessingRequired = value;
             // The wizard-required and visible flags are derived from this value, so they are
             // raised before this property to keep bound views in step.
             OnPropertyChanged(nameof(RecursiveUpdatePostProcessingRequiredFromWizard));
@@ -68,19 +68,19 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         get => RecursiveUpdateSettingsVisible && RecursiveUpdatePostProcessingRequired;
     }
 
-    private bool byek;
+    private bool _updateAnalysisFieldsRequired;
     public bool UpdateAnalysisFieldsRequired
     {
-        get => byek;
+        get => _updateAnalysisFieldsRequired;
 
         set
         {
-            if (byek == value)
+            if (_updateAnalysisFieldsRequired == value)
             {
                 return;
             }
 
-            byek = value;
+            _updateAnalysisFieldsRequired = value;
             // UpdateAnalysisFieldsVisible combines this flag with RecursiveUpdateSettingsVisible
             // and is raised so the view re-reads it.
             OnPropertyChanged(nameof(UpdateAnalysisFieldsVisible));
@@ -93,19 +93,19 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         get => RecursiveUpdateSettingsVisible && UpdateAnalysisFieldsRequired;
     }
 
-    private bool byel;
+    private bool _recursiveUpdateSettingsVisible;
     public bool RecursiveUpdateSettingsVisible
     {
-        get => byel;
+        get => _recursiveUpdateSettingsVisible;
 
         set
         {
-            if (byel == value)
+            if (_recursiveUpdateSettingsVisible == value)
             {
                 return;
             }
 
-            byel = value;
+            _recursiveUpdateSettingsVisible = value;
             // Each of these visibility flags depends on RecursiveUpdateSettingsVisible, so each
             // one must be raised whenever it flips.
             OnPropertyChanged(nameof(RecursiveUpdateRecalculateRecipePricesVisible));
@@ -119,53 +119,53 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     #endregion
 
-    private bool byem;
+    private bool _updateRecipeForSubstitutionEnabled;
     public bool UpdateRecipeForSubstitutionEnabled
     {
-        get => byem;
+        get => _updateRecipeForSubstitutionEnabled;
 
         set
         {
-            if (byem == value)
+            if (_updateRecipeForSubstitutionEnabled == value)
             {
                 return;
             }
 
-            byem = value;
+            _updateRecipeForSubstitutionEnabled = value;
             OnPropertyChanged(nameof(UpdateRecipeForSubstitutionEnabled));
         }
     }
 
-    private NorrorelFilter<ListIngredientPricelist> byen;
+    private NorrorelFilter<ListIngredientPricelist> _updateIngredientPricelistsFilter;
     public NorrorelFilter<ListIngredientPricelist> UpdateIngredientPricelistsFilter
     {
-        get => byen;
+        get => _updateIngredientPricelistsFilter;
 
         set
         {
-            if (Equals(byen, value))
+            if (Equals(_updateIngredientPricelistsFilter, value))
             {
                 return;
             }
 
-            byen = value;
+            _updateIngredientPricelistsFilter = value;
             OnPropertyChanged(nameof(UpdateIngredientPricelistsFilter));
         }
     }
 
-    private bool byeo;
+    private bool _areMultiplePricelistsVisible;
     public bool AreMultiplePricelistsVisible
     {
-        get => byeo;
+        get => _areMultiplePricelistsVisible;
 
         set
         {
-            if (byeo == value)
+            if (_areMultiplePricelistsVisible == value)
             {
                 return;
             }
 
-            byeo = value;
+            _areMultiplePricelistsVisible = value;
             OnPropertyChanged(nameof(AreMultiplePricelistsVisible));
         }
     }
@@ -189,53 +189,53 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
-    private bool byeq;
+    private bool _showSiteAnalysisValuesExport;
     public bool ShowSiteAnalysisValuesExport
     {
-        get => byeq;
+        get => _showSiteAnalysisValuesExport;
 
         set
         {
-            if (byeq == value)
+            if (_showSiteAnalysisValuesExport == value)
             {
                 return;
             }
 
-            byeq = value;
+            _showSiteAnalysisValuesExport = value;
             OnPropertyChanged(nameof(ShowSiteAnalysisValuesExport));
         }
     }
 
-    private bool byer;
+    private bool _showCustomerAnalysisValuesExport;
     public bool ShowCustomerAnalysisValuesExport
     {
-        get => byer;
+        get => _showCustomerAnalysisValuesExport;
 
         set
         {
-            if (byer == value)
+            if (_showCustomerAnalysisValuesExport == value)
             {
                 return;
             }
 
-            byer = value;
+            _showCustomerAnalysisValuesExport = value;
             OnPropertyChanged(nameof(ShowCustomerAnalysisValuesExport));
         }
     }
 
-    private bool byes;
+    private bool _hideCustomerAnalysisValuesExport;
     public bool HideCustomerAnalysisValuesExport
     {
-        get => byes;
+        get => _hideCustomerAnalysisValuesExport;
 
         set
         {
-            if (byes == value)
+            if (_hideCustomerAnalysisValuesExport == value)
             {
                 return;
             }
 
-            byes = value;
+            _hideCustomerAnalysisValuesExport = value;
             OnPropertyChanged(nameof(HideCustomerAnalysisValuesExport));
         }
     }
@@ -246,362 +246,362 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             Entity.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.Csv.Name;
     }
 
-    private bool byet;
+    private bool _showCompositionValues;
     public bool ShowCompositionValues
     {
-        get => byet;
+        get => _showCompositionValues;
 
         set
         {
-            if (byet == value)
+            if (_showCompositionValues == value)
             {
                 return;
             }
 
-            byet = value;
+            _showCompositionValues = value;
             OnPropertyChanged(nameof(ShowCompositionValues));
         }
     }
 
-    private bool byeu;
+    private bool _showConsolidatedCompositionValues;
     public bool ShowConsolidatedCompositionValues
     {
-        get => byeu;
+        get => _showConsolidatedCompositionValues;
 
         set
         {
-            if (byeu == value)
+            if (_showConsolidatedCompositionValues == value)
             {
                 return;
             }
 
-            byeu = value;
+            _showConsolidatedCompositionValues = value;
             OnPropertyChanged(nameof(ShowConsolidatedCompositionValues));
         }
     }
 
-    private bool byev;
+    private bool _showAnalysisValues;
     public bool ShowAnalysisValues
     {
-        get => byev;
+        get => _showAnalysisValues;
 
         set
         {
-            if (byev == value)
+            if (_showAnalysisValues == value)
             {
                 return;
             }
 
-            byev = value;
+            _showAnalysisValues = value;
             OnPropertyChanged(nameof(ShowAnalysisValues));
         }
     }
 
-    private bool byew;
+    private bool _showInputParametersValues;
     public bool ShowInputParametersValues
     {
-        get => byew;
+        get => _showInputParametersValues;
 
         set
         {
-            if (byew == value)
+            if (_showInputParametersValues == value)
             {
                 return;
             }
 
-            byew = value;
+            _showInputParametersValues = value;
             OnPropertyChanged(nameof(ShowInputParametersValues));
         }
     }
 
-    private bool byex;
+    private bool _showResultParametersValues;
     public bool ShowResultParametersValues
     {
-        get => byex;
+        get => _showResultParametersValues;
 
         set
         {
-            if (byex == value)
+            if (_showResultParametersValues == value)
             {
                 return;
             }
 
-            byex = value;
+            _showResultParametersValues = value;
             OnPropertyChanged(nameof(ShowResultParametersValues));
         }
     }
 
-    private bool byey;
+    private bool _showExternalConstraints;
     public bool ShowExternalConstraints
     {
-        get => byey;
+        get => _showExternalConstraints;
 
         set
         {
-            if (byey == value)
+            if (_showExternalConstraints == value)
             {
                 return;
             }
 
-            byey = value;
+            _showExternalConstraints = value;
             OnPropertyChanged(nameof(ShowExternalConstraints));
         }
     }
 
-    private bool byez;
+    private bool _showExternalSumValues;
     public bool ShowExternalSumValues
     {
-        get => byez;
+        get => _showExternalSumValues;
 
         set
         {
-            if (byez == value)
+            if (_showExternalSumValues == value)
             {
                 return;
             }
 
-            byez = value;
+            _showExternalSumValues = value;
             OnPropertyChanged(nameof(ShowExternalSumValues));
         }
     }
 
-    private bool byfa;
+    private bool _showExternalRatioValues;
     public bool ShowExternalRatioValues
     {
-        get => byfa;
+        get => _showExternalRatioValues;
 
         set
         {
-            if (byfa == value)
+            if (_showExternalRatioValues == value)
             {
                 return;
             }
 
-            byfa = value;
+            _showExternalRatioValues = value;
             OnPropertyChanged(nameof(ShowExternalRatioValues));
         }
     }
 
-    private bool byfb;
+    private bool _showExternalCombinationValues;
     public bool ShowExternalCombinationValues
     {
-        get => byfb;
+        get => _showExternalCombinationValues;
 
         set
         {
-            if (byfb == value)
+            if (_showExternalCombinationValues == value)
             {
                 return;
             }
 
-            byfb = value;
+            _showExternalCombinationValues = value;
             OnPropertyChanged(nameof(ShowExternalCombinationValues));
         }
     }
 
-    private bool byfc;
+    private bool _showRoundedBatch;
     public bool ShowRoundedBatch
     {
-        get => byfc;
+        get => _showRoundedBatch;
 
         set
         {
-            if (byfc == value)
+            if (_showRoundedBatch == value)
             {
                 return;
             }
 
-            byfc = value;
+            _showRoundedBatch = value;
             OnPropertyChanged(nameof(ShowRoundedBatch));
         }
     }
 
-    private bool byfd;
+    private bool _showCompositionSwingMinMax;
     public bool ShowCompositionSwingMinMax
     {
-        get => byfd;
+        get => _showCompositionSwingMinMax;
 
         set
         {
-            if (byfd == value)
+            if (_showCompositionSwingMinMax == value)
             {
                 return;
             }
 
-            byfd = value;
+            _showCompositionSwingMinMax = value;
             OnPropertyChanged(nameof(ShowCompositionSwingMinMax));
         }
     }
 
-    private bool byfe;
+    private bool _showAnalysisSwingMinMax;
     public bool ShowAnalysisSwingMinMax
     {
-        get => byfe;
+        get => _showAnalysisSwingMinMax;
 
         set
         {
-            if (byfe == value)
+            if (_showAnalysisSwingMinMax == value)
             {
                 return;
             }
 
-            byfe = value;
+            _showAnalysisSwingMinMax = value;
             OnPropertyChanged(nameof(ShowAnalysisSwingMinMax));
         }
     }
 
-    private bool byff;
+    private bool _showDeviationRecalculateAnalysis;
     public bool ShowDeviationRecalculateAnalysis
     {
-        get => byff;
+        get => _showDeviationRecalculateAnalysis;
 
         set
         {
-            if (byff == value)
+            if (_showDeviationRecalculateAnalysis == value)
             {
                 return;
             }
 
-            byff = value;
+            _showDeviationRecalculateAnalysis = value;
             OnPropertyChanged(nameof(ShowDeviationRecalculateAnalysis));
         }
     }
 
-    private bool byfg;
+    private bool _showDeclarationValues;
     public bool ShowDeclarationValues
     {
-        get => byfg;
+        get => _showDeclarationValues;
 
         set
         {
-            if (byfg == value)
+            if (_showDeclarationValues == value)
             {
                 return;
             }
 
-            byfg = value;
+            _showDeclarationValues = value;
             OnPropertyChanged(nameof(ShowDeclarationValues));
         }
     }
 
-    private bool byfh;
+    private bool _createProductMaster;
     public bool CreateProductMaster
     {
-        get => byfh;
+        get => _createProductMaster;
 
         set
         {
-            if (byfh == value)
+            if (_createProductMaster == value)
             {
                 return;
             }
 
-            byfh = value;
+            _createProductMaster = value;
             OnPropertyChanged(nameof(CreateProductMaster));
         }
     }
 
-    private NorrorelGridContext<RecipeLabelSettingsValue> byfi;
+    private NorrorelGridContext<RecipeLabelSettingsValue> _defaultLabelSelectionGridContext;
     public NorrorelGridContext<RecipeLabelSettingsValue> DefaultLabelSelectionGridContext
     {
-        get => byfi;
+        get => _defaultLabelSelectionGridContext;
 
         set
         {
-            if (Equals(byfi, value))
+            if (Equals(_defaultLabelSelectionGridContext, value))
             {
                 return;
             }
 
-            byfi = value;
+            _defaultLabelSelectionGridContext = value;
             OnPropertyChanged(nameof(DefaultLabelSelectionGridContext));
         }
     }
 
-    private bool byfj;
+    private bool _batchProcessingRecipesAssignLabelSettingsVisible;
     public bool BatchProcessingRecipesAssignLabelSettingsVisible
     {
-        get => byfj;
+        get => _batchProcessingRecipesAssignLabelSettingsVisible;
 
         set
         {
-            if (byfj == value)
+            if (_batchProcessingRecipesAssignLabelSettingsVisible == value)
             {
                 return;
             }
 
-            byfj = value;
+            _batchProcessingRecipesAssignLabelSettingsVisible = value;
             OnPropertyChanged(nameof(BatchProcessingRecipesAssignLabelSettingsVisible));
         }
     }
 
-    private NorrorelMenuItemCollection byfk;
+    private NorrorelMenuItemCollection _labelButtons;
     public NorrorelMenuItemCollection LabelButtons
     {
-        get => byfk;
+        get => _labelButtons;
 
         set
         {
-            if (Equals(byfk, value))
+            if (Equals(_labelButtons, value))
             {
                 return;
             }
 
-            byfk = value;
+            _labelButtons = value;
             OnPropertyChanged(nameof(LabelButtons));
         }
     }
 
-    private int? byfl;
+    private int? _recipePriceEquationId;
     /// <summary>
     /// Used for purpose of recipe query and recalculation in background
     /// </summary>
     public int? RecipePriceEquationId
     {
-        get => byfl;
+        get => _recipePriceEquationId;
 
         private set
         {
-            if (byfl == value)
+            if (_recipePriceEquationId == value)
             {
                 return;
             }
 
-            byfl = value;
+            _recipePriceEquationId = value;
             OnPropertyChanged(nameof(RecipePriceEquationId));
         }
     }
 
-    private bool byfm;
+    private bool _postProcessingMultiblendGridSettingsContextVisible;
     public bool PostProcessingMultiblendGridSettingsContextVisible
     {
-        get => byfm;
+        get => _postProcessingMultiblendGridSettingsContextVisible;
 
         set
         {
-            if (byfm == value)
+            if (_postProcessingMultiblendGridSettingsContextVisible == value)
             {
                 return;
             }
 
-            byfm = value;
+            _postProcessingMultiblendGridSettingsContextVisible = value;
             OnPropertyChanged(nameof(PostProcessingMultiblendGridSettingsContextVisible));
         }
     }
 
-    private NorrorelGridContext<PostProcessingMultiblendProductSettings> byfn;
+    private NorrorelGridContext<PostProcessingMultiblendProductSettings> _postProcessingMultiblendGridSettingsContext;
     public NorrorelGridContext<PostProcessingMultiblendProductSettings> PostProcessingMultiblendGridSettingsContext
     {
-        get => byfn;
+        get => _postProcessingMultiblendGridSettingsContext;
 
         set
         {
-            if (Equals(byfn, value))
+            if (Equals(_postProcessingMultiblendGridSettingsContext, value))
             {
                 return;
             }
 
-            byfn = value;
+            _postProcessingMultiblendGridSettingsContext = value;
             OnPropertyChanged(nameof(PostProcessingMultiblendGridSettingsContext));
         }
     }
@@ -633,22 +633,22 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
-    private bool byfo;
+    private bool _isIngredientPrintValueSite;
     /// <summary>
     /// Internal Function properties - Printing and Export ---> Ingredient
     /// </summary>
     public bool IsIngredientPrintValueSite
     {
-        get => byfo;
+        get => _isIngredientPrintValueSite;
 
         private set
         {
-            if (byfo == value)
+            if (_isIngredientPrintValueSite == value)
             {
                 return;
             }
 
-            byfo = value;
+            _isIngredientPrintValueSite = value;
             // The dependent wizard requirement is raised first, since it combines this flag with
             // IsOpenedFromWizard.
             OnPropertyChanged(nameof(IsIngredientPrintValueSiteRequired));
@@ -656,19 +656,19 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
-    private bool byfp;
+    private bool _isIngredientPrintValueCustomer;
     public bool IsIngredientPrintValueCustomer
     {
-        get => byfp;
+        get => _isIngredientPrintValueCustomer;
 
         private set
         {
-            if (byfp == value)
+            if (_isIngredientPrintValueCustomer == value)
             {
                 return;
             }
 
-            byfp = value;
+            _isIngredientPrintValueCustomer = value;
             // The dependent wizard requirement is raised first, since it combines this flag with
             // IsOpenedFromWizard.
             OnPropertyChanged(nameof(IsIngredientPrintValueCustomerRequired));

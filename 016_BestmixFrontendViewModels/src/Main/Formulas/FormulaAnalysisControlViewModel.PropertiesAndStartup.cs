@@ -29,244 +29,244 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, IFormulaAnalysisControlViewModel, IHasEntity, IHasNutrientSelectionTable,
         IHandle<RecipeSwingHelper.SwingConstraintsChanged>, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged> where TFormula : Formula
     {
-        private NorrorelGridContext<AnalysisRow> bgiq;
+        private NorrorelGridContext<AnalysisRow> _servingOnProductContext;
         public NorrorelGridContext<AnalysisRow> ServingOnProductContext
         {
-            get => bgiq;
+            get => _servingOnProductContext;
             private set
             {
-                if (Equals(bgiq, value)) return;
-                bgiq = value;
+                if (Equals(_servingOnProductContext, value)) return;
+                _servingOnProductContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelGridContext<AnalysisRow> bgir;
+        private NorrorelGridContext<AnalysisRow> _perServingContext;
         public NorrorelGridContext<AnalysisRow> PerServingContext
         {
-            get => bgir;
+            get => _perServingContext;
             private set
             {
-                if (Equals(bgir, value)) return;
-                bgir = value;
+                if (Equals(_perServingContext, value)) return;
+                _perServingContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelGridContext<AnalysisRow> bgis;
+        private NorrorelGridContext<AnalysisRow> _perDayContext;
         public NorrorelGridContext<AnalysisRow> PerDayContext
         {
-            get => bgis;
+            get => _perDayContext;
             private set
             {
-                if (Equals(bgis, value)) return;
-                bgis = value;
+                if (Equals(_perDayContext, value)) return;
+                _perDayContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelFilter<AnalysisRow> bgit;
+        private NorrorelFilter<AnalysisRow> _analysisFilter;
         public NorrorelFilter<AnalysisRow> AnalysisFilter
         {
-            get => bgit;
+            get => _analysisFilter;
             private set
             {
-                if (Equals(bgit, value)) return;
-                bgit = value;
+                if (Equals(_analysisFilter, value)) return;
+                _analysisFilter = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelFilter<AnalysisRow> bgiu;
+        private NorrorelFilter<AnalysisRow> _servingsFilter;
         public NorrorelFilter<AnalysisRow> ServingsFilter
         {
-            get => bgiu;
+            get => _servingsFilter;
             private set
             {
-                if (Equals(bgiu, value)) return;
-                bgiu = value;
+                if (Equals(_servingsFilter, value)) return;
+                _servingsFilter = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelFilter<AnalysisRow> bgiv;
+        private NorrorelFilter<AnalysisRow> _servingsOnProductFilter;
         public NorrorelFilter<AnalysisRow> ServingsOnProductFilter
         {
-            get => bgiv;
+            get => _servingsOnProductFilter;
             private set
             {
-                if (Equals(bgiv, value)) return;
-                bgiv = value;
+                if (Equals(_servingsOnProductFilter, value)) return;
+                _servingsOnProductFilter = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelFilter<IngoingAnalysisRow> bgiw;
+        private NorrorelFilter<IngoingAnalysisRow> _ingoingAnalysisFilter;
         public NorrorelFilter<IngoingAnalysisRow> IngoingAnalysisFilter
         {
-            get => bgiw;
+            get => _ingoingAnalysisFilter;
             private set
             {
-                if (Equals(bgiw, value)) return;
-                bgiw = value;
+                if (Equals(_ingoingAnalysisFilter, value)) return;
+                _ingoingAnalysisFilter = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelSequencer<AnalysisRow, int> bgix;
+        private NorrorelSequencer<AnalysisRow, int> _analysisContextSequencer;
         public NorrorelSequencer<AnalysisRow, int> AnalysisContextSequencer
         {
-            get => bgix;
+            get => _analysisContextSequencer;
             set
             {
-                if (Equals(bgix, value)) return;
-                bgix = value;
+                if (Equals(_analysisContextSequencer, value)) return;
+                _analysisContextSequencer = value;
                 OnPropertyChanged();
             }
         }
         
-        private NorrorelSequencer<AnalysisRow, int> bgiy;
+        private NorrorelSequencer<AnalysisRow, int> _basisAnalysisContextSequencer;
         public NorrorelSequencer<AnalysisRow, int> BasisAnalysisContextSequencer
         {
-            get => bgiy;
+            get => _basisAnalysisContextSequencer;
             set
             {
-                if (Equals(bgiy, value)) return;
-                bgiy = value;
+                if (Equals(_basisAnalysisContextSequencer, value)) return;
+                _basisAnalysisContextSequencer = value;
                 OnPropertyChanged();
             }
         }
         
-        private NorrorelSequencer<AnalysisRow, int> bgiz;
+        private NorrorelSequencer<AnalysisRow, int> _concentrateAnalysisContextSequencer;
         public NorrorelSequencer<AnalysisRow, int> ConcentrateAnalysisContextSequencer
         {
-            get => bgiz;
+            get => _concentrateAnalysisContextSequencer;
             set
             {
-                if (Equals(bgiz, value)) return;
-                bgiz = value;
+                if (Equals(_concentrateAnalysisContextSequencer, value)) return;
+                _concentrateAnalysisContextSequencer = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelSequencer<IngoingAnalysisRow, int> bgja;
+        private NorrorelSequencer<IngoingAnalysisRow, int> _ingoingAnalysisContextSequencer;
         public NorrorelSequencer<IngoingAnalysisRow, int> IngoingAnalysisContextSequencer
         {
-            get => bgja;
+            get => _ingoingAnalysisContextSequencer;
             set
             {
-                if (Equals(bgja, value)) return;
-                bgja = value;
+                if (Equals(_ingoingAnalysisContextSequencer, value)) return;
+                _ingoingAnalysisContextSequencer = value;
                 OnPropertyChanged();
             }
         }
 
         public Formula Formula => Controller.Formula;
 
-        private int? bgjb;
+        private int? _dryMatterId;
         public int? DryMatterId
         {
-            get => bgjb;
+            get => _dryMatterId;
             private set
             {
-                if (Nullable.Equals(bgjb, value)) return;
-                bgjb = value;
+                if (Nullable.Equals(_dryMatterId, value)) return;
+                _dryMatterId = value;
                 OnPropertyChanged();
             }
         }
 
-        private List<int> bgjc;
+        private List<int> _nutrientWithConstraintsSequence;
         public List<int> NutrientWithConstraintsSequence
         {
-            get => bgjc;
+            get => _nutrientWithConstraintsSequence;
             set {
-                if (Equals(bgjc, value)) return;
-                bgjc = value;
+                if (Equals(_nutrientWithConstraintsSequence, value)) return;
+                _nutrientWithConstraintsSequence = value;
                 OnPropertyChanged();
             }
         }
 
-        private List<int> bgjd;
+        private List<int> _ingoingNutrientWithConstraintsSequence;
         public List<int> IngoingNutrientWithConstraintsSequence
         {
-            get => bgjd;
+            get => _ingoingNutrientWithConstraintsSequence;
             set
             {
-                if (Equals(bgjd, value)) return;
-                bgjd = value;
+                if (Equals(_ingoingNutrientWithConstraintsSequence, value)) return;
+                _ingoingNutrientWithConstraintsSequence = value;
                 OnPropertyChanged();
             }
         }
 
-        private List<int> bgje;
+        private List<int> _basisNutrientWithConstraintsSequence;
         public List<int> BasisNutrientWithConstraintsSequence
         {
-            get => bgje;
+            get => _basisNutrientWithConstraintsSequence;
             set
             {
-                if (Equals(bgje, value)) return;
-                bgje = value;
+                if (Equals(_basisNutrientWithConstraintsSequence, value)) return;
+                _basisNutrientWithConstraintsSequence = value;
                 OnPropertyChanged();
             }
         }
 
-        private List<int> bgjf;
+        private List<int> _concentrateNutrientWithConstraintsSequence;
         public List<int> ConcentrateNutrientWithConstraintsSequence
         {
-            get => bgjf;
+            get => _concentrateNutrientWithConstraintsSequence;
             set
             {
-                if (Equals(bgjf, value)) return;
-                bgjf = value;
+                if (Equals(_concentrateNutrientWithConstraintsSequence, value)) return;
+                _concentrateNutrientWithConstraintsSequence = value;
                 OnPropertyChanged();
             }
         }
 
-        private ListNutrientSelectionTable bgjg;
+        private ListNutrientSelectionTable _nutrientSelectionTable;
         public ListNutrientSelectionTable NutrientSelectionTable
         {
-            get => bgjg;
+            get => _nutrientSelectionTable;
             set
             {
-                if (Equals(bgjg, value)) return;
-                bgjg = value;
+                if (Equals(_nutrientSelectionTable, value)) return;
+                _nutrientSelectionTable = value;
                 OnPropertyChanged();
             }
         }
 
-        private bool bgjh;
+        private bool _mandatoryNST;
         public bool MandatoryNST
         {
-            get => bgjh;
+            get => _mandatoryNST;
             set
             {
-                if (bgjh == value) return;
-                bgjh = value;
+                if (_mandatoryNST == value) return;
+                _mandatoryNST = value;
                 OnPropertyChanged();
             }
         }
-        private NorrorelFormContext2<FormulaAnalysisControlViewModel<TFormula>> bgji;
+        private NorrorelFormContext2<FormulaAnalysisControlViewModel<TFormula>> _updateConstraintsForm;
         public NorrorelFormContext2<FormulaAnalysisControlViewModel<TFormula>> UpdateConstraintsForm
         {
-            get => bgji;
+            get => _updateConstraintsForm;
             set
             {
-                if (Equals(bgji, value)) return;
-                bgji = value;
+                if (Equals(_updateConstraintsForm, value)) return;
+                _updateConstraintsForm = value;
                 OnPropertyChanged();
             }
         }
 
         private string _analysisView = BestmixRecipeViewAnalysis.All.Name;
         private List<BestmixFormulaNutrientValueType> _enabledFilters = new List<BestmixFormulaNutrientValueType>();
-        private bool bgjj;
+        private bool _showValuesOnEndProduct;
         public bool ShowValuesOnEndProduct
         {
-            get => bgjj;
+            get => _showValuesOnEndProduct;
             set
             {
-                if (bgjj == value) return;
-                bgjj = value;
+                if (_showValuesOnEndProduct == value) return;
+                _showValuesOnEndProduct = value;
                 OnPropertyChanged();
             }
         }
@@ -278,40 +278,40 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private Func<bool> _hasFunctionManageNutrientTargets = () => true;
         private Func<bool> _hasFunctionOptionRootOptimization = () => true;
         private Func<bool> _hasFunctionColumnRootMinMax = () => true;
-        private string bgjk;
+        private string _updateConstraintsOption;
         public string UpdateConstraintsOption
         {
-            get => bgjk;
+            get => _updateConstraintsOption;
             set
             {
                 // Ordinal comparison, so options that differ only in case count as a change and
                 // raise a notification.
-                if (string.Equals(bgjk, value, StringComparison.Ordinal)) return;
-                bgjk = value;
+                if (string.Equals(_updateConstraintsOption, value, StringComparison.Ordinal)) return;
+                _updateConstraintsOption = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelUserSettingKey bgjl;
+        private NorrorelUserSettingKey _showValuesOnEndProductKey;
         public NorrorelUserSettingKey ShowValuesOnEndProductKey
         {
-            get => bgjl;
+            get => _showValuesOnEndProductKey;
             set
             {
-                if (Equals(bgjl, value)) return;
-                bgjl = value;
+                if (Equals(_showValuesOnEndProductKey, value)) return;
+                _showValuesOnEndProductKey = value;
                 OnPropertyChanged();
             }
         }
 
-        private NorrorelUserSettingKey bgjm;
+        private NorrorelUserSettingKey _updateConstraintsOptionKey;
         public NorrorelUserSettingKey UpdateConstraintsOptionKey
         {
-            get => bgjm;
+            get => _updateConstraintsOptionKey;
             set
             {
-                if (Equals(bgjm, value)) return;
-                bgjm = value;
+                if (Equals(_updateConstraintsOptionKey, value)) return;
+                _updateConstraintsOptionKey = value;
                 OnPropertyChanged();
             }
         }
@@ -337,14 +337,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public bool HasServingsPerDay => HasServings && SelectedServing?.ServingsPerDay != null;
 
-        private ListServing bgjn;
+        private ListServing _selectedServing;
         public ListServing SelectedServing
         {
-            get => bgjn;
+            get => _selectedServing;
             set
             {
-                if (Equals(bgjn, value)) return;
-                bgjn = value;
+                if (Equals(_selectedServing, value)) return;
+                _selectedServing = value;
                 // HasServingsPerDay depends on the selected serving and has no setter of its own,
                 // so its change must be raised here.
                 OnPropertyChanged(nameof(HasServingsPerDay));
@@ -352,14 +352,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private int? bgjo;
+        private int? _nutrientSelectionTableIdOverride;
         public int? NutrientSelectionTableIdOverride
         {
-            get => bgjo;
+            get => _nutrientSelectionTableIdOverride;
             set
             {
-                if (Nullable.Equals(bgjo, value)) return;
-                bgjo = value;
+                if (Nullable.Equals(_nutrientSelectionTableIdOverride, value)) return;
+                _nutrientSelectionTableIdOverride = value;
                 OnPropertyChanged();
             }
         }
@@ -370,14 +370,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         IDomainObject IHasEntity.Entity => Formula;
 
-        private bool bgjp;
+        private bool _isNewlyCreatedEntity;
         public bool IsNewlyCreatedEntity
         {
-            get => bgjp;
+            get => _isNewlyCreatedEntity;
             set
             {
-                if (bgjp == value) return;
-                bgjp = value;
+                if (_isNewlyCreatedEntity == value) return;
+                _isNewlyCreatedEntity = value;
                 OnPropertyChanged();
             }
         }

@@ -404,20 +404,20 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
-    private string bgib;
+    private string _nutrientViewName;
     public string NutrientViewName
     {
-        get => bgib;
+        get => _nutrientViewName;
         set
         {
             // Ordinal comparison, so names that differ only in case count as a change and raise
             // the notification.
-            if (string.Equals(bgib, value, StringComparison.Ordinal))
+            if (string.Equals(_nutrientViewName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            bgib = value;
+            _nutrientViewName = value;
             OnPropertyChanged(nameof(NutrientViewName));
         }
     }
@@ -470,19 +470,19 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
-    private string bgif;
+    private string _analysisViewName;
     public string AnalysisViewName
     {
-        get => bgif;
+        get => _analysisViewName;
         set
         {
             // The view name is compared ordinally, case included, before anything is raised.
-            if (string.Equals(bgif, value, StringComparison.Ordinal))
+            if (string.Equals(_analysisViewName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            bgif = value;
+            _analysisViewName = value;
             // BasisConcentrateAnalysisVisible and AnalysisView are both derived from this name and
             // have no setter of their own, so they are raised here; leaving either out would leave
             // the basis/concentrate visibility or the resolved view stale in the UI.

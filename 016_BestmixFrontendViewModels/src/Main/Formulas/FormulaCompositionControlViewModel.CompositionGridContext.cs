@@ -83,18 +83,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         #region CompositionFilterToolTip
 
-        private NorrorelTranslateToken bhiy;
+        private NorrorelTranslateToken _compositionFilterToolTip;
         public NorrorelTranslateToken CompositionFilterToolTip
         {
-            get { return bhiy; }
+            get { return _compositionFilterToolTip; }
             set
             {
-                if (Equals(bhiy, value))
+                if (Equals(_compositionFilterToolTip, value))
                 {
                     return;
                 }
 
-                bhiy = value;
+                _compositionFilterToolTip = value;
                 OnPropertyChanged(nameof(CompositionFilterToolTip));
             }
         }

@@ -199,50 +199,50 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
-    private bool bhhd;
+    private bool _applyMaterialAvailability;
     protected bool ApplyMaterialAvailability
     {
-        get => bhhd;
+        get => _applyMaterialAvailability;
         set
         {
-            if (bhhd == value)
+            if (_applyMaterialAvailability == value)
             {
                 return;
             }
 
-            bhhd = value;
+            _applyMaterialAvailability = value;
             OnPropertyChanged("ApplyMaterialAvailability");
         }
     }
 
-    private bool bhhe;
+    private bool _automaticRunEvaluationEquation;
     protected bool AutomaticRunEvaluationEquation
     {
-        get => bhhe;
+        get => _automaticRunEvaluationEquation;
         set
         {
-            if (bhhe == value)
+            if (_automaticRunEvaluationEquation == value)
             {
                 return;
             }
 
-            bhhe = value;
+            _automaticRunEvaluationEquation = value;
             OnPropertyChanged("AutomaticRunEvaluationEquation");
         }
     }
 
-    private bool bhhf;
+    private bool _automaticRunFinancialEquation;
     protected internal bool AutomaticRunFinancialEquation
     {
-        get => bhhf;
+        get => _automaticRunFinancialEquation;
         set
         {
-            if (bhhf == value)
+            if (_automaticRunFinancialEquation == value)
             {
                 return;
             }
 
-            bhhf = value;
+            _automaticRunFinancialEquation = value;
             OnPropertyChanged("AutomaticRunFinancialEquation");
         }
     }
@@ -511,18 +511,18 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
 
     public bool IsViewMode => Controller.IsViewMode;
 
-    private string bhhu;
+    private string _materialViewName;
     public string MaterialViewName
     {
-        get => bhhu;
+        get => _materialViewName;
         set
         {
-            if (string.Equals(bhhu, value, StringComparison.Ordinal))
+            if (string.Equals(_materialViewName, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            bhhu = value;
+            _materialViewName = value;
             OnPropertyChanged("MaterialViewName");
         }
     }

@@ -449,16 +449,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             ExtraInformationViewModel?.RefreshData();
         }
 
-        private bool bjrx;
+        private bool _automaticEquationsNeedToRun;
         public bool AutomaticEquationsNeedToRun 
         {
-            get => bjrx;
+            get => _automaticEquationsNeedToRun;
             set
             {
                 // The equality check means change notification is raised only on a real change.
-                if (bjrx == value) return;
+                if (_automaticEquationsNeedToRun == value) return;
 
-                bjrx = value;
+                _automaticEquationsNeedToRun = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(AutomaticEquationsNeedToRun)));
             }
         }

@@ -47,32 +47,32 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 	IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
 	where TFormula : Domain.DomainObjects.Formulas.Formula
 {
-    private FormulaBackupConstraintsManager? bjrv;
+    private FormulaBackupConstraintsManager? _backup;
     public FormulaBackupConstraintsManager? Backup
     {
-        get => bjrv;
+        get => _backup;
         set
         {
-            if (Equals(bjrv, value))
+            if (Equals(_backup, value))
             {
                 return;
             }
-            bjrv = value!;
+            _backup = value!;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Backup)));
         }
     }
 
-    private Task<FormulaBackupConstraintsManager>? bjrw;
+    private Task<FormulaBackupConstraintsManager>? _backupTask;
     public Task<FormulaBackupConstraintsManager>? BackupTask
     {
-        get => bjrw;
+        get => _backupTask;
         protected set
         {
-            if (Equals(bjrw, value))
+            if (Equals(_backupTask, value))
             {
                 return;
             }
-            bjrw = value!;
+            _backupTask = value!;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(BackupTask)));
         }
     }

@@ -41,112 +41,112 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         where TFormula:Formula
     {
         #region SubVariables
-        private FormulaEditViewModelPartBase<TFormula> bjqo;
+        private FormulaEditViewModelPartBase<TFormula> _formulaConsolidatedInternalConstraintsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaConsolidatedInternalConstraintsViewModel
         {
-            get => bjqo;
+            get => _formulaConsolidatedInternalConstraintsViewModel;
             set
             {
                 // Every setter returns early when the value is the same, so a view never raises a
                 // property change unless its value actually changed.
-                if (Equals(bjqo, value)) return;
-                bjqo = value;
+                if (Equals(_formulaConsolidatedInternalConstraintsViewModel, value)) return;
+                _formulaConsolidatedInternalConstraintsViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqp;
+        private FormulaEditViewModelPartBase<TFormula> _formulaExternalConstraintsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaExternalConstraintsViewModel
         {
-            get => bjqp;
+            get => _formulaExternalConstraintsViewModel;
             set
             {
-                if (Equals(bjqp, value)) return;
-                bjqp = value;
+                if (Equals(_formulaExternalConstraintsViewModel, value)) return;
+                _formulaExternalConstraintsViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjqq;
+        private FormulaEditViewModelPartBase<TFormula> _formulaSwingViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaSwingViewModel
         {
-            get => bjqq;
+            get => _formulaSwingViewModel;
             set
             {
-                if (Equals(bjqq, value)) return;
-                bjqq = value;
+                if (Equals(_formulaSwingViewModel, value)) return;
+                _formulaSwingViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjqr;
+        private FormulaEditViewModelPartBase<TFormula> _formulaCostConstraintsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaCostConstraintsViewModel
         {
-            get => bjqr;
+            get => _formulaCostConstraintsViewModel;
             set
             {
-                if (Equals(bjqr, value)) return;
-                bjqr = value;
+                if (Equals(_formulaCostConstraintsViewModel, value)) return;
+                _formulaCostConstraintsViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqs;
+        private FormulaEditViewModelPartBase<TFormula> _formulaNutrientDeviationViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaNutrientDeviationViewModel
         {
-            get => bjqs;
+            get => _formulaNutrientDeviationViewModel;
             set
             {
-                if (Equals(bjqs, value)) return;
-                bjqs = value;
+                if (Equals(_formulaNutrientDeviationViewModel, value)) return;
+                _formulaNutrientDeviationViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqt;
+        private FormulaEditViewModelPartBase<TFormula> _formulaGhsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaGhsViewModel
         {
-            get => bjqt;
+            get => _formulaGhsViewModel;
             set
             {
-                if (Equals(bjqt, value)) return;
-                bjqt = value;
+                if (Equals(_formulaGhsViewModel, value)) return;
+                _formulaGhsViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqu;
+        private FormulaEditViewModelPartBase<TFormula> _formulaGeneralConstraintsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaGeneralConstraintsViewModel
         {
-            get => bjqu;
+            get => _formulaGeneralConstraintsViewModel;
             set
             {
-                if (Equals(bjqu, value)) return;
-                bjqu = value;
+                if (Equals(_formulaGeneralConstraintsViewModel, value)) return;
+                _formulaGeneralConstraintsViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjqv;
+        private FormulaEditViewModelPartBase<TFormula> _formulaServingsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaServingsViewModel
         {
-            get => bjqv;
+            get => _formulaServingsViewModel;
             set
             {
-                if (Equals(bjqv, value)) return;
-                bjqv = value;
+                if (Equals(_formulaServingsViewModel, value)) return;
+                _formulaServingsViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjqw;
+        private FormulaEditViewModelPartBase<TFormula> _formulaAllergensViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaAllergensViewModel
         {
-            get => bjqw;
+            get => _formulaAllergensViewModel;
             set
             {
-                if (Equals(bjqw, value)) return;
-                bjqw = value;
+                if (Equals(_formulaAllergensViewModel, value)) return;
+                _formulaAllergensViewModel = value;
                 // Setting the allergens view also raises a change for FormulaCompositionViewModel
                 // so bindings that reach the allergens through the composition refresh too.
                 OnPropertyChanged(nameof(FormulaCompositionViewModel));
@@ -154,14 +154,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjqx;
+        private FormulaEditViewModelPartBase<TFormula> _formulaClaimsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaClaimsViewModel
         {
-            get => bjqx;
+            get => _formulaClaimsViewModel;
             set
             {
-                if (Equals(bjqx, value)) return;
-                bjqx = value;
+                if (Equals(_formulaClaimsViewModel, value)) return;
+                _formulaClaimsViewModel = value;
                 // Setting the claims view also raises a change for FormulaCompositionViewModel so
                 // bindings that go through the composition refresh as well.
                 OnPropertyChanged(nameof(FormulaCompositionViewModel));
@@ -169,122 +169,122 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqy;
+        private FormulaEditViewModelPartBase<TFormula> _formulaProductMastersViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaProductMastersViewModel
         {
-            get => bjqy;
+            get => _formulaProductMastersViewModel;
             set
             {
-                if (Equals(bjqy, value)) return;
-                bjqy = value;
+                if (Equals(_formulaProductMastersViewModel, value)) return;
+                _formulaProductMastersViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjqz;
+        private FormulaEditViewModelPartBase<TFormula> _formulaDeclarationViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaDeclarationViewModel
         {
-            get => bjqz;
+            get => _formulaDeclarationViewModel;
             set
             {
-                if (Equals(bjqz, value)) return;
-                bjqz = value;
+                if (Equals(_formulaDeclarationViewModel, value)) return;
+                _formulaDeclarationViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjra;
+        private FormulaEditViewModelPartBase<TFormula> _formulaPackagingSetsViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaPackagingSetsViewModel
         {
-            get => bjra;
+            get => _formulaPackagingSetsViewModel;
             set
             {
-                if (Equals(bjra, value)) return;
-                bjra = value;
+                if (Equals(_formulaPackagingSetsViewModel, value)) return;
+                _formulaPackagingSetsViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjrb;
+        private FormulaEditViewModelPartBase<TFormula> _formulaFeedingSheetViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaFeedingSheetViewModel
         {
-            get => bjrb;
+            get => _formulaFeedingSheetViewModel;
             set
             {
-                if (Equals(bjrb, value)) return;
-                bjrb = value;
+                if (Equals(_formulaFeedingSheetViewModel, value)) return;
+                _formulaFeedingSheetViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjrc;
+        private FormulaEditViewModelPartBase<TFormula> _formulaCommunicationStatusViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaCommunicationStatusViewModel
         {
-            get => bjrc;
+            get => _formulaCommunicationStatusViewModel;
             set
             {
-                if (Equals(bjrc, value)) return;
-                bjrc = value;
+                if (Equals(_formulaCommunicationStatusViewModel, value)) return;
+                _formulaCommunicationStatusViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private ProductApprovalStatusViewModel bjrd;
+        private ProductApprovalStatusViewModel _productApprovalStatusViewModel;
         public ProductApprovalStatusViewModel ProductApprovalStatusViewModel
         {
-            get => bjrd;
+            get => _productApprovalStatusViewModel;
             set
             {
-                if (Equals(bjrd, value)) return;
-                bjrd = value;
+                if (Equals(_productApprovalStatusViewModel, value)) return;
+                _productApprovalStatusViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private EditViewModelPartBase<TFormula> bjre;
+        private EditViewModelPartBase<TFormula> _measuresViewModel;
         public EditViewModelPartBase<TFormula> MeasuresViewModel
         {
-            get => bjre;
+            get => _measuresViewModel;
             set
             {
-                if (Equals(bjre, value)) return;
-                bjre = value;
+                if (Equals(_measuresViewModel, value)) return;
+                _measuresViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjrf;
+        private FormulaEditViewModelPartBase<TFormula> _formulaLibraryValuesViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaLibraryValuesViewModel
         {
-            get => bjrf;
+            get => _formulaLibraryValuesViewModel;
             set
             {
-                if (Equals(bjrf, value)) return;
-                bjrf = value;
+                if (Equals(_formulaLibraryValuesViewModel, value)) return;
+                _formulaLibraryValuesViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private FormulaEditViewModelPartBase<TFormula> bjrg;
+        private FormulaEditViewModelPartBase<TFormula> _formulaLinkValuesViewModel;
         public FormulaEditViewModelPartBase<TFormula> FormulaLinkValuesViewModel
         {
-            get => bjrg;
+            get => _formulaLinkValuesViewModel;
             set
             {
-                if (Equals(bjrg, value)) return;
-                bjrg = value;
+                if (Equals(_formulaLinkValuesViewModel, value)) return;
+                _formulaLinkValuesViewModel = value;
                 OnPropertyChanged();
             }
         }
         
-        private FormulaEditViewModelPartBase<TFormula> bjrh;
+        private FormulaEditViewModelPartBase<TFormula> _frameworkViewModel;
         public FormulaEditViewModelPartBase<TFormula> FrameworkViewModel
         {
-            get => bjrh;
+            get => _frameworkViewModel;
             set
             {
-                if (Equals(bjrh, value)) return;
-                bjrh = value;
+                if (Equals(_frameworkViewModel, value)) return;
+                _frameworkViewModel = value;
                 OnPropertyChanged();
             }
         }
@@ -308,14 +308,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             return null;
         }
 
-        private List<int> bjri;
+        private List<int> _ingredientIdsAssignedToSite;
         public virtual List<int> IngredientIdsAssignedToSite
         {
-            get => bjri;
+            get => _ingredientIdsAssignedToSite;
             set
             {
-                if (Equals(bjri, value)) return;
-                bjri = value;
+                if (Equals(_ingredientIdsAssignedToSite, value)) return;
+                _ingredientIdsAssignedToSite = value;
                 OnPropertyChanged();
             }
         }
@@ -342,14 +342,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         protected bool HasEquationFunctions => (Permissions.HasFeature(BestmixFeature.UseEquations) && (HasFunctionRequirementsEquation || HasFunctionEvaluationEquation || HasFunctionFinancialEquation));
 
-        private PriceComparisonViewModel bjrj;
+        private PriceComparisonViewModel _priceComparisonViewModel;
         public PriceComparisonViewModel PriceComparisonViewModel
         {
-            get => bjrj;
+            get => _priceComparisonViewModel;
             private set
             {
-                if (Equals(bjrj, value)) return;
-                bjrj = value;
+                if (Equals(_priceComparisonViewModel, value)) return;
+                _priceComparisonViewModel = value;
                 // Setting the price comparison view also raises a change for
                 // FormulaCompositionViewModel so bindings that depend on it refresh.
                 OnPropertyChanged(nameof(FormulaCompositionViewModel));
@@ -357,14 +357,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private FormulaExtraInformationViewModel<TFormula> bjrk;
+        private FormulaExtraInformationViewModel<TFormula> _extraInformationViewModel;
         public FormulaExtraInformationViewModel<TFormula> ExtraInformationViewModel
         {
-            get => bjrk;
+            get => _extraInformationViewModel;
             private set
             {
-                if (Equals(bjrk, value)) return;
-                bjrk = value;
+                if (Equals(_extraInformationViewModel, value)) return;
+                _extraInformationViewModel = value;
                 // Setting the extra information view also raises a change for
                 // FormulaCompositionViewModel so bindings that depend on it refresh.
                 OnPropertyChanged(nameof(FormulaCompositionViewModel));
@@ -430,14 +430,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #region Properties
         #region PropertyHelpers
         #region FormulaViewModelHelper
-        private FormulaViewModelHelper<TFormula> bjrl;
+        private FormulaViewModelHelper<TFormula> _formulaViewModelHelper;
         public FormulaViewModelHelper<TFormula> FormulaViewModelHelper
         {
-            get => bjrl;
+            get => _formulaViewModelHelper;
             set
             {
-                if (Equals(bjrl, value)) return;
-                bjrl = value;
+                if (Equals(_formulaViewModelHelper, value)) return;
+                _formulaViewModelHelper = value;
                 OnPropertyChanged();
             }
         }
@@ -449,72 +449,72 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region IsVisibleShowReference
-        private bool bjrm;
+        private bool _isVisibleShowReference;
         public bool IsVisibleShowReference
         {
-            get => bjrm;
+            get => _isVisibleShowReference;
             private set
             {
-                if (bjrm == value)
+                if (_isVisibleShowReference == value)
                 {
                     return;
                 }
 
-                bjrm = value;
+                _isVisibleShowReference = value;
                 OnPropertyChanged();
             }
         }
         #endregion
 
         #region IsVisibleHideReference
-        private bool bjrn;
+        private bool _isVisibleHideReference;
         public bool IsVisibleHideReference
         {
-            get => bjrn;
+            get => _isVisibleHideReference;
             private set
             {
-                if (bjrn == value)
+                if (_isVisibleHideReference == value)
                 {
                     return;
                 }
 
-                bjrn = value;
+                _isVisibleHideReference = value;
                 OnPropertyChanged();
             }
         }
         #endregion
 
         #region ReferenceWasSet
-        private bool bjro;
+        private bool _referenceWasSet;
         public bool ReferenceWasSet
         {
-            get => bjro;
+            get => _referenceWasSet;
             set
             {
-                if (bjro == value)
+                if (_referenceWasSet == value)
                 {
                     return;
                 }
 
-                bjro = value;
+                _referenceWasSet = value;
                 OnPropertyChanged();
             }
         }
         #endregion
 
         #region EnableButtons
-        private bool bjrp;
+        private bool _enableButtons;
         public bool EnableButtons
         {
-            get => bjrp;
+            get => _enableButtons;
             set
             {
-                if (bjrp == value)
+                if (_enableButtons == value)
                 {
                     return;
                 }
 
-                bjrp = value;
+                _enableButtons = value;
                 OnPropertyChanged();
             }
         }
@@ -537,32 +537,32 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
 
         #region AutomaticRunEvaluationEquation
-        private bool bjrq;
+        private bool _automaticRunEvaluationEquation;
         public bool AutomaticRunEvaluationEquation
         {
-            get => bjrq;
+            get => _automaticRunEvaluationEquation;
 
             set
             {
-                if (bjrq == value) return;
-                bjrq = value;
+                if (_automaticRunEvaluationEquation == value) return;
+                _automaticRunEvaluationEquation = value;
                 OnPropertyChanged();
             }
         }
         #endregion
         #region AutomaticRunFinancialEquation
-        private bool bjrr;
+        private bool _automaticRunFinancialEquation;
         public bool AutomaticRunFinancialEquation
         {
-            get => bjrr;
+            get => _automaticRunFinancialEquation;
             set
             {
-                if (bjrr == value)
+                if (_automaticRunFinancialEquation == value)
                 {
                     return;
                 }
 
-                bjrr = value;
+                _automaticRunFinancialEquation = value;
                 OnPropertyChanged();
             }
         }
@@ -593,14 +593,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region Fields
-        private RecipeSwingHelper bjrs;
+        private RecipeSwingHelper _recipeSwingHelper;
         protected RecipeSwingHelper RecipeSwingHelper
         {
-            get => bjrs;
+            get => _recipeSwingHelper;
             private set
             {
-                if (Equals(bjrs, value)) return;
-                bjrs = value;
+                if (Equals(_recipeSwingHelper, value)) return;
+                _recipeSwingHelper = value;
                 // Replacing the swing helper changes the inputs of ShowSwingOptimizeWarning and
                 // OptimizeImage, so both are raised along with the property itself.
                 OnPropertyChanged(nameof(ShowSwingOptimizeWarning));
@@ -609,14 +609,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private Product bjrt;
+        private Product _linkedActiveProduct;
         protected Product LinkedActiveProduct
         {
-            get => bjrt;
+            get => _linkedActiveProduct;
             set
             {
-                if (Equals(bjrt, value)) return;
-                bjrt = value;
+                if (Equals(_linkedActiveProduct, value)) return;
+                _linkedActiveProduct = value;
                 OnPropertyChanged();
             }
         }
@@ -649,14 +649,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         protected bool OptimizeWithIntegerConstraints => Permissions.HasFeature(BestmixFeature.IntegerOptimization) && Wds?.ApplyIntegerConstraintsDuringOptimization != false;
 
         #region ReasonForChange
-        private AuditTrailReasonForChange bjru;
+        private AuditTrailReasonForChange _reasonForChange;
         public AuditTrailReasonForChange ReasonForChange
         {
-            get => bjru;
+            get => _reasonForChange;
             set
             {
-                if (Equals(bjru, value)) return;
-                bjru = value;
+                if (Equals(_reasonForChange, value)) return;
+                _reasonForChange = value;
                 OnPropertyChanged();
             }
         }

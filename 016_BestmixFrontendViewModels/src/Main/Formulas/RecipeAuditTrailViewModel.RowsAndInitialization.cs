@@ -30,267 +30,267 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfirm, IAuditTrailViewModel
     {
-        private bool bnxn;
+        private bool _showClaimsNavigation;
         public bool ShowClaimsNavigation
         {
-            get => bnxn;
+            get => _showClaimsNavigation;
             private set
             {
-                if (bnxn == value) return;
+                if (_showClaimsNavigation == value) return;
 
-                bnxn = value;
+                _showClaimsNavigation = value;
                 OnPropertyChanged(nameof(ShowClaimsNavigation));
             }
         }
 
-        private AuditTrailFilters bnxo;
+        private AuditTrailFilters _filters;
         public AuditTrailFilters Filters
         {
-            get => bnxo;
+            get => _filters;
             private set
             {
-                if (Equals(bnxo, value)) return;
-                bnxo = value;
+                if (Equals(_filters, value)) return;
+                _filters = value;
                 OnPropertyChanged(nameof(Filters));
             }
         }
 
-        private List<AuditTrailGeneralInformationHistoryGridDataRow>? bnxp;
+        private List<AuditTrailGeneralInformationHistoryGridDataRow>? _generalInformationRows;
         public List<AuditTrailGeneralInformationHistoryGridDataRow>? GeneralInformationRows
         {
-            get => bnxp;
+            get => _generalInformationRows;
             set
             {
-                if (Equals(bnxp, value)) return;
-                bnxp = value;
+                if (Equals(_generalInformationRows, value)) return;
+                _generalInformationRows = value;
                 OnPropertyChanged(nameof(GeneralInformationRows));
             }
         }
 
-        private List<AuditTrailMaterialConstraintsHistoryGridDataRow>? bnxq;
+        private List<AuditTrailMaterialConstraintsHistoryGridDataRow>? _materialConstraintsRows;
         public List<AuditTrailMaterialConstraintsHistoryGridDataRow>? MaterialConstraintsRows
         {
-            get => bnxq;
+            get => _materialConstraintsRows;
             set
             {
-                if (Equals(bnxq, value)) return;
-                bnxq = value;
+                if (Equals(_materialConstraintsRows, value)) return;
+                _materialConstraintsRows = value;
                 OnPropertyChanged(nameof(MaterialConstraintsRows));
             }
         }
 
-        private List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? bnxr;
+        private List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? _mainMaterialConstraintsRows;
         public List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? MainMaterialConstraintsRows
         {
-            get => bnxr;
+            get => _mainMaterialConstraintsRows;
             set
             {
-                if (Equals(bnxr, value)) return;
-                bnxr = value;
+                if (Equals(_mainMaterialConstraintsRows, value)) return;
+                _mainMaterialConstraintsRows = value;
                 OnPropertyChanged(nameof(MainMaterialConstraintsRows));
             }
         }
 
-        private List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? bnxs;
+        private List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? _consolidatedMaterialConstraintsRows;
         public List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? ConsolidatedMaterialConstraintsRows
         {
-            get => bnxs;
+            get => _consolidatedMaterialConstraintsRows;
             set
             {
-                if (Equals(bnxs, value)) return;
-                bnxs = value;
+                if (Equals(_consolidatedMaterialConstraintsRows, value)) return;
+                _consolidatedMaterialConstraintsRows = value;
                 OnPropertyChanged(nameof(ConsolidatedMaterialConstraintsRows));
             }
         }
 
-        private List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? bnxt;
+        private List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? _extraMaterialConstraintsRows;
         public List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? ExtraMaterialConstraintsRows
         {
-            get => bnxt;
+            get => _extraMaterialConstraintsRows;
             set
             {
-                if (Equals(bnxt, value)) return;
-                bnxt = value;
+                if (Equals(_extraMaterialConstraintsRows, value)) return;
+                _extraMaterialConstraintsRows = value;
                 OnPropertyChanged(nameof(ExtraMaterialConstraintsRows));
             }
         }
 
-        private List<AuditTrailRecipeAnalysisHistoryGridDataRow>? bnxu;
+        private List<AuditTrailRecipeAnalysisHistoryGridDataRow>? _analysisRows;
         public List<AuditTrailRecipeAnalysisHistoryGridDataRow>? AnalysisRows
         {
-            get => bnxu;
+            get => _analysisRows;
             set
             {
-                if (Equals(bnxu, value)) return;
-                bnxu = value;
+                if (Equals(_analysisRows, value)) return;
+                _analysisRows = value;
                 OnPropertyChanged(nameof(AnalysisRows));
             }
         }
 
-        private List<AuditTrailNutrientConstraintsHistoryGridDataRow>? bnxv;
+        private List<AuditTrailNutrientConstraintsHistoryGridDataRow>? _nutrientConstraintsRows;
         public List<AuditTrailNutrientConstraintsHistoryGridDataRow>? NutrientConstraintsRows
         {
-            get => bnxv;
+            get => _nutrientConstraintsRows;
             set
             {
-                if (Equals(bnxv, value)) return;
-                bnxv = value;
+                if (Equals(_nutrientConstraintsRows, value)) return;
+                _nutrientConstraintsRows = value;
                 OnPropertyChanged(nameof(NutrientConstraintsRows));
             }
         }
 
-        private List<AuditTrailParametersHistoryGridDataRow>? bnxw;
+        private List<AuditTrailParametersHistoryGridDataRow>? _parametersRows;
         public List<AuditTrailParametersHistoryGridDataRow>? ParametersRows
         {
-            get => bnxw;
+            get => _parametersRows;
             set
             {
-                if (Equals(bnxw, value)) return;
-                bnxw = value;
+                if (Equals(_parametersRows, value)) return;
+                _parametersRows = value;
                 OnPropertyChanged(nameof(ParametersRows));
             }
         }
 
-        private List<AuditTrailParameterSettingsHistoryGridDataRow>? bnxx;
+        private List<AuditTrailParameterSettingsHistoryGridDataRow>? _parameterSettingsRows;
         public List<AuditTrailParameterSettingsHistoryGridDataRow>? ParameterSettingsRows
         {
-            get => bnxx;
+            get => _parameterSettingsRows;
             set
             {
-                if (Equals(bnxx, value)) return;
-                bnxx = value;
+                if (Equals(_parameterSettingsRows, value)) return;
+                _parameterSettingsRows = value;
                 OnPropertyChanged(nameof(ParameterSettingsRows));
             }
         }
 
-        private List<AuditTrailSwingHistoryGridDataRow>? bnxy;
+        private List<AuditTrailSwingHistoryGridDataRow>? _swingRows;
         public List<AuditTrailSwingHistoryGridDataRow>? SwingRows
         {
-            get => bnxy;
+            get => _swingRows;
             set
             {
-                if (Equals(bnxy, value)) return;
-                bnxy = value;
+                if (Equals(_swingRows, value)) return;
+                _swingRows = value;
                 OnPropertyChanged(nameof(SwingRows));
             }
         }
 
-        private List<AuditTrailAllergensHistoryGridDataRow>? bnxz;
+        private List<AuditTrailAllergensHistoryGridDataRow>? _allergenRows;
         public List<AuditTrailAllergensHistoryGridDataRow>? AllergenRows
         {
-            get => bnxz;
+            get => _allergenRows;
             set
             {
-                if (Equals(bnxz, value)) return;
-                bnxz = value;
+                if (Equals(_allergenRows, value)) return;
+                _allergenRows = value;
                 OnPropertyChanged(nameof(AllergenRows));
             }
         }
 
-        private List<AuditTrailRecipeDeclarationHistoryGridDataRow>? bnya;
+        private List<AuditTrailRecipeDeclarationHistoryGridDataRow>? _recipeDeclarationRows;
         public List<AuditTrailRecipeDeclarationHistoryGridDataRow>? RecipeDeclarationRows
         {
-            get => bnya;
+            get => _recipeDeclarationRows;
             set
             {
-                if (Equals(bnya, value)) return;
-                bnya = value;
+                if (Equals(_recipeDeclarationRows, value)) return;
+                _recipeDeclarationRows = value;
                 OnPropertyChanged(nameof(RecipeDeclarationRows));
             }
         }
 
-        private List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? bnyb;
+        private List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? _listOfIngredientsRows;
         public List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? ListOfIngredientsRows
         {
-            get => bnyb;
+            get => _listOfIngredientsRows;
             set
             {
-                if (Equals(bnyb, value)) return;
-                bnyb = value;
+                if (Equals(_listOfIngredientsRows, value)) return;
+                _listOfIngredientsRows = value;
                 OnPropertyChanged(nameof(ListOfIngredientsRows));
             }
         }
 
-        private List<AuditTrailProductionParametersHistoryGridDataRow>? bnyc;
+        private List<AuditTrailProductionParametersHistoryGridDataRow>? _productionParametersRows;
         public List<AuditTrailProductionParametersHistoryGridDataRow>? ProductionParametersRows
         {
-            get => bnyc;
+            get => _productionParametersRows;
             set
             {
-                if (Equals(bnyc, value)) return;
-                bnyc = value;
+                if (Equals(_productionParametersRows, value)) return;
+                _productionParametersRows = value;
                 OnPropertyChanged(nameof(ProductionParametersRows));
             }
         }
 
-        private List<AuditTrailRecipeCompositionHistoryGridDataRow>? bnyd;
+        private List<AuditTrailRecipeCompositionHistoryGridDataRow>? _compositionRows;
         public List<AuditTrailRecipeCompositionHistoryGridDataRow>? CompositionRows
         {
-            get => bnyd;
+            get => _compositionRows;
             set
             {
-                if (Equals(bnyd, value)) return;
-                bnyd = value;
+                if (Equals(_compositionRows, value)) return;
+                _compositionRows = value;
                 OnPropertyChanged(nameof(CompositionRows));
             }
         }
 
-        private List<AuditTrailClaimsHistoryGridDataRow>? bnye;
+        private List<AuditTrailClaimsHistoryGridDataRow>? _claimRows;
         public List<AuditTrailClaimsHistoryGridDataRow>? ClaimRows
         {
-            get => bnye;
+            get => _claimRows;
             set
             {
-                if (Equals(bnye, value)) return;
-                bnye = value;
+                if (Equals(_claimRows, value)) return;
+                _claimRows = value;
                 OnPropertyChanged(nameof(ClaimRows));
             }
         }
 
-        private int bnyf;
+        private int _selectedSubTab;
         public int SelectedSubTab
         {
-            get => bnyf;
+            get => _selectedSubTab;
             set
             {
-                if (bnyf == value) return;
-                bnyf = value;
+                if (_selectedSubTab == value) return;
+                _selectedSubTab = value;
                 OnPropertyChanged(nameof(SelectedSubTab));
             }
         }
 
-        private bool bnyg;
+        private bool _showDetailScreen;
         public bool ShowDetailScreen
         {
-            get => bnyg;
+            get => _showDetailScreen;
             set
             {
-                if (bnyg == value) return;
-                bnyg = value;
+                if (_showDetailScreen == value) return;
+                _showDetailScreen = value;
                 OnPropertyChanged(nameof(ShowDetailScreen));
             }
         }
 
-        private INorrorelFilter? bnyh;
+        private INorrorelFilter? _analysisFilter;
         public INorrorelFilter? AnalysisFilter
         {
-            get => bnyh;
+            get => _analysisFilter;
             set
             {
-                if (Equals(bnyh, value)) return;
-                bnyh = value;
+                if (Equals(_analysisFilter, value)) return;
+                _analysisFilter = value;
                 OnPropertyChanged(nameof(AnalysisFilter));
             }
         }
 
-        private AuditTrailHistoryViewModel bnyi;
+        private AuditTrailHistoryViewModel _historyViewModel;
         public AuditTrailHistoryViewModel HistoryViewModel
         {
-            get => bnyi;
+            get => _historyViewModel;
             set
             {
-                if (Equals(bnyi, value)) return;
-                bnyi = value;
+                if (Equals(_historyViewModel, value)) return;
+                _historyViewModel = value;
                 OnPropertyChanged(nameof(HistoryViewModel));
             }
         }
@@ -303,7 +303,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // The backing field is set directly, so no change notification is raised while the
             // view model is still being constructed.
-            bnyg = true;
+            _showDetailScreen = true;
             _applicationSettings = new(ClientContext);
             _recipe = recipe;
 

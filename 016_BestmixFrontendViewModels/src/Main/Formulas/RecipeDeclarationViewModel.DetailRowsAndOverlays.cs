@@ -324,15 +324,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private bool boop;
+        private bool _isRecalculated;
         public bool IsRecalculated
         {
-            get => boop;
+            get => _isRecalculated;
             set
             {
-               if(boop == value) return;
+               if(_isRecalculated == value) return;
 
-               boop = value;
+               _isRecalculated = value;
                 OnPropertyChanged(nameof(IsRecalculated));
             }
         }

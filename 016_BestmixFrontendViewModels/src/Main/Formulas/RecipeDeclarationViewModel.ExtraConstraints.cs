@@ -27,14 +27,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
   {
     #region Properties
 
-    private NorrorelUserSettingKey booq;
+    private NorrorelUserSettingKey _viewModeUserSettingsKey;
     protected NorrorelUserSettingKey ViewModeUserSettingsKey
     {
-      get => booq;
+      get => _viewModeUserSettingsKey;
       set
       {
-        if (Equals(booq, value)) { return; }
-        booq = value;
+        if (Equals(_viewModeUserSettingsKey, value)) { return; }
+        _viewModeUserSettingsKey = value;
         OnPropertyChanged(() => ViewModeUserSettingsKey);
       }
     }
@@ -43,74 +43,74 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
     public IControlUserSetting RecipeDeclarationViewUserSettings => UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_RecipeDeclarationView);
 
-    private INorrorelGridContext boor;
+    private INorrorelGridContext _declarationSetGridContext;
     public INorrorelGridContext DeclarationSetGridContext
     {
-      get => boor;
+      get => _declarationSetGridContext;
       private set
       {
-        if (Equals(boor, value)) { return; }
-        boor = value;
+        if (Equals(_declarationSetGridContext, value)) { return; }
+        _declarationSetGridContext = value;
         OnPropertyChanged(() => DeclarationSetGridContext);
       }
     }
 
-    private INorrorelFormContext boos;
+    private INorrorelFormContext _selectDeclarationViewModeFormContext;
     public INorrorelFormContext SelectDeclarationViewModeFormContext 
     {
-      get => boos;
+      get => _selectDeclarationViewModeFormContext;
       private set
       {
-        if (Equals(boos, value)) { return; }
-        boos = value;
+        if (Equals(_selectDeclarationViewModeFormContext, value)) { return; }
+        _selectDeclarationViewModeFormContext = value;
         OnPropertyChanged(() => SelectDeclarationViewModeFormContext);
       }
     }
 
-    private string boot;
+    private string _viewModeName;
     public string ViewModeName 
     {
-      get => boot;
+      get => _viewModeName;
       set
       {
-        if (string.Equals(boot, value, StringComparison.Ordinal)) { return; }
-        boot = value;
+        if (string.Equals(_viewModeName, value, StringComparison.Ordinal)) { return; }
+        _viewModeName = value;
         OnPropertyChanged(() => ViewModeName);
       } 
     }
 
-    private NorrorelGridContext<RecipeDeclarationConsolidatedCompositionRow> boou;
+    private NorrorelGridContext<RecipeDeclarationConsolidatedCompositionRow> _consolidatedDeclarationCompositionGridContext;
     public NorrorelGridContext<RecipeDeclarationConsolidatedCompositionRow> ConsolidatedDeclarationCompositionGridContext
     {
-      get => boou;
+      get => _consolidatedDeclarationCompositionGridContext;
       private set
       {
-        if (Equals(boou, value)) { return; }
-        boou = value;
+        if (Equals(_consolidatedDeclarationCompositionGridContext, value)) { return; }
+        _consolidatedDeclarationCompositionGridContext = value;
         OnPropertyChanged(() => ConsolidatedDeclarationCompositionGridContext);
       }
     }
 
-    private IList<RecipeDeclarationConsolidatedCompositionRow> boov;
+    private IList<RecipeDeclarationConsolidatedCompositionRow> _consolidatedCompositionRows;
     public IList<RecipeDeclarationConsolidatedCompositionRow> ConsolidatedCompositionRows
     {
-      get => boov;
+      get => _consolidatedCompositionRows;
       private set
       {
-        if (Equals(boov, value)) { return; }
-        boov = value;
+        if (Equals(_consolidatedCompositionRows, value)) { return; }
+        _consolidatedCompositionRows = value;
         OnPropertyChanged(() => ConsolidatedCompositionRows);
       }
     }
 
-    private bool boow;
+    private bool _showConsolidatedView;
     public bool ShowConsolidatedView 
     {
-      get => boow;
+      get => _showConsolidatedView;
       set
       {
-        if (boow == value) { return; }
-        boow = value;
+        if (_showConsolidatedView == value) { return; }
+        _showConsolidatedView = value;
         OnPropertyChanged(() => ShowConsolidatedView);
       }
     }
@@ -118,14 +118,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     public bool IsMultiLevelFormula => Entity?.IncludedSubFormulas.IsNotNullOrEmpty() == true;
 
     //same code as ConsolidatedDeclarationCompositionGridContext
-    private NorrorelGridContext<RecipeDeclarationCompositionValue> boox;
+    private NorrorelGridContext<RecipeDeclarationCompositionValue> _declarationCompositionGridContext;
     public NorrorelGridContext<RecipeDeclarationCompositionValue> DeclarationCompositionGridContext
     {
-      get => boox;
+      get => _declarationCompositionGridContext;
       private set
       {
-        if (Equals(boox, value)) { return; }
-        boox = value;
+        if (Equals(_declarationCompositionGridContext, value)) { return; }
+        _declarationCompositionGridContext = value;
         OnPropertyChanged(() => DeclarationCompositionGridContext);
       }
     }

@@ -247,37 +247,37 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     #region Recipe labels
 
-    private INorrorelGridContext bopb;
+    private INorrorelGridContext _recipeLabelsGridContext;
     public INorrorelGridContext RecipeLabelsGridContext
     {
-        get => bopb;
+        get => _recipeLabelsGridContext;
         private set
         {
             // Setting the same instance raises no PropertyChanged.
-            if (Equals(bopb, value))
+            if (Equals(_recipeLabelsGridContext, value))
             {
                 return;
             }
 
-            bopb = value;
+            _recipeLabelsGridContext = value;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(RecipeLabelsGridContext)));
         }
     }
 
-    private IList<RecipeLabel> bopc;
+    private IList<RecipeLabel> _recipeLabels;
     public IList<RecipeLabel> RecipeLabels
     {
-        get => bopc;
+        get => _recipeLabels;
         private set
         {
             // Setting the same list instance raises no notification. ReloadRecipeLabels assigns a
             // new list each time, so a reload always notifies.
-            if (Equals(bopc, value))
+            if (Equals(_recipeLabels, value))
             {
                 return;
             }
 
-            bopc = value;
+            _recipeLabels = value;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(RecipeLabels)));
         }
     }

@@ -37,52 +37,52 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBase<Recipe>
 {
-    private IList<ListDeclarationSet> booy;
+    private IList<ListDeclarationSet> _declarationSets;
     public IList<ListDeclarationSet> DeclarationSets
     {
-        get => booy;
+        get => _declarationSets;
         private set
         {
             // Equals on lists compares references, so only assigning a new list raises the change
             // notification.
-            if (Equals(booy, value))
+            if (Equals(_declarationSets, value))
             {
                 return;
             }
 
-            booy = value;
+            _declarationSets = value;
             OnPropertyChanged(nameof(DeclarationSets));
         }
     }
 
-    private ListDeclarationSet booz;
+    private ListDeclarationSet _selectedDeclarationSet;
     public ListDeclarationSet SelectedDeclarationSet
     {
-        get => booz;
+        get => _selectedDeclarationSet;
         private set
         {
-            if (Equals(booz, value))
+            if (Equals(_selectedDeclarationSet, value))
             {
                 return;
             }
 
-            booz = value;
+            _selectedDeclarationSet = value;
             OnPropertyChanged(nameof(SelectedDeclarationSet));
         }
     }
 
-    private IList<RecipeDeclarationCompositionValue> bopa;
+    private IList<RecipeDeclarationCompositionValue> _visualRowsPerDeclarationSet;
     public IList<RecipeDeclarationCompositionValue> VisualRowsPerDeclarationSet
     {
-        get => bopa;
+        get => _visualRowsPerDeclarationSet;
         private set
         {
-            if (Equals(bopa, value))
+            if (Equals(_visualRowsPerDeclarationSet, value))
             {
                 return;
             }
 
-            bopa = value;
+            _visualRowsPerDeclarationSet = value;
             OnPropertyChanged(nameof(VisualRowsPerDeclarationSet));
         }
     }

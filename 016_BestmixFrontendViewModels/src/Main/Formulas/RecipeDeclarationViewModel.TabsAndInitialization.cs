@@ -44,50 +44,50 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       private string blockingReasons = BestmixRecipeDeclarationViewMode.Composition.Name;
       private NorrorelObservableCollection<ProductMasterLabelDefinitionRow> productMasterLabelDefinitionRows = [];
 
-      private bool bopd;
+      private bool _isInitializingListOfIngredients;
       public bool IsInitializingListOfIngredients
       {
-            get => bopd;
+            get => _isInitializingListOfIngredients;
             private set
             {
-                  if (bopd == value)
+                  if (_isInitializingListOfIngredients == value)
                   {
                         return;
                   }
 
-                  bopd = value;
+                  _isInitializingListOfIngredients = value;
                   OnPropertyChanged(nameof(IsInitializingListOfIngredients));
             }
       }
 
-      private bool bope;
+      private bool _isBlocked;
       public bool IsBlocked
       {
-            get => bope;
+            get => _isBlocked;
             set
             {
-                  if (bope == value)
+                  if (_isBlocked == value)
                   {
                         return;
                   }
 
-                  bope = value;
+                  _isBlocked = value;
                   OnPropertyChanged(nameof(IsBlocked));
             }
       }
 
-      private NorrorelTranslateToken bopf;
+      private NorrorelTranslateToken _blockedToken;
       public NorrorelTranslateToken BlockedToken
       {
-            get => bopf;
+            get => _blockedToken;
             set
             {
-                  if (Equals(bopf, value))
+                  if (Equals(_blockedToken, value))
                   {
                         return;
                   }
 
-                  bopf = value;
+                  _blockedToken = value;
                   OnPropertyChanged(nameof(BlockedToken));
             }
       }
@@ -95,18 +95,18 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       public bool IsNotOpenedFromMultiblend => _formulaOpenedFrom.IsNoneOf(FormulaOpenedFrom.Multiblend_MainRecipe, FormulaOpenedFrom.Multiblend_SubRecipe);
       public bool IsPreviewVisible => IsNotOpenedFromMultiblend;
 
-      private bool bopg;
+      private bool _hasAccessCompendiumRules;
       public bool HasAccessCompendiumRules
       {
-            get => bopg;
+            get => _hasAccessCompendiumRules;
             private set
             {
-                  if (bopg == value)
+                  if (_hasAccessCompendiumRules == value)
                   {
                         return;
                   }
 
-                  bopg = value;
+                  _hasAccessCompendiumRules = value;
                   OnPropertyChanged(nameof(HasAccessCompendiumRules));
             }
       }
@@ -117,18 +117,18 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       /// </summary>
       public bool ShowProductMastersContext => ProductMasters?.Count > 1;
 
-      private NorrorelMenuItemCollection boph;
+      private NorrorelMenuItemCollection _productMasterButtons;
       public NorrorelMenuItemCollection ProductMasterButtons
       {
-            get => boph;
+            get => _productMasterButtons;
             private set
             {
-                  if (Equals(boph, value))
+                  if (Equals(_productMasterButtons, value))
                   {
                         return;
                   }
 
-                  boph = value;
+                  _productMasterButtons = value;
                   OnPropertyChanged(nameof(ProductMasterButtons));
             }
       }
@@ -137,98 +137,98 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       public NorrorelTranslateToken SelectionsToken => BestmixToken.Navigation_Selections;
       public NorrorelTranslateToken CompendiumRulesToken => BestmixDomainType.CompendiumRule.TranslateTokenPlural;
 
-      private ListProductMaster bopi;
+      private ListProductMaster _selectedProductMaster;
       public ListProductMaster SelectedProductMaster
       {
-            get => bopi;
+            get => _selectedProductMaster;
             set
             {
-                  if (Equals(bopi, value))
+                  if (Equals(_selectedProductMaster, value))
                   {
                         return;
                   }
 
-                  bopi = value;
+                  _selectedProductMaster = value;
                   OnPropertyChanged(nameof(SelectedProductMaster));
             }
       }
 
-      private NorrorelTranslateToken bopj;
+      private NorrorelTranslateToken _selectedProductMastersDisplayValue;
       public NorrorelTranslateToken SelectedProductMastersDisplayValue
       {
-            get => bopj;
+            get => _selectedProductMastersDisplayValue;
             set
             {
-                  if (Equals(bopj, value))
+                  if (Equals(_selectedProductMastersDisplayValue, value))
                   {
                         return;
                   }
 
-                  bopj = value;
+                  _selectedProductMastersDisplayValue = value;
                   OnPropertyChanged(nameof(SelectedProductMastersDisplayValue));
             }
       }
 
-      private IControlUserSetting? bopk;
+      private IControlUserSetting? _declarationGridUserSettings;
       public IControlUserSetting? DeclarationGridUserSettings
       {
-            get => bopk;
+            get => _declarationGridUserSettings;
             set
             {
-                  if (Equals(bopk, value))
+                  if (Equals(_declarationGridUserSettings, value))
                   {
                         return;
                   }
 
-                  bopk = value;
+                  _declarationGridUserSettings = value;
                   OnPropertyChanged(nameof(DeclarationGridUserSettings));
             }
       }
 
-      private IControlUserSetting? bopl;
+      private IControlUserSetting? _compendiumRulesGridUserSettings;
       public IControlUserSetting? CompendiumRulesGridUserSettings
       {
-            get => bopl;
+            get => _compendiumRulesGridUserSettings;
             set
             {
-                  if (Equals(bopl, value))
+                  if (Equals(_compendiumRulesGridUserSettings, value))
                   {
                         return;
                   }
 
-                  bopl = value;
+                  _compendiumRulesGridUserSettings = value;
                   OnPropertyChanged(nameof(CompendiumRulesGridUserSettings));
             }
       }
 
-      private string? bopm;
+      private string? _declarationGridRows;
       public string? DeclarationGridRows
       {
-            get => bopm;
+            get => _declarationGridRows;
             private set
             {
-                  if (string.Equals(bopm, value, StringComparison.Ordinal))
+                  if (string.Equals(_declarationGridRows, value, StringComparison.Ordinal))
                   {
                         return;
                   }
 
-                  bopm = value;
+                  _declarationGridRows = value;
                   OnPropertyChanged(nameof(DeclarationGridRows));
             }
       }
 
-      private string? bopn;
+      private string? _compendiumRulesGridColumns;
       public string? CompendiumRulesGridColumns
       {
-            get => bopn;
+            get => _compendiumRulesGridColumns;
             private set
             {
-                  if (string.Equals(bopn, value, StringComparison.Ordinal))
+                  if (string.Equals(_compendiumRulesGridColumns, value, StringComparison.Ordinal))
                   {
                         return;
                   }
 
-                  bopn = value;
+                  _compendiumRulesGridColumns = value;
                   OnPropertyChanged(nameof(CompendiumRulesGridColumns));
             }
       }
@@ -238,66 +238,66 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       /// </summary>
       public bool CanEditSelections => !IsViewMode;
 
-      private NorrorelGridContext<ProductMasterLabelDefinitionRow> bopo;
+      private NorrorelGridContext<ProductMasterLabelDefinitionRow> _productMasterLabelDefinitionsContext;
       public NorrorelGridContext<ProductMasterLabelDefinitionRow> ProductMasterLabelDefinitionsContext
       {
-            get => bopo;
+            get => _productMasterLabelDefinitionsContext;
             set
             {
-                  if (Equals(bopo, value))
+                  if (Equals(_productMasterLabelDefinitionsContext, value))
                   {
                         return;
                   }
 
-                  bopo = value;
+                  _productMasterLabelDefinitionsContext = value;
                   OnPropertyChanged(nameof(ProductMasterLabelDefinitionsContext));
             }
       }
 
-      private INorrorelGridContext bopp;
+      private INorrorelGridContext _productMastersContext;
       public INorrorelGridContext ProductMastersContext
       {
-            get => bopp;
+            get => _productMastersContext;
             private set
             {
-                  if (Equals(bopp, value))
+                  if (Equals(_productMastersContext, value))
                   {
                         return;
                   }
 
-                  bopp = value;
+                  _productMastersContext = value;
                   OnPropertyChanged(nameof(ProductMastersContext));
             }
       }
 
-      private INorrorelGridContext bopq;
+      private INorrorelGridContext _compendiumRulesContext;
       public INorrorelGridContext CompendiumRulesContext
       {
-            get => bopq;
+            get => _compendiumRulesContext;
             private set
             {
-                  if (Equals(bopq, value))
+                  if (Equals(_compendiumRulesContext, value))
                   {
                         return;
                   }
 
-                  bopq = value;
+                  _compendiumRulesContext = value;
                   OnPropertyChanged(nameof(CompendiumRulesContext));
             }
       }
 
-      private NorrorelFilter<ProductMasterCompendiumRuleRow> bopr;
+      private NorrorelFilter<ProductMasterCompendiumRuleRow> _productMasterFilter;
       public NorrorelFilter<ProductMasterCompendiumRuleRow> ProductMasterFilter
       {
-            get => bopr;
+            get => _productMasterFilter;
             private set
             {
-                  if (Equals(bopr, value))
+                  if (Equals(_productMasterFilter, value))
                   {
                         return;
                   }
 
-                  bopr = value;
+                  _productMasterFilter = value;
                   OnPropertyChanged(nameof(ProductMasterFilter));
             }
       }
@@ -317,34 +317,34 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
-      private NorrorelObservableCollection<ProductMasterCompendiumRuleRow> bopt;
+      private NorrorelObservableCollection<ProductMasterCompendiumRuleRow> _productMasterCompendiumRules;
       public NorrorelObservableCollection<ProductMasterCompendiumRuleRow> ProductMasterCompendiumRules
       {
-            get => bopt;
+            get => _productMasterCompendiumRules;
             set
             {
-                  if (Equals(bopt, value))
+                  if (Equals(_productMasterCompendiumRules, value))
                   {
                         return;
                   }
 
-                  bopt = value;
+                  _productMasterCompendiumRules = value;
                   OnPropertyChanged(nameof(ProductMasterCompendiumRules));
             }
       }
 
-      private IList<ListProductMaster>? bopu;
+      private IList<ListProductMaster>? _productMasters;
       public IList<ListProductMaster>? ProductMasters
       {
-            get => bopu;
+            get => _productMasters;
             set
             {
-                  if (Equals(bopu, value))
+                  if (Equals(_productMasters, value))
                   {
                         return;
                   }
 
-                  bopu = value;
+                  _productMasters = value;
                   // ShowProductMastersContext is derived from this list, so its change is raised
                   // as well when the list is replaced.
                   OnPropertyChanged(nameof(ShowProductMastersContext));
@@ -352,34 +352,34 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
-      private int bopv;
+      private int _selectedTabIndex;
       public int SelectedTabIndex
       {
-            get => bopv;
+            get => _selectedTabIndex;
             set
             {
-                  if (bopv == value)
+                  if (_selectedTabIndex == value)
                   {
                         return;
                   }
 
-                  bopv = value;
+                  _selectedTabIndex = value;
                   OnPropertyChanged(nameof(SelectedTabIndex));
             }
       }
 
-      private int bopw;
+      private int _previousSelectedTabIndex;
       public int PreviousSelectedTabIndex
       {
-            get => bopw;
+            get => _previousSelectedTabIndex;
             set
             {
-                  if (bopw == value)
+                  if (_previousSelectedTabIndex == value)
                   {
                         return;
                   }
 
-                  bopw = value;
+                  _previousSelectedTabIndex = value;
                   OnPropertyChanged(nameof(PreviousSelectedTabIndex));
             }
       }

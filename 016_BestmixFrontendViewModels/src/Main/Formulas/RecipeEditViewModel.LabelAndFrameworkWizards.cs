@@ -42,23 +42,23 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
 	public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSaveAs
 	{
-		private bool bpfm;
+		private bool _isCompareRecipeShown;
 
-		private bool bpfn;
+		private bool _includedIngredientEdited;
 
 		private bool IsCompareRecipeShown
 		{
 			get
 			{
-				return this.bpfm;
+				return this._isCompareRecipeShown;
 			}
 			set
 			{
-				if (this.bpfm == value)
+				if (this._isCompareRecipeShown == value)
 				{
 					return;
 				}
-				this.bpfm = value;
+				this._isCompareRecipeShown = value;
 				this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsCompareRecipeShown)));
 			}
 		}
@@ -67,15 +67,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 		{
 			get
 			{
-				return this.bpfn;
+				return this._includedIngredientEdited;
 			}
 			set
 			{
-				if (this.bpfn == value)
+				if (this._includedIngredientEdited == value)
 				{
 					return;
 				}
-				this.bpfn = value;
+				this._includedIngredientEdited = value;
 				this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(IncludedIngredientEdited)));
 			}
 		}

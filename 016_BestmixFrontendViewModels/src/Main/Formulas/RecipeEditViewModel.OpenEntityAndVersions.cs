@@ -38,15 +38,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions.ICanSaveAs
     {
-        private bool bpfe;
+        private bool _isManageRecipeVersionsShown;
         public bool IsManageRecipeVersionsShown
         {
-            get => bpfe;
+            get => _isManageRecipeVersionsShown;
             set
             {
-                if (bpfe == value)
+                if (_isManageRecipeVersionsShown == value)
                     return;
-                bpfe = value;
+                _isManageRecipeVersionsShown = value;
                 OnPropertyChanged(nameof(IsManageRecipeVersionsShown));
             }
         }
@@ -152,14 +152,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public NorrorelTranslateToken WorkflowButtonToken => Entity?.Status.DescriptionOrNoDescription.AsToken();
 
-        private ICommand bpff;
+        private ICommand _workflowButtonCommand;
         public ICommand WorkflowButtonCommand
         {
-            get => bpff;
+            get => _workflowButtonCommand;
             private set
             {
-                if (Equals(bpff, value)) return;
-                bpff = value;
+                if (Equals(_workflowButtonCommand, value)) return;
+                _workflowButtonCommand = value;
                 OnPropertyChanged(nameof(WorkflowButtonCommand));
             }
         }
@@ -211,67 +211,67 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public override bool HasWorkflowAttached => Entity?.HasWorkflowAttached ?? false;
 
-        private WorkflowViewModelHelper bpfh;
+        private WorkflowViewModelHelper _workflowHelper;
         public WorkflowViewModelHelper WorkflowHelper
         {
-            get => bpfh;
+            get => _workflowHelper;
             private set
             {
-                if (Equals(bpfh, value))
+                if (Equals(_workflowHelper, value))
                     return;
-                bpfh = value;
+                _workflowHelper = value;
                 OnPropertyChanged(nameof(WorkflowHelper));
             }
         }
 
-        private List<int> bpfi;
+        private List<int> _userWorkflowStepApprovalRoles;
         public List<int> UserWorkflowStepApprovalRoles
         {
-            get => bpfi;
+            get => _userWorkflowStepApprovalRoles;
             private set
             {
-                if (Equals(bpfi, value))
+                if (Equals(_userWorkflowStepApprovalRoles, value))
                     return;
-                bpfi = value;
+                _userWorkflowStepApprovalRoles = value;
                 OnPropertyChanged(nameof(UserWorkflowStepApprovalRoles));
             }
         }
 
-        private bool bpfj;
+        private bool _canApproveStep;
         public bool CanApproveStep
         {
-            get => bpfj;
+            get => _canApproveStep;
             private set
             {
-                if (bpfj == value)
+                if (_canApproveStep == value)
                     return;
-                bpfj = value;
+                _canApproveStep = value;
                 OnPropertyChanged(nameof(CanApproveStep));
             }
         }
 
-        private bool bpfk;
+        private bool _canRejectStep;
         public bool CanRejectStep
         {
-            get => bpfk;
+            get => _canRejectStep;
             private set
             {
-                if (bpfk == value)
+                if (_canRejectStep == value)
                     return;
-                bpfk = value;
+                _canRejectStep = value;
                 OnPropertyChanged(nameof(CanRejectStep));
             }
         }
 
-        private bool bpfl;
+        private bool _canProceedStep;
         public bool CanProceedStep
         {
-            get => bpfl;
+            get => _canProceedStep;
             private set
             {
-                if (bpfl == value)
+                if (_canProceedStep == value)
                     return;
-                bpfl = value;
+                _canProceedStep = value;
                 OnPropertyChanged(nameof(CanProceedStep));
             }
         }

@@ -35,38 +35,38 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 {
     #region Properties
 
-    private bool ashg;
+    private bool _isResultProcessingInProgress;
     /// <summary>
     /// Each change also notifies IsProcessingNotInProgress, because CanClose and the UI read that
     /// combined flag.
     /// </summary>
     public bool IsResultProcessingInProgress
     {
-        get { return ashg; }
+        get { return _isResultProcessingInProgress; }
         set
         {
-            if (ashg == value)
+            if (_isResultProcessingInProgress == value)
                 return;
 
-            ashg = value;
+            _isResultProcessingInProgress = value;
             NotifyOfPropertyChange(() => IsProcessingNotInProgress);
             NotifyOfPropertyChange(() => IsResultProcessingInProgress);
         }
     }
 
-    private bool ashh;
+    private bool _isEvaluationOptimizationInProgress;
     /// <summary>
     /// Same pattern as result processing; the derived flag must be raised together with this one.
     /// </summary>
     public bool IsEvaluationOptimizationInProgress
     {
-        get { return ashh; }
+        get { return _isEvaluationOptimizationInProgress; }
         set
         {
-            if (ashh == value)
+            if (_isEvaluationOptimizationInProgress == value)
                 return;
 
-            ashh = value;
+            _isEvaluationOptimizationInProgress = value;
             NotifyOfPropertyChange(() => IsProcessingNotInProgress);
             NotifyOfPropertyChange(() => IsEvaluationOptimizationInProgress);
         }

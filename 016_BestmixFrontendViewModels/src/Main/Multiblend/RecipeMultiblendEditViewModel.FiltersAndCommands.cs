@@ -245,70 +245,70 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
     #region Optimize progress indicator
 
-    private double ashi;
+    private double _optimizeProgressPercentage;
     public double OptimizeProgressPercentage
     {
         get
         {
-            return ashi;
+            return _optimizeProgressPercentage;
         }
         set
         {
             // Setters skip notification when the value is unchanged, so bound progress controls
             // are not refreshed needlessly. Strings are compared ordinally.
-            if (ashi == value)
+            if (_optimizeProgressPercentage == value)
                 return;
-            ashi = value;
+            _optimizeProgressPercentage = value;
             OnPropertyChanged(nameof(OptimizeProgressPercentage));
         }
     }
 
-    private string ashj;
+    private string _optimizeProgressInfo;
     public string OptimizeProgressInfo
     {
         get
         {
-            return ashj;
+            return _optimizeProgressInfo;
         }
         set
         {
-            if (string.Equals(ashj, value, System.StringComparison.Ordinal))
+            if (string.Equals(_optimizeProgressInfo, value, System.StringComparison.Ordinal))
                 return;
 
-            ashj = value;
+            _optimizeProgressInfo = value;
             OnPropertyChanged(nameof(OptimizeProgressInfo));
         }
     }
 
-    private string ashk;
+    private string _optimizeProgressTaskId;
     public string OptimizeProgressTaskId
     {
         get
         {
-            return ashk;
+            return _optimizeProgressTaskId;
         }
         set
         {
-            if (string.Equals(ashk, value, System.StringComparison.Ordinal))
+            if (string.Equals(_optimizeProgressTaskId, value, System.StringComparison.Ordinal))
                 return;
 
-            ashk = value;
+            _optimizeProgressTaskId = value;
             OnPropertyChanged(nameof(OptimizeProgressTaskId));
         }
     }
 
-    private bool ashl;
+    private bool _showOptimizeProgress;
     public bool ShowOptimizeProgress
     {
         get
         {
-            return ashl;
+            return _showOptimizeProgress;
         }
         set
         {
-            if (ashl == value)
+            if (_showOptimizeProgress == value)
                 return;
-            ashl = value;
+            _showOptimizeProgress = value;
             OnPropertyChanged(nameof(ShowOptimizeProgress));
         }
     }

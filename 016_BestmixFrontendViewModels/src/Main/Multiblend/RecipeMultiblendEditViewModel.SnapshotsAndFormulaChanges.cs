@@ -379,21 +379,21 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             return Task.FromResult(true);
         }
 
-        private bool ashm;
+        private bool _isPostProcessingInProgress;
         public bool IsPostProcessingInProgress
         {
             get
             {
-                return ashm;
+                return _isPostProcessingInProgress;
             }
             set
             {
-                if (ashm == value)
+                if (_isPostProcessingInProgress == value)
                 {
                     return;
                 }
 
-                ashm = value;
+                _isPostProcessingInProgress = value;
                 // The combined and the inverted properties depend on this value, so both are
                 // raised along with it.
                 OnPropertyChanged(nameof(IsProcessingNotInProgress));
@@ -410,59 +410,59 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
-        private int ashn;
+        private int _postProcessingProgressPercentage;
         public int PostProcessingProgressPercentage
         {
             get
             {
-                return ashn;
+                return _postProcessingProgressPercentage;
             }
             set
             {
-                if (ashn == value)
+                if (_postProcessingProgressPercentage == value)
                 {
                     return;
                 }
 
-                ashn = value;
+                _postProcessingProgressPercentage = value;
                 OnPropertyChanged(nameof(PostProcessingProgressPercentage));
             }
         }
 
-        private PostProcessQueuedState asho;
+        private PostProcessQueuedState _postProcessingQueuedState;
         private PostProcessQueuedState PostProcessingQueuedState
         {
             get
             {
-                return asho;
+                return _postProcessingQueuedState;
             }
             set
             {
-                if (Equals(asho, value))
+                if (Equals(_postProcessingQueuedState, value))
                 {
                     return;
                 }
 
-                asho = value;
+                _postProcessingQueuedState = value;
                 OnPropertyChanged(nameof(PostProcessingQueuedState));
             }
         }
 
-        private bool ashp;
+        private bool _isFinalizingPostProcessing;
         private bool IsFinalizingPostProcessing
         {
             get
             {
-                return ashp;
+                return _isFinalizingPostProcessing;
             }
             set
             {
-                if (ashp == value)
+                if (_isFinalizingPostProcessing == value)
                 {
                     return;
                 }
 
-                ashp = value;
+                _isFinalizingPostProcessing = value;
                 OnPropertyChanged(nameof(IsFinalizingPostProcessing));
             }
         }

@@ -42,80 +42,80 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             NotifyOfPropertyChange(() => DisplayTokenWithEntityState);
         }
         
-        private RecipeMultiblendMaterialsViewModel asgn;
+        private RecipeMultiblendMaterialsViewModel _formulaMultiblendMaterialsViewModel;
         public RecipeMultiblendMaterialsViewModel FormulaMultiblendMaterialsViewModel
         {
-            get => asgn;
+            get => _formulaMultiblendMaterialsViewModel;
             set
             {
                 // The equality guard stops a change notification from being raised when the same
                 // view-model is assigned again.
-                if (Equals(asgn, value))
+                if (Equals(_formulaMultiblendMaterialsViewModel, value))
                     return;
-                asgn = value;
+                _formulaMultiblendMaterialsViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendMaterialsViewModel));
             }
         }
-        private RecipeMultiblendConsolidatedMaterialsViewModel asgo;
+        private RecipeMultiblendConsolidatedMaterialsViewModel _formulaMultiblendConsolidatedMaterialsViewModel;
         public RecipeMultiblendConsolidatedMaterialsViewModel FormulaMultiblendConsolidatedMaterialsViewModel
         {
-            get => asgo;
+            get => _formulaMultiblendConsolidatedMaterialsViewModel;
             set
             {
-                if (Equals(asgo, value))
+                if (Equals(_formulaMultiblendConsolidatedMaterialsViewModel, value))
                     return;
-                asgo = value;
+                _formulaMultiblendConsolidatedMaterialsViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendConsolidatedMaterialsViewModel));
             }
         }
-        private RecipeMultiblendNutrientsViewModel asgp;
+        private RecipeMultiblendNutrientsViewModel _formulaMultiblendNutrientsViewModel;
         public RecipeMultiblendNutrientsViewModel FormulaMultiblendNutrientsViewModel
         {
-            get => asgp;
+            get => _formulaMultiblendNutrientsViewModel;
             set
             {
-                if (Equals(asgp, value))
+                if (Equals(_formulaMultiblendNutrientsViewModel, value))
                     return;
-                asgp = value;
+                _formulaMultiblendNutrientsViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendNutrientsViewModel));
 
             }
         }
-        private RecipeMultiblendExternalConstraintsViewModel asgq;
+        private RecipeMultiblendExternalConstraintsViewModel _formulaMultiblendExternalConstraintsViewModel;
         public RecipeMultiblendExternalConstraintsViewModel FormulaMultiblendExternalConstraintsViewModel
         {
-            get => asgq;
+            get => _formulaMultiblendExternalConstraintsViewModel;
             set
             {
-                if (Equals(asgq, value))
+                if (Equals(_formulaMultiblendExternalConstraintsViewModel, value))
                     return;
-                asgq = value;
+                _formulaMultiblendExternalConstraintsViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendExternalConstraintsViewModel));
 
             }
         }
-        private RecipeMultiblendParametersOverviewViewModel asgr;
+        private RecipeMultiblendParametersOverviewViewModel _formulaMultiblendParametersOverviewViewModel;
         public RecipeMultiblendParametersOverviewViewModel FormulaMultiblendParametersOverviewViewModel
         {
-            get => asgr;
+            get => _formulaMultiblendParametersOverviewViewModel;
             set
             {
-                if (Equals(asgr, value))
+                if (Equals(_formulaMultiblendParametersOverviewViewModel, value))
                     return;
-                asgr = value;
+                _formulaMultiblendParametersOverviewViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendParametersOverviewViewModel));
 
             }
         }
-        private RecipeMultiblendExtraInformationViewModel asgs;
+        private RecipeMultiblendExtraInformationViewModel _formulaMultiblendExtraInformationViewModel;
         public RecipeMultiblendExtraInformationViewModel FormulaMultiblendExtraInformationViewModel
         {
-            get => asgs;
+            get => _formulaMultiblendExtraInformationViewModel;
             set
             {
-                if (Equals(asgs, value))
+                if (Equals(_formulaMultiblendExtraInformationViewModel, value))
                     return; 
-                asgs = value;
+                _formulaMultiblendExtraInformationViewModel = value;
                 this.OnPropertyChanged(nameof(FormulaMultiblendExtraInformationViewModel));
 
             }
@@ -179,27 +179,27 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Overview.Name) ??
                    false);
         }
-        private IRelatedData asgt;
+        private IRelatedData _relatedData;
         public IRelatedData RelatedData
         {
-            get => asgt;
+            get => _relatedData;
             set
             {
-                if (Equals(asgt, value))
+                if (Equals(_relatedData, value))
                     return;
-                asgt = value;
+                _relatedData = value;
                 this.OnPropertyChanged(nameof(RelatedData));
             }
         }
-        private WorkingDataSet asgu;
+        private WorkingDataSet _wds;
         public WorkingDataSet Wds
         {
-            get => asgu;
+            get => _wds;
             set
             {
-                if (Equals(asgu, value))
+                if (Equals(_wds, value))
                     return;
-                asgu = value;
+                _wds = value;
                 // ShowSwingOptimizeWarning reads Wds, so the warning and the optimize token,
                 // cost-constraints token and image that depend on it are notified along with Wds.
                 this.OnPropertyChanged(nameof(ShowSwingOptimizeWarning));
@@ -229,15 +229,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
-        private bool asgv;
+        private bool _dataAvailable;
         public bool DataAvailable
         {
-            get => asgv;
+            get => _dataAvailable;
             private set
             {
-                if (asgv == value)
+                if (_dataAvailable == value)
                     return;
-                asgv = value;
+                _dataAvailable = value;
                 this.OnPropertyChanged(nameof(DataAvailable));
             }
         }
@@ -253,15 +253,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             return Task.CompletedTask;
         }
 
-        private bool asgw;
+        private bool _solutionAvailable;
         public bool SolutionAvailable
         {
-            get => asgw;
+            get => _solutionAvailable;
             private set
             {
-                if (asgw == value)
+                if (_solutionAvailable == value)
                     return;
-                asgw = value;
+                _solutionAvailable = value;
                 // CompareWithPreviousSolution and the CanPostProcTemp and CanBatchProcTemp flags
                 // depend on SolutionAvailable, so they are re-notified before the property itself.
                 this.OnPropertyChanged(nameof(CompareWithPreviousSolution));
@@ -271,15 +271,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
-        private bool asgx;
+        private bool _canLoadResults;
         public bool CanLoadResults
         {
-            get => asgx;
+            get => _canLoadResults;
             private set
             {
-                if (asgx == value)
+                if (_canLoadResults == value)
                     return;
-                asgx = value;
+                _canLoadResults = value;
                 this.OnPropertyChanged(nameof(CanLoadResults));
             }
         }
@@ -345,41 +345,41 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     && !ClientContext.Session.PermissionInfo.LicenseInfo.SubscriptionPlanReadonly);
         }
 
-        private bool asgy;
+        private bool _canLoadConstraints;
         public bool CanLoadConstraints
         {
-            get => asgy;
+            get => _canLoadConstraints;
             private set
             {
-                if (asgy == value)
+                if (_canLoadConstraints == value)
                     return;
-                asgy = value;
+                _canLoadConstraints = value;
                 this.OnPropertyChanged(nameof(CanLoadConstraints));
             }
         }
 
-        private bool asgz;
+        private bool _compareWithProduction;
         public bool CompareWithProduction
         {
-            get => asgz;
+            get => _compareWithProduction;
             private set
             {
-                if (asgz == value)
+                if (_compareWithProduction == value)
                     return;
-                asgz = value;
+                _compareWithProduction = value;
                 this.OnPropertyChanged(nameof(CompareWithProduction));
             }
         }
 
-        private bool asha;
+        private bool _compareAnalysisWithProduction;
         public bool CompareAnalysisWithProduction
         {
-            get => asha;
+            get => _compareAnalysisWithProduction;
             private set
             {
-                if (asha == value)
+                if (_compareAnalysisWithProduction == value)
                     return;
-                asha = value;
+                _compareAnalysisWithProduction = value;
                 this.OnPropertyChanged(nameof(CompareAnalysisWithProduction));
             }
         }
@@ -429,32 +429,32 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 ? BestmixImage.OptimizeWarning
                 : BestmixImage.Optimize;
 
-        private bool ashb;
+        private bool _isConsolidatedTabSelected;
         public bool IsConsolidatedTabSelected
         {
-            get => ashb;
+            get => _isConsolidatedTabSelected;
             private set
             {
-                if (ashb == value)
+                if (_isConsolidatedTabSelected == value)
                     return;
-                ashb = value;
+                _isConsolidatedTabSelected = value;
                 this.OnPropertyChanged(nameof(IsConsolidatedTabSelected));
             }
         }
 
         public NorrorelObservableCollection<ListSite> SitesForFilter { get; }
 
-        private ListSite ashc;
+        private ListSite _selectedSiteForFilter;
         public ListSite SelectedSiteForFilter
         {
-            get => ashc;
+            get => _selectedSiteForFilter;
             set
             {
-                if (Equals(ashc, value))
+                if (Equals(_selectedSiteForFilter, value))
                     return;
                 // The suffix and the composed title are notified as well, because both read the
                 // selected site.
-                ashc = value;
+                _selectedSiteForFilter = value;
                 this.OnPropertyChanged(nameof(SiteFilterDisplayValue));
                 this.OnPropertyChanged(nameof(DisplayTokenWithEntityState));
                 this.OnPropertyChanged(nameof(SelectedSiteForFilter));
@@ -473,32 +473,32 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
-        private NorrorelTranslateToken ashd;
+        private NorrorelTranslateToken _siteFilterToken;
         public NorrorelTranslateToken SiteFilterToken
         {
-            get => ashd;
+            get => _siteFilterToken;
             set
             {
-                if (Equals(ashd, value))
+                if (Equals(_siteFilterToken, value))
                     return;
-                ashd = value;
+                _siteFilterToken = value;
                 this.OnPropertyChanged(nameof(SiteFilterToken));
             }
         }
 
         public NorrorelObservableCollection<ListDimension> DimensionsForFilter { get; }
 
-        private ListDimension ashe;
+        private ListDimension _selectedDimensionForFilter;
         public ListDimension SelectedDimensionForFilter
         {
-            get => ashe;
+            get => _selectedDimensionForFilter;
             set
             {
-                if (Equals(ashe, value))
+                if (Equals(_selectedDimensionForFilter, value))
                     return;
                 // The suffix and the composed title are notified as well, because both read the
                 // selected dimension.
-                ashe = value;
+                _selectedDimensionForFilter = value;
                 this.OnPropertyChanged(nameof(DimensionFilterDisplayValue));
                 this.OnPropertyChanged(nameof(DisplayTokenWithEntityState));
                 this.OnPropertyChanged(nameof(SelectedDimensionForFilter));
@@ -516,15 +516,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
-        private NorrorelTranslateToken ashf;
+        private NorrorelTranslateToken _dimensionFilterToken;
         public NorrorelTranslateToken DimensionFilterToken
         {
-            get => ashf;
+            get => _dimensionFilterToken;
             set
             {
-                if (Equals(ashf, value))
+                if (Equals(_dimensionFilterToken, value))
                     return;
-                ashf = value;
+                _dimensionFilterToken = value;
                 this.OnPropertyChanged(nameof(DimensionFilterToken));
             }
         }

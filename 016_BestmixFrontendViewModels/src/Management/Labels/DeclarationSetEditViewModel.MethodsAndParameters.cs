@@ -246,34 +246,34 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
 
     #region Parameters
 
-    private NorrorelGridContext<ListParameter> aiez;
+    private NorrorelGridContext<ListParameter> _parametersGridContext;
     public NorrorelGridContext<ListParameter> ParametersGridContext
     {
-        get => aiez;
+        get => _parametersGridContext;
         private set
         {
-            if (Equals(aiez, value))
+            if (Equals(_parametersGridContext, value))
             {
                 return;
             }
 
-            aiez = value;
+            _parametersGridContext = value;
             OnPropertyChanged(nameof(ParametersGridContext));
         }
     }
 
-    private List<ListParameter>? aifa;
+    private List<ListParameter>? _parameters;
     public List<ListParameter>? Parameters
     {
-        get => aifa;
+        get => _parameters;
         set
         {
-            if (Equals(aifa, value))
+            if (Equals(_parameters, value))
             {
                 return;
             }
 
-            aifa = value;
+            _parameters = value;
             OnPropertyChanged(nameof(Parameters));
         }
     }

@@ -263,14 +263,14 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
         }
     }
 
-    private DeclarationSetLinkedIngredientsViewModel aiew;
+    private DeclarationSetLinkedIngredientsViewModel _declarationSetLinkedIngredientsViewModel;
     public DeclarationSetLinkedIngredientsViewModel DeclarationSetLinkedIngredientsViewModel
     {
-        get => aiew;
+        get => _declarationSetLinkedIngredientsViewModel;
         private set
         {
-            if (Equals(aiew, value)) return;
-            aiew = value;
+            if (Equals(_declarationSetLinkedIngredientsViewModel, value)) return;
+            _declarationSetLinkedIngredientsViewModel = value;
             OnPropertyChanged();
         }
     }

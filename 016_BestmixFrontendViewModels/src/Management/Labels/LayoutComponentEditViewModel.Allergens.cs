@@ -166,16 +166,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       PreviewText = previewText;
     }
 
-    private bool ajhi;
+    private bool _isAllergensLayoutComponent;
     public bool IsAllergensLayoutComponent
     {
-      get => ajhi;
+      get => _isAllergensLayoutComponent;
       set
       {
-        if (ajhi == value)
+        if (_isAllergensLayoutComponent == value)
           return;
 
-        ajhi = value;
+        _isAllergensLayoutComponent = value;
 
         // The tab visibility properties are computed from this flag, so they are raised here for
         // the view to re-evaluate them.
@@ -187,16 +187,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
-    private LayoutSettingsAllergens ajhj;
+    private LayoutSettingsAllergens _layoutSettingsAllergens;
     public LayoutSettingsAllergens LayoutSettingsAllergens
     {
-      get => ajhj;
+      get => _layoutSettingsAllergens;
       set
       {
-        if (Equals(ajhj, value))
+        if (Equals(_layoutSettingsAllergens, value))
           return;
 
-        ajhj = value;
+        _layoutSettingsAllergens = value;
 
         // Format, status printing and the required-status flags are all derived from these
         // settings; each is raised so bindings refresh whenever the settings object is replaced.
@@ -212,15 +212,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
-    private PreviewSettingsAllergens ajhk;
+    private PreviewSettingsAllergens _previewSettingsAllergens;
     public PreviewSettingsAllergens PreviewSettingsAllergens
     {
-      get => ajhk;
+      get => _previewSettingsAllergens;
       set
       {
-        if (Equals(ajhk, value))
+        if (Equals(_previewSettingsAllergens, value))
           return;
-        ajhk = value;
+        _previewSettingsAllergens = value;
         OnPropertyChanged(nameof(PreviewSettingsAllergens));
       }
     }
@@ -238,68 +238,68 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     /// </summary>
     public bool IsAllergensColumnOrderGridVisible => IsAllergensParametersTabVisible && IsAllergensColumnsFormat;
 
-    private INorrorelFormContext ajhl;
+    private INorrorelFormContext _allergensParametersFormContext;
     public INorrorelFormContext AllergensParametersFormContext
     {
-      get => ajhl;
+      get => _allergensParametersFormContext;
       private set
       {
-        if (Equals(ajhl, value))
+        if (Equals(_allergensParametersFormContext, value))
           return;
 
-        ajhl = value;
+        _allergensParametersFormContext = value;
         OnPropertyChanged(nameof(AllergensParametersFormContext));
       }
     }
-    private INorrorelFormContext ajhm;
+    private INorrorelFormContext _allergensValueSettingsFormContext;
     public INorrorelFormContext AllergensValueSettingsFormContext
     {
-      get => ajhm;
+      get => _allergensValueSettingsFormContext;
       private set
       {
-        if (Equals(ajhm, value))
+        if (Equals(_allergensValueSettingsFormContext, value))
           return;
 
-        ajhm = value;
+        _allergensValueSettingsFormContext = value;
         OnPropertyChanged(nameof(AllergensValueSettingsFormContext));
       }
     }
-    private INorrorelFormContext ajhn;
+    private INorrorelFormContext _allergensFontFormContext;
     public INorrorelFormContext AllergensFontFormContext
     {
-      get => ajhn;
+      get => _allergensFontFormContext;
       private set
       {
-        if (Equals(ajhn, value))
+        if (Equals(_allergensFontFormContext, value))
           return;
 
-        ajhn = value;
+        _allergensFontFormContext = value;
         OnPropertyChanged(nameof(AllergensFontFormContext));
       }
     }
-    private NorrorelGridContext<LayoutComponentColumnOrder> ajho;
+    private NorrorelGridContext<LayoutComponentColumnOrder> _allergensColumnOrderGridContext;
     public NorrorelGridContext<LayoutComponentColumnOrder> AllergensColumnOrderGridContext
     {
-      get => ajho;
+      get => _allergensColumnOrderGridContext;
       private set
       {
-        if (Equals(ajho, value))
+        if (Equals(_allergensColumnOrderGridContext, value))
           return;
 
-        ajho = value;
+        _allergensColumnOrderGridContext = value;
         OnPropertyChanged(nameof(AllergensColumnOrderGridContext));
       }
     }
-    private INorrorelFormContext ajhp;
+    private INorrorelFormContext _allergensPreviewSettingsFormContext;
     public INorrorelFormContext AllergensPreviewSettingsFormContext
     {
-      get => ajhp;
+      get => _allergensPreviewSettingsFormContext;
       private set
       {
-        if (Equals(ajhp, value))
+        if (Equals(_allergensPreviewSettingsFormContext, value))
           return;
 
-        ajhp = value;
+        _allergensPreviewSettingsFormContext = value;
         OnPropertyChanged(nameof(AllergensPreviewSettingsFormContext));
       }
     }
@@ -320,16 +320,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     public bool IsAbsentStatusRequired => PrintAllergenStatus && (LayoutSettingsAllergens?.PrintAllergenWhenAbsent ?? false);
     public bool IsUnknownStatusRequired => PrintAllergenStatus && (LayoutSettingsAllergens?.PrintAllergenWhenUnknown ?? false);
 
-    private IEnumerable<ListAllergenSet> ajhq;
+    private IEnumerable<ListAllergenSet> _allAllergenSets;
     public IEnumerable<ListAllergenSet> AllAllergenSets
     {
-      get => ajhq;
+      get => _allAllergenSets;
       private set
       {
-        if (Equals(ajhq, value))
+        if (Equals(_allAllergenSets, value))
           return;
 
-        ajhq = value;
+        _allAllergenSets = value;
         OnPropertyChanged(nameof(AllAllergenSets));
       }
     }

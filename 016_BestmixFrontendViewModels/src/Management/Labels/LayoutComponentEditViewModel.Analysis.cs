@@ -80,17 +80,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private LayoutSettingsAnalysis ajhs;
+        private LayoutSettingsAnalysis _layoutSettingsAnalysis;
         public LayoutSettingsAnalysis LayoutSettingsAnalysis
         {
-            get => ajhs;
+            get => _layoutSettingsAnalysis;
             set
             {
                 // Equals is a reference or value check on the whole settings object. Replacing it
                 // re-raises every flag derived from its fields. Edits to individual fields do not
                 // pass through here.
-                if (Equals(ajhs, value)) return;
-                ajhs = value;
+                if (Equals(_layoutSettingsAnalysis, value)) return;
+                _layoutSettingsAnalysis = value;
                 NotifyOfPropertyChange(() => IsNutrientFieldVisible);
                 NotifyOfPropertyChange(() => IsAnalysisContinuousFormat);
                 NotifyOfPropertyChange(() => IsAnalysisColumnsFormat);
@@ -101,14 +101,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private PreviewSettingsAnalysis ajht;
+        private PreviewSettingsAnalysis _previewSettingsAnalysis;
         public PreviewSettingsAnalysis PreviewSettingsAnalysis
         {
-            get => ajht;
+            get => _previewSettingsAnalysis;
             set
             {
-                if (Equals(ajht, value)) return;
-                ajht = value;
+                if (Equals(_previewSettingsAnalysis, value)) return;
+                _previewSettingsAnalysis = value;
                 NotifyOfPropertyChange(() => RecognitionNumberFieldsVisible);
                 NotifyOfPropertyChange(() => PreviewSettingsAnalysis);
             }
@@ -142,74 +142,74 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get => IsAnalysisParametersTabVisible && IsAnalysisColumnsFormat;
         }
 
-        private List<ListUnit> ajhu;
+        private List<ListUnit> _filteredUnits;
         public List<ListUnit> FilteredUnits
         {
-            get => ajhu;
+            get => _filteredUnits;
             private set
             {
-                if (Equals(ajhu, value)) return;
-                ajhu = value;
+                if (Equals(_filteredUnits, value)) return;
+                _filteredUnits = value;
                 NotifyOfPropertyChange(() => FilteredUnits);
             }
         }
 
-        private INorrorelFormContext ajhv;
+        private INorrorelFormContext _analysisParametersFormContext;
         public INorrorelFormContext AnalysisParametersFormContext
         {
-            get => ajhv;
+            get => _analysisParametersFormContext;
             private set
             {
-                if (Equals(ajhv, value)) return;
-                ajhv = value;
+                if (Equals(_analysisParametersFormContext, value)) return;
+                _analysisParametersFormContext = value;
                 NotifyOfPropertyChange(() => AnalysisParametersFormContext);
             }
         }
 
-        private INorrorelFormContext ajhw;
+        private INorrorelFormContext _analysisValueSettingsFormContext;
         public INorrorelFormContext AnalysisValueSettingsFormContext
         {
-            get => ajhw;
+            get => _analysisValueSettingsFormContext;
             private set
             {
-                if (Equals(ajhw, value)) return;
-                ajhw = value;
+                if (Equals(_analysisValueSettingsFormContext, value)) return;
+                _analysisValueSettingsFormContext = value;
                 NotifyOfPropertyChange(() => AnalysisValueSettingsFormContext);
             }
         }
 
-        private INorrorelFormContext ajhx;
+        private INorrorelFormContext _analysisFontFormContext;
         public INorrorelFormContext AnalysisFontFormContext
         {
-            get => ajhx;
+            get => _analysisFontFormContext;
             private set
             {
-                if (Equals(ajhx, value)) return;
-                ajhx = value;
+                if (Equals(_analysisFontFormContext, value)) return;
+                _analysisFontFormContext = value;
                 NotifyOfPropertyChange(() => AnalysisFontFormContext);
             }
         }
 
-        private NorrorelGridContext<LayoutComponentColumnOrder> ajhy;
+        private NorrorelGridContext<LayoutComponentColumnOrder> _analysisColumnOrderGridContext;
         public NorrorelGridContext<LayoutComponentColumnOrder> AnalysisColumnOrderGridContext
         {
-            get => ajhy;
+            get => _analysisColumnOrderGridContext;
             private set
             {
-                if (Equals(ajhy, value)) return;
-                ajhy = value;
+                if (Equals(_analysisColumnOrderGridContext, value)) return;
+                _analysisColumnOrderGridContext = value;
                 NotifyOfPropertyChange(() => AnalysisColumnOrderGridContext);
             }
         }
 
-        private INorrorelFormContext ajhz;
+        private INorrorelFormContext _analysisPreviewSettingsFormContext;
         public INorrorelFormContext AnalysisPreviewSettingsFormContext
         {
-            get => ajhz;
+            get => _analysisPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajhz, value)) return;
-                ajhz = value;
+                if (Equals(_analysisPreviewSettingsFormContext, value)) return;
+                _analysisPreviewSettingsFormContext = value;
                 NotifyOfPropertyChange(() => AnalysisPreviewSettingsFormContext);
             }
         }

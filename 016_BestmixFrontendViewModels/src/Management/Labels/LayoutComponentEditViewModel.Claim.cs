@@ -101,17 +101,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         #region Claim
 
-        private bool ajia;
+        private bool _isClaimLayoutComponent;
         public bool IsClaimLayoutComponent
         {
-            get => ajia;
+            get => _isClaimLayoutComponent;
             set
             {
                 // Re-raising is skipped when unchanged; on a change every tab-visibility property
                 // that depends on this flag is re-announced, since their getters are computed and
                 // have no setters of their own.
-                if (ajia == value) return;
-                ajia = value;
+                if (_isClaimLayoutComponent == value) return;
+                _isClaimLayoutComponent = value;
                 OnPropertyChanged(() => IsClaimParametersTabVisible);
                 OnPropertyChanged(() => IsClaimColumnOrderGridVisible);
                 OnPropertyChanged(() => IsClaimValueSettingsTabVisible);
@@ -120,17 +120,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private LayoutSettingsClaim ajib;
+        private LayoutSettingsClaim _layoutSettingsClaim;
         public LayoutSettingsClaim LayoutSettingsClaim
         {
-            get => ajib;
+            get => _layoutSettingsClaim;
             set
             {
                 // The computed format and status properties all read from this object, so
                 // replacing it must notify each of them; editing fields inside the same instance
                 // does not raise these notifications.
-                if (Equals(ajib, value)) return;
-                ajib = value;
+                if (Equals(_layoutSettingsClaim, value)) return;
+                _layoutSettingsClaim = value;
                 OnPropertyChanged(() => IsClaimContinuousFormat);
                 OnPropertyChanged(() => IsClaimColumnsFormat);
                 OnPropertyChanged(() => IsClaimColumnOrderGridVisible);
@@ -142,14 +142,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private PreviewSettingsClaim ajic;
+        private PreviewSettingsClaim _previewSettingsClaim;
         public PreviewSettingsClaim PreviewSettingsClaim
         {
-            get => ajic;
+            get => _previewSettingsClaim;
             set
             {
-                if (Equals(ajic, value)) return;
-                ajic = value;
+                if (Equals(_previewSettingsClaim, value)) return;
+                _previewSettingsClaim = value;
                 OnPropertyChanged(() => PreviewSettingsClaim);
             }
         }
@@ -191,62 +191,62 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get { return IsClaimParametersTabVisible && IsClaimColumnsFormat; }
         }
 
-        private INorrorelFormContext ajid;
+        private INorrorelFormContext _claimParametersFormContext;
         public INorrorelFormContext ClaimParametersFormContext
         {
-            get => ajid;
+            get => _claimParametersFormContext;
             private set
             {
-                if (Equals(ajid, value)) return;
-                ajid = value;
+                if (Equals(_claimParametersFormContext, value)) return;
+                _claimParametersFormContext = value;
                 OnPropertyChanged(() => ClaimParametersFormContext);
             }
         }
 
-        private INorrorelFormContext ajie;
+        private INorrorelFormContext _claimValueSettingsFormContext;
         public INorrorelFormContext ClaimValueSettingsFormContext
         {
-            get => ajie;
+            get => _claimValueSettingsFormContext;
             private set
             {
-                if (Equals(ajie, value)) return;
-                ajie = value;
+                if (Equals(_claimValueSettingsFormContext, value)) return;
+                _claimValueSettingsFormContext = value;
                 OnPropertyChanged(() => ClaimValueSettingsFormContext);
             }
         }
 
-        private INorrorelFormContext ajif;
+        private INorrorelFormContext _claimFontFormContext;
         public INorrorelFormContext ClaimFontFormContext
         {
-            get => ajif;
+            get => _claimFontFormContext;
             private set
             {
-                if (Equals(ajif, value)) return;
-                ajif = value;
+                if (Equals(_claimFontFormContext, value)) return;
+                _claimFontFormContext = value;
                 OnPropertyChanged(() => ClaimFontFormContext);
             }
         }
 
-        private NorrorelGridContext<LayoutComponentColumnOrder> ajig;
+        private NorrorelGridContext<LayoutComponentColumnOrder> _claimColumnOrderGridContext;
         public NorrorelGridContext<LayoutComponentColumnOrder> ClaimColumnOrderGridContext
         {
-            get => ajig;
+            get => _claimColumnOrderGridContext;
             private set
             {
-                if (Equals(ajig, value)) return;
-                ajig = value;
+                if (Equals(_claimColumnOrderGridContext, value)) return;
+                _claimColumnOrderGridContext = value;
                 OnPropertyChanged(() => ClaimColumnOrderGridContext);
             }
         }
 
-        private INorrorelFormContext ajih;
+        private INorrorelFormContext _claimPreviewSettingsFormContext;
         public INorrorelFormContext ClaimPreviewSettingsFormContext
         {
-            get => ajih;
+            get => _claimPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajih, value)) return;
-                ajih = value;
+                if (Equals(_claimPreviewSettingsFormContext, value)) return;
+                _claimPreviewSettingsFormContext = value;
                 OnPropertyChanged(() => ClaimPreviewSettingsFormContext);
             }
         }
@@ -288,14 +288,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get { return PrintClaimStatus && LayoutSettingsClaim?.PrintClaimWhenUnknown == true; }
         }
 
-        private IEnumerable<ListClaimSet> ajii;
+        private IEnumerable<ListClaimSet> _allClaimSets;
         public IEnumerable<ListClaimSet> AllClaimSets
         {
-            get => ajii;
+            get => _allClaimSets;
             private set
             {
-                if (Equals(ajii, value)) return;
-                ajii = value;
+                if (Equals(_allClaimSets, value)) return;
+                _allClaimSets = value;
                 OnPropertyChanged(() => AllClaimSets);
             }
         }

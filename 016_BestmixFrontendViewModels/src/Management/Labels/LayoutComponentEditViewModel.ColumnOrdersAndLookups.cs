@@ -43,15 +43,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     {
         #region Public Properties
 
-        private IList<ListNutrientSet> ajhd;
-        public IList<ListNutrientSet> AllNutrientSets { get => ajhd; private set { if (Equals(ajhd, value)) { return; } ajhd = value; OnPropertyChanged(() => AllNutrientSets); } }
+        private IList<ListNutrientSet> _allNutrientSets;
+        public IList<ListNutrientSet> AllNutrientSets { get => _allNutrientSets; private set { if (Equals(_allNutrientSets, value)) { return; } _allNutrientSets = value; OnPropertyChanged(() => AllNutrientSets); } }
 
-		private List<ListProduct> ajhe;
+		private List<ListProduct> _productsFromMaster;
 		/// <summary>
 		/// Product is derived from this list, so both properties are raised whenever the list is
 		/// replaced.
 		/// </summary>
-		public List<ListProduct> ProductsFromMaster { get => ajhe; set { if (Equals(ajhe, value)) { return; } ajhe = value; OnPropertyChanged(() => Product); OnPropertyChanged(() => ProductsFromMaster); } }
+		public List<ListProduct> ProductsFromMaster { get => _productsFromMaster; set { if (Equals(_productsFromMaster, value)) { return; } _productsFromMaster = value; OnPropertyChanged(() => Product); OnPropertyChanged(() => ProductsFromMaster); } }
         /// <summary>
         /// Null when the list is not loaded yet or the stored ProductId is not among the master's
         /// versions.
@@ -64,15 +64,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         /// </summary>
         public bool IsVersionSelectionReadOnly => Entity?.PreviewSettings == null || Entity.PreviewSettings.ProductMasterId == 0;
 
-        private NorrorelFilter<ListProduct> ajhf;
+        private NorrorelFilter<ListProduct> _productsFilter;
         public NorrorelFilter<ListProduct> ProductsFilter
         {
-            get => ajhf;
+            get => _productsFilter;
             private set
             {
-                if (Equals(ajhf, value))
+                if (Equals(_productsFilter, value))
                     return;
-                ajhf = value;
+                _productsFilter = value;
                 OnPropertyChanged(() => ProductsFilter);
             }
         }
@@ -131,15 +131,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
 		#region Support for grid ColumnOrders
 
-		private NorrorelObservableCollection<LayoutComponentColumnOrder> ajhg;
+		private NorrorelObservableCollection<LayoutComponentColumnOrder> _columnOrders;
 		public NorrorelObservableCollection<LayoutComponentColumnOrder> ColumnOrders
 		{
-			get => ajhg;
+			get => _columnOrders;
 			set
 			{
-				if (Equals(ajhg, value))
+				if (Equals(_columnOrders, value))
 					return;
-				ajhg = value;
+				_columnOrders = value;
 				OnPropertyChanged(() => ColumnOrders);
 			}
 		}
@@ -194,15 +194,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			return Task.FromResult(true);
 		}
 
-		private NorrorelMenuItemCollection ajhh;
+		private NorrorelMenuItemCollection _columnOrderButtons;
 		public NorrorelMenuItemCollection ColumnOrderButtons
 		{
-			get => ajhh;
+			get => _columnOrderButtons;
 			private set
 			{
-				if (Equals(ajhh, value))
+				if (Equals(_columnOrderButtons, value))
 					return;
-				ajhh = value;
+				_columnOrderButtons = value;
 				OnPropertyChanged(() => ColumnOrderButtons);
 			}
 		}

@@ -79,17 +79,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion Preview Settings control
 
     #region Combination property
-    private bool ajij;
+    private bool _isCombinationLayoutComponent;
     public bool IsCombinationLayoutComponent
     {
-      get => ajij;
+      get => _isCombinationLayoutComponent;
       set
       {
-        if (ajij == value)
+        if (_isCombinationLayoutComponent == value)
         {
           return;
         }
-        ajij = value;
+        _isCombinationLayoutComponent = value;
         // IsCombinationTabVisible is computed from this flag and raises no notification of its
         // own, so the change must be announced here or bindings to the tab keep the old
         // visibility.
@@ -106,102 +106,102 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region CombinationPreviewSettings control
-    private INorrorelFormContext ajik;
+    private INorrorelFormContext _combinationPreviewSettingsFormContext;
     public INorrorelFormContext CombinationPreviewSettingsFormContext
     {
-        get => ajik;
+        get => _combinationPreviewSettingsFormContext;
         private set
         {
-            if (Equals(ajik, value))
+            if (Equals(_combinationPreviewSettingsFormContext, value))
             {
                 return;
             }
-            ajik = value;
+            _combinationPreviewSettingsFormContext = value;
             OnPropertyChanged(nameof(CombinationPreviewSettingsFormContext));
         }
     }
     #endregion
 
     #region CombinationButtonBar
-    private NorrorelMenuItemCollection ajil;
+    private NorrorelMenuItemCollection _combinationButtonBar;
     public NorrorelMenuItemCollection CombinationButtonBar
     {
-      get => ajil;
+      get => _combinationButtonBar;
       private set
       {
-        if (Equals(ajil, value))
+        if (Equals(_combinationButtonBar, value))
         {
           return;
         }
-        ajil = value;
+        _combinationButtonBar = value;
         OnPropertyChanged(nameof(CombinationButtonBar));
       }
     }
     #endregion CombinationButtonBar
 
     #region LayoutSettingCombinationValues Grid control
-    private NorrorelGridContext<LayoutSettingCombinationValue> ajim;
+    private NorrorelGridContext<LayoutSettingCombinationValue> _combinationGridContext;
     public NorrorelGridContext<LayoutSettingCombinationValue> CombinationGridContext
     {
-      get => ajim;
+      get => _combinationGridContext;
       private set
       {
-        if (Equals(ajim, value))
+        if (Equals(_combinationGridContext, value))
         {
           return;
         }
-        ajim = value;
+        _combinationGridContext = value;
         OnPropertyChanged(nameof(CombinationGridContext));
       }
     }
     #endregion
 
     #region LayoutSettingsCombination Control
-    private LayoutSettingsCombination ajin;
+    private LayoutSettingsCombination _layoutSettingsCombination;
     public LayoutSettingsCombination LayoutSettingsCombination
     {
-      get => ajin;
+      get => _layoutSettingsCombination;
       set
       {
-        if (Equals(ajin, value))
+        if (Equals(_layoutSettingsCombination, value))
         {
           return;
         }
-        ajin = value;
+        _layoutSettingsCombination = value;
         OnPropertyChanged(nameof(LayoutSettingsCombination));
       }
     }
     #endregion
 
     #region PreviewSettingsCombination Control 
-    private PreviewSettingsCombination ajio;
+    private PreviewSettingsCombination _previewSettingsCombination;
     public PreviewSettingsCombination PreviewSettingsCombination
     {
-      get => ajio;
+      get => _previewSettingsCombination;
       set
       {
-        if (Equals(ajio, value))
+        if (Equals(_previewSettingsCombination, value))
         {
           return;
         }
-        ajio = value;
+        _previewSettingsCombination = value;
         OnPropertyChanged(nameof(PreviewSettingsCombination));
       }
     }
     #endregion
 
     #region LayoutSettingCombinationValues control
-    private NorrorelObservableCollection<LayoutSettingCombinationValue> ajip;
+    private NorrorelObservableCollection<LayoutSettingCombinationValue> _layoutSettingCombinationValues;
     public NorrorelObservableCollection<LayoutSettingCombinationValue> LayoutSettingCombinationValues
     {
-      get => ajip;
+      get => _layoutSettingCombinationValues;
       set
       {
-        if (Equals(ajip, value))
+        if (Equals(_layoutSettingCombinationValues, value))
         {
           return;
         }
-        ajip = value;
+        _layoutSettingCombinationValues = value;
         OnPropertyChanged(nameof(LayoutSettingCombinationValues));
       }
     }

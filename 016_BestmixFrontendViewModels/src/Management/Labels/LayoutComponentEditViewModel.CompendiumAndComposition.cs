@@ -264,19 +264,19 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
     #endregion
 
-    private bool ajiw;
+    private bool _isCompositionLayoutComponent;
     /// <summary>
     /// The composition tab visibility flags all depend on this value, so they are re-notified
     /// whenever it changes. An unchanged value returns early and raises nothing.
     /// </summary>
     public bool IsCompositionLayoutComponent
     {
-        get => ajiw;
+        get => _isCompositionLayoutComponent;
         set
         {
-            if (ajiw == value) return;
+            if (_isCompositionLayoutComponent == value) return;
 
-            ajiw = value;
+            _isCompositionLayoutComponent = value;
             NotifyOfPropertyChange(() => IsCompositionParametersTabVisible);
             NotifyOfPropertyChange(() => IsCompositionColumnOrderGridVisible);
             NotifyOfPropertyChange(() => IsCompositionValueSettingsTabVisible);
@@ -285,7 +285,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
-    private LayoutSettingsComposition ajix;
+    private LayoutSettingsComposition _layoutSettingsComposition;
     /// <summary>
     /// Replacing the settings object raises change notifications for every flag derived from it, so
     /// bindings re-read visibility and read-only state. Changing a property inside the same object
@@ -293,11 +293,11 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
     /// </summary>
     public LayoutSettingsComposition LayoutSettingsComposition
     {
-        get => ajix;
+        get => _layoutSettingsComposition;
         set
         {
-            if (Equals(ajix, value)) return;
-            ajix = value;
+            if (Equals(_layoutSettingsComposition, value)) return;
+            _layoutSettingsComposition = value;
             NotifyOfPropertyChange(() => IsCompositionContinuousFormat);
             NotifyOfPropertyChange(() => IsCompositionColumnsFormat);
             NotifyOfPropertyChange(() => IsCompositionColumnOrderGridVisible);
@@ -323,14 +323,14 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
-    private PreviewSettingsComposition ajiy;
+    private PreviewSettingsComposition _previewSettingsComposition;
     public PreviewSettingsComposition PreviewSettingsComposition
     {
-        get => ajiy;
+        get => _previewSettingsComposition;
         set
         {
-            if (Equals(ajiy, value)) return;
-            ajiy = value;
+            if (Equals(_previewSettingsComposition, value)) return;
+            _previewSettingsComposition = value;
             NotifyOfPropertyChange(() => PreviewSettingsComposition);
         }
     }
@@ -377,122 +377,122 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
-    private INorrorelFormContext ajiz;
+    private INorrorelFormContext _compositionParametersFormContext;
     public INorrorelFormContext CompositionParametersFormContext
     {
-        get => ajiz;
+        get => _compositionParametersFormContext;
         private set
         {
-            if (Equals(ajiz, value)) return;
+            if (Equals(_compositionParametersFormContext, value)) return;
 
-            ajiz = value;
+            _compositionParametersFormContext = value;
             NotifyOfPropertyChange(() => CompositionParametersFormContext);
         }
     }
-    private INorrorelFormContext ajja;
+    private INorrorelFormContext _compositionValueSettingsFormContext;
     public INorrorelFormContext CompositionValueSettingsFormContext
     {
-        get => ajja;
+        get => _compositionValueSettingsFormContext;
         private set
         {
-            if (Equals(ajja, value)) return;
+            if (Equals(_compositionValueSettingsFormContext, value)) return;
 
-            ajja = value;
+            _compositionValueSettingsFormContext = value;
             NotifyOfPropertyChange(() => CompositionValueSettingsFormContext);
         }
     }
 
-    private INorrorelFormContext ajjb;
+    private INorrorelFormContext _compositionFontFormContext;
     public INorrorelFormContext CompositionFontFormContext
     {
-        get => ajjb;
+        get => _compositionFontFormContext;
         private set
         {
-            if (Equals(ajjb, value)) return;
+            if (Equals(_compositionFontFormContext, value)) return;
 
-            ajjb = value;
+            _compositionFontFormContext = value;
             NotifyOfPropertyChange(() => CompositionFontFormContext);
         }
     }
 
-    private List<ListParameter>? ajjc;
+    private List<ListParameter>? _parameters;
     public List<ListParameter>? Parameters
     {
-        get => ajjc;
+        get => _parameters;
         set
         {
-            if (Equals(ajjc, value)) return;
+            if (Equals(_parameters, value)) return;
 
-            ajjc = value;
+            _parameters = value;
             NotifyOfPropertyChange(() => Parameters);
         }
     }
 
-    private INorrorelFormContext ajjd;
+    private INorrorelFormContext _compositionPreviewSettingsFormContext;
     public INorrorelFormContext CompositionPreviewSettingsFormContext
     {
-        get => ajjd;
+        get => _compositionPreviewSettingsFormContext;
         private set
         {
-            if (Equals(ajjd, value)) return;
+            if (Equals(_compositionPreviewSettingsFormContext, value)) return;
 
-            ajjd = value;
+            _compositionPreviewSettingsFormContext = value;
             NotifyOfPropertyChange(() => CompositionPreviewSettingsFormContext);
         }
     }
 
-    private NorrorelGridContext<LayoutComponentColumnOrder> ajje;
+    private NorrorelGridContext<LayoutComponentColumnOrder> _compositionColumnOrderGridContext;
     public NorrorelGridContext<LayoutComponentColumnOrder> CompositionColumnOrderGridContext
     {
-        get => ajje;
+        get => _compositionColumnOrderGridContext;
         private set
         {
-            if (Equals(ajje, value)) return;
+            if (Equals(_compositionColumnOrderGridContext, value)) return;
 
-            ajje = value;
+            _compositionColumnOrderGridContext = value;
             NotifyOfPropertyChange(() => CompositionColumnOrderGridContext);
         }
     }
 
-    private NorrorelGridContext<CompositionLayoutRoundingFactor> ajjf;
+    private NorrorelGridContext<CompositionLayoutRoundingFactor> _compositionRoundingFactorGridContext;
     public NorrorelGridContext<CompositionLayoutRoundingFactor> CompositionRoundingFactorGridContext
     {
-        get => ajjf;
+        get => _compositionRoundingFactorGridContext;
         private set
         {
-            if (Equals(ajjf, value)) return;
+            if (Equals(_compositionRoundingFactorGridContext, value)) return;
 
-            ajjf = value;
+            _compositionRoundingFactorGridContext = value;
             NotifyOfPropertyChange(() => CompositionRoundingFactorGridContext);
         }
     }
 
-    private IList<ListDeclarationSet> ajjg;
+    private IList<ListDeclarationSet> _allDeclarationSets;
     public IList<ListDeclarationSet> AllDeclarationSets
     {
-        get => ajjg;
+        get => _allDeclarationSets;
         private set
         {
-            if (Equals(ajjg, value))
+            if (Equals(_allDeclarationSets, value))
             {
                 return;
             }
-            ajjg = value;
+            _allDeclarationSets = value;
             NotifyOfPropertyChange(() => AllDeclarationSets);
         }
     }
 
-    private IList<ListAlternativeSet> ajjh;
+    private IList<ListAlternativeSet> _availableAlternativeSets;
     public IList<ListAlternativeSet> AvailableAlternativeSets
     {
-        get => ajjh;
+        get => _availableAlternativeSets;
         private set
         {
-            if (Equals(ajjh, value))
+            if (Equals(_availableAlternativeSets, value))
             {
                 return;
             }
-            ajjh = value;
+            _availableAlternativeSets = value;
             NotifyOfPropertyChange(() => AvailableAlternativeSets);
         }
     }

@@ -33,20 +33,20 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation,
         IHasVersionLinkedToProduct, IHasIncludedProductionOrders
     {
-        private bool ajji;
+        private bool _isConditionalTextLayoutComponent;
         /// <summary>
         /// Switching the conditional-text mode also raises the tab-visibility and command-bar
         /// properties, because their values depend on this flag.
         /// </summary>
         public bool IsConditionalTextLayoutComponent
         {
-            get => ajji;
+            get => _isConditionalTextLayoutComponent;
             set
             {
-                if (ajji == value)
+                if (_isConditionalTextLayoutComponent == value)
                     return;
 
-                ajji = value;
+                _isConditionalTextLayoutComponent = value;
                 OnPropertyChanged(nameof(CommandBarStyleType));
                 OnPropertyChanged(nameof(IsConditionalTextContentTabVisible));
                 OnPropertyChanged(nameof(IsConditionalTextConditionsTabVisible));
@@ -187,105 +187,105 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
-        private INorrorelFormContext? ajjj;
+        private INorrorelFormContext? _conditionalTextLanguageFormContext;
         public INorrorelFormContext? ConditionalTextLanguageFormContext
         {
-            get => ajjj;
+            get => _conditionalTextLanguageFormContext;
             set
             {
-                if (Equals(ajjj, value))
+                if (Equals(_conditionalTextLanguageFormContext, value))
                     return;
 
-                ajjj = value;
+                _conditionalTextLanguageFormContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private INorrorelGridContext? ajjk;
+        private INorrorelGridContext? _usedEntitiesGridContext;
         public INorrorelGridContext? UsedEntitiesGridContext
         {
-            get => ajjk;
+            get => _usedEntitiesGridContext;
             set
             {
-                if (Equals(ajjk, value))
+                if (Equals(_usedEntitiesGridContext, value))
                     return;
 
-                ajjk = value;
+                _usedEntitiesGridContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private QueryDefinitionControlViewModel? ajjl;
+        private QueryDefinitionControlViewModel? _conditionsQueryDefinitionControlViewModel;
         public QueryDefinitionControlViewModel? ConditionsQueryDefinitionControlViewModel
         {
-            get => ajjl;
+            get => _conditionsQueryDefinitionControlViewModel;
             set
             {
-                if (Equals(ajjl, value))
+                if (Equals(_conditionsQueryDefinitionControlViewModel, value))
                     return;
 
-                ajjl = value;
+                _conditionsQueryDefinitionControlViewModel = value;
                 OnPropertyChanged();
             }
         }
 
-        private INorrorelFormContext? ajjm;
+        private INorrorelFormContext? _conditionalTextPreviewSettingsFormContext;
         public INorrorelFormContext? ConditionalTextPreviewSettingsFormContext
         {
-            get => ajjm;
+            get => _conditionalTextPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajjm, value))
+                if (Equals(_conditionalTextPreviewSettingsFormContext, value))
                     return;
 
-                ajjm = value;
+                _conditionalTextPreviewSettingsFormContext = value;
                 OnPropertyChanged();
             }
         }
 
-        private LayoutSettingsConditionalText? ajjn;
+        private LayoutSettingsConditionalText? _layoutSettingsConditionalText;
         /// <summary>
         /// CommandBarStyleType depends on these settings, so it is raised together with this
         /// property.
         /// </summary>
         public LayoutSettingsConditionalText? LayoutSettingsConditionalText
         {
-            get => ajjn;
+            get => _layoutSettingsConditionalText;
             set
             {
-                if (Equals(ajjn, value))
+                if (Equals(_layoutSettingsConditionalText, value))
                     return;
 
-                ajjn = value;
+                _layoutSettingsConditionalText = value;
                 OnPropertyChanged(nameof(CommandBarStyleType));
                 OnPropertyChanged();
             }
         }
 
-        private PreviewSettingsConditionalText? ajjo;
+        private PreviewSettingsConditionalText? _previewSettingsConditionalText;
         public PreviewSettingsConditionalText? PreviewSettingsConditionalText
         {
-            get => ajjo;
+            get => _previewSettingsConditionalText;
             set
             {
-                if (Equals(ajjo, value))
+                if (Equals(_previewSettingsConditionalText, value))
                     return;
 
-                ajjo = value;
+                _previewSettingsConditionalText = value;
                 OnPropertyChanged();
             }
         }
 
-        private EmbeddedParametersViewModel? ajjp;
+        private EmbeddedParametersViewModel? _embeddedParametersViewModel;
         public EmbeddedParametersViewModel? EmbeddedParametersViewModel
         {
-            get => ajjp;
+            get => _embeddedParametersViewModel;
             set
             {
-                if (Equals(ajjp, value))
+                if (Equals(_embeddedParametersViewModel, value))
                     return;
 
-                ajjp = value;
+                _embeddedParametersViewModel = value;
                 OnPropertyChanged();
             }
         }

@@ -138,18 +138,18 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
     #region GHS Type Field
 
-    private bool ajjq;
+    private bool _isGhsLayoutComponent;
     public bool IsGhsLayoutComponent
     {
-      get => ajjq;
+      get => _isGhsLayoutComponent;
       set
       {
-        if (ajjq == value)
+        if (_isGhsLayoutComponent == value)
         {
           return;
         }
 
-        ajjq = value;
+        _isGhsLayoutComponent = value;
 
         // The visibility properties below depend on this flag, so they are notified along with it.
         OnPropertyChanged(nameof(IsGhsParametersTabVisible));
@@ -186,21 +186,21 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
     #endregion
 
-    private LayoutSettingsGhs ajjr;
+    private LayoutSettingsGhs _layoutSettingsGhs;
     /// <summary>
     /// Returns what has been stored in database (not changed by view)
     /// </summary>
     public LayoutSettingsGhs LayoutSettingsGhs
     {
-      get => ajjr;
+      get => _layoutSettingsGhs;
       set
       {
-        if (Equals(ajjr, value))
+        if (Equals(_layoutSettingsGhs, value))
         {
           return;
         }
 
-        ajjr = value;
+        _layoutSettingsGhs = value;
 
         // Every property derived from the GHS type name or format is notified here, because it is
         // computed from this value.
@@ -215,136 +215,136 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
-    private PreviewSettingsGhs ajjs;
+    private PreviewSettingsGhs _previewSettingsGhs;
     /// <summary>
     /// Returns what has been stored in database (not changed by view)
     /// </summary>
     public PreviewSettingsGhs PreviewSettingsGhs
     {
-      get => ajjs;
+      get => _previewSettingsGhs;
       set
       {
-        if (Equals(ajjs, value))
+        if (Equals(_previewSettingsGhs, value))
         {
           return;
         }
 
-        ajjs = value;
+        _previewSettingsGhs = value;
 
         OnPropertyChanged(nameof(PreviewSettingsGhs));
       }
     }
 
-    private INorrorelFormContext ajjt;
+    private INorrorelFormContext _ghsTypeFormContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public INorrorelFormContext GhsTypeFormContext
     {
-      get => ajjt;
+      get => _ghsTypeFormContext;
       private set
       {
-        if (Equals(ajjt, value))
+        if (Equals(_ghsTypeFormContext, value))
         {
           return;
         }
 
-        ajjt = value;
+        _ghsTypeFormContext = value;
         OnPropertyChanged(nameof(GhsTypeFormContext));
       }
     }
 
-    private INorrorelFormContext ajju;
+    private INorrorelFormContext _ghsParametersFormContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public INorrorelFormContext GhsParametersFormContext
     {
-      get => ajju;
+      get => _ghsParametersFormContext;
       private set
       {
-        if (Equals(ajju, value))
+        if (Equals(_ghsParametersFormContext, value))
         {
           return;
         }
 
-        ajju = value;
+        _ghsParametersFormContext = value;
         OnPropertyChanged(nameof(GhsParametersFormContext));
       }
     }
 
-    private NorrorelGridContext<LayoutComponentColumnOrder> ajjv;
+    private NorrorelGridContext<LayoutComponentColumnOrder> _ghsColumnOrderGridContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public NorrorelGridContext<LayoutComponentColumnOrder> GhsColumnOrderGridContext
     {
-      get => ajjv;
+      get => _ghsColumnOrderGridContext;
       set
       {
-        if (Equals(ajjv, value))
+        if (Equals(_ghsColumnOrderGridContext, value))
         {
           return;
         }
 
-        ajjv = value;
+        _ghsColumnOrderGridContext = value;
         OnPropertyChanged(nameof(GhsColumnOrderGridContext));
       }
     }
 
-    private INorrorelFormContext ajjw;
+    private INorrorelFormContext _ghsFontFormContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public INorrorelFormContext GhsFontFormContext
     {
-      get => ajjw;
+      get => _ghsFontFormContext;
       private set
       {
-        if (Equals(ajjw, value))
+        if (Equals(_ghsFontFormContext, value))
         {
           return;
         }
 
-        ajjw = value;
+        _ghsFontFormContext = value;
         OnPropertyChanged(nameof(GhsFontFormContext));
       }
     }
 
-    private INorrorelFormContext ajjx;
+    private INorrorelFormContext _ghsHeaderFontFormContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public INorrorelFormContext GhsHeaderFontFormContext
     {
-      get => ajjx;
+      get => _ghsHeaderFontFormContext;
       private set
       {
-        if (Equals(ajjx, value))
+        if (Equals(_ghsHeaderFontFormContext, value))
         {
           return;
         }
 
-        ajjx = value;
+        _ghsHeaderFontFormContext = value;
         OnPropertyChanged(nameof(GhsHeaderFontFormContext));
       }
     }
 
-    private INorrorelFormContext ajjy;
+    private INorrorelFormContext _ghsPreviewSettingsFormContext;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
     public INorrorelFormContext GhsPreviewSettingsFormContext
     {
-      get => ajjy;
+      get => _ghsPreviewSettingsFormContext;
       private set
       {
-        if (Equals(ajjy, value))
+        if (Equals(_ghsPreviewSettingsFormContext, value))
         {
           return;
         }
 
-        ajjy = value;
+        _ghsPreviewSettingsFormContext = value;
         OnPropertyChanged(nameof(GhsPreviewSettingsFormContext));
       }
     }

@@ -27,19 +27,19 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         IHasVersionLinkedToProduct,
         IHasIncludedProductionOrders
     {
-        private bool ajjz;
+        private bool _isPackagingLayoutComponent;
         /// <summary>
         /// Switching to packaging mode changes which tabs and grids are visible, so every property
         /// derived from this flag is re-notified here.
         /// </summary>
         public bool IsPackagingLayoutComponent
         {
-            get => ajjz;
+            get => _isPackagingLayoutComponent;
             set
             {
-                if (ajjz == value)
+                if (_isPackagingLayoutComponent == value)
                     return;
-                ajjz = value;
+                _isPackagingLayoutComponent = value;
                 OnPropertyChanged(nameof(IsPackagingParametersTabVisible));
                 OnPropertyChanged(nameof(IsPackagingColumnOrderGridVisible));
                 OnPropertyChanged(nameof(IsPackagingFontTabVisible));
@@ -47,19 +47,19 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private LayoutSettingsPackaging? ajka;
+        private LayoutSettingsPackaging? _layoutSettingsPackaging;
         /// <summary>
         /// The format flags and the column-order grid visibility are computed from this value, so
         /// replacing it re-notifies all of them.
         /// </summary>
         public LayoutSettingsPackaging? LayoutSettingsPackaging
         {
-            get => ajka;
+            get => _layoutSettingsPackaging;
             set
             {
-                if (Equals(ajka, value))
+                if (Equals(_layoutSettingsPackaging, value))
                     return;
-                ajka = value;
+                _layoutSettingsPackaging = value;
                 OnPropertyChanged(nameof(IsPackagingContinuousFormat));
                 OnPropertyChanged(nameof(IsPackagingColumnsFormat));
                 OnPropertyChanged(nameof(IsPackagingColumnOrderGridVisible));
@@ -67,15 +67,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private PreviewSettingsPackaging? ajkb;
+        private PreviewSettingsPackaging? _previewSettingsPackaging;
         public PreviewSettingsPackaging? PreviewSettingsPackaging
         {
-            get => ajkb;
+            get => _previewSettingsPackaging;
             set
             {
-                if (Equals(ajkb, value))
+                if (Equals(_previewSettingsPackaging, value))
                     return;
-                ajkb = value;
+                _previewSettingsPackaging = value;
                 OnPropertyChanged(nameof(PreviewSettingsPackaging));
             }
         }
@@ -95,54 +95,54 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         public bool IsPackagingColumnOrderGridVisible =>
             IsPackagingParametersTabVisible && IsPackagingColumnsFormat;
 
-        private INorrorelFormContext? ajkc;
+        private INorrorelFormContext? _packagingParametersFormContext;
         public INorrorelFormContext? PackagingParametersFormContext
         {
-            get => ajkc;
+            get => _packagingParametersFormContext;
             private set
             {
-                if (Equals(ajkc, value))
+                if (Equals(_packagingParametersFormContext, value))
                     return;
-                ajkc = value;
+                _packagingParametersFormContext = value;
                 OnPropertyChanged(nameof(PackagingParametersFormContext));
             }
         }
 
-        private INorrorelFormContext? ajkd;
+        private INorrorelFormContext? _packagingFontFormContext;
         public INorrorelFormContext? PackagingFontFormContext
         {
-            get => ajkd;
+            get => _packagingFontFormContext;
             private set
             {
-                if (Equals(ajkd, value))
+                if (Equals(_packagingFontFormContext, value))
                     return;
-                ajkd = value;
+                _packagingFontFormContext = value;
                 OnPropertyChanged(nameof(PackagingFontFormContext));
             }
         }
 
-        private NorrorelGridContext<LayoutComponentColumnOrder>? ajke;
+        private NorrorelGridContext<LayoutComponentColumnOrder>? _packagingColumnOrderGridContext;
         public NorrorelGridContext<LayoutComponentColumnOrder>? PackagingColumnOrderGridContext
         {
-            get => ajke;
+            get => _packagingColumnOrderGridContext;
             private set
             {
-                if (Equals(ajke, value))
+                if (Equals(_packagingColumnOrderGridContext, value))
                     return;
-                ajke = value;
+                _packagingColumnOrderGridContext = value;
                 OnPropertyChanged(nameof(PackagingColumnOrderGridContext));
             }
         }
 
-        private INorrorelFormContext? ajkf;
+        private INorrorelFormContext? _packagingPreviewSettingsFormContext;
         public INorrorelFormContext? PackagingPreviewSettingsFormContext
         {
-            get => ajkf;
+            get => _packagingPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajkf, value))
+                if (Equals(_packagingPreviewSettingsFormContext, value))
                     return;
-                ajkf = value;
+                _packagingPreviewSettingsFormContext = value;
                 OnPropertyChanged(nameof(PackagingPreviewSettingsFormContext));
             }
         }

@@ -16,16 +16,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     public partial class LayoutComponentEditViewModel
     {
         #region Is Serving
-        private bool ajkg;
+        private bool _isServingLayoutComponent;
         public bool IsServingLayoutComponent
         {
-            get => ajkg;
+            get => _isServingLayoutComponent;
             set
             {
-                if (ajkg == value)
+                if (_isServingLayoutComponent == value)
                     return;
 
-                ajkg = value;
+                _isServingLayoutComponent = value;
 
                 // Each tab and grid visibility flag depends on this value, so all of them are
                 // raised when it changes.
@@ -40,17 +40,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         #region Data Bound Properties
 
-        private LayoutSettingsServing ajkh;
+        private LayoutSettingsServing _layoutSettingsServing;
         public LayoutSettingsServing LayoutSettingsServing
         {
-            get => ajkh;
+            get => _layoutSettingsServing;
             set
             {
                 // Equals skips the notifications when the same settings are assigned again.
-                if (Equals(ajkh, value))
+                if (Equals(_layoutSettingsServing, value))
                     return;
 
-                ajkh = value;
+                _layoutSettingsServing = value;
 
                 // These derived flags read from LayoutSettingsServing, so they are raised with it;
                 // a new derived flag must be added here too.
@@ -61,16 +61,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
-        private PreviewSettingsServing ajki;
+        private PreviewSettingsServing _previewSettingsServing;
         public PreviewSettingsServing PreviewSettingsServing
         {
-            get => ajki;
+            get => _previewSettingsServing;
             set
             {
-                if (Equals(ajki, value))
+                if (Equals(_previewSettingsServing, value))
                     return;
 
-                ajki = value;
+                _previewSettingsServing = value;
                 OnPropertyChanged(nameof(PreviewSettingsServing));
             }
         }
@@ -99,104 +99,104 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         /// </summary>
         public bool IsServingColumnOrderGridVisible => IsServingParametersTabVisible;
 
-        private INorrorelFormContext ajkj;
+        private INorrorelFormContext _servingParametersFormContext;
         /// <summary>
         /// Gets the generated parameters form context.
         /// </summary>
         public INorrorelFormContext ServingParametersFormContext
         {
-            get => ajkj;
+            get => _servingParametersFormContext;
             private set
             {
-                if (Equals(ajkj, value))
+                if (Equals(_servingParametersFormContext, value))
                     return;
 
-                ajkj = value;
+                _servingParametersFormContext = value;
                 OnPropertyChanged(nameof(ServingParametersFormContext));
             }
         }
 
-        private INorrorelFormContext ajkk;
+        private INorrorelFormContext _servingValueSettingsFormContext;
         /// <summary>
         /// Gets the generated value settings form context.
         /// </summary>
         public INorrorelFormContext ServingValueSettingsFormContext
         {
-            get => ajkk;
+            get => _servingValueSettingsFormContext;
             private set
             {
-                if (Equals(ajkk, value))
+                if (Equals(_servingValueSettingsFormContext, value))
                     return;
 
-                ajkk = value;
+                _servingValueSettingsFormContext = value;
                 OnPropertyChanged(nameof(ServingValueSettingsFormContext));
             }
         }
 
-        private INorrorelFormContext ajkl;
+        private INorrorelFormContext _servingFontFormContext;
         /// <summary>
         /// Gets the generated font form context.
         /// </summary>
         public INorrorelFormContext ServingFontFormContext
         {
-            get => ajkl;
+            get => _servingFontFormContext;
             private set
             {
-                if (Equals(ajkl, value))
+                if (Equals(_servingFontFormContext, value))
                     return;
 
-                ajkl = value;
+                _servingFontFormContext = value;
                 OnPropertyChanged(nameof(ServingFontFormContext));
             }
         }
 
-        private NorrorelGridContext<LayoutComponentColumnOrder> ajkm;
+        private NorrorelGridContext<LayoutComponentColumnOrder> _servingColumnOrderGridContext;
         /// <summary>
         /// Gets the generated column order grid context.
         /// </summary>
         public NorrorelGridContext<LayoutComponentColumnOrder> ServingColumnOrderGridContext
         {
-            get => ajkm;
+            get => _servingColumnOrderGridContext;
             private set
             {
-                if (Equals(ajkm, value))
+                if (Equals(_servingColumnOrderGridContext, value))
                     return;
 
-                ajkm = value;
+                _servingColumnOrderGridContext = value;
                 OnPropertyChanged(nameof(ServingColumnOrderGridContext));
             }
         }
 
-        private INorrorelFormContext ajkn;
+        private INorrorelFormContext _servingPreviewSettingsFormContext;
         /// <summary>
         /// Gets the generated embedded preview settings form context.
         /// </summary>
         public INorrorelFormContext ServingPreviewSettingsFormContext
         {
-            get => ajkn;
+            get => _servingPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajkn, value))
+                if (Equals(_servingPreviewSettingsFormContext, value))
                     return;
 
-                ajkn = value;
+                _servingPreviewSettingsFormContext = value;
                 OnPropertyChanged(nameof(ServingPreviewSettingsFormContext));
             }
         }
 
-        private IList<ListServing> ajko;
+        private IList<ListServing> _allServings;
         /// <summary>
         /// Gets the available servings.
         /// </summary>
         public IList<ListServing> AllServings
         {
-            get => ajko;
+            get => _allServings;
             private set
             {
-                if (Equals(ajko, value))
+                if (Equals(_allServings, value))
                     return;
 
-                ajko = value;
+                _allServings = value;
                 OnPropertyChanged(nameof(AllServings));
             }
         }

@@ -97,14 +97,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
-        private bool ajkp;
+        private bool _isTextLayoutComponent;
         public bool IsTextLayoutComponent
         {
-            get => ajkp;
+            get => _isTextLayoutComponent;
             set
             {
-                if (ajkp == value) return;
-                ajkp = value;
+                if (_isTextLayoutComponent == value) return;
+                _isTextLayoutComponent = value;
                 // The command bar style depends on the component type, so it is refreshed together
                 // with the content tab visibility.
                 OnPropertyChanged(nameof(CommandBarStyleType));
@@ -127,14 +127,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
-        private INorrorelFormContext ajkq;
+        private INorrorelFormContext _textLanguageFormContext;
         public INorrorelFormContext TextLanguageFormContext
         {
-            get => ajkq;
+            get => _textLanguageFormContext;
             set
             {
-                if (Equals(ajkq, value)) return;
-                ajkq = value;
+                if (Equals(_textLanguageFormContext, value)) return;
+                _textLanguageFormContext = value;
                 OnPropertyChanged(nameof(TextLanguageFormContext));
             }
         }
@@ -167,27 +167,27 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             TextPreviewSettingsFormContext = BuildTextPreviewSettingsFormContext();
         }
 
-        private LayoutSettingsText ajkr;
+        private LayoutSettingsText _layoutSettingsText;
         public LayoutSettingsText LayoutSettingsText 
         {
-            get => ajkr;
+            get => _layoutSettingsText;
             set
             {
-                if (Equals(ajkr, value)) return;
-                ajkr = value;
+                if (Equals(_layoutSettingsText, value)) return;
+                _layoutSettingsText = value;
                 OnPropertyChanged(nameof(CommandBarStyleType));
                 OnPropertyChanged(nameof(LayoutSettingsText));
             }
         }
 
-        private PreviewSettingsText ajks;
+        private PreviewSettingsText _previewSettingsText;
         public PreviewSettingsText PreviewSettingsText 
         {
-            get => ajks;
+            get => _previewSettingsText;
             set
             {
-                if (Equals(ajks, value)) return;
-                ajks = value;
+                if (Equals(_previewSettingsText, value)) return;
+                _previewSettingsText = value;
                 OnPropertyChanged(nameof(PreviewSettingsText));
             }
         }
@@ -210,14 +210,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return context;
         }
 
-        private INorrorelFormContext ajkt;
+        private INorrorelFormContext _textPreviewSettingsFormContext;
         public INorrorelFormContext TextPreviewSettingsFormContext 
         {
-            get => ajkt;
+            get => _textPreviewSettingsFormContext;
             private set
             {
-                if (Equals(ajkt, value)) return;
-                ajkt = value;
+                if (Equals(_textPreviewSettingsFormContext, value)) return;
+                _textPreviewSettingsFormContext = value;
                 OnPropertyChanged(nameof(TextPreviewSettingsFormContext));
             }
         }

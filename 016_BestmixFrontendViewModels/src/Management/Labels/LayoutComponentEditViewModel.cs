@@ -89,17 +89,17 @@ public partial class LayoutComponentEditViewModel
         }
     }
 
-    private bool ajgz;
+    private bool _showPreviewPane;
     public bool ShowPreviewPane
     {
-        get => ajgz;
+        get => _showPreviewPane;
         set
         {
-            if (ajgz == value)
+            if (_showPreviewPane == value)
             {
                 return;
             }
-            ajgz = value;
+            _showPreviewPane = value;
             OnPropertyChanged(nameof(ShowPreviewPane));
         }
     }

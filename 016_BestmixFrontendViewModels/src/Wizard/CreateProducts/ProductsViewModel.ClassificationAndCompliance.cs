@@ -312,19 +312,19 @@ public partial class ProductsViewModel :
     private bool MainLevelLabelFilterPredicate(PostProcessingActionRow x) =>
         x.ProductMasterId == SelectedProduct.ProductMasterId && !x.IsSubProduct;
 
-    private string ciur;
+    private string _currentView;
     public string CurrentView
     {
-        get => ciur;
+        get => _currentView;
         set
         {
             // Ordinal comparison; assigning the same view name raises no change notification.
-            if (string.Equals(ciur, value, StringComparison.Ordinal))
+            if (string.Equals(_currentView, value, StringComparison.Ordinal))
             {
                 return;
             }
 
-            ciur = value;
+            _currentView = value;
 
             OnPropertyChanged(nameof(CurrentView));
         }

@@ -68,20 +68,20 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             return base.OnLeave(direction);
         }
 
-        private string ckvc;
+        private string _currentView;
         public string CurrentView
         {
-            get => ckvc;
+            get => _currentView;
             set
             {
                 // The ordinal comparison means an identical view name raises no PropertyChanged,
                 // which avoids needless view switches.
-                if (string.Equals(ckvc, value, StringComparison.Ordinal))
+                if (string.Equals(_currentView, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ckvc = value;
+                _currentView = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(CurrentView)));
             }
         }
