@@ -19,10 +19,10 @@ namespace Norrorel.Framework.Blobs
     /// </summary>
     public class EntityIdWithSequence : BlobValue, IHasDomainType, IHasDisplaySequence, IHasSequence, ISecurityItem, ICanBeBlockedBySecurity
     {
-        private int bmv;
+        private int _entityId;
 
-        private int bmw;
-        private string bmx;
+        private int _sequence;
+        private string _domainTypeName;
 
         public EntityIdWithSequence()
         {
@@ -46,18 +46,18 @@ namespace Norrorel.Framework.Blobs
         [ProtectedField]
         public int EntityId
         {
-            get => this.bmv;
+            get => this._entityId;
 
             // The key, the list object and all security members are derived from the id, so each
             // of them is notified.
             set
             {
-                if (this.bmv == value)
+                if (this._entityId == value)
                 {
                     return;
                 }
 
-                this.bmv = value;
+                this._entityId = value;
                 this.NotifyOfPropertyChange(nameof(this.DomainKey));
                 this.NotifyOfPropertyChange(nameof(this.ListObject));
                 this.NotifyOfPropertyChange(nameof(this.BlockedBySecurity));
@@ -73,16 +73,16 @@ namespace Norrorel.Framework.Blobs
         [DatabaseField]
         public int Sequence
         {
-            get => this.bmw;
+            get => this._sequence;
 
             set
             {
-                if (this.bmw == value)
+                if (this._sequence == value)
                 {
                     return;
                 }
 
-                this.bmw = value;
+                this._sequence = value;
                 this.NotifyOfPropertyChange(nameof(this.DisplaySequence));
                 this.NotifyOfPropertyChange(nameof(this.Sequence));
             }
@@ -112,18 +112,18 @@ namespace Norrorel.Framework.Blobs
         [ProtectedField]
         public string DomainTypeName
         {
-            get => this.bmx;
+            get => this._domainTypeName;
 
             // A type change resolves a different list object, so the derived members are notified
             // as for EntityId.
             set
             {
-                if (string.Equals(this.bmx, value))
+                if (string.Equals(this._domainTypeName, value))
                 {
                     return;
                 }
 
-                this.bmx = value;
+                this._domainTypeName = value;
                 this.NotifyOfPropertyChange(nameof(this.DomainType));
                 this.NotifyOfPropertyChange(nameof(this.ListObject));
                 this.NotifyOfPropertyChange(nameof(this.BlockedBySecurity));
