@@ -409,7 +409,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [DatabaseField]
         [FieldToken("Field_Categories")]
-        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientCategory)]
+        [RefMapId(RefMappingIdentifier.DeclarationIngredientCategory)]
         [AlwaysAvailableField]
         public EntityIdBlobCollection Categories
         {
@@ -436,7 +436,7 @@ namespace Bestmix.Domain.DomainObjects
         public string CategoriesDisplayValue => string.Join(", ", Categories.ListObjects.Select(x => RichTextParser.WithoutCustomFormatTags((x as ListDeclarationCategory).DescriptionOrNoDescription)));
 
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.AlternativeSetOverlays)]
+        [RefMapId(RefMappingIdentifier.AlternativeSetOverlays)]
         public AlternativeSetOverlaysCollection AlternativeSetOverlays
         {
             get => _AlternativeSetOverlays;
@@ -455,7 +455,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [DatabaseField]
         [FieldToken("Field_Allergens")]
-        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientAllergen)]
+        [RefMapId(RefMappingIdentifier.DeclarationIngredientAllergen)]
         [AlwaysAvailableField]
         public EntityIdBlobCollection Allergens
         {
@@ -500,7 +500,7 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         [AlwaysAvailableField]
         [FieldToken("Field_Origins")]
-        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientOrigin)]
+        [RefMapId(RefMappingIdentifier.DeclarationIngredientOrigin)]
         public EntityIdBlobCollection Origins
         {
             get => _Origins;
@@ -519,7 +519,7 @@ namespace Bestmix.Domain.DomainObjects
         private EntityIdBlobCollection _Origins;
 
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ParameterDeclarationValue)]
+        [RefMapId(RefMappingIdentifier.ParameterDeclarationValue)]
         [AlwaysAvailableField]
         public ParameterDeclarationValueCollection ParameterDeclarationValues
         {

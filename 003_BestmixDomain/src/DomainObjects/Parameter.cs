@@ -224,7 +224,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </summary>
         [DatabaseField]
         [AlwaysAvailableField]
-        [RefMapId((Int16)RefMappingIdentifier.ParameterValues)]
+        [RefMapId(RefMappingIdentifier.ParameterValues)]
         public ParameterListValueCollection ListValues
         {
             
@@ -776,7 +776,7 @@ namespace Bestmix.Domain.DomainObjects
         [AlwaysAvailableField]
         [FieldToken("Field_Expressions")]
         [OverviewField(13, new[] { "HasExpression" })]
-        [RefMapId((Int16)RefMappingIdentifier.Expressions)]
+        [RefMapId(RefMappingIdentifier.Expressions)]
         public ParameterExpression UserExpressionStored
         {
             get => _userExpressionStored;
@@ -862,7 +862,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Collection of RECIPE, PRODUCT,  etc.. 
         /// </summary> 
         [DatabaseField]
-        [RefMapId((Int16)RefMappingIdentifier.ReportDefinitionTypeValues)]
+        [RefMapId(RefMappingIdentifier.ReportDefinitionTypeValues)]
         public ReportDefinitionTypeValueCollection ReportDefinitionTypes
         {
             get => _reportDefinitionTypes;
@@ -907,7 +907,7 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         [JsonProperty("TD")]
         [AlwaysAvailableField]
-        [RefMapId((Int16)RefMappingIdentifier.ParameterTableData)]
+        [RefMapId(RefMappingIdentifier.ParameterTableData)]
         public ParameterTableData TableData
         {
             get => _tableData;
@@ -1084,7 +1084,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </summary>
         [DatabaseField]
         [AlwaysAvailableField]
-        [RefMapId((Int16)RefMappingIdentifier.ParameterOverviewFilterSelection)]
+        [RefMapId(RefMappingIdentifier.ParameterOverviewFilterSelection)]
         public List<string> OverviewFilterSelection
         {
             get => _overviewFilterSelection;

@@ -843,7 +843,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.Field_InputResultParameters))]
-		[RefMapId((short) RefMappingIdentifier.PRODUCT_MASTER_INPUT_RESULT_PARAMETER)]
+		[RefMapId(RefMappingIdentifier.PRODUCT_MASTER_INPUT_RESULT_PARAMETER)]
 		public ParameterValueCollection ParameterValues
 		{
 			get { return parameterValues; }
@@ -915,7 +915,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.UiLabel_ExtraIngredients))]
-		[RefMapId((short) RefMappingIdentifier.PRODUCT_MASTER_EXTRA_INGREDIENT)]
+		[RefMapId(RefMappingIdentifier.PRODUCT_MASTER_EXTRA_INGREDIENT)]
 		public ExtraIngredientValueCollection ExtraIngredientValues
 		{
 			get { return extraIngredientValues; }
@@ -970,7 +970,7 @@ namespace Bestmix.Domain.DomainObjects
 		private RecipeLabelSettingsValueCollection recipeLabelSettings;
 
 		[DatabaseField]
-		[RefMapId((short) RefMappingIdentifier.RECIPE_LABELS)]
+		[RefMapId(RefMappingIdentifier.RECIPE_LABELS)]
 		public RecipeLabelSettingsValueCollection RecipeLabelSettings
 		{
 			get { return recipeLabelSettings; }
@@ -1192,7 +1192,7 @@ namespace Bestmix.Domain.DomainObjects
 		private BlockingEntityIdBlobCollection usedCompendiumRuleBlob;
 
 		[DatabaseField]
-		[RefMapId((short) RefMappingIdentifier.USED_COMPENDIUM_RULE)]
+		[RefMapId(RefMappingIdentifier.USED_COMPENDIUM_RULE)]
 		public BlockingEntityIdBlobCollection UsedCompendiumRules
 		{
 			get { return usedCompendiumRuleBlob; }
@@ -1214,7 +1214,7 @@ namespace Bestmix.Domain.DomainObjects
 		private NutrientConstraintCollection nutrientConstraints;
 
 		[DatabaseField]
-		[RefMapId((short) RefMappingIdentifier.NUTRIENT_CONSTRAINT_PRODUCT_MASTER)]
+		[RefMapId(RefMappingIdentifier.NUTRIENT_CONSTRAINT_PRODUCT_MASTER)]
 		public NutrientConstraintCollection NutrientConstraints
 		{
 			get { return nutrientConstraints; }
@@ -1301,7 +1301,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.Field_LibraryValues))]
-		[RefMapId((short) RefMappingIdentifier.ProductMaster_LibraryValue)]
+		[RefMapId(RefMappingIdentifier.ProductMaster_LibraryValue)]
 		public LibraryValueCollection LibraryValues
 		{
 			get { return libraryValues; }
@@ -1321,7 +1321,7 @@ namespace Bestmix.Domain.DomainObjects
 		private MeasuresCollection measureValues;
 
 		[DatabaseField]
-		[RefMapId((short)RefMappingIdentifier.ProductMaster_Measures)]
+		[RefMapId(RefMappingIdentifier.ProductMaster_Measures)]
 		public MeasuresCollection MeasureValues
 		{
 			get { return measureValues; }

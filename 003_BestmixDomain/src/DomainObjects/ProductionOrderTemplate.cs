@@ -344,7 +344,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrient selection tables.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionNutTableSelection)]
+        [RefMapId(RefMappingIdentifier.ProductionNutTableSelection)]
         public NutrientSelectionTableSelectionValueCollection NutrientSelectionTables
         {
             get => _visualNutrientSelectionTables;
@@ -365,7 +365,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrient selection table folders.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionNutTableFolderCriteria)]
+        [RefMapId(RefMappingIdentifier.ProductionNutTableFolderCriteria)]
         public EntityIdBlobCollection NutrientSelectionTableFolders
         {
             get => _visualNutrientSelectionTableFolders;
@@ -420,7 +420,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrients.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateNutrients)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateNutrients)]
         public NutrientSelectionValueCollection NutrientSelectionValues
         {
             get => _visualNutrientSelectionValues;
@@ -449,7 +449,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The production order template settings.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateSettings)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateSettings)]
         public ProductionOrderTemplateSettings TemplateSettings
         {
             get => _visualProductionOrderTemplateSettings;
@@ -476,7 +476,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The report selections.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateReports)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateReports)]
         public ReportDefinitionSelectionValueCollection ReportDefinitionSelections
         {
             get => _visualReportDefinitionSelectionValueCollection;
@@ -495,7 +495,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraGeneralParameterValues)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateExtraGeneralParameterValues)]
         public ExtraGeneralParameterInformationValueCollection ExtraGeneralParameterInformationValues
         {
             get => _visualExtraGeneralParameterInformationValues;
@@ -517,7 +517,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra nutrient information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraNutrientValues)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateExtraNutrientValues)]
         public ExtraNutrientInformationValueCollection ExtraNutrientInformationValues
         {
             get => _visualExtraNutrientInformationValues;
@@ -539,7 +539,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra parameter information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraParameterValues)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateExtraParameterValues)]
         public ExtraParameterInformationValueCollection ExtraParameterInformationValues
         {
             get => _visualExtraParameterInformationValues;
@@ -561,7 +561,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The parameters.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateParameters)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateParameters)]
         public ParameterSelectionValueCollection ParameterSelections
         {
             get => _visualParameterSelections;
@@ -1116,7 +1116,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The product master folder selections.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateProductFolderCriteria)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderTemplateProductFolderCriteria)]
         public ProductMasterFolderSelectionValueCollection ProductMasterFolderSelections
         {
             get => _productMasterFolderSelections;

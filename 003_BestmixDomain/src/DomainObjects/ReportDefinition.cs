@@ -77,7 +77,7 @@ public sealed class ReportDefinition :
 
     /// <inheritdoc />
     [DatabaseField]
-    [RefMapId((short)RefMappingIdentifier.ReportDefinition)]
+    [RefMapId(RefMappingIdentifier.ReportDefinition)]
     public ReportDefinitionLayout Layout
     {
         get => layout;

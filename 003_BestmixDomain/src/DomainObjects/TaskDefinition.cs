@@ -73,7 +73,7 @@ namespace Bestmix.Domain.DomainObjects
 
         TaskDefinitionActionCollection _actions;
         [DatabaseField]
-        [RefMapId(((short)RefMappingIdentifier.TaskDefinitionActionList))]
+        [RefMapId(RefMappingIdentifier.TaskDefinitionActionList)]
         public TaskDefinitionActionCollection TaskDefinitionActions
         {
             get => _actions;

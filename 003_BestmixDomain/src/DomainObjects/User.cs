@@ -368,7 +368,7 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToApprovalRole)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.UserBelongsToApprovalRole)]
         public BelongsToApprovalRoleValueCollection BelongsToApprovalRoles
         {
             get { return _belongsToApprovalRoles; }
@@ -410,7 +410,7 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToSecurityRole)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.UserBelongsToSecurityRole)]
         public BelongsToSecurityRoleValueCollection BelongsToSecurityRoles
         {
             get { return _belongsToSecurityRoles; }

@@ -200,7 +200,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         }
 
         [FieldToken("UiLabel_ParameterValues")]
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.EntityParameters)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.EntityParameters)]
         public ParameterValueCollection ParameterValues
         {
             get
@@ -228,7 +228,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingPropertyValues)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.PackagingPropertyValues)]
         public PackagingPropertyValueCollection PackagingPropertyValues
         {
             get

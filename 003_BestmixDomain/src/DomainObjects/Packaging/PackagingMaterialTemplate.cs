@@ -69,7 +69,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             set { base.FolderId = value; }
         }
 
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplateParameterSelections)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.PackagingMaterialTemplateParameterSelections)]
         public ParameterSelectionValueCollection ParameterSelections
         {
             get
@@ -89,7 +89,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         /// The settings reuse the ingredient template settings type, stored under a
         /// packaging-specific reference map.
         /// </summary>
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplateSettings)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.PackagingMaterialTemplateSettings)]
         public IngredientTemplateSettings TemplateSettings
         {
             get
@@ -105,7 +105,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplatePackagingPropertySelections)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.PackagingMaterialTemplatePackagingPropertySelections)]
         public PackagingPropertySelectionValueCollection PackagingPropertySelections
         {
             get

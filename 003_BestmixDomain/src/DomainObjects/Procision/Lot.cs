@@ -645,7 +645,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [RefMapId((short) RefMappingIdentifier.Lot)]
+    [RefMapId(RefMappingIdentifier.Lot)]
     public AnalysisValueCollection Analysis
     {
       get
