@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Main
     {
       var buttons = new NorrorelMenuItemCollection();
 
-      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
+      buttons.Add(new NorrorelMenuButton(
         BestmixToken.Button_UpdateIngredient,
         BestmixImage.UpdateExisting,
         () => IsExistingIngredient,
@@ -102,9 +102,9 @@ namespace Bestmix.Frontend.ViewModels.Main
           // already closed.
           await TryCloseAsync(null);
           await _saveAsExistingIngredient();
-        }), () => HasAccessSaveAsExistingIngredient)));
+        }), () => HasAccessSaveAsExistingIngredient));
 
-      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
+      buttons.Add(new NorrorelMenuButton(
        NorrorelTranslateToken.Button_CreateNew,
        NorrorelImage.CreateNew,
        () => IsNewIngredient,
@@ -115,9 +115,9 @@ namespace Bestmix.Frontend.ViewModels.Main
          // Both false: a plain new ingredient that is neither customer-specific nor
          // customer-readonly.
          await _saveAsNewIngredient(false, false);
-       }), () => HasAccessCreate)));
+       }), () => HasAccessCreate));
 
-      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
+      buttons.Add(new NorrorelMenuButton(
         BestmixToken.Button_CreateCustomerSpecificIngredient,
         BestmixImage.CreateCustomerSpecific,
         () => IsCustomerSpecificIngredient,
@@ -127,7 +127,7 @@ namespace Bestmix.Frontend.ViewModels.Main
          await TryCloseAsync(null);
          // Only the customer-specific path passes on the readonly flag given to the constructor.
          await _saveAsNewIngredient(true, _isCustomerReadonly);
-       }), () => HasAccessCreateCustomerSpecific)));
+       }), () => HasAccessCreateCustomerSpecific));
 
       return buttons;
     }

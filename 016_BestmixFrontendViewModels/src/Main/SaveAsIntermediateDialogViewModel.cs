@@ -49,17 +49,17 @@ namespace Bestmix.Frontend.ViewModels.Main
     {
       var buttons = new NorrorelMenuItemCollection();
       
-      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
+      buttons.Add(new NorrorelMenuButton(
         token: NorrorelTranslateToken.UILabel_AsNew,
         image: NorrorelImage.CreateNew,
         CommandBuilder.CreateAsync(() => CreateNewSaveAsWizard(false)),
-        () => CanSaveAsNew)));
+        () => CanSaveAsNew));
 
-      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
+      buttons.Add(new NorrorelMenuButton(
         NorrorelTranslateToken.UILabel_AsCustomerSpecific,
         BestmixImage.CreateCustomerSpecific,
         CommandBuilder.CreateAsync(() => CreateNewSaveAsWizard(true)),
-        () => CanSaveAsNewCustomerSpecific)));
+        () => CanSaveAsNewCustomerSpecific));
 
       return buttons;
     }

@@ -101,8 +101,6 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         CanLoadResults = true;
 
         await InitializeLists();
-        // (Another generation handled the phytase developed values of the initial selection here;
-        // no such handling exists in this generation.)
 
         // Clones of the constraints as loaded are kept as the database baseline, so later edits to
         // the entity's collections do not change them.

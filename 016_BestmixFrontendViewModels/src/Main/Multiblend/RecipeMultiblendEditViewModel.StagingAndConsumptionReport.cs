@@ -177,8 +177,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
     /// <summary>
     /// Resets the post-processing state, so the screen leaves the in-progress mode when starting the
-    /// post processing failed. The first commit's version, which then also writes a "post processing
-    /// failed" audit entry, is kept unchanged in RecipeMultiblendEditViewModel.OtherVersions.cs.
+    /// post processing failed.
     /// </summary>
     private Task OnPostProcessingFaulted()
     {

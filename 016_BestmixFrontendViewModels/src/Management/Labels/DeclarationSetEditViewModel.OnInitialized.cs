@@ -38,8 +38,6 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
 		// The short delay yields once before the matching work starts; removing it changes when
 		// that work runs relative to the caller.
 		await Task.Delay(25);
-		// (Another generation matched categories to links and recalculated warnings here; neither
-		// step exists in this one.)
 		// A new set, or a user without the declaration-ingredients tab permission, always starts
 		// on the first tab; otherwise the second tab opens.
 		SelectedTabIndex = (IsNewlyCreatedEntity || !Permissions.HasFunctionPermission(BestmixFunctionPermission.DeclarationSet_TabDeclarationIngredients)) ? 0 : 1;

@@ -667,7 +667,7 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
     private async Task SetConsolidatedCompositionConstraintType(RecipeMultiblendConsolidatedMaterialCompositionRow row, BestmixFormulaConsolidatedMaterialConstraintType constraintType)
     {
         // The type is sent as the name of the chosen constraint type.
-        var argument = new FormulaDataSetConsolidatedCompositionConstraintTypeArg(Formula!.Id, row.MaterialId, row.IsConcentrate, ((NorrorelEnum)constraintType).Name);
+        var argument = new FormulaDataSetConsolidatedCompositionConstraintTypeArg(Formula!.Id, row.MaterialId, row.IsConcentrate, constraintType.Name);
 
         await _controller.OnConsolidatedCompositionConstraintTypeEdited(argument);
     }

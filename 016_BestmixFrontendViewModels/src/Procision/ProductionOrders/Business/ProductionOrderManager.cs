@@ -39,8 +39,7 @@ public sealed class ProductionOrderManager(
 	{
 		var functionResponse = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.Procision_ReinitializeLots,
-			(FunctionArgument)(
-				new ReinitializeLotsArg([_viewModelStateHelper.MainProductionOrder.Id], saveAfterSync)));
+			new ReinitializeLotsArg([_viewModelStateHelper.MainProductionOrder.Id], saveAfterSync));
 		return functionResponse.Success && functionResponse.Result.Json.FromJson<bool>();
 	}
 
@@ -48,21 +47,21 @@ public sealed class ProductionOrderManager(
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderAddIngredients,
-			(FunctionArgument)(new ProductionOrderAddIngredientsArg(ingredientIds, defaultConstraintTypeName)));
+			new ProductionOrderAddIngredientsArg(ingredientIds, defaultConstraintTypeName));
 	}
 
 	public async Task SyncDataForAddedIngredients(List<int> ingredientIds)
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderSyncDataForAddedIngredients,
-			(FunctionArgument)(new ProductionOrderSyncDataForAddedIngredientsArg(ingredientIds)));
+			new ProductionOrderSyncDataForAddedIngredientsArg(ingredientIds));
 	}
 
 	public async Task RemoveIngredients(List<int> ingredientIds)
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderRemoveIngredients,
-			(FunctionArgument)(new ProductionOrderRemoveIngredientsArg(ingredientIds)));
+			new ProductionOrderRemoveIngredientsArg(ingredientIds));
 	}
 
 	/// <summary>
@@ -133,7 +132,7 @@ public sealed class ProductionOrderManager(
 
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderBuildLotRowsForParentProductionOrder,
-			(FunctionArgument)(new ProductionOrderBuildLotRowsForParentProductionOrderArg(parentProductionOrderId, parentNodeId)));
+			new ProductionOrderBuildLotRowsForParentProductionOrderArg(parentProductionOrderId, parentNodeId));
 
 		if (fr.Success)
 		{
@@ -226,7 +225,7 @@ public sealed class ProductionOrderManager(
 		var functionArguments = new ProductionOrderUpdateLotRowsWithMissingPricesArg(compositionLotRows);
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderUpdateLotRowsWithMissingPrices,
-			(FunctionArgument)(functionArguments)
+			functionArguments
 			);
 
 		if (fr.Success)
@@ -260,7 +259,7 @@ public sealed class ProductionOrderManager(
 		var arg = new ProductionOrderOptimizeArg(_solverKind, productionRules, subOptimal, formulaNoRelaxConstraints, ignoreCombinationConstraints);
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderOptimize,
-			(FunctionArgument)(arg));
+			arg);
 
 		if (fr.Success)
 		{
@@ -306,12 +305,12 @@ public sealed class ProductionOrderManager(
 			syncSharedState: true);
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderAddRejectedMaterials,
-			(FunctionArgument)(args));
+			args);
 
 		var setWithRejectedArgs = new ProductionOrderSetWithRejectedMaterialsArg(withRejectedMaterials: true, useSharedState: true);
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderSetWithRejectedMaterials,
-			(FunctionArgument)(setWithRejectedArgs));
+			setWithRejectedArgs);
 
 		await RebuildMaterialTree();
 
@@ -330,7 +329,7 @@ public sealed class ProductionOrderManager(
 			var productionOrderCalculatorFunctionArg = new ProductionOrderExecuteEquationArg(equationId.Value, productionOrderId);
 			result = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 				SharedFunction.ProductionOrderExecuteEquation,
-				(FunctionArgument)(productionOrderCalculatorFunctionArg));
+				productionOrderCalculatorFunctionArg);
 		}
 
 		return result;

@@ -84,9 +84,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ProductMasterDe
         }
 
         /// <summary>
-        /// Sends the rows with the save-changes argument. The first commit's version, which runs the
-        /// updates through an in-process product master executor, is kept unchanged in
-        /// BatchProcessingProductMasterDetailHelper.OtherVersions.cs.
+        /// Sends the rows with the save-changes argument.
         /// </summary>
         public async Task<bool> SaveChanges(List<BatchProcessingProductMasterDetailRow> processingRows)
         {

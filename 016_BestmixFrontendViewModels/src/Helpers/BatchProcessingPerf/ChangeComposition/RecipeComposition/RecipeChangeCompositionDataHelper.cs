@@ -95,7 +95,6 @@ namespace Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposit
             await new FormulaDimensionHelper(bestmixSharedBusinessServices).ApplyFormulaDimensionFromWds(recipes);
             SharedFormulaHelper.PreInitializeFormulas(recipes, null, null, null, bestmixSharedBusinessServices.WorkingDataSet);
             await new BatchWeightHelper(bestmixSharedBusinessServices).VisualizeBatchWeight(recipes);
-            // (Another generation converted pseudo ingredients here; no such step exists in this one.)
             // The master-to-active product map is built once for all recipes, before the
             // per-recipe work, so the parallel processing only reads it.
             var productMasterToActiveProductMap = await FormulaChangeCompostionIncludesHelper.GetProductMasterToActiveProductMap(recipes, bestmixSharedBusinessServices);
