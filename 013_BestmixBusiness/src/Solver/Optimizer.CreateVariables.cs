@@ -175,9 +175,9 @@ public sealed partial class Optimizer
                 _productionOrderReportUnavailableMaterials && entityTypedId.IsProductionOrder())
             {
                 // Only constraints filtered out above are considered, and of those only the unused
-                // ones, so the "with min constraints" warning below is not reached: the first
-                // commit's machinery-type checks, which also let used constraints through, need a
-                // machinery-type model that exists nowhere (kept in Optimizer.OtherVersions.cs).
+                // ones, so the "with min constraints" warning below is not reached: the
+                // machinery-type checks of the version in Optimizer.OtherVersions.cs, which also let
+                // used constraints through, need a machinery-type model that exists nowhere.
                 foreach (var materialConstraint in entity.MaterialConstraints.Except(materialConstraints)
                              .Where(x => !x.Use)
                         )

@@ -176,7 +176,7 @@ public sealed partial class FormulaDataHelper
     /// <summary>
     /// Brings a main formula in line after its composition changed: it is registered in the lookup,
     /// lacking external constraints are filled in and its analysis is recalculated (unless disabled).
-    /// The first commit's version of this member (constraint regeneration with the UsePrice
+    /// Another version of this member (constraint regeneration with the UsePrice
     /// permission, per-base fix-up) is kept in FormulaDataHelper.OtherVersions.cs.
     /// </summary>
     public async Task AfterChangedComposition(RecipeMultiblend entity, FormulaData mainFormula,
