@@ -42,7 +42,7 @@ namespace DevExpress.Xpf.Docking
         public bool AllowHide { get; set; }
         public bool AllowMinimize { get; set; }
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(LayoutPanel), new PropertyMetadata(null));
-        public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
         /// <summary>The outermost layout group that holds this panel; null when it is in none.</summary>
         public LayoutGroup GetRoot()
         {

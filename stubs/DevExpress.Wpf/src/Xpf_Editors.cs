@@ -39,7 +39,7 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty EditValuePostModeProperty = DependencyProperty.Register("EditValuePostMode", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
         public dynamic EditValuePostMode { get => GetValue(EditValuePostModeProperty); set => SetValue(EditValuePostModeProperty, value); }
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register("EditValue", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
-        public object EditValue { get => (object)GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
+        public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(BaseEdit), new PropertyMetadata(false));
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register("NullText", typeof(string), typeof(BaseEdit), new PropertyMetadata(null));
@@ -106,7 +106,7 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty UncheckedGlyphProperty = DependencyProperty.Register("UncheckedGlyph", typeof(object), typeof(CheckEdit), new PropertyMetadata(null));
         public dynamic UncheckedGlyph { get => GetValue(UncheckedGlyphProperty); set => SetValue(UncheckedGlyphProperty, value); }
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(CheckEdit), new PropertyMetadata(null));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.CheckedTokenComboBoxStyleSettings.

@@ -48,7 +48,7 @@ namespace DevExpress.Xpf.NavBar
         public dynamic ImageSource { get; set; }
         public dynamic ImageSourceInNavPaneMenu { get; set; }
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(NavBarGroup), new PropertyMetadata(null));
-        public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
     }
 
@@ -59,7 +59,7 @@ namespace DevExpress.Xpf.NavBar
         public dynamic DisplayMode { get; set; }
         public dynamic ImageSource { get; set; }
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(NavBarItem), new PropertyMetadata(null));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register("IsVisible", typeof(bool), typeof(NavBarItem), new PropertyMetadata(true));
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
     }

@@ -48,7 +48,7 @@ namespace DevExpress.Xpf.Ribbon
     public class RibbonPage : FrameworkContentElement
     {
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(RibbonPage), new PropertyMetadata(null));
-        public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
         public ObservableCollection<RibbonPageGroup> Groups { get; } = new ObservableCollection<RibbonPageGroup>();
     }
 
@@ -71,7 +71,7 @@ namespace DevExpress.Xpf.Ribbon
         public bool ShowCaptionButton { get; set; }
         public bool AllowCollapse { get; set; }
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(RibbonPageGroup), new PropertyMetadata(null));
-        public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
     }
 

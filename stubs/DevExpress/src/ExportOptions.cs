@@ -1,5 +1,4 @@
 // Stand-in for the DevExpress.XtraPrinting export options (DocxExportOptions, ImageExportOptions, PdfExportOptions, XlsxExportOptions, XlsxExportMode), DevExpress.Drawing.DXImageFormat and the report/printing-system exports that take them.
-// Built only once stubs/DevExpress.Wpf/src/NonWpfUsedByWpfParts.cs no longer declares these names (see DevExpress.csproj).
 using DevExpress.Drawing;
 using DevExpress.XtraPrinting;
 

@@ -130,8 +130,8 @@ namespace DevExpress.XtraPrinting
         public void ExportToDocx(string path)
         {
             using var file = File.Create(path);
-            var size = Pages.FirstOrDefault();
-            OpenXmlPackages.WriteDocx(file, Pages.Select(x => (IEnumerable<string>)Lines(x)), size?.Width ?? 850, size?.Height ?? 1100, null);
+            var firstPage = Pages.FirstOrDefault();
+            OpenXmlPackages.WriteDocx(file, Pages.Select(x => Lines(x)), firstPage?.Width ?? 850, firstPage?.Height ?? 1100, null);
         }
 
         private void ExportToXlsx(string path, bool sheetPerPage, bool showGridLines)
