@@ -44,9 +44,6 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
             set => SetValue(ColumnsProperty, value);
         }
 
-        /// <summary>
-        /// Replaces all row definitions with one per length in the string.
-        /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
             if (AutoLayout == AutoLayoutMode.Auto)
@@ -77,6 +74,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                    DependencyPropertyHelper.GetValueSource(child, RowProperty).BaseValueSource != BaseValueSource.Default;
         }
 
+        /// <summary>
+        /// Replaces all row definitions with one per length in the string.
+        /// </summary>
         private static void OnRowsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var grid = (NorrorelGrid)d;

@@ -100,7 +100,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         {
             var template = new ControlTemplate(typeof(NorrorelHeaderedContentControl));
 
-            var grid = new FrameworkElementFactory(typeof(DockPanel));
+            var dockPanel = new FrameworkElementFactory(typeof(DockPanel));
 
             var headerBorder = new FrameworkElementFactory(typeof(Border));
             headerBorder.SetValue(DockPanel.DockProperty, Dock.Top);
@@ -114,15 +114,15 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
             header.SetBinding(MarginProperty, new Binding(nameof(HeaderMargin)) { RelativeSource = RelativeSource.TemplatedParent });
             header.SetBinding(TextElement.FontSizeProperty, new Binding(nameof(HeaderFontSize)) { RelativeSource = RelativeSource.TemplatedParent });
             headerBorder.AppendChild(header);
-            grid.AppendChild(headerBorder);
+            dockPanel.AppendChild(headerBorder);
 
             var content = new FrameworkElementFactory(typeof(ContentPresenter));
             content.SetBinding(MarginProperty, new Binding(nameof(ContentMargin)) { RelativeSource = RelativeSource.TemplatedParent });
             content.SetBinding(HorizontalAlignmentProperty, new Binding(nameof(HorizontalContentAlignment)) { RelativeSource = RelativeSource.TemplatedParent });
             content.SetBinding(VerticalAlignmentProperty, new Binding(nameof(VerticalContentAlignment)) { RelativeSource = RelativeSource.TemplatedParent });
-            grid.AppendChild(content);
+            dockPanel.AppendChild(content);
 
-            template.VisualTree = grid;
+            template.VisualTree = dockPanel;
             return template;
         }
     }
