@@ -3497,7 +3497,7 @@ public class NorrorelTranslateToken : NorrorelEnum
     [DefaultTranslation("A self-referencing loop was detected in the labels.")]
     public static NorrorelTranslateToken CriticalExc_StackOverflow_SelfReferencingLoopDetectedForLabels;
 
-    // Tokens the callers use that were not declared.
+    // More tokens the callers use.
     [DefaultTranslation("Comment")] public static NorrorelTranslateToken Comment;
     [DefaultTranslation("Available")] public static NorrorelTranslateToken Field_Available;
     [DefaultTranslation("Available in create new form")] public static NorrorelTranslateToken Field_AvailableCreateNewForm;

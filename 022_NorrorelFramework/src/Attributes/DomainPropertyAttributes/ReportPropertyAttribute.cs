@@ -22,7 +22,7 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
             AdminOrHigher = 4,
             OnProductLevel = 8,
             Custom = 16,
-            // The names the domain's report properties give (first commit); the readers (field list, smart tags) ask
+            // The names the domain's report properties give; the readers (field list, smart tags) ask
             // only for InFieldList/InSmartTag, so each of them shows its property in both areas.
             ShowReport = AllAreas,
             ValueAndReport = AllAreas,
