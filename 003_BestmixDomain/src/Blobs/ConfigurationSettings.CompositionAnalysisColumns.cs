@@ -20,17 +20,17 @@ namespace Bestmix.Domain.Blobs
         {
             // The raw name is what gets stored and serialized. ValidateWithDisplayValue is derived
             // from it, so both change together.
-            get => rwb;
+            get => _validateWith;
             set
             {
                 // The comparison ignores case, so assigning a value that differs only in letter
                 // case is a no-op. The stored spelling stays as it was and no change is announced.
-                if (string.Equals(rwb, value, StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(_validateWith, value, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return;
                 }
 
-                rwb = value;
+                _validateWith = value;
                 // The display value is derived from this field, so its listeners are told as well.
                 // Without this, a bound label would keep showing the old constraint.
                 NotifyOfPropertyChange(() => ValidateWithDisplayValue);
@@ -925,15 +925,15 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Target")]
         public bool AnalysisTarget
         {
-            get => rxs;
+            get => _analysisTarget;
             set
             {
-                if (rxs == value)
+                if (_analysisTarget == value)
                 {
                     return;
                 }
 
-                rxs = value;
+                _analysisTarget = value;
                 NotifyOfPropertyChange(() => AnalysisTarget);
             }
         }

@@ -148,11 +148,11 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         public int? SiteExpressionId
         {
-            get { return sat; }
+            get { return _siteExpressionId; }
             set
             {
-                if (sat == value) return;
-                sat = value;
+                if (_siteExpressionId == value) return;
+                _siteExpressionId = value;
                 NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // if needed publicly
                 NotifyOfPropertyChange(nameof(SiteExpression));
                 NotifyOfPropertyChange(nameof(SiteExpressionId));
@@ -212,11 +212,11 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixCrossReferenceType")]
         public string RecipeCrossReferenceTypeName
         {
-            get { return saw; }
+            get { return _recipeCrossReferenceTypeName; }
             set
             {
-                if (string.Equals(saw, value)) return;
-                saw = value;
+                if (string.Equals(_recipeCrossReferenceTypeName, value)) return;
+                _recipeCrossReferenceTypeName = value;
                 // RecipeCrossReferenceId draws on the recipe type name, expression id and table
                 // id, and each setter raises it.
                 NotifyOfPropertyChange(nameof(RecipeCrossReferenceId)); // if needed outside
@@ -248,11 +248,11 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         public int? RecipeCrossReferenceTableId
         {
-            get { return say; }
+            get { return _recipeCrossReferenceTableId; }
             set
             {
-                if (say == value) return;
-                say = value;
+                if (_recipeCrossReferenceTableId == value) return;
+                _recipeCrossReferenceTableId = value;
                 NotifyOfPropertyChange(nameof(RecipeCrossReferenceId)); // if needed outside
                 NotifyOfPropertyChange(nameof(RecipeCrossReferenceTable));
                 NotifyOfPropertyChange(nameof(RecipeCrossReferenceTableId));

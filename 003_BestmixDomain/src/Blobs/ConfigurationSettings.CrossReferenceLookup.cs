@@ -243,12 +243,12 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IRIC"), DatabaseField, FieldToken("UILabel_Customer")]
         public int? ItemReportIngredientsCustomerId
         {
-            get => sai;
+            get => _itemReportIngredientsCustomerId;
             set
             {
-                if (sai == value)
+                if (_itemReportIngredientsCustomerId == value)
                     return;
-                sai = value;
+                _itemReportIngredientsCustomerId = value;
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsCustomerList));
                 NotifyOfPropertyChange(nameof(ItemReportIngredientsCustomerId));
             }

@@ -60,7 +60,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("UCC")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool UseConsolidatedComposition { get { return rtb; } set { if (bool.Equals(rtb, value)) return; rtb = value; NotifyOfPropertyChange("UseConsolidatedComposition"); } }
+        public bool UseConsolidatedComposition { get { return _useConsolidatedComposition; } set { if (bool.Equals(_useConsolidatedComposition, value)) return; _useConsolidatedComposition = value; NotifyOfPropertyChange("UseConsolidatedComposition"); } }
 
         [JsonProperty("OCT")]
         [Norrorel.Framework.Attributes.DatabaseField]
@@ -76,7 +76,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("EAl")]
         [Norrorel.Framework.Attributes.DatabaseField]
-        public bool? ExportAllergen { get { return rtf; } set { if (bool.Equals(rtf, value)) return; rtf = value; NotifyOfPropertyChange("ExportAllergen"); } }
+        public bool? ExportAllergen { get { return _exportAllergen; } set { if (bool.Equals(_exportAllergen, value)) return; _exportAllergen = value; NotifyOfPropertyChange("ExportAllergen"); } }
 
         [JsonProperty("ECL")]
         [Norrorel.Framework.Attributes.DatabaseField]
@@ -194,7 +194,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("DLI")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_Dimension")]
-        public int DimensionId { get { return rtv; } set { if (int.Equals(rtv, value)) return; rtv = value; NotifyOfPropertyChange("Dimension"); NotifyOfPropertyChange("DimensionId"); } }
+        public int DimensionId { get { return _dimensionId; } set { if (int.Equals(_dimensionId, value)) return; _dimensionId = value; NotifyOfPropertyChange("Dimension"); NotifyOfPropertyChange("DimensionId"); } }
         [JsonIgnore]
         public ListDimension Dimension { get { return this.GetListObject<ListDimension>(DimensionId, true); } }
 
@@ -325,7 +325,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("CoSInc")]
         [Norrorel.Framework.Attributes.DatabaseField]
         [Norrorel.Framework.Attributes.FieldToken("Field_CompositionStateInc")]
-        public string CompositionStateInc { get { return run; } set { if (string.Equals(run, value)) return; run = value; NotifyOfPropertyChange("CompositionStateInc"); } }
+        public string CompositionStateInc { get { return _compositionStateInc; } set { if (string.Equals(_compositionStateInc, value)) return; _compositionStateInc = value; NotifyOfPropertyChange("CompositionStateInc"); } }
 
         [JsonProperty("dcAB")]
         [Norrorel.Framework.Attributes.DatabaseField]

@@ -565,15 +565,15 @@ namespace Bestmix.Domain.Blobs
         [EnumNameField("BestmixTranslationType")]
         public string ExportItem
         {
-            get => rsn;
+            get => _exportItem;
             set
             {
-                if (string.Equals(rsn, value, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_exportItem, value, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
 
-                rsn = value;
+                _exportItem = value;
                 // The derived translation type is notified first, then its source string.
                 NotifyOfPropertyChange(nameof(BestmixTranslationType));
                 NotifyOfPropertyChange(nameof(ExportItem));
@@ -607,16 +607,16 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public Dictionary<string, bool> ExportFieldBindings
         {
-            get => rsp;
+            get => _exportFieldBindings;
             set
             {
                 // This is a reference check as well. Changing an entry inside the same dictionary
                 // does not notify.
-                if (Equals(rsp, value))
+                if (Equals(_exportFieldBindings, value))
                 {
                     return;
                 }
-                rsp = value;
+                _exportFieldBindings = value;
                 NotifyOfPropertyChange(nameof(ExportFieldBindings));
             }
         }

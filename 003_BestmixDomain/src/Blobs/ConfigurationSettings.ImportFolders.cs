@@ -314,13 +314,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpm;
+                return _importDeleteIngredientSitePricesBeforeUpdate;
             }
             set
             {
-                if (rpm == value) return;
+                if (_importDeleteIngredientSitePricesBeforeUpdate == value) return;
 
-                rpm = value;
+                _importDeleteIngredientSitePricesBeforeUpdate = value;
                 NotifyOfPropertyChange("ImportDeleteIngredientSitePricesBeforeUpdate");
             }
         }
@@ -463,13 +463,13 @@ namespace Bestmix.Domain.Blobs
         {
             get
             {
-                return rpt;
+                return _importParameterFolderId;
             }
             set
             {
-                if (rpt == value) return;
+                if (_importParameterFolderId == value) return;
 
-                rpt = value;
+                _importParameterFolderId = value;
                 NotifyOfPropertyChange("ImportParameterFolder");
                 NotifyOfPropertyChange("ImportParameterFolderId");
             }

@@ -413,11 +413,11 @@ namespace Bestmix.Domain.Blobs
 		[JsonProperty("PPMBps")]
 		public PostProcessingMultiblendProductSettingsCollection PostProcessingMultiblendProductSettings 
 		{
-			get => rol;
+			get => _postProcessingMultiblendProductSettings;
 			set
 			{
-				if (Equals(rol, value)) return;
-				rol = value;
+				if (Equals(_postProcessingMultiblendProductSettings, value)) return;
+				_postProcessingMultiblendProductSettings = value;
 				NotifyOfPropertyChange(() => PostProcessingMultiblendProductSettings);
 			}
 		}

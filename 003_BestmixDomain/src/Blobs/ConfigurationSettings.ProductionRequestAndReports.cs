@@ -115,11 +115,11 @@ namespace Bestmix.Domain.Blobs
         {
             // A null id leaves ChangeProductionLine with no production line; the lookup is made on
             // every read and nothing is cached here.
-            get { return ruv; }
+            get { return _changeProductionLineId; }
             set
             {
-                if (ruv == value) return;
-                ruv = value;
+                if (_changeProductionLineId == value) return;
+                _changeProductionLineId = value;
                 // A new id means the ChangeProductionLine list object has to be looked up again.
                 NotifyOfPropertyChange("ChangeProductionLine");
                 // Listeners bound to the ChangeProductionLine lookup are told first, because that
@@ -533,13 +533,13 @@ namespace Bestmix.Domain.Blobs
         {
             // VisualFrom, VisualTill and VisualStep have no DatabaseField, so they are only kept
             // in the JSON blob, unlike From, Till and Step.
-            get { return rvo; }
+            get { return _visualFrom; }
             set
             {
                 // object.Equals on boxed double? values: two nulls are equal, and NaN equals NaN,
                 // so setting NaN again gives no notification.
-                if (Equals(rvo, value)) return;
-                rvo = value;
+                if (Equals(_visualFrom, value)) return;
+                _visualFrom = value;
                 NotifyOfPropertyChange("VisualFrom");
             }
         }

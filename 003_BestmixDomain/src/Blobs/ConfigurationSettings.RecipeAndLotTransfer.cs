@@ -31,14 +31,14 @@ namespace Bestmix.Domain.Blobs
             // Every setter in this class returns early when the value is unchanged, so no change
             // notification is raised. Bound views and listeners only hear about real edits, and a
             // handler that writes the same value back cannot start a notification loop.
-            get { return this.rjh; }
+            get { return this._priceList2Id; }
             set
             {
                 // For nullable ints, null equals null and is skipped, but null and 0 are different
                 // values. Clearing an id after it was 0 therefore still notifies.
-                if (this.rjh == value)
+                if (this._priceList2Id == value)
                     return;
-                this.rjh = value;
+                this._priceList2Id = value;
                 // The lookup property is notified as well as the id because PriceList2 has no
                 // field of its own and is read from PriceList2Id. Without this, anything bound to
                 // the list object would keep showing the old price list.

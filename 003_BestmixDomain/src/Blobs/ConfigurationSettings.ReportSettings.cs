@@ -95,13 +95,13 @@ namespace Bestmix.Domain.Blobs {
 		[FieldToken("Field_Remark")]
 		[DatabaseField]
 		public string Remark {
-			get { return rid; }
+			get { return _remark; }
 			set {
 				// Ordinal comparison, so a change in letter case alone counts as a new value and
 				// raises a notification.
-				if (string.Equals(rid, value, StringComparison.Ordinal))
+				if (string.Equals(_remark, value, StringComparison.Ordinal))
 					return;
-				rid = value;
+				_remark = value;
 				NotifyOfPropertyChange("Remark");
 			}
 		}
@@ -190,11 +190,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("LCSortAsc")]
 		[DatabaseField]
 		public bool IsLotCompositionSortingAscending {
-			get { return rij; }
+			get { return _isLotCompositionSortingAscending; }
 			set {
-				if (rij == value)
+				if (_isLotCompositionSortingAscending == value)
 					return;
-				rij = value;
+				_isLotCompositionSortingAscending = value;
 				NotifyOfPropertyChange("IsLotCompositionSortingAscending");
 			}
 		}

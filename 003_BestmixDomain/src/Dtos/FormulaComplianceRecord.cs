@@ -10,7 +10,7 @@ namespace Bestmix.Domain.Dtos {
     /// </summary>
     public class FormulaComplianceRecord : BlobObject {
         private int _complianceFrameworkId;
-        private string cut;
+        private string _complianceLevelName;
         private bool _complianceFrameworkIsBlocked;
         private string _complianceFrameworkDescription;
         private System.Collections.Generic.List<ComplianceMessageData> _nonCompliantClauses;
@@ -42,12 +42,12 @@ namespace Bestmix.Domain.Dtos {
         [DatabaseField]
         [JsonProperty("CLN")]
         public string ComplianceLevelName {
-            get => cut;
+            get => _complianceLevelName;
             set {
-                if (string.Equals(cut, value))
+                if (string.Equals(_complianceLevelName, value))
                     return;
 
-                cut = value;
+                _complianceLevelName = value;
                 NotifyOfPropertyChange("ComplianceLevelName");
             }
         }

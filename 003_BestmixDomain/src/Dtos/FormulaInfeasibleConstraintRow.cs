@@ -20,7 +20,7 @@ namespace Bestmix.Domain.Dtos {
         private int _id;
         private string _formulaTypeName;
         private int? _productIdOverrule;
-        private string cvb;
+        private string _constraintName;
         private string _constraintDetailInfo;
         private RelaxType _relaxType;
         private string _domainKeyConstraint;
@@ -133,12 +133,12 @@ namespace Bestmix.Domain.Dtos {
         }
 
         public string ConstraintName {
-            get => cvb;
+            get => _constraintName;
             set {
-                if (string.Equals(cvb, value))
+                if (string.Equals(_constraintName, value))
                     return;
 
-                cvb = value;
+                _constraintName = value;
                 // The translate token is built from this name, so it is raised too.
                 NotifyOfPropertyChange("Constraint");
                 NotifyOfPropertyChange("ConstraintName");

@@ -176,13 +176,13 @@ namespace Bestmix.Domain.Helpers
         {
             // Held in a field rather than in the keyed settings, unlike the other members of this
             // class.
-            get => bns;
+            get => _myLivestockConnectorCrossReferenceTables;
             set
             {
                 // Object.Equals is used, so whether two selections count as the same depends on
                 // the Equals defined by that type.
-                if (Equals(bns, value)) return;
-                bns = value;
+                if (Equals(_myLivestockConnectorCrossReferenceTables, value)) return;
+                _myLivestockConnectorCrossReferenceTables = value;
                 NotifyOfPropertyChange(() => MyLivestockConnectorCrossReferenceTables);
             }
         }
@@ -271,11 +271,11 @@ namespace Bestmix.Domain.Helpers
         /// </summary>
         public ConnectorCrossReferenceTableSelections ExessConnectorCrossReferenceTables
         {
-            get => bnt;
+            get => _exessConnectorCrossReferenceTables;
             set
             {
-                if (Equals(bnt, value)) return;
-                bnt = value;
+                if (Equals(_exessConnectorCrossReferenceTables, value)) return;
+                _exessConnectorCrossReferenceTables = value;
                 NotifyOfPropertyChange(() => ExessConnectorCrossReferenceTables);
             }
         }

@@ -26,24 +26,9 @@ namespace Bestmix.Domain.Helpers;
 
 public partial class ApplicationSettings
 {
-    private FolderDefaultTemplates bnh;
-    private FolderDefaultTemplates bni;
-    private FolderDefaultTemplates bnj;
-    private FolderDefaultTemplates bnk;
-    private FolderDefaultTemplates bnl;
-    private FolderDefaultTemplates bnm;
-    private ProductMasterDetailSettings bnn;
-    private CodeSettingsDetails bno;
-    private FolderDefaultTemplates bnp;
-    private ConnectorCrossReferenceTableSelections bnq;
-    private ConnectorCrossReferenceTableSelections bnr;
-    private ConnectorCrossReferenceTableSelections bns;
-    private ConnectorCrossReferenceTableSelections bnt;
-    private ConnectorCrossReferenceTableSelections bnu;
     private string _displayDairySimAPIKey;
     private string _displayDairySimCompanyKey;
     private string _displayDairySimClientSecret;
-    private ConnectorCrossReferenceTableSelections bny;
     private EvaluationOptimizationSettings evaluationOptimizationSettings;
     private GeneralSyncSettings generalSyncSettings;
 }

@@ -301,14 +301,14 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     /// </summary>
     public ConnectorCrossReferenceTableSelections MyFeedPrintCrossReferenceTables
     {
-        get => bnu;
+        get => _myFeedPrintCrossReferenceTables;
         set
         {
             // object.Equals handles a null on either side, so clearing the selection or setting it
             // from null does not throw.
-            if (object.Equals(bnu, value)) return;
+            if (object.Equals(_myFeedPrintCrossReferenceTables, value)) return;
 
-            bnu = value;
+            _myFeedPrintCrossReferenceTables = value;
             NotifyOfPropertyChange(() => MyFeedPrintCrossReferenceTables);
         }
     }
@@ -586,12 +586,12 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     /// </summary>
     public ConnectorCrossReferenceTableSelections DairySimConnectorCrossReferenceTables
     {
-        get => bny;
+        get => _dairySimConnectorCrossReferenceTables;
         set
         {
-            if (object.Equals(bny, value)) return;
+            if (object.Equals(_dairySimConnectorCrossReferenceTables, value)) return;
 
-            bny = value;
+            _dairySimConnectorCrossReferenceTables = value;
             NotifyOfPropertyChange(() => DairySimConnectorCrossReferenceTables);
         }
     }

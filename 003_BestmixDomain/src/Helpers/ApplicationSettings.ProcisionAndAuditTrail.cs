@@ -25,14 +25,14 @@ namespace Bestmix.Domain.Helpers
         /// </value>
         public ProductMasterDetailSettings ProductMasterDetailsSettings
         {
-            get { return bnn; }
+            get { return _productMasterDetailsSettings; }
             set
             {
                 // This skips the assignment and the notification when the value is unchanged, so
                 // bindings do not refresh for nothing.
-                if (Equals(bnn, value))
+                if (Equals(_productMasterDetailsSettings, value))
                     return;
-                bnn = value;
+                _productMasterDetailsSettings = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -45,13 +45,13 @@ namespace Bestmix.Domain.Helpers
         /// </value>
         public CodeSettingsDetails CodeSettingsDetails
         {
-            get { return bno; }
+            get { return _codeSettingsDetails; }
             set
             {
                 // This returns early on an equal value to avoid a redundant change notification.
-                if (Equals(bno, value))
+                if (Equals(_codeSettingsDetails, value))
                     return;
-                bno = value;
+                _codeSettingsDetails = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -64,13 +64,13 @@ namespace Bestmix.Domain.Helpers
         /// </value>
         public FolderDefaultTemplates ProductMasterFolderDefaultTemplates
         {
-            get { return bnp; }
+            get { return _productMasterFolderDefaultTemplates; }
             set
             {
                 // This returns early on an equal value to avoid a redundant change notification.
-                if (Equals(bnp, value))
+                if (Equals(_productMasterFolderDefaultTemplates, value))
                     return;
-                bnp = value;
+                _productMasterFolderDefaultTemplates = value;
                 NotifyOfPropertyChange();
             }
         }

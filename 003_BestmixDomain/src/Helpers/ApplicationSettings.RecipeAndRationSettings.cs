@@ -289,13 +289,13 @@ namespace Bestmix.Domain.Helpers
         public FolderDefaultTemplates RecipeFolderDefaultTemplates
         {
             // Held in a field, not in the keyed settings, so it does not go through Get.
-            get { return bnh; }
+            get { return _recipeFolderDefaultTemplates; }
             set
             {
                 // The static Equals is null-safe and uses the type's own equality. An equal but
                 // different instance is therefore not assigned and not notified.
-                if (Equals(bnh, value)) return;
-                bnh = value;
+                if (Equals(_recipeFolderDefaultTemplates, value)) return;
+                _recipeFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => RecipeFolderDefaultTemplates);
             }
         }
@@ -466,53 +466,53 @@ namespace Bestmix.Domain.Helpers
         {
             // Held in a field like the recipe folder templates, so it stays outside the keyed
             // settings.
-            get { return bni; }
+            get { return _rationFolderDefaultTemplates; }
             set
             {
                 // Null-safe equality, so replacing the templates with an equal object raises no
                 // notification.
-                if (Equals(bni, value)) return;
-                bni = value;
+                if (Equals(_rationFolderDefaultTemplates, value)) return;
+                _rationFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => RationFolderDefaultTemplates);
             }
         }
         public FolderDefaultTemplates RecipeProjectFolderDefaultTemplates
         {
-            get { return bnj; }
+            get { return _recipeProjectFolderDefaultTemplates; }
             set
             {
-                if (Equals(bnj, value)) return;
-                bnj = value;
+                if (Equals(_recipeProjectFolderDefaultTemplates, value)) return;
+                _recipeProjectFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => RecipeProjectFolderDefaultTemplates);
             }
         }
         public FolderDefaultTemplates RationProjectFolderDefaultTemplates
         {
-            get { return bnk; }
+            get { return _rationProjectFolderDefaultTemplates; }
             set
             {
-                if (Equals(bnk, value)) return;
-                bnk = value;
+                if (Equals(_rationProjectFolderDefaultTemplates, value)) return;
+                _rationProjectFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => RationProjectFolderDefaultTemplates);
             }
         }
         public FolderDefaultTemplates CustomerFolderDefaultTemplates
         {
-            get { return bnl; }
+            get { return _customerFolderDefaultTemplates; }
             set
             {
-                if (Equals(bnl, value)) return;
-                bnl = value;
+                if (Equals(_customerFolderDefaultTemplates, value)) return;
+                _customerFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => CustomerFolderDefaultTemplates);
             }
         }
         public FolderDefaultTemplates IngredientFolderDefaultTemplates
         {
-            get { return bnm; }
+            get { return _ingredientFolderDefaultTemplates; }
             set
             {
-                if (Equals(bnm, value)) return;
-                bnm = value;
+                if (Equals(_ingredientFolderDefaultTemplates, value)) return;
+                _ingredientFolderDefaultTemplates = value;
                 NotifyOfPropertyChange(() => IngredientFolderDefaultTemplates);
             }
         }

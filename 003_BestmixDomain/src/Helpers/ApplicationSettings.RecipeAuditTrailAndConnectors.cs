@@ -443,18 +443,18 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     /// </summary>
     public ConnectorCrossReferenceTableSelections MyAfzConnectorCrossReferenceTables
     {
-        get => bnq;
+        get => _myAfzConnectorCrossReferenceTables;
         set
         {
             // object.Equals uses the type's own equality. If that type does not override it, this
             // compares references, so assigning an equal but separate instance still raises a
             // notice.
-            if (Equals(bnq, value))
+            if (Equals(_myAfzConnectorCrossReferenceTables, value))
             {
                 return;
             }
 
-            bnq = value;
+            _myAfzConnectorCrossReferenceTables = value;
             NotifyOfPropertyChange(nameof(MyAfzConnectorCrossReferenceTables));
         }
     }
@@ -627,17 +627,17 @@ public partial class ApplicationSettings : OverwritableObjectWithListObjects, IH
     /// </summary>
     public ConnectorCrossReferenceTableSelections MyCvbConnectorCrossReferenceTables
     {
-        get => bnr;
+        get => _myCvbConnectorCrossReferenceTables;
         set
         {
             // object.Equals is used, so whether equal values count as unchanged depends on the
             // type's own equality.
-            if (Equals(bnr, value))
+            if (Equals(_myCvbConnectorCrossReferenceTables, value))
             {
                 return;
             }
 
-            bnr = value;
+            _myCvbConnectorCrossReferenceTables = value;
             NotifyOfPropertyChange(nameof(MyCvbConnectorCrossReferenceTables));
         }
     }

@@ -35,18 +35,18 @@ namespace Bestmix.Domain.Blobs.Labels
         [DomainKeyField(1), DatabaseField, JsonProperty()]
         public int LabelDefinitionId
         {
-            get { return vul; }
+            get { return _labelDefinitionId; }
             set
             {
-                if (vul == value)
+                if (_labelDefinitionId == value)
                     return;
-                vul = value;
+                _labelDefinitionId = value;
                 NotifyOfPropertyChange("DomainKey");
                 NotifyOfPropertyChange("LabelDefinition");
                 NotifyOfPropertyChange("LabelDefinitionId");
             }
         }
-        private int vul;
+        private int _labelDefinitionId;
 
         [JsonIgnore]
         public ListLabelDefinition LabelDefinition

@@ -111,15 +111,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public double? BatchWeightOverride
         {
-            get { return pbw; }
+            get { return _batchWeightOverride; }
             set
             {
-                if (Nullable.Equals(pbw, value))
+                if (Nullable.Equals(_batchWeightOverride, value))
                 {
                     return;
                 }
 
-                pbw = value;
+                _batchWeightOverride = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -376,15 +376,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual MaterialScrapValueCollection MaterialScrapValues
         {
-            get { return pch; }
+            get { return _materialScrapValues; }
             set
             {
-                if (Equals(pch, value))
+                if (Equals(_materialScrapValues, value))
                 {
                     return;
                 }
 
-                pch = value;
+                _materialScrapValues = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -578,15 +578,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public virtual FormulaReferencePricesOnTop ReferencePricesOnTop
         {
-            get { return pcr; }
+            get { return _referencePricesOnTop; }
             set
             {
-                if (Equals(pcr, value))
+                if (Equals(_referencePricesOnTop, value))
                 {
                     return;
                 }
 
-                pcr = value;
+                _referencePricesOnTop = value;
                 NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalPriceOnProduct));
                 NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalPrice));
                 NotifyOfPropertyChange();
@@ -612,15 +612,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [DatabaseField, AlwaysAvailableField, FieldToken("Field_BatchWeight")]
         public double? BatchWeight
         {
-            get { return pct; }
+            get { return _batchWeight; }
             set
             {
-                if (Nullable.Equals(pct, value))
+                if (Nullable.Equals(_batchWeight, value))
                 {
                     return;
                 }
 
-                pct = value;
+                _batchWeight = value;
                 NotifyOfPropertyChange();
             }
         }
@@ -652,15 +652,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public virtual double? TotalWeight
         {
-            get { return pcv; }
+            get { return _totalWeight; }
             set
             {
-                if (Nullable.Equals(pcv, value))
+                if (Nullable.Equals(_totalWeight, value))
                 {
                     return;
                 }
 
-                pcv = value;
+                _totalWeight = value;
                 NotifyOfPropertyChange(nameof(HasAbsoluteComposition));
                 NotifyOfPropertyChange(nameof(PerBaseForAnalysisUnit));
                 NotifyOfPropertyChange(nameof(AnalysisBaseValue));

@@ -350,18 +350,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phs;
+                return _reportCustomerId;
             }
             set
             {
-                if (Equals(phs, value))
+                if (Equals(_reportCustomerId, value))
                 {
                     return;
                 }
 
                 // ReportCustomer and CustomerForReport are both computed from this id, so they are
                 // notified when it changes.
-                phs = value;
+                _reportCustomerId = value;
                 NotifyOfPropertyChange("ReportCustomer");
                 NotifyOfPropertyChange("CustomerForReport");
                 NotifyOfPropertyChange("ReportCustomerId");
@@ -399,18 +399,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             // notice.
             get
             {
-                return pht;
+                return _snapshotTimes;
             }
             set
             {
                 // Equals compares references here. Assigning the same list instance is skipped,
                 // even if its contents changed.
-                if (Equals(pht, value))
+                if (Equals(_snapshotTimes, value))
                 {
                     return;
                 }
 
-                pht = value;
+                _snapshotTimes = value;
                 NotifyOfPropertyChange("SnapshotTimes");
             }
         }
@@ -423,18 +423,18 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return phu;
+                return _snapshots;
             }
             set
             {
                 // The same reference check as SnapshotTimes. Only assigning a different list
                 // instance raises a notice.
-                if (Equals(phu, value))
+                if (Equals(_snapshots, value))
                 {
                     return;
                 }
 
-                phu = value;
+                _snapshots = value;
                 NotifyOfPropertyChange("Snapshots");
             }
         }
@@ -610,16 +610,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pic;
+                return _productionCost;
             }
             set
             {
-                if (Equals(pic, value))
+                if (Equals(_productionCost, value))
                 {
                     return;
                 }
 
-                pic = value;
+                _productionCost = value;
                 NotifyOfPropertyChange("ProductionCost");
             }
         }
@@ -663,16 +663,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pie;
+                return _margin;
             }
             set
             {
-                if (Equals(pie, value))
+                if (Equals(_margin, value))
                 {
                     return;
                 }
 
-                pie = value;
+                _margin = value;
                 NotifyOfPropertyChange("Margin");
             }
         }
@@ -729,16 +729,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pig;
+                return _addedCost;
             }
             set
             {
-                if (Equals(pig, value))
+                if (Equals(_addedCost, value))
                 {
                     return;
                 }
 
-                pig = value;
+                _addedCost = value;
                 NotifyOfPropertyChange("AddedCost");
             }
         }
@@ -915,16 +915,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pin;
+                return _inclusionRate;
             }
             set
             {
-                if (Equals(pin, value))
+                if (Equals(_inclusionRate, value))
                 {
                     return;
                 }
 
-                pin = value;
+                _inclusionRate = value;
                 NotifyOfPropertyChange("InclusionRate");
             }
         }

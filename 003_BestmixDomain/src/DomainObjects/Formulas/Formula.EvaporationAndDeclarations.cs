@@ -69,12 +69,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual ListProductMasterTemplate ProductMasterTemplate
         {
-            get => pis;
+            get => _productMasterTemplate;
             set
             {
-                if (Equals(pis, value))
+                if (Equals(_productMasterTemplate, value))
                     return;
-                pis = value;
+                _productMasterTemplate = value;
                 NotifyOfPropertyChange(() => ProductMasterTemplate);
             }
         }
@@ -114,12 +114,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual double? Evaporation
         {
-            get => piv;
+            get => _evaporation;
             set
             {
-                if (Equals(piv, value))
+                if (Equals(_evaporation, value))
                     return;
-                piv = value;
+                _evaporation = value;
                 NotifyOfPropertyChange(() => Evaporation);
             }
         }
@@ -139,12 +139,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual double? EvaporationTill
         {
-            get => pix;
+            get => _evaporationTill;
             set
             {
-                if (Equals(pix, value))
+                if (Equals(_evaporationTill, value))
                     return;
-                pix = value;
+                _evaporationTill = value;
                 // HasEvaporationTill depends on whether this value is null, so it is re-notified
                 // whenever the value changes.
                 NotifyOfPropertyChange(() => HasEvaporationTill);
@@ -306,12 +306,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonProperty("CM")]
         public FormulaChangeManagement ChangeManagement
         {
-            get => pjd;
+            get => _changeManagement;
             set
             {
-                if (Equals(pjd, value))
+                if (Equals(_changeManagement, value))
                     return;
-                pjd = value;
+                _changeManagement = value;
                 NotifyOfPropertyChange(() => ChangeManagement);
             }
         }
@@ -327,12 +327,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual ListIngredientsSettings ListIngredientsSettings
         {
-            get => pje;
+            get => _listIngredientsSettings;
             set
             {
-                if(Equals(pje, value))
+                if(Equals(_listIngredientsSettings, value))
                     return;
-                pje = value;
+                _listIngredientsSettings = value;
                 NotifyOfPropertyChange(() =>ListIngredientsSettings);
             }
         }
@@ -360,24 +360,24 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public List<DeclarationConstraintSet> DeclarationConstraintSets
         {
-            get => pjf;
+            get => _declarationConstraintSets;
             set
             {
-                if (Equals(pjf, value))
+                if (Equals(_declarationConstraintSets, value))
                     return;
-                pjf = value;
+                _declarationConstraintSets = value;
                 NotifyOfPropertyChange(() => DeclarationConstraintSets);
             }
         }
 
         public virtual RecipeDeclarationSettings RecipeDeclarationSettings
         {
-            get => pjg;
+            get => _recipeDeclarationSettings;
             set
             {
-                if (Equals(pjg, value))
+                if (Equals(_recipeDeclarationSettings, value))
                     return;
-                pjg = value;
+                _recipeDeclarationSettings = value;
                 NotifyOfPropertyChange(() => RecipeDeclarationSettings);
             }
         }
@@ -398,12 +398,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual SwingConstraints SwingConstraints
         {
-            get => pji;
+            get => _swingConstraints;
             set
             {
-                if (Equals(pji, value))
+                if (Equals(_swingConstraints, value))
                     return;
-                pji = value;
+                _swingConstraints = value;
                 NotifyOfPropertyChange(() => SwingConstraints);
             }
         }
@@ -425,12 +425,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RefMapId(152)]
         public LibraryValueCollection LibraryValues
         {
-            get => pjk;
+            get => _libraryValues;
             set
             {
-                if (Equals(pjk, value))
+                if (Equals(_libraryValues, value))
                     return;
-                pjk = value;
+                _libraryValues = value;
                 NotifyOfPropertyChange(() => LibraryValues);
             }
         }
@@ -439,12 +439,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [RefMapId(223)]
         public LinkValueCollection LinkValues
         {
-            get => pjl;
+            get => _linkValues;
             set
             {
-                if (Equals(pjl, value))
+                if (Equals(_linkValues, value))
                     return;
-                pjl = value;
+                _linkValues = value;
                 NotifyOfPropertyChange(() => LinkValues);
             }
         }
@@ -467,12 +467,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual ListPushPullFramework PushPullFramework
         {
-            get => pjm;
+            get => _pushPullFramework;
             set
             {
-                if (Equals(pjm, value))
+                if (Equals(_pushPullFramework, value))
                     return;
-                pjm = value;
+                _pushPullFramework = value;
                 NotifyOfPropertyChange(() => PushPullFramework);
             }
         }
@@ -491,12 +491,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual MainMaterialInfoCollection MainMaterialInfos
         {
-            get => pjo;
+            get => _mainMaterialInfos;
             set
             {
-                if (Equals(pjo, value))
+                if (Equals(_mainMaterialInfos, value))
                     return;
-                pjo = value;
+                _mainMaterialInfos = value;
                 NotifyOfPropertyChange(() => MainMaterialInfos);
             }
         }
@@ -663,12 +663,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         public virtual bool LiquidRecipe
         {
-            get => pjx;
+            get => _isLiquidRecipe;
             set
             {
-                if (pjx == value)
+                if (_isLiquidRecipe == value)
                     return;
-                pjx = value;
+                _isLiquidRecipe = value;
                 // Notifies by name rather than by expression, which gives the same property name.
                 NotifyOfPropertyChange(nameof(LiquidRecipe));
             }

@@ -132,12 +132,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualTotalPriceOnProductOnTop
         {
-            get => pet;
+            get => _visualTotalPriceOnProductOnTop;
             set
             {
-                if (Equals(pet, value)) return;
+                if (Equals(_visualTotalPriceOnProductOnTop, value)) return;
 
-                pet = value;
+                _visualTotalPriceOnProductOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualTotalPriceOnProductOnTop));
             }
         }
@@ -684,12 +684,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public int? EvaluationEquationId
         {
-            get => pga;
+            get => _evaluationEquationId;
             set
             {
-                if (Nullable.Equals(pga, value)) return;
+                if (Nullable.Equals(_evaluationEquationId, value)) return;
 
-                pga = value;
+                _evaluationEquationId = value;
                 // EvaluationEquation is looked up from this id, so it is announced together with
                 // the id.
                 NotifyOfPropertyChange(nameof(EvaluationEquation));
@@ -779,15 +779,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public FormulaIngredientsCache IngredientsCache
         {
-            get => pge;
+            get => _ingredientsCache;
             set
             {
                 // Equals compares with the type's own equality, which is reference equality unless
                 // FormulaIngredientsCache overrides it. Assigning the same cache again raises no
                 // notice.
-                if (Equals(pge, value)) return;
+                if (Equals(_ingredientsCache, value)) return;
 
-                pge = value;
+                _ingredientsCache = value;
                 NotifyOfPropertyChange(nameof(IngredientsCache));
             }
         }

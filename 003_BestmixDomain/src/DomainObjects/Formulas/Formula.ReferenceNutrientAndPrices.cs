@@ -108,16 +108,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pcy;
+                return _referenceNutrientId;
             }
 
             // A new nutrient id changes every value derived from it, so notifications go out for
             // all of them, including the formatted report strings.
             set
             {
-                if (Nullable.Equals(pcy, value))
+                if (Nullable.Equals(_referenceNutrientId, value))
                     return;
-                pcy = value;
+                _referenceNutrientId = value;
                 NotifyOfPropertyChange(nameof(ReferenceNutrient));
                 NotifyOfPropertyChange(nameof(ReferenceNutrientDisplayFormatter));
                 NotifyOfPropertyChange(nameof(ReportReferenceNutrientValue));
@@ -289,14 +289,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdc;
+                return _optimizeMinPricePerRefNutr;
             }
 
             set
             {
-                if (pdc == value)
+                if (_optimizeMinPricePerRefNutr == value)
                     return;
-                pdc = value;
+                _optimizeMinPricePerRefNutr = value;
                 NotifyOfPropertyChange(nameof(OptimizeMinPricePerRefNutrFrontEnd));
                 NotifyOfPropertyChange(nameof(OptimizeMinPricePerRefNutr));
             }
@@ -423,14 +423,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdf;
+                return _optimizationStatusPersistedName;
             }
 
             set
             {
-                if (String.Equals(pdf, value, StringComparison.Ordinal))
+                if (String.Equals(_optimizationStatusPersistedName, value, StringComparison.Ordinal))
                     return;
-                pdf = value;
+                _optimizationStatusPersistedName = value;
                 NotifyOfPropertyChange(nameof(OptimizationStatusPersisted));
                 NotifyOfPropertyChange(nameof(OptimizationStatusPersistedName));
             }
@@ -462,14 +462,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdg;
+                return _visualTotalPrice;
             }
 
             set
             {
-                if (Nullable.Equals(pdg, value))
+                if (Nullable.Equals(_visualTotalPrice, value))
                     return;
-                pdg = value;
+                _visualTotalPrice = value;
                 NotifyOfPropertyChange(nameof(TotalPriceEq));
                 NotifyOfPropertyChange(nameof(ReportTotalPrice));
                 NotifyOfPropertyChange(nameof(VisualTotalPrice));
@@ -598,14 +598,14 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pdn;
+                return _visualTotalPriceOnProduct;
             }
 
             set
             {
-                if (Nullable.Equals(pdn, value))
+                if (Nullable.Equals(_visualTotalPriceOnProduct, value))
                     return;
-                pdn = value;
+                _visualTotalPriceOnProduct = value;
                 NotifyOfPropertyChange(nameof(TotalPriceOnProductEq));
                 NotifyOfPropertyChange(nameof(ReportTotalPricePerPriceWeightUnit));
                 NotifyOfPropertyChange(nameof(VisualTotalPriceOnProduct));

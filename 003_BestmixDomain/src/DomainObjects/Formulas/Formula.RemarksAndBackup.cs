@@ -26,12 +26,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     {
         public virtual double? Density
         {
-            get { return pjy; }
+            get { return _density; }
             set
             {
                 // Equal values, including both null, raise no change notification.
-                if (Nullable.Equals(pjy, value)) return;
-                pjy = value;
+                if (Nullable.Equals(_density, value)) return;
+                _density = value;
                 NotifyOfPropertyChange(nameof(Density));
             }
         }

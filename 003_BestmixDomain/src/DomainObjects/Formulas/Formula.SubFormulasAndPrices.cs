@@ -50,13 +50,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdt;
+                return this._subFormulaChanges;
             }
             set
             {
-                if ((object.Equals(this.pdt, value) != true))
+                if ((object.Equals(this._subFormulaChanges, value) != true))
                 {
-                    this.pdt = value;
+                    this._subFormulaChanges = value;
                     NotifyOfPropertyChange("SubFormulaChanges");
                 }
             }
@@ -278,15 +278,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return this.pdv;
+                return this._reportInputParameterIds;
             }
 
             set
             {
                 // Compared by reference, like the other report lists.
-                if (Equals(this.pdv, value)) return;
+                if (Equals(this._reportInputParameterIds, value)) return;
 
-                this.pdv = value;
+                this._reportInputParameterIds = value;
                 NotifyOfPropertyChange("ReportInputParameterValues");
                 NotifyOfPropertyChange("ReportInputParameterIds");
             }
@@ -697,13 +697,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pel;
+                return _concentratePricelistOnTop;
             }
             set
             {
-                if (Equals(pel, value)) return;
+                if (Equals(_concentratePricelistOnTop, value)) return;
 
-                pel = value;
+                _concentratePricelistOnTop = value;
                 NotifyOfPropertyChange("ConcentratePricelistOnTop");
             }
         }
@@ -739,13 +739,13 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         {
             get
             {
-                return pen;
+                return _visualBasisPriceOnTop;
             }
             set
             {
-                if (Equals(pen, value)) return;
+                if (Equals(_visualBasisPriceOnTop, value)) return;
 
-                pen = value;
+                _visualBasisPriceOnTop = value;
                 NotifyOfPropertyChange("VisualBasisPriceOnTop");
             }
         }

@@ -248,16 +248,16 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Property ITypedValue.Value
 
-        private object qjp;
+        private object _value;
 
         [JsonIgnore]
         object ITypedValue.Value
         {
             // Explicit interface value, kept apart from VisualValue and not written to JSON.
-            get { return qjp; }
+            get { return _value; }
             set
             {
-                qjp = value;
+                _value = value;
                 NotifyOfPropertyChange("Norrorel.Framework.Blobs.ITypedValue.Value");
             }
         }

@@ -137,7 +137,7 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
 
         #region CustomerId
 
-        private int pay; //field for CustomerId
+        private int _customerId; //field for CustomerId
 
         [ProtectedField] //editable?
         [DomainKeyField(3)] //is domainkey ?
@@ -147,16 +147,16 @@ namespace Bestmix.Domain.DomainObjects.Ingredients
         [FieldToken("Field_Customer")] //resourcetoken for localization
         public virtual int CustomerId
         {
-            get { return pay; }
+            get { return _customerId; }
 
             set
             {
-                if (pay == value)
+                if (_customerId == value)
                 {
                     return;
                 }
 
-                pay = value;
+                _customerId = value;
                 // Changing CustomerId changes both the domain key and the resolved Customer
                 // lookup.
                 NotifyOfPropertyChange("DomainKey"); //fields DomainKey are defined to change when the field CustomerId has changed

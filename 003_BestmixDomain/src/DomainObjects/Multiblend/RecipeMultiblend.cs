@@ -1397,18 +1397,18 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
         #region ReportCustomerId
 
-        private int? pad;
+        private int? _reportCustomerId;
 
         [DatabaseField]
         [ProtectedField]
         [FieldToken(nameof(BestmixToken.Field_ReportCustomer))]
         public int? ReportCustomerId
         {
-            get { return pad; }
+            get { return _reportCustomerId; }
             set
             {
-                if (pad == value) return;
-                pad = value;
+                if (_reportCustomerId == value) return;
+                _reportCustomerId = value;
                 // CustomerForReport prefers ReportCustomer, so changing this id refreshes it as
                 // well.
                 NotifyOfPropertyChange(nameof(ReportCustomer));
@@ -1787,16 +1787,16 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         }
         #endregion
         #region EnforceSavingBeforePostProcessing
-        private bool par;
+        private bool _enforceSavingBeforePostProcessing;
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_EnforceSavingBeforePostProcessing))]
         public bool EnforceSavingBeforePostProcessing
         {
-            get { return par; }
+            get { return _enforceSavingBeforePostProcessing; }
             set
             {
-                if (par == value) return;
-                par = value;
+                if (_enforceSavingBeforePostProcessing == value) return;
+                _enforceSavingBeforePostProcessing = value;
                 NotifyOfPropertyChange(nameof(EnforceSavingBeforePostProcessing));
             }
         }
@@ -1808,17 +1808,17 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #endregion
         #region CalculateWithSwingConstraints
 
-        private bool pas;
+        private bool _calculateWithSwingConstraints;
 
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_CalculateWithSwingConstraints))]
         public bool CalculateWithSwingConstraints
         {
-            get { return pas; }
+            get { return _calculateWithSwingConstraints; }
             set
             {
-                if (pas == value) return;
-                pas = value;
+                if (_calculateWithSwingConstraints == value) return;
+                _calculateWithSwingConstraints = value;
                 NotifyOfPropertyChange(nameof(CalculateWithSwingConstraints));
             }
         }

@@ -20,7 +20,7 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
 
     private double? _value;
 
-    private string? fms;
+    private string? _visualValue;
 
     private bool _supplyFromEquation;
 
@@ -122,19 +122,19 @@ public class FormulaParametricsOptimizationAnalysisValue : OverwritableObject
     {
         get
         {
-            return fms;
+            return _visualValue;
         }
 
         set
         {
             // The comparison ignores case, so a new text that differs only in letter case is not
             // stored and raises no notification.
-            if (string.Equals(fms, value, StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(_visualValue, value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }
 
-            fms = value;
+            _visualValue = value;
             NotifyOfPropertyChange(nameof(VisualValue));
         }
     }

@@ -83,8 +83,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         // Id
 
-        private int msh, msj;
-        private string msi, msk, msl, msm, msn, mss, mst;
+        private int _materialId, _formulaId;
+        private string _materialTypeName, _alternateChangeCompositionResultName, _changeCompositionResultName, _possibleConstraintTypesFilterValue, _translatedEnumKey, _constraintTypeName, _consolidatedConstraintTypeName;
         private List<BestmixFormulaMaterialConstraintType> _constraintTypes;
         private List<BestmixFormulaConsolidatedMaterialConstraintType> _consolidatedConstraintTypes;
 
@@ -94,19 +94,19 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         private int? msz, mta, _quantityUnitId;
 
-        private bool mtb, mtc, mtj;
+        private bool _isMinMaxFrameworkValueOverwritten, _isLimitsFrameworkValueOverwritten, _isTargetNotValid;
 
         [DomainKeyField(1)]
         public int MaterialId
         {
-            get => msh;
+            get => _materialId;
             set
             {
                 // The early return keeps a bound view from refreshing when the same id is set
                 // again.
-                if (msh == value)
+                if (_materialId == value)
                     return;
-                msh = value;
+                _materialId = value;
                 // The material key feeds the domain key and every material-derived display value,
                 // so all of them are re-announced before the id itself.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -123,12 +123,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public string MaterialTypeName
         {
-            get => msi;
+            get => _materialTypeName;
             set
             {
-                if (string.Equals(msi, value))
+                if (string.Equals(_materialTypeName, value))
                     return;
-                msi = value;
+                _materialTypeName = value;
                 // The type name takes part in resolving the material just like the id, so the same
                 // derived values are re-announced together with MaterialType.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -146,12 +146,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public int FormulaId
         {
-            get => msj;
+            get => _formulaId;
             set
             {
-                if (msj == value)
+                if (_formulaId == value)
                     return;
-                msj = value;
+                _formulaId = value;
                 // The recipe id is part of the domain key, so the key and the resolved recipe
                 // change with it.
                 NotifyOfPropertyChange(nameof(DomainKey));
@@ -186,12 +186,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         [JsonIgnore]
         public string AlternateChangeCompositionResultName
         {
-            get => msk;
+            get => _alternateChangeCompositionResultName;
             set
             {
-                if (string.Equals(msk, value))
+                if (string.Equals(_alternateChangeCompositionResultName, value))
                     return;
-                msk = value;
+                _alternateChangeCompositionResultName = value;
                 NotifyOfPropertyChange(nameof(AlternateChangeCompositionResultName));
             }
         }
@@ -199,12 +199,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         [JsonIgnore]
         public string ChangeCompositionResultName
         {
-            get => msl;
+            get => _changeCompositionResultName;
             set
             {
-                if (string.Equals(msl, value))
+                if (string.Equals(_changeCompositionResultName, value))
                     return;
-                msl = value;
+                _changeCompositionResultName = value;
                 NotifyOfPropertyChange(nameof(ChangeCompositionResult));
                 NotifyOfPropertyChange(nameof(ChangeCompositionResultName));
             }
@@ -228,24 +228,24 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         // Possible list
         public string PossibleConstraintTypesFilterValue
         {
-            get => msm;
+            get => _possibleConstraintTypesFilterValue;
             set
             {
-                if (string.Equals(msm, value))
+                if (string.Equals(_possibleConstraintTypesFilterValue, value))
                     return;
-                msm = value;
+                _possibleConstraintTypesFilterValue = value;
                 NotifyOfPropertyChange(nameof(PossibleConstraintTypesFilterValue));
             }
         }
 
         public string TranslatedEnumKey
         {
-            get => msn;
+            get => _translatedEnumKey;
             set
             {
-                if (string.Equals(msn, value))
+                if (string.Equals(_translatedEnumKey, value))
                     return;
-                msn = value;
+                _translatedEnumKey = value;
                 // Both translated types are looked up with this key, so both change when it
                 // changes.
                 NotifyOfPropertyChange(nameof(TranslatedConstraintType));
@@ -352,12 +352,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public string ConstraintTypeName
         {
-            get => mss;
+            get => _constraintTypeName;
             set
             {
-                if (string.Equals(mss, value))
+                if (string.Equals(_constraintTypeName, value))
                     return;
-                mss = value;
+                _constraintTypeName = value;
                 // TranslatedConstraintType is derived from this name, so it is announced first.
                 NotifyOfPropertyChange(nameof(TranslatedConstraintType));
                 NotifyOfPropertyChange(nameof(ConstraintTypeName));
@@ -366,12 +366,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public string ConsolidatedConstraintTypeName
         {
-            get => mst;
+            get => _consolidatedConstraintTypeName;
             set
             {
-                if (string.Equals(mst, value))
+                if (string.Equals(_consolidatedConstraintTypeName, value))
                     return;
-                mst = value;
+                _consolidatedConstraintTypeName = value;
                 NotifyOfPropertyChange(nameof(TranslatedConsolidatedConstraintType));
                 NotifyOfPropertyChange(nameof(ConsolidatedConstraintTypeName));
             }
@@ -463,24 +463,24 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public bool IsMinMaxFrameworkValueOverwritten
         {
-            get => mtb;
+            get => _isMinMaxFrameworkValueOverwritten;
             set
             {
-                if (mtb == value)
+                if (_isMinMaxFrameworkValueOverwritten == value)
                     return;
-                mtb = value;
+                _isMinMaxFrameworkValueOverwritten = value;
                 NotifyOfPropertyChange(nameof(IsMinMaxFrameworkValueOverwritten));
             }
         }
 
         public bool IsLimitsFrameworkValueOverwritten
         {
-            get => mtc;
+            get => _isLimitsFrameworkValueOverwritten;
             set
             {
-                if (mtc == value)
+                if (_isLimitsFrameworkValueOverwritten == value)
                     return;
-                mtc = value;
+                _isLimitsFrameworkValueOverwritten = value;
                 NotifyOfPropertyChange(nameof(IsLimitsFrameworkValueOverwritten));
             }
         }
@@ -573,12 +573,12 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public bool IsTargetNotValid
         {
-            get => mtj;
+            get => _isTargetNotValid;
             set
             {
-                if (mtj == value)
+                if (_isTargetNotValid == value)
                     return;
-                mtj = value;
+                _isTargetNotValid = value;
                 NotifyOfPropertyChange(nameof(IsTargetNotValid));
             }
         }
