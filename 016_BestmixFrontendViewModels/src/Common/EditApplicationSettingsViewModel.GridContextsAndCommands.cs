@@ -22,12 +22,9 @@ namespace Bestmix.Frontend.ViewModels.Common
         private NorrorelFormContext<ApplicationSettings> _productVersionFormContext;
         private NorrorelFormContext<ApplicationSettings> _productTagFormContext;
         private NorrorelGridContext<ProductMasterDetailsSettingValue> _productMasterDetailSettingsGridContext;
-        private ProductMasterDetailsSettingValueCollection dlsb;
-        private NorrorelGridContext<CodeSettingsValue> dlsc;
         private NorrorelFormContext<ApplicationSettings> _skipDotNetFrameworkComplianceContext;
         private INorrorelFormContext _selectProductMasterDetailsFormContext;
         private NorrorelGridContext<EvaluationOptimizationSettingValue> _evaluationOptimizationSettingsGridContext;
-        private EvaluationOptimizationSettingValueCollection dlsg;
         private NorrorelTranslateToken _priceWeightUnitToken;
         private ApplicationSettings _workingCopy;
         private ApplicationSettings _originalCopy;
@@ -53,7 +50,6 @@ namespace Bestmix.Frontend.ViewModels.Common
         private ICommand _compareIngredientAnalysisOverlayReadData;
         private ICommand _activateGurobiCommand;
         private string _lastRefMapGenerateDate;
-        private List<ConnectorSettingsDto> dltg;
         private NorrorelTranslateToken _onPremiseLabel;
         private bool _isOnPremiseAvailable;
         private bool _isGurobiOnpremiseEnabled;
@@ -261,17 +257,17 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The product master details setting values.</value>
         public ProductMasterDetailsSettingValueCollection ProductMasterDetailsSettingValues
         {
-            get { return this.dlsb; }
+            get { return this._productMasterDetailsSettingValues; }
             set
             {
                 // The collection is compared with Equals. Adding or removing items in place never
                 // reaches this setter, so it raises no notification.
-                if (Equals(this.dlsb, value))
+                if (Equals(this._productMasterDetailsSettingValues, value))
                 {
                     return;
                 }
 
-                this.dlsb = value;
+                this._productMasterDetailsSettingValues = value;
                 OnPropertyChanged(() => ProductMasterDetailsSettingValues);
             }
         }
@@ -287,18 +283,18 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The code settings grid context.</value>
         public NorrorelGridContext<CodeSettingsValue> CodeSettingsGridContext
         {
-            get { return this.dlsc; }
+            get { return this._codeSettingsGridContext; }
             // The setter is private, so only this class can replace the code settings grid.
             private set
             {
-                if (Equals(this.dlsc, value))
+                if (Equals(this._codeSettingsGridContext, value))
                 {
                     return;
                 }
 
                 // IsValidCodeSettingsGridContext is not raised here; it is refreshed only when
                 // WorkingCopy changes.
-                this.dlsc = value;
+                this._codeSettingsGridContext = value;
                 OnPropertyChanged(() => CodeSettingsGridContext);
             }
         }
@@ -381,15 +377,15 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The evaluation optimization setting values.</value>
         public EvaluationOptimizationSettingValueCollection EvaluationOptimizationSettingValues
         {
-            get { return this.dlsg; }
+            get { return this._evaluationOptimizationSettingValues; }
             set
             {
-                if (Equals(this.dlsg, value))
+                if (Equals(this._evaluationOptimizationSettingValues, value))
                 {
                     return;
                 }
 
-                this.dlsg = value;
+                this._evaluationOptimizationSettingValues = value;
                 OnPropertyChanged(() => EvaluationOptimizationSettingValues);
             }
         }
@@ -898,17 +894,17 @@ namespace Bestmix.Frontend.ViewModels.Common
         /// <value>The connector settings.</value>
         public List<ConnectorSettingsDto> ConnectorSettings
         {
-            get { return this.dltg; }
+            get { return this._connectorSettings; }
             set
             {
                 // List equality is by reference. Mutating the current list in place raises no
                 // notification; a new list instance must be assigned for bindings to refresh.
-                if (Equals(this.dltg, value))
+                if (Equals(this._connectorSettings, value))
                 {
                     return;
                 }
 
-                this.dltg = value;
+                this._connectorSettings = value;
                 OnPropertyChanged(() => ConnectorSettings);
             }
         }

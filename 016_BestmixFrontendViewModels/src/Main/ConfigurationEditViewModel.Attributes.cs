@@ -74,14 +74,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region SelectionButtons3
 
-        private NorrorelMenuItemCollection anel;
         public NorrorelMenuItemCollection SelectionButtons3
         {
-            get => anel;
+            get => _selectionButtons3;
             set
             {
-                if (Equals(anel, value)) return;
-                anel = value;
+                if (Equals(_selectionButtons3, value)) return;
+                _selectionButtons3 = value;
                 OnPropertyChanged(nameof(SelectionButtons3));
             }
         }
@@ -89,14 +88,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region Item3SelectionFormContext
 
-        private INorrorelFormContext anem;
         public INorrorelFormContext Item3SelectionFormContext
         {
-            get => anem;
+            get => _item3SelectionFormContext;
             private set
             {
-                if (Equals(anem, value)) return;
-                anem = value;
+                if (Equals(_item3SelectionFormContext, value)) return;
+                _item3SelectionFormContext = value;
                 OnPropertyChanged(nameof(Item3SelectionFormContext));
             }
         }
@@ -104,14 +102,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region GridContext3
 
-        private INorrorelGridContext anen;
         public INorrorelGridContext GridContext3
         {
-            get => anen;
+            get => _gridContext3;
             private set
             {
-                if (Equals(anen, value)) return;
-                anen = value;
+                if (Equals(_gridContext3, value)) return;
+                _gridContext3 = value;
                 OnPropertyChanged(nameof(GridContext3));
             }
         }
@@ -128,14 +125,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region DomainType4TranslateTokenOverwrite
 
-        private NorrorelTranslateToken aneo;
         public NorrorelTranslateToken DomainType4TranslateTokenOverwrite
         {
-            get => aneo;
+            get => _domainType4TranslateTokenOverwrite;
             set
             {
-                if (Equals(aneo, value)) return;
-                aneo = value;
+                if (Equals(_domainType4TranslateTokenOverwrite, value)) return;
+                _domainType4TranslateTokenOverwrite = value;
                 // DomainType4TranslateToken is derived from this property, so both names are
                 // notified.
                 OnPropertyChanged(nameof(DomainType4TranslateToken));
@@ -146,14 +142,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region SelectionButtons4
 
-        private NorrorelMenuItemCollection anep;
         public NorrorelMenuItemCollection SelectionButtons4
         {
-            get => anep;
+            get => _selectionButtons4;
             set
             {
-                if (Equals(anep, value)) return;
-                anep = value;
+                if (Equals(_selectionButtons4, value)) return;
+                _selectionButtons4 = value;
                 OnPropertyChanged(nameof(SelectionButtons4));
             }
         }
@@ -161,14 +156,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region Item4SelectionFormContext
 
-        private INorrorelFormContext aneq;
         public INorrorelFormContext Item4SelectionFormContext
         {
-            get => aneq;
+            get => _item4SelectionFormContext;
             private set
             {
-                if (Equals(aneq, value)) return;
-                aneq = value;
+                if (Equals(_item4SelectionFormContext, value)) return;
+                _item4SelectionFormContext = value;
                 OnPropertyChanged(nameof(Item4SelectionFormContext));
             }
         }
@@ -176,14 +170,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region GridContext4
 
-        private INorrorelGridContext aner;
         public INorrorelGridContext GridContext4
         {
-            get => aner;
+            get => _gridContext4;
             private set
             {
-                if (Equals(aner, value)) return;
-                aner = value;
+                if (Equals(_gridContext4, value)) return;
+                _gridContext4 = value;
                 OnPropertyChanged(nameof(GridContext4));
             }
         }
@@ -200,14 +193,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region DomainType5TranslateTokenOverwrite
 
-        private NorrorelTranslateToken anes;
         public NorrorelTranslateToken DomainType5TranslateTokenOverwrite
         {
-            get => anes;
+            get => _domainType5TranslateTokenOverwrite;
             set
             {
-                if (Equals(anes, value)) return;
-                anes = value;
+                if (Equals(_domainType5TranslateTokenOverwrite, value)) return;
+                _domainType5TranslateTokenOverwrite = value;
                 // The derived token depends on this value, so its change is raised as well.
                 OnPropertyChanged(nameof(DomainType5TranslateToken));
                 OnPropertyChanged(nameof(DomainType5TranslateTokenOverwrite));
@@ -217,14 +209,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region SelectionButtons5
 
-        private NorrorelMenuItemCollection anet;
         public NorrorelMenuItemCollection SelectionButtons5
         {
-            get => anet;
+            get => _selectionButtons5;
             set
             {
-                if (Equals(anet, value)) return;
-                anet = value;
+                if (Equals(_selectionButtons5, value)) return;
+                _selectionButtons5 = value;
                 OnPropertyChanged(nameof(SelectionButtons5));
             }
         }
@@ -232,14 +223,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region Item5SelectionFormContext
 
-        private INorrorelFormContext aneu;
         public INorrorelFormContext Item5SelectionFormContext
         {
-            get => aneu;
+            get => _item5SelectionFormContext;
             private set
             {
-                if (Equals(aneu, value)) return;
-                aneu = value;
+                if (Equals(_item5SelectionFormContext, value)) return;
+                _item5SelectionFormContext = value;
                 OnPropertyChanged(nameof(Item5SelectionFormContext));
             }
         }
@@ -247,14 +237,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region GridContext5
 
-        private INorrorelGridContext anev;
         public INorrorelGridContext GridContext5
         {
-            get => anev;
+            get => _gridContext5;
             private set
             {
-                if (Equals(anev, value)) return;
-                anev = value;
+                if (Equals(_gridContext5, value)) return;
+                _gridContext5 = value;
                 OnPropertyChanged(nameof(GridContext5));
             }
         }
@@ -277,14 +266,13 @@ namespace Bestmix.Frontend.ViewModels.Main
         #endregion
         #region CustomGridContext
 
-        private INorrorelGridContext anew;
         public INorrorelGridContext CustomGridContext
         {
-            get => anew;
+            get => _customGridContext;
             private set
             {
-                if (Equals(anew, value)) return;
-                anew = value;
+                if (Equals(_customGridContext, value)) return;
+                _customGridContext = value;
                 OnPropertyChanged(nameof(CustomGridContext));
             }
         }

@@ -422,20 +422,20 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
-    private List<BestmixFormulaNutrientValueType> bgic;
+    private List<BestmixFormulaNutrientValueType> _selectedNutrientTypeValues;
     public List<BestmixFormulaNutrientValueType> SelectedNutrientTypeValues
     {
         // The backing field is set only through the private setter, so the selected nutrient types
         // change only from inside this view model.
-        get => bgic;
+        get => _selectedNutrientTypeValues;
         private set
         {
-            if (Equals(bgic, value))
+            if (Equals(_selectedNutrientTypeValues, value))
             {
                 return;
             }
 
-            bgic = value;
+            _selectedNutrientTypeValues = value;
             OnPropertyChanged(nameof(SelectedNutrientTypeValues));
         }
     }

@@ -626,223 +626,208 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
     /// </summary>
     public override NorrorelTranslateToken DisplayToken => CompositionToken;
 
-    private Func<bool> bhhy;
     /// <summary>
     /// The HasFunction members are delegates, not values; callers evaluate them each time, so the
     /// answer can follow later state without a property change.
     /// </summary>
     public Func<bool> HasFunctionMakeAllAvailable
     {
-        get => bhhy;
+        get => _hasFunctionMakeAllAvailable;
         private set
         {
-            if (Equals(bhhy, value))
+            if (Equals(_hasFunctionMakeAllAvailable, value))
             {
                 return;
             }
 
-            bhhy = value;
+            _hasFunctionMakeAllAvailable = value;
             OnPropertyChanged("HasFunctionMakeAllAvailable");
         }
     }
 
-    private Func<bool> bhhz;
     public Func<bool> HasFunctionMakeMaterialAvailable
     {
-        get => bhhz;
+        get => _hasFunctionMakeMaterialAvailable;
         private set
         {
-            if (Equals(bhhz, value))
+            if (Equals(_hasFunctionMakeMaterialAvailable, value))
             {
                 return;
             }
 
-            bhhz = value;
+            _hasFunctionMakeMaterialAvailable = value;
             OnPropertyChanged("HasFunctionMakeMaterialAvailable");
         }
     }
 
-    private Func<bool> bhia;
     public Func<bool> HasFunctionMakeMaterialUnAvailable
     {
-        get => bhia;
+        get => _hasFunctionMakeMaterialUnAvailable;
         private set
         {
-            if (Equals(bhia, value))
+            if (Equals(_hasFunctionMakeMaterialUnAvailable, value))
             {
                 return;
             }
 
-            bhia = value;
+            _hasFunctionMakeMaterialUnAvailable = value;
             OnPropertyChanged("HasFunctionMakeMaterialUnAvailable");
         }
     }
 
-    private Func<bool> bhib;
     /// <summary>
     /// The same pattern as the other function hooks, written on one line.
     /// </summary>
-    public Func<bool> HasFunctionNutrientControl { get => bhib; private set { if (Equals(bhib, value)) { return; } bhib = value; OnPropertyChanged("HasFunctionNutrientControl"); } }
+    public Func<bool> HasFunctionNutrientControl { get => _hasFunctionNutrientControl; private set { if (Equals(_hasFunctionNutrientControl, value)) { return; } _hasFunctionNutrientControl = value; OnPropertyChanged("HasFunctionNutrientControl"); } }
 
-    private Func<bool> bhic;
-    public Func<bool> HasFunctionEnzymeEvaluation { get => bhic; private set { if (Equals(bhic, value)) { return; } bhic = value; OnPropertyChanged("HasFunctionEnzymeEvaluation"); } }
+    public Func<bool> HasFunctionEnzymeEvaluation { get => _hasFunctionEnzymeEvaluation; private set { if (Equals(_hasFunctionEnzymeEvaluation, value)) { return; } _hasFunctionEnzymeEvaluation = value; OnPropertyChanged("HasFunctionEnzymeEvaluation"); } }
 
-    private Func<bool> bhid;
     public Func<bool> HasFunctionCreateRecipe
     {
-        get => bhid;
+        get => _hasFunctionCreateRecipe;
         private set
         {
-            if (Equals(bhid, value))
+            if (Equals(_hasFunctionCreateRecipe, value))
             {
                 return;
             }
 
-            bhid = value;
+            _hasFunctionCreateRecipe = value;
             OnPropertyChanged("HasFunctionCreateRecipe");
         }
     }
 
-    private Func<bool> bhie;
     public Func<bool> HasFunctionCreateCustomerSpecificSubRecipe
     {
-        get => bhie;
+        get => _hasFunctionCreateCustomerSpecificSubRecipe;
         private set
         {
-            if (Equals(bhie, value))
+            if (Equals(_hasFunctionCreateCustomerSpecificSubRecipe, value))
             {
                 return;
             }
 
-            bhie = value;
+            _hasFunctionCreateCustomerSpecificSubRecipe = value;
             OnPropertyChanged("HasFunctionCreateCustomerSpecificSubRecipe");
         }
     }
 
-    private Func<bool> bhif;
     public Func<bool> HasFunctionUpdateRecipe
     {
-        get => bhif;
+        get => _hasFunctionUpdateRecipe;
         private set
         {
-            if (Equals(bhif, value))
+            if (Equals(_hasFunctionUpdateRecipe, value))
             {
                 return;
             }
 
-            bhif = value;
+            _hasFunctionUpdateRecipe = value;
             OnPropertyChanged("HasFunctionUpdateRecipe");
         }
     }
 
-    private Func<bool> bhig;
     public Func<bool> HasFunctionMergeToNewSubRecipe
     {
-        get => bhig;
+        get => _hasFunctionMergeToNewSubRecipe;
         private set
         {
-            if (Equals(bhig, value))
+            if (Equals(_hasFunctionMergeToNewSubRecipe, value))
             {
                 return;
             }
 
-            bhig = value;
+            _hasFunctionMergeToNewSubRecipe = value;
             OnPropertyChanged("HasFunctionMergeToNewSubRecipe");
         }
     }
 
-    private Func<bool> bhih;
     public Func<bool> HasFunctionMergeToCustomerSpecificSubRecipe
     {
-        get => bhih;
+        get => _hasFunctionMergeToCustomerSpecificSubRecipe;
         private set
         {
-            if (Equals(bhih, value))
+            if (Equals(_hasFunctionMergeToCustomerSpecificSubRecipe, value))
             {
                 return;
             }
 
-            bhih = value;
+            _hasFunctionMergeToCustomerSpecificSubRecipe = value;
             OnPropertyChanged("HasFunctionMergeToCustomerSpecificSubRecipe");
         }
     }
 
-    private Func<bool> bhii;
     public Func<bool> HasFunctionMergeToExistingSubRecipe
     {
-        get => bhii;
+        get => _hasFunctionMergeToExistingSubRecipe;
         private set
         {
-            if (Equals(bhii, value))
+            if (Equals(_hasFunctionMergeToExistingSubRecipe, value))
             {
                 return;
             }
 
-            bhii = value;
+            _hasFunctionMergeToExistingSubRecipe = value;
             OnPropertyChanged("HasFunctionMergeToExistingSubRecipe");
         }
     }
 
-    private Func<bool> bhij;
     public Func<bool> HasFunctionEditMaterial
     {
-        get => bhij;
+        get => _hasFunctionEditMaterial;
         private set
         {
-            if (Equals(bhij, value))
+            if (Equals(_hasFunctionEditMaterial, value))
             {
                 return;
             }
 
-            bhij = value;
+            _hasFunctionEditMaterial = value;
             OnPropertyChanged("HasFunctionEditMaterial");
         }
     }
 
-    private Func<bool> bhik;
     public Func<bool> HasFunctionEditIngredientOverlay
     {
-        get => bhik;
+        get => _hasFunctionEditIngredientOverlay;
         private set
         {
-            if (Equals(bhik, value))
+            if (Equals(_hasFunctionEditIngredientOverlay, value))
             {
                 return;
             }
 
-            bhik = value;
+            _hasFunctionEditIngredientOverlay = value;
             OnPropertyChanged("HasFunctionEditIngredientOverlay");
         }
     }
 
-    private Func<bool> bhil;
     public Func<bool> HasFunctionReplaceByIngredient
     {
-        get => bhil;
+        get => _hasFunctionReplaceByIngredient;
         private set
         {
-            if (Equals(bhil, value))
+            if (Equals(_hasFunctionReplaceByIngredient, value))
             {
                 return;
             }
 
-            bhil = value;
+            _hasFunctionReplaceByIngredient = value;
             OnPropertyChanged("HasFunctionReplaceByIngredient");
         }
     }
 
-    private Func<bool> bhim;
     public Func<bool> HasFunctionReplaceByRecipe
     {
-        get => bhim;
+        get => _hasFunctionReplaceByRecipe;
         private set
         {
-            if (Equals(bhim, value))
+            if (Equals(_hasFunctionReplaceByRecipe, value))
             {
                 return;
             }
 
-            bhim = value;
+            _hasFunctionReplaceByRecipe = value;
             OnPropertyChanged("HasFunctionReplaceByRecipe");
         }
     }

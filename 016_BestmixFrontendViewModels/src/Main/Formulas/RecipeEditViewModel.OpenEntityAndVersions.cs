@@ -164,14 +164,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        private WorkflowVisualizationViewModel bpfg;
         public WorkflowVisualizationViewModel WorkflowVisualizationViewModel
         {
-            get => bpfg;
+            get => _workflowVisualizationViewModel;
             private set
             {
-                if (Equals(bpfg, value)) return;
-                bpfg = value;
+                if (Equals(_workflowVisualizationViewModel, value)) return;
+                _workflowVisualizationViewModel = value;
                 OnPropertyChanged(nameof(WorkflowVisualizationViewModel));
             }
         }

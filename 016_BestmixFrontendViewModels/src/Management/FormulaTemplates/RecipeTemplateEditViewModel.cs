@@ -36,9 +36,9 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
 	private readonly WorkingDataSet _workingDataSet;
 
     private AllergenSelectionTableSelectionValueViewModel<FormulaTemplateEditViewModel<RecipeTemplate, Recipe, ListRecipe>>
-        ally;
+        _allergenSelectionTableSelectionValueViewModel;
     private ClaimSelectionTableSelectionValueViewModel<FormulaTemplateEditViewModel<RecipeTemplate, Recipe, ListRecipe>>
-        allz;
+        _claimSelectionTableSelectionValueViewModel;
 
     protected override int TabIndexGeneral => 0;
 
@@ -619,16 +619,16 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
             ListRecipe>>
         AllergenSelectionTableSelectionValueViewModel
     {
-        get => ally;
+        get => _allergenSelectionTableSelectionValueViewModel;
         set
         {
             // Setting the same instance again raises no change notification.
-            if (Equals(ally, value))
+            if (Equals(_allergenSelectionTableSelectionValueViewModel, value))
             {
                 return;
             }
 
-            ally = value;
+            _allergenSelectionTableSelectionValueViewModel = value;
             OnPropertyChanged();
         }
     }
@@ -646,15 +646,15 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
     public ClaimSelectionTableSelectionValueViewModel<FormulaTemplateEditViewModel<RecipeTemplate, Recipe, ListRecipe>>
         ClaimSelectionTableSelectionValueViewModel
     {
-        get => allz;
+        get => _claimSelectionTableSelectionValueViewModel;
         set
         {
-            if (Equals(allz, value))
+            if (Equals(_claimSelectionTableSelectionValueViewModel, value))
             {
                 return;
             }
 
-            allz = value;
+            _claimSelectionTableSelectionValueViewModel = value;
             OnPropertyChanged();
         }
     }

@@ -62,16 +62,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         // ── Analysis-Format ──────────────────────────────────────────────────────
 
-        private bool ajhr;
+        private bool _isAnalysisLayoutComponent;
         public bool IsAnalysisLayoutComponent
         {
             // Changing this flag re-raises every tab flag that depends on it, because the getters
             // below combine it with function permissions.
-            get => ajhr;
+            get => _isAnalysisLayoutComponent;
             set
             {
-                if (ajhr == value) return;
-                ajhr = value;
+                if (_isAnalysisLayoutComponent == value) return;
+                _isAnalysisLayoutComponent = value;
                 NotifyOfPropertyChange(() => IsAnalysisParametersTabVisible);
                 NotifyOfPropertyChange(() => IsAnalysisColumnOrderGridVisible);
                 NotifyOfPropertyChange(() => IsAnalysisValueSettingsTabVisible);

@@ -39,18 +39,18 @@ namespace Bestmix.Frontend.ViewModels.Wizard.NutrientToleranceTables
 
         private List<NutrientToleranceValue> _filteredRows;
 
-        private SelectCustomFromListControlViewModel<ListNutrient, NutrientToleranceValue> cfdd;
+        private SelectCustomFromListControlViewModel<ListNutrient, NutrientToleranceValue> _selectCustomFromListControlViewModel;
 
         public SelectCustomFromListControlViewModel<ListNutrient, NutrientToleranceValue>
             SelectCustomFromListControlViewModel
         {
-            get => cfdd;
+            get => _selectCustomFromListControlViewModel;
             // SelectedItems is derived from the control, so it is raised together with the control
             // itself.
             private set
             {
-                if (Equals(cfdd, value)) return;
-                cfdd = value;
+                if (Equals(_selectCustomFromListControlViewModel, value)) return;
+                _selectCustomFromListControlViewModel = value;
                 OnPropertyChanged(nameof(SelectedItems));
                 OnPropertyChanged(nameof(SelectCustomFromListControlViewModel));
             }
