@@ -22,7 +22,7 @@ namespace Norrorel.Framework.Blobs
     {
         private NorrorelObservableCollection<int> _entityIds;
 
-        private string bmp;
+        private string _domainTypeName;
 
         public EntityIdBlobCollection()
             : this(null, (IEnumerable<int>)null)
@@ -85,18 +85,18 @@ namespace Norrorel.Framework.Blobs
         [DatabaseField]
         public string DomainTypeName
         {
-            get => this.bmp;
+            get => this._domainTypeName;
 
             set
             {
-                if (string.Equals(this.bmp, value))
+                if (string.Equals(this._domainTypeName, value))
                 {
                     return;
                 }
 
                 // DomainType and ListObjects are both derived from this name, so they are notified
                 // as well.
-                this.bmp = value;
+                this._domainTypeName = value;
                 this.NotifyOfPropertyChange(nameof(this.DomainType));
                 this.NotifyOfPropertyChange(nameof(this.ListObjects));
                 this.NotifyOfPropertyChange(nameof(this.DomainTypeName));

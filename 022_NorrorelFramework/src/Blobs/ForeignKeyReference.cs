@@ -13,8 +13,8 @@ namespace Norrorel.Framework.Blobs
     /// </summary>
     public class ForeignKeyReference : BlobValue
     {
-        private int bnl;
-        private NorrorelForeignKeyDeleteAction bnm;
+        private int _domainObjectId;
+        private NorrorelForeignKeyDeleteAction _deleteAction;
 
         public ForeignKeyReference()
         {
@@ -36,16 +36,16 @@ namespace Norrorel.Framework.Blobs
         [DatabaseField]
         public int DomainObjectId
         {
-            get => this.bnl;
+            get => this._domainObjectId;
 
             set
             {
-                if (this.bnl == value)
+                if (this._domainObjectId == value)
                 {
                     return;
                 }
 
-                this.bnl = value;
+                this._domainObjectId = value;
                 this.NotifyOfPropertyChange(nameof(this.DomainKey));
                 this.NotifyOfPropertyChange(nameof(this.DomainObjectId));
             }
@@ -56,16 +56,16 @@ namespace Norrorel.Framework.Blobs
         /// </summary>
         public NorrorelForeignKeyDeleteAction DeleteAction
         {
-            get => this.bnm;
+            get => this._deleteAction;
 
             set
             {
-                if (this.bnm == value)
+                if (this._deleteAction == value)
                 {
                     return;
                 }
 
-                this.bnm = value;
+                this._deleteAction = value;
                 this.NotifyOfPropertyChange(nameof(this.DeleteActionAsInt));
                 this.NotifyOfPropertyChange(nameof(this.DeleteAction));
             }
