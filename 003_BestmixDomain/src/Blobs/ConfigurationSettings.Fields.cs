@@ -66,7 +66,7 @@ public sealed partial class ConfigurationSettings
     private bool _isLevel2SortingAscending;
     private bool _isPrintAmounts;
     private bool _isPrintAccumulatedAmounts;
-    private bool rin;
+    private bool _isPrintTotals;
     private string _materialCompositionSortingMethodName;
     private string _lotCompositionSortingMethodName;
     private string _compositionDisplayTypeName;

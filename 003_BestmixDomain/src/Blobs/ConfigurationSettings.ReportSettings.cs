@@ -238,11 +238,11 @@ namespace Bestmix.Domain.Blobs {
 		[JsonProperty("IPT")]
 		[DatabaseField]
 		public bool IsPrintTotals {
-			get { return rin; }
+			get { return _isPrintTotals; }
 			set {
-				if (rin == value)
+				if (_isPrintTotals == value)
 					return;
-				rin = value;
+				_isPrintTotals = value;
 				NotifyOfPropertyChange("IsPrintTotals");
 			}
 		}

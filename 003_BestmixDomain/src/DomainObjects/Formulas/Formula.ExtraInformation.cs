@@ -99,15 +99,15 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         public ExtraInformationTypedValue VisualBasisPricePerReferenceNutrientOnTop
         {
-            get => per;
+            get => _visualBasisPricePerReferenceNutrientOnTop;
             set
             {
                 // object.Equals also copes with null on either side, so assigning the same value,
                 // or null over null, raises no change notice. Every value property in this region
                 // follows this guard-then-notify pattern.
-                if (Equals(per, value)) return;
+                if (Equals(_visualBasisPricePerReferenceNutrientOnTop, value)) return;
 
-                per = value;
+                _visualBasisPricePerReferenceNutrientOnTop = value;
                 NotifyOfPropertyChange(nameof(VisualBasisPricePerReferenceNutrientOnTop));
             }
         }

@@ -138,7 +138,7 @@ public abstract partial class Formula
     private ExtraInformationTypedValue _visualConcentratePriceOnTop;
     private ExtraInformationTypedValue _visualPricePerReferenceNutrientOnTop;
     private ExtraInformationTypedValue _visualTotalPricePerReferenceNutrientOnTop;
-    private ExtraInformationTypedValue per;
+    private ExtraInformationTypedValue _visualBasisPricePerReferenceNutrientOnTop;
     private ExtraInformationTypedValue _visualConcentratePricePerReferenceNutrientOnTop;
     private ExtraInformationTypedValue _visualTotalPriceOnProductOnTop;
     private ExtraInformationTypedValue _visualProductPriceOnTop;
