@@ -49,7 +49,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         
                     // The notification is raised only after the field is written, so a listener
                     // that reads the property back gets the new value.
-                    this.OnPropertyChanged(qkv.ProductDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductDescriptionOrNoDescription);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         communicationRouteDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CommunicationRouteDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CommunicationRouteDescriptionOrNoDescription);
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         status = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.Status);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Status);
                 }
             }
         }
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         modifiedByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ModifiedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedByUserName);
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     modifiedOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.ModifiedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedOnLocalTime);
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         debugValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DebugValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DebugValue);
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         createdByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CreatedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedByUserName);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     createdOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.CreatedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedOnLocalTime);
                 }
             }
         }

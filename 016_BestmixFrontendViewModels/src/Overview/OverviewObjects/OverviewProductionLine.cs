@@ -48,7 +48,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         
                     // The notification follows the assignment, so handlers see the updated code
                     // when they read it.
-                    this.OnPropertyChanged(qkv.Code);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Code);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         description = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.Description);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Description);
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         extendedDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ExtendedDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ExtendedDescription);
                 }
             }
         }
@@ -112,7 +112,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         folderDisplayValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.FolderDisplayValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.FolderDisplayValue);
                 }
             }
         }
@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         modifiedByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ModifiedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedByUserName);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     modifiedOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.ModifiedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedOnLocalTime);
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         debugValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DebugValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DebugValue);
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         createdByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CreatedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedByUserName);
                 }
             }
         }
@@ -204,7 +204,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     createdOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.CreatedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedOnLocalTime);
                 }
             }
         }

@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         
                     // The notification comes after the write, so a listener reading Code sees the
                     // new text.
-                    this.OnPropertyChanged(qkv.Code);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Code);
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         description = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.Description);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Description);
                 }
             }
         }
@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         extendedDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ExtendedDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ExtendedDescription);
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         folderDisplayValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.FolderDisplayValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.FolderDisplayValue);
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         domainSubType = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DomainSubType);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DomainSubType);
                 }
             }
         }
@@ -166,7 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         productionOrderTemplateDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ProductionOrderTemplateDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductionOrderTemplateDescriptionOrNoDescription);
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     poNumber = value;
                         
-                    this.OnPropertyChanged(qkv.PONumber);
+                    this.OnPropertyChanged(OverviewPropertyKeys.PONumber);
                 }
             }
         }
@@ -201,7 +201,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         internalReference = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.InternalReference);
+                    this.OnPropertyChanged(OverviewPropertyKeys.InternalReference);
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         productCode = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ProductCode);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductCode);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         productDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ProductDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductDescription);
                 }
             }
         }
@@ -256,7 +256,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     productVersion = value;
                         
-                    this.OnPropertyChanged(qkv.ProductVersion);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductVersion);
                 }
             }
         }
@@ -271,7 +271,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     visualIngoingQuantity = value;
                         
-                    this.OnPropertyChanged(qkv.VisualIngoingQuantity);
+                    this.OnPropertyChanged(OverviewPropertyKeys.VisualIngoingQuantity);
                 }
             }
         }
@@ -286,7 +286,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     visualQuantity = value;
                         
-                    this.OnPropertyChanged(qkv.VisualQuantity);
+                    this.OnPropertyChanged(OverviewPropertyKeys.VisualQuantity);
                 }
             }
         }
@@ -306,7 +306,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         siteDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.SiteDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.SiteDescriptionOrNoDescription);
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         customerDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CustomerDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CustomerDescriptionOrNoDescription);
                 }
             }
         }
@@ -341,7 +341,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     productionDateLocal = value;
                         
-                    this.OnPropertyChanged(qkv.ProductionDateLocal);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductionDateLocal);
                 }
             }
         }
@@ -361,7 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         productionLineDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ProductionLineDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductionLineDescriptionOrNoDescription);
                 }
             }
         }
@@ -376,7 +376,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     isApproved = value;
                         
-                    this.OnPropertyChanged(qkv.IsApproved);
+                    this.OnPropertyChanged(OverviewPropertyKeys.IsApproved);
                 }
             }
         }
@@ -391,7 +391,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     isArchived = value;
                         
-                    this.OnPropertyChanged(qkv.IsArchived);
+                    this.OnPropertyChanged(OverviewPropertyKeys.IsArchived);
                 }
             }
         }
@@ -405,7 +405,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     isExported = value;
                         
-                    this.OnPropertyChanged(qkv.IsExported);
+                    this.OnPropertyChanged(OverviewPropertyKeys.IsExported);
                 }
             }
         }
@@ -420,7 +420,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     sequence = value;
                         
-                    this.OnPropertyChanged(qkv.Sequence);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Sequence);
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         modifiedByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ModifiedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedByUserName);
                 }
             }
         }
@@ -455,7 +455,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     modifiedOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.ModifiedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedOnLocalTime);
                 }
             }
         }
@@ -475,7 +475,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         createdByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CreatedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedByUserName);
                 }
             }
         }
@@ -490,7 +490,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     createdOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.CreatedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedOnLocalTime);
                 }
             }
         }
@@ -511,7 +511,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         debugValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DebugValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DebugValue);
                 }
             }
         }

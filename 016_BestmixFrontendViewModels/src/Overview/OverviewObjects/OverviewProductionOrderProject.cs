@@ -49,7 +49,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                     }
                         
                     // The notification follows the assignment, so readers see the new code.
-                    this.OnPropertyChanged(qkv.Code);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Code);
                 }
             }
         }
@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         description = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.Description);
+                    this.OnPropertyChanged(OverviewPropertyKeys.Description);
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         extendedDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ExtendedDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ExtendedDescription);
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         folderDisplayValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.FolderDisplayValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.FolderDisplayValue);
                 }
             }
         }
@@ -133,7 +133,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         domainSubType = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DomainSubType);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DomainSubType);
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         productionOrderProjectTemplateDescriptionOrNoDescription = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ProductionOrderProjectTemplateDescriptionOrNoDescription);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ProductionOrderProjectTemplateDescriptionOrNoDescription);
                 }
             }
         }
@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         modifiedByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.ModifiedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedByUserName);
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     modifiedOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.ModifiedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.ModifiedOnLocalTime);
                 }
             }
         }
@@ -210,7 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         createdByUserName = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.CreatedByUserName);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedByUserName);
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                 {
                     createdOnLocalTime = value;
                         
-                    this.OnPropertyChanged(qkv.CreatedOnLocalTime);
+                    this.OnPropertyChanged(OverviewPropertyKeys.CreatedOnLocalTime);
                 }
             }
         }
@@ -247,7 +247,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
                         debugValue = null;
                     }
                         
-                    this.OnPropertyChanged(qkv.DebugValue);
+                    this.OnPropertyChanged(OverviewPropertyKeys.DebugValue);
                 }
             }
         }

@@ -151,7 +151,7 @@ internal static class Key
     public const string VisualQuantity = nameof(VisualQuantity);
 }
 
-internal static class qkv
+internal static class OverviewPropertyKeys
 {
     public const string Code = nameof(Code);
     public const string CommunicationRouteDescriptionOrNoDescription = nameof(CommunicationRouteDescriptionOrNoDescription);

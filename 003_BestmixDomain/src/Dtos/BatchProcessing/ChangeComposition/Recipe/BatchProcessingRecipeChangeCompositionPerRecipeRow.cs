@@ -90,9 +90,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         private bool _use;
 
-        private double? msv, msw, msx, msy, mtd, mte, mtf, mtg, _visualQuantity;
+        private double? _visualMinimum, _visualMaximum, _visualLowerLimit, _visualUpperLimit, _visualRootMinimum, _visualRootMaximum, _visualAmountPercentage, _visualAmountAbsolute, _visualQuantity;
 
-        private int? msz, mta, _quantityUnitId;
+        private int? _minMaxCommandId, _limitsCommandId, _quantityUnitId;
 
         private bool _isMinMaxFrameworkValueOverwritten, _isLimitsFrameworkValueOverwritten, _isTargetNotValid;
 
@@ -390,47 +390,47 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
         }
         public double? VisualMinimum
         {
-            get => msv;
+            get => _visualMinimum;
             set
             {
                 // Equals on boxed nullable doubles treats two nulls as equal and null as different
                 // from any number.
-                if (Equals(msv, value))
+                if (Equals(_visualMinimum, value))
                     return;
-                msv = value;
+                _visualMinimum = value;
                 NotifyOfPropertyChange(nameof(VisualMinimum));
             }
         }
         public double? VisualMaximum
         {
-            get => msw;
+            get => _visualMaximum;
             set
             {
-                if (Equals(msw, value))
+                if (Equals(_visualMaximum, value))
                     return;
-                msw = value;
+                _visualMaximum = value;
                 NotifyOfPropertyChange(nameof(VisualMaximum));
             }
         }
         public double? VisualLowerLimit
         {
-            get => msx;
+            get => _visualLowerLimit;
             set
             {
-                if (Equals(msx, value))
+                if (Equals(_visualLowerLimit, value))
                     return;
-                msx = value;
+                _visualLowerLimit = value;
                 NotifyOfPropertyChange(nameof(VisualLowerLimit));
             }
         }
         public double? VisualUpperLimit
         {
-            get => msy;
+            get => _visualUpperLimit;
             set
             {
-                if (Equals(msy, value))
+                if (Equals(_visualUpperLimit, value))
                     return;
-                msy = value;
+                _visualUpperLimit = value;
                 NotifyOfPropertyChange(nameof(VisualUpperLimit));
             }
         }
@@ -439,24 +439,24 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public int? MinMaxCommandId
         {
-            get => msz;
+            get => _minMaxCommandId;
             set
             {
-                if (Equals(msz, value))
+                if (Equals(_minMaxCommandId, value))
                     return;
-                msz = value;
+                _minMaxCommandId = value;
                 NotifyOfPropertyChange(nameof(MinMaxCommandId));
             }
         }
 
         public int? LimitsCommandId
         {
-            get => mta;
+            get => _limitsCommandId;
             set
             {
-                if (Equals(mta, value))
+                if (Equals(_limitsCommandId, value))
                     return;
-                mta = value;
+                _limitsCommandId = value;
                 NotifyOfPropertyChange(nameof(LimitsCommandId));
             }
         }
@@ -487,45 +487,45 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
 
         public double? VisualRootMinimum
         {
-            get => mtd;
+            get => _visualRootMinimum;
             set
             {
-                if (Equals(mtd, value))
+                if (Equals(_visualRootMinimum, value))
                     return;
-                mtd = value;
+                _visualRootMinimum = value;
                 NotifyOfPropertyChange(nameof(VisualRootMinimum));
             }
         }
         public double? VisualRootMaximum
         {
-            get => mte;
+            get => _visualRootMaximum;
             set
             {
-                if (Equals(mte, value))
+                if (Equals(_visualRootMaximum, value))
                     return;
-                mte = value;
+                _visualRootMaximum = value;
                 NotifyOfPropertyChange(nameof(VisualRootMaximum));
             }
         }
         public double? VisualAmountPercentage
         {
-            get => mtf;
+            get => _visualAmountPercentage;
             set
             {
-                if (Equals(mtf, value))
+                if (Equals(_visualAmountPercentage, value))
                     return;
-                mtf = value;
+                _visualAmountPercentage = value;
                 NotifyOfPropertyChange(nameof(VisualAmountPercentage));
             }
         }
         public double? VisualAmountAbsolute
         {
-            get => mtg;
+            get => _visualAmountAbsolute;
             set
             {
-                if (Equals(mtg, value))
+                if (Equals(_visualAmountAbsolute, value))
                     return;
-                mtg = value;
+                _visualAmountAbsolute = value;
                 NotifyOfPropertyChange(nameof(VisualAmountAbsolute));
             }
         }
