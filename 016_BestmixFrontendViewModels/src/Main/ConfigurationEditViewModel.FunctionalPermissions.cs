@@ -60,7 +60,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             // sees the rows that were selected.
             ctx.SelectedItems.Clear();
         }, null, Key.Delete, ModifierKeys.None, true );
-        ctx.ContextMenuItems = new NorrorelMenuItemCollection( [ new NorrorelMenuButton( actionRemove, NorrorelImage.Delete, removeMaterialEvaluationIngredientsObjectCollectionCommand, () => HasAccessRead, false ) ] );
+        ctx.ContextMenuItems = new NorrorelMenuItemCollection( [ new NorrorelMenuButton( actionRemove, NorrorelImage.Delete, removeMaterialEvaluationIngredientsObjectCollectionCommand, () => HasAccessUpdate, false ) ] );
         // The collection is captured once here, so the grid keeps showing this instance even if
         // the settings object is replaced later.
         var materialIngredientCollection = Entity?.Settings?.MaterialEvaluationIngredientCollection;

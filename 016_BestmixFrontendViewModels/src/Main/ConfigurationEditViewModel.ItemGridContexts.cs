@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
 			// The remove action is gated on read access, not update access.
 			ctx.ContextMenuItems = new NorrorelMenuItemCollection(
-				new NorrorelMenuButton(deleteEntries, NorrorelImage.Delete, deleteCommand, () => HasAccessRead));
+				new NorrorelMenuButton(deleteEntries, NorrorelImage.Delete, deleteCommand, () => HasAccessUpdate));
 
 			// The items are read through a delegate so the grid shows the current collection after
 			// removals replace it.
@@ -96,7 +96,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 				}
 			});
 			ctx.ContextMenuItems = new NorrorelMenuItemCollection(
-				new NorrorelMenuButton(deleteEntries, NorrorelImage.Delete, deleteCommand, () => HasAccessRead));
+				new NorrorelMenuButton(deleteEntries, NorrorelImage.Delete, deleteCommand, () => HasAccessUpdate));
 
 			ctx.DynamicItems = () => FeedingLivestockParameters;
 
@@ -213,7 +213,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			});
 
 			ctx.ContextMenuItems = new NorrorelMenuItemCollection(
-				new NorrorelMenuButton(deleteReportDefinitionFilePathCollection, NorrorelImage.Delete, deleteReportDefinitionFilePathCollectionCommand, () => HasAccessRead));
+				new NorrorelMenuButton(deleteReportDefinitionFilePathCollection, NorrorelImage.Delete, deleteReportDefinitionFilePathCollectionCommand, () => HasAccessUpdate));
 
 			ctx.DynamicItems = () => Entity.Settings.ReportDefinitionFilePathCollection;
 

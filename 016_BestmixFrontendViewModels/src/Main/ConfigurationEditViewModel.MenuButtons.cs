@@ -378,7 +378,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuItem[]
             {
-                new NorrorelMenuButton(secondGroupToken, NorrorelImage.Delete, removeCmd, () => HasAccessRead),
+                new NorrorelMenuButton(secondGroupToken, NorrorelImage.Delete, removeCmd, () => HasAccessUpdate),
             });
         }
 

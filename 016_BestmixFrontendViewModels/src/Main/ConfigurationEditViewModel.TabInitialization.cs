@@ -48,9 +48,9 @@ namespace Bestmix.Frontend.ViewModels.Main
                     await EntityIdBlobCollectionHelper.RemoveFromCollection(this, domainType, removeFunction, ctx.SelectedItems);
                 }, null, Key.Delete, ModifierKeys.None, true);
 
-                // The menu button's availability is bound to HasAccessRead, evaluated each time
+                // The menu button's availability is bound to HasAccessUpdate, evaluated each time
                 // through the delegate rather than once here.
-                ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(removeCtxButtonToken, Norrorel.Framework.NorrorelEnums.NorrorelImage.Delete, removeCtxCommand, () => HasAccessRead));
+                ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(removeCtxButtonToken, Norrorel.Framework.NorrorelEnums.NorrorelImage.Delete, removeCtxCommand, () => HasAccessUpdate));
             }
 
             ctx.HideEntitiesBlockedBySecurity = hideBlockedBySecurity;

@@ -164,7 +164,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuItem[]
             {
-                new NorrorelMenuButton(BestmixToken.Button_RemoveLocation, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => { await RemoveLocation(ctx.SelectedItem); }, key: Key.Delete), () => HasAccessRead)
+                new NorrorelMenuButton(BestmixToken.Button_RemoveLocation, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => { await RemoveLocation(ctx.SelectedItem); }, key: Key.Delete), () => HasAccessUpdate)
             });
 
             ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(LocationsGridSettingKey);

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
                     NorrorelImage.Delete,
                     _viewModelBase.CommandBuilder.Create(_ => RemoveIntervalDetailValue(ctx.CurrentItem),
                         key: Delete),
-                    () => _viewModelBase.HasAccessRead)
+                    () => _viewModelBase.HasAccessUpdate)
             };
 
             return ctx;
