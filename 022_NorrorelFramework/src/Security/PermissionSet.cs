@@ -1552,7 +1552,7 @@ namespace Norrorel.Framework.Security
                                 var securityPropValPermsForEntityId = this.SecurityPropertyPermissions.GetValueForKey(roleId)?.GetValueForKey(domainType.Name)?.GetValueForKey(secPropVersion.Key)?.GetValueForKey(SecurityDataPermissionMode.EntityId.ToString());
                                 if (securityPropValPermsForEntityId != null)
                                 {
-                                    var entityIdsToCheck = securityPropValPermsForEntityId.ValueToPermissionMap.Where(kvp => kvp.Value.HasFlag(EntityPermission.Read)).Select(kvp => Convert.ToInt32(kvp.Key)).ToList();
+                                    var entityIdsToCheck = securityPropValPermsForEntityId.ValueToPermissionMap.Where(kvp => kvp.Value.HasFlag(minimumRequiredPermission)).Select(kvp => Convert.ToInt32(kvp.Key)).ToList();
                                     //In most cases, systementities should be visible to everybody. This also assures a lot of lagacy code still works.
                                     if (domainType.ExcludeSystemEntitiesForPermissionPerId)
                                     {
@@ -1561,8 +1561,8 @@ namespace Norrorel.Framework.Security
                                         entityIdsToCheck = entityIdsToCheck.Where(l => l > 0).ToList();
                                     }
 
-                                    // The readable records are loaded to collect their folder ids,
-                                    // and those folders are allowed.
+                                    // The records with the required permission are loaded to collect
+                                    // their folder ids, and those folders are allowed.
                                     var directlyAllowedFolderIds = new HashSet<int>(((IListObjectRetriever)listObjectCache).Get(domainType.ListObjectType, entityIdsToCheck).Cast<IHasFolderId>().ToList().Select(l => l.FolderId));
                                     foreach (var entity in folders)
                                     {
