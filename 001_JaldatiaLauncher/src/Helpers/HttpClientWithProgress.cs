@@ -32,7 +32,7 @@ public class HttpClientWithProgress
     }
 
     /// <summary>
-    /// Returns false when the server has no such file; other failures throw.
+    /// Returns false when the server has no such file; other failures throw and leave no file.
     /// </summary>
     public async Task<bool> StartDownload()
     {
@@ -46,21 +46,30 @@ public class HttpClientWithProgress
 
         var totalBytes = response.Content.Headers.ContentLength;
         await using var source = await response.Content.ReadAsStreamAsync();
-        await using var destination = new FileStream(_destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
-        var buffer = new byte[81920];
-        long received = 0;
-        var lastPercentage = -1;
-        int read;
-        while ((read = await source.ReadAsync(buffer)) > 0)
+        try
         {
-            await destination.WriteAsync(buffer.AsMemory(0, read));
-            received += read;
-            var percentage = totalBytes > 0 ? (int)(received * 100 / totalBytes.Value) : 0;
-            if (percentage != lastPercentage)
+            await using var destination = new FileStream(_destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
+            var buffer = new byte[81920];
+            long received = 0;
+            var lastPercentage = -1;
+            int read;
+            while ((read = await source.ReadAsync(buffer)) > 0)
             {
-                lastPercentage = percentage;
-                _reportPercentage(percentage);
+                await destination.WriteAsync(buffer.AsMemory(0, read));
+                received += read;
+                var percentage = totalBytes > 0 ? (int)(received * 100 / totalBytes.Value) : 0;
+                if (percentage != lastPercentage)
+                {
+                    lastPercentage = percentage;
+                    _reportPercentage(percentage);
+                }
             }
+        }
+        catch
+        {
+            // A partial file would pass for a finished download on the next start.
+            File.Delete(_destinationFilePath);
+            throw;
         }
         _reportPercentage(100);
         return true;

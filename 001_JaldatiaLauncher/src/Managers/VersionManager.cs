@@ -99,7 +99,10 @@ namespace Jaldatia.Launcher.Managers
             }
 
             var httpClient = new HttpClientWithProgress(DownloadUrl, ZipFileWithFullPath, progressDto);
-            await httpClient.StartDownload();
+            if (!await httpClient.StartDownload())
+            {
+                throw new InvalidOperationException("Version not found at " + DownloadUrl + ".");
+            }
 
             await Task.Delay(100); //let the progress ui update before finishing off
 
