@@ -48,12 +48,6 @@ namespace Bestmix.Domain.Blobs
         [Norrorel.Framework.Attributes.DatabaseField]
         public bool? ExportComposition { get { return _exportComposition; } set { if (bool.Equals(_exportComposition, value)) return; _exportComposition = value; NotifyOfPropertyChange("ExportComposition"); } }
 
-        /// <summary>
-        /// JsonIgnore wins over the JsonProperty name here, so this flag is left out of the JSON
-        /// form; only the DatabaseField attribute can carry it, and a JSON round trip drops it back
-        /// to false.
-        /// </summary>
-        [JsonIgnore]
         [JsonProperty("ECC")]
         [Norrorel.Framework.Attributes.DatabaseField]
         public bool ExportConsolidatedComposition { get { return _exportConsolidatedComposition; } set { if (bool.Equals(_exportConsolidatedComposition, value)) return; _exportConsolidatedComposition = value; NotifyOfPropertyChange("ExportConsolidatedComposition"); } }
