@@ -36,11 +36,17 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <summary>
-        /// Removing a single reference is refused for every domain type and id.
+        /// Clears a deleted library text from the classifications' texts. The row of a deleted
+        /// ingredient goes, since the view needs each row's ingredient. Returns how many were
+        /// cleared.
         /// </summary>
         public int RemoveCustomBlobReference(NorrorelDomainType domainType, int id)
         {
-            throw new Norrorel.Framework.Exceptions.NorrorelException(NorrorelExceptionCode.Database, "Cannot remove a blocking relation on Texts");
+            if (domainType == BestmixDomainType.Ingredient)
+            {
+                return this.RemoveAll(x => x.IngredientId == id).Count;
+            }
+            return this.Sum(x => x.Texts.RemoveCustomBlobReference(domainType, id));
         }
     }
 }
