@@ -34,8 +34,9 @@ namespace Bestmix.Domain.Blobs.Labels
 			// as a real node id.
 			var dict = this.GroupBy(x => x.ParentId).ToDictionary(x => x.Key.GetValueOrDefault(-1), x => x.ToList());
 			int nextSequence = 0;
-			// Depth-first walk: a parent gets its number before its children, e.g. root 0, its
-			// first child 1, that child's child 2, then the root's second child 3.
+			// Depth-first walk in sibling position order: a parent gets its number before its
+			// children, e.g. root 0, its first child 1, that child's child 2, then the root's second
+			// child 3.
 			this.RecurseSequence(-1, dict, ref nextSequence);
 		}
 		private void RecurseSequence(int parentId, Dictionary<int, List<ExportXmlItemNode>> dict, ref int nextSequence)
@@ -43,7 +44,7 @@ namespace Bestmix.Domain.Blobs.Labels
 			var childList = dict.GetValueForKey(parentId);
 			if (childList == null)
 				return;
-			foreach(var item in childList)
+			foreach(var item in childList.OrderBy(x => x.SiblingPosition))
             {
 				item.Sequence = nextSequence++;
 				this.RecurseSequence(item.Id, dict, ref nextSequence);
