@@ -15,11 +15,11 @@ namespace Bestmix.Domain.DataMigration.Helpers
 
 			if (useInImport)
 			{
-				regexHelperInstructions = regexHelperInstructions.Where(x => useInImport);
+				regexHelperInstructions = regexHelperInstructions.Where(x => x.UseInImport);
 			}
 			if (useInSync)
 			{
-				regexHelperInstructions = regexHelperInstructions.Where(x => useInSync);
+				regexHelperInstructions = regexHelperInstructions.Where(x => x.UseInSync);
 			}
 			// Lines are regrouped into chunks of 1000 so each regex pass works on a bounded block
 			// of text instead of the whole equation.
