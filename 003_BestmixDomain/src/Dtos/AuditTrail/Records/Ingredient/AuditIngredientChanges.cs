@@ -49,10 +49,8 @@ public class AuditIngredientChanges : IAuditChanges
     /// </summary>
     public bool HasProductionPropertyChanges => AnalysisBaseChanged || IngredientProductionProperties.Any();
 
-    /// <summary>
-    /// AnalysisBaseChanged is not checked here, so a change to the base alone still reads as empty.
-    /// </summary>
     public bool IsEmpty() =>
+        !AnalysisBaseChanged &&
         IngredientAnalysis.IsNullOrEmpty() &&
         IngredientOverlayAnalysis.IsNullOrEmpty() &&
         IngredientParameters.IsNullOrEmpty() &&
