@@ -113,6 +113,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
         public string DisplayUnit => $"{CurrencyUnit?.DescriptionOrNoDescription} / {PriceWeightUnit?.DescriptionOrNoDescription} {Ingredient?.PriceBase?.TranslateToken?.TokenTranslatedValue}";
 
         [JsonIgnore]
-        public bool HasValues => VisualValues.Any(x => x.VisualValue.Value.HasValue);
+        public bool HasValues => VisualValues.Any(x => x.VisualValue.Value.HasValue || x.VisualValue.FixedCostValue.HasValue);
     }
 }
