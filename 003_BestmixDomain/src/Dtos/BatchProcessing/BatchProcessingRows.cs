@@ -382,11 +382,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
         [JsonIgnore]
         public BestmixAnalysisBase AnalysisBase => BestmixAnalysisBase.GetByName(AnalysisBaseName);
 
-        /// <summary>
-        /// Tolerance is left out of JSON here, while the per-nutrient row serialises it, so it is
-        /// lost on a round trip.
-        /// </summary>
-        [JsonIgnore]
         public ToleranceValue Tolerance
         {
             get => _tolerance;
