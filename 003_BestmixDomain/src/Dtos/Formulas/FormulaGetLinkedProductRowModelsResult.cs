@@ -9,12 +9,12 @@ namespace Bestmix.Domain.Dtos.Formulas
     /// </summary>
     public class FormulaGetLinkedProductRowModelsResult : CustomFunctionArgument
     {
+        public FormulaGetLinkedProductRowModelsResult() { }
+
         /// <summary>
         /// Getter-only properties are filled through the constructor when deserializing.
         /// </summary>
         [JsonConstructor]
-        public FormulaGetLinkedProductRowModelsResult() { }
-
         public FormulaGetLinkedProductRowModelsResult(int linkedActiveProductId, List<ProductRowModel> products)
         {
             LinkedActiveProductId = linkedActiveProductId;
