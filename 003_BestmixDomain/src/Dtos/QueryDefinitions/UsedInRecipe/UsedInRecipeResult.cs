@@ -26,10 +26,8 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe
             {
                 NutrientValues = result.NutrientValues;
             }
-            else
+            else if (result.NutrientValues != null)
             {
-                // AddRange rejects a null collection, so the other result must carry non-null
-                // lists wherever this one already has them.
                 NutrientValues.AddRange(result.NutrientValues);
             }
 
@@ -37,7 +35,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe
             {
                 MaterialValues = result.MaterialValues;
             }
-            else
+            else if (result.MaterialValues != null)
             {
                 MaterialValues.AddRange(result.MaterialValues);
             }
@@ -46,7 +44,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe
             {
                 ConsolidatedIngredientValues = result.ConsolidatedIngredientValues;
             }
-            else
+            else if (result.ConsolidatedIngredientValues != null)
             {
                 ConsolidatedIngredientValues.AddRange(result.ConsolidatedIngredientValues);
             }
