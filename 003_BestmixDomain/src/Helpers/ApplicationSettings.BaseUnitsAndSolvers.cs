@@ -316,7 +316,7 @@ namespace Bestmix.Domain.Helpers
 				NotifyOfPropertyChange(nameof(SingleblendNonLinearSolverName));
 			}
 		}
-		public BestmixSingleblendLinearSolver SingleblendNonLinearSolver => BestmixSingleblendLinearSolver.GetByName(SingleblendNonLinearSolverName);
+		public BestmixNonLinearSolver SingleblendNonLinearSolver => BestmixNonLinearSolver.GetByName(SingleblendNonLinearSolverName);
 
 		public string SingleblendLinearOptimizationSolverOptions
 		{
