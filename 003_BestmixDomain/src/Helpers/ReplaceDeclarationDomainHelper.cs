@@ -117,6 +117,10 @@ public static class ReplaceDeclarationDomainHelper
     /// </summary>
     public static void ReplaceSpecificRecipeDeclarationCompositionValueOccurrence(RecipeDeclarationSettings recipeDeclarationSettings, Dictionary<int, List<RecipeDeclarationCompositionValue>> outgoingValuesByDeclarationSetId, NorrorelTypedId ingoing)
     {
+        // The lookup hands over the stored rows, which the first pass retargets. The second pass
+        // matches child rows on the old values, so it works on copies taken here.
+        var outgoingCopiesByDeclarationSetId = outgoingValuesByDeclarationSetId.ToDictionary(x => x.Key, x => x.Value.Select(v => new RecipeDeclarationCompositionValue { Id = v.Id, MaterialTypeName = v.MaterialTypeName, Parent = v.Parent, DeclarationIngredientId = v.DeclarationIngredientId }).ToList());
+
         //This should probably be lower levels (but we demand that the ingoing is already on highest level possibility)
         foreach (var recipeDeclarationValue in recipeDeclarationSettings.WithoutEmpty())
         {
@@ -144,14 +148,14 @@ public static class ReplaceDeclarationDomainHelper
         {
             // An empty list is used for declaration sets that had no match, so those sets are left
             // untouched.
-            var recipeDeclarationCompositionsToRemove = outgoingValuesByDeclarationSetId.GetValueForKey(recipeDeclarationValue.DeclarationSetId) ?? [];
+            var recipeDeclarationCompositionsToRemove = outgoingCopiesByDeclarationSetId.GetValueForKey(recipeDeclarationValue.DeclarationSetId) ?? [];
 
             foreach (var recipeDeclarationCompositionValue in recipeDeclarationCompositionsToRemove)
             {
                 foreach (var recipeDeclarationCompositionComposition in recipeDeclarationValue.RecipeDeclarationCompositionValues)
                 {
-                    // Built from the outgoing value as collected before the first pass. That value
-                    // is the lookup result, so the first pass may already have changed its id.
+                    // Built from the copy of the outgoing value, which still has the id from before
+                    // the first pass.
                     var hierarchicalItem = new HierarchicalCompositionItem(recipeDeclarationCompositionValue.MaterialTypedId, recipeDeclarationCompositionValue.Parent, recipeDeclarationCompositionValue.DeclarationIngredientId);
                     if (recipeDeclarationCompositionComposition.Parent != null &&
                         recipeDeclarationCompositionComposition.Parent.Equals(hierarchicalItem))
