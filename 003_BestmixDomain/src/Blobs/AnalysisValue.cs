@@ -1142,11 +1142,12 @@ namespace Bestmix.Domain.Blobs {
                     return;
 
                 // Sets or clears the InfluencedByEnzyme bit pattern through Calculated, so its
-                // setter raises the dependent notifications.
+                // setter raises the dependent notifications. The pattern holds the SumRatio bit,
+                // so clearing it takes away only the other bit and the value stays calculated.
                 if (value)
                     Calculated |= eCalculated.InfluencedByEnzyme;
                 else
-                    Calculated &= ~eCalculated.InfluencedByEnzyme;
+                    Calculated &= ~(eCalculated.InfluencedByEnzyme & ~eCalculated.SumRatio);
 
                 NotifyOfPropertyChange();
             }
