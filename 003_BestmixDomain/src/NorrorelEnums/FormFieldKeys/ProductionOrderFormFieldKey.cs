@@ -150,12 +150,8 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
     [FormFieldSetting(MandatorySetting.Disabled, AvailabilitySetting.Enabled, AvailabilitySetting.Enabled)]
     public static ProductionOrderFormFieldKey OptimizationType;
 
-    /// <summary>
-    /// Binds to OptimizationType, the same property as the Optimization type key above, so both
-    /// keys show the same data property on the form.
-    /// </summary>
     [DefaultTranslation("Duration of PO")]
-    [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.OptimizationType))]
+    [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Duration))]
     [FormFieldSetting(MandatorySetting.Disabled, AvailabilitySetting.Enabled, AvailabilitySetting.Enabled)]
     public static ProductionOrderFormFieldKey Duration;
 
