@@ -35,8 +35,8 @@ public class ProductionOrderTabKey : BestmixTabKey
     public static ProductionOrderTabKey InternalConstraints;
 
     /// <summary>
-    /// Consolidated internal constraints appear only with all levels optimization, whereas
-    /// ConsolidatedExternalConstraints below has no setting and shows in both modes.
+    /// Consolidated internal constraints appear only with all levels optimization, as do the
+    /// other consolidated tabs.
     /// </summary>
     [DisplaySequence(6)]
     [DefaultTranslation("Consolidated internal constraints")]
@@ -45,6 +45,7 @@ public class ProductionOrderTabKey : BestmixTabKey
 
     [DisplaySequence(7)]
     [DefaultTranslation("Consolidated external constraints")]
+    [TabSetting(nameof(BestmixProductionOrderSubType.AllLevelsOptimization))]
     public static ProductionOrderTabKey ConsolidatedExternalConstraints;
 
     /// <summary>
@@ -68,8 +69,8 @@ public class ProductionOrderTabKey : BestmixTabKey
     }
 
     /// <summary>
-    /// Yields General, Parameters, Composition, InternalConstraints and
-    /// ConsolidatedExternalConstraints, the tabs without a subtype restriction.
+    /// Yields General, Parameters, Composition and InternalConstraints, the tabs without a subtype
+    /// restriction.
     /// </summary>
     public static List<ProductionOrderTabKey> GetAllForMainLevelOptimization()
     {
