@@ -151,7 +151,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
         /// have a non-null VisualValue.
         /// </summary>
         [JsonIgnore]
-        public bool HasValues => VisualValues.Any(x => x.VisualValue.Value.HasValue);
+        public bool HasValues => VisualValues.Any(x => x.VisualValue.Value.HasValue || x.VisualValue.FixedCostValue.HasValue);
 
         /// <summary>
         /// False when the ingredient id does not resolve to an ingredient.
