@@ -284,7 +284,7 @@ public class CustomerDiscountViewModel : EditViewModelPartBase<Customer>
             
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(
             BestmixToken.Button_RemoveEntities.WithParamsToLower(BestmixDomainType.Ingredient.TranslateToken),
-            NorrorelImage.Delete, removeMaterialDiscount, () => HasAccessRead, false)
+            NorrorelImage.Delete, removeMaterialDiscount, () => HasAccessUpdate, false)
             {
                 AutomationTokenParams = [BestmixDomainType.Ingredient.TranslateToken]
             });

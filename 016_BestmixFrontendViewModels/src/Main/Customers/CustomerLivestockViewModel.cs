@@ -308,7 +308,7 @@ public class CustomerLivestockViewModel : EditViewModelPartBase<Customer>
 
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
-            new NorrorelMenuButton(BestmixToken.Button_RemoveLivestockStage, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => await RemoveLivestockStages(), null, Key.Delete), () => HasAccessRead)
+            new NorrorelMenuButton(BestmixToken.Button_RemoveLivestockStage, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => await RemoveLivestockStages(), null, Key.Delete), () => HasAccessUpdate)
         };
 
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(LivestockStagesSettingKey);

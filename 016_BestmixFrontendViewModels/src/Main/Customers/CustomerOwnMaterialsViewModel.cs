@@ -172,7 +172,7 @@ public class CustomerOwnMaterialsViewModel : EditViewModelPartBase<Customer>
 
 		ctx.ContextMenuItems = new NorrorelMenuItemCollection
 			{
-				new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(BestmixDomainType.Ingredient.TranslateToken), NorrorelImage.Delete, removeOwnMaterialCommand, () => HasAccessRead)
+				new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(BestmixDomainType.Ingredient.TranslateToken), NorrorelImage.Delete, removeOwnMaterialCommand, () => HasAccessUpdate)
 				{
 					AutomationTokenParams =
 					[
