@@ -238,8 +238,8 @@ namespace Bestmix.Optimization.Solvers.HiGHS
             column = _solver_HiGHS.Variables[solverVariable];
 
             // The column bounds are applied directly when there is no ratio, when the variable is
-            // integer, or when the bounds are fixed at zero.
-            if (_solver_HiGHS.ObjectiveDenominatorVariableColumn == -1 || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0.0 && maximum == 0.0))
+            // integer, or when the bounds are fixed at zero and the variable has no bound row yet.
+            if (_solver_HiGHS.ObjectiveDenominatorVariableColumn == -1 || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0.0 && maximum == 0.0 && _solver_HiGHS._variableBoundConstraint?.ContainsKey(column) != true))
             {
                     kHighsStatus kHighsStatus = HiGHS.NativeMethods.Highs_changeColBounds(_solver_HiGHS.model, column, minimum.GetValueOrDefault(), maximum ?? _solver_HiGHS.infinite);
                     if (kHighsStatus == kHighsStatus.kHighsStatusError)

@@ -174,8 +174,8 @@ namespace Bestmix.Optimization.Solvers.LpSolve55
             int column = _solver_lpsolve55.Variables[solverVariable];
             // Under a ratio objective, continuous variable bounds have to scale with the
             // denominator, so they become constraint rows instead of column bounds; a fixed-zero
-            // upper bound can still be set directly.
-            if (_solver_lpsolve55.ObjectiveDenominatorVariableColumn == 0 || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0 && maximum == 0))
+            // upper bound can still be set directly while the variable has no bound row yet.
+            if (_solver_lpsolve55.ObjectiveDenominatorVariableColumn == 0 || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0 && maximum == 0 && _solver_lpsolve55._variableBoundConstraint?.ContainsKey(column) != true))
             {
                 if (lpsolve.NativeMethods.set_lowbo(_solver_lpsolve55.model, column, minimum.GetValueOrDefault()) == 0)
                     throw new Exception("lpsolve55.set_lowbo failed");

@@ -259,9 +259,10 @@ namespace Bestmix.Optimization.Solvers.scip
             var rc = _solver_scip.SCIPfreeReoptSolve();
 
             // Bounds can go straight to the column when there is no ratio objective, for integer
-            // variables, or when the variable is fixed at 0. A zero bound scales to zero under the
-            // transform. Any other bound must become a row that is multiplied by t.
-            if (_solver_scip._objectiveDenominatorVariable == null || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0 && maximum == 0))
+            // variables, or when the variable is fixed at 0 and has no bound row yet. A zero bound
+            // scales to zero under the transform. Any other bound must become a row that is
+            // multiplied by t, and an earlier bound row is replaced there.
+            if (_solver_scip._objectiveDenominatorVariable == null || solverVariable.Integer || (minimum.GetValueOrDefault() >= 0 && maximum == 0 && _solver_scip._variableBoundConstraint?.ContainsKey(var_number) != true))
             {
                 rc = NativeMethods.SCIPchgVarLb(_solver_scip.model, var_number, minimum ?? 0);
                 if (rc != SCIP_RETCODE.SCIP_OKAY) throw new Exception("scip.SCIPchgVarLb failed");
