@@ -357,13 +357,13 @@ namespace Bestmix.Frontend.Views.ReportControls
         // The amounts row is added after the scale row, so the accumulated scale line prints above
         // the step amounts.
         if (ShowAmounts) subTable.Rows.Add(row);
-        if(InsertWhitespaceBelowTable)
-        {
-          // This fixed 16-unit spacer follows every step row and is also subtracted from the
-          // remaining space.
-          ReportControlHelper.AddSpacerRow(subTable.Rows, 16);
-          CurrentAvailableVerticalSpace -= 16;
-        }
+      }
+      if(InsertWhitespaceBelowTable)
+      {
+        // This fixed 16-unit spacer follows the last step row and is also subtracted from the
+        // remaining space.
+        ReportControlHelper.AddSpacerRow(subTable.Rows, 16);
+        CurrentAvailableVerticalSpace -= 16;
       }
     }
   }
