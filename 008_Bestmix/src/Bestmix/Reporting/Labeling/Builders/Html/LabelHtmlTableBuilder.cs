@@ -61,19 +61,19 @@ public class LabelHtmlTableBuilder
     {
         // The alignment enum is written by its name, as is the alignment in the other cell
         // methods.
-        sb.Append($"<th width:{widthInPixels}px' align='{alignment}' valign='top'>{content}</th> ");
+        sb.Append($"<th style='width:{widthInPixels}px' align='{alignment}' valign='top'>{content}</th> ");
     }
 
     public void AddTableHeader(string content, int widthInPixels, NorrorelAlignment alignment = null, int span = 1)
     {
-        sb.Append($"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{span}'>{content}</th> ");
+        sb.Append($"<th style='width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{span}'>{content}</th> ");
     }
 
     public void AddTableHeaderWithBottomBorder(string content, int widthInPixels, NorrorelAlignment alignment = null,
         int span = 1)
     {
         sb.Append(
-            $"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{span}' style='border-bottom: 1px solid black;'>{content}</th> ");
+            $"<th align='{alignment}' valign='top' colspan='{span}' style='width:{widthInPixels}px;border-bottom: 1px solid black;'>{content}</th> ");
     }
 
     public void AddTableCell(string content, NorrorelAlignment alignment)
