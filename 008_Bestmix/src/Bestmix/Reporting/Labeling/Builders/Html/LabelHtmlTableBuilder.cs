@@ -41,7 +41,7 @@ public class LabelHtmlTableBuilder
 
     public void AddEmptyRow(int heightInPixels)
     {
-        sb.Append($"<tr><td height:'{heightInPixels}px'></td></tr> ");
+        sb.Append($"<tr><td style='height:{heightInPixels}px'></td></tr> ");
     }
 
     public void AddTableCell(string content, int widthInPixels, NorrorelAlignment alignment,
