@@ -116,24 +116,22 @@ namespace Bestmix.Business.Helpers
                     var compositionValuesWithCustomerSites = UnmixComposition(mainFormula, formula, false, compositionValues,
                         unmixRecipeBaseValidator: UnmixRecipeBaseValidator);
 
+                    if (formula.HasFeedingRate && !formula.HasAbsoluteComposition)
+                    {
+                        // Scales the composition from the main formula's total to the feeding
+                        // rate, e.g. a total of 1000 and a feeding rate of 250 give a factor of
+                        // 0.25. This runs once per composition, so every analysis target on the
+                        // same list (ingoing after full) sees it scaled once.
+                        var factor = (formula.FeedingRate / mainFormula.TotalWeight);
+                        compositionValuesWithCustomerSites.ForEach(x =>
+                        {
+                            x.Value = x.Value * factor;
+                            x.ValueOutgoing = x.ValueOutgoing * factor;
+                        });
+                    }
 
                     foreach (var (analysisValues, analysisValueType) in analysisValueTypes)
                     {
-                        if (formula.HasFeedingRate && !formula.HasAbsoluteComposition)
-                        {
-                            // Scales the composition from the main formula's total to the feeding
-                            // rate, e.g. a total of 1000 and a feeding rate of 250 give a factor
-                            // of 0.25. This runs once per analysis target on the same list, so a
-                            // second target (ingoing after full) is scaled again by the same
-                            // factor.
-                            var factor = (formula.FeedingRate / mainFormula.TotalWeight);
-                            compositionValuesWithCustomerSites.ForEach(x =>
-                            {
-                                x.Value = x.Value * factor;
-                                x.ValueOutgoing = x.ValueOutgoing * factor;
-                            });
-                        }
-
                         // A total is passed only when the composition is absolute,
                         // concentrate-based or scaled by feeding rate; otherwise null leaves the
                         // base to the analysis settings.
