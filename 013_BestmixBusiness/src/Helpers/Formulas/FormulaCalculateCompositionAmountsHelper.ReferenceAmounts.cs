@@ -151,13 +151,13 @@ namespace Bestmix.Business.Helpers.Formulas
 
                 // For the main formula and concentrates, the visual percentages equal their
                 // main-formula copies, so the stored percentage is rebuilt from the Main field
-                // with the main formula's factor. ReferencePercentConcentrate still uses this
-                // formula's own factor.
+                // with this formula's own factor, the one the visual step multiplied in, as is
+                // ReferencePercentConcentrate.
                 if (formula.Id == mainFormula.Id || formula.IsConcentrate)
                 {
-                    compositionValue.ReferenceAmountPercentage = compositionValue.ReferenceVisualAmountPercentageMain / compositionDisplayFactorMain;
-                    compositionValue.ReferenceAmountPercentageDM = compositionValue.ReferenceVisualAmountPercentageDMMain / compositionDisplayFactorMain;
-                    compositionValue.ReferenceAmountPercentageRef = compositionValue.ReferenceVisualAmountPercentageRefMain / compositionDisplayFactorMain;
+                    compositionValue.ReferenceAmountPercentage = compositionValue.ReferenceVisualAmountPercentageMain / compositionDisplayFactor;
+                    compositionValue.ReferenceAmountPercentageDM = compositionValue.ReferenceVisualAmountPercentageDMMain / compositionDisplayFactor;
+                    compositionValue.ReferenceAmountPercentageRef = compositionValue.ReferenceVisualAmountPercentageRefMain / compositionDisplayFactor;
                     compositionValue.ReferencePercentConcentrate = compositionValue.ReferenceVisualPercentConcentrate / compositionDisplayFactor;
                     // Sub-recipe ingoing weight is skipped here, because it is set only for the
                     // other formulas.
