@@ -66,9 +66,9 @@ public class IngredientAnalysisCalculator
                 ingredientAnalysisValuesByIngredientIdByCustomerAndSite
                     .TryGetValue(customerSiteKey, out var ingredientAnalysisValuesByIngredientId) && ingredientAnalysisValuesByIngredientId != null)
             {
-                // Only the ingredient id is checked against the cache, so a cached value is reused
-                // for every lot of that ingredient.
-                var partition = groupingList2.Partition(x => ingredientAnalysisValuesByIngredientId.ContainsKey(x.Id));
+                // The cache holds one entry per ingredient id, so it is reused only for the lot it
+                // was worked out for; other lots of that ingredient are worked out again.
+                var partition = groupingList2.Partition(x => ingredientAnalysisValuesByIngredientId.TryGetValue(x.Id, out var cached) && cached.LotId == x.LotId);
                 var processedIngredientIds = partition.Item1;
                 unprocessedIngredientIds = partition.Item2;
                 
