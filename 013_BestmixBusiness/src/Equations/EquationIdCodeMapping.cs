@@ -155,9 +155,9 @@ public class EquationIdCodeMapping : IIdCodeMapping
             // Code may not be
             //
             // !!b->code|c|p|r|h|co|l|f{Name1}$ > _Crystal_p_
-            case CodeMappingDirection.FromIdToCode when useEquationCode:
+            case CodeMappingDirection.FromIdToCode:
                 // Objects in this list will always be all the same type so checking the first object here is fine
-                if (listObjects.FirstOrDefault() is IHasEquationCode)
+                if (listObjects.FirstOrDefault() is IHasEquationCode && useEquationCode)
                 {
                     // Use Equation Code
                     map = listObjects.ToDictionary(x => ((IHasId)x).Id.ToString(), x => ((IHasEquationCode)x).EquationCode);
