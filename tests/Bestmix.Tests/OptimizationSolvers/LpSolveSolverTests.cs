@@ -228,6 +228,25 @@ public class LpSolveSolverTests
     }
 
     [Fact]
+    public void Ratio_FixingABoundedVariableAtZeroReplacesItsBoundRow()
+    {
+        // Soy first gets a bound row (at least 0.3), then is fixed at 0: min cost / protein over corn and bran
+        // with fibre <= 5 is 185/13 at (0.7, 0, 0.3).
+        using var blend = new Blend();
+        blend.Matrix.SetObjectiveDenominator(blend.ProteinTerm);
+        blend.AddConstraints(0, 100, 5);
+        blend.Solver.SetVariableBound(blend.Soy, 0.3, null);
+        blend.Solver.SetVariableBound(blend.Soy, 0, 0);
+
+        var solution = blend.MinimiseCost();
+
+        Assert.Equal(SolverStatus.Optimal, solution.Status);
+        Assert.Equal(185.0 / 13, solution.ObjectiveValue(), 6);
+        Assert.Equal(0, solution.VariableValue(blend.Soy), 6);
+        Assert.Equal(0.3, solution.VariableValue(blend.Bran), 6);
+    }
+
+    [Fact]
     public void Ratio_RefusesIntegerVariablesInConstraints()
     {
         using var blend = new Blend();
