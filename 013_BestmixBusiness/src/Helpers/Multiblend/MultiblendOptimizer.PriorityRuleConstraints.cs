@@ -262,7 +262,7 @@ public partial class MultiblendOptimizer
                                         {
                                             // Missing minima give an empty sequence, and
                                             // DefaultIfEmpty makes the sum 0 rather than failing.
-                                            var minimum = materialContractStockTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((x.MaterialTypedId, x.SiteId)).DefaultIfEmpty().Sum();
+                                            var minimum = materialContractStockTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((x.MaterialTypedId, x.SiteId), []).DefaultIfEmpty().Sum();
                                             var maximum = _hasMinMaxLowerUpperLimit.ActualMaximum(XContractStockConstraint(x), x.Amount);
 
                                             if (maximum == null)
@@ -321,7 +321,7 @@ public partial class MultiblendOptimizer
                                     // site, they take the place of the stock-based combination.
                                     // The largest coefficient among the new picks is then
                                     // recorded.
-                                    if (materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((item.MaterialTypedId, item.SiteId)).Any())
+                                    if (materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((item.MaterialTypedId, item.SiteId), []).Any())
                                     {
                                         HighestOfCombinations(1, materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((item.MaterialTypedId, item.SiteId)).DefaultIfEmpty().Sum(), model.Solver, newGroup, out highestCombinations);
                                         maximumFilteredMinimum = highestCombinations.Max(x => x.Coefficient);
