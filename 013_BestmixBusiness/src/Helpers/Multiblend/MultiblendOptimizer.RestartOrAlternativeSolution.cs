@@ -212,11 +212,13 @@ namespace Bestmix.Business.Helpers.Multiblend
                         result
                     );
 
-                    // The price-change flag is reset after distribution, so the next run keeps the
-                    // fixed amounts rebuilt here.
-                    dimensionData.RecipeMultiblendDimensionOptimizationData.ChangedMarketPrices = false;
                     if (updateRecipes)
                     {
+                        // The price-change flag is reset after distribution, so the next run keeps
+                        // the fixed amounts rebuilt here. A run that does not update recipes
+                        // rebuilt none, so it leaves the flag for the next updating run.
+                        dimensionData.RecipeMultiblendDimensionOptimizationData.ChangedMarketPrices = false;
+
                         // Formula status is set only when there is no global error or only a
                         // sub-optimal one, and no formula reported an error.
                         if (result != null && (result.GlobalResult == null || result.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSubOptimal.Name))
