@@ -239,7 +239,7 @@ public partial class MultiblendOptimizer
         // in which the solution stays the same.
         async Task<RecipeMultiblendOptimizationResult> CalculateRecipeAndSetResult(bool calculateSensitivity)
         {
-            var calculationResult = await RestartOrOptimizeMultiblend(recipeMultiblendOptimizeArg, priceConverter, costsHelper, dimensionHelper, optimizer);
+            var calculationResult = await RestartOrOptimizeMultiblend(recipeMultiblendOptimizeArg, priceConverter, costsHelper, dimensionHelper, optimizer, calculateSensitivity);
             materialConstraint = _recipeMultiblend.MaterialConstraints.FirstOrDefault(x => x.MaterialTypedId == materialTypedId && x.SiteId == siteId && x.DimensionId == mappedDimensionId);
             return calculationResult;
         }

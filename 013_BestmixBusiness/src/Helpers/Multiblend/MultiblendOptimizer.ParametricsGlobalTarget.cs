@@ -225,7 +225,8 @@ namespace Bestmix.Business.Helpers.Multiblend
             UnitConverterPrice priceConverter,
             CostsHelper costsHelper,
             RecipeMultiblendDimensionHelper dimensionHelper,
-            Optimizer optimizer)
+            Optimizer optimizer,
+            bool? calculateSensitivity = null)
         {
             RecipeMultiblendOptimizationResult? result = null;
 
@@ -239,7 +240,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     costsHelper: costsHelper,
                     dimensionHelper: dimensionHelper,
                     optimizer: optimizer,
-                    calculateSensitivity: false,
+                    calculateSensitivity: calculateSensitivity ?? false,
                     calculateLocalSensitivity: false,
                     updateRecipes: true,
                     forceRestart: true,
@@ -255,7 +256,8 @@ namespace Bestmix.Business.Helpers.Multiblend
                     optimizationSolverOptions: recipeMultiblendOptimizeArg.OptimizationSolverOptions,
                     removeRedundantFixedQuadraticConstraints: recipeMultiblendOptimizeArg.RemoveRedundantFixedQuadraticConstraints,
                     freeSolverAfterOptimization: false,
-                    updateRecipes: true);
+                    updateRecipes: true,
+                    calculateSensitivity: calculateSensitivity);
 
             return result;
         }
