@@ -435,8 +435,23 @@ namespace Bestmix.Business.Helpers.Multiblend
       {
         return;
       }
-      // Only entries missing from the target list are appended; entries already present keep their
-      // values. What counts as present depends on how T defines equality.
+      // Entries already present take the updated consumption and sensitivity values; entries missing
+      // from the target list are appended. What counts as present depends on how T defines equality.
+      foreach (var updatedMaterialConstraint in updatedMaterialConstraints)
+      {
+        var materialConstraint = materialConstraints.FirstOrDefault(x => x.Equals(updatedMaterialConstraint));
+        if (materialConstraint != null)
+        {
+          materialConstraint.Consumption = updatedMaterialConstraint.Consumption;
+          materialConstraint.VisualConsumption = updatedMaterialConstraint.VisualConsumption;
+          materialConstraint.CostUnit = updatedMaterialConstraint.CostUnit;
+          materialConstraint.CostFrom = updatedMaterialConstraint.CostFrom;
+          materialConstraint.CostTill = updatedMaterialConstraint.CostTill;
+          materialConstraint.VisualCostUnit = updatedMaterialConstraint.VisualCostUnit;
+          materialConstraint.VisualCostFrom = updatedMaterialConstraint.VisualCostFrom;
+          materialConstraint.VisualCostTill = updatedMaterialConstraint.VisualCostTill;
+        }
+      }
       materialConstraints.AddRange(updatedMaterialConstraints.Except(materialConstraints));
     }
   }
