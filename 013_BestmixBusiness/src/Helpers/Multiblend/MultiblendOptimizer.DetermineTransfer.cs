@@ -112,7 +112,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // Keys repeat for the same material, site and dimension if this runs
                         // twice. AddRange on a dictionary then depends on that extension's
                         // handling of duplicates.
-                        usedIngredientsNextDimensions.AddRange(result.Select(x => new KeyValuePair<MultiblendOptimizerDimensionGlobalUsedMaterial, double?>(new MultiblendOptimizerDimensionGlobalUsedMaterial(x.MaterialTypedId, x.SiteId, mappedDimensionId), x.AmountToProduce)));
+                        usedIngredientsNextDimensions.AddRange(result.Select(x => new KeyValuePair<MultiblendOptimizerDimensionGlobalUsedMaterial, double?>(new MultiblendOptimizerDimensionGlobalUsedMaterial(x.MaterialTypedId, mappedDimensionId, x.SiteId), x.AmountToProduce)));
                     }
                 }
             }
