@@ -29,19 +29,18 @@ namespace Bestmix.Business.Helpers.Multiblend
             var materialTransferConstraintsOrdered = transfersMaterialDomainKeys.ToDictionary(x => x.DomainKey.ToString());
             if (ingredientPricelistId != null)
             {
-                // Takes recipe consumptions not yet planned in any dimension that have a positive
-                // or open (null) amount, plus the amounts carried over from later dimensions. Only
-                // consumptions in this dimension keep their amount; those for other dimensions
-                // contribute zero but still get a transfer.
+                // Takes the consumptions that have a positive or open (null) amount, plus those
+                // carried over from later dimensions, each with the material's price on the
+                // transfer price list of its site.
                 var materialAmountsBySite = materialConsumptionConstraints
                     .Where(x => x != null)
                     .GroupBy(x => x.SiteId)
                     .Select(x => (constraints: x, pricesCache: transferPricesCacheBySiteAndPriceListId.GetValueForKey(x.Key)?.GetValueForKey(transferPricelistId)))
                     .SelectMany(x => x.constraints, (x, constraint) => (constraint, x.pricesCache))
                     .Where(x => x.constraint.Consumption is > 0 or null)
-                    .Select(x => (x.constraint.MaterialTypedId, x.constraint.SiteId, FromDimensionId: x.constraint.DimensionId ?? mappedDimensionId, AmountToProduce: x.constraint.DimensionId == mappedDimensionId ? x.constraint.Consumption : 0))
-                    .Concat(usedIngredientsNextDimensions.Select(x => (x.Key.MaterialTypedId, x.Key.SiteId, FromDimensionId: x.Key.MappedDimensionId ?? mappedDimensionId, AmountToProduce: x.Value)))
-                    .GroupBy(x => x.SiteId, x => (x.MaterialTypedId, x.FromDimensionId, x.AmountToProduce));
+                    .Select(x => (x.constraint.MaterialTypedId, x.constraint.SiteId, FromDimensionId: x.constraint.DimensionId ?? mappedDimensionId, TransferPrice: x.pricesCache?.GetValueForKey(x.constraint.MaterialTypedId)?.VisualPriceOnProduct))
+                    .Concat(usedIngredientsNextDimensions.Select(x => (x.Key.MaterialTypedId, x.Key.SiteId, FromDimensionId: x.Key.MappedDimensionId ?? mappedDimensionId, TransferPrice: x.Value)))
+                    .GroupBy(x => x.SiteId, x => (x.MaterialTypedId, x.FromDimensionId, x.TransferPrice));
 
                 foreach (var materialAmounts in materialAmountsBySite)
                 {
@@ -50,7 +49,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     foreach (var x in materialAmounts)
                     {
                         var materialTypedId = x.MaterialTypedId;
-                        var amount = x.AmountToProduce;
+                        var transferPrice = x.TransferPrice;
                         var materialTransferConstraint = createTransferConstraint(materialTypedId, siteId, mappedDimensionId, x.FromDimensionId);
                         var materialTransferConstraintExisting = materialTransferConstraintsOrdered.GetValueForKey(materialTransferConstraint.DomainKey);
                         if (materialTransferConstraintExisting == null)
@@ -71,11 +70,12 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // entry above.
                         usedMaterialsInFormulas?.Add(new MultiblendOptimizerGlobalUsedMaterial(materialTypedId, -1, null));
 
-                        // Scales the amount by how many positions lie between the source and
-                        // target dimensions. For example, positions 5 and 2 with an amount of 10
-                        // give 30. Both dimension ids must be in dimensionPosition, or the indexer
-                        // throws.
-                        var amountForSingleDimensionRun = amount * (dimensionPosition[x.FromDimensionId] - dimensionPosition[mappedDimensionId]);
+                        // Scales the transfer price by how many positions lie between the source
+                        // and target dimensions. For example, positions 5 and 2 with a transfer
+                        // price of 10 give 30, and a transfer within one dimension costs nothing.
+                        // A material without a transfer price gets no price. Both dimension ids
+                        // must be in dimensionPosition, or the indexer throws.
+                        var amountForSingleDimensionRun = transferPrice * (dimensionPosition[x.FromDimensionId] - dimensionPosition[mappedDimensionId]);
                         materialTransferConstraintExisting.VisualPrice =
                             costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(ingredientPricelistId!.Value, pricesCache?.GetValueForKey(materialTypedId)?.VisualPriceOnProduct, BestmixDomainType.Recipe.Name)
                                 .visualPrice + amountForSingleDimensionRun;
@@ -102,17 +102,17 @@ namespace Bestmix.Business.Helpers.Multiblend
                     var pricesCache = transferPricesCacheBySiteAndPriceListId.GetValueForKey(materialConsumptionConstraint.Key)?.GetValueForKey(transferPricelistId);
 
                     // Sites without a transfer price list for transferPricelistId add nothing to
-                    // the carried amounts.
+                    // the carried consumptions.
                     if (pricesCache != null)
                     {
-                        // Consumptions already planned in a recent dimension carry zero and are
-                        // then filtered out. Null amounts are kept as open.
-                        var result = materialConsumptionConstraint.Select(x => (x.MaterialTypedId, SiteId: x.SiteId, AmountToProduce: x.Consumption)).Where(x => x.AmountToProduce is > 0 or null).ToList();
+                        // Positive and open (null) consumptions are carried, each with the
+                        // material's transfer price.
+                        var result = materialConsumptionConstraint.Where(x => x.Consumption is > 0 or null).Select(x => (x.MaterialTypedId, SiteId: x.SiteId, TransferPrice: pricesCache.GetValueForKey(x.MaterialTypedId)?.VisualPriceOnProduct)).ToList();
 
                         // Keys repeat for the same material, site and dimension if this runs
                         // twice. AddRange on a dictionary then depends on that extension's
                         // handling of duplicates.
-                        usedIngredientsNextDimensions.AddRange(result.Select(x => new KeyValuePair<MultiblendOptimizerDimensionGlobalUsedMaterial, double?>(new MultiblendOptimizerDimensionGlobalUsedMaterial(x.MaterialTypedId, mappedDimensionId, x.SiteId), x.AmountToProduce)));
+                        usedIngredientsNextDimensions.AddRange(result.Select(x => new KeyValuePair<MultiblendOptimizerDimensionGlobalUsedMaterial, double?>(new MultiblendOptimizerDimensionGlobalUsedMaterial(x.MaterialTypedId, mappedDimensionId, x.SiteId), x.TransferPrice)));
                     }
                 }
             }
