@@ -12,6 +12,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Models;
+using Bestmix.Domain.Dtos.Parametrics;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.ListObjects;
@@ -49,7 +50,7 @@ namespace Bestmix.Tests.Business;
 [Collection("NorrorelCatalogues")]
 public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
 {
-    const int A = 11, B = 12, C = 13, Site = 6, Pricelist = 7, Dimension = 8;
+    const int A = 11, B = 12, C = 13, Site = 6, Pricelist = 7, Dimension = 8, LaterDimension = 9, TransferPricelist = 15;
 
     static readonly Assembly Business = typeof(FormulaOptimize).Assembly;
 
@@ -152,6 +153,47 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
             data.DimensionFormulaRelatedData, state.ExternalConstraintsById, state.INutrientsById, false);
 
         return (entity, state, data);
+    }
+
+    /// <summary>
+    /// The multi-dimension project with transfers on and a second dimension after the first, holding the same two
+    /// recipes, forecasts and prices. The transfer price list (at the first dimension, where the client reads it)
+    /// prices a dimension step at 0.10 for A, 0.20 for B and 0.30 for C.
+    /// </summary>
+    static async Task<(RecipeMultiblend entity, RecipeMultiblendSharedState state)> TransferProject()
+    {
+        var (entity, state, first) = await Project(dimension: Dimension);
+        entity.CalculateWithTransfer = true;
+        entity.TransferPricelistId = TransferPricelist;
+        entity.DimensionSelections.Add(new EntityIdWithSequence(BestmixDomainType.Dimension, LaterDimension, 2));
+        var later = await state.Dimensions.GetDimensionData(LaterDimension);
+        later.IngredientPricelistId = Pricelist;
+        later.ForecastList = new ForecastList();
+        foreach (var id in new[] { 10, 20 })
+        {
+            entity.Formulas.Add(new FormulaProjectFormula(BestmixDomainType.Recipe.Name, id, LaterDimension) { Use = true, OptimizationTypeName = BestmixMultiblendOptimizationType.Multiblend.Name });
+            var formula = Formula(entity, id, 0, withC: id == 20);
+            later.Formulas.TryAdd(formula.Model.TypedId, formula);
+            later.ForecastList.ForecastValues.Add(new ForecastValue { FormulaTypeName = BestmixDomainType.Recipe.Name, FormulaId = id, Value = 10 });
+        }
+
+        var prices = first.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId[Site];
+        var laterPrices = later.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId.GetOrAdd(Site, _ => new()).GetOrAdd(Pricelist, _ => new());
+        foreach (var (id, transferPrice) in new[] { (A, 0.1), (B, 0.2), (C, 0.3) })
+        {
+            var typedId = NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, id);
+            var price = prices[Pricelist][typedId];
+            price.VisualPriceOnProduct = price.VisualPrice; // a transfer is priced on the price on product
+            laterPrices[typedId] = new PriceData(price);
+            prices.GetOrAdd(TransferPricelist, _ => new())[typedId] = new PriceData(TransferPricelist, Site, -1, id) { VisualPrice = transferPrice, VisualPriceOnProduct = transferPrice };
+        }
+
+        var services = new BestmixSharedBusinessServices(Services());
+        new RecipeMultiblendDataHelper(services, state, LaterDimension, later, entity).EnsureMaterialTrees([10, 20]);
+        await new FormulaDataHelper(services, null).InitializeRecipeModels(entity, later.Formulas.Values, later.Formulas, state.GlobalFormulaRelatedData,
+            later.DimensionFormulaRelatedData, state.ExternalConstraintsById, state.INutrientsById, false);
+
+        return (entity, state);
     }
 
     [Fact]
@@ -314,5 +356,35 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         var r10 = data.Formulas.Values.Single(x => x.Id == 10);
         Assert.True(r10.SwingUseConstraints);
         Assert.Empty(r10.SwingConstraints.MaterialConstraints);
+    }
+
+    [Fact]
+    public async Task ATransferToTheNextDimensionCostsOneStepOfTheTransferPrice()
+    {
+        var (entity, state) = await TransferProject();
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        // A goes from the first dimension to the next at its price there (1.00) plus one step of 0.10.
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        var transfer = entity.MaterialMarketTransferConstraints.Find(NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, A), Site, Dimension, LaterDimension);
+        Assert.NotNull(transfer);
+        Assert.Equal([1.1, 0.1], new[] { transfer.VisualPrice!.Value, transfer.Cost!.Value }.Select(x => Math.Round(x, 6)));
+    }
+
+    [Fact]
+    public async Task APriceStudyWithoutAStepStopsBetweenFromAndTill()
+    {
+        var services = Services();
+        var (entity, state, _) = await Project(dimension: Dimension);
+        var arg = new RecipeMultiblendOptimizeArg(SolverKind.Lpsolve, SolverKind.Lpsolve, false, false, null, false);
+        await services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        // A's price from 0.50 to 3.00 with no step: each next price comes from the price range of the solution found.
+        var study = await new MultiblendOptimizer(new BestmixSharedBusinessServices(services), entity, state).ParametricsGlobalMaterialPrice(
+            NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, A), Site, BestmixMultiblendParametricsTarget.GlobalMarketPrice, new FromTillStep(0.5, 3, null), arg);
+
+        Assert.Null(study.GlobalResult);
+        Assert.Contains(study.RecipeMultiblendParametricsStepResults, x => x.Step is > 0.5 and < 3);
     }
 }
