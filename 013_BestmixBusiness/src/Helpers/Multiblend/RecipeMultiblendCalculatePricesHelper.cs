@@ -259,11 +259,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                             var priceData = cachePricesOfSiteAndPricelist.GetOrAdd(
                                 historicalFormula.GetTypedId(), _ => new PriceData());
                             priceData.VisualPrice = priceConverted;
-                            // The customer id of the price is set from the currency id, and only
-                            // when an overlay price exists.
-                            if (overlayPrice != null && historicalFormula.Model.CurrencyId > 0)
+                            // The customer id of the price is set from the formula's customer, and
+                            // only when an overlay price exists.
+                            if (overlayPrice != null && historicalFormula.CustomerId > 0)
                             {
-                                priceData.IngredientPriceCustomerId = historicalFormula.Model.CurrencyId.Value;
+                                priceData.IngredientPriceCustomerId = historicalFormula.CustomerId;
                             }
                         }
 
