@@ -64,7 +64,7 @@ public class ProductPackagingHelper
 				.Distinct()
 				.ToList());
 
-		var packagingSetsById = packagingSets.ToDictionary(set => set.Id);
+		var packagingSetsById = packagingSets.Where(set => set != null).ToDictionary(set => set.Id);
 		var materialPriceListIds = relevantProducts
 			.Select(x => x.Recipe?.MaterialPriceListId)
 			.Where(x => x.HasValue)
@@ -98,7 +98,7 @@ public class ProductPackagingHelper
 		// priced against a different list gives a different total. Duplicate keys are allowed
 		// here; the later write simply overwrites an identical summary.
 		var usedKeys = relevantProducts
-			.Where(product => packagingSetsById[product.ProductMaster.PackagingSetId!.Value] != null)
+			.Where(product => packagingSetsById.GetValueOrDefault(product.ProductMaster.PackagingSetId!.Value) != null)
 			.Select(GetSummaryKey)
 			.ToList();
 
@@ -142,7 +142,7 @@ public class ProductPackagingHelper
 
 		foreach (var product in relevantProducts)
 		{
-			var packagingSet = packagingSetsById[product.ProductMaster.PackagingSetId!.Value];
+			var packagingSet = packagingSetsById.GetValueOrDefault(product.ProductMaster.PackagingSetId!.Value);
 
 			if (packagingSet == null)
 			{
