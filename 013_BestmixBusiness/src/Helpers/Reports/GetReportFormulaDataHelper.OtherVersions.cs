@@ -353,9 +353,9 @@ namespace Bestmix.Business.Helpers.Reports
 					{
 						feedingRow.ProductConstraints.ForEach(productConstraint =>
 						{
-							// The return value is not used, so this call changes the report only
-							// through side effects inside BuildUnitValueState.
-							UnitStateRebuilder.BuildUnitValueState(
+							// The unit value is rebuilt in composition percent units and replaces
+							// the constraint's old one.
+							productConstraint.UnitValue = UnitStateRebuilder.BuildUnitValueState(
 								productConstraint.UnitValue.BaseValue,
 								Bestmix.Domain.NorrorelEnums.BestmixUnitType.UnitCompositionPercent,
 								productConstraint.UnitValue.DecimalCount,
