@@ -54,8 +54,10 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // list is passed to its own parameter.
             var (ingredientsWithVisualPrices, ingredientsWithoutVisualPrices) = changedPrices.Partition(x => x.VisualPrice.HasValue);
 
-            await ExecuteFunction(ApiFunction.RecipeMultiblendSaveIngredientPrices,
+            var response = await ExecuteFunction(ApiFunction.RecipeMultiblendSaveIngredientPrices,
                                   new SetIngredientPricesArg(-1, ingredientsWithVisualPrices, ingredientsWithoutVisualPrices));
+            if (!response.Success)
+                return response;
 
             // Clearing after the save keeps a later save in the same session from storing these
             // prices again.
