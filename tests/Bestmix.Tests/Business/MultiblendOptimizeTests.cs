@@ -317,6 +317,22 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
+    public async Task APriceEditTheServerRefusesIsKeptForTheNextSave()
+    {
+        var (entity, state, data) = await Project();
+        var edit = new ChangedPriceData(Pricelist, Site, -1, A) { VisualPrice = 0.9 };
+        data.DimensionFormulaRelatedData.ChangedPrices.Add(edit);
+        state.ChangeManagement.ProjectChanges.MakeDirty(FormulaProjectChanges.IngredientPrices);
+        var server = new Server(() => FunctionResponse.Fail(BestmixToken.ErrMsg_YouCannotSaveBecauseYouHaveInsufficientPermission));
+
+        var response = await server.Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendSaveIngredientPrices, entity, new FunctionArgument { PassThroughObject = state });
+
+        Assert.False(response.Success);
+        Assert.Same(edit, Assert.Single(data.DimensionFormulaRelatedData.ChangedPrices));
+        Assert.True(state.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.IngredientPrices));
+    }
+
+    [Fact]
     public async Task RecipesAreNotSavedWhenTheServerRefusesABatchOfThem()
     {
         var (entity, state, _) = await Project();
