@@ -67,10 +67,13 @@ namespace Bestmix.Business.Helpers.Multiblend
             // If the formula's DimensionId matches no product dimension, materialTree is null and
             // is passed on as null.
             MaterialTree materialTree = recipeMultiblend.ProductDimensions.FirstOrDefault(a => a.Id == mainFormula.DimensionId)?.MaterialTree;
-            await SetEvaporationFactor(recipeMultiblend, mainFormula, materialTree,
+            HasAnalysis hasAnalysis = await SetEvaporationFactor(recipeMultiblend, mainFormula, materialTree,
                 globalFormulaRelatedData,
                 dimensionFormulaRelatedData, formulasByTypedId, nutrientsById,
                 usedHistoricalProductIds: new HashSet<int>());
+            // The factor is set from the dry matter of the analysis worked out above.
+            int? dryMatterNutrientId = _businessServices.ApplicationSettings.SystemNutrientDryMatterId;
+            SetFormulaEvaporationFactor(mainFormula, hasAnalysis.Analysis.GetByNutrientId(dryMatterNutrientId.Value)?.PersistedValue ?? 0, 1);
 
         }
         private async Task<HasAnalysis> SetEvaporationFactor(RecipeMultiblend recipeMultiblend, FormulaData mainFormula, MaterialTree materialTree,
