@@ -1,7 +1,7 @@
 // UpdateGlobalComposition as the first commit has it (from MultiblendOptimizer_OptimiseFixed.cs): built on material-calculation
 // members that exist nowhere in the tree (MaterialCalculation(s), MaterialsById, NetPrice, PurchaseCost); that file holds the version
 // that builds.
-// SetPriorityRuleConstraints as the first commit has it (from MultiblendOptimizer.PriorityRuleConstraints.cs): built on solver-constraint members that
+// SetPriorityRuleConstraints of the first commit (from MultiblendOptimizer.PriorityRuleConstraints.cs): built on solver-constraint members that
 // exist nowhere in the tree (GetBySolverConstraintName, HasSolverConstraint, OutgoingTransferConst, RemoveSolverConstraintFromVariable);
 // MultiblendOptimizer.PriorityRuleConstraints.cs holds the version that builds.
 // CreateConsumptionDimensionConstraints of another generation of MultiblendOptimizer, kept here unchanged from

@@ -1,4 +1,4 @@
-// FillReportData of another generation of GetReportFormulaDataHelper, kept here unchanged from GetReportFormulaDataHelper.GetReportFormulaData.cs:
+// FillReportData of another generation of GetReportFormulaDataHelper, moved here from GetReportFormulaDataHelper.GetReportFormulaData.cs:
 // built on report arguments and helpers that exist nowhere in the tree (BusinessServicesReportArguments, IBestmixWorkingDataSet,
 // UnitStateRebuilder.BuildUnitValueState, FormulaHelper.GetProductLanguageNamesUsed, ConstraintValueType, NutrientPropertyLabelValueType,
 // AllergenHelper.CalculateIngredientAllergenStatus ...). The version that builds is GetReportFormulaData in GetReportFormulaDataHelper.GetReportFormulaData.cs,
