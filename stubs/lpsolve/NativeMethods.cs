@@ -127,8 +127,31 @@ namespace lpsolve
         [DllImport(lpsolveDll)]
         public static extern byte add_constraint(IntPtr lp, double[] row, lpsolve_constr_types constr_type, double rh);
 
+        [DllImport(lpsolveDll, EntryPoint = "del_constraint")]
+        private static extern byte del_constraint_native(IntPtr lp, int rownr);
+
+        /// <summary>
+        /// Debian's lp_solve 5.5.2.5 keeps the row-name hash list's last item pointing at the freed name when the
+        /// last named row is deleted, and the next set_row_name writes through it (valgrind: invalid write in puthash
+        /// after drophash). Renaming a named row rebuilds that list, so row 1 is renamed and named back.
+        /// </summary>
+        public static byte del_constraint(IntPtr lp, int rownr)
+        {
+            var deleted = del_constraint_native(lp, rownr);
+            if (deleted != 0 && get_Nrows(lp) > 0)
+            {
+                var name = Marshal.PtrToStringAnsi(get_row_name(lp, 1));
+                set_row_name(lp, 1, name + "~");
+                set_row_name(lp, 1, name);
+            }
+            return deleted;
+        }
+
         [DllImport(lpsolveDll)]
-        public static extern byte del_constraint(IntPtr lp, int rownr);
+        public static extern int get_Nrows(IntPtr lp);
+
+        [DllImport(lpsolveDll)]
+        public static extern IntPtr get_row_name(IntPtr lp, int rownr);
 
         [DllImport(lpsolveDll)]
         public static extern byte set_row_name(IntPtr lp, int rownr, [MarshalAs(UnmanagedType.LPStr)] string new_name);
