@@ -173,6 +173,9 @@ public sealed partial class Optimizer
                 // of each side that is not fixed = 0.
                 case BlendOptimizationMethod.Linear:
                 {
+                    // The scaled copy of every column is made first, as FormulaFooter makes it in
+                    // the Square path, so the rows below find each one in scaledVariables.
+                    allSolverDataForSameIncludedRecipes.SelectMany(y => y).ForEach(y => FormulaFooter(x.Key, y.modelNodeIdTree, model, y.solverVariable, y.minimumNumberOfOccurrences, 0, scaledVariables, blendOptimizationScaleFactor));
                     for (var i = 1; i < minimum; i++)
                     {
                         var constraintInLoop = model.CreateNewConstraint();
@@ -181,9 +184,6 @@ public sealed partial class Optimizer
                         var formulasAreFixed = firstFormulaIsFixed && secondFormulaIsFixed;
                         constraintInLoop!.Name = $"{Relation.EQ}_LINEAR_{x.Key}_0_{x.Key}_{i}";
                         constraintInLoop.Notes = $"{x.Key} {i}";
-                        // scaledVariables is filled by FormulaFooter in the Square path. In this
-                        // branch it must already hold every variable used, or the indexer throws
-                        // KeyNotFoundException.
                         constraintInLoop.VariablesWithCoefficients.Add(scaledVariables[allSolverDataForSameIncludedRecipes[0][0].solverVariable], 1);
                         constraintInLoop.VariablesWithCoefficients.Add(scaledVariables[allSolverDataForSameIncludedRecipes[i][0].solverVariable], -1);
                         constraintInLoop.Relation = Relation.EQ;
