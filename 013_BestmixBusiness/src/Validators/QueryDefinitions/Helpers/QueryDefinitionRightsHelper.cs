@@ -445,6 +445,8 @@ public class QueryDefinitionRightsHelper
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListRecipe> recipes = await GetListObjects<ListRecipe>(recipeIds);
+		// Related objects must be cached before the recipe permission check below.
+		await CacheSecurityPropertiesForRecipes(recipes);
 		bool hasRecipePermissions = _permissions.HasDataPermissionForAll(recipes, EntityPermission.Read);
 
 		IEnumerable<int> ingredientIds = rationCompositionValueFilters
@@ -454,13 +456,13 @@ public class QueryDefinitionRightsHelper
 		IList<ListIngredient> ingredients = await GetListObjects<ListIngredient>(ingredientIds);
 		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.Read);
 
-		// The ProductMaster material type is looked up as ListProductMaster, unlike ration
-		// recipes, which get no security property caching here.
+		// The ProductMaster material type is looked up as ListProductMaster.
 		IEnumerable<int> ingredientsMasterIds = rationCompositionValueFilters
 			.Where(x => x.MaterialTypeName == QueryProperty.ProductMaster.Name && x.MaterialId.HasValue)
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListProductMaster> ingredientsMaster = await GetListObjects<ListProductMaster>(ingredientsMasterIds);
+		await CacheSecurityPropertiesForProductMasters(ingredientsMaster);
 		bool hasIngredientMasterPermissions = _permissions.HasDataPermissionForAll(ingredientsMaster, EntityPermission.Read);
 
 		return hasRecipePermissions && hasIngredientPermissions && hasIngredientMasterPermissions;
