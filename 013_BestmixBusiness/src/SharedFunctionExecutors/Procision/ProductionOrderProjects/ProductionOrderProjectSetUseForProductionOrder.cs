@@ -15,10 +15,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
             var setUse = args.Bool.Value;
 
             /* SERVER*/
-            var productionOrderTypedId = NorrorelTypedId.Create(BestmixDomainType.ProductionOrderProject, productionOrderId);
+            var productionOrderTypedId = NorrorelTypedId.Create(BestmixDomainType.ProductionOrder, productionOrderId);
 
-            // The typed id is built with the project domain type, and the order is found by it
-            // within this project's orders.
+            // The order is found by its typed id within this project's orders.
             Entity.ProductionOrders.Find(productionOrderTypedId).Use = setUse;
 
             /* RETURN RESULTS */
