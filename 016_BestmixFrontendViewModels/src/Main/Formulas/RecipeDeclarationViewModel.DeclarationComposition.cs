@@ -383,10 +383,9 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     private void SetVisibilityForRow(RecipeDeclarationCompositionValue row, bool isHidden)
     {
-        // The match is on the material Id and MaterialType, not on the row instance, so the same
-        // component that appears several times in the total composition is hidden or shown
-        // everywhere at once.
-        foreach (var sameRow in VisualRowsPerDeclarationSet.Where(x => x.Id == row.Id && x.MaterialType == row.MaterialType))
+        // The rows directly under this base row in the tree are hidden or shown; nested base rows
+        // pass the change on to their own sub-rows below.
+        foreach (var sameRow in VisualRowsPerDeclarationSet.Where(x => x.ParentHierarchicalKey == row.HierarchicalKey))
         {
             sameRow.IsHidden = isHidden;
 
@@ -402,8 +401,8 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
             if (sameRow.IsRecipeBaseRow)
             {
-                // The non-short-circuit | makes a nested base row hidden when it is itself
-                // declared as an ingredient or when its parent is being hidden.
+                // The non-short-circuit | hides a nested base row's own sub-rows when it is itself
+                // declared as an ingredient or when it is being hidden.
                 SetVisibilityForRow(sameRow, sameRow.DeclareAsName == RecipeDeclarationDeclareAs.Ingredient.Name | isHidden);
             }
         }
