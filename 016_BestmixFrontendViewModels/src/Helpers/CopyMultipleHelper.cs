@@ -219,16 +219,17 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // The user setting key controls stored layout, such as column widths and visibility,
             // for this copy grid.
             thisGrid.UserSettings = _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Formula_CopyMultipleGrid);
-            thisGrid.ContextMenuItems = CreateContextMenuButtons(thisGrid, customerIsEditable);
+            thisGrid.ContextMenuItems = CreateContextMenuButtons<TFormula>(thisGrid, customerIsEditable);
 
             return thisGrid;
         }
 
-        private NorrorelMenuItemCollection CreateContextMenuButtons(INorrorelGridContext gridContext, Boolean customerIsEditable)
+        private NorrorelMenuItemCollection CreateContextMenuButtons<TFormula>(INorrorelGridContext gridContext, Boolean customerIsEditable)
+            where TFormula : Formula, new()
         {
             // Ctrl+S runs Set all, which copies the selected row's value in the selected column to
             // every row.
-            var setAllCommand = _viewModelBase.CommandBuilder.CreateAsync(_ => SetAll(gridContext), _ => CanSetAll(gridContext, customerIsEditable), Key.S, ModifierKeys.Control, true);
+            var setAllCommand = _viewModelBase.CommandBuilder.CreateAsync(_ => SetAll<TFormula>(gridContext), _ => CanSetAll(gridContext, customerIsEditable), Key.S, ModifierKeys.Control, true);
 
             var buttonsInMenu = new NorrorelMenuItemCollection
                        {
@@ -257,9 +258,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             return false;
         }
 
-        private Task SetAll(INorrorelGridContext gridContext)
+        private Task SetAll<TFormula>(INorrorelGridContext gridContext)
+            where TFormula : Formula, new()
         {
-            CopyMultipleRow<Recipe> selectedItem = gridContext.SelectedItem as CopyMultipleRow<Recipe>;
+            CopyMultipleRow<TFormula> selectedItem = gridContext.SelectedItem as CopyMultipleRow<TFormula>;
             string fieldName = gridContext.SelectedColumn.HeaderTokenName;
 
             if (fieldName == nameof(BestmixToken.Field_Customer) ||
@@ -270,7 +272,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 // Rows are read by compiling and invoking the grid's item expression on each call,
                 // so the current row list is used.
-                var allRows = gridContext.DynamicItems.Compile().Invoke().OfType<CopyMultipleRow<Recipe>>().ToList();
+                var allRows = gridContext.DynamicItems.Compile().Invoke().OfType<CopyMultipleRow<TFormula>>().ToList();
                 // With no rows there is nothing to copy and the grid is not refreshed.
                 if(allRows.IsNullOrEmpty())
                     return Task.CompletedTask;
@@ -288,7 +290,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         allRows.ForEach(async x => await this.SetFolder(x, fieldValue));
                         break;
                     case nameof(BestmixToken.Field_Template):
-                        var templateValue = selectedItem.Entity.RecipeTemplate;
+                        var templateValue = selectedItem.Entity.FormulaTemplate;
                         allRows.ForEach(async x => await this.SetTemplate(x, templateValue));
                         break;
                     case nameof(BestmixToken.Field_AnimalType):
