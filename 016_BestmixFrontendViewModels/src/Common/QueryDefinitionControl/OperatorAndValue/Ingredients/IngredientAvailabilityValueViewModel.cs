@@ -13,7 +13,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 
 /// <summary>
 /// Sums up the production sites picked for an ingredient-availability filter, keeping only the
-/// sites the user may change.
+/// sites the user may read.
 /// </summary>
 public class IngredientAvailabilityValueViewModel
 {
@@ -78,7 +78,7 @@ public class IngredientAvailabilityValueViewModel
     }
 
     /// <summary>
-    /// Keeps the sites with read permission that also have write permission on the ingredient
+    /// Keeps the sites with read permission that also have read permission on the ingredient
     /// production SiteId property. The given list is cleared, refilled and returned, not copied.
     /// </summary>
     public List<int> FilterAllowedSites(List<int> siteIds)
@@ -91,7 +91,7 @@ public class IngredientAvailabilityValueViewModel
             allowedSites,
             BestmixDomainType.IngredientProductionProperty,
             nameof(Bestmix.Domain.DomainObjects.IngredientProductionProperty.SiteId),
-            EntityPermission.Update);
+            EntityPermission.Read);
 
         siteIds.Clear();
         siteIds.AddRange(allowedSites.Select(x => x.Id));
