@@ -169,7 +169,7 @@ public class DeclarationMultipleSubViewModel : IIngredientDeclarationSubViewMode
 			preselectedIds: preSelectedItemIds,
 			selections: selections,
 			queryDefinitions: queryDefinitions,
-			isMultiSelectMode: false);
+			isMultiSelectMode: true);
 
 		return dlg;
 	}
