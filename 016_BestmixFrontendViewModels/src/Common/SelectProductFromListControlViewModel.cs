@@ -169,13 +169,9 @@ public class SelectProductFromListControlViewModel : SelectEntityFromListControl
         await base.OnInitialized();
         BuildItemsButtons();
 
-        // A refresh is needed at start when the communication row applies its default NotSent and
-        // PartiallySent filter, or when AllVersions clears the custom filter. For other version
-        // choices the list is left as the base class loaded it until the user edits the filter.
-        if (_showCommunicationFilter || _filterProductsName == BestmixProductFilter.AllVersions.Name)
-        {
-            RefreshProducts();
-        }
+        // The list is filtered at start by the version, communication and my-products choices the
+        // funnel shows, so it matches them before the user edits the filter.
+        RefreshProducts();
 
         // The check states are applied here and again in OnViewLoaded, because the folder
         // navigation may not exist yet at this point.
