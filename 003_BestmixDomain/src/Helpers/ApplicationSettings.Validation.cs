@@ -299,7 +299,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         public void Validate(bool areNutrientsRequired, bool isBaseUnitWeightRequired,
-                             bool isBaseUnitOtherRequired, bool isBaseUnitCurrencyRequired,
+                             bool isBaseUnitVolumeRequired, bool isBaseUnitOtherRequired, bool isBaseUnitCurrencyRequired,
                              bool hasFeatureEvaluationOptimization, bool hasFeatureCalveTix,
                              bool hasFeatureLivestock
                              )
@@ -321,6 +321,11 @@ namespace Bestmix.Domain.Helpers
             if (isBaseUnitWeightRequired && !BaseUnitWeightId.HasValue)
             {
                 FieldErrors.AddError(this, o => o.BaseUnitWeight, NorrorelTranslateToken.RequiredValue);
+            }
+
+            if (isBaseUnitVolumeRequired && !BaseUnitVolumeId.HasValue)
+            {
+                FieldErrors.AddError(this, o => o.BaseUnitVolume, NorrorelTranslateToken.RequiredValue);
             }
 
             if (isBaseUnitOtherRequired && !BaseUnitOtherId.HasValue)

@@ -74,7 +74,7 @@ namespace Bestmix.Frontend.ViewModels.Common
       SustellFormContext.CalculateValidity(true);
       MyFeedPrintFormContext.CalculateValidity(true);
       OnPremiseFormContext.CalculateValidity(true);
-      WorkingCopy.Validate(_nutrientsAvailable, _unitsOfTypeWeightAvailable, _unitsOfTypeOtherAvailable, _unitsOfTypeCurrencyAvailable, ExecuteEvaluationOptimizationWhenSavingDimensionVisible, CalveTixVisible, MyCvbVisible);
+      WorkingCopy.Validate(_nutrientsAvailable, _unitsOfTypeWeightAvailable, _unitsOfTypeVolumeAvailable, _unitsOfTypeOtherAvailable, _unitsOfTypeCurrencyAvailable, ExecuteEvaluationOptimizationWhenSavingDimensionVisible, CalveTixVisible, MyCvbVisible);
       if (HasValidationErrors)
       {
         return false;

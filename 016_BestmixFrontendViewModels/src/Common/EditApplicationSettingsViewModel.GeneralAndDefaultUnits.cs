@@ -96,7 +96,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitWeight, entity => entity.BaseUnitWeight, baseUnitWeightCtx, (DisplayWidth)300, UpdateBaseUnitWeight).WithIsRequired(_unitsOfTypeWeightAvailable);
 
         var baseUnitVolumeCtx = CreateUnitLookupCtx(units, BestmixUnitType.VolumeUnit.Name);
-        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitVolume, entity => entity.BaseUnitVolume, baseUnitVolumeCtx, (DisplayWidth)300, UpdateBaseUnitVolume);
+        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitVolume, entity => entity.BaseUnitVolume, baseUnitVolumeCtx, (DisplayWidth)300, UpdateBaseUnitVolume).WithIsRequired(_unitsOfTypeVolumeAvailable);
 
         var baseUnitOtherCtx = CreateUnitLookupCtx(units, BestmixUnitType.OtherUnit.Name);
         ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitOther, entity => entity.BaseUnitOther, baseUnitOtherCtx, (DisplayWidth)300, UpdateBaseUnitOther).WithIsRequired(_unitsOfTypeOtherAvailable);
