@@ -590,11 +590,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             mainMaterialConstraints.AddRange(backupMainMaterialConstraints);
 
                             clonedMainMaterialConstraints = true;
-                            // The found item belongs to the replaced set, so it is looked up again
-                            // by domain key in the cloned set before FormulaId is set.
-                            mainMaterialConstraint = mainMaterialConstraints.GetByDomainKey(mainMaterialConstraint.DomainKey);
                         }
 
+                        // The found items may belong to the replaced set, so each is looked up
+                        // again by domain key in the cloned set before FormulaId is set.
+                        mainMaterialConstraint = mainMaterialConstraints.GetByDomainKey(mainMaterialConstraint.DomainKey);
                         mainMaterialConstraint!.FormulaId = x.y.Id;
                     }
                 });
