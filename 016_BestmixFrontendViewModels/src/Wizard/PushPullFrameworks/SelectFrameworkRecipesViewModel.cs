@@ -83,6 +83,9 @@ public class SelectFrameworkRecipesViewModel : SelectWithListControlPerfViewMode
 				sharedState.SelectedPushPullFrameworks = pushPullFrameworks;
 				sharedState.SelectedFrameworkRecipesById = selectedRecipes.ToDictionary(x => x.Id);
 				sharedState.RepopulateRecipeRows = true;
+				// The ids are stored only once the frameworks are loaded, so a failed request is
+				// tried again on the next forward move with the same selection.
+				_selectedRecipeIds = [.. selectedRecipes.Select(x => x.Id)];
 			}
 		}
 
@@ -90,8 +93,8 @@ public class SelectFrameworkRecipesViewModel : SelectWithListControlPerfViewMode
 	}
 
 	/// <summary>
-	/// Compares the current selection with the ids seen at the last change and stores the new ids
-	/// when they differ, so an unchanged selection skips the reload.
+	/// Compares the current selection with the ids stored at the last successful reload, so an
+	/// unchanged selection skips the reload.
 	/// </summary>
 	private bool HasRecipeSelectionChanged(List<ListRecipe> selectedRecipes)
 	{
@@ -100,7 +103,6 @@ public class SelectFrameworkRecipesViewModel : SelectWithListControlPerfViewMode
 		// {1,2,3} and new ids {1,2} have an empty Except but different counts.
 		if (selectedIds.Count != _selectedRecipeIds.Count || selectedIds.Except(_selectedRecipeIds).Any())
 		{
-			_selectedRecipeIds = selectedIds;
 			return true;
 		}
 
