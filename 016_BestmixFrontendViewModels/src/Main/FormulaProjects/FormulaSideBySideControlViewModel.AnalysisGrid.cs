@@ -163,7 +163,7 @@ public partial class FormulaSideBySideControlViewModel : ViewModelBase, IFormula
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithIsResizable(false)
-                .WithDecorator<SideBySideAnalysisRow>(d => new NorrorelGridCellDecoration())
+                .WithDecorator<SideBySideAnalysisRow>(d => AnalysisDecorator(d, colIndex))
                 .WithSimpleLookUp(true)
                 .WithIsDynamic(true)
                 .WithIsEditable(!isReadOnly)
