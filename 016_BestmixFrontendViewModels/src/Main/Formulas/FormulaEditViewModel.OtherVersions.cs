@@ -120,8 +120,8 @@ public abstract partial class FormulaEditViewModel<TFormula>
     // SaveAsIngredientMenuButton_OnExecute.
     /// <summary>
     /// This loop keeps showing the add-ingredient dialog while it returns false or true. A true
-    /// result on a linked recipe returns at once. A null result runs the create-and-save path once,
-    /// and the loop then ends with false because result is still null.
+    /// result on a linked recipe returns at once. A false result runs the create-and-save path and
+    /// shows the dialog again; a null result (cancel) ends the loop with false.
     /// </summary>
     protected async Task<bool> OpenSaveAsIngredientModalScreen(Func<Task> saveAsExistingIngredient,
         Func<bool, bool, Task> saveAsNewIngredient, NorrorelTranslateToken displayToken)
@@ -143,7 +143,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
             viewModel.HeaderFormContext.RegularLabelCount = 12;
             viewModel.ViewModelConfiguration.DisplayToken = NorrorelTranslateToken.Add_ingredient;
 
-            // This counts ingredients added through the null-result path. It chooses which comment
+            // This counts ingredients added through the false-result path. It chooses which comment
             // text the dialog header shows on the next pass.
             var amountAdded = 0;
 
@@ -208,7 +208,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
                         await saveAsNewIngredient(false, true);
                     }
                 }
-                else if (result == null)
+                else if (result == false)
                 {
                     // The override and nutrition flags are read only for an unowned or own-firm
                     // ingredient. Otherwise they keep their defaults of false, false and read-only
@@ -241,7 +241,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
                         else
                             return false;
 
-                        // If the user declines the existing ingredient, result stays null and
+                        // If the user declines the existing ingredient, result is set to null and
                         // ingredientId stays null. Nothing is saved and the loop ends.
                         if (!viewModelCompare.Success)
                         {
