@@ -241,7 +241,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // display text. Adding an enum member adds an entry to the list.
             var analysisBaseNameLookup = new NorrorelLookupSource
             {
-                LookupItemList = Enum.GetValues(typeof(FullAutoSaveTimerInterval)).Cast<Enum>().Select(x => LookupHelper.GetEnumLookupItem(x, x.NorrorelEnumName())).ToList(),
+                LookupItemList = Enum.GetValues(typeof(Bestmix.Domain.Scripting.Common.Enums.AnalysisBase)).Cast<Enum>().Select(x => LookupHelper.GetEnumLookupItem(x, x.NorrorelEnumName())).ToList(),
                 ContextPropertyName = ContextPropertyNameEnum,
                 SelectedUpdateFunc = o => SetSettingsEnum(o, "AnalysisBaseName")
             };
