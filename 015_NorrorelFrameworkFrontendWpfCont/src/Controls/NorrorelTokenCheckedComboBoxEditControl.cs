@@ -119,12 +119,10 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
         }
 
         /// <summary>
-        /// Also unhooks Loaded, so a control that is loaded again gets no clear button back.
+        /// Loaded stays hooked, so a control that is loaded again gets its clear button back.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            Loaded -= OnLoaded;
-            Unloaded -= OnUnloaded;
             _clearButton.Click -= ClearButton_Clicked;
             Buttons.Remove(_clearButton);
         }
