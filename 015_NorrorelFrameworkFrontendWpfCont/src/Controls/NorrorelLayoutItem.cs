@@ -38,8 +38,9 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 
         private static void LabelTokenChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // A null token leaves the current Label unchanged.
-            if(!(e.NewValue is NorrorelTranslateToken norrorelTranslateTokenNew))
+            // A null token leaves the current Label unchanged. Once initialized, Label is bound to
+            // the token (OnInitialized), so no value is written here in the binding's place.
+            if(!(e.NewValue is NorrorelTranslateToken norrorelTranslateTokenNew) || ((NorrorelLayoutItem) d).IsInitialized)
                 return;
             ((NorrorelLayoutItem) d).Label = norrorelTranslateTokenNew.TokenTranslatedValue;
         }
