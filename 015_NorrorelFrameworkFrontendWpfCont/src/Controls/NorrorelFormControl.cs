@@ -1228,7 +1228,24 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
                 hasBackgroundColors.BackgroundColorReadOnly = NorrorelColor.Textbox_Readonly_Background;
             }
 
-            control.BindTo(IsEnabledProperty, field.DynamicIsEnabled);
+            // Buttons show read-only through IsEnabled (bound in their cases above), so for them
+            // the enabled flag is combined with the read-only flag instead of replacing it.
+            if (field.DynamicIsEnabled != null && control is NorrorelButton or NorrorelRoundedButton)
+            {
+                control.SetBinding(IsEnabledProperty, new MultiBinding
+                {
+                    Converter = new ConvertBoolsUsingAnd(),
+                    Bindings =
+                    {
+                        new NorrorelBinding<bool>(field.DynamicIsEnabled),
+                        new NorrorelBinding<bool>(field.DynamicIsReadOnly) { Converter = new ConvertBoolToInverse() }
+                    }
+                });
+            }
+            else
+            {
+                control.BindTo(IsEnabledProperty, field.DynamicIsEnabled);
+            }
 
             if (control is BaseEdit baseEdit)
             {
