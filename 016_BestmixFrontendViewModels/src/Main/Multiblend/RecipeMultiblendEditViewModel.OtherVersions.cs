@@ -180,7 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             var vmParent = Parent;
 
             // Sub-recipe products are taken from the same saved list by excluding main products.
-            // The main-recipe report later receives the full list, subs included.
+            // The main-recipe report later receives only the main products.
             var savedProductKeysForSubs = savedProductKeysForMainRecipes
                 .Where(x => !x.IsMainProduct)
                 .ToList();
@@ -204,7 +204,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 await Task.Run(async () =>
                 {
                     await productReportProcessorForMainRecipes!.ProcessReportForProductKeysAsync(
-                        savedProductKeysForMainRecipes!,
+                        savedProductKeysForMainRecipes!.Where(x => x.IsMainProduct).ToList(),
                         Norrorel.Framework.Frontend.ViewModels.NorrorelEnums.ReportTargetType.PostProcessing,
                         new ReportProcessOptions(1, false),
                         new ReportProcessorConfiguration
