@@ -528,7 +528,7 @@ public sealed partial class RecipeMultiblendEditViewModel
     public async Task ResetProductCompareAnalysis()
     {
         await _viewModelHelper.ExecuteFunctionPassingSharedState(
-            SharedFunctions.SharedFunction.RecipeMultiblendResetProductConsumption,
+            SharedFunctions.SharedFunction.RecipeMultiblendResetProductCompareAnalysis,
             null);
     }
 
