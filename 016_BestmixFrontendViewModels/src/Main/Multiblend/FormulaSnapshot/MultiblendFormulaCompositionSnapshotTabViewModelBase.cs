@@ -157,13 +157,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
             SelectedFormulaTypedId = formulaTypedId;
             RecipeId = recipeId;
 
-            // When no site id is passed, the previous FormulaSiteId is kept rather than cleared.
-            if (siteId.HasValue)
-            {
-                // The cast reads the nullable's value; the HasValue check above makes sure it is
-                // present.
-                FormulaSiteId = (int)siteId;
-            }
+            // When no site id is passed, no site filter applies: the global site -1 is used
+            // rather than the previous recipe's site.
+            FormulaSiteId = siteId ?? -1;
 
             await RefreshRowsInstantlyOrDelayed();
         }

@@ -175,9 +175,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
             // now or later, reads the new formula and site.
             SelectedFormulaTypedId = formulaTypedId;
 
-            // A null siteId keeps the previous FormulaSiteId rather than resetting it.
-            if (siteId.HasValue)
-                FormulaSiteId = siteId.Value;
+            // A null siteId means no site filter: the global site -1 is used rather than the
+            // previous FormulaSiteId.
+            FormulaSiteId = siteId ?? -1;
             await RefreshRowsInstantlyOrDelayed();
         }
 
