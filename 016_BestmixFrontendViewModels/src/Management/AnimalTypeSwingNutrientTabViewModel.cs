@@ -334,8 +334,8 @@ namespace Bestmix.Frontend.ViewModels.Management
             // filter that shows every row.
             if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
             {
-                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualLower, NorrorelFilterOperator.NotEquals, true);
-                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualUpper, NorrorelFilterOperator.NotEquals, true);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualLower, NorrorelFilterOperator.IsNotNull);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualUpper, NorrorelFilterOperator.IsNotNull);
             }
 
             // The filter is assigned to FixedFilter, separate from any filter the user sets in the
