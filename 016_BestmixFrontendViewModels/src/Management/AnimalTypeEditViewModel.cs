@@ -371,10 +371,8 @@ public class AnimalTypeSwingExternalMaterialTabViewModel : ViewModelBase
         // all rows.
         if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
         {
-            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualLower, NorrorelFilterOperator.NotEquals,
-                true);
-            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualUpper, NorrorelFilterOperator.NotEquals,
-                true);
+            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualLower, NorrorelFilterOperator.IsNotNull);
+            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualUpper, NorrorelFilterOperator.IsNotNull);
         }
 
         // Set as a fixed filter, so it applies on top of the grid's own filtering rather than

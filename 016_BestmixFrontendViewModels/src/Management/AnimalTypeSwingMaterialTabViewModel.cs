@@ -493,8 +493,8 @@ namespace Bestmix.Frontend.ViewModels.Management
             {
                 // The two conditions are joined with OR, so a row stays visible when either bound
                 // passes its check.
-                filter.AddFilterField(NorrorelBooleanOperator.OR, x => x.VisualLower, NorrorelFilterOperator.IsNot, true);
-                filter.AddFilterField(NorrorelBooleanOperator.OR, x => x.VisualUpper, NorrorelFilterOperator.IsNot, true);
+                filter.AddFilterField(NorrorelBooleanOperator.OR, x => x.VisualLower, NorrorelFilterOperator.IsNotNull);
+                filter.AddFilterField(NorrorelBooleanOperator.OR, x => x.VisualUpper, NorrorelFilterOperator.IsNotNull);
             }
 
             SwingMaterialsContext.FixedFilter = filter;

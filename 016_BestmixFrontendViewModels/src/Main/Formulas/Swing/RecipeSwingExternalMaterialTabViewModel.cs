@@ -416,14 +416,14 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
             filter.AddFilterField(
                 NorrorelBooleanOperator.And,
                 x => x.VisualSwingMinimum,
-                NorrorelFilterOperator.NotEqual,
-                true,
+                NorrorelFilterOperator.IsNotNull,
+                null,
                 NorrorelFilterFieldParenthesisMode.None);
             filter.AddFilterField(
                 NorrorelBooleanOperator.And,
                 x => x.VisualSwingMaximum,
-                NorrorelFilterOperator.NotEqual,
-                true,
+                NorrorelFilterOperator.IsNotNull,
+                null,
                 NorrorelFilterFieldParenthesisMode.None);
         }
 
