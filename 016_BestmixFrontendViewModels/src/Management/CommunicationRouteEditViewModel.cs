@@ -1608,10 +1608,9 @@ namespace Bestmix.Frontend.ViewModels.Management
 				.WithDynamicIsVisible(() => IsIngredientExpressionSelected);
 
 			var dosingPlaceCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.DosingPlaceCrossReferenceTable.Name);
-			// This uses the IngredientCrossReferenceTableId property name as it stands, so
-			// choosing a dosing-place table writes through that key.
+			// Choosing a dosing-place table writes through its own key, DosingPlaceCrossReferenceTableId.
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixDomainType.DosingPlace.TranslateToken, x => x.DosingPlaceCrossReferenceTable, allRelationTables, filter: dosingPlaceCrossRefTableFilter,
-				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.IngredientCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.DosingPlaceCrossReferenceTableId)));
 
 			ctx.AddFieldEnumLookup(BestmixToken.Field_Nutrient, x => x.NutrientCrossReferenceTypeName, BestmixCrossReferenceType.GetDefaultTypes(), (o) => SetCrossReferenceType(o, nameof(Entity.NutrientCrossReferenceTypeName)), DisplayWidth.Percent50);
 
