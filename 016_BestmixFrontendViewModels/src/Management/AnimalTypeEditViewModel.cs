@@ -367,12 +367,12 @@ public class AnimalTypeSwingExternalMaterialTabViewModel : ViewModelBase
     {
         var filter = new NorrorelFilter<SwingExternalMaterialRow>();
 
-        // Only WithConstraints adds conditions; any other name leaves the filter empty and shows
-        // all rows.
+        // Only WithConstraints adds conditions, joined with OR so a row with either bound is
+        // shown; any other name leaves the filter empty and shows all rows.
         if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
         {
-            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualLower, NorrorelFilterOperator.IsNotNull);
-            filter.AddFilterField(NorrorelBooleanOperator.AndAlso, x => x.VisualUpper, NorrorelFilterOperator.IsNotNull);
+            filter.AddFilterField(NorrorelBooleanOperator.OrElse, x => x.VisualLower, NorrorelFilterOperator.IsNotNull);
+            filter.AddFilterField(NorrorelBooleanOperator.OrElse, x => x.VisualUpper, NorrorelFilterOperator.IsNotNull);
         }
 
         // Set as a fixed filter, so it applies on top of the grid's own filtering rather than

@@ -410,17 +410,18 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
     {
         NorrorelFilter<SwingExternalMaterialRow> filter = new();
         // Only the with-constraints filter adds conditions, one on the minimum and one on the
-        // maximum. Any other filter name leaves the filter empty and shows every row.
+        // maximum, joined with OR so a row with either bound is shown. Any other filter name
+        // leaves the filter empty and shows every row.
         if (swingFilterName == BestmixSwingFilter.WithConstraints.Name)
         {
             filter.AddFilterField(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.Or,
                 x => x.VisualSwingMinimum,
                 NorrorelFilterOperator.IsNotNull,
                 null,
                 NorrorelFilterFieldParenthesisMode.None);
             filter.AddFilterField(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.Or,
                 x => x.VisualSwingMaximum,
                 NorrorelFilterOperator.IsNotNull,
                 null,
