@@ -587,8 +587,8 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
 
             var allIngredients = ApiClient.ListObjectCache.Get<ListIngredient>(ingIds).ToDictionary(x => x.Id);
 
-            // Each pass declares its own i, so every column lambda keeps its own index. If i were
-            // declared outside the loop, all columns would read the final value.
+            // All passes share one i, but each column's binding path is built from the lambda at
+            // once (PropertyPath), so every column keeps the index of its own pass.
             for (int i = 0; i < firstNutrientContent.IngredientNutritionalRaisesFE.Count; i++)
             {
                 var ing = firstNutrientContent.IngredientNutritionalRaisesFE[i];
