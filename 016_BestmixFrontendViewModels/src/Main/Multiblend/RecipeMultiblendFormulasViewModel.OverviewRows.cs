@@ -96,16 +96,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend {
         private async Task AddedFormulasToMultiblend(IEnumerable< ListRecipe > listObjects) {
             var formulas = await BuildOverviewRows();
 
+            Formulas = formulas;
+
             // Rows are only sent for an update when a solution is available; otherwise the freshly
             // built rows are shown as they are.
             if (SolutionAvailable)
             {
-                // This writes into the current Formulas collection before it is replaced on the
-                // next line.
+                // This writes into the Formulas collection assigned above, so the grid shows the
+                // updated rows.
                 await UpdateOverviewRows(formulas);
             }
-
-            Formulas = formulas;
 
             // Focus goes to the first added formula; an empty list adds no focus and does not
             // notify the parent.
