@@ -290,9 +290,10 @@ public class ParametersReplaceHelper
                         continue;
                     }
 
-                    // Only the text for the current data language is written. This is done on the
-                    // MultiLanguageText taken from the row's VisualValue.
-                    currentValue ??= new MultiLanguageText();
+                    // Only the text for the current data language is written. This is done on a
+                    // clone of the row's VisualValue, so the row stays untouched and the check
+                    // below sees the change.
+                    currentValue = currentValue?.Clone() ?? new MultiLanguageText();
                     currentValue.SetText(MultiLanguageTextExtensions.GetCurrentDataLanguageId(), expressionValue);
                     newValue = currentValue;
                 }
