@@ -199,43 +199,51 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 return;
             }
             IsInitializingListOfIngredients = true;
-            IsBlocked = false;
-            SettingsAndDetailsVisible = false;
-            ListOfIngredientsViewUserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Recipe, Recipe_ListOfIngredientsViewKey.Name));
-            await GetOrCreateTreeViewRows();
-            CreateListIngredientNavigationContext();
-            // If any declaration set lacks a water ingredient, the list of ingredients cannot be
-            // built. A warning is shown and the previously active tab is restored: 0 re-runs
-            // OnActivated, 1 re-runs InitializeRecipeDeclaration, and any other value leaves the
-            // selection as it is.
-            if (TreeViewRows.Any(x => x.DeclarationSetIsMissingWaterIngredient))
+            // Cleared in finally, so the early return for a missing water ingredient or an
+            // exception from an awaited call cannot leave later initialisations returning at once.
+            try
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCannotContinueBecauseThereIsNowWaterDeclarationIngredient,
-                    BestmixDomainType.DeclarationIngredient.TranslateToken, MsgBoxButton.OK, MsgBoxImage.Warning,false, false, MsgBoxResult.Yes);
-                if (PreviousSelectedTabIndex == 0)
+                IsBlocked = false;
+                SettingsAndDetailsVisible = false;
+                ListOfIngredientsViewUserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Recipe, Recipe_ListOfIngredientsViewKey.Name));
+                await GetOrCreateTreeViewRows();
+                CreateListIngredientNavigationContext();
+                // If any declaration set lacks a water ingredient, the list of ingredients cannot be
+                // built. A warning is shown and the previously active tab is restored: 0 re-runs
+                // OnActivated, 1 re-runs InitializeRecipeDeclaration, and any other value leaves the
+                // selection as it is.
+                if (TreeViewRows.Any(x => x.DeclarationSetIsMissingWaterIngredient))
                 {
-                    SelectedTabIndex = 0;
-                    await OnActivated();
+                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCannotContinueBecauseThereIsNowWaterDeclarationIngredient,
+                        BestmixDomainType.DeclarationIngredient.TranslateToken, MsgBoxButton.OK, MsgBoxImage.Warning,false, false, MsgBoxResult.Yes);
+                    if (PreviousSelectedTabIndex == 0)
+                    {
+                        SelectedTabIndex = 0;
+                        await OnActivated();
+                    }
+                    else if (PreviousSelectedTabIndex == 1)
+                    {
+                        SelectedTabIndex = 1;
+                        await InitializeRecipeDeclaration();
+                    }
+                    return;
                 }
-                else if (PreviousSelectedTabIndex == 1)
+                // Reached only when every declaration set has a water ingredient, so the fallback tab
+                // for a later failed attempt becomes 0.
+                PreviousSelectedTabIndex = 0;
+                await RefreshDeclaration();
+                // RefreshDeclaration has already selected a row, so the labelling component is fetched
+                // again for that row. The settings form is built only if that row exposed settings.
+                SelectedLabelingComponent = await GetOrCreateLabelingComponent();
+                if (SettingsAndDetailsVisible)
                 {
-                    SelectedTabIndex = 1;
-                    await InitializeRecipeDeclaration();
+                    CreateSettingsFormContext();
                 }
-                return;
             }
-            // Reached only when every declaration set has a water ingredient, so the fallback tab
-            // for a later failed attempt becomes 0.
-            PreviousSelectedTabIndex = 0;
-            await RefreshDeclaration();
-            // RefreshDeclaration has already selected a row, so the labelling component is fetched
-            // again for that row. The settings form is built only if that row exposed settings.
-            SelectedLabelingComponent = await GetOrCreateLabelingComponent();
-            if (SettingsAndDetailsVisible)
+            finally
             {
-                CreateSettingsFormContext();
+                IsInitializingListOfIngredients = false;
             }
-            IsInitializingListOfIngredients = false;
         }
 
         private async Task RefreshDeclaration()
