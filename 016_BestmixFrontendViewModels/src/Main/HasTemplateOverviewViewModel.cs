@@ -328,9 +328,10 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
             // The customer field is enabled only when the working data set points at a real
             // customer id above -1.
             IsCustomerEnabled = WorkingDataSet.CustomerId > -1;
-            // A create data permission is required for the working data set customer; when it is
-            // missing the user gets a warning and nothing is created.
-            if (WorkingDataSet.CustomerId >= -1 && !Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(workingDataSetCustomer, DomainType, nameof(IHasCustomerId.CustomerId), WorkingDataSet.CustomerId.ToString()!, EntityPermission.Create, takePermissionFromForeignObject: false,throwExceptionIfNoPermission: false, specificVersionsToCheck: new HashSet<string>() {PermissionVersions.HasCustomerPermissionVersion.Customer.Name }))
+            // A create data permission is required for a real working data set customer (id above
+            // -1; -1 has no customer to check); when it is missing the user gets a warning and
+            // nothing is created.
+            if (WorkingDataSet.CustomerId > -1 && !Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(workingDataSetCustomer, DomainType, nameof(IHasCustomerId.CustomerId), WorkingDataSet.CustomerId.ToString()!, EntityPermission.Create, takePermissionFromForeignObject: false,throwExceptionIfNoPermission: false, specificVersionsToCheck: new HashSet<string>() {PermissionVersions.HasCustomerPermissionVersion.Customer.Name }))
             {
                 return Task.FromResult(DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoCreatePermissionsForSpecificCustomer.WithParams(workingDataSetCustomer.Code, workingDataSetCustomer.DescriptionOrNoDescription), BestmixToken.MsgBox_NoPermissions, MsgBoxButton.Ok, MsgBoxImage.Warning));
             }
