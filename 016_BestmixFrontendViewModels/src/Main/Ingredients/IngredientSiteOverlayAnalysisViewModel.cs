@@ -336,7 +336,9 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                 }
 
                 // Answering No leaves pending changes unsaved and still switches site; they are
-                // not carried over because the rows are rebuilt from the manager.
+                // not carried over because the rows are rebuilt from the manager. When Yes was
+                // answered but the save did not happen, the switch is abandoned as above so the
+                // edits stay pending.
                 if (result.Value)
                 {
                     using (new BusyIndicator(this, AnalysisContext))
@@ -344,6 +346,11 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                         if (await SaveCurrentOverlay(reasonForChangeAsked: false))
                         {
                             await OverlayListObjectChangesSaved();
+                        }
+                        else
+                        {
+                            NotifyOfPropertyChange(nameof(SiteOverlayListObject));
+                            return;
                         }
                     }
                 }
