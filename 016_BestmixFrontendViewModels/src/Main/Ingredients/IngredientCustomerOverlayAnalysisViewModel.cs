@@ -289,7 +289,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
     /// Switches the overlay to another customer. Selecting the customer already shown does nothing,
     /// and two nulls count as the same. When a customer is shown and the overlay manager holds
     /// pending changes, the user is asked to save first. Cancel keeps the current customer. Yes
-    /// saves before switching. No switches and leaves the unsaved changes behind.
+    /// saves before switching, and keeps the current customer when the save does not happen. No
+    /// switches and leaves the unsaved changes behind.
     /// </summary>
     public async Task OverlayListObjectChanged(ListCustomer arg)
     {
@@ -309,10 +310,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
         {
           using (BusyIndicator busyIndicator = new BusyIndicator((INorrorelViewModel) this, (ICanBeBusy) this.AnalysisContext))
           {
-            // The switch goes ahead even when saving fails. Only the follow-up step after a save
-            // depends on the save result.
+            // When the save does not happen (the reason dialog is cancelled), the switch is
+            // abandoned as on Cancel, so the pending changes are kept.
             if (await this.SaveCurrentOverlay())
               await this.OverlayListObjectChangesSaved();
+            else
+            {
+              this.NotifyOfPropertyChange("CustomerOverlayListObject");
+              return;
+            }
           }
         }
       }
