@@ -111,9 +111,9 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // implements IHasSelection makes it part of the saved configuration automatically.
         var pagesWithIHasSelectionInterface = pageViewModels.OfType<IHasSelection>().ToList();
 
-        // Object2 is passed as the configuration index used by this plugin, while the two
-        // selection pages use Object0 for recipes and Object1 for price lists; keeping these
-        // indexes apart keeps each selection in its own slot.
+        // The third argument is the plugin's sequence (its button's place), not a configuration
+        // index; each selection page saves under its own index, Object0 for recipes and Object1
+        // for price lists.
         var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Index3);
         var wizardSettings = new WizardSettings(BestmixToken.UILabel_MultiblendProjectsRecipePricesReport.WithParams(Entity.Code, Entity.DescriptionOrNoDescription),
             BestmixImage.Price, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
@@ -231,8 +231,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         
         var pagesWithIHasSelectionInterface = pageViewModels.OfType<IHasSelection>().ToList();
 
-        // Here the recipe selection page uses Object1 and the report definition page Object0, the
-        // reverse of the prices report, so the save plugin points at Object1.
+        // The third argument is the plugin's sequence (its button's place), not a configuration
+        // index; each selection page saves under its own index.
         var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Index2);
         var wizardSettings = new WizardSettings(BestmixToken.UILabel_ItemReportEntities.WithParamsToLower(BestmixDomainType.Recipe.TranslateTokenPlural.TokenTranslatedValue),
             BestmixImage.Report, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(

@@ -470,8 +470,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
             var selectedSiteAndGlobalSiteFilter = new NorrorelFilter<RecipeMultiblendMaterialConsumptionOverviewRow>(x => x.HasFormulasForSiteFilter, NorrorelFilterOperator.Equals, true);
             Materials.ForEach(material =>
             {
-                // Only rows whose SiteId equals the filter site pass; with the initial value of -1
-                // no row is flagged until a site is selected.
+                // Only rows whose SiteId equals the filter site pass; the initial value of -1
+                // flags the global (whole project) rows.
                 material.HasFormulasForSiteFilter = material.SiteId == FormulaSiteIdForFilter;
             });
             MaterialSiteFilter = selectedSiteAndGlobalSiteFilter;
