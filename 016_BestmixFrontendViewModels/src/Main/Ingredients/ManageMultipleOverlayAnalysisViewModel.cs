@@ -482,7 +482,9 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
         IngredientTemplate = template;
         IsViewMode = isViewMode;
         MandatoryNST = IngredientTemplate.MandatoryNST;
-        ReasonForChange = reasonForChange;
+        // Without a reason object from the caller an own one is made, which the reason dialog in
+        // Save edits in place.
+        ReasonForChange = reasonForChange ?? new AuditTrailReasonForChange();
         DomainType = domainType;
 
         var windowUserSettingKey = UserSettingKey.GetOrCreateKeyForEntityProcessingGrid(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name);
@@ -1231,7 +1233,7 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
                 return false;
 
             // The dialog edits the ReasonForChange object in place, and its text is read back
-            // here. A null ReasonForChange from the constructor would throw at this point.
+            // here. The constructor always sets ReasonForChange.
             reasonForChange = ReasonForChange.ReasonForChange;
         }
 
